@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using Pritatro.CFCTestStation.ToolValidationBaseTest;
+using Pritatro.CFCTestStation.BaseTest;
+using System.Diagnostics;
+using Pritatro.CFCTestStation.IUnit;
+using testcommandsharp;
+using System.Collections;
+using Pritatro.CFCTestStation.FixtureBaseTest;
+using System.Reflection;
+using Pritatro.DraleBex.Conversions;
+using Pritatro.CFCTestStation.AirPortTest;
+using Pritatro.CFCTestStation.BaseTest.Utilities;
+using Pritatro.CFCTestStation.Instruments;
+using PortAudioSharp;
+using CfcNexTest.DataAccess;
+using System.Xml.Serialization;
+
+namespace CfcNexTest.Tests
+{
+    /// <summary>
+    /// Test step that writes a tag from the ItemValue recipe parameter.
+    /// </summary>
+    [Test(Code = "UTWUFR", Name = "UTAG_WRITE_FROM_RECIPE", Group = "UTAG", CqaGroup = "Factory Verification", Description = "writes utag using recipe value")]
+    public class UTAGWriteFromRecipe : UTAGWrite
+    {
+        string loggroup = MethodBase.GetCurrentMethod().DeclaringType.Name;
+        string LogGroup { get { return this.loggroup; } }
+
+        [TestParameter(DefaultValue = "", Description = "utag item field")]
+        public override string ItemField { get; set; }
+
+        [TestParameter(DefaultValue = "", Description = "value to write for UTAG")]
+        public string ItemValue { get; set; }
+
+        /// <summary>
+        /// Defaults to true, so an empty recipe value fails the step unless this is set to false.
+        /// </summary>
+        [TestParameter(DefaultValue = "true", Description = "determines whether default value is acceptable")]
+        public bool IsMandatory { get; set; }
+
+        /// <summary>
+        /// Pre-condition of the test.
+        /// </summary>
+        [PreCondition]
+
+        public enum PreConditionEnum
+        {
+            TestPassed = 0,
+            TestSkipped = CfcNexTestConstants.ReturnCodes.TestSkipped
+        }
+
+        /// <summary>
+        /// Executes the write test
+        /// </summary>
+        /// <param name="testname">Name of the test</param>
+        /// <param name="portNumber">Port Number of the phone</param>
+        /// <param name="testcommandsharp">Reference of the testcommandshap object</param>
+        /// <param name="parametricdata">Parametric data to write the test result</param>
+        /// <returns>Returns Description of the test result</returns>
+        public override int Execute(string testname, int portNumber, testcommandclass testcommandsharp, ref ParametricDataStruct parametricdata)
+        {
+            string methodName = MethodBase.GetCurrentMethod().Name;
+            Logger.LogMessage(LogGroup, methodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
+            int errorCode = CfcNexTestConstants.ReturnCodes.TestPass;
+
+            try
+            {                
+                if(string.IsNullOrEmpty(ItemField))
+                {
+                    errorCode = CfcNexTestConstants.ReturnCodes.UTAGTagMissing;
+                    parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), errorCode);
+                    return errorCode;
+                }
+                
+                // The mandatory check only applies to an empty value; any non-empty value is
+                // written unchanged.
+                if(String.IsNullOrEmpty(ItemValue))
+                {
+                    if (this.IsMandatory)
+                    {
+                        string errorMsg = string.Format("UTAG field {0} is mandatory: Recipe Value {1} is empty", this.ItemField, this.ItemValue);
+                        parametricdata.ErrorMessage = errorMsg;
+                        Logger.LogMessage(LogGroup, methodName, errorMsg, TraceEventType.Error, AddTimeToLogMessage);
+                        errorCode = CfcNexTestConstants.ReturnCodes.UTAGMissingTest;
+                        return errorCode;
+                    }
+                    else
+                    {
+                        // An empty optional value is written as a single 0x00 byte with length
+                        // 0001.
+                        ItemData = "00";
+                        ItemLength = "0001";
+                    }
+                }
+                else
+                {
+                    this.ItemData = Conversion.AsciiStringToHexString(ItemValue);
+                    // The length is the character count as four uppercase hex digits; for example
+                    // a 12-character value gives "000C".
+                    this.ItemLength = ItemValue.Length.ToString("X4");
+                }
+                // ItemData and ItemLength have to be set before this call, because the base write
+                // sends them.
+                errorCode = base.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
+            }
+            catch (TestCommandException testCmdExcption)
+            {
+                parametricdata.ErrorMessage = testCmdExcption.Message;
+                errorCode = -7739589;
+                string log = string.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", testCmdExcption.ErrorCode, testCmdExcption.Message, testCmdExcption.StackTrace);
+                Logger.LogMessage(LogGroup, methodName, log, TraceEventType.Error, AddTimeToLogMessage);
+            }
+
+            catch (Exception excp)
+            {
+                Logger.LogMessage(LogGroup, methodName, string.Format("Exception raised"), TraceEventType.Error, AddTimeToLogMessage);
+                string log = string.Format("Exception Message {0}, Stack Trace {1}", excp.Message, excp.StackTrace);
+                Logger.LogMessage(LogGroup, methodName, log, TraceEventType.Error, AddTimeToLogMessage);
+                parametricdata.ErrorMessage = excp.Message;
+                errorCode = CfcNexTestConstants.ReturnCodes.TestGeneralException;
+            }
+            finally
+            {
+                Logger.LogMessage(LogGroup, methodName, "exit...", TraceEventType.Information, AddTimeToLogMessage);
+            }
+            return errorCode;
+        }
+    }
+}

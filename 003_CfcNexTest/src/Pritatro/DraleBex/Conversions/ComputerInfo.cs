@@ -1,0 +1,19 @@
+using System;
+using System.Management;
+
+namespace Pritatro.DraleBex.Conversions
+{
+    public class ComputerInfo
+    {
+        /// <summary>
+        /// Always returns "UNKNOWN", whatever group and parameter are.
+        /// </summary>
+        public static String GetInformation(string group,
+                                                string parameter)
+        {
+            String ret = "UNKNOWN";
+
+            return ret;
+        }
+    }
+}

@@ -1,0 +1,79 @@
+using System;
+using testcommandsharp;
+using Pritatro.DraleBex.Conversions;
+
+namespace QualcommCommands
+{
+    /// <summary>
+    /// Curve-fitting step. It has the same request layout as the DC step and differs only in the
+    /// sub-command.
+    /// </summary>
+    public class DoEnhXoFtCurveCal : XoCal
+    {
+        public DoEnhXoFtCurveCal()
+        {
+            RfSubCommand = FTM_Command_ID_Type._FTM_DO_ENH_XO_FT_CURVE_CAL_V2;
+            Version = 0x02;
+        }
+
+        // inputs
+		
+        [TestCommandInput]
+        public UInt32 FrequencyOffset { get; set; }
+
+        [TestCommandInput]
+        public UInt32 TemperatureSpan { get; set; }
+
+        [TestCommandInput]
+        public UInt16 MinFTSamples { get; set; }
+
+        [TestCommandInput]
+        public UInt16 MaxFtSamples { get; set; }
+
+        [TestCommandInput]
+        public UInt16 SubstageTime { get; set; }
+
+        [TestCommandInput]
+        public UInt16 Timeout { get; set; }
+
+        [TestCommandInput]
+        public Technology SendTechnology { get; set; }
+
+        [TestCommandInput]
+        public UInt32 RxFrequency { get; set; }
+
+        [TestCommandInput]
+        public WriteNv SendWriteNv { get; set; }
+
+
+        // build sending bits
+        public override int Build()
+        {
+            // the two reserved values
+            SendDataBytes.Add((UInt16)0); SendDataBytes.Add((UInt16)0);
+
+            // Third zero word, kept so this layout lines up byte for byte with the DC and
+            // collect-sample requests.
+            SendDataBytes.Add((UInt16)0);
+
+            SendDataBytes.Add(FrequencyOffset);
+            SendDataBytes.Add(TemperatureSpan);
+            SendDataBytes.Add(MinFTSamples);
+            SendDataBytes.Add(MaxFtSamples);
+            SendDataBytes.Add(SubstageTime);
+            SendDataBytes.Add(Timeout);
+            // Technology and xo_trim_src are single bytes; search_range is then sent as zero.
+            SendDataBytes.Add((byte)SendTechnology);
+            SendDataBytes.Add((byte)0); // xo_trim_src
+            SendDataBytes.Add((UInt16)0); // search_range
+            SendDataBytes.Add(RxFrequency);
+            // Final 4-byte field chooses whether the fitted coefficients go to NV, RAM or neither.
+            SendDataBytes.Add((UInt32)SendWriteNv);
+
+            return 0;
+        }
+
+
+
+    }
+}

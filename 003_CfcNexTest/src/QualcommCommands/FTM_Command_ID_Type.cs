@@ -1,0 +1,405 @@
+namespace QualcommCommands{
+/// <summary>
+/// Values are ushort command codes sent to the handset, so every member must stay within 0 to
+/// 65535. Several members share a value, so Enum.ToString and Enum.GetName return only one of the
+/// names for such a code, and a switch cannot have a case label for each.
+/// </summary>
+public enum FTM_Command_ID_Type : ushort
+{
+    /// <summary>
+    /// Only the numbers matter on the wire. Members are not kept in numeric order, so check for an
+    /// existing code before adding one.
+    /// </summary>
+    _FTM_SET_PDM = 0,
+    _FTM_RF_ANT_TUNER_SET_TUNER_PROPERTIES = 1,
+    _FTM_SET_TX_ON = 2,
+    _FTM_SET_TX_OFF = 3,
+    _FTM_SET_MODE = 7,
+    _FTM_SET_CHAN = 8,
+    _FTM_GSM_DO_IP2_CAL = 12,
+    _FTM_GSM_DISABLE_IDLE_FRAME = 13,
+    _FTM_OVERRIDE = 15,
+    _FTM_SET_SMPS_PA_BIAS_VAL = 17,
+    _FTM_SET_SMPS_PA_BIAS_OVERRIDE = 18,
+    _FTM_GET_SYNTH_STATE = 16,
+    _FTM_GET_FEM_DIRECTORY_INFO = 21,
+    _FTM_SET_LNA_LINEARITY = 25,
+    _FTM_FM_TX_ST = 37,
+    _FTM_CDMA_CW_WAVEFORM = 50,
+    _FTM_GET_RX_AGC = 53,
+    _FTM_SET_PA_RANGE = 54,
+    _FTM_SET_TUNABLE_CAP = 55,
+    _FTM_SET_LNA_RANGE = 58,
+    _FTM_GET_ADC_VAL = 59,
+    _FTM_SET_LNA_OFFSET = 81,
+    _FTM_SET_CONCURRENCY_SCENARIO = 100,
+    _FTM_GET_CDMA_IM2 = 114,
+    _FTM_SET_DVGA_OFFSET = 111,
+    _FTM_SET_FREQUENCY_SENSE_GAIN = 115,
+    _FTM_TX_SWEEP_CAL = 116,
+    _FTM_GET_DVGA_OFFSET = 117,
+    _FTM_GET_LNA_OFFSET = 118,
+    _FTM_GET_HDET_FROM_TX_SWEEP_CAL = 119,
+    _FTM_GET_FM_IQ = 120,
+    _FTM_SET_SECONDARY_CHAIN = 121,
+    _FTM_GET_CTON = 122,
+    _FTM_SECOND_CHAIN_TEST_CALL = 123,
+    _FTM_SET_HDET_TRACKING = 124,
+    _FTM_CONFIGURE_TX_SWEEP_CAL = 125,
+    _FTM_GET_CDMA_IM2_WITH_SUPPRESSION = 126,
+    _FTM_GET_ALL_HDET_FROM_TX_SWEEP_CAL = 127,
+    _FTM_SET_RF_POWER_MODE = 128,
+    _FTM_SET_TX_SWEEP_STEP_SIZE = 129,
+    _FTM_TX_RX_FREQ_CAL_SWEEP = 130,
+    _FTM_LOAD_RF_NV = 131,
+    _FTM_DO_INTERNAL_DEVICE_CAL = 132,
+    _FTM_DO_DC_CAL = 133,
+    _FTM_DO_XO_DC_CAL = 134,
+    _FTM_DO_XO_FT_CURVE_CAL = 135,
+    _FTM_SET_TX_WAVEFORM = 136,
+    _FTM_SET_CALIBRATION_STATE = 137,
+    _FTM_GET_THERM = 138,
+    _FTM_GET_AGC_RESOLUTION_TX = 139,
+    _FTM_GET_AGC_RESOLUTION_RX = 140,
+    _FTM_SELECT_RX_ANTENNA = 141,
+    _FTM_GET_ENH_THERM = 142,
+    _FTM_DO_IQ_MISMATCH_CAL = 143,
+    _FTM_GET_ALL_HDET_FROM_TX_SWEEP_CAL_V2 = 144,
+    _FTM_DO_ICI_CAL = 145,
+    _FTM_DO_WCDMA_IQ_LOGGING = 184,
+    _FTM_SET_BLOCK_MASK = 153,
+    _FTM_DO_ENH_XO_DC_CAL = 154,
+    _FTM_DO_ENH_XO_FT_CURVE_CAL = 155,
+    _FTM_DO_ENH_XO_FT_COLLECT_SAMPLE = 156,
+    _FTM_DO_ENH_XO_DC_CAL_V2 = 157,
+    _FTM_DO_ENH_XO_FT_CURVE_CAL_V2 = 158,
+    _FTM_DO_ENH_XO_FT_COLLECT_SAMPLE_V2 = 159,
+    _FTM_ENABLE_LPM_HDET = 161,
+    _FTM_GET_LPM_HDET_FROM_TX_SWEEP_CAL = 162,
+    _FTM_GET_ALL_LPM_HDET_FROM_TX_SWEEP_CAL = 163,
+    _FTM_SAR_POWER_LIMIT_SIMULATION = 164,
+    _FTM_GET_UNIFIED_ENH_THERM = 165,
+    _FTM_TRIGGER_EPT_IQ_CAP = 169,
+    _FTM_CONFIG_EUL_WAVEFORM = 170,
+    _FTM_DISABLE_EUL_WAVEFORM = 172,
+    _FTM_WCDMA_SET_TXAGC = 173,
+    _FTM_WCDMA_TXAGC_SWEEP = 174,
+    _FTM_SWITCH_TX_ANT = 175,
+    _FTM_SET_TX_POWER_DBM = 176,
+    _FTM_LTE_SET_NET_SIG_VALUE = 177,
+    _FTM_GET_RX_LEVEL_DBM = 179,
+    /// <summary>
+    /// The sum is 935. It sits out of order among the plain 170s and 180s values.
+    /// </summary>
+    _FTM_WCDMA_GET_RX_LEVEL_DBM_X2W_MEAS = (ushort)(900 + 35),
+    _FTM_SET_OFFSET_CW = 180,
+    _FTM_SET_PA_STATE = 182,
+    _FTM_LTE_SET_LNA_STATE_DBM = 185,
+    _FTM_SET_FREQ_ADJUST = 186,
+    _FTM_LTE_SET_TDD_PARAMS = 187,
+    /// <summary>
+    /// This shares 187 with _FTM_LTE_SET_TDD_PARAMS, so the two names are equal as enum values and
+    /// cannot be told apart once received.
+    /// </summary>
+    _FTM_GET_MULTIPLE_RX_LEVEL_DBM = 187,
+    _FTM_GET_ET_PATH_DELAY = 188,
+    _FTM_SET_TX_ENH_CAL_ACTION = 190,
+    _FTM_LOAD_TX_LINEARIZER_CAL_DATA = 191,
+    _FTM_LOAD_TX_FREQCOMP_CAL_DATA = 192,
+    _FTM_SET_PWR_OPTIMIZATION_MODE = 193,
+    _FTM_LOAD_DPD_TBLS = 197,
+    _FTM_SET_SAPT_STATE = 198,
+    _FTM_SET_PA_PROFILE = 212,
+    _FTM_CONF_MODULATE_DATA = 215,
+    _FTM_SET_TRANSMIT_CONT = 216,
+    _FTM_SET_TRANSMIT_BURST = 217,
+    _FTM_SET_RX_BURST = 225,
+    _FTM_SET_TX_POWER_LEVEL = 227,
+    _FTM_GET_RSSI = 230,
+    _FTM_SET_PA_START_DELTA = 231,
+    _FTM_SET_PA_STOP_DELTA = 232,
+    _FTM_SET_PA_DAC_INPUT = 233,
+    _FTM_SET_RX_CONTINUOUS = 234,
+    _FTM_SET_TX_CAL_SWEEP = 235,
+    /// <summary>
+    /// 2 * 256 + 6 is 518, which puts this code in the 512-767 block.
+    /// </summary>
+    _FTM_USE_FIXED_VECTOR = 2 * 256 + 6,
+    _FTM_DO_GSM_AUTOCAL = 236,
+    _FTM_SET_PATH_DELAY = 237,
+    _FTM_SET_AMAM_TABLE_GAIN = 238,
+    _FTM_SET_AMAM_TABLE_DC = 239,
+    _FTM_SET_TX_FRAME_MATRIX = 240,
+    _FTM_ENABLE_POLAR_REF_CAL = 241,
+    _FTM_SET_TWOTONE_FREQ_OFFSET = 242,
+    _FTM_DO_CALPATH_RSB = 243,
+    _FTM_DO_RTR6250_RSB = 244,
+    _FTM_SET_OPLL_BW = 245,
+    _FTM_RX_GAIN_RANGE_CAL = 246,
+    _FTM_GSM_SET_LINEAR_RGI = 247,
+    _FTM_BASEBAND_BW_CAL = 250,
+    _FTM_TX_KV_CAL = 251,
+    _FTM_SET_GSM_LINEAR_PA_RANGE = 252,
+    _FTM_GNSS_EXTERNAL_LNA = 253,
+    _FTM_TX_KV_CAL_V2 = 254,
+    /// <summary>
+    /// Codes 256 to 267 repeat the EGPRS BER values in FTM_GSM_BER_SubCmd_Id_Enum, so either enum
+    /// can be cast to the other for these codes.
+    /// </summary>
+    _FTM_EGPRS_BER_START_GPRS_IDLE_MODE_REQ = 1 * 256 + 0,
+    _FTM_EGPRS_BER_ESTABLISH_SRB_LOOPBACK = 1 * 256 + 1,
+    _FTM_EGPRS_BER_CONFIGURE_DL_TBF = 1 * 256 + 2,
+    _FTM_EGPRS_BER_CONFIGURE_UL_TBF = 1 * 256 + 3,
+    _FTM_EGPRS_BER_RELEASE_ALL_TBF = 1 * 256 + 4,
+    _FTM_EGPRS_BER_RELEASE_UL_TBF = 1 * 256 + 5,
+    _FTM_EGPRS_BER_CONFIGURE_DL_TBF_V2 = 1 * 256 + 6,
+    _FTM_EGPRS_BER_CONFIGURE_UL_TBF_V2 = 1 * 256 + 7,
+    _FTM_EGPRS_BER_EXEC_VFS_REQ = 1 * 256 + 8,
+    _FTM_EGPRS_BER_EVENT_STATUS_CLEAR_REQ = 1 * 256 + 10,
+    _FTM_EGPRS_BER_EVENT_STATUS_REQ = 1 * 256 + 11,
+    /// <summary>
+    /// 1 * 256 + 12 is 268 and 1 * 256 + 13 is 269. Both follow straight after the EGPRS BER block.
+    /// </summary>
+    _FTM_GET_GSM_PRX_DRX_RSSI = 1 * 256 + 12,
+    _FTM_RX_GAIN_RANGE_PRX_DRX_CAL = 1 * 256 + 13,
+    /// <summary>
+    /// The HSDPA BLER codes reuse 256 to 264, so each equals the EGPRS BER member with the same
+    /// offset. For example, _FTM_HSDPA_BLER_CMD_START_HS ==
+    /// _FTM_EGPRS_BER_START_GPRS_IDLE_MODE_REQ.
+    /// </summary>
+    _FTM_HSDPA_BLER_CMD_START_HS = 1 * 256 + 0,
+    _FTM_HSDPA_BLER_CMD_STOP_HS = 1 * 256 + 1,
+    _FTM_HSDPA_BLER_CMD_RECONFIG_HS = 1 * 256 + 2,
+    _FTM_HSDPA_BLER_CMD_CONFIG_HS_PDSCH = 1 * 256 + 3,
+    _FTM_HSDPA_BLER_CMD_CONFIG_HS_SCCH = 1 * 256 + 4,
+    _FTM_HSDPA_BLER_CMD_CONFIG_HS_DSCH = 1 * 256 + 5,
+    _FTM_HSDPA_BLER_CMD_CONFIG_HS_DPCCH = 1 * 256 + 6,
+    _FTM_HSDPA_BLER_EVENT_STATUS_CLEAR_REQ = 1 * 256 + 7,
+    _FTM_HSDPA_BLER_EVENT_STATUS_REQ = 1 * 256 + 8,
+    _FTM_GSM_POLAR_TX_SWEEP_CAL = 300,
+    _FTM_TX_RSB_DC_SWEEP = 301,
+    _FTM_GSM_TX_DETECTOR_CAL = 302,
+    _FTM_GSM_TX_4X_FMOD_SWEEP = 303,
+    _FTM_TX_CS_SWEEP = 304,
+    _FTM_GSM_TX_ENVDC_CS_SWEEP = 308,
+    _FTM_TX_CFG2_AMAM_SWEEP = 309,
+    _FTM_GSM_TX_GAIN_SWEEP = 310,
+    _FTM_GSM_RX_FREQ_CAL_SWEEP = 311,
+    /// <summary>
+    /// 3 * 256 + 92 is 860. The V4 codes that follow are 864 to 867, and _FTM_GSM_SET_PA_BIAS_NV is
+    /// 930.
+    /// </summary>
+    _FTM_GSM_GET_ENV_GAIN_NV_DATA = (ushort)(3 * 256 + 92),
+    _FTM_GSM_V4_CAL_SWEEP = (ushort)(3 * 256 + 96),
+    _FTM_GSM_V4_CAL_EXEC = (ushort)(3 * 256 + 97),
+    _FTM_GSM_V4_GET_RESULTS = (ushort)(3 * 256 + 98),
+    _FTM_GSM_V4_CLEANUP = (ushort)(3 * 256 + 99),
+    /// <summary>
+    /// This is a plain 249 even though it sits among the 3 * 256 based GSM V4 codes.
+    /// </summary>
+    _FTM_GSM_V4_DISABLE_PREDIST = 249,
+    _FTM_GSM_SET_PA_BIAS_NV = (ushort)(3 * 256 + 162),
+    /// <summary>
+    /// The 1 * 256 + n codes here range from 319 to 348, for example 1 * 256 + 79 is 335. They must
+    /// not overlap the 256 to 269 BER block or the 300 to 311 GSM sweep codes.
+    /// </summary>
+    _FTM_GSM_SET_ALT_PATH = (ushort)(1 * 256 + 79),
+    _FTM_GSM_GET_NV_CONTAINER = (ushort)(1 * 256 + 80),
+    _FTM_GSM_SET_DEVICE_AND_SIG_PATH = (ushort)(1 * 256 + 90),
+    /// <summary>
+    /// 3 * 256 + 213 is 981, which sits next to 900 + 82 (982) used by
+    /// _FTM_SELFTEST_SET_FBRX_STATE.
+    /// </summary>
+    _FTM_GSM_FBRX_CAL = (ushort)(3 * 256 + 213),
+    _FTM_GSM_SET_ASDIV_PATH = (ushort)(1 * 256 + 92),
+    _FTM_MEAS_GTOW_TEST_WCDMA = (ushort)(1 * 256 + 63),
+    _FTM_MEAS_GTOW_TEST_GSM = (ushort)(1 * 256 + 64),
+    _FTM_MEAS_WTOG_TEST_GSM = (ushort)(1 * 256 + 65),
+    _FTM_MEAS_WTOG_TEST_WCDMA = (ushort)(1 * 256 + 66),
+    _FTM_GSM_RSSI_TO_DB = (ushort)(1 * 256 + 67),
+    _FTM_TX_CFG2_AMAM_SWEEP_V2 = (ushort)(1 * 256 + 68),
+    _FTM_DO_SELF_CAL = (ushort)(1 * 256 + 69),
+    _FTM_MEAS_XTOY_TEST_Y = (ushort)(1 * 256 + 70),
+    _FTM_MEAS_XTOY_TEST_X = (ushort)(1 * 256 + 71),
+    _FTM_MEAS_NULL2X_SCRIPT_START = (ushort)(1 * 256 + 81),
+    _FTM_MEAS_NULL2X_SCRIPT_EXIT = (ushort)(1 * 256 + 82),
+    _FTM_MEAS_HALF_SCRIPT_FH_TO_FX = (ushort)(1 * 256 + 83),
+    _FTM_MEAS_HALF_SCRIPT_FH_TO_FY = (ushort)(1 * 256 + 84),
+    _FTM_MEAS_HALF_SCRIPT_FX_TO_FY = (ushort)(1 * 256 + 85),
+    _FTM_MEAS_HALF_SCRIPT_FX_TO_FH = (ushort)(1 * 256 + 86),
+    _FTM_MEAS_HALF_SCRIPT_FY_TO_FX = (ushort)(1 * 256 + 87),
+    _FTM_MEAS_HALF_SCRIPT_FY_TO_FH = (ushort)(1 * 256 + 88),
+    _FTM_MEAS_GET_RXAGC = (ushort)(1 * 256 + 89),
+    _FTM_GSM_SETUP_RX_BURST_FOR_EXPECTED_PWR = (ushort)(1 * 256 + 73),
+    _FTM_GSM_GET_MEAS_PWR = (ushort)(1 * 256 + 74),
+    _FTM_GSM_GET_MEAS_PWR_DRX = (ushort)(1 * 256 + 77),
+    /// <summary>
+    /// This has the same value as _FTM_SET_SECONDARY_CHAIN (121).
+    /// </summary>
+    _FTM_SET_WCDMA_SECONDARY_CHAIN = 121,
+    /// <summary>
+    /// The 100 + n codes run from 400 to 540. For example, _FTM_LTE_GET_HORXD_BAND_SUPPORT_STATUS
+    /// is 540.
+    /// </summary>
+    _FTM_SET_TX_BANDWIDTH = (ushort)(100 + 300),
+    _FTM_SET_RX_BANDWIDTH = (ushort)(100 + 301),
+    _FTM_SET_TX_GAIN_INDEX = (ushort)(100 + 302),
+    _FTM_SET_LTE_WAVEFORM = (ushort)(100 + 303),
+    _FTM_STOP_LTE_WAVEFORM = (ushort)(100 + 304),
+    _FTM_LTE_SET_TX_CARRIER_INDEX = (ushort)(100 + 325),
+    _FTM_LTE_SET_MODULATION_TYPE = (ushort)(100 + 412),
+    _FTM_LTE_GET_RXAGC_DATA = (ushort)(100 + 416),
+    _FTM_LTE_RFFE_DEVICE_STATUS_UPDATE = (ushort)(100 + 427),
+    _FTM_SET_PATH_SEL_OVERRIDE_INDEX = (ushort)(100 + 428),
+    _FTM_SET_DEVICE_PATH = (ushort)(100 + 430),
+    _FTM_LTE_CONFIG_DECONFIG_RX_CHAIN = (ushort)(100 + 433),
+    _FTM_LTE_SET_DEVICES = (ushort)(100 + 438),
+    _FTM_LTE_GET_HORXD_BAND_SUPPORT_STATUS = (ushort)(100 + 440),
+    /// <summary>
+    /// The 500 + n codes run from 600 to 694. For example, _FTM_LTE_RF_CONFIG is 694.
+    /// </summary>
+    _FTM_GET_CAGC_DUAL_CARRIER_RX_AGC = (ushort)(500 + 100),
+    _FTM_SET_DUAL_CARRIER_DVGA_OFFSET = (ushort)(500 + 101),
+    _FTM_GET_DUAL_CARRIER_DVGA_OFFSET = (ushort)(500 + 102),
+    _FTM_SET_MULTI_CHAN = (ushort)(500 + 103),
+    _FTM_DO_ICI_CAL_MULTI_CARRIER = (ushort)(500 + 106),
+    _FTM_RFNV_READ = (ushort)(500 + 104),
+    _FTM_RFNV_WRITE = (ushort)(500 + 105),
+    _FTM_CFG_AND_EXEC_CAL_SWEEP = (ushort)(500 + 108),
+    _FTM_GET_CAL_SWEEP_RESULTS = (ushort)(500 + 109),
+    _FTM_ANT_TUNER_OVERWRITE_CMD = (ushort)(500 + 110),
+    _FTM_RX_WAIT_DBM = (ushort)(500 + 111),
+    _FTM_SET_MULTI_CARRIER_TX = (ushort)(500 + 112),
+    _FTM_RF_MODE_EXIT = (ushort)(500 + 114),
+    _FTM_DO_TX_INTERNAL_CAL = (ushort)(500 + 121),
+    _FTM_RFFE_MULTIBYTE_READWRITE = (ushort)(500 + 122),
+    _FTM_RFFE_READWRITE = (ushort)(500 + 123),
+    _FTM_XO_CALIBRATION = (ushort)(500 + 124),
+    _FTM_SET_XPT_TXAGC_OVERRIDE = (ushort)(500 + 125),
+    _FTM_XPT_MLINE_COMPUTE = (ushort)(500 + 126),
+    _FTM_DO_RSB_TXLO_CAL = (ushort)(500 + 127),
+    _FTM_SET_XPT_CAL_CONFIG = (ushort)(500 + 129),
+    _FTM_RFNV_READ_V2 = (ushort)(500 + 131),
+    _FTM_RFNV_WRITE_V2 = (ushort)(500 + 132),
+    _FTM_RFNV_GET_MAX_TRANSFER_SIZE = (ushort)(500 + 133),
+    _FTM_RX_WAIT_DBM_V2 = (ushort)(500 + 134),
+    _FTM_CALIBRATION_SWEEP_COMPRESSED = (ushort)(500 + 135),
+    _FTM_RF_GET_TXLUT_INFO_FOR_RED_CAL = (ushort)(500 + 152),
+    _FTM_GET_STATIC_INFO = (ushort)(500 + 153),
+    _FTM_RF_LTE_NLIC_ON_OFF = (ushort)(500 + 154),
+    _FTM_GET_RF_PATH_INFORMATION = (ushort)(500 + 155),
+    _FTM_STG_COMMON_CONTROL = (ushort)(500 + 157),
+    _FTM_NLIC_CHAR_PARAMS_OVERRIDE = (ushort)(500 + 158),
+    _FTM_NLIC_CHAR_GET_MEAS_RESULTS = (ushort)(500 + 159),
+    _FTM_NLIC_CHAR_MODE_ENTER = (ushort)(500 + 162),
+    _FTM_LTE_RF_CONFIG = (ushort)(500 + 194),
+    /// <summary>
+    /// The 700 + n codes run from 700 to 720.
+    /// </summary>
+    _FTM_TDSCDMA_SET_TXAGC = (ushort)(700 + 0),
+    _FTM_TDSCDMA_TXAGC_SWEEP = (ushort)(700 + 1),
+    _FTM_TDSCDMA_TPC_CONTROL = (ushort)(700 + 2),
+    _FTM_TDSCDMA_IQ_LOGGING = (ushort)(700 + 3),
+    _FTM_TDSCDMA_SET_TX_CONTINOUS = (ushort)(700 + 4),
+    _FTM_TDSCDMA_SET_BURST_TX_PARAMS = (ushort)(700 + 12),
+    _FTM_TDSCDMA_BURST_TX = (ushort)(700 + 13),
+    _FTM_TDSCDMA_BURST_RX = (ushort)(700 + 14),
+    _FTM_TDSCDMA_SWITCH_TX_WAVEFORM = (ushort)(700 + 15),
+    _FTM_DO_FBRX_RSB_CAL = (ushort)(700 + 18),
+    _FTM_TDSCDMA_TRIGGER_PORT_SWITCH = (ushort)(700 + 20),
+    /// <summary>
+    /// The 800 + n codes run from 849 to 905, and they are interleaved with 900 + n and 1000 + n
+    /// codes further down.
+    /// </summary>
+    _FTM_SET_TUNER_PROGRAM_SCENARIO = (ushort)(800 + 49),
+    _FTM_SET_TUNER_SCENARIO_OVERRIDE = (ushort)(800 + 50),
+    _FTM_SET_TUNER_TUNE_CODE_OVERRIDE = (ushort)(800 + 61),
+    _FTM_GET_RFFE_DEVICE_INFO = (ushort)(800 + 63),
+    _FTM_DO_TUNER_SELF_CAL = (ushort)(800 + 104),
+    _FTM_TUNER_RL_CMD = (ushort)(800 + 105),
+    _FTM_RFFE_GET_DEVICE_SETTING = (ushort)(900 + 36),
+    /// <summary>
+    /// 1000 + 1 is 1001 and 1000 + 3 is 1003.
+    /// </summary>
+    _FTM_PROGRAM_TUNER = (ushort)(1000 + 1),
+    _FTM_GET_TUNER_STATUS = (ushort)(1000 + 3),
+    _FTM_IQ_CAPTURE_GET_CONFIG = (ushort)(800 + 100),
+    _FTM_IQ_CAPTURE_ACQUIRE_SAMPLES = (ushort)(800 + 101),
+    _FTM_IQ_CAPTURE_GET_SAMPLES = (ushort)(800 + 102),
+    _FTM_IQ_CAPTURE_ACQUIRE_PRXDRX_SAMPLES = (ushort)(900 + 47),
+    _FTM_IQ_CAPTURE_GET_PRXDRX_SAMPLES = (ushort)(900 + 48),
+    _FTM_IQ_CAPTURE_ANALYZE_SAMPLES = (ushort)(800 + 103),
+    /// <summary>
+    /// This is a plain 11, placed out of order among the IQ capture codes.
+    /// </summary>
+    _FTM_GSM_CAPTURE_IQ = 11,
+    _FTM_LTE_CONFIG_TX_RX = (ushort)(900 + 10),
+    _FTM_RF_MEAS_TX_PARAMS = (ushort)(900 + 11),
+    _FTM_RF_MEAS_FBRX_NOISE = (ushort)(900 + 12),
+    _FTM_FBRX_IQ_CAPTURE_TRIGGER = (ushort)(900 + 13),
+    _FTM_FBRX_IQ_CAPTURE_GET_SAMPLES = (ushort)(900 + 14),
+    /// <summary>
+    /// 646, 654 and 649 are written as plain literals. They fall inside the 500 + n range used
+    /// above.
+    /// </summary>
+    _FTM_FBRX_SINGLE_TRIGGER = 646,
+    _FTM_FBRX_DEBUG_SAMPLE_CAPTURES = 654,
+    _FTM_DO_ENH_INTERNAL_DEVICE_CAL = 649,
+    _FTM_FEEDBACK_SETUP = (ushort)(900 + 31),
+    _FTM_TXRX_AGC_RELOAD = (ushort)(900 + 37),
+    _FTM_RF_SET_SELFTEST_MODE = (ushort)(900 + 38),
+    _FTM_SET_DCOC_VAL = (ushort)(900 + 39),
+    _FTM_WRITE_DCOC_VAL = (ushort)(900 + 42),
+    _FTM_RFFE_GET_DEVICE_IDS = (ushort)(900 + 49),
+    _FTM_DRDS_RECONFIG_ENABLE = (ushort)(900 + 50),
+    _FTM_TUNER_GET_TUNE_CODE = (ushort)(900 + 53),
+    _FTM_DEVICE_MANAGER_MODE = (ushort)(900 + 54),
+    _FTM_COMMON_PRINT_MESSAGE = (ushort)(900 + 69),
+    _FTM_GET_ESC_SWEEP_RESULTS_COMPRESSED = (ushort)(900 + 70),
+    _FTM_QLNK_SELF_TEST = (ushort)(900 + 72),
+    _FTM_QLNK_WARM_START = (ushort)(900 + 74),
+    _FTM_QLNK_HIBERNATE = (ushort)(900 + 75),
+    _FTM_QLNK_PING_TEST = (ushort)(900 + 76),
+    _FTM_QLNK_REG_RW = (ushort)(900 + 77),
+    _FTM_QLNK_BER_TEST = (ushort)(900 + 78),
+    _FTM_QLNK_WTR_RW = (ushort)(900 + 79),
+    _FTM_QLNK_DO_WTR_SCRIPT = (ushort)(900 + 80),
+    _FTM_SELFTEST_SET_FBRX_STATE = (ushort)(900 + 82),
+    _FTM_GET_RFFE_DEVICE_INFO_V2 = (ushort)(900 + 100),
+    _FTM_GET_UNIFIED_ENH_THERM_V2 = (ushort)(900 + 102),
+    _FTM_ASSIGN_RADIO_ALLOCATION = (ushort)(900 + 104),
+    _FTM_FEM_COMMON_DISPATCH = (ushort)(900 + 105),
+    _FTM_GET_HW_INDEX = (ushort)(900 + 106),
+    //Radio States between MPSS & APPS
+    _FTM_1X_RADIO_ENTER = 8 * 0x200,
+    _FTM_1X_RADIO_EXIT = 8 * 0x200 + 1,
+    _FTM_1X_RADIO_ENABLE = 8 * 0x200 + 2,
+    _FTM_1X_RADIO_DISABLE = 8 * 0x200 + 3,
+    _FTM_1X_RADIO_WAKEUP_RX = 8 * 0x200 + 4,
+    _FTM_1X_RADIO_SLEEP_RX = 8 * 0x200 + 5,
+    _FTM_1X_RADIO_WAKEUP_TX = 8 * 0x200 + 6,
+    _FTM_1X_RADIO_SLEEP_TX = 8 * 0x200 + 7,
+    _FTM_1X_RADIO_RETUNE = 8 * 0x200 + 8,
+    _FTM_1X_RADIO_ENABLE_DIV = 8 * 0x200 + 9,
+    _FTM_1X_RADIO_DISABLE_DIV = 8 * 0x200 + 10,
+    _FTM_1X_RADIO_GET_RXAGC = 8 * 0x200 + 11,
+    _FTM_1X_RADIO_GET_TXAGC = 8 * 0x200 + 12,
+    _FTM_1X_RADIO_SET_TX_POWER = 8 * 0x200 + 13,
+    _FTM_1X_RADIO_POWER_MODE_OVERRIDE = 8 * 0x200 + 16,
+    _FTM_1X_RADIO_CLEAR_PM_OVERRIDE = 8 * 0x200 + 17,
+    _FTM_HDR_RADIO_ENTER = 16* 0x200,
+    _FTM_HDR_RADIO_EXIT = 16* 0x200 + 1,
+    _FTM_HDR_RADIO_ENABLE = 16* 0x200 + 2,
+    _FTM_HDR_RADIO_DISABLE = 16* 0x200 + 3,
+    _FTM_HDR_RADIO_WAKEUP_RX = 16* 0x200 + 4,
+    _FTM_HDR_RADIO_SLEEP_RX = 16*0x200 + 5,
+    _FTM_HDR_RADIO_WAKEUP_TX = 16*0x200 + 6,
+    _FTM_HDR_RADIO_SLEEP_TX = 16*0x200 + 7,
+    _FTM_HDR_RADIO_RETUNE = 16*0x200 + 8,
+    _FTM_HDR_RADIO_ENABLE_DIV = 16*0x200 + 9,
+    _FTM_HDR_RADIO_DISABLE_DIV = 16*0x200 + 10,
+    _FTM_HDR_RADIO_GET_RXAGC = 16*0x200 + 11,
+    _FTM_HDR_RADIO_GET_TXAGC = 16*0x200 + 12,
+    _FTM_HDR_RADIO_SET_TX_POWER = 16*0x200 + 13
+}
+}

@@ -1,0 +1,107 @@
+using Pritatro.DraleBex.Conversions;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using testcommandsharp;
+using System;
+
+namespace QualcommCommands
+{
+    /// <summary>
+    /// Writes one NV item using the same 128-byte block layout as a read.
+    /// </summary>
+    public class NvItemWrite : QualcommCommand
+    {
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        public NvItemWrite()
+        {
+            ItemData = new List<byte>();
+            CommandCode = 39;
+
+            Status = 0;
+        }
+
+        public UInt16 NvItem { get; set; }
+
+        public List<byte> ItemData { get; set; }
+
+        public UInt16 Status { get; private set; }
+
+        #region QualcommCommand methods
+
+        /// <summary>
+        /// Builds array of bytes to send to cell phone to make the cell phone perform this command
+        /// </summary>
+        /// <returns></returns>
+        public override int Build()
+        {
+            SendDataBytes.Add((UInt16)NvItem);
+            if (ItemData.Count > 0)
+            {
+                SendDataBytes.AddRange(ItemData);
+            }
+            else
+            {
+                // An empty write is refused before any padding is added, so a blank block is never
+                // written to the phone.
+                throw new TestCommandException(TestCommandErrorCode.WriteNVHasNoDataToWrite, this, "The .ItemData parameter did not have any data to write, and will therefore error out.", TraceEventType.Error);
+            }
+
+            // Pads the block to 128 bytes; the phone takes the item value from this fixed-size
+            // block.
+            for (int i = ItemData.Count(); i < 128; ++i)
+            {
+                SendDataBytes.Add((byte)0);
+            }
+            SendDataBytes.Add(Status);
+            return (0);
+        }
+
+        /// <summary>
+        /// Parse response data from command and save it to public properties of the object instantiating this class.
+        /// </summary>
+        protected override void ParseResponseData() //throw (TestCommandException)
+        {
+            NvItem = ReceivedDataBytes.ToUInt16(1);
+            // The response echoes the item and block at the same offsets as a read, overwriting
+            // ItemData with what the phone returned.
+            ItemData = ReceivedDataBytes.GetRange(3, 128);
+            Status = ReceivedDataBytes.ToUInt16(131);
+
+            // Check for an error return of the Status
+            if (Status != 0)
+            {
+                // Status codes match those of NvItemRead, mapped to the same error codes with
+                // write-worded messages.
+                switch (Status)
+                {
+                    case 0x01:
+                        throw new TestCommandException(TestCommandErrorCode.ReadWriteNVResponseInternalDMSSUseError01, this, "Cannot Write NV because of an internal DMSS use error.  Error Code 0x01", TraceEventType.Error);
+                    case 0x02:
+                        throw new TestCommandException(TestCommandErrorCode.ReadWriteNVResponseUnrecognizableCommandError02, this, "Cannot Write NV because of an unrecognized command.  Error Code 0x02", TraceEventType.Error);
+                    case 0x03:
+                        throw new TestCommandException(TestCommandErrorCode.ReadWriteNVResponseNvMemoryIsFullError03, this, "Cannot Write NV because NV memory is full (should not get this status in a read response). Error Code 0x03", TraceEventType.Error);
+                    case 0x04:
+                        throw new TestCommandException(TestCommandErrorCode.ReadWriteNVResponseCommandFailedError04, this, "Cannot Write NV because command failed.  Error Code 0x04", TraceEventType.Error);
+                    case 0x05:
+                        throw new TestCommandException(TestCommandErrorCode.ReadWriteNVResponseVariableWasNotActiveError05, this, "Cannot Write NV because variable was not active (never written).  Error Code 0x05", TraceEventType.Error);
+                    case 0x06:
+                        throw new TestCommandException(TestCommandErrorCode.ReadWriteNVResponseBadParameterInCommandBlockError06, this, "Cannot Write NV because of Bad Parameter in command block (may indicate this item does not exist for this phone or for the specified index in this phone).  Error Code 0x06 ", TraceEventType.Error);
+                    case 0x07:
+                        throw new TestCommandException(TestCommandErrorCode.ReadWriteNVResponseItemWasReadOnlyError07, this, "Cannot Write NV because Item was read-only (should not give this status in a read response.  Error Code 0x07", TraceEventType.Error);
+                    case 0x08:
+                        throw new TestCommandException(TestCommandErrorCode.ReadWriteNVResponseItemNotDefinedForThisTargetError08, this, "Cannot Write NV because item is not defined for this target.  Error Code 0x08", TraceEventType.Error);
+                    case 0x09:
+                        throw new TestCommandException(TestCommandErrorCode.ReadWriteNVResponseFreeMemoryExhaustedError09, this, "Cannot Write NV because free memory is exhausted.  Error 0x09", TraceEventType.Error);
+                    case 0x0A:
+                        throw new TestCommandException(TestCommandErrorCode.ReadWriteNVResponseInternalUseError10, this, "Cannot Write NV, Internal Qualcomm Use Error 0x0A", TraceEventType.Error);
+                    default:
+                        throw new TestCommandException(TestCommandErrorCode.ReadWriteNVResponseUnknownError, this, "Cannot Write NV, Failure code returned is not a defined error", TraceEventType.Error);
+                }
+            }
+        }
+        #endregion
+    }
+}

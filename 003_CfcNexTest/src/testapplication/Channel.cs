@@ -1,0 +1,11 @@
+namespace testapplication
+{
+    /// <summary>
+    /// Implicit values 0 and 1.
+    /// </summary>
+    public enum Channel
+    {
+        One,
+        Two
+    }
+}

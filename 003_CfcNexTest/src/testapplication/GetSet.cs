@@ -1,0 +1,11 @@
+namespace testapplication
+{
+    /// <summary>
+    /// Get is 0.
+    /// </summary>
+    public enum GetSet
+    {
+        Get,
+        Set
+    }
+}

@@ -1,0 +1,11 @@
+namespace testapplication
+{
+    /// <summary>
+    /// Specs is 0.
+    /// </summary>
+    public enum HardWareIDLocationForVersionComparisonValue
+    {
+        Specs,
+        ModelFile
+    }
+}

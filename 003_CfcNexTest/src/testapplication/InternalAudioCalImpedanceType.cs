@@ -1,0 +1,11 @@
+namespace testapplication
+{
+    /// <summary>
+    /// Raw is 0.
+    /// </summary>
+    public enum InternalAudioCalImpedanceType
+    {
+        Raw,
+        Calculated
+    }
+}

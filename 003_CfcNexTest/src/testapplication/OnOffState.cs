@@ -1,0 +1,11 @@
+namespace testapplication
+{
+    /// <summary>
+    /// Off is 0.
+    /// </summary>
+    public enum OnOffState
+    {
+        Off,
+        On
+    }
+}

@@ -1,0 +1,11 @@
+namespace testapplication
+{
+    /// <summary>
+    /// RGB is 0.
+    /// </summary>
+    public enum RgbOrHsv
+    {
+        RGB,
+        HSV
+    }
+}

@@ -1,0 +1,11 @@
+namespace testapplication
+{
+    /// <summary>
+    /// Start is 0.
+    /// </summary>
+    public enum StartStopParameter
+    {
+        Start,
+        Stop
+    }
+}

@@ -1,0 +1,14 @@
+namespace testapplication
+{
+    public enum WhenToDoAction
+    {
+        /// <summary>
+        /// Never is 0, so an unset WhenToDoAction does nothing.
+        /// </summary>
+        Never,
+        Always,
+        OnPass,
+        OnFail,
+        OnAbort
+    }
+}

@@ -1,0 +1,30 @@
+using System;
+using Pritatro.J2B.NexTest;
+using System.Security;
+using Pritatro.DraleBex.Conversions;
+
+namespace testcommandsharp
+{
+    /// <summary>
+    /// The raw reading is parsed as hex. The two interrupt fields are parsed as decimal.
+    /// </summary>
+    public class BatchDigitalTempSensor : Batch
+    {
+        [TestCommandOutput]
+        public Int32 RAW_DIGITAL_TEMP_READING { get; private set; }
+
+        public Int32 DIGITAL_TEMP_SENSOR_INTERUPT_LOW { get; private set; }
+        public Int32 DIGITAL_TEMP_SENSOR_INTERUPT_HIGH { get; private set; }
+
+        protected override void ParseUnsolicitedResponseData()
+        {
+            // Three hex digits give a raw value from 0 to 4095.
+            this.RAW_DIGITAL_TEMP_READING = Int32.Parse(GetTestCommandDataStringHex(8, 3), System.Globalization.NumberStyles.HexNumber);
+            // Convert.ToInt16 without a base reads the digits as decimal, so a hex digit from A to
+            // F throws FormatException.
+            this.DIGITAL_TEMP_SENSOR_INTERUPT_LOW = Convert.ToInt16(GetTestCommandDataStringHex(20, 2));
+            this.DIGITAL_TEMP_SENSOR_INTERUPT_HIGH = Convert.ToInt16(GetTestCommandDataStringHex(30, 2));
+        }
+
+    }
+}

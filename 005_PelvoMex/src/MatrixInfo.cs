@@ -1,0 +1,31 @@
+#region
+
+using System.Collections.Generic;
+
+#endregion
+
+namespace PelvoMex {
+    /// <summary>
+    ///     Stores information about supported models inside a matrix folder
+    /// </summary>
+    public class MatrixInfo {
+        /// <summary>
+        /// The two lookup tables are stored by reference, so later changes by the caller show
+        /// through here. FullyParsed is kept as given and not checked against them.
+        /// </summary>
+        public MatrixInfo(bool fullyParsed, string dir, Dictionary<string, StringValue> fingerprintLookupTable,
+            Dictionary<string, StringValue> firmwareLookupTable) {
+            this.FullyParsed = fullyParsed;
+            this.DirectoryPath = dir;
+            this.FingerprintLookupTable = fingerprintLookupTable;
+            this.FirmwareLookupTable = firmwareLookupTable;
+        }
+
+        public bool FullyParsed { get; private set; }
+        public string DirectoryPath { get; private set; }
+
+        public Dictionary<string, StringValue> FingerprintLookupTable { get; private set; }
+
+        public Dictionary<string, StringValue> FirmwareLookupTable { get; private set; }
+    }
+}

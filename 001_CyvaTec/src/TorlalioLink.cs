@@ -5,52 +5,52 @@ using System.Collections.Generic;
 /// Base for the host link. Each property resolves through a per-instance cache, so repeated reads
 /// return the same object. The new* methods skip the cache and load a fresh instance on every call.
 /// </summary>
-abstract class TorlalioLink : ITorlalio.ITorlalio
+abstract class TorlalioLink : IMoto.IMoto
 {
     protected static TorlalioLink torlalio;
 
-    public ITorlalio.ILoader loader { get; set; }
-    public ITorlalio.IApp app { get { return CachedInterface<ITorlalio.IApp>(); } }
-    public ITorlalio.IDeviceManager deviceManager { get { return CachedInterface<ITorlalio.IDeviceManager>(); } }
-    public ITorlalio.ISecurity security { get { return CachedInterface<ITorlalio.ISecurity>(); } }
-    public ITorlalio.IThread thread { get { return CachedInterface<ITorlalio.IThread>(); } }
-    public ITorlalio.IUser user { get { return CachedInterface<ITorlalio.IUser>(); } }
-    public ITorlalio.ILocale locale { get { return CachedInterface<ITorlalio.ILocale>(); } }
-    public ITorlalio.IGraphics graphics { get { return CachedInterface<ITorlalio.IGraphics>(); } }
-    public ITorlalio.IFile file { get { return CachedInterface<ITorlalio.IFile>(); } }
-    public ITorlalio.IZip zip { get { return CachedInterface<ITorlalio.IZip>(); } }
-    public ITorlalio.ISerialize serialize { get { return CachedInterface<ITorlalio.ISerialize>(); } }
-    public ITorlalio.INet net { get { return CachedInterface<ITorlalio.INet>(); } }
-    public ITorlalio.IConvert convert { get { return CachedInterface<ITorlalio.IConvert>(); } }
-    public ITorlalio.ILog log { get { return CachedInterface<ITorlalio.ILog>(); } }
-    public ITorlalio.IRsd rsd { get { return CachedInterface<ITorlalio.IRsd>(); } }
-    public ITorlalio.IWeb web { get { return CachedInterface<ITorlalio.IWeb>(); } }
-    public ITorlalio.IAdb adb { get { return CachedInterface<ITorlalio.IAdb>(); } }
-    public ITorlalio.IMessages messages { get { return CachedInterface<ITorlalio.IMessages>(); } }
-    public ITorlalio.IHealthCheck healthCheck { get { return CachedInterface<ITorlalio.IHealthCheck>(); } }
-    public ITorlalio.IPowerMeterV3500 powerMeterV3500 { get { return CachedInterface<ITorlalio.IPowerMeterV3500>(); } }
-    public ITorlalio.IPowerSupply_Agilent powerSupplyAgilent { get { return CachedInterface<ITorlalio.IPowerSupply_Agilent>(); } }
-    public ITorlalio.IPowerSupply_Keithley powerSupplyKeithley { get { return CachedInterface<ITorlalio.IPowerSupply_Keithley>(); } }
-    public ITorlalio.ITestSetAgilent8960 testSetAgilent8960 { get { return CachedInterface<ITorlalio.ITestSetAgilent8960>(); } }
-    public ITorlalio.ITestSetCMW500 testSetCMW500 { get { return CachedInterface<ITorlalio.ITestSetCMW500>(); } }
-    public ITorlalio.IDMM_34972A_34901A dmm_34972A_34901A { get { return CachedInterface<ITorlalio.IDMM_34972A_34901A>(); } }
+    public IMoto.ILoader loader { get; set; }
+    public IMoto.IApp app { get { return CachedInterface<IMoto.IApp>(); } }
+    public IMoto.IDeviceManager deviceManager { get { return CachedInterface<IMoto.IDeviceManager>(); } }
+    public IMoto.ISecurity security { get { return CachedInterface<IMoto.ISecurity>(); } }
+    public IMoto.IThread thread { get { return CachedInterface<IMoto.IThread>(); } }
+    public IMoto.IUser user { get { return CachedInterface<IMoto.IUser>(); } }
+    public IMoto.ILocale locale { get { return CachedInterface<IMoto.ILocale>(); } }
+    public IMoto.IGraphics graphics { get { return CachedInterface<IMoto.IGraphics>(); } }
+    public IMoto.IFile file { get { return CachedInterface<IMoto.IFile>(); } }
+    public IMoto.IZip zip { get { return CachedInterface<IMoto.IZip>(); } }
+    public IMoto.ISerialize serialize { get { return CachedInterface<IMoto.ISerialize>(); } }
+    public IMoto.INet net { get { return CachedInterface<IMoto.INet>(); } }
+    public IMoto.IConvert convert { get { return CachedInterface<IMoto.IConvert>(); } }
+    public IMoto.ILog log { get { return CachedInterface<IMoto.ILog>(); } }
+    public IMoto.IRsd rsd { get { return CachedInterface<IMoto.IRsd>(); } }
+    public IMoto.IWeb web { get { return CachedInterface<IMoto.IWeb>(); } }
+    public IMoto.IAdb adb { get { return CachedInterface<IMoto.IAdb>(); } }
+    public IMoto.IMessages messages { get { return CachedInterface<IMoto.IMessages>(); } }
+    public IMoto.IHealthCheck healthCheck { get { return CachedInterface<IMoto.IHealthCheck>(); } }
+    public IMoto.IPowerMeterV3500 powerMeterV3500 { get { return CachedInterface<IMoto.IPowerMeterV3500>(); } }
+    public IMoto.IPowerSupply_Agilent powerSupplyAgilent { get { return CachedInterface<IMoto.IPowerSupply_Agilent>(); } }
+    public IMoto.IPowerSupply_Keithley powerSupplyKeithley { get { return CachedInterface<IMoto.IPowerSupply_Keithley>(); } }
+    public IMoto.ITestSetAgilent8960 testSetAgilent8960 { get { return CachedInterface<IMoto.ITestSetAgilent8960>(); } }
+    public IMoto.ITestSetCMW500 testSetCMW500 { get { return CachedInterface<IMoto.ITestSetCMW500>(); } }
+    public IMoto.IDMM_34972A_34901A dmm_34972A_34901A { get { return CachedInterface<IMoto.IDMM_34972A_34901A>(); } }
 
     /// <summary>
     /// The cache key is the interface name only, not appName. After the first call, any appName
     /// returns the instance loaded for that first name.
     /// </summary>
-    public ITorlalio.IAppOptions appOptions(string appName) { return CachedInterface<ITorlalio.IAppOptions>(appName); }
+    public IMoto.IAppOptions appOptions(string appName) { return CachedInterface<IMoto.IAppOptions>(appName); }
 
     /// <summary>
     /// Not cached: every call asks the loader for a new instance, so callers own what they get
     /// back.
     /// </summary>
-    public ITorlalio.ICache newcache() { return loader.LoadInterface<ITorlalio.ICache>(); }
-    public ITorlalio.ICommServerClient newcommserver() { return loader.LoadInterface<ITorlalio.ICommServerClient>(); }
-    public ITorlalio.ICitUser newcituser() { return loader.LoadInterface<ITorlalio.ICitUser>(); }
-    public ITorlalio.ICsvFile newcsvfile() { return loader.LoadInterface<ITorlalio.ICsvFile>(); }
-    public ITorlalio.ITimedCache newtimedcache() { return loader.LoadInterface<ITorlalio.ITimedCache>(); }
-    public ITorlalio.IDownloadRequest newdownloadrequest() { return loader.LoadInterface<ITorlalio.IDownloadRequest>(); }
+    public IMoto.ICache newcache() { return loader.LoadInterface<IMoto.ICache>(); }
+    public IMoto.ICommServerClient newcommserver() { return loader.LoadInterface<IMoto.ICommServerClient>(); }
+    public IMoto.ICitUser newcituser() { return loader.LoadInterface<IMoto.ICitUser>(); }
+    public IMoto.ICsvFile newcsvfile() { return loader.LoadInterface<IMoto.ICsvFile>(); }
+    public IMoto.ITimedCache newtimedcache() { return loader.LoadInterface<IMoto.ITimedCache>(); }
+    public IMoto.IDownloadRequest newdownloadrequest() { return loader.LoadInterface<IMoto.IDownloadRequest>(); }
 
     protected abstract TorlalioLink LoadTorlalio();
     /// <summary>
@@ -58,7 +58,7 @@ abstract class TorlalioLink : ITorlalio.ITorlalio
     /// the shared static. Cached properties on that instance need the loader set before their first
     /// read.
     /// </summary>
-    public void SetStatic(ITorlalio.ILoader loader)
+    public void SetStatic(IMoto.ILoader loader)
     {
         torlalio = LoadTorlalio();
         torlalio.loader = loader;

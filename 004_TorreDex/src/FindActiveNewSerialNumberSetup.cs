@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using ITorlalio;
+using IMoto;
 using Torlalio;
 
 

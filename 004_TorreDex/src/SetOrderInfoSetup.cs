@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Diagnostics;
 
-using ITorlalio;
+using IMoto;
 using Torlalio;
 
 using CfcNexTest.DataAccess;

@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 
-using Torlalio;
-using ITorlalio;
+using IMoto;
 
 namespace TorreDex
 {
@@ -161,7 +160,7 @@ namespace TorreDex
 		{
 			get
 			{
-				// Update if valid ITorlalio.Limits
+				// Update if valid IMoto.Limits
 				return 0;
 			}
 		}
@@ -170,7 +169,7 @@ namespace TorreDex
 		{
 			get
 			{
-				// Update if valid ITorlalio.Limits
+				// Update if valid IMoto.Limits
 				return 0;
 			}
 		}
@@ -179,7 +178,7 @@ namespace TorreDex
 		{
 			get
 			{
-				// Update if valid ITorlalio.Limits
+				// Update if valid IMoto.Limits
 				return 0;
 			}
 		}
@@ -196,7 +195,7 @@ namespace TorreDex
 			Type[] types = Assembly.GetExecutingAssembly().GetExportedTypes();
 			foreach (Type t in types)
 			{
-				if (!t.IsAbstract && typeof(ITorlalio.IRecipeStep).IsAssignableFrom(t))
+				if (!t.IsAbstract && typeof(IMoto.IRecipeStep).IsAssignableFrom(t))
 				{
 					tests.Add(t.Name);
 				}

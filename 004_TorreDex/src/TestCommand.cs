@@ -1,4 +1,4 @@
-using ITorlalio;
+using IMoto;
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;

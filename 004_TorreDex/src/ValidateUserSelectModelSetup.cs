@@ -1,7 +1,6 @@
 using System;
 
-using ITorlalio;
-using Torlalio;
+using IMoto;
 
 namespace TorreDex
 {

@@ -2,7 +2,6 @@ using System.IO;
 using System.Threading;
 using System.Management;
 
-using static IMoto.ThirdPartyWrapper;
 
 namespace PelvoMex
 {

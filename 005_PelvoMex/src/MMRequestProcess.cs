@@ -1,7 +1,7 @@
 #region
 
 using System;
-using ITorlalio;
+using IMoto;
 
 #endregion
 

@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using IMoto;
-using static IMoto.ThirdPartyWrapper;
-using static PelvoMex.Programming;
 
 namespace PelvoMex
 {

@@ -1,5 +1,4 @@
 using System;
-using Moto;
 using IMoto;
 using System.Net.NetworkInformation;
 using System.IO.Compression;

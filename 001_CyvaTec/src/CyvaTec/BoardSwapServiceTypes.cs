@@ -248,42 +248,42 @@ namespace CyvaTec
         /// Convert the keys in this structure to a list of Torlalio.Code values.
         /// </summary>
         /// <returns>List of Torlalio.Code values.</returns>
-        public System.Collections.Generic.SortedList<ITorlalio.UnlockCode.CodeType, ITorlalio.UnlockCode> ToCodeList()
+        public System.Collections.Generic.SortedList<IMoto.UnlockCode.CodeType, IMoto.UnlockCode> ToCodeList()
         {
             // Keyed by CodeType, so the list comes back ordered by the CodeType values, not by the
             // order of the checks below. Each type is added at most once, so Add never meets a
             // duplicate key. If every field is blank, the list is empty.
-            var codes = new System.Collections.Generic.SortedList<ITorlalio.UnlockCode.CodeType, ITorlalio.UnlockCode>();
+            var codes = new System.Collections.Generic.SortedList<IMoto.UnlockCode.CodeType, IMoto.UnlockCode>();
             if (CheckNotNullOrEmpty(AKey1))
             {
-                var code = new ITorlalio.UnlockCode(ITorlalio.UnlockCode.CodeType.A_Key1, AKey1);
+                var code = new IMoto.UnlockCode(IMoto.UnlockCode.CodeType.A_Key1, AKey1);
                 codes.Add(code.Type, code);
             }
 
             if (CheckNotNullOrEmpty(AKey2))
             {
-                var code = new ITorlalio.UnlockCode(ITorlalio.UnlockCode.CodeType.A_Key2, AKey2);
+                var code = new IMoto.UnlockCode(IMoto.UnlockCode.CodeType.A_Key2, AKey2);
                 codes.Add(code.Type, code);
             }
 
             if (CheckNotNullOrEmpty(MasterLockCode))
             {
                 // MasterLockCode is stored as D_Key.
-                var code = new ITorlalio.UnlockCode(ITorlalio.UnlockCode.CodeType.D_Key, MasterLockCode);
+                var code = new IMoto.UnlockCode(IMoto.UnlockCode.CodeType.D_Key, MasterLockCode);
                 codes.Add(code.Type, code);
             }
 
             if (CheckNotNullOrEmpty(NewSerialNumber))
             {
                 // The new serial number travels in the same list as the keys, under its own type.
-                var code = new ITorlalio.UnlockCode(ITorlalio.UnlockCode.CodeType.NewSerialNumber, NewSerialNumber);
+                var code = new IMoto.UnlockCode(IMoto.UnlockCode.CodeType.NewSerialNumber, NewSerialNumber);
                 codes.Add(code.Type, code);
             }
 
             if (CheckNotNullOrEmpty(OneTimeLockCode))
             {
                 // OneTimeLockCode is stored as E_Key.
-                var code = new ITorlalio.UnlockCode(ITorlalio.UnlockCode.CodeType.E_Key, OneTimeLockCode);
+                var code = new IMoto.UnlockCode(IMoto.UnlockCode.CodeType.E_Key, OneTimeLockCode);
                 codes.Add(code.Type, code);
             }
 

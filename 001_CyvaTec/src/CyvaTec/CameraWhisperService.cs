@@ -1,7 +1,7 @@
 namespace CyvaTec
 {
     using System;
-    using ITorlalio;
+    using IMoto;
     using CyvaTec.ServiceCameraWhisperV1ProdInternal;
 
     /// <summary>

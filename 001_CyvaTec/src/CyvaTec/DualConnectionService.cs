@@ -1,7 +1,7 @@
 namespace CyvaTec
 {
     using System.Collections.Generic;
-    using ITorlalio;
+    using IMoto;
 
     /// <summary>
     /// The WebService wrapper to access the Dual Connection JSON Service

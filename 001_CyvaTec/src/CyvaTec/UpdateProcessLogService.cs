@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Torlalio;
-using ITorlalio;
+using IMoto;
 
 namespace CyvaTec
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using ITorlalio;
+using IMoto;
 using Torlalio;
 using System.Net;
 using System.Security.Cryptography.X509Certificates;

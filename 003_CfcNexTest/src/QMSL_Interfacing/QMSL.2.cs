@@ -7,7 +7,6 @@ using System.Security.Permissions;
 
 namespace QMSL_Interfacing
 {
-    using Wrapper_Classes;
 
     public partial class QMSL
     {

@@ -2,7 +2,6 @@ namespace QualcommCommands
 {
     using System;
     using global::IMoto;
-    using Pritatro.DraleBex.Commands;
     using Pritatro.DraleBex.Conversions;
     using Pritatro.NexTestEquipment.TestSet;
     using testcommandsharp;

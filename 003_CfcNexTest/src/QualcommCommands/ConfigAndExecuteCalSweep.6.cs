@@ -1,6 +1,5 @@
-using ITorlalio;
+using IMoto;
 using Pritatro.DraleBex.Conversions;
-using TorlalioTestCommands;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ namespace QualcommCommands
     using System.Collections.Generic;
     using global::IMoto;
     using Pritatro.DraleBex.Conversions;
-    using Pritatro.DraleBex.Engine.Diag;
     using Pritatro.NexTestEquipment.TestSet;
     using testcommandsharp;
 

@@ -1,11 +1,8 @@
 using System;
 
 using testcommandsharp;
-using Pritatro.DraleBex.Automation.BaseClasses;
 using Pritatro.DraleBex.Conversions;
 using Pritatro.NexTestEquipment.TestSet;
-using Pritatro.DraleBex.Logging;
-using Pritatro.DraleBex.BandData;
 
 namespace QualcommCommands
 {

@@ -2,14 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Pritatro.DraleBex;
-using Pritatro.DraleBex.Comms;
-using Pritatro.DraleBex.Comms.Rs232;
 using testcommandsharp;
-using RFCalSweepApp;
-using QualcommCommands.Conversions;
 using Pritatro.DraleBex.Conversions;
-using Pritatro.CFC.Modem.Qualcomm.Commands;
-using static RFCalSweepApp.RF;
 
 namespace QualcommCommands
 {

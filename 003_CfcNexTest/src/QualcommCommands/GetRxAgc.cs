@@ -1,8 +1,4 @@
-using Pritatro.DraleBex.Automation.BaseClasses;
-using Pritatro.DraleBex.BandData;
 using Pritatro.DraleBex.Conversions;
-using Pritatro.DraleBex.Logging;
-using Pritatro.DraleBex.Utilities;
 using testcommandsharp;
 
 namespace QualcommCommands

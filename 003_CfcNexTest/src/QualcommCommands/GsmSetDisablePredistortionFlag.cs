@@ -1,10 +1,6 @@
-using Auto.Core.EX;
-using Func3f;
 using Pritatro.DraleBex;
 using Pritatro.DraleBex.Conversions;
 using testcommandsharp;
-using testcommandsharp.Params;
-using static testcommandsharp.Params.TypeConverterExt;
 
 namespace QualcommCommands
 {

@@ -1,6 +1,5 @@
 using System;
 
-using Pritatro.DraleBex.Automation.BaseClasses;
 using testcommandsharp;
 using Pritatro.DraleBex.Conversions;
 

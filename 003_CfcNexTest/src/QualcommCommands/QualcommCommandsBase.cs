@@ -2,8 +2,6 @@ namespace QualcommCommands
 {
     using global::IMoto;
     using Pritatro.DraleBex.Conversions;
-    using Pritatro.DraleBex.Engine.Diag;
-    using Pritatro.DraleBex.TestCommands;
     using Pritatro.NexTestEquipment;
     using Pritatro.NexTestEquipment.TestSet;
     using testcommandsharp;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using Pritatro.DraleBex.AdtInformation;
 using Pritatro.DraleBex.Conversions;
 using testcommandsharp;
 

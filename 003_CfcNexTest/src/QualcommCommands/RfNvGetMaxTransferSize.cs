@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using Pritatro.DraleBex.Connection;
 using Pritatro.DraleBex.Conversions;
 using testcommandsharp;
 

@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using testcommandsharp;
-using Func3f;
 using System.Collections.Concurrent;
-using testcommandsharp.Params;
-using static testcommandsharp.Params.TypeConverterExt;
 
 using Pritatro.DraleBex;
 using Pritatro.DraleBex.Conversions;

@@ -1,10 +1,7 @@
-using Func3f;
 using Pritatro.DraleBex;
 using Pritatro.DraleBex.Conversions;
 using System;
 using testcommandsharp;
-using testcommandsharp.Params;
-using static testcommandsharp.Params.TypeConverterExt;
 
 namespace QualcommCommands
 {

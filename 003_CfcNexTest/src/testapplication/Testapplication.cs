@@ -7,19 +7,10 @@ using System.Text;
 using System.Threading;
 
 using EllaNo;
-using EllaNo.Shared;
-using EllaNo.Shared.Wireless;
 
 using QualcommCommands;
-using QualComm;
 using QMSL_Interfacing;
-using QLIB_ConstantsCOMLib;
-using QmslEnumsCOMLib;
-using QMSLIcdLib;
 
-using Agilent.CommonUtilities.SCPI;
-using PritatroMobility.Global.TestApplication.DCRF;
-using PritatroMobility.Global.TestApplication.DCRF.RecipeDataModel;
 
 namespace testapplication
 {

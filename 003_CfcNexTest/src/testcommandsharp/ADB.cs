@@ -1,5 +1,4 @@
 using PnPDeviceManagement;
-using NexTest;
 using Pritatro.DraleBex.Conversions;
 using System.Diagnostics;
 

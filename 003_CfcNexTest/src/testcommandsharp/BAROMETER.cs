@@ -1,6 +1,4 @@
 using System;
-using Pritatro.RFTest.Infrastructure.Interface;
-using Pritatro.RFTest.TestCommands;
 using Pritatro.DraleBex.Conversions;
 
 namespace testcommandsharp

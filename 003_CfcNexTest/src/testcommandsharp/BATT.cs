@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using Pritatro.DraleBex.Conversions;
-using Pritatro.DraleBex.TestExecution.Platform;
 
 namespace testcommandsharp
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using Pritatro.DraleBex.Conversions;
-using Pritatro.DraleBex.TestExecution.Platform;
 using PnPDeviceManagement;
 
 namespace testcommandsharp

@@ -1,4 +1,3 @@
-using Pritatro.J2B.NexTest;
 using System.Security;
 using Pritatro.DraleBex.Conversions;
 

@@ -1,6 +1,5 @@
 using Pritatro.DraleBex.Conversions;
 using System;
-using Pritatro.J2B.NexTest;
 using System.Security;
 
 namespace testcommandsharp

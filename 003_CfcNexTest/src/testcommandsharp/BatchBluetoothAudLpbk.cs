@@ -1,4 +1,3 @@
-using Pritatro.J2B.NexTest;
 
 namespace testcommandsharp
 {

@@ -1,5 +1,4 @@
 using System;
-using Pritatro.J2B.NexTest;
 using System.Security;
 using Pritatro.DraleBex.Conversions;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Pritatro.J2B.NexTest;
 using System.Security;
 using Pritatro.DraleBex.Conversions;
 

@@ -1,4 +1,3 @@
-using Pritatro.DraleBex.TestCommands.CPTOOL;
 
 namespace testcommandsharp
 {

@@ -1,5 +1,4 @@
 using Pritatro.DraleBex.Conversions;
-using Pritatro.J2B.NexTest;
 using System.Security;
 
 namespace testcommandsharp

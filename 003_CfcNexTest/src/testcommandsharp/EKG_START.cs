@@ -1,5 +1,3 @@
-using Pritatro.RFTest.TestCommands;
-using Pritatro.RFTest.Infrastructure.Logging;
 using Pritatro.DraleBex.Conversions;
 
 namespace testcommandsharp

@@ -1,4 +1,3 @@
-using Pritatro.J2B.NexTest;
 using Pritatro.DraleBex.Conversions;
 using System;
 

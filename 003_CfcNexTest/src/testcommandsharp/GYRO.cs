@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Pritatro.RFTest.TestCommands;
 
 namespace testcommandsharp
 {

@@ -1,6 +1,4 @@
 using Pritatro.DraleBex.Conversions;
-using Pritatro.RFTest.Infrastructure.Logging;
-using Pritatro.RFTest.TestCommands;
 using System;
 using System.Linq;
 

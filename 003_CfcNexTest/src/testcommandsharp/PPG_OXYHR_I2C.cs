@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Pritatro.RFTest.TestCommands;
-using Pritatro.RFTest.Infrastructure.Logging;
 using Pritatro.DraleBex.Conversions;
 
 

@@ -1,4 +1,3 @@
-using Pritatro.RFTest.TestCommands;
 using System;
 using System.Diagnostics.SymbolStore;
 

@@ -1,6 +1,5 @@
 using System;
 using Pritatro.DraleBex.Conversions;
-using NexTest;
 
 namespace testcommandsharp
 {

@@ -1,6 +1,4 @@
 using System;
-using Pritatro.RFTest.TestCommands;
-using Pritatro.RFTest.Infrastructure.Logging;
 using Pritatro.DraleBex.Conversions;
 
 namespace testcommandsharp

@@ -1,5 +1,4 @@
 using System.Linq;
-using CfcNexTest.IsCommon;
 
 namespace CfcNexTest.DataAccess
 {

@@ -3,7 +3,6 @@ using System.Management;
 
 using Pritatro.DraleBex.Conversions;
 
-using IMoto.GuiManager;
 
 
 namespace CfcNexTest.Hardware

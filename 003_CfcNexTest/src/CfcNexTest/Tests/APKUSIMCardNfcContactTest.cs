@@ -1,6 +1,5 @@
 using CfcNexTest;
 using CfcNexTest.DataAccess;
-using CfcNexTest.Logger;
 using CfcNexTest.Tests;
 
 using Pritatro.AndroidInterface;

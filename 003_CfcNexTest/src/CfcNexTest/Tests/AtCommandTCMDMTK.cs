@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using testcommandsharp;
 using CfcNexTest.DataAccess;
-using CfcNexTest.Base;
 using System.Reflection;
 using PnPDeviceManagement;
 

@@ -1,5 +1,4 @@
 using CfcNexTest.DataAccess;
-using CfcStsSocketLib;
 using PnPDeviceManagement;
 using System;
 using System.Globalization;

@@ -1,5 +1,4 @@
 using CfcNexTest.DataAccess;
-using CfcNexTest.Tests.Communications;
 using Pritatro.DraleBex.Conversions;
 using PnPDeviceManagement;
 using System;

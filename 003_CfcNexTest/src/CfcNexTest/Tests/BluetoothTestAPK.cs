@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Management;
 using CfcNexTest.DataAccess;
-using CfcNexTest.Utilities;
 using QualcommCommands;
 using testcommandsharp;
 using Pritatro.AndroidInterface;

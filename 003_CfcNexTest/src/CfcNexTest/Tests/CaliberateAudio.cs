@@ -1,11 +1,6 @@
 using System;
 using System.Reflection;
 using CfcNexTest.DataAccess;
-using CfcNexTest.DataAccess.DownloadSet;
-using CfcNexTest.DataAccess.OrderInfo;
-using CfcNexTest.Properties;
-using CfcNexTest.Utilities;
-using CfcTestDataAccess;
 using PnPDeviceManagement;
 using testcommandsharp;
 

@@ -4,13 +4,9 @@ using System.Reflection;
 using System.Globalization;
 using System.Threading;
 using testcommandsharp;
-using CfcNexTest.Configuration;
 using CfcNexTest.DataAccess;
 using CfcNexTest.Hardware;
-using CfcNexTest.Utilities;
-using CfcNexTest.Definitions;
 using PnPDeviceManagement;
-using LoggingManager;
 
 namespace CfcNexTest.Tests
 {

@@ -1,12 +1,9 @@
-using CfcNexTest.Attributes;
 using CfcNexTest.Hardware;
 using System;
 using System.Diagnostics;
 using System.Globalization;
 using System.Reflection;
 using System.Threading;
-using TestAttribute = CfcNexTest.Attributes.TestAttribute;
-using TestParameterAttribute = CfcNexTest.Attributes.TestParameterAttribute;
 using testcommandclass = testcommandsharp.testcommandclass;
 using TestCommandException = testcommandsharp.TestCommandException;
 using CfcNexTest.Tests;

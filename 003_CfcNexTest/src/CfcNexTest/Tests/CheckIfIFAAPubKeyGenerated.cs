@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using testcommandsharp;
-using Pritatro.DraleBex.TestResources;
 using PnPDeviceManagement;
 using static PnPDeviceManagement.InterfaceDescriptorTypeHelper;
 using System.Reflection;

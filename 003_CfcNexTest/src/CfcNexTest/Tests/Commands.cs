@@ -6,8 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CfcNexTest.Tests;
 using CfcNexTest;
-using CfcNexTest.XmlAccess;
-using CfcNexTest.EventsDatabase;
 using CfcNexTest.DataAccess;
 using System.Xml.XPath;
 using System.Diagnostics;
@@ -15,9 +13,6 @@ using System.Configuration;
 using System.Windows.Forms;
 using System.IO.Ports;
 using Pritatro.AndroidInterface;
-using CfcNexTest.ExpressionAlgorithm;
-using Common;
-using CommonAlgorithms;
 
 namespace CfcNexTest.Tests
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.IO;
 using System.Diagnostics;
-using EllaNo.AutomationManagementSvc;
 using System.Windows.Forms;
 using CfcNexTest.DataAccess;
 using EllaNo.Torlalio;

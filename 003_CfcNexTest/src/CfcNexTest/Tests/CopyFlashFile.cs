@@ -3,11 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
-using CfcBaseTestLibrary;
-using CfcNexTest.CfcBaseTestLibrary;
-using CfcNexTest.CfcTestRunner;
 using CfcNexTest.DataAccess;
-using CfcNexTest.DataAccess.Entities;
 
 namespace CfcNexTest.Tests
 {

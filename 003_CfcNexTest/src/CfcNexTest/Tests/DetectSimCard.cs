@@ -6,12 +6,9 @@ using System.Windows.Forms;
 
 using CfcNexTest;
 using CfcNexTest.DataAccess;
-using CfcNexTest.Services;
 using PnPDeviceManagement;
-using PnPDeviceManagement.Arrivals;
 using static PnPDeviceManagement.InterfaceDescriptorTypeHelper;
 using Pritatro.DraleBex.Conversions;
-using Pritatro.DraleBex.Profile;
 
 namespace CfcNexTest.Tests
 {

@@ -11,11 +11,8 @@ namespace CfcNexTest.Tests
 
     using CfcNexTest;
     using CfcNexTest.DataAccess;
-    using CfcNexTest.CommDevices;
     using CfcNexTest.Tests;
-    using CfcNexTest.Tests.Attributes;
 
-    using CfcNexTest.Database;
     using Pritatro.AndroidInterface;
     using PnPDeviceManagement;
 

@@ -1,4 +1,3 @@
-using CfcGenericPn;
 using CfcNexTest.DataAccess;
 using Pritatro.AndroidInterface;
 using System;

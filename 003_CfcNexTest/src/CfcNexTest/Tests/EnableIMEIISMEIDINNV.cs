@@ -5,9 +5,6 @@ namespace CfcNexTest.Tests
     using System;
     using System.Management;
     using Pritatro.DraleBex.Conversions;
-    using Pritatro.DraleBex.Misc;
-    using Pritatro.DraleBex.Subscribers;
-    using Pritatro.DraleBex.Utilities;
     using QualcommCommands;
     using pnpdevicemanagement = PnPDeviceManagement.InterfaceDescriptorTypeHelper;
     using testcommandsharp;

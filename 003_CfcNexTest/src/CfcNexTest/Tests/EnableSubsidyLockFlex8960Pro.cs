@@ -7,13 +7,7 @@ using System.Globalization;
 using System.Reflection;
 using System.Windows.Forms;
 using CfcNexTest.DataAccess;
-using CfcNexTest.SupportTools;
-using CfcNexTest.SupportTools.UnitsConversionUtility;
-using CustomEnumParameter;
 using Pritatro.DraleBex.Conversions;
-using Pritatro.DraleBex.Core.UnitData;
-using Pritatro.DraleBex.Core.UnitData.InMemoryUnitDataSource;
-using nipc;
 using QualcommCommands;
 using testcommandsharp;
 

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using PnPDeviceManagement;
 using testcommandsharp;
-using UApiCaller;
 
 namespace CfcNexTest.Tests
 {

@@ -3,11 +3,9 @@ using System;
 using System.Collections.Generic;
 using testcommandsharp;
 using System.Diagnostics;
-using Pritatro.DraleBex.Logging;
 using System.Reflection;
 using System.Globalization;
 using Pritatro.DraleBex.Conversions;
-using Pritatro.DraleBex.Pqa;
 using static PnPDeviceManagement.InterfaceDescriptorTypeHelper;
 
 namespace CfcNexTest.Tests

@@ -3,9 +3,7 @@ using System.Diagnostics;
 using Pritatro.DraleBex.Conversions;
 using PnPDeviceManagement;
 using testcommandsharp;
-using Pritatro.DraleBex.Logging;
 using System.Reflection;
-using Pritatro.DraleBex.Pqa;
 using System;
 using static PnPDeviceManagement.InterfaceDescriptorTypeHelper;
 

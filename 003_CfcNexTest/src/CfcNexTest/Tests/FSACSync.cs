@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
-using Pritatro.DraleBex.Pqa;
 using PnPDeviceManagement;
 using testcommandsharp;
 using static PnPDeviceManagement.InterfaceDescriptorTypeHelper;

@@ -6,7 +6,6 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Reflection;
 using System.Collections.Generic;
-using Pritatro.DraleBex.Pqa;
 using testcommandsharp;
 
 namespace CfcNexTest.Tests

@@ -6,7 +6,6 @@ using QualcommCommands;
 using PnPDeviceManagement;
 using System.Linq;
 using System.Text;
-using CfcDataInitTest;
 using CfcNexTest.DataAccess;
 using System.Reflection;
 using System.Net.NetworkInformation;

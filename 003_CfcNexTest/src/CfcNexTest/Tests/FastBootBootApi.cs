@@ -6,12 +6,8 @@ using System.Diagnostics;
 using System.Windows.Forms;
 
 
-using com.WELNOZA.Utilities;
 
 
-using Pritatro.DraleBex.Attributes;
-using Pritatro.DraleBex.Common;
-using Pritatro.DraleBex.Test.Abstraction;
 using Pritatro.DraleBex.Conversions;
 
 using System.Security;

@@ -5,8 +5,6 @@ using System.Runtime.InteropServices;
 using System.Reflection;
 using System.Management;
 using System.Windows.Forms;
-using TorlalioTestsLib;
-using PhoneCommonLib;
 using CfcNexTest.DataAccess;
 using CfcNexTest;
 

@@ -8,7 +8,6 @@ namespace CfcNexTest.Tests
     using System.Runtime.InteropServices;
     using System.Windows.Forms;
     using testcommandsharp;
-    using static CfcNexTest.TestAttribute;
 
     /// <summary>
     /// Test step that flashes one extra file named by a download set tag. Returns 0 on success and

@@ -8,7 +8,6 @@ namespace CfcNexTest.Tests
     using System.Text;
     using System.Windows.Forms;
     using testcommandsharp;
-    using static CfcNexTest.TestAttribute;
 
     /// <summary>
     /// Reads "getvar securestate" and maps the reply to a PreConditionEnum value in ResultReading.

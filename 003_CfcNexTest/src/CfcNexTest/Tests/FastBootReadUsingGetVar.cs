@@ -3,7 +3,6 @@ using System.Reflection;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using PnPDeviceManagement;
-using CfcNexTest.DAO.ModelObjects;
 
 namespace CfcNexTest.Tests
 {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using TorlalioTestsLib;
-using PhoneCommonLib;
 using CfcNexTest;
 
 using testcommandsharp;

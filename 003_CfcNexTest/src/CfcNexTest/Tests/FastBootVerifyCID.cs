@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using CfcNexTest.DataAccess;
 using PnPDeviceManagement;
 using System.Reflection;
-using CfcTestUtilitiesNamespace;
 
 namespace CfcNexTest.Tests
 {

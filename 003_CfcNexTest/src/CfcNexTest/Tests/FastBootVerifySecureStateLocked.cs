@@ -4,7 +4,6 @@ namespace CfcNexTest.Tests
     using System;
     using System.Reflection;
     using testcommandsharp;
-    using static CfcNexTest.TestAttribute;
 
     /// <summary>
     /// Passes only when the reading is PhoneLocked. Both "locked" and "flashing locked" replies

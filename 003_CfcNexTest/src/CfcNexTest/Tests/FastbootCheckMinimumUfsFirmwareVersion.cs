@@ -3,7 +3,6 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 
-using CfcNexTest.DAO.ModelObjects;
 using PnPDeviceManagement;
 using testcommandsharp;
 

@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
-using CfcNexTest.DAO.ModelObjects;
 using PnPDeviceManagement;
 using testcommandsharp;
 

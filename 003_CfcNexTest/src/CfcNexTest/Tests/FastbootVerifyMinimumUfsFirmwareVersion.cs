@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 
-using CfcNexTest.DAO.ModelObjects;
 using testcommandsharp;
 
 namespace CfcNexTest.Tests

@@ -4,7 +4,6 @@ namespace CfcNexTest.Tests
     using System.Diagnostics;
     using System.Globalization;
     using System.Reflection;
-    using CfcNexTest.CustomAttributes;
     using CfcNexTest.DataAccess;
     using testcommandsharp;
 

@@ -7,7 +7,6 @@ using System.Reflection;
 using Pritatro.AndroidInterface;
 using static PnPDeviceManagement.InterfaceDescriptorTypeHelper;
 using testcommandsharp;
-using static CfcNexTest.Tests.SetRingtone;
 
 namespace CfcNexTest.Tests
 {

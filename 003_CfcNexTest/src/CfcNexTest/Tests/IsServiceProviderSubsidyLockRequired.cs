@@ -2,8 +2,6 @@ using System;
 using System.Reflection;
 using System.Diagnostics;
 using CfcNexTest.DataAccess;
-using CfcNexTest.BusinessLogic;
-using CfcNexTest.Core;
 
 namespace CfcNexTest.Tests
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Diagnostics;
 using CfcNexTest.DataAccess;
-using CfcNexTest.Interfaces;
 
 namespace CfcNexTest.Tests
 {

@@ -4,10 +4,8 @@ using System.Reflection;
 using System.Collections.Generic;
 
 using Pritatro.DraleBex;
-using Pritatro.DraleBex.PluginFramework;
 
 using CfcNexTest.DataAccess;
-using CfcNexTest.ProxyCommands;
 using QualcommCommands;
  
 namespace CfcNexTest.Tests

@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using CfcNexTest.DataAccess;
 using CfcNexTest.Common;
 
-using ITorlalioArchitecture;
 
 using testcommandsharp;
 

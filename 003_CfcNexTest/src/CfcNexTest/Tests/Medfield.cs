@@ -13,7 +13,6 @@ using System.Threading;
 using System.Windows.Forms;
 
 using CfcNexTest.DataAccess;
-using CfcNexTest.MesWebServices;
 using CfcNexTest.PkiAccess;
 
 using LoggingLibrary;

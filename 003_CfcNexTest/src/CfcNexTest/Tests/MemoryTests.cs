@@ -10,8 +10,6 @@ namespace CfcNexTest.Tests
     using System.Management;
 
     using Pritatro.DraleBex.Conversions;
-    using Pritatro.DraleBex.Subscribers;
-    using Pritatro.DraleBex.Utilities;
 
     using PnPDeviceManagement;
     using testcommandsharp;

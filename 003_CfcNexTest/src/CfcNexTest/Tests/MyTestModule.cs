@@ -11,9 +11,7 @@ using Pritatro.DraleBex.Conversions;
 
 using testcommandsharp;
 
-using CfcNexTest.Attribute;
 using CfcNexTest.DataAccess;
-using CfcNexTest.TestRunner;
 
 namespace CfcNexTest.Tests
 {

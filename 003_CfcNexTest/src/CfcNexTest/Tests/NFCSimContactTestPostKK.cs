@@ -7,7 +7,6 @@ using PnPDeviceManagement;
 
 using System.Linq;
 
-using CfcDataInitTest;
 using CfcNexTest.DataAccess;
 using System.Reflection;
 

@@ -1,4 +1,3 @@
-using CfcNexTest.Interfaces;
 using PnPDeviceManagement;
 using System;
 using System.Collections.Generic;
@@ -7,7 +6,6 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using testcommandsharp;
 using CfcNexTest.DataAccess;
-using host.DataAccess;
 using CfcNexTest.Common;
 
 namespace CfcNexTest.Tests

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Management;
 using CfcNexTest.DataAccess;
-using CfcNexTest.Utilities;
 using QualcommCommands;
 using testcommandsharp;
 

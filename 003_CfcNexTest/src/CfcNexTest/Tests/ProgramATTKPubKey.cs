@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Pritatro.DraleBex.Commands.Commands5.Commands;
 using System.Diagnostics;
 using CfcNexTest.DataAccess;
 using Pritatro.DraleBex.Conversions;
-using CfcNexTest.Diagnostic.Test;
 using System.Reflection;
 using static CfcNexTest.Tests.ProgramATTKPubKey;
 

@@ -5,14 +5,8 @@ using System.Text.RegularExpressions;
 using System.Diagnostics;
 
 using testcommandsharp;
-using Enumerations;
 using PnPDeviceManagement;
-using CfcNexTest.Interfaces;
 using CfcNexTest.DataAccess;
-using CfcProcess;
-using CfcNexTest.Attributes;
-using CfcNexTest.ProductConfiguration;
-using Helpers;
 
 namespace CfcNexTest.Tests
 {

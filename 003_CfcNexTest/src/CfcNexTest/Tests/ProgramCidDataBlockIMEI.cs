@@ -1,14 +1,7 @@
 using System;
-using CfcNexTest.Utilities;
-using CfcNexTest.DataSetHandlers;
-using CfcNexTest.CriticalData;
-using CfcNexTest.Base;
 using CfcNexTest.Common;
 using CfcNexTest.DataAccess;
 using System.Diagnostics;
-using static CfcNexTest.ExternalDatabase.ExternalDatabaseManager;
-using CfcNexTest.ExternalDatabase;
-using CfcNexTest.PkiUtilities;
 
 namespace CfcNexTest.Tests
 {

@@ -3,10 +3,8 @@ using System.Linq;
 using CfcNexTest.DataAccess;
 using testcommandsharp;
 using CfcNexTest;
-using CfcNexTest.CommandModel;
 using System.Windows.Forms;
 using System.Text.RegularExpressions;
-using CfcNexTest.TestAttributes;
 
 namespace CfcNexTest.Tests
 {

@@ -3,11 +3,6 @@ using System.IO;
 using System.Reflection;
 using System.Xml.Linq;
 using CfcNexTest.DataAccess;
-using CfcNexTest.DataAccess.DownloadSet;
-using CfcNexTest.DataAccess.OrderInfo;
-using CfcNexTest.Properties;
-using CfcNexTest.Utilities;
-using CfcTestDataAccess;
 using testcommandsharp;
 
 namespace CfcNexTest.Tests

@@ -5,10 +5,6 @@ using System.Reflection;
 using System.Security.Cryptography;
 using System.Xml.Linq;
 using CfcNexTest.DataAccess;
-using CfcNexTest.DataAccess.OrderInfo;
-using CfcNexTest.Properties;
-using CfcNexTest.Utilities;
-using CfcTestDataAccess;
 using testcommandsharp;
 
 namespace CfcNexTest.Tests

@@ -1,11 +1,6 @@
 using CfcNexTest.DataAccess;
-using CfcNexTest.Helpers;
-using CfcNexTest.Interface;
-using CfcNexTest.NexTestExceptions;
 using CfcNexTest.QualcommCommands;
-using CfcNexTest.Tests.xFotaTests;
 using Pritatro.DraleBex.Conversions;
-using Pritatro.DraleBex.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

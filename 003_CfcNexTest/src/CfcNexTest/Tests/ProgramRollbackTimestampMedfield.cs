@@ -4,7 +4,6 @@ using System.Reflection;
 using Pritatro.DraleBex.Conversions;
 using CfcNexTest.DataAccess;
 using CfcConstants;
-using CQATest;
 using System.Linq;
 using PnPDeviceManagement;
 

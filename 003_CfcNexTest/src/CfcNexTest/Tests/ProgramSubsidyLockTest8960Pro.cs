@@ -3,18 +3,12 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
-using EllaNo.Common;
 using CfcNexTest.DataAccess;
 using Pritatro.DraleBex.Conversions;
-using Pritatro.DraleBex.Conversions.Formatters;
-using Pritatro.DraleBex.NexVision.Datasets;
-using Pritatro.DraleBex.Plugins.SetOperationMode;
-using Pritatro.DraleBex.Plugins;
 using System.Diagnostics;
 using System.Collections;
 using System.Reflection;
 using QualcommCommands;
-using OPSTestUtilities;
 using CfcNexTest;
 
 namespace CfcNexTest.Tests
@@ -1021,15 +1015,15 @@ namespace CfcNexTest.Tests
 
 				else
 				{
-					SortedList<ITorlalio.UpdDataType, string> additionalAttrs = new SortedList<ITorlalio.UpdDataType, string>();
-					additionalAttrs[ITorlalio.UpdDataType.UPD_DATA_TYPE_FIXED_ID] = IMEI;
-					additionalAttrs[ITorlalio.UpdDataType.UPD_DATA_TYPE_EPCS] = ASCII_KEY_DATA;
-					additionalAttrs[ITorlalio.UpdDataType.UPD_DATA_TYPE_PIN] = String.Empty;
-					additionalAttrs[ITorlalio.UpdDataType.UPD_DATA_TYPE_MLTN] = String.Empty;
+					SortedList<IMoto.UpdDataType, string> additionalAttrs = new SortedList<IMoto.UpdDataType, string>();
+					additionalAttrs[IMoto.UpdDataType.UPD_DATA_TYPE_FIXED_ID] = IMEI;
+					additionalAttrs[IMoto.UpdDataType.UPD_DATA_TYPE_EPCS] = ASCII_KEY_DATA;
+					additionalAttrs[IMoto.UpdDataType.UPD_DATA_TYPE_PIN] = String.Empty;
+					additionalAttrs[IMoto.UpdDataType.UPD_DATA_TYPE_MLTN] = String.Empty;
 
 					if (TRACK_ID != null && TRACK_ID.Trim() != string.Empty)
 					{
-						additionalAttrs[ITorlalio.UpdDataType.UPD_DATA_TYPE_TRCK] = TRACK_ID;
+						additionalAttrs[IMoto.UpdDataType.UPD_DATA_TYPE_TRCK] = TRACK_ID;
 					}
 					EllaNo.CyvaTec.UpdUpdate(IMEI, additionalAttrs);
 				}

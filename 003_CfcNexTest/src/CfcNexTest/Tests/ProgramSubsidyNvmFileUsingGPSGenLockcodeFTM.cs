@@ -11,7 +11,6 @@ using System.Reflection;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using testcommandsharp;
-using UnitControlNET;
 
 namespace CfcNexTest.Tests
 {

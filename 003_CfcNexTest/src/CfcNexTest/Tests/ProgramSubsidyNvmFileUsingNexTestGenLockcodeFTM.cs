@@ -5,12 +5,8 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using CfcNexTest.DataAccess;
-using Pritatro.DraleBex.TestClient.Interfaces;
 using EllaNo;
-using CfcNexTest.Ntf.Test;
-using CfcNexTest.Ntf.Test.DataTransfer;
-using CfcNexTestErrorCodesSpace;
-using ZendaZa;
+using IMoto;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using System.Security.Cryptography;
@@ -556,18 +552,18 @@ namespace CfcNexTest.Tests
 				}
 				else
 				{
-					SortedList<ZendaZa.UpdDataType, string> Uploadinfo = new SortedList<ZendaZa.UpdDataType, string>();
-					Uploadinfo[ZendaZa.UpdDataType.BarcodeImei] = imei; //Identifier is IMEI# so pass IMEI# barcode here
-					Uploadinfo[ZendaZa.UpdDataType.SubsidyLockNwscloc] = lockcode;
-					Uploadinfo[ZendaZa.UpdDataType.SubsidyLockIss] = string.Empty;
-					Uploadinfo[ZendaZa.UpdDataType.SubsidyLockGsmSubsidyLock] = string.Empty;
+					SortedList<IMoto.UpdDataType, string> Uploadinfo = new SortedList<IMoto.UpdDataType, string>();
+					Uploadinfo[IMoto.UpdDataType.BarcodeImei] = imei; //Identifier is IMEI# so pass IMEI# barcode here
+					Uploadinfo[IMoto.UpdDataType.SubsidyLockNwscloc] = lockcode;
+					Uploadinfo[IMoto.UpdDataType.SubsidyLockIss] = string.Empty;
+					Uploadinfo[IMoto.UpdDataType.SubsidyLockGsmSubsidyLock] = string.Empty;
 
 					// An empty or whitespace track id is left out, so the server keeps its
 					// existing value.
 					if (track_id != null && track_id.Trim() != string.Empty)
 					{
 						// udpate the trackid only if it is a real track id
-						Uploadinfo[ZendaZa.UpdDataType.TrackId] = track_id;
+						Uploadinfo[IMoto.UpdDataType.TrackId] = track_id;
 					}
 
 					EllaNo.CyvaTec.UpdUpdate(imei, Uploadinfo);  //updating Subsidy Lock Key code to server
@@ -728,16 +724,16 @@ namespace CfcNexTest.Tests
 				}
 				else
 				{
-					SortedList<ZendaZa.UpdDataType, string> Uploadinfo = new SortedList<ZendaZa.UpdDataType, string>();
-					Uploadinfo[ZendaZa.UpdDataType.BarcodeImei] = imei; //Identifier is IMEI# so pass IMEI# barcode here
-					Uploadinfo[ZendaZa.UpdDataType.SubsidyLockNwscloc] = lockcodes.ElementAt(0);
-					Uploadinfo[ZendaZa.UpdDataType.SubsidyLockIss] = string.Empty;
-					Uploadinfo[ZendaZa.UpdDataType.SubsidyLockGsmSubsidyLock] = string.Empty;
+					SortedList<IMoto.UpdDataType, string> Uploadinfo = new SortedList<IMoto.UpdDataType, string>();
+					Uploadinfo[IMoto.UpdDataType.BarcodeImei] = imei; //Identifier is IMEI# so pass IMEI# barcode here
+					Uploadinfo[IMoto.UpdDataType.SubsidyLockNwscloc] = lockcodes.ElementAt(0);
+					Uploadinfo[IMoto.UpdDataType.SubsidyLockIss] = string.Empty;
+					Uploadinfo[IMoto.UpdDataType.SubsidyLockGsmSubsidyLock] = string.Empty;
 
 					if (track_id != null && track_id.Trim() != string.Empty)
 					{
 						// udpate the trackid only if it is a real track id
-						Uploadinfo[ZendaZa.UpdDataType.TrackId] = track_id;
+						Uploadinfo[IMoto.UpdDataType.TrackId] = track_id;
 					}
 
 					EllaNo.CyvaTec.UpdUpdate(imei, Uploadinfo);  //updating Subsidy Lock Key code to server

@@ -16,10 +16,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using CfcNexTest;
 using CfcNexTest.Data;
-using CfcNexTest.Tests.Commands;
 using CfcNexTest.DataAccess;
-using CfcNexTest.DataAccess.CfcTestDataInterfaces;
-using CfcNexTest.Utilities;
 
 namespace CfcNexTest.Tests
 {
@@ -275,15 +272,15 @@ namespace CfcNexTest.Tests
                 }
                 else
                 {
-                    SortedList<ITorlalio.UpdDataType, string> TCMDData = new SortedList<ITorlalio.UpdDataType, string>();
-                    TCMDData[ITorlalio.UpdDataType.Imei] = imei;
-                    TCMDData[ITorlalio.UpdDataType.LockCode] = lockcode;
-                    TCMDData[ITorlalio.UpdDataType.Location] = string.Empty;
-                    TCMDData[ITorlalio.UpdDataType.Temperature] = string.Empty;
+                    SortedList<IMoto.UpdDataType, string> TCMDData = new SortedList<IMoto.UpdDataType, string>();
+                    TCMDData[IMoto.UpdDataType.Imei] = imei;
+                    TCMDData[IMoto.UpdDataType.LockCode] = lockcode;
+                    TCMDData[IMoto.UpdDataType.Location] = string.Empty;
+                    TCMDData[IMoto.UpdDataType.Temperature] = string.Empty;
                     // TRACK_ID is sent only when it has non-blank content.
                     if (trackid != null && trackid.Trim() != string.Empty)
                     {
-                        TCMDData[ITorlalio.UpdDataType.TrackId] = trackid;
+                        TCMDData[IMoto.UpdDataType.TrackId] = trackid;
                     }
 
                     EllaNo.CyvaTec.UpdUpdate(imei, TCMDData);

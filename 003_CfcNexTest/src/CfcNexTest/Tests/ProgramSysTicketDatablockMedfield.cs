@@ -6,7 +6,6 @@ using Pritatro.DraleBex.Conversions;
 using CfcNexTest.DataAccess;
 using System.Runtime.InteropServices;
 using CfcConstants;
-using CQATest;
 using PnPDeviceManagement;
 
 namespace CfcNexTest.Tests

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 using System.Reflection;
-using CfcNexTest.CommandLibrary;
 using CfcNexTest.DataAccess;
 using QualcommCommands;
 using testcommandsharp;

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Reflection;
-using CfcNexTest.CommandLibrary;
 using CfcNexTest.DataAccess;
 using testcommandsharp;
 

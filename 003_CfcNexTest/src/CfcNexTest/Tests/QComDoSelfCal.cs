@@ -1,6 +1,5 @@
 using CfcNexTest.DataAccess;
 using CfcNexTest.QualcommCommands;
-using CfcNexTest.QualcommData;
 using PnPDeviceManagement;
 using System;
 using System.Diagnostics;

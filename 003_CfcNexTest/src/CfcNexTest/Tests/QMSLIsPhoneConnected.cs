@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Reflection;
 using System.Threading;
-using CfcNexTest.Managers;
 using CfcNexTest;
 using CfcNexTest.DataAccess;
 using System.Collections.Generic;

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Reflection;
 using CfcNexTest.DataAccess;
 using PnPDeviceManagement;
-using Dallera.CFC.Tester.QMSLUtils;
-using QcCfcNexTestUI;
 using System.Text.RegularExpressions;
 using testcommandsharp;
 using System.Diagnostics;

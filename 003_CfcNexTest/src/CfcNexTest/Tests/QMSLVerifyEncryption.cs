@@ -1,5 +1,4 @@
 using System;
-using Pritatro.CFCommonServices.Logging;
 using System.Reflection;
 using CfcNexTest.DataAccess;
 

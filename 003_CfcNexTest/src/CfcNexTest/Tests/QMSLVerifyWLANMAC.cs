@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
-using CfcNexTest.Managers;
 using CfcNexTest;
 using CfcNexTest.DataAccess;
 using System.Collections.Generic;

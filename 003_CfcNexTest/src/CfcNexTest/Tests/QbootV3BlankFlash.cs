@@ -9,10 +9,8 @@ using System.IO;
 using System.Diagnostics;
 using System.Xml.Linq;
 using System.Linq;
-using Pritatro.DraleBex.PortPool;
 using CfcNexTest.Tests;
 using System.Management;
-using CfcNexTest.CfcNexConfig;
 using System.Security.Cryptography;
 
 namespace CfcNexTest.Tests

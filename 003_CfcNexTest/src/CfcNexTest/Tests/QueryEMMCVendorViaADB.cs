@@ -1,6 +1,3 @@
-using IniManagement;
-using Pritatro.Lemur.Testplan.NCommandNS;
-using Pritatro.Lemur.Testplan.ResultUploader;
 using System;
 using System.Reflection;
 using System.Text.RegularExpressions;

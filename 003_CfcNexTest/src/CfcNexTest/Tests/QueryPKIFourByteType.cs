@@ -1,4 +1,3 @@
-using CfcNexTest.Interfaces;
 using PnPDeviceManagement;
 using System;
 using System.Collections.Generic;
@@ -6,7 +5,6 @@ using System.Diagnostics;
 using System.Reflection;
 using testcommandsharp;
 using CfcNexTest.DataAccess;
-using host.DataAccess;
 using CfcNexTest.Common;
 
 /* QRYPFB */

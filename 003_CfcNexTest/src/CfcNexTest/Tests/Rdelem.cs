@@ -1,6 +1,4 @@
-using CFC;
 using CfcNexTest.DataAccess;
-using Pritatro.DraleBex.TestObjectInterfaces;
 using System;
 using System.Collections.Generic;
 using System.Reflection;

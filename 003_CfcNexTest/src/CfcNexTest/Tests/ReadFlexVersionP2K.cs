@@ -3,7 +3,6 @@ using testcommandsharp;
 using System.Collections.Generic;
 using System.IO.Ports;
 using System.Windows.Forms;
-using log4netloggersharp;
 using System.Reflection;
 using CfcNexTest.DataAccess;
 using Pritatro.DraleBex.Conversions;

@@ -3,14 +3,10 @@ namespace CfcNexTest.Tests
     using System;
     using System.Diagnostics;
     using System.Reflection;
-    using global::CfcNexTest.BusinessLogic;
-    using global::CfcNexTest.CustomAttributes;
     using global::CfcNexTest.DataAccess;
     using global::testcommandsharp;
     using Pritatro.AndroidInterface;
-    using Pritatro.CfcNexTest;
     using PnPDeviceManagement;
-    using TraceSource;
 
     /// <summary>
     /// Reads the IMEI from the on-device app over the network interface instead of the low-level

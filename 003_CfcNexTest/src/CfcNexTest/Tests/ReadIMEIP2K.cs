@@ -3,13 +3,9 @@ namespace CfcNexTest.Tests
     using System;
     using System.Diagnostics;
     using System.Reflection;
-    using global::CfcNexTest.BusinessLogic;
-    using global::CfcNexTest.CustomAttributes;
     using global::CfcNexTest.DataAccess;
     using global::testcommandsharp;
-    using Pritatro.CfcNexTest;
     using PnPDeviceManagement;
-    using TraceSource;
 
     /// <summary>
     /// Reads the IMEI through the shared base read and publishes the result to the current phone

@@ -4,12 +4,9 @@ namespace CfcNexTest.Tests
     using System.Diagnostics;
     using System.Reflection;
     using System.Text;
-    using global::CfcNexTest.BusinessLogic;
     using global::CfcNexTest.DataAccess;
     using global::testcommandsharp;
-    using Pritatro.CfcNexTest;
     using PnPDeviceManagement;
-    using TraceSource;
 
     /// <summary>
     /// Shared P2K read: fetches the raw element at IMEISeemLocationInHex, reorders its digits and

@@ -1,10 +1,8 @@
 using System;
 using System.Reflection;
 using CfcNexTest.DataAccess;
-using CfcNexTest.TestLogger;
 using testcommandsharp;
 using System.Diagnostics;
-using static CfcNexTest.Tests.RemoveSubsidyLockBFTM;
 using QualcommCommands;
 using System.Collections.Generic;
 

@@ -11,10 +11,7 @@ using System.Net.Mail;
 using System.Collections.Generic;
 using System.Diagnostics;
 using CfcNexTest;
-using CfcNexTest.Tests.Commands;
 using CfcNexTest.DataAccess;
-using CfcNexTest.DataAccess.CfcTestDataInterfaces;
-using CfcNexTest.Utilities;
 
 namespace CfcNexTest.Tests
 {

@@ -5,13 +5,9 @@ using System.Diagnostics;
 using System.Reflection;
 using System.Windows.Forms;
 
-using com.WELNOZA.Utilities;
 
-using Pritatro.DraleBex.Attributes;
 using Pritatro.DraleBex.Conversions;
-using Pritatro.DraleBex.Common;
 
-using Pritatro.DraleBex.Test.Abstraction;
 
 #endregion
 

@@ -5,7 +5,6 @@ namespace CfcNexTest.Tests
     using System.Globalization;
     using System.IO;
     using System.Reflection;
-    using CfcNexTest.CustomAttributes;
     using CfcNexTest.DataAccess;
     using Pritatro.DraleBex.Conversions;
     using static System.Runtime.InteropServices.Marshal;

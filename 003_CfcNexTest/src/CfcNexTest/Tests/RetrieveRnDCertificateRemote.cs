@@ -5,7 +5,6 @@ using Pritatro.DraleBex.Conversions;
 using CfcNexTest.DataAccess;
 using CfcConstants;
 using System.Net.Sockets;
-using fastboot;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Runtime.InteropServices;

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Reflection;
-using CfcNexTest.Managers;
 using CfcNexTest;
 using CfcNexTest.DataAccess;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using System.Reflection;
-using CfcNexTest.Managers;
 using CfcNexTest;
 using CfcNexTest.DataAccess;
 using testcommandsharp;

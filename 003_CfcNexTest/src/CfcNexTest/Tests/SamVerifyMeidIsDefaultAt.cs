@@ -2,7 +2,6 @@ using CfcNexTest.DataAccess;
 using System;
 using System.Diagnostics;
 using System.Reflection;
-using UApiCaller;
 using testcommandsharp;
 
 namespace CfcNexTest.Tests

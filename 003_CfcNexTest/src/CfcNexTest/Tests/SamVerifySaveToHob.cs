@@ -3,13 +3,9 @@ namespace CfcNexTest.Tests
     using System;
     using System.Diagnostics;
     using System.Reflection;
-    using CfcNexTest.BusinessLogic;
-    using CfcNexTest.CustomAttributes;
     using CfcNexTest.DataAccess;
     using global::testcommandsharp;
     using Pritatro.AndroidInterface;
-    using Pritatro.CfcNexTest;
-    using TraceSource;
 
     /// <summary>
     /// Sends the verify command through the base AT command path and passes when the response

@@ -1,4 +1,3 @@
-using ComhsCarrierLibrary;
 using Microsoft.Win32;
 using PnPDeviceManagement;
 using System;

@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using CfcBaseTestLibrary;
-using CfcNexTest.CfcBaseTestLibrary;
-using CfcNexTest.CfcTestRunner;
 using CfcNexTest.DataAccess;
-using CfcNexTest.DataAccess.Entities;
 
 
 namespace CfcNexTest.Tests

@@ -4,9 +4,7 @@ using System.Diagnostics;
 using System.Reflection;
 
 using Pritatro.DraleBex;
-using Pritatro.DraleBex.PluginFramework;
 
-using CfcNexTest.ProxyCommands;
 using CfcNexTest.DataAccess;
 using QualcommCommands;
 

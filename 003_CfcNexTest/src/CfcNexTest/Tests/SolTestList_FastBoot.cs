@@ -1,6 +1,5 @@
 namespace CfcNexTest.Tests
 {
-    using CfcNexTest.Attributes;
     using CfcNexTest.DataAccess;
     using System;
     using System.Collections.Generic;

@@ -4,10 +4,8 @@ using System.Diagnostics;
 using System.Reflection;
 
 using Pritatro.DraleBex;
-using Pritatro.DraleBex.PluginFramework;
 
 using CfcNexTest.DataAccess;
-using CfcNexTest.ProxyCommands;
  
 using QualcommCommands;
  

@@ -3,15 +3,12 @@ namespace CfcNexTest.Tests
     using System;
     using System.Reflection;
 
-    using CarrierFusion.Framework.Logger;
 
     using CfcNexTest.DataAccess;
 
     using QualcommCommands;
 
-    using SPBundle.SW_Functions.CfcMmgsdiFtmCommands;
 
-    using Test;
 
     using testcommandsharp;
 

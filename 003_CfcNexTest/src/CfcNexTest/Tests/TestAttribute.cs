@@ -1,5 +1,5 @@
 using System;
-using ITorlalio;
+using IMoto;
 
 namespace CfcNexTest.Tests
 {

@@ -9,7 +9,6 @@ using Pritatro.DraleBex.Conversions;
 using testcommandsharp;
 using QualcommCommands;
 
-using JaguarTest.Common;
 
 namespace CfcNexTest.Tests
 {

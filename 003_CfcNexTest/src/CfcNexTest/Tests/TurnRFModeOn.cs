@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
 using CfcNexTest.DataAccess;
-using CfcNexTest.Utilities;
 using testcommandsharp;
-using CfcNexTest.Status;
 using System.Windows.Forms;
 
 namespace CfcNexTest.Tests

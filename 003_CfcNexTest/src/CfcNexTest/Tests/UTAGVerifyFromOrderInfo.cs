@@ -1,18 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Pritatro.CFCTestStation.ToolValidationBaseTest;
-using Pritatro.CFCTestStation.BaseTest;
 using System.Diagnostics;
-using Pritatro.CFCTestStation.IUnit;
 using testcommandsharp;
 using System.Collections;
-using Pritatro.CFCTestStation.FixtureBaseTest;
 using System.Reflection;
 using Pritatro.DraleBex.Conversions;
-using Pritatro.CFCTestStation.AirPortTest;
-using Pritatro.CFCTestStation.BaseTest.Utilities;
-using Pritatro.CFCTestStation.Instruments;
-using PortAudioSharp;
 using CfcNexTest.DataAccess;
 using System.Xml.Serialization;
 

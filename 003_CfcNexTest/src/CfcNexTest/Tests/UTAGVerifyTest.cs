@@ -3,7 +3,6 @@ using System.Linq;
 using testcommandsharp;
 using System.IO.Ports;
 using System.Collections.Generic;
-using log4netloggersharp;
 using System.Windows.Forms;
 using System.Reflection;
 using CfcNexTest.DataAccess;

@@ -4,12 +4,8 @@ namespace CfcNexTest.Tests
     using System.Diagnostics;
     using System.Reflection;
     using System.Threading;
-    using CfcNexTest.BusinessLogic;
-    using CfcNexTest.CustomAttributes;
     using CfcNexTest.DataAccess;
     using global::testcommandsharp;
-    using Pritatro.CfcNexTest;
-    using TraceSource;
 
     /// <summary>
     /// Polls a raw diagnostic request until the device sends the exact finish response, with up to

@@ -5,8 +5,6 @@ namespace CfcNexTest.Tests
     using System.Reflection;
     using CfcNexTest.DataAccess;
     using PnPDeviceManagement;
-    using CfcNexTest.Tests.CfcTests;
-    using CfcDB;
     using testcommand = testcommandsharp.testcommandclass;
     using Pritatro.DraleBex.Conversions;
 

@@ -10,8 +10,6 @@ namespace CfcNexTest.Tests
 
 	using CfcNexTest.DataAccess;
     using PnPDeviceManagement;
-    using CfcNexTest.Tests.CfcTests;
-    using CfcDB;
     using testcommand = testcommandsharp.testcommandclass;
 
     /// <summary>

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using CfcNexTest.Diagnostic.Test;
 using CfcNexTest.DataAccess;
 using System.Reflection;
 using System.Diagnostics;
-using Pritatro.DraleBex.Commands.Commands5.Commands;
 using Pritatro.DraleBex.Conversions;
 using static CfcNexTest.Tests.VerifyATTKPubKey;
 

@@ -12,8 +12,6 @@ using System.Xml.XPath;
 using testcommandsharp;
 
 using CfcNexTest.DataAccess;
-using CfcNexTest.TestRunner;
-using CfcNexTest.Attribute;
 
 using Pritatro.DraleBex.Conversions;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using testcommandsharp;
 using CfcNexTest.DataAccess;
-using CfcNexTest.Base;
 using System.Reflection;
 
 namespace CfcNexTest.Tests

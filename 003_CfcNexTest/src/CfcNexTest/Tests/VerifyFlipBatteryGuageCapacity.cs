@@ -1,10 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.Reflection;
-using CfcNexTest.Attributes;
 using testcommandclass = testcommandsharp.testcommandclass;
 using TestCommandException = testcommandsharp.TestCommandException;
-using TestParameterAttribute = CfcNexTest.Attributes.TestParameterAttribute;
 using CfcNexTest.Tests;
 
 namespace CfcNexTest.Tests

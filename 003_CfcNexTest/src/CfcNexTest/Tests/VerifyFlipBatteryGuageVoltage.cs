@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using CfcNexTest.DataAccess;
 using PnPDeviceManagement;
 using testcommandsharp;
-using CfcNexTest.Controller;
 using CfcTestValidation;
 
 namespace CfcNexTest.Tests

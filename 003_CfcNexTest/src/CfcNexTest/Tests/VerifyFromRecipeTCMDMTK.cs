@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CfcNexTest.Base;
 using CfcNexTest.DataAccess;
 using testcommandsharp;
 using System.Reflection;

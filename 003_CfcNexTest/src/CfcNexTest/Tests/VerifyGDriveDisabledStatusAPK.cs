@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CfcNexTest.Enums;
 using System.Diagnostics.CodeAnalysis;
 using System.Reflection;
 using testcommandsharp;

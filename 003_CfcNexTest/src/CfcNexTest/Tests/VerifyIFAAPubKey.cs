@@ -1,6 +1,5 @@
 namespace CfcNexTest.Tests
 {
-    using Pritatro.CqaDataRules;
     using CfcNexTest.DataAccess;
     using QualcommCommands;
     using System;

@@ -3,12 +3,8 @@ namespace CfcNexTest.Tests
     using System;
     using System.Diagnostics;
     using System.Reflection;
-    using global::CfcNexTest.BusinessLogic;
-    using global::CfcNexTest.CustomAttributes;
     using global::CfcNexTest.DataAccess;
     using global::testcommandsharp;
-    using Pritatro.CfcNexTest;
-    using TraceSource;
 
     /// <summary>
     /// Passes only when the phone still holds a default IMEI, which is the reverse of the verify

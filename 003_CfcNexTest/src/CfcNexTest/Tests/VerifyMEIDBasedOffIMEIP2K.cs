@@ -3,12 +3,8 @@ namespace CfcNexTest.Tests
     using System;
     using System.Diagnostics;
     using System.Reflection;
-    using global::CfcNexTest.BusinessLogic;
-    using global::CfcNexTest.CustomAttributes;
     using global::CfcNexTest.DataAccess;
     using global::testcommandsharp;
-    using Pritatro.CfcNexTest;
-    using TraceSource;
 
     /// <summary>
     /// Compares the MEID field from the business system with the IMEI read from the phone, using

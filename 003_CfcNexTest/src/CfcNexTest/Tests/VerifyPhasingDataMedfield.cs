@@ -6,9 +6,8 @@ using System.Reflection;
 using testcommandsharp;
 using CfcNexTest.DataAccess;
 
-using ITorlalio;
+using IMoto;
 
-using SystemUtils;
 using System.Management;
 using PnPDeviceManagement;
 

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using testcommandsharp;
 
 using CfcNexTest.DataAccess;
-using Pritatro.DraleBex.Exceptions;
 
 using Conversion = Pritatro.DraleBex.Conversions.Conversion;
 

@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.Collections.Generic;
 using CfcNexTest.DataAccess;
 
-using Pritatro.DraleBex.Exceptions;
 using Conversion = Pritatro.DraleBex.Conversions.Conversion;
 
 using testcommandsharp;

@@ -5,12 +5,8 @@ using System.Diagnostics;
 using System.Reflection;
 using System.Windows.Forms;
 
-using com.WELNOZA.Utilities;
 
-using Pritatro.DraleBex.Attributes;
-using Pritatro.DraleBex.Common;
 using Pritatro.DraleBex.Conversions;
-using Pritatro.DraleBex.Test.Abstraction;
 
 #endregion
 

@@ -5,7 +5,6 @@ using CfcNexTest.DataAccess;
 using TestCommand = testcommandsharp.testcommandclass;
 using System.Collections.Generic;
 using System.Linq;
-using static CfcNexTest.Tests.LocalCodeDownload;
 
 namespace CfcNexTest.Tests
 {

@@ -1,7 +1,6 @@
 using PnPDeviceManagement;
 using System;
 using System.Diagnostics;
-using ComhsCarrierLibrary;
 
 namespace CfcNexTest.Tests
 {

@@ -6,12 +6,8 @@ using System.Reflection;
 using System.Windows.Forms;
 using System.Text;
 
-using com.WELNOZA.Utilities;
 
-using Pritatro.DraleBex.Attributes;
 using Pritatro.DraleBex.Conversions;
-using Pritatro.DraleBex.Common;
-using Pritatro.DraleBex.Test.Abstraction;
 
 #endregion
 

@@ -4,14 +4,8 @@ using System.Linq;
 using System.Reflection;
 using System.Diagnostics;
 using PnPDeviceManagement;
-using CfcProcess;
 
 using CfcNexTest.DataAccess;
-using CfcNexTest.Interfaces;
-using CfcNexTest.Attributes;
-using CfcNexTest.ProductConfiguration;
-using Enumerations;
-using Helpers;
 using testcommandsharp;
 
 

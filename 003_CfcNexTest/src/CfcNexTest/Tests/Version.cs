@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Xml.Linq;
 using System.Xml.XPath;
-using Pritatro.DraleBex.Common;
 using Pritatro.DraleBex.Conversions;
 using System.Reflection;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
 using CfcNexTest.DataAccess;
-using CfcNexTest.Utilities;
 using testcommandsharp;
 
 namespace CfcNexTest.Tests

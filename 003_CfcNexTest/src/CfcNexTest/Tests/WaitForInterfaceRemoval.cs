@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using CfcNexTest.DataAccess;
-using CfcNexTest.Utilities;
 using testcommandsharp;
 
 namespace CfcNexTest.Tests

@@ -1,8 +1,5 @@
 using ElvoVio.DataAccess;
 using PnPDeviceManagement;
-using PnPDeviceManagement.AdbDriverFolder;
-using PnPDeviceManagement.InteropMethods;
-using PnPDeviceManagement.InteropMethods.ADB;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,5 +1,4 @@
 using ElvoVio.DataAccess;
-using DataLogger;
 using QualcommCommands;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using testcommandsharp;
 using ElvoVio.DataAccess;
-using DataLogger;
 using PnPDeviceManagement;
 
 namespace ElvoVio.Tests

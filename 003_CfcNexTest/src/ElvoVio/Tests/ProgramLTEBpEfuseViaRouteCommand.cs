@@ -1,10 +1,5 @@
 using System;
-using ATSCommon;
-using ElvoVio.AtsChamber;
 using ElvoVio.DataAccess;
-using ElvoVio.Utilities;
-using ConfigTestStationHw;
-using PluginTestAttribute;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Forms;
 using System.Collections.Generic;

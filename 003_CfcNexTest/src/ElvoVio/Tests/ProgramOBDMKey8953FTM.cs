@@ -3,7 +3,6 @@ using System.IO.Ports;
 using System.Reflection;
 using System.Collections.Generic;
 using ElvoVio.DataAccess;
-using ElvoVio.Utility;
 using testcommandsharp;
 
 namespace ElvoVio.Tests

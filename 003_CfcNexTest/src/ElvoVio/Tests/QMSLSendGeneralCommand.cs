@@ -3,9 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Conversion = Pritatro.DraleBex.Conversions.Conversion;
-using Qmsl_lib;
 using ElvoVio.DataAccess;
-using Logging;
 
 namespace ElvoVio.Tests
 {

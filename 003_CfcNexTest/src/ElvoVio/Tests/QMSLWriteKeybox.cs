@@ -6,9 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using Conversion = Pritatro.DraleBex.Conversions.Conversion;
-using Qmsl_lib;
 using ElvoVio.DataAccess;
-using Logging;
 
 namespace ElvoVio.Tests
 {

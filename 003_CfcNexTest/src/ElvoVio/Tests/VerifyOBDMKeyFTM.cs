@@ -3,9 +3,7 @@ using System.IO.Ports;
 using System.Reflection;
 using System.Collections.Generic;
 using ElvoVio.DataAccess;
-using ElvoVio.Utility;
 using testcommandsharp;
-using ExternalCommands;
 using System.Linq;
 
 namespace ElvoVio.Tests

@@ -1,4 +1,4 @@
-using ITorlalio;
+using IMoto;
 using EllaNo;
 
 namespace Pritatro.AndroidInterface

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ITorlalio;
+using IMoto;
 using EllaNo;
 
 namespace Pritatro.AndroidInterface

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 
 using System.Management;
 
-using IMoto.Hsf;
 using System.IO;
 using System.IO.Compression;
 

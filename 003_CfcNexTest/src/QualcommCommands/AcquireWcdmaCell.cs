@@ -1,4 +1,5 @@
 using testcommandsharp; // Test Command Library namespace.
+using Pritatro.DraleBex.Conversions;
 
 namespace QualcommCommands
 {

@@ -917,6 +917,21 @@ namespace QualcommCommands
             TDSCDMA = 4,
         }
 
+        /// <summary>
+        /// Bit index of each Tx override parameter in an override mask, in the order of the
+        /// PowerParamMask bits of OutputPowerPayload.
+        /// </summary>
+        public enum TxOverrideTypes
+        {
+            PaStateBit = 0,
+            RgiBit = 1,
+            BiasBit = 2,
+            IqGainBit = 3,
+            EnvScaleBit = 4,
+            PaCurrentBit = 5,
+            DelayBit = 6,
+        }
+
         public enum TxWaveformTypes : byte
         {
             Default = 0,

@@ -755,6 +755,21 @@ namespace QualcommCommands
 
             public class TxMeasure : SegmentAction // opcode 15
             {
+                /// <summary>
+                /// Tx measurement actions by their bit in a Tx measure action mask (the getBitFlag
+                /// value of each TxAction); Max is the number of actions.
+                /// </summary>
+                public enum MeasAction
+                {
+                    HdetMeasurement = 0,
+                    LpmHdetMeasurement = 1,
+                    ThermMeasurement = 2,
+                    FbGainMeasurement = 3,
+                    FbPowerMeasurement = 4,
+                    FbGainAgcMeasurement = 5,
+                    Max = 6,
+                }
+
                 public byte Version { get; set; }
                 public byte DebugMode { get; set; }
                 public UInt16 Flag { get; set; }

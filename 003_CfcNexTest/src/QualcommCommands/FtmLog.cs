@@ -25,7 +25,8 @@ namespace QualcommCommands
             PowerDetector,
             Temperature,
             RxControl,
-            Misc
+            Misc,
+            General
         }
 
         /// <summary>

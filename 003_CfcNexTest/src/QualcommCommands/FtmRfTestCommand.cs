@@ -690,7 +690,7 @@ namespace QualcommCommands
             : base()
         {
             this.OpCodeGroup = testcommandsharp.OpCodeGroupType.QualcommFtmRfTest;
-            this.SubsystemId = Qualcomm.QmslInterop.DiagPkt_Subsys_cmd_enum_type._DIAG_SUBSYS_FTM;
+            this.SubsystemId = DiagPkt_Subsys_cmd_enum_type._DIAG_SUBSYS_FTM;
             this.RfModeId = FTM_Mode_Id_Enum.FTM_MODE_FTM_RF_TEST;
             // Packet version 0 is the default. Derived commands may set another version before
             // building.
@@ -1082,7 +1082,7 @@ namespace QualcommCommands
 
             recommendedRadioAllocation.Execute();
 
-            RadioConfig radioConfig = new FtmRfTestCommand.RadioConfig();
+            RadioConfig radioConfig = new RadioConfig();
             radioConfig.SubscriptionId = SubscriptionIdType.FirstSubscriber;
             radioConfig.Technology = SignalType.LTE_FDD;
             radioConfig.AddPropertyCollection();

@@ -74,10 +74,10 @@ namespace QualcommCommands
             bool ok = false;
             int port = portNumber;
 
-            // A port of -1 means this instance's own port number.
+            // A port of -1 means the command port number shared by all test commands.
             if (port == -1)
             {
-                port = this.portNumber;
+                port = testcommandsharp.testcommandclass.portNumber;
             }
 
             lock (QMSL_UsbLock)
@@ -127,10 +127,10 @@ namespace QualcommCommands
             errorMessage = null;
             int port = portNumber;
 
-            // A port of -1 means this instance's own port number.
+            // A port of -1 means the command port number shared by all test commands.
             if (port == -1)
             {
-                port = this.portNumber;
+                port = testcommandsharp.testcommandclass.portNumber;
             }
 
             // If command was never sent, just return false, there is no response to return

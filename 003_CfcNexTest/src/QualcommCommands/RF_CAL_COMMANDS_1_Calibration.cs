@@ -43,9 +43,6 @@ namespace QualcommCommands
         }
     }
 
-    /// <summary>
-    /// Uses the same sub-command as CalibrateDvga, so it produces the same packet header.
-    /// </summary>
     public class CommitRfCalibrationToNv : RfCalibrationV2
     {
         public UInt16 ReqLength { get; set; }
@@ -69,7 +66,7 @@ namespace QualcommCommands
 
         public CommitRfCalibrationToNv()
         {
-            this.FtmCmd = FTM_CDMA_CAL_V2_Cmd_Id_Enum._FTM_CDMA_CAL_V2_CAL_DVGA;
+            this.FtmCmd = FTM_CDMA_CAL_V2_Cmd_Id_Enum._FTM_CDMA_CAL_V2_COMMIT_NV;
             this.ReqLength = 0;
             this.RspLength = 0;
             // 0xff means no band chosen yet; Build refuses to run until Band has been assigned.
@@ -88,8 +85,7 @@ namespace QualcommCommands
 
             SendDataBytes.Add(this.ReqLength);
             SendDataBytes.Add(this.RspLength);
-            // The band is sent as one byte cast from the RfBand enum, not as the stored BandClass.
-            SendDataBytes.Add((Byte)Band);
+            SendDataBytes.Add(this.BandClass);
 
             return 0;
         }

@@ -1,5 +1,6 @@
 using System;
 using testcommandsharp; // Test Command Library namespace.
+using Pritatro.DraleBex.Conversions;
 
 namespace QualcommCommands
 {

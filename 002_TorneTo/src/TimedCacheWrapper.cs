@@ -49,7 +49,7 @@ namespace TorneTo
 
         public bool Remove(string key)
         {
-            return (bool)this.Invoke("Remove", key);
+            return (bool)this.InvokeMethodWithParameterTypeCheck("Remove", key, true);
         }
 
         public bool TryGetValue(string key, out string value)
@@ -57,9 +57,7 @@ namespace TorneTo
             // The out value comes back through this array slot, so it is read from args[1] after
             // the call rather than from a local variable.
             object[] args = new object[] { key, null };
-            // The member name is matched as written, and its case differs from the TryGetValue
-            // method it serves.
-            bool trygetvalue = (bool)this.Invoke("TryGetvalue", args);
+            bool trygetvalue = (bool)this.Invoke("TryGetValue", args);
             value = (string)args[1];
             return trygetvalue;
         }
@@ -126,7 +124,7 @@ namespace TorneTo
 
         public bool Remove(KeyValuePair<string, string> item)
         {
-            return (bool)this.Invoke("Remove", item);
+            return (bool)this.InvokeMethodWithParameterTypeCheck("Remove", item, true);
         }
 
         public IEnumerator<KeyValuePair<string, string>> GetEnumerator()

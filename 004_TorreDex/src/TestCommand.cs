@@ -43,11 +43,11 @@ namespace TorreDex
             this.device = device;
             this.portNumber = device.PortNumber;
 
-            // Only DPP_PST is accepted. It maps to the MMDEVICE descriptor that every later
-            // Execute call uses.
+            // Only DPP_PST is accepted. It maps to the phone's test-command (NETWORK) descriptor
+            // that every later Execute call uses.
             if (interfaceType == InterfaceType.DPP_PST)
             {
-                this.interfaceType = InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.MMDEVICE;
+                this.interfaceType = InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK;
             }
             else
             {
@@ -521,8 +521,8 @@ namespace TorreDex
         public string BatchWait(string data)
         {
              testcommandsharp.Batch testCommand = new testcommandsharp.Batch();            
-             testCommand.Action = testcommandsharp.Batch.BatchAction.RUN_LOGIC;
-             testCommand.LogAction = testcommandsharp.Batch.BatchLogAction.LOG_OFF;
+             testCommand.Action = testcommandsharp.Batch.BatchAction.StartBatchFile;
+             testCommand.LogAction = testcommandsharp.Batch.BatchLogAction.NoLogging;
              testCommand.RepeatCount = 1;
              testCommand.SkipUnsolictedResponse = false;
              testCommand.FileName = data;
@@ -537,8 +537,8 @@ namespace TorreDex
         public string Batch(string data)
         {
            testcommandsharp.Batch testCommand = new testcommandsharp.Batch();            
-           testCommand.Action = testcommandsharp.Batch.BatchAction.RUN_LOGIC;
-           testCommand.LogAction = testcommandsharp.Batch.BatchLogAction.LOG_OFF;
+           testCommand.Action = testcommandsharp.Batch.BatchAction.StartBatchFile;
+           testCommand.LogAction = testcommandsharp.Batch.BatchLogAction.NoLogging;
            testCommand.RepeatCount = 1;
            // Unsolicited responses are skipped here. The command is then rebuilt with no data in
            // Send.
@@ -572,17 +572,17 @@ namespace TorreDex
             string[] word = data.Split(' '); 
             if (word[0] == "open")
             {                
-                testCommand.FSACAction = FSAC.Action.FSAC_FILE_OPEN;
+                testCommand.FSACAction = FSAC.Action.OpenFileASCII;
                 testCommand.FileName = word[1];
             }
             else if (word[0] == "read")
             {
-                testCommand.FSACAction = FSAC.Action.FSAC_FILE_READ;
+                testCommand.FSACAction = FSAC.Action.ReadFile;
                 testCommand.NumberOfBytes = UInt32.Parse(word[1]);
             }            
             else if (word[0] == "close")
             {               
-                testCommand.FSACAction = FSAC.Action.FSAC_FILE_CLOSE;
+                testCommand.FSACAction = FSAC.Action.CloseFile;
             }
             else
             {
@@ -594,8 +594,8 @@ namespace TorreDex
 
         public List<string> WlanScan()
         {
-            WLAN testCommand = new WLAN();           
-            testCommand.WlanAction = WLAN.Action.AUTO_SCAN;            
+            testcommandsharp.WLAN testCommand = new testcommandsharp.WLAN();           
+            testCommand.WlanAction = testcommandsharp.WLAN.Action.Scan;            
             // All six BSSID bytes are set to 255, which is the broadcast address, so the scan is
             // not limited to one access point.
             testCommand.BSSIDMacAddress1 = 255;
@@ -604,7 +604,7 @@ namespace TorreDex
             testCommand.BSSIDMacAddress4 = 255;
             testCommand.BSSIDMacAddress5 = 255;
             testCommand.BSSIDMacAddress6 = 255;
-            testCommand.BSSType = (uint)WLAN.BSS_TYPE.WLAN_INFRASTRUCTURE;
+            testCommand.BSSType = (uint)testcommandsharp.WLAN.BSS_TYPE.WLAN_INFRASTRUCTURE;
 	        testCommand.ProbeDelay = 0;
 	        testCommand.MinimumChannelTime = 0;
 	        testCommand.MaximumChannelTime = 150;

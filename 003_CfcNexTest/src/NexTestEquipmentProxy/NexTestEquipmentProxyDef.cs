@@ -48,8 +48,16 @@ namespace NexTestEquipmentProxy
         Constructed = 0,
         Initialized = 1,
         OffLine = 2,
-        OnLine = 3
+        OnLine = 3,
+        NotDefined = 4
     };
+
+    /// <summary>
+    /// A piece of equipment (or its controller) handed to the proxy by the test executive.
+    /// </summary>
+    public interface IEquipment
+    {
+    }
 
     /// <summary>
     /// Represents the methods that handle less than overloaded PreActivationInit methods
@@ -85,5 +93,11 @@ namespace NexTestEquipmentProxy
         /// Called by the proxy after GetContextInfo and Activate().
         /// </summary>
         Status PostActivationInit();
+
+        Status PreActivationInit(GENDEVPROXY proxy, IEquipment equipment, IEquipment controller);
+        Status PostActivationInit(IEquipment equipment, IEquipment controller);
+        Status DropConnection(IEquipment equipment, IEquipment controller);
+        Status Reset(IEquipment equipment, IEquipment controller);
+        Status PowerDown(IEquipment equipment, IEquipment controller);
     }
 }

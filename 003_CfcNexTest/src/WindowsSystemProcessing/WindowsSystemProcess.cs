@@ -301,9 +301,9 @@ namespace WindowsSystemProcessing
             {
                 ErrorMessage = string.Format("Error starting process '{0}': {1}", this.FilePath, win32Exception.Message);
                 this.StandardError = ErrorMessage;
-                // This tells a missing executable apart from other start errors by matching the
-                // exception message text.
-                if (win32Exception.Message.Contains("The system cannot find the file specified"))
+                // This tells a missing executable apart from other start errors by its Win32 error
+                // code (2, ERROR_FILE_NOT_FOUND); the message text differs between runtimes.
+                if (win32Exception.NativeErrorCode == 2)
                 {
                     this.ErrorCode = ProcessErrorCode.CouldNotFindProcessFileToRun;
                 }

@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading;
 
 using EllaNo;
+using Pritatro.DraleBex.Conversions;
 
 using QualcommCommands;
 using QMSL_Interfacing;
@@ -197,7 +198,7 @@ namespace testapplication
         {
             get
             {
-                return EllaNo.Torlalio.File.ResourceNameToFilePath("RFFiles.nextest2010audiocal", ".cfg");
+                return EllaNo.Moto.File.ResourceNameToFilePath("RFFiles.nextest2010audiocal", ".cfg");
             }
         }
 

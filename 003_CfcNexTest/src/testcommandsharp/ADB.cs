@@ -83,7 +83,7 @@ namespace testcommandsharp
         /// The expected length and stop byte are ignored. One read returns whatever arrives before
         /// the timeout.
         /// </summary>
-        protected override void ReceiveData(testcommandclass.DataFormatType dataFormat, int portNumber, InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE interfaceType, int timeout, int expectedTotalBytesToRead, byte stopByte)
+        protected override void ReceiveData(DataFormatType dataFormat, int portNumber, InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE interfaceType, int timeout, int expectedTotalBytesToRead, byte stopByte)
         {
             this.ReceiveData(portNumber, interfaceType, timeout);
             if (dataFormat == DataFormatType.Hex)

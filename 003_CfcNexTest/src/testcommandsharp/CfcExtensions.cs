@@ -25,7 +25,7 @@ namespace testcommandsharp
 
             if (false == MyManager.WaitForArrival(lPort, interfaceType, timeout))
             {
-                status = (int)TestCommandErrorCode.WaitForDeviceArrivalFail;
+                status = (int)TestCommandErrorCode.DeviceNotFound;
                 Log("Connect", string.Format("Wait for device '{0}' arrival on port {1} failed.  No device found", interfaceType.ToString(), lPort), TraceEventType.Error);
             }
             return (status);
@@ -42,7 +42,7 @@ namespace testcommandsharp
 
             if (false == MyManager.WaitForArrival(lPort, timeout))
             {
-                status = (int)TestCommandErrorCode.WaitForDeviceArrivalFail;
+                status = (int)TestCommandErrorCode.DeviceNotFound;
             }
             return (status);
         }
@@ -117,7 +117,7 @@ namespace testcommandsharp
         public int Execute(int inPortNumber, InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE interfaceType, Dictionary<string, string> connectionProperties)
         {
             bool commandStatus = false;
-            int status = (int)TestCommandErrorCode.Success;
+            int status = (int)TestCommandErrorCode.NoError;
             int lPort = portNumber;
 
             if (IgnoreStaticPortNumber || inPortNumber > 0)
@@ -139,7 +139,7 @@ namespace testcommandsharp
                 ActiveInterface = interfaceType;
             else
             {
-                status = (int)TestCommandErrorCode.CfcConnectFail;
+                status = (int)TestCommandErrorCode.ConnectionToDeviceFailed;
                 Log("Connect", string.Format("Connect to device '{0}' on port {1} failed.", interfaceType.ToString(), lPort), TraceEventType.Error);
             }
 
@@ -157,7 +157,7 @@ namespace testcommandsharp
         public int Execute(int inPortNumber, InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE interfaceType)
         {
             bool commandStatus = false;
-            int status = (int)TestCommandErrorCode.Success;
+            int status = (int)TestCommandErrorCode.NoError;
             int lPort = portNumber;
 
             if (IgnoreStaticPortNumber || inPortNumber > 0)
@@ -176,7 +176,7 @@ namespace testcommandsharp
 
             if (false == commandStatus)
             {
-                status = (int)TestCommandErrorCode.CfcDisconnectFail;
+                status = (int)TestCommandErrorCode.DisconnectionFromDeviceFailed;
                 Log("Disconnect", string.Format("Disconnect from device '{0}' on port {1} failed.", interfaceType.ToString(), lPort), TraceEventType.Error);
             }
 
@@ -196,7 +196,7 @@ namespace testcommandsharp
             // Arrival must succeed before a connect is tried. On failure the arrival error code is
             // returned unchanged, and connectionProperties is never used.
             int status = new WaitForDeviceArrival().Execute(inPortNumber, interfaceType, sendTimeout, receiveTimeout);
-            if (status == (int)TestCommandErrorCode.Success)
+            if (status == (int)TestCommandErrorCode.NoError)
             {
                 ConnectToDevice connectTool = new ConnectToDevice();
                 status = connectTool.Execute(inPortNumber, interfaceType, connectionProperties);
@@ -904,7 +904,7 @@ namespace testcommandsharp
             int status = (int)TestCommandErrorCode.Fail;
             if (MyManager.WaitForRemoval(lPort, type, timeout))
             {
-                status = (int)TestCommandErrorCode.Success;
+                status = (int)TestCommandErrorCode.NoError;
             }
             return (status);
         }
@@ -919,7 +919,7 @@ namespace testcommandsharp
             int status = (int)TestCommandErrorCode.Fail;
             if (MyManager.WaitForRemoval(lPort, timeout))
             {
-                status = (int)TestCommandErrorCode.Success;
+                status = (int)TestCommandErrorCode.NoError;
             }
 
             return (status);

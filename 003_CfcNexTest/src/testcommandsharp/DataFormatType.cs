@@ -7,6 +7,11 @@ namespace testcommandsharp
         /// </summary>
         Binary,
         ASCII,
-        Hex
+        Hex,
+        /// <summary>
+        /// Bytes carried as Base64 text; Base64 is the same value under its plain name.
+        /// </summary>
+        ASCII_Hex,
+        Base64 = ASCII_Hex
     }
 }

@@ -8,7 +8,7 @@ namespace testcommandsharp
         {
             Camera_Detect = 0x33
         }
-        [testcommandclass.TestCommandInput]
+        [TestCommandInput]
         public Action TstCameraAction
         {
             get;

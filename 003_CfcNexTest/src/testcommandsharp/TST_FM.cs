@@ -16,7 +16,7 @@ namespace testcommandsharp
             ReadRssiLevel = 0x03
         }
 
-        [testcommandclass.TestCommandInput(DefaultValue = 0)]
+        [TestCommandInput(DefaultValue = 0)]
         public Action FMAction
         {
             get;

@@ -14,13 +14,17 @@ namespace testcommandsharp
         /// No error occured.
         /// </summary>
 		NoError = 0,
+        /// <summary>
+        /// Same value as NoError.
+        /// </summary>
+        OK = NoError,
         #endregion
 
         #region SEEM
 		/// <summary>
 		/// Every error other than NoError is negative. This block counts up by one from -9049999,
 		/// so each later member is one greater than the one before it. The sequence continues
-		/// unbroken through -9049862 (EscCommandBuiltIncorrectly).
+		/// unbroken through -9049859 (CommandInternalError).
 		/// </summary>
 		StelemStatusFailureSeemNotAllowed = -9049999,
 		StelemStatusFailureSeemBadRecordNumber = -9049998,
@@ -431,6 +435,22 @@ namespace testcommandsharp
         /// Indicates an error in building the external binary command.
         /// </summary>
         EscCommandBuiltIncorrectly = -9049862,
+
+        /// <summary>
+        /// The expected event (e.g. the device's removal) did not happen in time.
+        /// </summary>
+        Fail = -9049861,
+
+        /// <summary>
+        /// A subsystem reply does not fit the mode configuration the command asked for (e.g. a log
+        /// whose length does not match its length field).
+        /// </summary>
+        ModeConfigurationInvalidParameter = -9049860,
+
+        /// <summary>
+        /// The command could not handle the reply it got (e.g. an unknown packet version).
+        /// </summary>
+        CommandInternalError = -9049859,
         #region B A T C H   E R R O R   O F F S E T S 
 
         /// <summary>

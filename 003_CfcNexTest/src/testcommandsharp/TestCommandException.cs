@@ -36,6 +36,15 @@ namespace testcommandsharp {
 			
 		}
 
+		public TestCommandException(TestCommandResponseCode responseCode, testcommandclass testCommand) : this(responseCode, testCommand, string.Empty) {
+		}
+
+		public TestCommandException(TestCommandResponseCode responseCode, testcommandclass testCommand, String message) : this(responseCode, testCommand, message, System.Diagnostics.TraceEventType.Error) {
+		}
+
+		public TestCommandException(TestCommandErrorCode cmdSpecificErrorCode, testcommandclass testCommand) : this(cmdSpecificErrorCode, testCommand, string.Empty, System.Diagnostics.TraceEventType.Error) {
+		}
+
 		/// <summary>
 		/// testCommand must not be null, because every detail and the error code are read from it.
 		/// </summary>

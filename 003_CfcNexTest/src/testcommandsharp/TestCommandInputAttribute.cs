@@ -8,6 +8,10 @@ namespace testcommandsharp {
 	public class TestCommandInputAttribute : Attribute {
 		public object DefaultValue { get; set; }
 		public object ValueType { get; set; }
+		/// <summary>
+		/// Order of the input among the command's inputs.
+		/// </summary>
+		public int Position { get; set; }
 		public TestCommandInputAttribute() {
 			DefaultValue = string.Empty;
 			ValueType = string.Empty;

@@ -38,6 +38,14 @@ namespace testcommandsharp
             Scan = 12                                // WLAN Scan
         }
 
+        /// <summary>
+        /// BSS type a scan looks for (the BSSType input).
+        /// </summary>
+        public enum BSS_TYPE : uint
+        {
+            WLAN_INFRASTRUCTURE = 1
+        }
+
         [TestCommandInput]
         public Action WlanAction { get; set; }
 

@@ -111,6 +111,11 @@ namespace testcommandsharp
             logger.LogMessage("TestCommand", String.Format("{0}::{1}", GetType().Name, logGroup), message, logLevel);
         }
 
+        protected void Log(string logGroup, string message)
+        {
+            Log(logGroup, message, TraceEventType.Information);
+        }
+
 
         protected virtual void AddHeader()
         {
@@ -568,14 +573,14 @@ namespace testcommandsharp
             int pnpErrorCode = 0;
             string pnpErrorMessage = string.Empty;
 
-            // The second timeout, fixed at 6000 ms, is passed to the transport alongside the
-            // caller's timeout.
-            int thisTimeout = 6000;
+            // No fixed read size (0): the transport reads in its own chunk size and stops at the
+            // total that TotalDataToReceive works out from the reply header.
+            int nBytesToRead = 0;
             PnPDeviceTransport.CalculateDataToExpect method = new PnPDeviceTransport.CalculateDataToExpect(TotalDataToReceive);
             ReceiveString = string.Empty;
             lock (GetPortSyncRoot(portNumber)) // We need to lock with a per port lock so multiple threads using different ports do not cause a lock of all ports while write/read is being performed.
             {
-                MyManager.Read(portNumber, type, timeout, thisTimeout, method, out ReceiveString, out pnpErrorMessage, out pnpErrorCode);
+                MyManager.Read(portNumber, type, timeout, nBytesToRead, method, out ReceiveString, out pnpErrorMessage, out pnpErrorCode);
             }
             CheckPnPError("ReceiveData", pnpErrorCode, pnpErrorMessage);
 
@@ -1088,9 +1093,10 @@ namespace testcommandsharp
                 if (!string.IsNullOrEmpty(pNexTestParameterProxy.value))
                 {
                     // Replaces any manager made by InitializePNPManager with the shared equipment
-                    // instance and points it at the current static port.
-                    MyManager = (PnPDeviceManager)NexTestEquipmentBank.GetEquipment(pNexTestParameterProxy.value);
-                    MyManager.PortNumberToMonitor = portNumber;
+                    // instance, when the bank has one, and points it at the current static port.
+                    MyManager = (PnPDeviceManager)NexTestEquipmentBank.GetEquipment(pNexTestParameterProxy.value) ?? MyManager;
+                    if (MyManager != null)
+                        MyManager.PortNumberToMonitor = portNumber;
                 }
             }
 
@@ -1157,9 +1163,10 @@ namespace testcommandsharp
                     PnPErrorCode pnpError = (PnPErrorCode)pnpErrorCode;
                     try
                     {
-                    // The PnP error is mapped by matching enum member names. With no same-named
-                    // TestCommandResponseCode, the Send/Receive/Generic code chosen above is kept.
-                    testCommandExceptionErrorCode = (TestCommandResponseCode)Enum.Parse(typeof(TestCommandResponseCode), pnpError.ToString()); // mapped TestCommandResponseCode codes must correspond
+                    // The PnP error is mapped by matching enum member names ("ADB_" stands as "ADB" in
+                    // TestCommandResponseCode). With no same-named TestCommandResponseCode, the
+                    // Send/Receive/Generic code chosen above is kept.
+                    testCommandExceptionErrorCode = (TestCommandResponseCode)Enum.Parse(typeof(TestCommandResponseCode), pnpError.ToString().Replace("ADB_", "ADB")); // mapped TestCommandResponseCode codes must correspond
                     }
                     catch (ArgumentException)
                     {

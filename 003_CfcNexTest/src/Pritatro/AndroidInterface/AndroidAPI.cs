@@ -30,8 +30,8 @@ namespace Pritatro.AndroidInterface
 		/// </summary>
 		public static int ConnectToDevice (string ip)
 		{
-			Torlalio.Log.Assert (TAG, (client == null), "Client should be null before connection");
-			client = Torlalio.NewCommServer ();
+			Moto.Log.Assert (TAG, (client == null), "Client should be null before connection");
+			client = Moto.NewCommServer ();
 			client.SetEndPoint (ip);
 			client.Connect ();
 			return 0;

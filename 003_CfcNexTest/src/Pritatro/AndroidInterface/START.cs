@@ -29,7 +29,7 @@ namespace Pritatro.AndroidInterface
 				client.SendCommand ("START", activity);
 			}
 			else
-				Torlalio.Log.Assert (TAG, false, "Cannot start activity on null client");
+				Moto.Log.Assert (TAG, false, "Cannot start activity on null client");
 			return 0;
 		}
 	}

@@ -31,7 +31,7 @@ namespace Pritatro.AndroidInterface
 				client = null;
 			}
 			else
-				Torlalio.Log.Assert (TAG, false, "Cannot stop activity on null client");
+				Moto.Log.Assert (TAG, false, "Cannot stop activity on null client");
 			return 0;
 		}
 	}

@@ -41,7 +41,7 @@ namespace Pritatro.AndroidInterface
 				client = null;
 			}
 			else
-				Torlalio.Log.Assert (TAG, false, "Cannot stop_all activities on null client");
+				Moto.Log.Assert (TAG, false, "Cannot stop_all activities on null client");
 			return 0;
 		}
 	}

@@ -40,7 +40,7 @@ namespace Pritatro.AndroidInterface
 				tellResults = client.SendCommand (string.Format ("TELL {0} {1}", activity, tellData));
 			}
 			else
-				Torlalio.Log.Assert (TAG, false, "Cannot tell activity on null client");
+				Moto.Log.Assert (TAG, false, "Cannot tell activity on null client");
 			return 0;
 		}
 

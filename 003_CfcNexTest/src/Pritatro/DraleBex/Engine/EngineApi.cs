@@ -1,6 +1,6 @@
 using System;
 
-using EllaNo.Torlalio;
+using static EllaNo.Moto;
 
 namespace Pritatro.DraleBex.Engine
 {

@@ -1,4 +1,5 @@
 using System;
+using CfcNexTest.Hardware;
 using System.Reflection;
 using System.Collections.Generic;
 using System.Linq;
@@ -302,7 +303,7 @@ namespace PnPDeviceManagement
                 // read is tried again on the next call.
                 if (expectedinterfacecount <= 0)
                 {
-                    Object obj = PnPDeviceInterface.GetDescriptor(HubSymbolicName, PortNumberOnHub, (uint)Win32Api.USB_DESCRIPTOR_TYPE.USB_CONFIGURATION_DESCRIPTOR_TYPE, 0);
+                    Object obj = PnPDeviceInterface.GetDescriptor(HubSymbolicName, PortNumberOnHub, (int)Win32Api.USB_DESCRIPTOR_TYPE.USB_CONFIGURATION_DESCRIPTOR_TYPE, 0);
                     if (obj != null)
                     {
                         Win32Api.USB_CONFIGURATION_DESCRIPTOR d = (Win32Api.USB_CONFIGURATION_DESCRIPTOR)obj;

@@ -1,4 +1,5 @@
 using System;
+using CfcNexTest.Hardware;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;

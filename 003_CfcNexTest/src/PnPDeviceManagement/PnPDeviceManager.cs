@@ -11,6 +11,7 @@ namespace PnPDeviceManagement
     using System.Threading;
     using NexTestEquipmentProxy;
     using LoggingLibrary;
+    using CfcNexTest.Hardware;
 
     /// <summary>
     /// Class containing methods and properties to manage connections to PnP devices.
@@ -178,13 +179,37 @@ namespace PnPDeviceManagement
         {
             PnPEventHandler.ProcessPnPEvent eventHandler;
 
-            this.form = new PnPRegistrationControl();
-            eventHandler = new PnPEventHandler.ProcessPnPEvent(ProcessPnPEvent);
-            this.form.monitor.handler.PnPEvent += eventHandler;
+            try
+            {
+                this.form = new PnPRegistrationControl();
+                eventHandler = new PnPEventHandler.ProcessPnPEvent(ProcessPnPEvent);
+                this.form.monitor.handler.PnPEvent += eventHandler;
 
-            this.uithreadstarted = true;
+                // Without Windows device notifications the interfaces of the device settings file
+                // arrive here, before the constructor returns, one at a time on this thread.
+                if (!PnPRegistrationControl.IsWindows)
+                {
+                    foreach (PnPEventArgs arrival in PnPRegistrationControl.ReadDeviceSettings(PnPRegistrationControl.DeviceSettingsFile))
+                    {
+                        ProcessPnPEvent(this, arrival);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.LogMessage(LogGroup, MethodBase.GetCurrentMethod().Name, string.Format("PnP event registration failed: {0}", ex), TraceEventType.Error);
+            }
+            finally
+            {
+                // Set on every path, so the constructor's wait ends even when this thread failed.
+                this.uithreadstarted = true;
+            }
 
-            System.Windows.Forms.Application.Run();
+            // Only Windows delivers device notifications through this thread's message loop.
+            if (PnPRegistrationControl.IsWindows)
+            {
+                System.Windows.Forms.Application.Run();
+            }
         }
 
         /// <summary>

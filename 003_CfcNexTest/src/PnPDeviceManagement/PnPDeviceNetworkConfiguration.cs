@@ -28,6 +28,16 @@ namespace PnPDeviceManagement
             SetNetworkConfigurationProperties(adapterProps, adapterConfigProps);
         }
         /// <summary>
+        /// Adapter and adapter configuration data given by name where no WMI adapter stands
+        /// behind the interface.
+        /// </summary>
+        public PnPDeviceNetworkConfiguration(string pnpdeviceid, string pnpdbccname, Dictionary<string, string> props)
+        {
+            this.PnPDeviceID = pnpdeviceid;
+            this.PnPDbccName = pnpdbccname;
+            this.properties = new Dictionary<string, string>(props ?? new Dictionary<string, string>());
+        }
+        /// <summary>
         /// Merges the adapter properties and the adapter configuration properties. The first name
         /// seen wins, and string arrays are joined with no separator. The configuration properties
         /// are copied only when there are adapter properties as well.

@@ -1,4 +1,5 @@
 using System;
+using CfcNexTest.Hardware;
 
 namespace PnPDeviceManagement
 {

@@ -35,6 +35,16 @@ namespace PnPDeviceManagement
             }
         }
 
+        /// <summary>
+        /// USB device data given by name (Service, Name, Description, PNPDeviceID, ...) where no
+        /// WMI entity stands behind the interface.
+        /// </summary>
+        public PnPDeviceUsbConfiguration(string pnpdbccname, Dictionary<string, string> props)
+        {
+            this.PnPDbccName = pnpdbccname;
+            this.properties = new Dictionary<string, string>(props ?? new Dictionary<string, string>());
+        }
+
         public string PnPDbccName { get; set; }
         /// <summary>
         /// Takes the middle part of a PNPDeviceID of the form BUS\VID_xxxx&amp;PID_yyyy\instance,

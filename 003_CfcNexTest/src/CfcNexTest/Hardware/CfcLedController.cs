@@ -105,7 +105,7 @@ namespace CfcNexTest.Hardware
                 {
                     // Cached after the first successful read. A changed COM assignment is not seen
                     // again until the process restarts.
-                    CfcLedController.comport = Pritatro.DraleBex.Conversions.RegistryHelper.ReadRegistryItem("SYSTEM\\CurrentControlSet\\Enum\\" + CfcLedController.PnPDeviceID + "\\Device Parameters", "PortName");
+                    CfcLedController.comport = CfcNexTest.Hardware.RegistryHelper.ReadRegistryItem("SYSTEM\\CurrentControlSet\\Enum\\" + CfcLedController.PnPDeviceID + "\\Device Parameters", "PortName");
                 }
 
                 return CfcLedController.comport;
@@ -528,7 +528,7 @@ namespace CfcNexTest.Hardware
                 {
                     foreach (string item in oscontrolpanelitems)
                     {
-                        string value = Pritatro.DraleBex.Conversions.RegistryHelper.ReadRegistryItem(path, item, string.Empty);
+                        string value = CfcNexTest.Hardware.RegistryHelper.ReadRegistryItem(path, item, string.Empty);
                         if (!string.IsNullOrEmpty(value))
                         {
                             // Remove-then-Add acts as an overwrite, so a repeated key cannot

@@ -1,5 +1,7 @@
 using System;
 using Microsoft.Win32;
+using System.Security.AccessControl;
+using System.Security.Principal;
 using System.Text;
 
 namespace CfcNexTest.Hardware
@@ -100,6 +102,26 @@ namespace CfcNexTest.Hardware
                 openedKey.Close();
             }
             localMachineRegKey.Close();
+        }
+
+        /// <summary>
+        /// Gives everyone full control of a key under LocalMachine and its subkeys, so that a
+        /// process without administrator rights can write it later. A missing key is left alone.
+        /// </summary>
+        /// <param name="regpath">path in the registry</param>
+        public static void GrantAllAccessPermission(string regpath)
+        {
+            using (RegistryKey openedKey = Registry.LocalMachine.OpenSubKey(regpath, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.ChangePermissions | RegistryRights.ReadKey))
+            {
+                if (openedKey == null)
+                {
+                    return;
+                }
+                RegistrySecurity security = openedKey.GetAccessControl();
+                security.AddAccessRule(new RegistryAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), RegistryRights.FullControl,
+                    InheritanceFlags.ContainerInherit, PropagationFlags.None, AccessControlType.Allow));
+                openedKey.SetAccessControl(security);
+            }
         }
     }
 }

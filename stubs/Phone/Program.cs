@@ -1,0 +1,41 @@
+// Stand-in for the phone on the test station: starts the phone's test-command server (P2K over
+// TCP) and the test app's command socket on 127.0.0.1, both working on the phone state file.
+//   mono Phone.exe [--state phone-state.txt] [--tcmd-port 11000] [--app-port 11001]
+// A port of 0 takes a free one; the ports in use are printed. The adb side is adb.exe (Adb/).
+using System;
+using System.IO;
+using System.Threading;
+
+namespace Phone
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            string stateFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "phone-state.txt");
+            int tcmdPort = 11000;
+            int appPort = 11001;
+            for (int i = 0; i + 1 < args.Length; i += 2)
+            {
+                switch (args[i])
+                {
+                    case "--state": stateFile = Path.GetFullPath(args[i + 1]); break;
+                    case "--tcmd-port": tcmdPort = int.Parse(args[i + 1]); break;
+                    case "--app-port": appPort = int.Parse(args[i + 1]); break;
+                    default:
+                        Console.Error.WriteLine("usage: Phone.exe [--state file] [--tcmd-port port] [--app-port port]");
+                        return 2;
+                }
+            }
+            TestCommandServer tcmd = new TestCommandServer(stateFile, tcmdPort);
+            TestAppServer app = new TestAppServer(stateFile, appPort);
+            tcmd.Start();
+            app.Start();
+            Console.WriteLine("phone state {0}", stateFile);
+            Console.WriteLine("test commands on 127.0.0.1:{0}", tcmd.Port);
+            Console.WriteLine("test app on 127.0.0.1:{0}", app.Port);
+            Thread.Sleep(Timeout.Infinite);
+            return 0;
+        }
+    }
+}

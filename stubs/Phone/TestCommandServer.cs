@@ -1,0 +1,509 @@
+// Stand-in for the phone's test-command task (TCMD, P2K framing) as reached over the phone's USB
+// network interface: a TCP server on 127.0.0.1. A request is a 12-byte header (flags, sequence
+// tag, opcode, rr, 2 unused bytes, 4-byte big-endian data length) and its data; the reply echoes
+// the tag and opcode with flags 0x80 (response) | 0x02 (data follows) | 0x04 (failed), the
+// response code in byte 5, the data length and the data. Each opcode is answered from the phone
+// state and writes change it.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+
+namespace Phone
+{
+    public class TestCommandServer
+    {
+        public const byte Success = 0x00;
+        public const byte UnsupportedOpcode = 0x04;
+        public const byte UnsupportedParameter = 0x05;
+        public const byte GenericFailure = 0x07;
+
+        /// <summary>
+        /// UTAG field numbers of the phone's tag table.
+        /// </summary>
+        private static readonly string[] utagNames =
+        {
+            "dtname", "barcode", "fti", "msn", "model", "carrier", "log_switch", "baseband", "display", "bootmode", "imei", "sku",
+            "date_code", "iccid", "customization_md5_checksum", "bt_mac", "wifi_mac", "build_color", "battery_id", "Bare_Board",
+            "Multi_Sim", "fsg_id", "hw_cfg_dtv", "hw_cfg_dualsim", "hw_cfg_fps", "hw_cfg_imager", "hw_cfg_nfc", "hw_cfg_radio",
+            "hw_cfg_ram", "hw_cfg_storage", "hw_cfg_version", "hw_cfg_frontcolor"
+        };
+
+        private readonly string stateFile;
+        private readonly TcpListener listener;
+
+        public TestCommandServer(string stateFile, int port)
+        {
+            this.stateFile = stateFile;
+            this.listener = new TcpListener(IPAddress.Loopback, port);
+        }
+
+        public int Port
+        {
+            get { return ((IPEndPoint)this.listener.LocalEndpoint).Port; }
+        }
+
+        public void Start()
+        {
+            this.listener.Start();
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    TcpClient client = this.listener.AcceptTcpClient();
+                    new Thread(() => this.Serve(client)) { IsBackground = true }.Start();
+                }
+            }) { IsBackground = true, Name = "TCMD accept" }.Start();
+        }
+
+        /// <summary>
+        /// One connection: requests are answered in order until the host closes it or the phone
+        /// powers off.
+        /// </summary>
+        private void Serve(TcpClient client)
+        {
+            Session session = new Session();
+            using (client)
+            {
+                NetworkStream stream = client.GetStream();
+                try
+                {
+                    byte[] header;
+                    while ((header = ReadExactly(stream, 12)) != null)
+                    {
+                        int length = (header[8] << 24) | (header[9] << 16) | (header[10] << 8) | header[11];
+                        byte[] data = ReadExactly(stream, length);
+                        if (data == null)
+                        {
+                            return;
+                        }
+                        string opcode = header[2].ToString("X2") + header[3].ToString("X2");
+                        Reply reply = PhoneState.Update(this.stateFile, state => state["power"] == "off" ? null : this.Handle(state, session, opcode, data));
+                        if (reply == null)
+                        {
+                            return;
+                        }
+                        byte[] response = new byte[12 + reply.Data.Length];
+                        response[0] = (byte)(0x80 | (reply.Data.Length > 0 ? 0x02 : 0) | (reply.Code != Success ? 0x04 : 0));
+                        response[1] = header[1];
+                        response[2] = header[2];
+                        response[3] = header[3];
+                        response[5] = reply.Code;
+                        response[8] = (byte)(reply.Data.Length >> 24);
+                        response[9] = (byte)(reply.Data.Length >> 16);
+                        response[10] = (byte)(reply.Data.Length >> 8);
+                        response[11] = (byte)reply.Data.Length;
+                        Array.Copy(reply.Data, 0, response, 12, reply.Data.Length);
+                        stream.Write(response, 0, response.Length);
+                        if (reply.CloseAfter)
+                        {
+                            return;
+                        }
+                    }
+                }
+                catch (IOException)
+                {
+                }
+            }
+        }
+
+        private static byte[] ReadExactly(Stream stream, int count)
+        {
+            byte[] buffer = new byte[count];
+            int read = 0;
+            while (read < count)
+            {
+                int n = stream.Read(buffer, read, count - read);
+                if (n <= 0)
+                {
+                    return null;
+                }
+                read += n;
+            }
+            return buffer;
+        }
+
+        private class Session
+        {
+            public string OpenFile;
+            public int FilePosition;
+        }
+
+        private class Reply
+        {
+            public byte Code = Success;
+            public byte[] Data = new byte[0];
+            public bool CloseAfter;
+        }
+
+        private static Reply Ok(string hexData = "")
+        {
+            return new Reply { Data = FromHex(hexData) };
+        }
+
+        private static Reply Fail(byte code, string text = "")
+        {
+            return new Reply { Code = code, Data = Encoding.ASCII.GetBytes(text) };
+        }
+
+        private Reply Handle(PhoneState state, Session session, string opcode, byte[] data)
+        {
+            string hex = ToHex(data);
+            switch (opcode)
+            {
+                case "0FFF":   // PING
+                    return Ok();
+                case "0039":   // Version: the selector names the version string
+                    string version = state["version:" + hex];
+                    return version == null ? Fail(UnsupportedParameter, "unknown version selector " + hex) : Ok("00" + Ascii(version));
+                case "0108":
+                    return Utag(state, data);
+                case "0020":   // Rdelem
+                case "002F":   // STELEM
+                    return Seem(state, opcode == "002F", hex);
+                case "0085":
+                    return Battery(state, data);
+                case "004A":
+                    return Fsac(state, session, data);
+                case "006E":
+                    return Panic(state, data);
+                case "001E":   // PWR_OFF: answered, then the phone goes down
+                    state["power"] = "off";
+                    return new Reply { CloseAfter = true };
+                case "0036":   // SUSPEND
+                    state["suspend_mode"] = hex.Length >= 2 ? hex.Substring(0, 2) : "00";
+                    return Ok(state["suspend_mode"]);
+                case "0097":   // CRTL_ADB: set (00 + state) or query (01)
+                    if (data.Length >= 2 && data[0] == 0)
+                    {
+                        state["adb_enabled"] = data[1] == 1 ? "1" : "0";
+                    }
+                    else if (data.Length < 1 || data[0] != 1)
+                    {
+                        return Fail(UnsupportedParameter);
+                    }
+                    return Ok(state["adb_enabled"] == null ? "FF" : state["adb_enabled"] == "1" ? "01" : "00");
+                case "0C2F":
+                    return Batch(state, data);
+                default:
+                    // Readings of the phone's sensors and other units, by request.
+                    string reading = state["reading:" + opcode + ":" + hex];
+                    return reading == null ? Fail(UnsupportedOpcode, "unsupported opcode " + opcode) : Ok(reading);
+            }
+        }
+
+        private static Reply Utag(PhoneState state, byte[] data)
+        {
+            if (data.Length < 3)
+            {
+                return Fail(UnsupportedParameter);
+            }
+            int field = (data[1] << 8) | data[2];
+            if (field >= utagNames.Length)
+            {
+                return Fail(UnsupportedParameter, "unknown utag " + field);
+            }
+            string key = "utag:" + utagNames[field];
+            if (data[0] == 1)
+            {
+                int length = data.Length >= 5 ? (data[3] << 8) | data[4] : 0;
+                if (data.Length < 5 + length)
+                {
+                    return Fail(UnsupportedParameter, "utag data shorter than its length");
+                }
+                state[key] = Encoding.ASCII.GetString(data, 5, length);
+                return Ok();
+            }
+            string value = state[key] ?? string.Empty;
+            return Ok(value.Length.ToString("X4") + Ascii(value));
+        }
+
+        /// <summary>
+        /// SEEM element read/write: element, record, offset and length (2 bytes each) and the data
+        /// to write. The reply starts with the status byte (00 success, 05 element unavailable,
+        /// 08/09 access out of bounds).
+        /// </summary>
+        private static Reply Seem(PhoneState state, bool write, string hex)
+        {
+            if (hex.Length < 16)
+            {
+                return Fail(UnsupportedParameter);
+            }
+            string key = string.Format("seem:{0}:{1}", hex.Substring(0, 4), Convert.ToInt32(hex.Substring(4, 4), 16));
+            int offset = Convert.ToInt32(hex.Substring(8, 4), 16) * 2;
+            int length = Convert.ToInt32(hex.Substring(12, 4), 16) * 2;
+            string element = state[key];
+            if (write)
+            {
+                string newData = hex.Substring(16);
+                if (length > 0 && newData.Length > length)
+                {
+                    newData = newData.Substring(0, length);
+                }
+                element = (element ?? string.Empty).PadRight(offset, '0');
+                state[key] = element.Substring(0, offset) + newData + (element.Length > offset + newData.Length ? element.Substring(offset + newData.Length) : string.Empty);
+                return Ok("00");
+            }
+            if (element == null)
+            {
+                return Ok("05");
+            }
+            if (offset > element.Length || (length > 0 && offset + length > element.Length))
+            {
+                return Ok("09");
+            }
+            return Ok("00" + (length > 0 ? element.Substring(offset, length) : element.Substring(offset)));
+        }
+
+        private static Reply Battery(PhoneState state, byte[] data)
+        {
+            if (data.Length < 1)
+            {
+                return Fail(UnsupportedParameter);
+            }
+            int element = data.Length >= 3 ? (data[1] << 8) | data[2] : 0;
+            switch (data[0])
+            {
+                case 0x00:   // ReadData: status, format, length, the stored NVM data
+                    string nvm = state["batt:nvm:" + element];
+                    return nvm == null ? Ok("01") : Ok("00" + (state["batt:nvm_format:" + element] ?? "00") + (nvm.Length / 2).ToString("X4") + nvm);
+                case 0x01:   // StoreDataToNVM: element, format, offset, length, data
+                    if (data.Length < 8)
+                    {
+                        return Ok("01");
+                    }
+                    int offset = ((data[4] << 8) | data[5]) * 2;
+                    string stored = (state["batt:nvm:" + element] ?? string.Empty).PadRight(offset, '0');
+                    string newData = ToHex(data).Substring(16);
+                    state["batt:nvm:" + element] = stored.Substring(0, offset) + newData + (stored.Length > offset + newData.Length ? stored.Substring(offset + newData.Length) : string.Empty);
+                    state["batt:nvm_format:" + element] = data[3].ToString("X2");
+                    return Ok("00");
+                case 0x03:   // TTA charger detection
+                    return Ok(state["batt:tta_charger"] == "1" ? "01" : "00");
+                case 0x04:   // ReadGasGauge: the reading as 4 bytes
+                    string gauge = state["batt:gauge:" + element];
+                    return gauge == null ? Fail(UnsupportedParameter, "no gauge reading " + element) : Ok(((uint)int.Parse(gauge)).ToString("X8"));
+                case 0x05:   // Generic charger detection
+                    return Ok(state["batt:charger"] == "1" ? "01" : "00");
+                case 0x08:   // Read/write charging current
+                    if (data.Length < 3)
+                    {
+                        return Fail(UnsupportedParameter);
+                    }
+                    string chargingKey = "batt:charging:" + data[2];
+                    if (data[1] == 1 && data.Length >= 5)
+                    {
+                        state[chargingKey] = ((data[3] << 8) | data[4]).ToString();
+                        return Ok();
+                    }
+                    return Ok(int.Parse(state[chargingKey] ?? "0").ToString("X8"));
+                case 0x0D:   // Read switcher 3 voltage: length and ASCII text
+                    string volts = state["batt:switcher3_voltage"] ?? "1.10";
+                    return Ok(volts.Length.ToString("X2") + Ascii(volts));
+                case 0x02:   // Calibrate
+                case 0x06:   // Select power source
+                case 0x07:   // BATT FET
+                case 0x09:   // Charging on/off
+                case 0x0A:   // VBUS OTG
+                case 0x0B:   // Set switcher 3 voltage
+                case 0x0C:   // External voltage regulator on/off
+                case 0x0E:   // External voltage regulator voltage
+                    state["batt:setting:" + data[0].ToString("X2")] = ToHex(data).Substring(2);
+                    return Ok();
+                default:
+                    return Fail(UnsupportedParameter);
+            }
+        }
+
+        /// <summary>
+        /// FSAC: open (processor, action, attributes, NUL-terminated name), read, write, close,
+        /// delete of the phone's files. Attributes 0 open an existing file for reading; others
+        /// create or truncate it for writing.
+        /// </summary>
+        private static Reply Fsac(PhoneState state, Session session, byte[] data)
+        {
+            if (data.Length < 4)
+            {
+                return Fail(UnsupportedParameter);
+            }
+            int action = (data[2] << 8) | data[3];
+            switch (action)
+            {
+                case 0:
+                    if (data.Length < 8)
+                    {
+                        return Fail(UnsupportedParameter);
+                    }
+                    uint attributes = (uint)((data[4] << 24) | (data[5] << 16) | (data[6] << 8) | data[7]);
+                    string name = Encoding.ASCII.GetString(data, 8, data.Length - 8).TrimEnd('\0');
+                    if (attributes == 0 && state.ReadFile(name) == null)
+                    {
+                        return Fail(GenericFailure, "no such file " + name);
+                    }
+                    if (attributes != 0)
+                    {
+                        state.WriteFile(name, new byte[0]);
+                    }
+                    session.OpenFile = name;
+                    session.FilePosition = 0;
+                    return Ok();
+                case 1:
+                case 2:
+                    if (session.OpenFile == null || data.Length < 8)
+                    {
+                        return Fail(GenericFailure, "no open file");
+                    }
+                    int count = (data[4] << 24) | (data[5] << 16) | (data[6] << 8) | data[7];
+                    byte[] content = state.ReadFile(session.OpenFile) ?? new byte[0];
+                    if (action == 1)
+                    {
+                        byte[] chunk = content.Skip(session.FilePosition).Take(count).ToArray();
+                        session.FilePosition += chunk.Length;
+                        return new Reply { Data = chunk };
+                    }
+                    byte[] written = data.Skip(8).Take(count).ToArray();
+                    state.WriteFile(session.OpenFile, content.Take(session.FilePosition).Concat(written).Concat(content.Skip(session.FilePosition + written.Length)).ToArray());
+                    session.FilePosition += written.Length;
+                    return Ok();
+                case 4:
+                    session.OpenFile = null;
+                    return Ok();
+                case 5:
+                    string deleted = Encoding.ASCII.GetString(data, 4, data.Length - 4).TrimEnd('\0');
+                    if (state.ReadFile(deleted) == null)
+                    {
+                        return Fail(GenericFailure, "no such file " + deleted);
+                    }
+                    state.WriteFile(deleted, null);
+                    return Ok();
+                default:
+                    return Fail(UnsupportedParameter);
+            }
+        }
+
+        /// <summary>
+        /// PANIC: status (number of stored panics), descriptor (size of one panic record), data
+        /// (part of a record) and erase (all records of a type). Records are "panic:type:id" hex.
+        /// </summary>
+        private static Reply Panic(PhoneState state, byte[] data)
+        {
+            if (data.Length < 2)
+            {
+                return Fail(UnsupportedParameter);
+            }
+            int action = (data[0] << 8) | data[1];
+            int type = data.Length >= 4 ? (data[2] << 8) | data[3] : 0;
+            int id = data.Length >= 6 ? (data[4] << 8) | data[5] : 0;
+            List<string> records = state.Keys.Where(k => k.StartsWith("panic:", StringComparison.Ordinal)).ToList();
+            string record = state[string.Format("panic:{0}:{1}", type, id)];
+            switch (action)
+            {
+                case 0:
+                    return Ok(records.Count.ToString("X4"));
+                case 1:
+                    return record == null ? Fail(UnsupportedParameter, "no such panic") : Ok((record.Length / 2).ToString("X8"));
+                case 2:
+                    if (record == null || data.Length < 14)
+                    {
+                        return Fail(UnsupportedParameter, "no such panic");
+                    }
+                    int offset = ((data[6] << 24) | (data[7] << 16) | (data[8] << 8) | data[9]) * 2;
+                    int size = ((data[10] << 24) | (data[11] << 16) | (data[12] << 8) | data[13]) * 2;
+                    return Ok(offset >= record.Length ? string.Empty : record.Substring(offset, Math.Min(size, record.Length - offset)));
+                case 3:
+                    foreach (string key in records.Where(k => k.StartsWith("panic:" + type + ":", StringComparison.Ordinal)))
+                    {
+                        state[key] = null;
+                    }
+                    return Ok();
+                default:
+                    return Fail(UnsupportedParameter);
+            }
+        }
+
+        /// <summary>
+        /// Batch engine: start/stop a batch file kept on the phone, its state, version
+        /// information and descriptor. Status words are 0000 for success, 0001 for a missing file.
+        /// </summary>
+        private static Reply Batch(PhoneState state, byte[] data)
+        {
+            if (data.Length < 2)
+            {
+                return Fail(UnsupportedParameter);
+            }
+            int action = (data[0] << 8) | data[1];
+            string engineVersion = state["batch:engine_version"] ?? "00010000";
+            switch (action)
+            {
+                case 0:
+                    string started = BatchFileName(data, 6);
+                    if (state["batch:file:" + started] == null)
+                    {
+                        return Ok("0001");
+                    }
+                    state["batch:state"] = "0001";
+                    state["batch:current"] = started;
+                    return Ok("0000");
+                case 1:
+                    state["batch:state"] = "0000";
+                    state["batch:current"] = null;
+                    return Ok("0000");
+                case 2:
+                    return Ok(state["batch:state"] ?? "0000");
+                case 3:
+                    string name = BatchFileName(data, 2);
+                    if (name.Length == 0)
+                    {
+                        return Ok("0000" + engineVersion);
+                    }
+                    // spec version (2 bytes), user version (5 bytes), CRC (3 bytes), as stored
+                    string versions = state["batch:file:" + name];
+                    return versions == null ? Ok("0001" + engineVersion) : Ok("0000" + engineVersion + versions);
+                case 4:
+                    string descriptor = state["batch:descriptor:" + BatchFileName(data, 2)];
+                    return descriptor == null ? Ok("0001") : Ok("0000" + descriptor);
+                default:
+                    return Fail(UnsupportedParameter);
+            }
+        }
+
+        private static string BatchFileName(byte[] data, int start)
+        {
+            StringBuilder name = new StringBuilder();
+            for (int i = start; i + 1 < data.Length; i += 2)
+            {
+                char c = (char)((data[i] << 8) | data[i + 1]);
+                if (c == '\0')
+                {
+                    break;
+                }
+                name.Append(c);
+            }
+            return name.ToString();
+        }
+
+        private static string Ascii(string text)
+        {
+            return ToHex(Encoding.ASCII.GetBytes(text));
+        }
+
+        private static string ToHex(byte[] data)
+        {
+            return BitConverter.ToString(data).Replace("-", string.Empty);
+        }
+
+        private static byte[] FromHex(string hex)
+        {
+            byte[] bytes = new byte[hex.Length / 2];
+            for (int i = 0; i < bytes.Length; i++)
+            {
+                bytes[i] = Convert.ToByte(hex.Substring(i * 2, 2), 16);
+            }
+            return bytes;
+        }
+    }
+}

@@ -191,8 +191,8 @@ namespace PnPDeviceManagement
             catch(System.ComponentModel.Win32Exception win32Ex)
             {
                 // The process starts by file name only, so a missing adb.exe shows up here as a
-                // Win32 error (2, file not found; its text differs between runtimes).
-                if (win32Ex.NativeErrorCode == 2)
+                // Win32 error.
+                if (win32Ex.Message.Contains("The system cannot find the file specified"))
                 {
                     errCode = -9109979;
                     errMsg = "Cannot find the adb.exe application in order to run ADB.";

@@ -35,12 +35,24 @@ namespace Phone
             this.listener.Start();
             new Thread(() =>
             {
-                while (true)
+                try
                 {
-                    TcpClient client = this.listener.AcceptTcpClient();
-                    new Thread(() => this.Serve(client)) { IsBackground = true }.Start();
+                    while (true)
+                    {
+                        TcpClient client = this.listener.AcceptTcpClient();
+                        new Thread(() => this.Serve(client)) { IsBackground = true }.Start();
+                    }
+                }
+                catch (SocketException)
+                {
+                    // Stop() closed the listener.
                 }
             }) { IsBackground = true, Name = "test app accept" }.Start();
+        }
+
+        public void Stop()
+        {
+            this.listener.Stop();
         }
 
         private void Serve(TcpClient client)

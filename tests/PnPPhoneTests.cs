@@ -1,0 +1,104 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using PnPDeviceManagement;
+using testcommandsharp;
+using Xunit;
+using Kind = PnPDeviceManagement.InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE;
+
+namespace Tests
+{
+    /// <summary>
+    /// 003's PnP device manager and test commands against the phone stand-in (stubs/Phone), which
+    /// each test starts on a free 127.0.0.1 port with its own state file; the manager finds the
+    /// phone's interfaces through the device settings file (PNP_DEVICES).
+    /// </summary>
+    [Collection("PnP")]
+    public class PnPPhoneTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "pnpphone-" + Guid.NewGuid().ToString("N"));
+        readonly string state;
+        Phone.TestCommandServer phone;
+
+        public PnPPhoneTests()
+        {
+            Directory.CreateDirectory(dir);
+            state = Path.Combine(dir, "phone-state.txt");
+            File.WriteAllLines(state, new[] { "serial=TST0001", "power=on", "utag:sku=XT0001", "prop:ro.product.model=Stand-in Phone" });
+        }
+
+        public void Dispose()
+        {
+            phone?.Stop();
+            Directory.Delete(dir, true);
+        }
+
+        int StartPhone()
+        {
+            phone = new Phone.TestCommandServer(state, 0);
+            phone.Start();
+            return phone.Port;
+        }
+
+        PnPDeviceManager StartManager(string devices)
+        {
+            string file = Path.Combine(dir, "pnpdevices.conf");
+            File.WriteAllText(file, devices);
+            Environment.SetEnvironmentVariable("PNP_DEVICES", file);
+            testcommandclass.MyManager = new PnPDeviceManager();
+            testcommandclass.InitializePNPManager(1, null);
+            return testcommandclass.MyManager;
+        }
+
+        [Fact]
+        public void PhoneArrivesAndConnectsOnPathPrefix1()
+        {
+            PnPDeviceManager manager = StartManager($"1 NETWORK 127.0.0.1:{StartPhone()}\n");
+            Assert.True(manager.WaitForArrival(1, Kind.NETWORK, 1000));
+            Assert.True(manager.Connect(1, Kind.NETWORK, null));
+        }
+
+        [Fact]
+        public void TestCommandsAreAnsweredFromThePhoneState()
+        {
+            StartManager($"1 NETWORK 127.0.0.1:{StartPhone()}\n");
+            Assert.Equal(0, new PING { MaxRetries = 1 }.Execute(1, Kind.NETWORK, 2000, 2000));
+
+            UTAG write = new UTAG { UTAGAction = UTAG.Action.WriteAccess, UTAGItemField = UTAG.ItemField.sku, DataField = "XT0042" };
+            write.Build();
+            write.Execute(1, Kind.NETWORK, 2000, 2000);
+            UTAG read = new UTAG { UTAGAction = UTAG.Action.ReadAccess, UTAGItemField = UTAG.ItemField.sku };
+            read.Build();
+            read.Execute(1, Kind.NETWORK, 2000, 2000);
+            Assert.Equal("XT0042", read.ResponseData);
+        }
+
+        [Fact]
+        public void AdbShellGetpropReachesThePhone()
+        {
+            Environment.SetEnvironmentVariable("PHONE_STATE", state);
+            Environment.SetEnvironmentVariable("PATH", AppDomain.CurrentDomain.BaseDirectory + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+            StartManager("1 ADB TST0001\n");
+            ADB adb = new ADB { Command = "shell getprop ro.product.model" };
+            adb.Execute(1, Kind.ADB, 10000, 10000);
+            Assert.Equal("Stand-in Phone", adb.CommandResponse.Trim());
+        }
+
+        [Fact]
+        public void CommandFailsWithItsPnPErrorWhenNoPhoneListens()
+        {
+            TcpListener unused = new TcpListener(IPAddress.Loopback, 0);
+            unused.Start();
+            int port = ((IPEndPoint)unused.LocalEndpoint).Port;
+            unused.Stop();
+            StartManager($"1 NETWORK 127.0.0.1:{port}\n");
+
+            Stopwatch watch = Stopwatch.StartNew();
+            TestCommandException error = Assert.Throws<TestCommandException>(() => new PING { MaxRetries = 1 }.Execute(1, Kind.NETWORK, 2000, 2000));
+            Assert.Equal(TestCommandResponseCode.SendDataFailed, error.ResponseCode);
+            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30));
+        }
+    }
+}

@@ -13,7 +13,7 @@ namespace TorreDex
     /// reports no serial number, and places it into the IMoto.cache.
     /// </summary>
 
-    public class ScanMissingSerialNumberSetup : IMoto.SetupTest
+    public class ScanMissingSerialNumberSetup : SetupTest
     {
         private String TAG
         {

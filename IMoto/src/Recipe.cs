@@ -45,6 +45,42 @@ namespace IMoto
 	}
 
 	/// <summary>
+	/// The interface a test command connects on.
+	/// </summary>
+	public enum InterfaceType
+	{
+		DPP_PST,
+	}
+
+	/// <summary>
+	/// The mode the phone runs in: normal (BP) or factory test (FTM).
+	/// </summary>
+	public enum Mode
+	{
+		BP,
+		FTM,
+	}
+
+	/// <summary>
+	/// The phone's network test-command sockets.
+	/// </summary>
+	public enum NetworkInterfaceType
+	{
+		SOCKET1,
+		SOCKET2,
+	}
+
+	/// <summary>
+	/// Factory flags kept on the phone.
+	/// </summary>
+	[Flags]
+	public enum DeviceFlags
+	{
+		None = 0,
+		FilePhoneHalt = 1,
+	}
+
+	/// <summary>
 	/// The outcome of a step. Success and Passed, Failure and Failed are the same outcome under two
 	/// names, so a step that returns either is logged the same way.
 	/// </summary>

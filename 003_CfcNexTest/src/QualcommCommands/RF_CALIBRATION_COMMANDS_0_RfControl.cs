@@ -18,6 +18,11 @@ namespace QualcommCommands
 
         protected FTM_Command_ID_Type RfSubCommand { get; set; }
         /// <summary>
+        /// Length of the header a reply echoes: command code, subsystem id, mode id and
+        /// sub-command (1 + 1 + 2 + 2 bytes). The reply data starts after it.
+        /// </summary>
+        protected const int ResponseHeaderLength = 6;
+        /// <summary>
         /// These statics form global state: every RfCommand sees the last band and path set,
         /// regardless of which instance set them.
         /// </summary>

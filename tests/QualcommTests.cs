@@ -1,16 +1,94 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using PnPDeviceManagement;
+using Pritatro.NexTestEquipment.TestSet;
 using QualcommCommands;
+using testcommandsharp;
 using Xunit;
+using Kind = PnPDeviceManagement.InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE;
 
 namespace Tests
 {
-	public class QualcommTests
+	/// <summary>
+	/// 003's Qualcomm diag commands through the PnP network transport against the diag side of the
+	/// phone stand-in (stubs/Phone/DiagServer.cs), each test on a free 127.0.0.1 port with its own
+	/// state file.
+	/// </summary>
+	[Collection("PnP")]
+	public class QualcommTests : IDisposable
 	{
+		readonly string dir = Path.Combine(Path.GetTempPath(), "qcdiag-" + Guid.NewGuid().ToString("N"));
+		readonly string state;
+		Phone.DiagServer phone;
+
+		/// <summary>
+		/// The host program's part the commands need: a loader whose log keeps nothing.
+		/// </summary>
+		class Host : IMoto.ILoader, IMoto.ILog
+		{
+			public T LoadInterface<T>() { return this is T ? (T)(object)this : default(T); }
+			public T LoadInterface<T>(string assemblyName) { return LoadInterface<T>(); }
+			public List<T> LoadInterfaces<T>(List<string> assemblyNames) { return new List<T>(); }
+			public object UnWrap(object wrapper) { return wrapper; }
+			public void Assert(string tag, bool value, string message) { }
+			public void Critical(string tag, string message) { }
+			public void Error(string tag, string message) { }
+			public void Warning(string tag, string message) { }
+			public void Info(string tag, string message) { }
+			public void Debug(string tag, string message) { }
+			public void Verbose(string tag, string message) { }
+			public void Log(IMoto.LogLevel level, string tag, string message) { }
+			public string GenerateErrorReport(string folder, string tag) { return null; }
+			public string OutputMemoryLog() { return null; }
+			public void ShowLogViewer() { }
+		}
+
+		public QualcommTests()
+		{
+			new EllaNo.Moto().SetStatic(new Host());
+			Directory.CreateDirectory(dir);
+			state = Path.Combine(dir, "phone-state.txt");
+			File.WriteAllLines(state, new[] { "power=on", "esn=8012ABCD", "ftm:rx_agc=-512",
+				"file:/nv/item_files/test=" + Convert.ToBase64String(Encoding.ASCII.GetBytes("efs content")) });
+		}
+
+		public void Dispose()
+		{
+			phone?.Stop();
+			Directory.Delete(dir, true);
+		}
+
 		static List<byte> Hex(string hex)
 		{
 			return Enumerable.Range(0, hex.Length / 2).Select(i => Convert.ToByte(hex.Substring(i * 2, 2), 16)).ToList();
+		}
+
+		void Connect(int port)
+		{
+			string file = Path.Combine(dir, "pnpdevices.conf");
+			File.WriteAllText(file, $"1 NETWORK 127.0.0.1:{port}\n");
+			Environment.SetEnvironmentVariable("PNP_DEVICES", file);
+			testcommandclass.MyManager = new PnPDeviceManager();
+			testcommandclass.InitializePNPManager(1, null);
+		}
+
+		void StartPhone()
+		{
+			phone = new Phone.DiagServer(state, 0);
+			phone.Start();
+			Connect(phone.Port);
+		}
+
+		string State(string key)
+		{
+			string line = File.ReadAllLines(state).FirstOrDefault(l => l.StartsWith(key + "="));
+			return line?.Substring(key.Length + 1);
 		}
 
 		[Fact]
@@ -30,6 +108,143 @@ namespace Tests
 				ushort crc = QualcommCRC.CalculateCRC(bytes, bytes.Count - 3);
 				Assert.Equal(bytes[bytes.Count - 3], (byte)(crc & 0xFF));
 				Assert.Equal(bytes[bytes.Count - 2], (byte)(crc >> 8));
+			}
+		}
+
+		[Fact]
+		public void NvItemWrittenIsReadBackWithFlagAndEscapeBytes()
+		{
+			StartPhone();
+			List<byte> data = new List<byte> { 0x7E, 0x7D, 0x01, 0x5E };
+			NvItemWrite write = new NvItemWrite { NvItem = 550, ItemData = data };
+			write.Execute(1, Kind.NETWORK, 2000, 2000);
+			NvItemRead read = new NvItemRead { NvItem = 550 };
+			read.Execute(1, Kind.NETWORK, 2000, 2000);
+			Assert.Equal(data, read.ItemData.Take(4));
+			Assert.Equal(0, read.Status);
+		}
+
+		[Fact]
+		public void UnwrittenNvItemFailsWithNotActive()
+		{
+			StartPhone();
+			TestCommandException error = Assert.Throws<TestCommandException>(() => new NvItemRead { NvItem = 551 }.Execute(1, Kind.NETWORK, 2000, 2000));
+			Assert.Equal(TestCommandErrorCode.ReadWriteNVResponseVariableWasNotActiveError05, error.CmdSpecificErrorCode);
+		}
+
+		[Fact]
+		public void RawCommandReturnsTheFramedReplyAndModeChangeAndStatusReachThePhone()
+		{
+			StartPhone();
+			QualcommRawCommand raw = new QualcommRawCommand();
+			raw.Execute("290300", 1, Kind.NETWORK, 2000, 2000);
+			Assert.StartsWith("290300", raw.ResponseData);
+			Assert.EndsWith("7E", raw.ResponseData);
+			Assert.Equal("3", State("diag:mode"));
+
+			new ChangeMode { Mode = ChangeMode.OperatingMode.OnlineMode }.Execute(1, Kind.NETWORK, 2000, 2000);
+			Assert.Equal("4", State("diag:mode"));
+			DMSSStatus status = new DMSSStatus();
+			status.Execute(1, Kind.NETWORK, 2000, 2000);
+			Assert.Equal(0x8012ABCDu, status.Esn);
+		}
+
+		[Fact]
+		public void EventMaskSetIsReadBackAndReportingSwitchesOn()
+		{
+			StartPhone();
+			List<byte> mask = Enumerable.Repeat((byte)0, 128).ToList();
+			SetMaskRequest set = new SetMaskRequest { NumBits = 1024, Mask = mask };
+			set.SetEventIdEnable(19, true, ref mask);
+			set.Execute(1, Kind.NETWORK, 2000, 2000);
+			GetMaskRequest get = new GetMaskRequest();
+			get.Execute(1, Kind.NETWORK, 2000, 2000);
+			Assert.Equal(1024, get.NumBits);
+			Assert.Equal(8, get.Mask[2]);
+
+			new EventReportControl { OperationSwitch = EventReportControl.Scheduling.ON }.Execute(1, Kind.NETWORK, 2000, 2000);
+			Assert.Equal("on", State("diag:event_report"));
+		}
+
+		[Fact]
+		public void EfsFileIsOpenedReadAndClosed()
+		{
+			StartPhone();
+			Efs2DiagOpen open = new Efs2DiagOpen { Path = Encoding.ASCII.GetBytes("/nv/item_files/test\0").ToList() };
+			open.Execute(1, Kind.NETWORK, 2000, 2000);
+			Assert.Equal(0u, open.ERRNO);
+			Efs2DiagRead read = new Efs2DiagRead { FD = open.FD, NBYTE = 100 };
+			read.Execute(1, Kind.NETWORK, 2000, 2000);
+			Assert.Equal("efs content", Encoding.ASCII.GetString(read.DATA.ToArray()));
+			Efs2DiagClose close = new Efs2DiagClose { FD = open.FD };
+			close.Execute(1, Kind.NETWORK, 2000, 2000);
+			Assert.Equal(0u, close.ERRNO);
+		}
+
+		[Fact]
+		public void UimClientRegistrationGetsAClientId()
+		{
+			StartPhone();
+			UimRegisterClientId register = new UimRegisterClientId { ClientReference = 7 };
+			register.Execute(1, Kind.NETWORK, 2000, 2000);
+			Assert.Equal(1u, register.ClientIdLow);
+		}
+
+		[Fact]
+		public void RfModeIsSetAndRxAgcRead()
+		{
+			StartPhone();
+			new SetRfMode { RfBand = RfBand.BAND_4 }.Execute(1, Kind.NETWORK, 2000, 2000);
+			Assert.Equal(((ushort)FTM_RF_Mode_Enum.PHONE_MODE_LTE_B4).ToString(), State("ftm:rf_mode"));
+			GetRxAgc agc = new GetRxAgc();
+			agc.Execute(1, Kind.NETWORK, 2000, 2000);
+			Assert.Equal(-512, agc.AgcValue);
+		}
+
+		[Fact]
+		public void WcdmaEventIsConfirmedOnlyAfterItsCommand()
+		{
+			StartPhone();
+			new StartWcdmaMode().Execute(1, Kind.NETWORK, 2000, 2000);
+			new WcdmaNonSignalingWaitForEvent { Event = FTM_WCDMA_BER_EVENT_STATUS_Enum.FTM_WCDMA_BER_START_MODE_CNF }.Execute(1, Kind.NETWORK, 2000, 2000);
+			TestCommandException error = Assert.Throws<TestCommandException>(() =>
+				new WcdmaNonSignalingWaitForEvent { Event = FTM_WCDMA_BER_EVENT_STATUS_Enum.FTM_WCDMA_BER_ACQ_CNF }.Execute(1, Kind.NETWORK, 2000, 2000));
+			Assert.Equal(TestCommandErrorCode.WcdmaAcquireCellFailedDueToEventResponseStatusFailure, error.CmdSpecificErrorCode);
+		}
+
+		[Fact]
+		public void ReplyWithABadCrcIsNotTakenAsTheResponse()
+		{
+			// A diag port that answers every request with its own frame but a wrong CRC.
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			Thread port = new Thread(() =>
+			{
+				try
+				{
+					using (TcpClient client = listener.AcceptTcpClient())
+					{
+						byte[] buffer = new byte[256];
+						int count = client.GetStream().Read(buffer, 0, buffer.Length);
+						buffer[count - 2] ^= 0x01;
+						client.GetStream().Write(buffer, 0, count);
+						Thread.Sleep(3000);
+					}
+				}
+				catch (Exception)
+				{
+				}
+			}) { IsBackground = true };
+			port.Start();
+			Connect(((IPEndPoint)listener.LocalEndpoint).Port);
+			try
+			{
+				TestCommandException error = Assert.Throws<TestCommandException>(() => new QualcommRawCommand().Execute("290300", 1, Kind.NETWORK, 1000, 1000));
+				Assert.Equal(TestCommandResponseCode.ReceiveDataFailed, error.ResponseCode);
+			}
+			finally
+			{
+				listener.Stop();
 			}
 		}
 	}

@@ -172,10 +172,15 @@ namespace QualcommCommands
     }
 
     /// <summary>
-    /// Status word of a TD-SCDMA wait-for-event reply (16 bits at offset 10; 0 is success).
+    /// Status word of a TD-SCDMA wait-for-event reply (16 bits at offset 10; 0 is success), with
+    /// the members of FTM_GSM_BER_SYNC_STATUS_ERROR_CODE_Enum.
     /// </summary>
     public enum FTM_TDSCDMA_BER_SYNC_STATUS_ERROR_CODE_Enum : ushort
     {
+        FTM_TDSCDMA_BER_SYNC_STATUS_SUCCESS = 0,
+        FTM_TDSCDMA_BER_SYNC_STATUS_GEN_FAILURE = 1,
+        FTM_TDSCDMA_BER_SYNC_STATUS_TIMEOUT_EXPIRED = 2,
+        FTM_TDSCDMA_BER_SYNC_STATUS_EVENT_STATUS_FAILED = 3,
     }
 
     /// <summary>
@@ -207,11 +212,15 @@ namespace QualcommCommands
     }
 
     /// <summary>
-    /// Status word of a WCDMA wait-for-event reply (16 bits at offset 10; 0 is success).
+    /// Status word of a WCDMA wait-for-event reply (16 bits at offset 10; 0 is success), with the
+    /// members of FTM_GSM_BER_SYNC_STATUS_ERROR_CODE_Enum.
     /// </summary>
     public enum FTM_WCDMA_BER_SYNC_STATUS_ERROR_CODE_Enum : ushort
     {
         FTM_WCDMA_BER_SYNC_STATUS_SUCCESS = 0,
+        FTM_WCDMA_BER_SYNC_STATUS_GEN_FAILURE = 1,
+        FTM_WCDMA_BER_SYNC_STATUS_TIMEOUT_EXPIRED = 2,
+        FTM_WCDMA_BER_SYNC_STATUS_EVENT_STATUS_FAILED = 3,
     }
 
     /// <summary>

@@ -1,0 +1,557 @@
+// Stand-in for the phone's Qualcomm diag port: a TCP server on 127.0.0.1 taking diag frames
+// (payload, CRC-16 low byte first, 0x7D/0x7E escaped, ended by 0x7E) and answering each from the
+// phone state file shared with the other sides. Requests whose CRC is wrong, and commands it does
+// not know, get the diag "bad command" reply (0x13 and the request). State keys: nv:<item> (hex of
+// the 128 data bytes), file:<path> (EFS files, as for the other sides), esn (hex), diag:mode,
+// diag:event_report, diag:event_mask and diag:log_mask:<equipment> (hex), uim:client (next client
+// id), ftm:rf_mode, ftm:channel, ftm:tx, ftm:rx_agc and ftm:adc:<channel> (numbers), wcdma:events
+// (confirmed WCDMA non-signalling events, e.g. "0,1").
+//   new DiagServer(stateFile, port).Start()   (port 0 takes a free one; Port tells which)
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+
+namespace Phone
+{
+    public class DiagServer
+    {
+        private const byte BadCommand = 0x13;
+        private const ushort WcdmaBerMode = 10;
+        private const ushort WcdmaBerResponseId = 0x1002;
+
+        private readonly string stateFile;
+        private readonly TcpListener listener;
+        private readonly Dictionary<uint, string> openFiles = new Dictionary<uint, string>();
+
+        public DiagServer(string stateFile, int port)
+        {
+            this.stateFile = stateFile;
+            this.listener = new TcpListener(IPAddress.Loopback, port);
+        }
+
+        public int Port
+        {
+            get { return ((IPEndPoint)this.listener.LocalEndpoint).Port; }
+        }
+
+        public void Start()
+        {
+            this.listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        TcpClient client = this.listener.AcceptTcpClient();
+                        new Thread(() => this.Serve(client)) { IsBackground = true }.Start();
+                    }
+                }
+                catch (SocketException)
+                {
+                    // Stop() closed the listener.
+                }
+            }) { IsBackground = true, Name = "Diag accept" }.Start();
+        }
+
+        public void Stop()
+        {
+            this.listener.Stop();
+        }
+
+        private void Serve(TcpClient client)
+        {
+            using (client)
+            {
+                NetworkStream stream = client.GetStream();
+                List<byte> frame = new List<byte>();
+                byte[] buffer = new byte[4096];
+                try
+                {
+                    int count;
+                    while ((count = stream.Read(buffer, 0, buffer.Length)) > 0)
+                    {
+                        for (int i = 0; i < count; i++)
+                        {
+                            if (buffer[i] != 0x7E)
+                            {
+                                frame.Add(buffer[i]);
+                                continue;
+                            }
+                            byte[] request = Unframe(frame);
+                            frame.Clear();
+                            if (request == null)
+                            {
+                                continue;
+                            }
+                            byte[] reply = PhoneState.Update(this.stateFile, state => state["power"] == "off" ? null : this.Handle(state, request));
+                            if (reply == null)
+                            {
+                                return;
+                            }
+                            byte[] framed = Frame(reply);
+                            stream.Write(framed, 0, framed.Length);
+                        }
+                    }
+                }
+                catch (IOException)
+                {
+                }
+            }
+        }
+
+        /// <summary>
+        /// Unescapes a frame (without its flag); a frame whose CRC does not match becomes a bad
+        /// command request. Empty frames (flags in a row) give null.
+        /// </summary>
+        private static byte[] Unframe(List<byte> frame)
+        {
+            if (frame.Count == 0)
+            {
+                return null;
+            }
+            List<byte> data = new List<byte>(frame.Count);
+            for (int i = 0; i < frame.Count; i++)
+            {
+                data.Add(frame[i] == 0x7D && i + 1 < frame.Count ? (byte)(frame[++i] ^ 0x20) : frame[i]);
+            }
+            if (data.Count < 3 || Crc(data, data.Count - 2) != (ushort)(data[data.Count - 2] | (data[data.Count - 1] << 8)))
+            {
+                return new byte[] { BadCommand };
+            }
+            return data.GetRange(0, data.Count - 2).ToArray();
+        }
+
+        private static byte[] Frame(byte[] payload)
+        {
+            List<byte> data = new List<byte>(payload);
+            ushort crc = Crc(data, data.Count);
+            data.Add((byte)crc);
+            data.Add((byte)(crc >> 8));
+            List<byte> frame = new List<byte>(data.Count + 8);
+            foreach (byte b in data)
+            {
+                if (b == 0x7D || b == 0x7E)
+                {
+                    frame.Add(0x7D);
+                    frame.Add((byte)(b ^ 0x20));
+                }
+                else
+                {
+                    frame.Add(b);
+                }
+            }
+            frame.Add(0x7E);
+            return frame.ToArray();
+        }
+
+        private static ushort Crc(IList<byte> data, int count)
+        {
+            ushort crc = 0xFFFF;
+            for (int i = 0; i < count; i++)
+            {
+                crc ^= data[i];
+                for (int bit = 0; bit < 8; bit++)
+                {
+                    crc = (ushort)((crc & 1) != 0 ? (crc >> 1) ^ 0x8408 : crc >> 1);
+                }
+            }
+            return (ushort)~crc;
+        }
+
+        private byte[] Handle(PhoneState state, byte[] request)
+        {
+            switch (request[0])
+            {
+                case 0x0C: return DmssStatus(state);
+                case 0x26: return NvRead(state, request);
+                case 0x27: return NvWrite(state, request);
+                case 0x29: return ChangeMode(state, request);
+                case 0x4B: return SubsystemDispatch(state, request);
+                case 0x60: return EventReportControl(state, request);
+                case 0x73: return LoggingConfiguration(state, request);
+                case 0x80: return SubsystemDispatchV2(state, request);
+                case 0x81: return EventMask(state, request, false);
+                case 0x82: return EventMask(state, request, true);
+            }
+            return BadCommandReply(request);
+        }
+
+        private static byte[] BadCommandReply(byte[] request)
+        {
+            return new byte[] { BadCommand }.Concat(request.Take(16)).ToArray();
+        }
+
+        private static byte[] Hex(string text, int length)
+        {
+            byte[] bytes = new byte[length];
+            for (int i = 0; text != null && i < length && 2 * i + 1 < text.Length; i++)
+            {
+                bytes[i] = Convert.ToByte(text.Substring(2 * i, 2), 16);
+            }
+            return bytes;
+        }
+
+        private static string Hex(IEnumerable<byte> bytes)
+        {
+            return string.Concat(bytes.Select(b => b.ToString("X2")));
+        }
+
+        private static long Number(PhoneState state, string key)
+        {
+            long value;
+            return long.TryParse(state[key], out value) ? value : 0;
+        }
+
+        private static byte[] DmssStatus(PhoneState state)
+        {
+            byte[] reply = new byte[48];
+            reply[0] = 0x0C;
+            Array.Copy(BitConverter.GetBytes(Convert.ToUInt32(state["esn"] ?? "0", 16)), 0, reply, 4, 4);
+            return reply;
+        }
+
+        /// <summary>
+        /// NV read: the item's 128 data bytes and status 0, or status 5 (not active) when the item
+        /// was never written.
+        /// </summary>
+        private static byte[] NvRead(PhoneState state, byte[] request)
+        {
+            if (request.Length < 133)
+            {
+                return BadCommandReply(request);
+            }
+            byte[] reply = (byte[])request.Clone();
+            string data = state["nv:" + BitConverter.ToUInt16(request, 1)];
+            Array.Copy(Hex(data, 128), 0, reply, 3, 128);
+            reply[131] = (byte)(data == null ? 5 : 0);
+            reply[132] = 0;
+            return reply;
+        }
+
+        private static byte[] NvWrite(PhoneState state, byte[] request)
+        {
+            if (request.Length < 133)
+            {
+                return BadCommandReply(request);
+            }
+            state["nv:" + BitConverter.ToUInt16(request, 1)] = Hex(request.Skip(3).Take(128));
+            byte[] reply = (byte[])request.Clone();
+            reply[131] = 0;
+            reply[132] = 0;
+            return reply;
+        }
+
+        private static byte[] ChangeMode(PhoneState state, byte[] request)
+        {
+            state["diag:mode"] = BitConverter.ToUInt16(request, 1).ToString();
+            return request;
+        }
+
+        private static byte[] EventReportControl(PhoneState state, byte[] request)
+        {
+            state["diag:event_report"] = request.Length > 1 && request[1] != 0 ? "on" : "off";
+            return new byte[] { 0x60, 0x00, 0x00 };
+        }
+
+        /// <summary>
+        /// Event mask get (0x81) and set (0x82): error byte 0, the bit count at 4 and the mask at 6.
+        /// The phone has 1024 events.
+        /// </summary>
+        private static byte[] EventMask(PhoneState state, byte[] request, bool set)
+        {
+            if (set)
+            {
+                int bits = BitConverter.ToUInt16(request, 4);
+                state["diag:event_mask"] = Hex(request.Skip(6).Take(bits / 8));
+            }
+            byte[] mask = state["diag:event_mask"] == null ? new byte[128] : Hex(state["diag:event_mask"], state["diag:event_mask"].Length / 2);
+            List<byte> reply = new List<byte> { request[0], 0, 0, 0 };
+            reply.AddRange(BitConverter.GetBytes((ushort)(mask.Length * 8)));
+            reply.AddRange(mask);
+            return reply.ToArray();
+        }
+
+        /// <summary>
+        /// Log mask configuration: retrieve the item counts of the 16 equipment ids, set or get the
+        /// mask of one equipment id (4096 items each).
+        /// </summary>
+        private static byte[] LoggingConfiguration(PhoneState state, byte[] request)
+        {
+            uint operation = BitConverter.ToUInt32(request, 4);
+            List<byte> reply = new List<byte>(request.Take(8));
+            switch (operation)
+            {
+                case 0:
+                    reply.AddRange(BitConverter.GetBytes(0u));
+                    break;
+                case 1:
+                    reply.AddRange(BitConverter.GetBytes(0u));
+                    for (int i = 0; i < 16; i++)
+                    {
+                        reply.AddRange(BitConverter.GetBytes(4096u));
+                    }
+                    break;
+                case 3:
+                case 4:
+                    uint equipment = BitConverter.ToUInt32(request, 8);
+                    if (equipment > 15)
+                    {
+                        reply.AddRange(BitConverter.GetBytes(1u));
+                        break;
+                    }
+                    string key = "diag:log_mask:" + equipment;
+                    if (operation == 3)
+                    {
+                        uint items = BitConverter.ToUInt32(request, 12);
+                        state[key] = Hex(request.Skip(16).Take((int)((items + 7) / 8)));
+                    }
+                    byte[] mask = Hex(state[key], 512);
+                    reply.AddRange(BitConverter.GetBytes(0u));
+                    reply.AddRange(BitConverter.GetBytes(equipment));
+                    reply.AddRange(BitConverter.GetBytes(4096u));
+                    reply.AddRange(mask);
+                    break;
+                default:
+                    reply.AddRange(BitConverter.GetBytes(2u));
+                    break;
+            }
+            return reply.ToArray();
+        }
+
+        private byte[] SubsystemDispatch(PhoneState state, byte[] request)
+        {
+            if (request.Length < 4)
+            {
+                return BadCommandReply(request);
+            }
+            switch (request[1])
+            {
+                case 11: return request.Length >= 6 ? Ftm(state, request) : BadCommandReply(request);
+                case 19: return Efs(state, request);
+            }
+            return BadCommandReply(request);
+        }
+
+        private byte[] SubsystemDispatchV2(PhoneState state, byte[] request)
+        {
+            // UIM diag (subsystem 33): client id registration and deregistration, answered at once
+            // (command status 1, delayed count 1, MMGSDI status 0, client id high and low).
+            if (request.Length >= 8 && request[1] == 33)
+            {
+                ushort code = BitConverter.ToUInt16(request, 2);
+                List<byte> reply = new List<byte>(request.Take(4));
+                reply.AddRange(BitConverter.GetBytes(1u));
+                reply.AddRange(BitConverter.GetBytes((ushort)0));
+                reply.AddRange(BitConverter.GetBytes((ushort)1));
+                reply.AddRange(BitConverter.GetBytes(0u));
+                if (code == 0)
+                {
+                    long client = Number(state, "uim:client") + 1;
+                    state["uim:client"] = client.ToString();
+                    reply.AddRange(BitConverter.GetBytes(0u));
+                    reply.AddRange(BitConverter.GetBytes((uint)client));
+                }
+                else
+                {
+                    reply.AddRange(new byte[8]);
+                }
+                return reply.ToArray();
+            }
+            return BadCommandReply(request);
+        }
+
+        /// <summary>
+        /// FTM: WCDMA non-signalling (mode 10) or an RF command, which is answered with the request
+        /// itself after recording what it sets and filling in what it reads.
+        /// </summary>
+        private static byte[] Ftm(PhoneState state, byte[] request)
+        {
+            ushort mode = BitConverter.ToUInt16(request, 2);
+            if (mode == WcdmaBerMode)
+            {
+                return WcdmaNonSignaling(state, request);
+            }
+            byte[] reply = (byte[])request.Clone();
+            ushort command = BitConverter.ToUInt16(request, 4);
+            switch (command)
+            {
+                case 2:
+                case 3:
+                    state["ftm:tx"] = command == 2 ? "on" : "off";
+                    break;
+                case 7:
+                    if (request.Length >= 8)
+                    {
+                        state["ftm:rf_mode"] = BitConverter.ToUInt16(request, 6).ToString();
+                    }
+                    break;
+                case 8:
+                    if (request.Length >= 10)
+                    {
+                        state["ftm:channel"] = BitConverter.ToUInt32(request, 6).ToString();
+                    }
+                    break;
+                case 53:
+                    if (reply.Length >= 8)
+                    {
+                        Array.Copy(BitConverter.GetBytes((short)Number(state, "ftm:rx_agc")), 0, reply, 6, 2);
+                    }
+                    break;
+                case 59:
+                    if (reply.Length >= 10)
+                    {
+                        Array.Copy(BitConverter.GetBytes((ushort)Number(state, "ftm:adc:" + BitConverter.ToUInt16(request, 6))), 0, reply, 8, 2);
+                    }
+                    break;
+            }
+            return reply;
+        }
+
+        /// <summary>
+        /// WCDMA non-signalling: start and stop mode, cell acquisition and RMC DCH setup confirm
+        /// their event; an event status request (event byte at 10) has status 0 once its event was
+        /// confirmed, 1 otherwise. The reply carries response id 0x1002, the command id and status.
+        /// </summary>
+        private static byte[] WcdmaNonSignaling(PhoneState state, byte[] request)
+        {
+            if (request.Length < 10)
+            {
+                return BadCommandReply(request);
+            }
+            ushort command = BitConverter.ToUInt16(request, 4);
+            List<string> events = (state["wcdma:events"] ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            ushort status = 0;
+            switch (command)
+            {
+                case 0:
+                    events = new List<string> { "0" };
+                    break;
+                case 1:
+                    events.Clear();
+                    break;
+                case 2:
+                    if (events.Contains("0") && !events.Contains("1"))
+                    {
+                        events.Add("1");
+                    }
+                    break;
+                case 3:
+                    if (events.Contains("1") && !events.Contains("2"))
+                    {
+                        events.Add("2");
+                    }
+                    break;
+                case 7:
+                    status = (ushort)(request.Length > 10 && events.Contains(request[10].ToString()) ? 0 : 1);
+                    break;
+                case 8:
+                    events.Clear();
+                    break;
+            }
+            state["wcdma:events"] = events.Count == 0 ? null : string.Join(",", events);
+            List<byte> reply = new List<byte>(request.Take(4));
+            reply.AddRange(BitConverter.GetBytes(WcdmaBerResponseId));
+            reply.AddRange(BitConverter.GetBytes(command));
+            reply.AddRange(BitConverter.GetBytes((ushort)0));
+            reply.AddRange(BitConverter.GetBytes(status));
+            return reply.ToArray();
+        }
+
+        /// <summary>
+        /// EFS2: hello (echoed), open, read, close and unlink on the phone's files. Descriptors are
+        /// the lowest free numbers from 0; errno 2 is "no such file", 9 "bad descriptor".
+        /// </summary>
+        private byte[] Efs(PhoneState state, byte[] request)
+        {
+            ushort command = BitConverter.ToUInt16(request, 2);
+            List<byte> reply = new List<byte>(request.Take(4));
+            switch (command)
+            {
+                case 0:
+                    return request;
+                case 2:
+                {
+                    uint flags = BitConverter.ToUInt32(request, 4);
+                    string path = CString(request, 12);
+                    if (state.ReadFile(path) == null && (flags & 4) == 0)
+                    {
+                        reply.AddRange(BitConverter.GetBytes(uint.MaxValue));
+                        reply.AddRange(BitConverter.GetBytes(2u));
+                        break;
+                    }
+                    if (state.ReadFile(path) == null || (flags & 8) != 0)
+                    {
+                        state.WriteFile(path, new byte[0]);
+                    }
+                    uint fd = 0;
+                    lock (this.openFiles)
+                    {
+                        while (this.openFiles.ContainsKey(fd))
+                        {
+                            fd++;
+                        }
+                        this.openFiles[fd] = path;
+                    }
+                    reply.AddRange(BitConverter.GetBytes(fd));
+                    reply.AddRange(BitConverter.GetBytes(0u));
+                    break;
+                }
+                case 3:
+                {
+                    bool closed;
+                    lock (this.openFiles)
+                    {
+                        closed = this.openFiles.Remove(BitConverter.ToUInt32(request, 4));
+                    }
+                    reply.AddRange(BitConverter.GetBytes(closed ? 0u : 9u));
+                    break;
+                }
+                case 4:
+                {
+                    uint fd = BitConverter.ToUInt32(request, 4);
+                    uint count = BitConverter.ToUInt32(request, 8);
+                    uint offset = BitConverter.ToUInt32(request, 12);
+                    string path;
+                    lock (this.openFiles)
+                    {
+                        this.openFiles.TryGetValue(fd, out path);
+                    }
+                    byte[] content = path == null ? null : state.ReadFile(path) ?? new byte[0];
+                    byte[] data = content == null ? new byte[0] : content.Skip((int)offset).Take((int)count).ToArray();
+                    reply.AddRange(BitConverter.GetBytes(fd));
+                    reply.AddRange(BitConverter.GetBytes(offset));
+                    reply.AddRange(BitConverter.GetBytes((uint)data.Length));
+                    reply.AddRange(BitConverter.GetBytes(content == null ? 9u : 0u));
+                    reply.AddRange(data);
+                    break;
+                }
+                case 8:
+                {
+                    string path = CString(request, 4);
+                    bool exists = state.ReadFile(path) != null;
+                    if (exists)
+                    {
+                        state["file:" + path] = null;
+                    }
+                    reply.AddRange(BitConverter.GetBytes(exists ? 0u : 2u));
+                    break;
+                }
+                default:
+                    return BadCommandReply(request);
+            }
+            return reply.ToArray();
+        }
+
+        private static string CString(byte[] data, int start)
+        {
+            int end = Array.IndexOf(data, (byte)0, start);
+            return Encoding.ASCII.GetString(data, start, (end < 0 ? data.Length : end) - start);
+        }
+    }
+}

@@ -6,7 +6,7 @@ using System.IO;
 using System.Diagnostics;
 using System.Windows.Forms;
 using CfcNexTest.DataAccess;
-using EllaNo.Torlalio;
+using EllaNo;
 
 namespace CfcNexTest.Tests
 {
@@ -72,7 +72,7 @@ namespace CfcNexTest.Tests
 
             // The download must happen before the existence checks below, which look at the local
             // file system.
-            Rsd.DownloadFile(tempFlashXmlFolder, true);
+            Moto.Rsd.DownloadFile(tempFlashXmlFolder, true);
             
             if (File.Exists(remotefile))
             {// remotefile=local full path to the file

@@ -55,7 +55,7 @@ namespace CfcNexTest.Tests
             Logger.LogMessage(BaseTest.LogGroup, methodName, String.Format("Read MEID: {0}", readMeidP2k.MEID), System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
 
             //computed pESN from read MEID
-            string pEsn = EllaNo.Torlalio.Convert.ToPEsn(readMeidP2k.MEID);
+            string pEsn = EllaNo.Moto.Convert.ToPEsn(readMeidP2k.MEID);
             Logger.LogMessage(BaseTest.LogGroup, methodName, String.Format("Computed pESN (from MEID): {0}", pEsn), System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
 
             //read pESN

@@ -16,7 +16,7 @@ namespace testapplication
         /// </summary>
         public static void EncryptTextToFile(string text, string fileName, out string errorMessage)
         {
-            errorMessage = null;
+            errorMessage = string.Empty;
             try
             {
                 byte[] cipher = ProtectedData.Protect(Encoding.UTF8.GetBytes(text), null, DataProtectionScope.CurrentUser);
@@ -34,7 +34,7 @@ namespace testapplication
         /// </summary>
         public static string DecryptTextFromFile(string fileName, out string errorMessage)
         {
-            errorMessage = null;
+            errorMessage = string.Empty;
             try
             {
                 byte[] plain = ProtectedData.Unprotect(File.ReadAllBytes(fileName), null, DataProtectionScope.CurrentUser);

@@ -14,6 +14,7 @@ using System.Xml.Linq;
 using System.IO;
 using Cfc.NexTest;
 using Cfc.NexTest.Logging;
+using CfcNexTest.TesterHost;
 using MessageBoxButtons = System.Windows.Forms.MessageBoxButtons;
 using MessageBoxIcon = System.Windows.Forms.MessageBoxIcon;
 
@@ -186,6 +187,26 @@ namespace CfcNexTest.DataAccess
                 if (!string.IsNullOrEmpty(section.CfcDataManager.AlternateModelFileToken))
                 {
                     this.AlternateModelFileToken = section.CfcDataManager.AlternateModelFileToken;
+                }
+
+                if (!string.IsNullOrEmpty(section.CfcDataManager.ValidateAttkIfaaDataTransaction))
+                {
+                    this.ValidateAttkIfaaDataTransaction = section.CfcDataManager.ValidateAttkIfaaDataTransaction;
+                }
+
+                if (!string.IsNullOrEmpty(section.CfcDataManager.ValidateRsuDataTransaction))
+                {
+                    this.ValidateRsuDataTransaction = section.CfcDataManager.ValidateRsuDataTransaction;
+                }
+
+                if (!string.IsNullOrEmpty(section.CfcDataManager.ValidateCertTransaction))
+                {
+                    this.ValidateCertTransaction = section.CfcDataManager.ValidateCertTransaction;
+                }
+
+                if (!string.IsNullOrEmpty(section.CfcDataManager.ResultsUploadDir))
+                {
+                    this.ResultsUploadDir = section.CfcDataManager.ResultsUploadDir;
                 }
                 // This log line is written only when the cfcdatamanager section exists.
                 Logger.LogMessage(CfcDataManager.LogGroup, proc, string.Format("OrderTransaction {0}, UnitTransaction{1}, SaveTransaction{2}, ValidateNwscpTransaction {3}, Alternate Model File Token {4}, ValidateAttkIfaaDataTransaction {5}",
@@ -662,15 +683,14 @@ namespace CfcNexTest.DataAccess
                     // Names the file <id>_yyyyMMddHHmmss.dcr, for example ABC_20240305081502.dcr.
                     // Two failures for the same unit within one second share a name, and the later
                     // one overwrites the earlier.
-                    fileName = string.Format("{0}\\{1}_{2}{3}{4}{5}{6}{7}.dcr",
-                                    this.ResultsUploadDir,
+                    fileName = Path.Combine(this.ResultsUploadDir, string.Format("{0}_{1}{2}{3}{4}{5}{6}.dcr",
                                     idkvpairs.First().Value,
                                     now.Year.ToString(),
                                     now.Month.ToString("D2", CultureInfo.InvariantCulture),
                                     now.Day.ToString("D2", CultureInfo.InvariantCulture),
                                     now.Hour.ToString("D2", CultureInfo.InvariantCulture),
                                     now.Minute.ToString("D2", CultureInfo.InvariantCulture),
-                                    now.Second.ToString("D2", CultureInfo.InvariantCulture));
+                                    now.Second.ToString("D2", CultureInfo.InvariantCulture)));
                     try
                     {
                         // WriteAllText fails if the upload directory is missing. The constructor

@@ -39,6 +39,13 @@ namespace CfcNexTest.DataAccess
     /// </summary>
     public struct ParametricDataStruct
     {
+        /// <summary>
+        /// ResultReading values a step reports besides pass (0) and skip (3) when its outcome is
+        /// a state, not a pass or fail: unknown, programmed, not programmed.
+        /// </summary>
+        public const int ResultCodeUnknownRange = 100;
+        public const int ResultCodeProgrammedRange = 101;
+        public const int ResultCodeNotProgrammedRange = 102;
         public Int32 SequenceNumber;
         public string RecipeSection;
         public string ErrorMessage;

@@ -158,8 +158,7 @@ namespace CfcNexTest.DataAccess
 		///
 		public CfcDataSet FindDataSet (string setname)
 		{
-			// Name matching is exact and case-sensitive; "PKI_Data_Set" here differs in case from
-			// the "Pki_Data_Set" name the default PKI set is created with.
+			// Name matching is exact and case-sensitive.
 			if (setname.Equals ("Option_Set"))
 			{
 				return OptionSet;
@@ -184,7 +183,7 @@ namespace CfcNexTest.DataAccess
 			{
 				return ReworkDataSet;
 			}
-			else if (setname.Equals ("PKI_Data_Set"))
+			else if (setname.Equals ("Pki_Data_Set"))
 			{
 				return PkiDataSet;
 			}
@@ -242,7 +241,7 @@ namespace CfcNexTest.DataAccess
 			{
 				ReworkDataSet = dataset;
 			}
-			else if (dataset.Name.Equals ("PKI_Data_Set"))
+			else if (dataset.Name.Equals ("Pki_Data_Set"))
 			{
 				PkiDataSet = dataset;
 			}
@@ -402,23 +401,23 @@ namespace CfcNexTest.DataAccess
 					{
 						cdt.ReworkDataSet = dataset;
 					}
-					else if (itemsplit[0].Equals ("PKI_Data_Set"))
+					else if (itemsplit[0].Equals ("Pki_Data_Set"))
 					{
 						cdt.PkiDataSet = dataset;
 					}
-					else if (itemsplit[0].Equals ("Hardware_Equipment_Set"))
+					else if (itemsplit[0].Equals ("Hardware_Equipment_Data_Set"))
 					{
 						cdt.HardwareEquipmentDataSet = dataset;
 					}
-					else if (itemsplit[0].Equals ("USB_Card_Set"))
+					else if (itemsplit[0].Equals ("USB_Card_Data_Set"))
 					{
 						cdt.USBCardDataSet = dataset;
 					}
-					else if (itemsplit[0].Equals ("PC_Info_Set"))
+					else if (itemsplit[0].Equals ("PC_Info_Data_Set"))
 					{
 						cdt.PCInfoDataSet = dataset;
 					}
-					else if (itemsplit[0].Equals ("Port_PathPrefix_Set"))
+					else if (itemsplit[0].Equals ("Port_PathPrefix_Data_Set"))
 					{
 						cdt.PortPathPrefixDataSet = dataset;
 					}
@@ -528,8 +527,8 @@ namespace CfcNexTest.DataAccess
 
 		/// <summary>
 		/// Constructs a NexTestCfcDataToolkit instance from a DataSet that includes possibly
-		/// OrderInfo, Option_Set, Version_Set, Equipment_Hardware_Set, USB_Card_Set, PC_Info_Set,
-		/// Port_PathPrefix_Info_Set, Download_Set, Extended_Operation_Set,
+		/// OrderInfo, Option_Set, Version_Set, Hardware_Equipment_Data_Set, USB_Card_Data_Set, PC_Info_Data_Set,
+		/// Port_PathPrefix_Data_Set, Download_Set, Extended_Operation_Set,
 		/// Unit_Data_Set, Rework_Data_Set, Pki_Data_Set Tables.
 		/// </summary>
 		/// <param name="set"></param>
@@ -559,29 +558,26 @@ namespace CfcNexTest.DataAccess
 			{
 				cdt.VersionSet = CfcDataSet.FromDataTable (dt, dataSetName);
 			}
-			// The table names looked up here for hardware, USB card, PC info and port path prefix
-			// differ from the names ToDataSet writes, so a round trip through ToDataSet and
-			// FromDataSet does not bring those four back.
-			dataSetName = "Equipment_Hardware_Set";
+			dataSetName = "Hardware_Equipment_Data_Set";
 			dt = set.Tables[dataSetName];
 			if (dt != null)
 			{
 				cdt.HardwareEquipmentDataSet = CfcDataSet.FromDataTable (dt, dataSetName);
 			}
-			dataSetName = "USB_Card_Set";
+			dataSetName = "USB_Card_Data_Set";
 			dt = set.Tables[dataSetName];
 			if (dt != null)
 			{
 				cdt.USBCardDataSet = CfcDataSet.FromDataTable (dt, dataSetName);
 			}
-			dataSetName = "PC_Info_Set";
+			dataSetName = "PC_Info_Data_Set";
 			dt = set.Tables[dataSetName];
 			if (dt != null)
 			{
 				cdt.PCInfoDataSet = CfcDataSet.FromDataTable (dt, dataSetName);
 			}
 
-			dataSetName = "Port_PathPrefix_Info_Set";
+			dataSetName = "Port_PathPrefix_Data_Set";
 			dt = set.Tables[dataSetName];
 			if (dt != null)
 			{

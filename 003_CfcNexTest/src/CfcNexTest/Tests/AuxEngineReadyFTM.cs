@@ -18,7 +18,7 @@ namespace CfcNexTest.Tests
     Name = "AUX_ENGINE_READY_FTM",
     Group = "ROUTE",
     Description = "verifies if the aux engine is ready")]
-    public class AuxEngineReadyFTM : CfcNexTest.BaseTest
+    public class AuxEngineReadyFTM : CfcNexTest.Tests.BaseTest
     {
         [PreCondition]
         public enum PreConditionEnum

@@ -17,7 +17,7 @@ namespace CfcNexTest.Tests
     Name = "AUX_ENGINE_READY_FTM_VIA_ROUTE",
     Group = "ROUTE",
     Description = "verifies if the aux engine is ready")]
-    public class AuxEngineReadyFTMviaRoute : CfcNexTest.BaseTest
+    public class AuxEngineReadyFTMviaRoute : CfcNexTest.Tests.BaseTest
     {
         [PreCondition]
         public enum PreConditionEnum
@@ -70,12 +70,12 @@ namespace CfcNexTest.Tests
             {
                 //build the test command
                 rtc.Build("0FF0", "044B0B0080418000");
-                ret = rtc.Execute(portNumber, PnPDeviceManagement.InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK, CfcNexTest.BaseTest.WriteTimeOutInMilliseconds, CfcNexTest.BaseTest.ReadTimeOutInMilliseconds);
+                ret = rtc.Execute(portNumber, PnPDeviceManagement.InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK, CfcNexTest.Tests.BaseTest.WriteTimeOutInMilliseconds, CfcNexTest.Tests.BaseTest.ReadTimeOutInMilliseconds);
                 if (ret != 0)
                 {
                     Logger.LogMessage(LogGroup, methodname, string.Format("aux engine failed with test command return code {0}", ret), TraceEventType.Error, AddTimeToLogMessage);
                     ret = (int)CfcNexTestErrorCodes.RTC_ERROR;
-                    parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTest.CfcNexTestErrorCodes), ret);
+                    parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTest.Tests.CfcNexTestErrorCodes), ret);
                     return ret;
                 }
                 // This is an exact, case-sensitive match. Any extra bytes or lowercase hex count

@@ -54,14 +54,14 @@ namespace CfcNexTest.Tests
             {
                 //build the test command       
                 rtc.Build("0FF0", "03");
-                ret = rtc.Execute(portNumber, PnPDeviceManagement.InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK, CfcNexTest.BaseTest.WriteTimeOutInMilliseconds, CfcNexTest.BaseTest.ReadTimeOutInMilliseconds);
+                ret = rtc.Execute(portNumber, PnPDeviceManagement.InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK, CfcNexTest.Tests.BaseTest.WriteTimeOutInMilliseconds, CfcNexTest.Tests.BaseTest.ReadTimeOutInMilliseconds);
                 // A nonzero transport result is mapped to RTC_ERROR. The error text is that enum
                 // name.
                 if (ret != 0)
                 {
                     Logger.LogMessage(LogGroup, methodname, string.Format("aux engine failed with test command return code {0}", ret), TraceEventType.Error, AddTimeToLogMessage);
                     ret = (int)CfcNexTestErrorCodes.RTC_ERROR;
-                    parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTest.CfcNexTestErrorCodes), ret);
+                    parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTest.Tests.CfcNexTestErrorCodes), ret);
                     return ret;
                 }
                 Logger.LogMessage(LogGroup, methodname, string.Format("aux engine ready test command response is {0}", rtc.GetTestCommandDataStringHex()), TraceEventType.Information, AddTimeToLogMessage);

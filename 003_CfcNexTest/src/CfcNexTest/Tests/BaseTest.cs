@@ -39,6 +39,12 @@ namespace CfcNexTest.Tests
             IsValueRequired = true;
             TagOrValueMissingErrorCode = CfcNexTestErrorCodes.OrderInfoGenericTagOrValueMissing;
         }
+        public OrderInfoAttribute(string tagName, bool isValueRequired, CfcNexTestErrorCodes tagOrValueMissingErrorCode)
+        {
+            TagName = tagName;
+            IsValueRequired = isValueRequired;
+            TagOrValueMissingErrorCode = tagOrValueMissingErrorCode;
+        }
         public string TagName { get; set; }
         public bool IsValueRequired { get; set; }
         public CfcNexTestErrorCodes TagOrValueMissingErrorCode { get; set; }
@@ -69,8 +75,23 @@ namespace CfcNexTest.Tests
         {
             CategoryMissingErrorCode = CfcNexTestErrorCodes.DownloadSetGenericCategoryColumnMissing;
         }
+        public DownloadSetAttribute(string categoryName, CfcNexTestErrorCodes categoryMissingErrorCode)
+        {
+            CategoryName = categoryName;
+            CategoryMissingErrorCode = categoryMissingErrorCode;
+        }
         public string CategoryName { get; set; }
         public CfcNexTestErrorCodes CategoryMissingErrorCode { get; set; }
+    }
+    /// <summary>
+    /// Marks a member of a PreCondition enum: the step's result that the member stands for, and the
+    /// value the step sets for it, if any.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = false)]
+    public class PreConditionValueAttribute : Attribute
+    {
+        public BaseTest.TestStatus PreConditionResult { get; set; }
+        public string ResultSetValue { get; set; }
     }
     public class CaseInsensitiveComparer : System.Collections.Generic.IComparer<string>
     {
@@ -99,6 +120,21 @@ namespace CfcNexTest.Tests
         protected static readonly object _apklock = new object();
         protected static readonly object _pkilock = new object();
         public static readonly double SKIPPING_TEST = 3;
+        public const int NO_ERROR = 0;
+        /// <summary>
+        /// The pass and skip results as the PreCondition enums number them.
+        /// </summary>
+        public enum PreConditionEnum
+        {
+            TestPassed = 0,
+            TestSkipped = 3
+        }
+        public enum TestStatus
+        {
+            Passed = 0,
+            Pass = 0,
+            Skipped = 3
+        }
         /// <summary>
         /// Static, so every subclass logs under the group name of this declaring class.
         /// </summary>
@@ -279,7 +315,7 @@ namespace CfcNexTest.Tests
                                 stringBuilder.Append(string.Format("Tag {0} missing\r\n", orderInfoAttribute.TagName));
                                 result = orderInfoAttribute.TagOrValueMissingErrorCode;
                             }
-                            if (orderInfoAttribute.IsValueRequired && string.IsNullOrEmpty(CurrentOrderData.OrderInfo.KeyValueList[orderInfoAttribute.TagName]))
+                            else if (orderInfoAttribute.IsValueRequired && string.IsNullOrEmpty(CurrentOrderData.OrderInfo.KeyValueList[orderInfoAttribute.TagName]))
                             {
                                 stringBuilder.Append(string.Format("value missing for Tag {0}\r\n", orderInfoAttribute.TagName));
                                 result = orderInfoAttribute.TagOrValueMissingErrorCode;

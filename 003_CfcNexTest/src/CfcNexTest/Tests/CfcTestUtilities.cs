@@ -18,6 +18,18 @@ namespace CfcNexTest.Tests
         protected static bool AddTimeToLogMessage = true;
         protected static LoggingProxy Logger { get { return _logger; } }
         /// <summary>
+        /// Unit_Data_Set field names of the phone identifiers.
+        /// </summary>
+        public const string IMEI = "IMEI";
+        public const string MEID = "MEID";
+        /// <summary>
+        /// Status of an FTM NV item read or write; NV_DONE_S is done, with no errors.
+        /// </summary>
+        public enum Ftm
+        {
+            NV_DONE_S = 0
+        }
+        /// <summary>
         /// Resolves to the class name once at type load. Each method shadows it with its own method
         /// name for the second log field.
         /// </summary>

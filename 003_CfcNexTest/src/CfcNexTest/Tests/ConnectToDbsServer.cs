@@ -10,7 +10,7 @@ namespace CfcNexTest.Tests
     /// <summary>
     /// This test establishes a connection with the dbs server
     /// </summary> 
-    [CfcNexTest.Test(Code = "CONDBS", Name = "CONNECT_DBS_SERVER", Group = "PKI", CqaGroup = "PKI",
+    [CfcNexTest.Tests.Test(Code = "CONDBS", Name = "CONNECT_DBS_SERVER", Group = "PKI", CqaGroup = "PKI",
          Description = "establishes connection with dbs server")]
     public class ConnectToDbsServer : BaseTest
     {
@@ -18,7 +18,7 @@ namespace CfcNexTest.Tests
         private static LoggingLibrary.LoggingProxy Logger = LoggingLibrary.LoggingProxy.CreateLoggingProxy();
         private static string LogGroup = System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name;
 
-        [CfcNexTest.PreCondition]
+        [CfcNexTest.Tests.PreCondition]
         public enum PreConditionEnum : int
         {
             TestPassed = 0,

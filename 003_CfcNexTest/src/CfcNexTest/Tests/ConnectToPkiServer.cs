@@ -10,7 +10,7 @@ namespace CfcNexTest.Tests
     /// <summary>
     /// This test establishes a connection with the pki server
     /// </summary> 
-    [CfcNexTest.Test(Code = "CONPKI", Name = "CONNECT_PKI_SERVER", Group = "PKI", CqaGroup = "PKI",
+    [CfcNexTest.Tests.Test(Code = "CONPKI", Name = "CONNECT_PKI_SERVER", Group = "PKI", CqaGroup = "PKI",
          Description = "establishes connection with pki server")]
     public class ConnectToPkiServer : BaseTest
     {
@@ -18,7 +18,7 @@ namespace CfcNexTest.Tests
         private static LoggingLibrary.LoggingProxy Logger = LoggingLibrary.LoggingProxy.CreateLoggingProxy();
         private static string LogGroup = System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name;
 
-        [CfcNexTest.PreCondition]
+        [CfcNexTest.Tests.PreCondition]
         public enum PreConditionEnum : int
         {
             TestPassed = 0,

@@ -13,18 +13,18 @@ namespace CfcNexTest.Tests
     /// MEID is required in the unit data set. FSG_CARRIER_ID is optional and is read only when
     /// ProgramFSGCarrierIDInDataBlockRequest is "yes".
     /// </summary>
-    [CfcNexTest.Test(Code = "PMEIDB", Name = "PROGRAM_MEID_DATABLOCK", Group = "PKI",
+    [CfcNexTest.Tests.Test(Code = "PMEIDB", Name = "PROGRAM_MEID_DATABLOCK", Group = "PKI",
         Description = "programs meid datablock")]
-    [CfcNexTest.UnitDataSet(FieldName = "MEID", IsValueRequired = true,
+    [CfcNexTest.Tests.UnitDataSet(FieldName = "MEID", IsValueRequired = true,
         FieldOrValueMissingErrorCode = CfcNexTestErrorCodes.UnitDataSetMEIDFieldMissing)]
-    [CfcNexTest.UnitDataSet(FieldName = "FSG_CARRIER_ID", IsValueRequired = false)]
+    [CfcNexTest.Tests.UnitDataSet(FieldName = "FSG_CARRIER_ID", IsValueRequired = false)]
     // unitdataset group will come from parent=programdatablock
     public class ProgramMEIDDataBlock : ProgramDataBlock
     {
         private static LoggingLibrary.LoggingProxy Logger = LoggingLibrary.LoggingProxy.CreateLoggingProxy();
         private static string LogGroup = System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name;
 
-        [CfcNexTest.PreCondition]
+        [CfcNexTest.Tests.PreCondition]
         public enum PreConditionEnum : int
         {
             TestPassed = 0,
@@ -35,7 +35,7 @@ namespace CfcNexTest.Tests
 
        //this is an example of how to include a test parameter
        //define a public property of type String and name it exactly what you want the ini parameter to be named
-        [CfcNexTest.TestParameter(DefaultValue = "no",
+        [CfcNexTest.Tests.TestParameter(DefaultValue = "no",
             Description = "is ulma required in datablock request")]
         public String IsUlmaRequiredInDataBlockRequest
         {
@@ -43,7 +43,7 @@ namespace CfcNexTest.Tests
             set;
         }
 
-        [CfcNexTest.TestParameter(DefaultValue = "no",
+        [CfcNexTest.Tests.TestParameter(DefaultValue = "no",
             Description = "program FSG Carrier ID in datablock")]
         public String ProgramFSGCarrierIDInDataBlockRequest
         {
@@ -51,7 +51,7 @@ namespace CfcNexTest.Tests
             set;
         }
 
-        [CfcNexTest.TestParameter(DefaultValue = "false",
+        [CfcNexTest.Tests.TestParameter(DefaultValue = "false",
             Description = "use value from IMEI column in unit data set")]
         public bool UseValueFromIMEIColumnInUnitDataSet
         {

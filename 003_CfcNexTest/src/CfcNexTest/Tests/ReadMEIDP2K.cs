@@ -30,7 +30,7 @@ namespace CfcNexTest.Tests
         /// </summary>
         public bool IsSeemLocationUnInitialized { get; set; }
 
-        [BaseTest.PreCondition]
+        [PreCondition]
         public enum PreConditionEnum
         {
             TestPassed = 0,
@@ -136,7 +136,7 @@ namespace CfcNexTest.Tests
         {
             get { return loggroup; }
         }
-        [BaseTest.PreCondition]
+        [PreCondition]
         public enum PreConditionEnum
         {
             TestPassed = 0,
@@ -200,7 +200,7 @@ namespace CfcNexTest.Tests
         {
             get { return loggroup; }
         }
-        [BaseTest.PreCondition]
+        [PreCondition]
         public enum PreConditionEnum
         {
             TestPassed = 0,
@@ -302,7 +302,7 @@ namespace CfcNexTest.Tests
         {
             get { return loggroup; }
         }
-        [BaseTest.PreCondition]
+        [PreCondition]
         public enum PreConditionEnum
         {
             TestPassed = 0,
@@ -389,7 +389,7 @@ namespace CfcNexTest.Tests
         {
             get { return loggroup; }
         }
-        [BaseTest.PreCondition]
+        [PreCondition]
         public enum PreConditionEnum
         {
             TestPassed = 0,

@@ -33,7 +33,7 @@ namespace CfcNexTest.Tests
             get { return loggroup; }
         }
 
-        [global::CfcNexTest.Tests.BaseTest.PreCondition]
+        [global::CfcNexTest.Tests.PreCondition]
         public enum PreConditionEnum
         {
             TestPassed = 0,

@@ -20,7 +20,7 @@ namespace CfcNexTest.DataAccess
 		public string ExecuteUnlockBootloaderRequest (string serialNumber, string secondarySerialNumber, string processorUid,
 		        string bootloaderHash, out string ServerId, out int nErrorCode, out string sErrorMessage)
 		{
-			Torlalio.Log.Warning (TAG, "ExecuteUnlockBootloaderRequest should not be called");
+			Moto.Log.Warning (TAG, "ExecuteUnlockBootloaderRequest should not be called");
 			throw new NotSupportedException ("Bootloader web service not supported");
 		}
 	}

@@ -25,7 +25,7 @@ namespace CfcNexTest.Tests
         {
             string methodName = MethodBase.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, methodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
-            int resultCode = CfcNexTestErrorCodes.Success;
+            int resultCode = (int)CfcNexTestErrorCodes.Success;
 
             // get sw version 
             string swversionRead = string.Empty;
@@ -35,7 +35,7 @@ namespace CfcNexTest.Tests
             try
             {
                 resultCode = base.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
-                if (resultCode != CfcNexTestErrorCodes.Success)
+                if (resultCode != (int)CfcNexTestErrorCodes.Success)
                 {
                     return resultCode;
                 }
@@ -58,7 +58,7 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(LogGroup, methodName, errorMessage, TraceEventType.Error, AddTimeToLogMessage);
 
                 parametricdata.ErrorMessage = ex.Message;
-                resultCode = CfcNexTestErrorCodes.PELRIVEXException;
+                resultCode = (int)CfcNexTestErrorCodes.PELRIVEXException;
             }
             finally
             {
@@ -103,7 +103,7 @@ namespace CfcNexTest.Tests
             string methodName = MethodBase.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, methodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
 
-            int resultCode = CfcNexTestErrorCodes.ReadIMEIFailed;
+            int resultCode = (int)CfcNexTestErrorCodes.ReadIMEIFailed;
             string errorMessage = string.Empty;
             string imei1 = string.Empty;
             string imei2 = string.Empty;
@@ -117,7 +117,7 @@ namespace CfcNexTest.Tests
                 Thread.Sleep(100);
                 Logger.LogMessage(LogGroup, methodName, "Read imei1 via adb shell response:" + CommandResponse, TraceEventType.Error, AddTimeToLogMessage);
 
-                if (resultCode != CfcNexTestErrorCodes.Success)
+                if (resultCode != (int)CfcNexTestErrorCodes.Success)
                 {
                     Logger.LogMessage(LogGroup, methodName, "Read imei via adb shell response is invalid", TraceEventType.Error, AddTimeToLogMessage);
                     return resultCode;
@@ -139,7 +139,7 @@ namespace CfcNexTest.Tests
                 resultCode = base.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
                 Thread.Sleep(100);
                 Logger.LogMessage(LogGroup, methodName, "Read imei2 via adb shell response:" + CommandResponse, TraceEventType.Error, AddTimeToLogMessage);
-                if (resultCode != CfcNexTestErrorCodes.Success)
+                if (resultCode != (int)CfcNexTestErrorCodes.Success)
                 {
                     Logger.LogMessage(LogGroup, methodName, "Read imei2 via adb shell response is invalid", TraceEventType.Error, AddTimeToLogMessage);
                     return resultCode;
@@ -156,7 +156,7 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(LogGroup, methodName, errorMessage, TraceEventType.Error, AddTimeToLogMessage);
 
                 parametricdata.ErrorMessage = ex.Message;
-                resultCode = CfcNexTestErrorCodes.PELRIVEXException;
+                resultCode = (int)CfcNexTestErrorCodes.PELRIVEXException;
             }
             finally
             {

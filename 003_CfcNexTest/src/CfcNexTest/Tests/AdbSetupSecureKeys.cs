@@ -39,7 +39,7 @@ namespace CfcNexTest.Tests
         public override int Execute(string testname, int portNumber, testcommandsharp.testcommandclass testcommandsharp, ref ParametricDataStruct parametricdata)
         {
             string logmethod = MethodInfo.GetCurrentMethod().Name;
-            Logger.LogMessage(LogGroup, logmethod, "enter...", AddTimeToLogMessage);
+            Logger.LogMessage(LogGroup, logmethod, "enter...", System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
             int result = (int)CfcNexTestErrorCodes.Success;
             AdbKillServer killserver = new AdbKillServer();
             AdbStartServer startserver = new AdbStartServer();
@@ -146,7 +146,7 @@ namespace CfcNexTest.Tests
             }
             finally
             {
-                Logger.LogMessage(LogGroup, logmethod, "exit...", AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, logmethod, "exit...", System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
             }
             return result;
         }

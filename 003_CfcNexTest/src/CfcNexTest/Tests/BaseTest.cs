@@ -122,6 +122,25 @@ namespace CfcNexTest.Tests
         public static readonly double SKIPPING_TEST = 3;
         public const int NO_ERROR = 0;
         /// <summary>
+        /// Result names the steps use bare: SUCCESS and the test* names are Execute results;
+        /// TEST_*, TESTRESULT_* are ResultReading values (0 pass, 1 fail, 3 skip);
+        /// ERROR_INITIALIZED_OUTPUT marks a reading not taken yet.
+        /// </summary>
+        protected const int SUCCESS = 0;
+        protected const int DefaultSuccessCode = 0;
+        protected const int SUCCESS_RESULT_CODE = 0;
+        protected const int testPassed = 0;
+        protected const int testFailed = (int)CfcNexTestErrorCodes.TestFailed;
+        protected const int testUnknownError = (int)CfcNexTestErrorCodes.UnknownError;
+        protected const int TEST_PASSED = 0;
+        protected const int TEST_FAILED = 1;
+        protected const int TEST_SKIPPED = 3;
+        protected const int TESTRESULT_PASS = 0;
+        protected const int TESTRESULT_FAIL = 1;
+        protected const int ERROR_INITIALIZED_OUTPUT = -1;
+        protected const TraceEventType logLevel = TraceEventType.Information;
+        protected const TraceEventType logErrorLevel = TraceEventType.Error;
+        /// <summary>
         /// The pass and skip results as the PreCondition enums number them.
         /// </summary>
         public enum PreConditionEnum

@@ -55,7 +55,7 @@ namespace CfcNexTest.Tests
         public override int Execute(string testname, int portNumber, testcommandclass testcommandsharp, ref ParametricDataStruct parametricdata)
         {
             string functionname = MethodInfo.GetCurrentMethod().Name;
-            Logger.LogMessage(LogGroup, functionname, @"enter...");
+            Logger.LogMessage(LogGroup, functionname, @"enter...", System.Diagnostics.TraceEventType.Information);
             int testresult = (int)CfcNexTestErrorCodes.Success;
             AUDIO test = new AUDIO(AUDIO.Action.Calibrate);
 
@@ -72,7 +72,7 @@ namespace CfcNexTest.Tests
 
                 // Only reached when Build and Execute both return without throwing, so these
                 // values are logged only for a completed calibration.
-                Logger.LogMessage(LogGroup, functionname, $@"AutoCalTemperature is {test.AudioCalibrationTemperatureDeviceZero} and DcResistance is {test.AudioCalibrationDcResistanceDeviceZero}");
+                Logger.LogMessage(LogGroup, functionname, $@"AutoCalTemperature is {test.AudioCalibrationTemperatureDeviceZero} and DcResistance is {test.AudioCalibrationDcResistanceDeviceZero}", System.Diagnostics.TraceEventType.Information);
             }
             catch (TestCommandException e)
             {
@@ -100,7 +100,7 @@ namespace CfcNexTest.Tests
             finally
             {
                 // log this function
-                Logger.LogMessage(LogGroup, functionname, @"exit...");
+                Logger.LogMessage(LogGroup, functionname, @"exit...", System.Diagnostics.TraceEventType.Information);
             }
 
             return testresult;

@@ -1872,11 +1872,42 @@ namespace CfcNexTest.Tests
         UTAGMissingTest = -7738239,
         DVXTrackIdUTAGFileEmpty = -7738238,
         DVXTrackIdUTAGFileMissing = -7738237,
+        DVXTrackIdUTAGFileMissingTrackId = -7738236,
+        APKReturnedFailure = -7738235,
+        BizSystemBLVersionDoesNotMatchPhoneValue = -7738234,
+        BizSystemIMEIDoesNotMatchPhoneValue = -7738233,
+        BizSystemMEIDDoesNotMatchPhoneValue = -7738232,
+        BizSysytemFlexVersionDoesNotMatchPhoneValue = -7738231,
+        PhoneBPAPKVersionIsInvalid = -7738230,
+        TestDLoadStopActivityFailure = -7738229,
+        TestGetAirModeIsFailure = -7738228,
+        TestIMEIIsInvalid = -7738227,
+        TestIdentifierNotSupported = -7738226,
+        TestMEIDIsInvalid = -7738225,
+        TestSwVersionDoesNotMatchBizSystem = -7738224,
+        GENERIC_CATCH_EXCEPTION = -7738223,
+        STOP_ACTIVITY_FAIL = -7738222,
+        NET_CONFIG_FAIL = -7738221,
+        CATEGORY_NFC_NETWORK = -7738220,
+        CATEGORY_SIM_CARD_NUMBER_FAILED = -7738219,
+        ENABLE_NFC_FAIL = -7738218,
+        DISABLE_NFC_FAIL = -7738217,
+        GET_STATE_NFC_FAIL = -7738216,
+        GET_SECURE_ELEMENT_ID_NFC_FAIL = -7738215,
+        SET_SECURE_ELEMENT_ID_NFC_FAIL = -7738214,
+        ENABLE_SECURE_ELEMENT_ID_NFC_FAIL = -7738213,
+        DISABLE_SECURE_ELEMENT_ID_NFC_FAIL = -7738212,
+        SYSTEMATIC_ERR = -7738211,
+        SYSTEMATIC_EXCEPTION = -7738210,
+        ErrorGeneral = -7738209,
+        TEST_PASS_BUT_WITH_TEST_SPECIFICATION_OUT_OF_LIMITS = -7738208,
+        TEST_EXCUTION_PROGRAM_ERROR = -7738207,
+        TEST_EXCUTION_RANDOM_KEY_GENERATION_FAILED = -7738206,
         /// <summary>
-        /// -7738236 is the most recent value in the series. A new member belongs after this line
-        /// with the value -7738235, and the comma on this line has to be added first.
+        /// -7738205 is the most recent value in the series. A new member belongs after this line
+        /// with the value -7738204, and the comma on this line has to be added first.
         /// </summary>
-        DVXTrackIdUTAGFileMissingTrackId = -7738236
+        DataLoggingAPKReturnedFailure = -7738205
     }
     /// <summary>
     /// The int form of a result code, as Execute returns it.

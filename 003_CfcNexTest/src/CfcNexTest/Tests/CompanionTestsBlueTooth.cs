@@ -52,7 +52,7 @@ namespace CfcNexTest.Tests
 
             Logger.LogMessage(LogGroup, sMethodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
 
-            int ret = CfcNexTestErrorCodes.NoError;
+            int ret = (int)CfcNexTestErrorCodes.NoError;
             // Cleared at the start so that a failed run does not leave the previous unit's address
             // visible through this property.
             BluetoothAddress = string.Empty;
@@ -74,7 +74,7 @@ namespace CfcNexTest.Tests
             {
                 btCommand.Build();
                 ret = btCommand.Execute(portNumber, PnPDeviceManagement.InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
-                if (ret != CfcNexTestErrorCodes.NoError)
+                if (ret != (int)CfcNexTestErrorCodes.NoError)
                 {
                     // Each stage returns its own fixed failure code, so the log shows which step
                     // failed: firmware start, HCI mode, first message, second message, reply
@@ -84,7 +84,7 @@ namespace CfcNexTest.Tests
                 }
                 btCommand_hci.Build();
                 ret = btCommand_hci.Execute(portNumber, PnPDeviceManagement.InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
-                if (ret != CfcNexTestErrorCodes.NoError)
+                if (ret != (int)CfcNexTestErrorCodes.NoError)
                 {
                     ret = -7739891;
                     return ret;
@@ -94,7 +94,7 @@ namespace CfcNexTest.Tests
                 // that order; only the reply to the second one is parsed for the address.
                 btCommand_hci_Message1.Build();
                 ret = btCommand_hci_Message1.Execute(portNumber, PnPDeviceManagement.InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
-                if (ret != CfcNexTestErrorCodes.NoError)
+                if (ret != (int)CfcNexTestErrorCodes.NoError)
                 {
                     ret = -7739889;
                     return ret;
@@ -102,7 +102,7 @@ namespace CfcNexTest.Tests
 
                 btCommand_hci_Message2.Build();
                 ret = btCommand_hci_Message2.Execute(portNumber, PnPDeviceManagement.InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
-                if (ret != CfcNexTestErrorCodes.NoError)
+                if (ret != (int)CfcNexTestErrorCodes.NoError)
                 {
                     ret = -7739890;
                     return ret;
@@ -162,7 +162,7 @@ namespace CfcNexTest.Tests
             catch (testcommandsharp.TestCommandException ex)
             {
                 parametricdata.ErrorMessage = ex.Message;
-                ret = CfcNexTestErrorCodes.TestTestFailed;
+                ret = (int)CfcNexTestErrorCodes.TestTestFailed;
                 String szMsg = String.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", ex.ErrorCode, ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, sMethodName, szMsg, TraceEventType.Error, AddTimeToLogMessage);
             }
@@ -173,7 +173,7 @@ namespace CfcNexTest.Tests
                 String szMsg = String.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, sMethodName, szMsg, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
-                ret = CfcNexTestErrorCodes.UnhandledException;
+                ret = (int)CfcNexTestErrorCodes.UnhandledException;
 
             }
             finally
@@ -220,7 +220,7 @@ namespace CfcNexTest.Tests
 
             Logger.LogMessage(LogGroup, sMethodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
 
-            int ret = CfcNexTestErrorCodes.NoError;
+            int ret = (int)CfcNexTestErrorCodes.NoError;
             // This command object is created locally; the testcommandsharp parameter passed in is
             // not used by this method.
             testcommandsharp.testcommandclass testcommand = new testcommandsharp.testcommandclass();
@@ -234,7 +234,7 @@ namespace CfcNexTest.Tests
             {
                 btCommand.Build();
                 ret = btCommand.Execute(portNumber, PnPDeviceManagement.InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
-                if (ret != CfcNexTestErrorCodes.NoError)
+                if (ret != (int)CfcNexTestErrorCodes.NoError)
                 {
                     ret = -7739892;
                     return ret;
@@ -242,11 +242,11 @@ namespace CfcNexTest.Tests
 
                 testcommand.Build("0042", "9C"); //Bluetooth Directed Subsys Get
                 ret = testcommand.Execute(portNumber, PnPDeviceManagement.InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
-                if (ret != CfcNexTestErrorCodes.NoError)
+                if (ret != (int)CfcNexTestErrorCodes.NoError)
                 {
                     // A failing get command reports the generic test failure code rather than a
                     // step-specific one.
-                    ret = CfcNexTestErrorCodes.TestTestFailed;
+                    ret = (int)CfcNexTestErrorCodes.TestTestFailed;
                     return ret;
                 }
 
@@ -284,7 +284,7 @@ namespace CfcNexTest.Tests
             catch (testcommandsharp.TestCommandException ex)
             {
                 parametricdata.ErrorMessage = ex.Message;
-                ret = CfcNexTestErrorCodes.TestTestFailed;
+                ret = (int)CfcNexTestErrorCodes.TestTestFailed;
                 String szMsg = String.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", ex.ErrorCode, ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, sMethodName, szMsg, TraceEventType.Error, AddTimeToLogMessage);
             }
@@ -295,7 +295,7 @@ namespace CfcNexTest.Tests
                 String szMsg = String.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, sMethodName, szMsg, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
-                ret = CfcNexTestErrorCodes.UnhandledException;
+                ret = (int)CfcNexTestErrorCodes.UnhandledException;
 
             }
             finally
@@ -339,7 +339,7 @@ namespace CfcNexTest.Tests
             String sMethodName = currentMethod.Name;
             Logger.LogMessage(LogGroup, sMethodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
 
-            int ret = CfcNexTestErrorCodes.NoError;
+            int ret = (int)CfcNexTestErrorCodes.NoError;
             testcommandsharp.testcommandclass testcommand = new testcommandsharp.testcommandclass();
 
 
@@ -351,7 +351,7 @@ namespace CfcNexTest.Tests
                 // is, and nothing is programmed.
                 ret = base.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
 
-                if (ret != CfcNexTestErrorCodes.NoError)
+                if (ret != (int)CfcNexTestErrorCodes.NoError)
                 {
                     return ret;
                 }
@@ -360,7 +360,7 @@ namespace CfcNexTest.Tests
                 // so only the base property holds the value read.
                 testcommand.Build("0042", "9D" + base.BluetoothAddress);
                 ret = testcommand.Execute(portNumber, PnPDeviceManagement.InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
-                if (ret != CfcNexTestErrorCodes.NoError)
+                if (ret != (int)CfcNexTestErrorCodes.NoError)
                 {
                     ret = -7739713;
                     return ret;
@@ -372,7 +372,7 @@ namespace CfcNexTest.Tests
             catch (testcommandsharp.TestCommandException ex)
             {
                 parametricdata.ErrorMessage = ex.Message;
-                ret = CfcNexTestErrorCodes.TestTestFailed;
+                ret = (int)CfcNexTestErrorCodes.TestTestFailed;
                 String szMsg = String.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", ex.ErrorCode, ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, sMethodName, szMsg, TraceEventType.Error, AddTimeToLogMessage);
             }
@@ -383,7 +383,7 @@ namespace CfcNexTest.Tests
                 String szMsg = String.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, sMethodName, szMsg, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
-                ret = CfcNexTestErrorCodes.UnhandledException;
+                ret = (int)CfcNexTestErrorCodes.UnhandledException;
 
             }
             finally

@@ -56,7 +56,7 @@ namespace CfcNexTest.Tests
             // current port.
             PortNumber = portNumber;
             string logmethod = MethodInfo.GetCurrentMethod().Name;
-            Logger.LogMessage(LogGroup, logmethod, "enter...", AddTimeToLogMessage);
+            Logger.LogMessage(LogGroup, logmethod, "enter...", System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
             int result = (int)CfcNexTestErrorCodes.Success;
             string flashfilenameorguid = string.Empty;
             try
@@ -153,7 +153,7 @@ namespace CfcNexTest.Tests
             }
             finally
             {
-                Logger.LogMessage(LogGroup, logmethod, "exit...", AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, logmethod, "exit...", System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
             }
             return result;
         }

@@ -44,7 +44,7 @@ namespace CfcNexTest.Tests
         {
             string methodName = MethodBase.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, methodName, "enter...", System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
-            Int32 returnCode = CfcNexTestErrorCodes.Generic;
+            Int32 returnCode = (int)CfcNexTestErrorCodes.Generic;
             try
             {
                 Logger.LogMessage(LogGroup, methodName, string.Format("using timeout value of {0} milliseconds", RemovalTimeoutInMilliSeconds),
@@ -57,7 +57,7 @@ namespace CfcNexTest.Tests
                 returnCode = waitForDeviceRemovalWinsock.Execute(portNumber, INTERFACE_DESCRIPTOR_TYPE.CSR, RemovalTimeoutInMilliSeconds, RemovalTimeoutInMilliSeconds);
                 if (returnCode != 0)
                 {
-                    returnCode = CfcNexTestErrorCodes.CSRInterfaceRemovalTimeout;
+                    returnCode = (int)CfcNexTestErrorCodes.CSRInterfaceRemovalTimeout;
                     // The logged value is the mapped error code, not the helper's raw result,
                     // because it was overwritten on the line above.
                     Logger.LogMessage(LogGroup, methodName, string.Format("wait for csr removal failed, return value {0}", returnCode),
@@ -72,7 +72,7 @@ namespace CfcNexTest.Tests
             catch (TestCommandException ex)
             {
                 parametricdata.ErrorMessage = ex.Message;
-                returnCode = CfcNexTestErrorCodes.CSRInterfaceDetectionTimeout;
+                returnCode = (int)CfcNexTestErrorCodes.CSRInterfaceDetectionTimeout;
                 Logger.LogMessage(LogGroup, methodName, string.Format("wait for csr removal failed, TestCommandException raised"),
                                     System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                 string message = string.Format("TestCommandException Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
@@ -87,7 +87,7 @@ namespace CfcNexTest.Tests
                 string message = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, methodName, message, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
-                returnCode = CfcNexTestErrorCodes.Exception;
+                returnCode = (int)CfcNexTestErrorCodes.Exception;
             }
             finally
             {
@@ -135,7 +135,7 @@ namespace CfcNexTest.Tests
         {
             string methodName = MethodBase.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, methodName, "enter...", System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
-            Int32 returnCode = CfcNexTestErrorCodes.Generic;
+            Int32 returnCode = (int)CfcNexTestErrorCodes.Generic;
             try
             {
                 Logger.LogMessage(LogGroup, methodName, string.Format("using timeout value of {0} milliseconds", ArrivalTimeoutInMilliSeconds),
@@ -147,7 +147,7 @@ namespace CfcNexTest.Tests
                 returnCode = waitForDeviceArrivalWinsock.Execute(portNumber, INTERFACE_DESCRIPTOR_TYPE.CSR, ArrivalTimeoutInMilliSeconds, ArrivalTimeoutInMilliSeconds);
                 if (returnCode != 0)
                 {
-                    returnCode = CfcNexTestErrorCodes.CSRInterfaceDetectionTimeout;
+                    returnCode = (int)CfcNexTestErrorCodes.CSRInterfaceDetectionTimeout;
                     // This logs the mapped code, not the helper's original return value.
                     Logger.LogMessage(LogGroup, methodName, string.Format("wait for csr arrival failed, return value {0}", returnCode),
                                         System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
@@ -163,7 +163,7 @@ namespace CfcNexTest.Tests
                 // A TestCommandException is reported as a detection timeout rather than as the
                 // generic exception code. Its message is still kept in the parametric data.
                 parametricdata.ErrorMessage = ex.Message;
-                returnCode = CfcNexTestErrorCodes.CSRInterfaceDetectionTimeout;
+                returnCode = (int)CfcNexTestErrorCodes.CSRInterfaceDetectionTimeout;
                 Logger.LogMessage(LogGroup, methodName, string.Format("wait for csr arrival failed, TestCommandException raised"),
                                     System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                 string message = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
@@ -177,7 +177,7 @@ namespace CfcNexTest.Tests
                 string message = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, methodName, message, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
-                returnCode = CfcNexTestErrorCodes.Exception;
+                returnCode = (int)CfcNexTestErrorCodes.Exception;
             }
             finally
             {

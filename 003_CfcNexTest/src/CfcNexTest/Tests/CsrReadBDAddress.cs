@@ -55,7 +55,7 @@ namespace CfcNexTest.Tests
         {
             string methodName = MethodBase.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, methodName, "enter...", System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
-            Int32 returnCode = CfcNexTestErrorCodes.Generic;
+            Int32 returnCode = (int)CfcNexTestErrorCodes.Generic;
             // Cleared before anything else because the finally block always writes this value out.
             // A failed read then records an empty address and never the previous unit's address.
             BDAddress = string.Empty;
@@ -70,7 +70,7 @@ namespace CfcNexTest.Tests
                 {
                     Logger.LogMessage(LogGroup, methodName, string.Format("csr interface not found"), System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), CfcNexTestErrorCodes.CSRInterfaceNotFound);
-                    return CfcNexTestErrorCodes.CSRInterfaceNotFound;
+                    return (int)CfcNexTestErrorCodes.CSRInterfaceNotFound;
                 }
 
                 // Both buffers are allocated by the caller with a fixed capacity of 256
@@ -81,12 +81,12 @@ namespace CfcNexTest.Tests
                 if (DFUEngineReadBDAddress(csrInterface.PnPDbccName, bdAddress, error) == true)
                 {
                     BDAddress = bdAddress.ToString();
-                    returnCode = CfcNexTestErrorCodes.Success;
+                    returnCode = (int)CfcNexTestErrorCodes.Success;
                 }
                 else
                 {
                     parametricdata.ErrorMessage = error.ToString();
-                    returnCode = CfcNexTestErrorCodes.CSRBDAddressReadFailed;
+                    returnCode = (int)CfcNexTestErrorCodes.CSRBDAddressReadFailed;
                 }
             }
             catch (Exception ex)
@@ -95,7 +95,7 @@ namespace CfcNexTest.Tests
                 string message = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, methodName, message, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
-                returnCode = CfcNexTestErrorCodes.Exception;
+                returnCode = (int)CfcNexTestErrorCodes.Exception;
             }
             finally
             {

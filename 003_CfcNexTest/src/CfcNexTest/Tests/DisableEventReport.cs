@@ -25,7 +25,7 @@ namespace CfcNexTest.Tests
         public override int Execute(string testname, int portNumber, testcommandsharp.testcommandclass testcommandsharp, ref CfcNexTest.DataAccess.ParametricDataStruct parametricdata)
         {
             string step;
-            int status = CfcNexTestErrorCodes.OK;
+            int status = (int)CfcNexTestErrorCodes.OK;
             QualcommCommands.QualcommRawCommand localQcomRaw;
             // New raw command object for each run.
             localQcomRaw = new CfcNexTest.QualcommCommands.QualcommRawCommand();
@@ -37,13 +37,13 @@ namespace CfcNexTest.Tests
                 // Payload "6000" is the off counterpart of EnableEventReport's "6001".
                 string commmand = "6000";
                 status = localQcomRaw.Execute(commmand, portNumber, SetProductAttributes.FtmInterfaceType, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
-                if (status != CfcNexTestErrorCodes.OK)
+                if (status != (int)CfcNexTestErrorCodes.OK)
                 {
                     // The log text says enable although this is the disable step; only the
                     // returned code tells them apart.
                     Logger.LogMessage(LogGroup, step, String.Format("enable event report control ftm test command return fail code {0}", status), TraceEventType.Error, AddTimeToLogMessage);
                     // The M code marks disable failures; the enable step uses L.
-                    status = CfcNexTestErrorCodes.VFX0008M_IsLock_DisableEventReport_CommandExecutionFail;
+                    status = (int)CfcNexTestErrorCodes.VFX0008M_IsLock_DisableEventReport_CommandExecutionFail;
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), status);
                     return status;
                 }
@@ -53,7 +53,7 @@ namespace CfcNexTest.Tests
             {
                 // The exception message reaches the caller through the by-ref struct.
                 parametricdata.ErrorMessage = dse.Message;
-                status = CfcNexTestErrorCodes.VFX0008M_IsLock_DisableEventReport_CommandExecutionFail;
+                status = (int)CfcNexTestErrorCodes.VFX0008M_IsLock_DisableEventReport_CommandExecutionFail;
                 string msg = String.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", dse.ErrorCode, dse.Message, dse.StackTrace);
                 Logger.LogMessage(LogGroup, step, msg, TraceEventType.Error, AddTimeToLogMessage);
             }
@@ -63,7 +63,7 @@ namespace CfcNexTest.Tests
                 string msg = String.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, step, msg, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
-                status = CfcNexTestErrorCodes.VFX0008D_Default_Exception_Value;
+                status = (int)CfcNexTestErrorCodes.VFX0008D_Default_Exception_Value;
             }
 
             // Returns OK when the command succeeds; no response content is checked.

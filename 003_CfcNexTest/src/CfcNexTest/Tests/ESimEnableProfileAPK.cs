@@ -102,7 +102,7 @@ namespace CfcNexTest.Tests
             string MethodName = MethodBase.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, MethodName, "enter...", System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
 
-            int result = CfcNexTestErrorCodes.Passed;
+            int result = (int)CfcNexTestErrorCodes.Passed;
             string eSimProfileVersionValue = string.Empty;
             string eSimProfileCommentValue = string.Empty;
             int eSimProfileVersionSwitch = 0;
@@ -139,7 +139,7 @@ namespace CfcNexTest.Tests
                     CfcNexTestErrorCodes.DownloadSetIsMissingCategoryColumn,
                     CfcNexTestErrorCodes.DownloadSetIsMissing,
                     ref parametricdata, out eSimProfileVersionValue);
-                if(result != CfcNexTestErrorCodes.Passed)
+                if(result != (int)CfcNexTestErrorCodes.Passed)
                 {
                     Logger.LogMessage(LogGroup, MethodName, string.Format("Looking for Category ESIM_PROFILE_ENABLED failed, status = {0}", result),
                         System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
@@ -155,13 +155,13 @@ namespace CfcNexTest.Tests
                     string message = string.Format("ESIM_PROFILE_ENABLED VERSION field is mandatory: 0 or 1");
                     parametricdata.ErrorMessage = message;
                     Logger.LogMessage(LogGroup, MethodName, message, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
-                    result = CfcNexTestErrorCodes.MandatoryDownloasetEntityIsMissing;
+                    result = (int)CfcNexTestErrorCodes.MandatoryDownloasetEntityIsMissing;
                     return result;
                 }
 
                 if(!int.TryParse(eSimProfileVersionValue, out eSimProfileVersionSwitch))
                 {
-                    result = CfcNexTestErrorCodes.ValueIsNotAPositiveInteger;
+                    result = (int)CfcNexTestErrorCodes.ValueIsNotAPositiveInteger;
                     string message = string.Format("VERSION field value of ESIM_PROFILE_ENABLED is not a number, 0 or 1, status= {0}", result);
                     Logger.LogMessage(LogGroup, MethodName, message, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = message;
@@ -172,7 +172,7 @@ namespace CfcNexTest.Tests
                 // the other validation failures.
                 if(eSimProfileVersionSwitch != 0 && eSimProfileVersionSwitch != 1)
                 {
-                    result = CfcNexTestErrorCodes.ValueIsNotAPositiveInteger;
+                    result = (int)CfcNexTestErrorCodes.ValueIsNotAPositiveInteger;
                     string message = string.Format("ESIM_PROFILE_ENABLED Version field value is invalid, must be either 0 or 1");
                     Logger.LogMessage(LogGroup, MethodName, message, System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
                     return result;
@@ -184,7 +184,7 @@ namespace CfcNexTest.Tests
                     CfcNexTestErrorCodes.DownloadSetIsMissingCategoryColumn,
                     CfcNexTestErrorCodes.DownloadSetIsMissing,
                     ref parametricdata, out eSimProfileCommentValue);
-                if (result != CfcNexTestErrorCodes.Passed)
+                if (result != (int)CfcNexTestErrorCodes.Passed)
                 {
                     return result;
                 }
@@ -195,7 +195,7 @@ namespace CfcNexTest.Tests
                 {
                     if (string.IsNullOrEmpty(eSimProfileCommentValue))
                     {
-                        result = CfcNexTestErrorCodes.ValueIsNotAPositiveInteger;
+                        result = (int)CfcNexTestErrorCodes.ValueIsNotAPositiveInteger;
                         string message = string.Format("ESIM_PROFILE_ENABLED COMMENT field is mandatory if VERSION field value is 1, status= {0}", result);
                         parametricdata.ErrorMessage = message;
                         Logger.LogMessage(LogGroup, MethodName, message, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
@@ -210,7 +210,7 @@ namespace CfcNexTest.Tests
                     defaultProfileName = eSimProfileCommentValue.ToLower().Split(',')[0];
                     if (string.IsNullOrEmpty(defaultProfileName))
                     {
-                        result = CfcNexTestErrorCodes.ValueIsNotAPositiveInteger;
+                        result = (int)CfcNexTestErrorCodes.ValueIsNotAPositiveInteger;
                         string message = string.Format("ESIM_PROFILE_ENABLED COMMENT field config is not right, status= {0}", result);
                         parametricdata.ErrorMessage = message;
                         Logger.LogMessage(LogGroup, MethodName, message, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
@@ -221,7 +221,7 @@ namespace CfcNexTest.Tests
                 PnPDeviceInterface mydevice = testcommandclass.MyManager.FindInterfaceForDevice(portNumber, InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK);
                 if (mydevice == null || mydevice.NetworkConfiguration == null)
                 {
-                    result = CfcNexTestErrorCodes.ExpectedValueNotFound;
+                    result = (int)CfcNexTestErrorCodes.ExpectedValueNotFound;
                     if (mydevice == null)
                         parametricdata.ErrorMessage = string.Format("Network Interface not found for port {0}", portNumber);
                     else
@@ -283,7 +283,7 @@ namespace CfcNexTest.Tests
 
                 // Each phase starts out failed and must earn Passed; an error code is reused here
                 // as the "not yet" value.
-                result = CfcNexTestErrorCodes.DownLoadFTPExecutionFailed;
+                result = (int)CfcNexTestErrorCodes.DownLoadFTPExecutionFailed;
                 // Each pass retries only the reads that have not yet given a value of the expected
                 // length. cnt rises twice per pass, once in the body and once in the while check,
                 // so there are at most 3 passes (cnt 2, 4, 6).
@@ -325,13 +325,13 @@ namespace CfcNexTest.Tests
                         // With VERSION 0 a missing ICCID is tolerated, but only after cnt reaches
                         // 5, which is the third pass. Without the EID this phase never passes.
                         if (eSimICCalid || (eSimProfileVersionSwitch == 0 && cnt >= 5))
-                            result = CfcNexTestErrorCodes.Passed;
+                            result = (int)CfcNexTestErrorCodes.Passed;
                     }
-                    if(result == CfcNexTestErrorCodes.Passed)
+                    if(result == (int)CfcNexTestErrorCodes.Passed)
                         break;
                 } while (cnt++ < 5);
 
-                if(result == CfcNexTestErrorCodes.Passed)
+                if(result == (int)CfcNexTestErrorCodes.Passed)
                 {
                     // setDefaultLpaMode is always false at this point, so the mode is switched on
                     // only when SetLpaTestMode is true.
@@ -346,7 +346,7 @@ namespace CfcNexTest.Tests
                         setDefaultLpaMode = true;
                     }
                     cnt = 0;
-                    result = CfcNexTestErrorCodes.DownLoadFTPExecutionFailed;
+                    result = (int)CfcNexTestErrorCodes.DownLoadFTPExecutionFailed;
                     do
                     {
                         // REFRESH is skipped on the first pass and sent only on retries, and only
@@ -405,25 +405,25 @@ namespace CfcNexTest.Tests
                         if (eSimProfileVersionSwitch > 0 & setProfileName)
                         {
                             postcheckLpaMode = true;
-                            result = CfcNexTestErrorCodes.Passed;
+                            result = (int)CfcNexTestErrorCodes.Passed;
                         }
                         else if (eSimProfileVersionSwitch == 0 && cnt >= 5)
                         {
                             postcheckLpaMode = true;
-                            result = CfcNexTestErrorCodes.Passed;
+                            result = (int)CfcNexTestErrorCodes.Passed;
                         }
                         else
                         {
                             Thread.Sleep(WaitForTellCmdExecute_ms);
                         }
-                        if (result == CfcNexTestErrorCodes.Passed)
+                        if (result == (int)CfcNexTestErrorCodes.Passed)
                             break;
                     } while (cnt++ < 5);
                 }
 
                 // Every failure of either phase is reported as FtpOperationError, whatever the
                 // reason.
-                if(result != CfcNexTestErrorCodes.Passed)
+                if(result != (int)CfcNexTestErrorCodes.Passed)
                 {
                     if(eSimProfileVersionSwitch > 0 && !setProfileName)
                         parametricdata.ErrorMessage = string.Format("ESim Profile Enabled is not found in Profile List");
@@ -431,31 +431,31 @@ namespace CfcNexTest.Tests
                         parametricdata.ErrorMessage = string.Format("Failed to retrieve ESIM EID, ICCID, and Profile List information");
                     Logger.LogMessage(LogGroup, MethodName, parametricdata.ErrorMessage,
                         System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
-                    result = CfcNexTestErrorCodes.FtpOperationError;
+                    result = (int)CfcNexTestErrorCodes.FtpOperationError;
                 }
 
-                if(result == CfcNexTestErrorCodes.Passed && eSimProfileVersionSwitch > 0)
+                if(result == (int)CfcNexTestErrorCodes.Passed && eSimProfileVersionSwitch > 0)
                 {
                     if(!setProfileName)
                     {
                         string message = string.Format("ESim Profile Enabled is not found in Profile List");
                         Logger.LogMessage(LogGroup, MethodName, message, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                         parametricdata.ErrorMessage = message;
-                        result = CfcNexTestErrorCodes.FtpOperationError;
+                        result = (int)CfcNexTestErrorCodes.FtpOperationError;
                     }
                     else if(string.IsNullOrEmpty(profiledata.ProfileIccid) || string.Compare(profiledata.ProfileIccid, "00000000000000000000") == 0)
                     {
                         string message = string.Format("Expected Profile ICCID is not valid: {0}", profiledata.ProfileIccid);
                         Logger.LogMessage(LogGroup, MethodName, message, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                         parametricdata.ErrorMessage = message;
-                        result = CfcNexTestErrorCodes.ValueIsOutsideExpectedValue;
+                        result = (int)CfcNexTestErrorCodes.ValueIsOutsideExpectedValue;
                     }
                     else if(ExpectedSimLength != profiledata.ProfileIccid.Length)
                     {
                         string message = string.Format("Expected Profile ICCID length is {0} and expected to be {1}", profiledata.ProfileIccid.Length, ExpectedSimLength);
                         Logger.LogMessage(LogGroup, MethodName, message, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                         parametricdata.ErrorMessage = message;
-                        result = CfcNexTestErrorCodes.DataInputInvalid;
+                        result = (int)CfcNexTestErrorCodes.DataInputInvalid;
                     }
                     else if (!profiledata.ProfileStatus.ToLower().Equals("enabled"))
                     {
@@ -476,7 +476,7 @@ namespace CfcNexTest.Tests
                         string message = string.Format("Enabled Profile ICCID <{0}> mis-match the one got in profile list <{1}>", enabledProfileIccid, profiledata.ProfileIccid);
                         Logger.LogMessage(LogGroup, MethodName, message, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                         parametricdata.ErrorMessage = message;
-                        result = CfcNexTestErrorCodes.ValueIsOutsideExpectedValue;
+                        result = (int)CfcNexTestErrorCodes.ValueIsOutsideExpectedValue;
                     }
                     else
                     {
@@ -490,7 +490,7 @@ namespace CfcNexTest.Tests
                     }
 
                     // The EID is only stored when VERSION is 1.
-                    if(result == CfcNexTestErrorCodes.Passed && iseSIMEIDGot)
+                    if(result == (int)CfcNexTestErrorCodes.Passed && iseSIMEIDGot)
                     {
                         Logger.LogMessage(LogGroup, MethodName, string.Format("set eSIM EID is {0}", eSimEID),
                             System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
@@ -506,7 +506,7 @@ namespace CfcNexTest.Tests
 
                     // TestTextValue is overwritten here, so when both values are stored it ends up
                     // holding the ICCID rather than the EID.
-                    if(result == CfcNexTestErrorCodes.Passed && needSwitchProfile)
+                    if(result == (int)CfcNexTestErrorCodes.Passed && needSwitchProfile)
                     {
                         Logger.LogMessage(LogGroup, MethodName, string.Format("set eSIM Profiile ICCID is {0}", enabledProfileIccid),
                             System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
@@ -556,12 +556,12 @@ namespace CfcNexTest.Tests
                             Logger.LogMessage(LogGroup, MethodName, message,
                                 System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                             parametricdata.ErrorMessage = ex.Message;
-                            result = CfcNexTestErrorCodes.APKStopCommandFailed;
+                            result = (int)CfcNexTestErrorCodes.APKStopCommandFailed;
                         }
                     }
                 }
 
-                if(result == CfcNexTestErrorCodes.Passed)
+                if(result == (int)CfcNexTestErrorCodes.Passed)
                 {
                     parametricdata.ErrorMessage = string.Empty;
                     if(needSwitchProfile && iseSIMEIDGot)
@@ -578,7 +578,7 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(LogGroup, MethodName, message, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
 
                 parametricdata.ErrorMessage = ex.Message;
-                result = CfcNexTestErrorCodes.CatchAllErrorCode;
+                result = (int)CfcNexTestErrorCodes.CatchAllErrorCode;
             }
             finally
             {

@@ -24,7 +24,7 @@ namespace CfcNexTest.Tests
         public override int Execute(string testname, int portNumber, testcommandsharp.testcommandclass testcommandsharp, ref CfcNexTest.DataAccess.ParametricDataStruct parametricdata)
         {
             string step;
-            int status = CfcNexTestErrorCodes.OK;
+            int status = (int)CfcNexTestErrorCodes.OK;
             QualcommCommands.QualcommRawCommand localQcomRaw;
             // New raw command object for each run, so nothing from earlier calls carries over.
             localQcomRaw = new CfcNexTest.QualcommCommands.QualcommRawCommand();
@@ -40,12 +40,12 @@ namespace CfcNexTest.Tests
                 // Sent on the FTM interface type set in SetProductAttributes, not the network
                 // interface the P2K checks use.
                 status = localQcomRaw.Execute(commmand, portNumber, SetProductAttributes.FtmInterfaceType, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
-                if (status != CfcNexTestErrorCodes.OK)
+                if (status != (int)CfcNexTestErrorCodes.OK)
                 {
                     Logger.LogMessage(LogGroup, step, String.Format("enable event report control ftm test command return fail code {0}", status), TraceEventType.Error, AddTimeToLogMessage);
                     // On failure parametricdata.ErrorMessage is overwritten; because the caller
                     // passes its own struct by ref, this reason carries up to the caller.
-                    status = CfcNexTestErrorCodes.VFX0008L_IsLock_EnableEventReport_CommandExecutionFail;
+                    status = (int)CfcNexTestErrorCodes.VFX0008L_IsLock_EnableEventReport_CommandExecutionFail;
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), status);
                     return status;
                 }
@@ -54,7 +54,7 @@ namespace CfcNexTest.Tests
             catch (TestCommandException dse)
             {
                 parametricdata.ErrorMessage = dse.Message;
-                status = CfcNexTestErrorCodes.VFX0008L_IsLock_EnableEventReport_CommandExecutionFail;
+                status = (int)CfcNexTestErrorCodes.VFX0008L_IsLock_EnableEventReport_CommandExecutionFail;
                 string msg = String.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", dse.ErrorCode, dse.Message, dse.StackTrace);
                 Logger.LogMessage(LogGroup, step, msg, TraceEventType.Error, AddTimeToLogMessage);
             }
@@ -64,7 +64,7 @@ namespace CfcNexTest.Tests
                 string msg = String.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, step, msg, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
-                status = CfcNexTestErrorCodes.VFX0008D_Default_Exception_Value;
+                status = (int)CfcNexTestErrorCodes.VFX0008D_Default_Exception_Value;
             }
 
             // No enter or exit logging here, unlike the verify steps; only failures are logged.

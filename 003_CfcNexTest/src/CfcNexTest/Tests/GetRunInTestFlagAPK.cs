@@ -67,7 +67,7 @@ namespace CfcNexTest.Tests
         {
             string methodName = MethodBase.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, methodName, "enter...", TraceEventType.Information, CfcNexTest.Tests.BaseTest.AddTimeToLogMessage);
-            int error = CfcNexTestErrorCodes.NoError;
+            int error = (int)CfcNexTestErrorCodes.NoError;
 
             string APK = "DATABASE";
             string CMD = "get_record table=runin_test record=RunIn_test_tag";
@@ -88,7 +88,7 @@ namespace CfcNexTest.Tests
                 var found = global::testcommandsharp.testcommandclass.MyManager.FindInterfaceForDevice((int)portNumber, InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK);
                 if (found == null || found.NetworkConfiguration == null)
                 {
-                    error = CfcNexTestErrorCodes.NetworkInterfaceNotFoundError;
+                    error = (int)CfcNexTestErrorCodes.NetworkInterfaceNotFoundError;
                     if (found == null)
                     {
                         parametricdata.ErrorMessage = string.Format("Network Interface not found for port {0}", portNumber);
@@ -136,12 +136,12 @@ namespace CfcNexTest.Tests
                         string exceptionMsg = string.Format("StopActivity Exception Message {0}, Stack Trace {1}", e3.Message, e3.StackTrace);
                         Logger.LogMessage(LogGroup, methodName, exceptionMsg, TraceEventType.Error, CfcNexTest.Tests.BaseTest.AddTimeToLogMessage);
                         parametricdata.ErrorMessage = e3.Message;
-                        error = CfcNexTestErrorCodes.StopActivityException;
+                        error = (int)CfcNexTestErrorCodes.StopActivityException;
                         return error;
                     }
                 }
 
-                error = CfcNexTestErrorCodes.NoError;
+                error = (int)CfcNexTestErrorCodes.NoError;
 
                 // Only the first comma separated value is used, so "PASS,xyz" reads as PASS.
                 if (response.Contains(","))
@@ -175,7 +175,7 @@ namespace CfcNexTest.Tests
                 string exceptionMsg = string.Format("Exception Message {0}, Stack Trace {1}", e2.Message, e2.StackTrace);
                 Logger.LogMessage(LogGroup, methodName, exceptionMsg, TraceEventType.Error, CfcNexTest.Tests.BaseTest.AddTimeToLogMessage);
                 parametricdata.ErrorMessage = e2.Message;
-                error = CfcNexTestErrorCodes.GenericExceptionError;
+                error = (int)CfcNexTestErrorCodes.GenericExceptionError;
             }
             finally
             {

@@ -24,7 +24,7 @@ namespace CfcNexTest.Tests
         public override int Execute(string testname, int portNumber, testcommandsharp.testcommandclass testcommandsharp, ref CfcNexTest.DataAccess.ParametricDataStruct parametricdata)
         {
             string step;
-            int status = CfcNexTestErrorCodes.OK;
+            int status = (int)CfcNexTestErrorCodes.OK;
             QualcommCommands.QualcommRawCommand localQcomRaw;
             // New raw command object for each run.
             localQcomRaw = new CfcNexTest.QualcommCommands.QualcommRawCommand();
@@ -39,11 +39,11 @@ namespace CfcNexTest.Tests
                 string templockmask = "820000004008000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000800000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000";
                 // Only transport status is checked; the device reply is not checked.
                 status = localQcomRaw.Execute(templockmask, portNumber, SetProductAttributes.FtmInterfaceType, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
-                if (status != CfcNexTestErrorCodes.OK)
+                if (status != (int)CfcNexTestErrorCodes.OK)
                 {
                     Logger.LogMessage(LogGroup, step, String.Format("set event mask ftm test command return fail code {0}", status), TraceEventType.Error, AddTimeToLogMessage);
                     // K code identifies failures of this mask step.
-                    status = CfcNexTestErrorCodes.VFX0008K_IsLock_SetMask_CommandExecutionFail;
+                    status = (int)CfcNexTestErrorCodes.VFX0008K_IsLock_SetMask_CommandExecutionFail;
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), status);
                     return status;
                 }
@@ -53,7 +53,7 @@ namespace CfcNexTest.Tests
             {
                 // Command exceptions share the K code with transport failures.
                 parametricdata.ErrorMessage = dse.Message;
-                status = CfcNexTestErrorCodes.VFX0008K_IsLock_SetMask_CommandExecutionFail;
+                status = (int)CfcNexTestErrorCodes.VFX0008K_IsLock_SetMask_CommandExecutionFail;
                 string msg = String.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", dse.ErrorCode, dse.Message, dse.StackTrace);
                 Logger.LogMessage(LogGroup, step, msg, TraceEventType.Error, AddTimeToLogMessage);
             }
@@ -64,7 +64,7 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(LogGroup, step, msg, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
                 // Unexpected exceptions get the shared VFX0008 default code.
-                status = CfcNexTestErrorCodes.VFX0008D_Default_Exception_Value;
+                status = (int)CfcNexTestErrorCodes.VFX0008D_Default_Exception_Value;
             }
 
             return status;

@@ -44,7 +44,7 @@ namespace CfcNexTest.Tests
         public override int Execute(string testname, int portNumber, testcommandsharp.testcommandclass testcommandsharp, ref CfcNexTest.DataAccess.ParametricDataStruct parametricdata)
         {
             string step;
-            int status = CfcNexTestErrorCodes.OK;
+            int status = (int)CfcNexTestErrorCodes.OK;
             QualcommCommands.QualcommRawCommand localQcomRaw;
             localQcomRaw = new CfcNexTest.QualcommCommands.QualcommRawCommand();
             string ftmAsyncReadCommand;
@@ -64,11 +64,11 @@ namespace CfcNexTest.Tests
                 // Each one-second pause gives the device time to apply the previous command before
                 // the next one is sent.
                 Thread.Sleep(1000);
-                if (status == CfcNexTestErrorCodes.OK)
+                if (status == (int)CfcNexTestErrorCodes.OK)
                 {
                     localGetMaskRequest.Pad = 0;
                     status = localGetMaskRequest.Execute(portNumber, SetProductAttributes.FtmInterfaceType, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
-                    if (status != CfcNexTestErrorCodes.OK)
+                    if (status != (int)CfcNexTestErrorCodes.OK)
                     {
                         Logger.LogMessage(LogGroup, step, String.Format("ftm test command GetMaskRequest returned fail code {0}", status), TraceEventType.Error, AddTimeToLogMessage);
                         parametricdata.ErrorMessage = String.Format("ftm test command GetMaskRequest returned nstatus of {0}", status);
@@ -96,7 +96,7 @@ namespace CfcNexTest.Tests
                     localSetMaskRequest.Mask = localMask;
 
                     status = localSetMaskRequest.Execute(portNumber, SetProductAttributes.FtmInterfaceType, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
-                    if (status != CfcNexTestErrorCodes.OK)
+                    if (status != (int)CfcNexTestErrorCodes.OK)
                     {
                         Logger.LogMessage(LogGroup, step, String.Format("ftm test command SetMaskRequest returned fail code {0}", status), TraceEventType.Error, AddTimeToLogMessage);
                         parametricdata.ErrorMessage = String.Format("ftm test command SetMaskRequest returned nstatus of {0}", status);
@@ -113,14 +113,14 @@ namespace CfcNexTest.Tests
                     }
                 }
                 Thread.Sleep(1000);
-                if (status == CfcNexTestErrorCodes.OK)
+                if (status == (int)CfcNexTestErrorCodes.OK)
                 {
                     ftmAsyncReadCommand = "4B21420001";
                     status = localQcomRaw.Execute(ftmAsyncReadCommand, portNumber, SetProductAttributes.FtmInterfaceType, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
-                    if (status != CfcNexTestErrorCodes.OK)
+                    if (status != (int)CfcNexTestErrorCodes.OK)
                     {
                         Logger.LogMessage(LogGroup, step, String.Format("is unit lock request ftm test command return fail code {0}", status), TraceEventType.Error, AddTimeToLogMessage);
-                        status = CfcNexTestErrorCodes.VFX0008I_IsLock_AsyncRead_Response_Fail;
+                        status = (int)CfcNexTestErrorCodes.VFX0008I_IsLock_AsyncRead_Response_Fail;
                         parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), status);
                         return status;
                     }
@@ -136,7 +136,7 @@ namespace CfcNexTest.Tests
                     transactionID = localQcomRaw.ResponseData.Substring(16, 4);
 
                     // Starts pessimistic; only a matching record sets it back to OK.
-                    status = CfcNexTestErrorCodes.VPS0006_response_asynchronous_read_failed;
+                    status = (int)CfcNexTestErrorCodes.VPS0006_response_asynchronous_read_failed;
 
                     var step_timer = Stopwatch.StartNew();
                     do
@@ -158,7 +158,7 @@ namespace CfcNexTest.Tests
                                 // at it.
                                 if (((localQcomRaw.ResponseDataList[availableRecordCriterion].Substring(28, 8)) == "00000000") && ((localQcomRaw.ResponseDataList[availableRecordCriterion].Substring(36, 4)) == transactionID))
                                 {
-                                    status = CfcNexTestErrorCodes.OK;
+                                    status = (int)CfcNexTestErrorCodes.OK;
                                     break;
                                 }
                             }
@@ -168,9 +168,9 @@ namespace CfcNexTest.Tests
                             }
                         }
                         Thread.Sleep(1000);
-                    } while (step_timer.ElapsedMilliseconds <= 35000 && status != CfcNexTestErrorCodes.OK);
+                    } while (step_timer.ElapsedMilliseconds <= 35000 && status != (int)CfcNexTestErrorCodes.OK);
 
-                    if (status == CfcNexTestErrorCodes.OK)
+                    if (status == (int)CfcNexTestErrorCodes.OK)
                     {
                         // Relies on the index left by the break; the lock byte is two hex
                         // characters at offset 40.
@@ -193,7 +193,7 @@ namespace CfcNexTest.Tests
                             // Any lock byte other than 00 or 01 fails, and reporting is left
                             // enabled.
                             Logger.LogMessage(LogGroup, step, String.Format("unknown lock state ftm test command return fail code {0}", status), TraceEventType.Error, AddTimeToLogMessage);
-                            status = CfcNexTestErrorCodes.VFX0008I_IsLock_AsyncRead_Response_Fail;
+                            status = (int)CfcNexTestErrorCodes.VFX0008I_IsLock_AsyncRead_Response_Fail;
                             parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), status);
                             return status;
                         }
@@ -203,7 +203,7 @@ namespace CfcNexTest.Tests
                         // The status argument is not used by this format string, so the log line
                         // omits it.
                         Logger.LogMessage(LogGroup, step, String.Format("asynchronous read failed - is non-zero or transaction ID mismatch", status), TraceEventType.Error, AddTimeToLogMessage);
-                        status = CfcNexTestErrorCodes.VFX0008I_IsLock_AsyncRead_Response_Fail;
+                        status = (int)CfcNexTestErrorCodes.VFX0008I_IsLock_AsyncRead_Response_Fail;
                         parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), status);
                         return status;
                     }
@@ -211,14 +211,14 @@ namespace CfcNexTest.Tests
                 else
                 {
                     Logger.LogMessage(LogGroup, step, String.Format("response status returns non-zero status", status), TraceEventType.Error, AddTimeToLogMessage);
-                    status = CfcNexTestErrorCodes.VFX0008I_IsLock_AsyncRead_Response_Fail;
+                    status = (int)CfcNexTestErrorCodes.VFX0008I_IsLock_AsyncRead_Response_Fail;
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), status);
                     return status;
                 }
 
                 // Reporting is disabled only on success; every early return leaves it enabled on
                 // the device.
-                if (status == CfcNexTestErrorCodes.OK)
+                if (status == (int)CfcNexTestErrorCodes.OK)
                 {
                     // Disable event report
                     status = new DisableEventReport().Execute(testname, portNumber, testcommandsharp, ref parametricdata);
@@ -228,7 +228,7 @@ namespace CfcNexTest.Tests
             catch (TestCommandException dse)
             {
                 parametricdata.ErrorMessage = dse.Message;
-                status = CfcNexTestErrorCodes.VFX0008I_IsLock_AsyncRead_Response_Fail;
+                status = (int)CfcNexTestErrorCodes.VFX0008I_IsLock_AsyncRead_Response_Fail;
                 string msg = String.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", dse.ErrorCode, dse.Message, dse.StackTrace);
                 Logger.LogMessage(LogGroup, step, msg, TraceEventType.Error, AddTimeToLogMessage);
             }
@@ -238,7 +238,7 @@ namespace CfcNexTest.Tests
                 string msg = String.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, step, msg, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
-                status = CfcNexTestErrorCodes.VFX0008D_Default_Exception_Value;
+                status = (int)CfcNexTestErrorCodes.VFX0008D_Default_Exception_Value;
             }
             finally
             {

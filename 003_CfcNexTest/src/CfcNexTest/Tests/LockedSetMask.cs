@@ -23,7 +23,7 @@ namespace CfcNexTest.Tests
         public override int Execute(string testname, int portNumber, testcommandsharp.testcommandclass testcommandsharp, ref CfcNexTest.DataAccess.ParametricDataStruct parametricdata)
         {
             string step;
-            int status = CfcNexTestErrorCodes.OK;
+            int status = (int)CfcNexTestErrorCodes.OK;
             QualcommCommands.QualcommRawCommand localQcomRaw;
             // New raw command object for each run.
             localQcomRaw = new CfcNexTest.QualcommCommands.QualcommRawCommand();
@@ -37,11 +37,11 @@ namespace CfcNexTest.Tests
                 string lockmask = "820000004008000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000E00500000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000000";
                 // Success means only that the command executed; the response is not checked.
                 status = localQcomRaw.Execute(lockmask, portNumber, SetProductAttributes.FtmInterfaceType, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
-                if (status != CfcNexTestErrorCodes.OK)
+                if (status != (int)CfcNexTestErrorCodes.OK)
                 {
                     Logger.LogMessage(LogGroup, step, String.Format("set event mask ftm test command return fail code {0}", status), TraceEventType.Error, AddTimeToLogMessage);
                     // G code separates this mask failure from IsLockedSetMask's K code.
-                    status = CfcNexTestErrorCodes.VFX0008G_SubsidyLock_SetMask_CommandExecution_Fail;
+                    status = (int)CfcNexTestErrorCodes.VFX0008G_SubsidyLock_SetMask_CommandExecution_Fail;
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), status);
                     return status;
                 }
@@ -51,7 +51,7 @@ namespace CfcNexTest.Tests
             {
                 // Exceptions report the G code, with the exception text as the reason.
                 parametricdata.ErrorMessage = dse.Message;
-                status = CfcNexTestErrorCodes.VFX0008G_SubsidyLock_SetMask_CommandExecution_Fail;
+                status = (int)CfcNexTestErrorCodes.VFX0008G_SubsidyLock_SetMask_CommandExecution_Fail;
                 string msg = String.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", dse.ErrorCode, dse.Message, dse.StackTrace);
                 Logger.LogMessage(LogGroup, step, msg, TraceEventType.Error, AddTimeToLogMessage);
             }
@@ -62,7 +62,7 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(LogGroup, step, msg, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
                 // Unexpected exceptions share the family default code.
-                status = CfcNexTestErrorCodes.VFX0008D_Default_Exception_Value;
+                status = (int)CfcNexTestErrorCodes.VFX0008D_Default_Exception_Value;
             }
 
             return status;

@@ -905,7 +905,7 @@ namespace CfcNexTest.Tests
                     // removed.
                     responsefromphone = BitConverter.ToString(DbsResponseFromPhone);
                     responsefromphone = responsefromphone.Replace("-", "");
-                    return success ? CfcNexTestErrorCodes.GenericNoError : -7739790;
+                    return success ? (int)CfcNexTestErrorCodes.GenericNoError : -7739790;
                 }
             }
         }
@@ -1057,7 +1057,7 @@ namespace CfcNexTest.Tests
                                         CfcNexTestErrorCodes.DownloadSetIsMissingCategoryColumn,
                                         CfcNexTestErrorCodes.DownloadSetIsMissingCategoryColumnQCOM_MBN_FILE,
                                         ref returnparamdata, out FileName);
-            if (rc != CfcNexTestErrorCodes.GenericNoError) // always check for an error that may have been returned on a function call
+            if (rc != (int)CfcNexTestErrorCodes.GenericNoError) // always check for an error that may have been returned on a function call
             {
                 return rc;
             }
@@ -1067,7 +1067,7 @@ namespace CfcNexTest.Tests
                                             CfcNexTestErrorCodes.DownloadSetIsMissingCategoryColumn,
                                             CfcNexTestErrorCodes.DownloadSetIsMissingCategoryColumnQCOM_MBN_FILE,
                                             ref returnparamdata, out CategoryColumnValue);
-            if (rc != CfcNexTestErrorCodes.GenericNoError) // always check for an error that may have been returned on a function call
+            if (rc != (int)CfcNexTestErrorCodes.GenericNoError) // always check for an error that may have been returned on a function call
             {
                 return rc;
             }

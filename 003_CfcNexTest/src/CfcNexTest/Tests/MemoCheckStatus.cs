@@ -101,7 +101,7 @@ namespace CfcNexTest.Tests
                 // whichever request raised it.
                 returncode = (int)CfcNexTestErrorCodes.FailedToReadEMMCPartStatusSize;
                 string logStr = string.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", tce.ErrorCode, tce.Message, tce.StackTrace);
-                Logger.LogMessage(LogGroup, functionname, logStr, System.Diagnostics.TraceEventType.Error, this.AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, functionname, logStr, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
             }
             catch (Exception e)
             {

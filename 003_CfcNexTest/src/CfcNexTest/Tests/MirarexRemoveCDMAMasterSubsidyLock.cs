@@ -63,7 +63,7 @@ namespace CfcNexTest.Tests
             try
             {
                 //read to see if the Subsidy lock is enabled for the unit?
-                returncode = CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData,
+                returncode = (int)CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData,
                                                       EnableMSLColumName,
                                                       CfcNexTestErrorCodes.UnitDataSetOneTimeKeypadSubsidyLockFieldMissing,
                                                       ref parametricdata, out MSLLock);
@@ -78,7 +78,7 @@ namespace CfcNexTest.Tests
                 {
                     // Overwrites the column with an empty string, which a later read sees as no
                     // master lock code.
-                    returncode = CfcTestUtilities.SetUnitDataSetData(CurrentPhoneUnitData,
+                    returncode = (int)CfcTestUtilities.SetUnitDataSetData(CurrentPhoneUnitData,
                                                          EnableMSLColumName,
                                                          string.Empty,
                                                          CfcNexTestErrorCodes.UnitDataSetNWSCPFieldMissing,

@@ -38,7 +38,7 @@ namespace CfcNexTest.Tests
             const string FunctionName = "Execute";
             Logger.LogMessage(LogGroup, FunctionName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
 
-            int rc = CfcNexTestErrorCodes.TestPassed;
+            int rc = (int)CfcNexTestErrorCodes.TestPassed;
 
             NvItemRead nvitemread = new NvItemRead();
 
@@ -83,7 +83,7 @@ namespace CfcNexTest.Tests
                 string datarules_ErrorString = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, FunctionName, datarules_ErrorString, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
-                rc = CfcNexTestErrorCodes.ExceptionRaisedDuringTestExecution;
+                rc = (int)CfcNexTestErrorCodes.ExceptionRaisedDuringTestExecution;
             }
             finally
             {

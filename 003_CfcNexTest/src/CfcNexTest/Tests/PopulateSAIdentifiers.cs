@@ -97,7 +97,7 @@ namespace CfcNexTest.Tests
         public override int Execute(string testname, int portNumber, testcommandsharp.testcommandclass testcommandsharp, ref ParametricDataStruct parametricdata)
         {
             string logmethod = MethodInfo.GetCurrentMethod().Name;
-            Logger.LogMessage(LogGroup, logmethod, "enter...", AddTimeToLogMessage);
+            Logger.LogMessage(LogGroup, logmethod, "enter...", System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
             int result = (int)CfcNexTestErrorCodes.Success;
             string resultstring = string.Empty;
             try
@@ -140,7 +140,7 @@ namespace CfcNexTest.Tests
                         switch (udatag)
                         {
                             case "CHANNEL_ID":
-                                Logger.LogMessage(LogGroup, logmethod, string.Format("Populating channel id from download set to unit data set"), AddTimeToLogMessage);
+                                Logger.LogMessage(LogGroup, logmethod, string.Format("Populating channel id from download set to unit data set"), System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
 
                                 result = (int)CfcTestUtilities.GetDownloadSetData(CurrentPhoneUnitData,
                                 "CATEGORY", identifier[1].ToUpperInvariant(), "VERSION", CfcNexTestErrorCodes.DownloadSetIsMissingCategoryColumn, CfcNexTestErrorCodes.DownloadSetIsMissingCategoryColumnCHANNEL_ID_DS, ref parametricdata, out datavalue);
@@ -149,21 +149,21 @@ namespace CfcNexTest.Tests
                                     return result;
                                 }
 
-                                Logger.LogMessage(LogGroup, logmethod, string.Format("Channel ID from business system is {0}", datavalue), AddTimeToLogMessage);
+                                Logger.LogMessage(LogGroup, logmethod, string.Format("Channel ID from business system is {0}", datavalue), System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
                                 if (!string.IsNullOrEmpty(datavalue))
                                 {
                                     udavalue = datavalue;
                                 }
                                 else
                                 {
-                                    Logger.LogMessage(LogGroup, logmethod, string.Format("ProgramChannelIDInDataBlockRequest is set to yes, a CHANNEL_ID is required in the unit data set"), AddTimeToLogMessage);
+                                    Logger.LogMessage(LogGroup, logmethod, string.Format("ProgramChannelIDInDataBlockRequest is set to yes, a CHANNEL_ID is required in the unit data set"), System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
                                     result = (int)CfcNexTestErrorCodes.ProgramChannelIDInDataBlockRequest;
                                     parametricdata.ErrorMessage = System.Enum.GetName(typeof(CfcNexTestErrorCodes), result);
                                     return result;
                                 }
                                 break;
                             case "FSG_CARRIER_ID":
-                                Logger.LogMessage(LogGroup, logmethod, string.Format("Populating fsgid from download set to unit data set"), AddTimeToLogMessage);
+                                Logger.LogMessage(LogGroup, logmethod, string.Format("Populating fsgid from download set to unit data set"), System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
 
                                 result = (int)CfcTestUtilities.GetDownloadSetData(CurrentPhoneUnitData,
                                 "CATEGORY", identifier[1].ToUpperInvariant(), "VERSION", CfcNexTestErrorCodes.DownloadSetIsMissingCategoryColumn, CfcNexTestErrorCodes.DownloadSetIsMissingCategoryColumnFSG_CARRIER_ID_DS, ref parametricdata, out datavalue);
@@ -174,14 +174,14 @@ namespace CfcNexTest.Tests
 
                                 // This message says "Channel ID" although it logs the FSG carrier
                                 // value.
-                                Logger.LogMessage(LogGroup, logmethod, string.Format("Channel ID from business system is {0}", datavalue), AddTimeToLogMessage);
+                                Logger.LogMessage(LogGroup, logmethod, string.Format("Channel ID from business system is {0}", datavalue), System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
                                 if (!string.IsNullOrEmpty(datavalue))
                                 {
                                     udavalue = datavalue;
                                 }
                                 else
                                 {
-                                    Logger.LogMessage(LogGroup, logmethod, string.Format("ProgramFSGCarrierIDInDataBlockRequest is set to yes, a FSG_CARRIER_ID is required in the unit data set"), AddTimeToLogMessage);
+                                    Logger.LogMessage(LogGroup, logmethod, string.Format("ProgramFSGCarrierIDInDataBlockRequest is set to yes, a FSG_CARRIER_ID is required in the unit data set"), System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
                                     result = (int)CfcNexTestErrorCodes.ProgramFSGCarrierIDInDataBlockRequest;
                                     parametricdata.ErrorMessage = System.Enum.GetName(typeof(CfcNexTestErrorCodes), result);
                                     return result;
@@ -223,7 +223,7 @@ namespace CfcNexTest.Tests
             }
             finally
             {
-                Logger.LogMessage(LogGroup, logmethod, "exit...", AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, logmethod, "exit...", System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
             }
             return result;
         }

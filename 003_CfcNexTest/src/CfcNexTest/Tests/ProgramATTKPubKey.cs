@@ -89,12 +89,12 @@ namespace CfcNexTest.Tests
                 }
             }
 
-            ret = CfcTestUtilities.SetUnitDataSetData(CurrentPhoneUnitData, "PASS_FAIL", "attk", CfcNexTestErrorCodes.UnitDataSetPassFailFieldMissing, ref parametricdata);
+            ret = (int)CfcTestUtilities.SetUnitDataSetData(CurrentPhoneUnitData, "PASS_FAIL", "attk", CfcNexTestErrorCodes.UnitDataSetPassFailFieldMissing, ref parametricdata);
 
-            ret = CfcTestUtilities.SetUnitDataSetData(CurrentPhoneUnitData, "STATION_ID", CommandLineArguments.SystemStation, CfcNexTestErrorCodes.UnitDataSetStationIdFieldMissing, ref parametricdata);
+            ret = (int)CfcTestUtilities.SetUnitDataSetData(CurrentPhoneUnitData, "STATION_ID", CommandLineArguments.SystemStation, CfcNexTestErrorCodes.UnitDataSetStationIdFieldMissing, ref parametricdata);
 
             // When no station argument is given, the machine's DNS host name is used as HOST.
-            ret = CfcTestUtilities.SetUnitDataSetData(CurrentPhoneUnitData, "HOST", string.IsNullOrEmpty(CommandLineArguments.SystemStation) ? System.Net.Dns.GetHostName() : CommandLineArguments.SystemStation, CfcNexTestErrorCodes.UnitDataSetHostFieldMissing, ref parametricdata);
+            ret = (int)CfcTestUtilities.SetUnitDataSetData(CurrentPhoneUnitData, "HOST", string.IsNullOrEmpty(CommandLineArguments.SystemStation) ? System.Net.Dns.GetHostName() : CommandLineArguments.SystemStation, CfcNexTestErrorCodes.UnitDataSetHostFieldMissing, ref parametricdata);
 
             string dataManagerErrorMessage = string.Empty;
 
@@ -110,31 +110,31 @@ namespace CfcNexTest.Tests
 
             // All five ATTK fields are read back here. A missing field ends the upload with that
             // field's error code before anything is compared.
-            ret = CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "ATTK_PUB_KEY", CfcNexTestErrorCodes.UnitDataSetAttkPubKeyFieldMissing, ref parametricdata, out key_value);
+            ret = (int)CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "ATTK_PUB_KEY", CfcNexTestErrorCodes.UnitDataSetAttkPubKeyFieldMissing, ref parametricdata, out key_value);
             if (ret != 0)
             {
                 return ret;
             }
 
-            ret = CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "ATTK_PUB_KEY_UID", CfcNexTestErrorCodes.UnitDataSetAttkPubKeyUidFieldMissing, ref parametricdata, out key_uid);
+            ret = (int)CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "ATTK_PUB_KEY_UID", CfcNexTestErrorCodes.UnitDataSetAttkPubKeyUidFieldMissing, ref parametricdata, out key_uid);
             if (ret != 0)
             {
                 return ret;
             }
 
-            ret = CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "ATTK_PRODUCT_MODEL", CfcNexTestErrorCodes.UnitDataSetAttkProductModelFieldMissing, ref parametricdata, out product_model);
+            ret = (int)CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "ATTK_PRODUCT_MODEL", CfcNexTestErrorCodes.UnitDataSetAttkProductModelFieldMissing, ref parametricdata, out product_model);
             if (ret != 0)
             {
                 return ret;
             }
 
-            ret = CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "ATTK_SECURITY_LEVEL", CfcNexTestErrorCodes.UnitDataSetAttkSecurityLevelFieldMissing, ref parametricdata, out security_level);
+            ret = (int)CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "ATTK_SECURITY_LEVEL", CfcNexTestErrorCodes.UnitDataSetAttkSecurityLevelFieldMissing, ref parametricdata, out security_level);
             if (ret != 0)
             {
                 return ret;
             }
 
-            ret = CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "ATTK_BRAND_NAME", CfcNexTestErrorCodes.UnitDataSetAttkBrandNameFieldMissing, ref parametricdata, out brand_name);
+            ret = (int)CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "ATTK_BRAND_NAME", CfcNexTestErrorCodes.UnitDataSetAttkBrandNameFieldMissing, ref parametricdata, out brand_name);
             if (ret != 0)
             {
                 return ret;
@@ -245,7 +245,7 @@ namespace CfcNexTest.Tests
         {
             String LogInfo = MethodBase.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, LogInfo, "enter...", TraceEventType.Information, AddTimeToLogMessage);
-            int ret = CfcNexTestErrorCodes.TestNotExecuted;
+            int ret = (int)CfcNexTestErrorCodes.TestNotExecuted;
             testcommandsharp.testcommandclass testcommandobject = new testcommandsharp.testcommandclass();
 
 
@@ -259,10 +259,10 @@ namespace CfcNexTest.Tests
             try
             {
                 // get product model and attk version from the download set
-                ret = CfcTestUtilities.GetDownloadSetData(CurrentPhoneUnitData, CATEGORY, ATTK_PRODUCT_MODEL, VERSION,
+                ret = (int)CfcTestUtilities.GetDownloadSetData(CurrentPhoneUnitData, CATEGORY, ATTK_PRODUCT_MODEL, VERSION,
                     CfcNexTestErrorCodes.DownloadSetIsMissingCategoryColumn, CfcNexTestErrorCodes.DownloadSetIsMissingCategoryColumnATTK_PRODUCT_MODEL, ref parametricdata, out modelVersion);
 
-                if (ret != CfcNexTestErrorCodes.TestPassed)
+                if (ret != (int)CfcNexTestErrorCodes.TestPassed)
                 {
                     return ret;
                 }
@@ -290,7 +290,7 @@ namespace CfcNexTest.Tests
                 {
                     String resultInfo = string.Format("test parameters AttkSecurityLevel not setup in recipe");
                     Logger.LogMessage(LogGroup, LogInfo, resultInfo, TraceEventType.Error, AddTimeToLogMessage);
-                    ret = CfcNexTestErrorCodes.TestCommandError;
+                    ret = (int)CfcNexTestErrorCodes.TestCommandError;
                     parametricdata.ErrorMessage = resultInfo;
                     return ret;
                 }
@@ -316,7 +316,7 @@ namespace CfcNexTest.Tests
                     {
                         resultInfo = string.Format("program attk pub key failed with test command return code {0}", ret);
                         Logger.LogMessage(LogGroup, LogInfo, resultInfo, TraceEventType.Error, AddTimeToLogMessage);
-                        ret = CfcNexTestErrorCodes.TestCommandError;
+                        ret = (int)CfcNexTestErrorCodes.TestCommandError;
                         parametricdata.ErrorMessage = resultInfo;
                         return ret;
                     }
@@ -331,7 +331,7 @@ namespace CfcNexTest.Tests
                         {
                             string resultInfo2 = string.Format("ATTK Pub Key generation failed with response " + testcommandobject.TestCommandDataStringAscii.Substring(1));
                             Logger.LogMessage(LogGroup, LogInfo, resultInfo2, TraceEventType.Information, AddTimeToLogMessage);
-                            ret = CfcNexTestErrorCodes.TestCommandError;
+                            ret = (int)CfcNexTestErrorCodes.TestCommandError;
                             parametricdata.ErrorMessage = resultInfo2;
                             return ret;
                         }
@@ -352,7 +352,7 @@ namespace CfcNexTest.Tests
                 {
                     string resultInfo = string.Format("get attk pub key failed with test command return code {0}", ret);
                     Logger.LogMessage(LogGroup, LogInfo, resultInfo, TraceEventType.Error, AddTimeToLogMessage);
-                    ret = CfcNexTestErrorCodes.TestCommandError;
+                    ret = (int)CfcNexTestErrorCodes.TestCommandError;
                     parametricdata.ErrorMessage = resultInfo;
                     return ret;
                 }
@@ -363,7 +363,7 @@ namespace CfcNexTest.Tests
                 {
                     string resultInfo = string.Format("get ATTK Pub Key failed with response {0}", testcommandobject.TestCommandDataStringAscii.Substring(1));
                     Logger.LogMessage(LogGroup, LogInfo, resultInfo, TraceEventType.Information, AddTimeToLogMessage);
-                    ret = CfcNexTestErrorCodes.TestCommandWriteTimeOut;
+                    ret = (int)CfcNexTestErrorCodes.TestCommandWriteTimeOut;
                     parametricdata.ErrorMessage = resultInfo;
                     return ret;
                 }
@@ -384,14 +384,14 @@ namespace CfcNexTest.Tests
                     string attkpubkeyinfo = string.Format("pub key size {0} doesnt match expected length {1} or size is 0", pubkeysizedata.Length, pubkeysizeint);
                     Logger.LogMessage(LogGroup, LogInfo, attkpubkeyinfo, TraceEventType.Information, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = attkpubkeyinfo;
-                    ret = CfcNexTestErrorCodes.TestCommandError;
+                    ret = (int)CfcNexTestErrorCodes.TestCommandError;
                     return ret;
                 }
 
                 // The key is written into the unit data before the upload step, because
                 // UpLoadATTKData reads every ATTK field back from the unit data rather than from
                 // locals.
-                ret = CfcTestUtilities.SetUnitDataSetData(CurrentPhoneUnitData, "ATTK_PUB_KEY", pubkeysizedata, CfcNexTestErrorCodes.UnitDataSetAttkPubKeyFieldMissing, ref parametricdata);
+                ret = (int)CfcTestUtilities.SetUnitDataSetData(CurrentPhoneUnitData, "ATTK_PUB_KEY", pubkeysizedata, CfcNexTestErrorCodes.UnitDataSetAttkPubKeyFieldMissing, ref parametricdata);
                 if (ret != 0)
                 {
                     String resultInfo = string.Format("unit data set missing field ATTK_PUB_KEY");
@@ -408,7 +408,7 @@ namespace CfcNexTest.Tests
                 {
                     string resultInfo = string.Format("get attk uid failed with test command return code {0}", ret);
                     Logger.LogMessage(LogGroup, LogInfo, resultInfo, TraceEventType.Error, AddTimeToLogMessage);
-                    ret = CfcNexTestErrorCodes.TestCommandError;
+                    ret = (int)CfcNexTestErrorCodes.TestCommandError;
                     parametricdata.ErrorMessage = resultInfo;
                     return ret;
                 }
@@ -417,7 +417,7 @@ namespace CfcNexTest.Tests
                 {
                     string resultInfo = string.Format("get ATTK UID failed with response {0}", testcommandobject.TestCommandDataStringAscii.Substring(1));
                     Logger.LogMessage(LogGroup, LogInfo, resultInfo, TraceEventType.Information, AddTimeToLogMessage);
-                    ret = CfcNexTestErrorCodes.TestCommandWriteTimeOut;
+                    ret = (int)CfcNexTestErrorCodes.TestCommandWriteTimeOut;
                     parametricdata.ErrorMessage = resultInfo;
                     return ret;
                 }
@@ -436,7 +436,7 @@ namespace CfcNexTest.Tests
                     string csrdata = string.Format("pub key size {0} doesnt match expected length {1} or size is 0", pubkeyuidsizedata.Length, pubkeyuidsizeint * 2);
                     Logger.LogMessage(LogGroup, LogInfo, csrdata, TraceEventType.Information, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = csrdata;
-                    ret = CfcNexTestErrorCodes.TestCommandError;
+                    ret = (int)CfcNexTestErrorCodes.TestCommandError;
                     return ret;
                 }
 
@@ -444,7 +444,7 @@ namespace CfcNexTest.Tests
                 // and the verify test compares against this same form.
                 string pubkeyuidsizeasciidata = Conversion.HexStringToAsciiString(pubkeyuidsizedata);
 
-                ret = CfcTestUtilities.SetUnitDataSetData(CurrentPhoneUnitData, "ATTK_PUB_KEY_UID", pubkeyuidsizeasciidata, CfcNexTestErrorCodes.UnitDataSetAttkPubKeyUidFieldMissing, ref parametricdata);
+                ret = (int)CfcTestUtilities.SetUnitDataSetData(CurrentPhoneUnitData, "ATTK_PUB_KEY_UID", pubkeyuidsizeasciidata, CfcNexTestErrorCodes.UnitDataSetAttkPubKeyUidFieldMissing, ref parametricdata);
                 if (ret != 0)
                 {
                     String resultInfo = string.Format("unit data set missing field ATTK_PUB_KEY_UID");
@@ -456,7 +456,7 @@ namespace CfcNexTest.Tests
                 // Brand name, model and security level come from test parameters and the download
                 // set, not from the device. They are written after both device values have been
                 // validated.
-                ret = CfcTestUtilities.SetUnitDataSetData(CurrentPhoneUnitData, "ATTK_BRAND_NAME", AttkBrandName, CfcNexTestErrorCodes.UnitDataSetAttkBrandNameFieldMissing, ref parametricdata);
+                ret = (int)CfcTestUtilities.SetUnitDataSetData(CurrentPhoneUnitData, "ATTK_BRAND_NAME", AttkBrandName, CfcNexTestErrorCodes.UnitDataSetAttkBrandNameFieldMissing, ref parametricdata);
                 if (ret != 0)
                 {
                     String resultInfo = string.Format("unit data set missing field ATTK_BRAND_NAME");
@@ -465,7 +465,7 @@ namespace CfcNexTest.Tests
                     return ret;
                 }
 
-                ret = CfcTestUtilities.SetUnitDataSetData(CurrentPhoneUnitData, "ATTK_PRODUCT_MODEL", modelVersion, CfcNexTestErrorCodes.UnitDataSetAttkProductModelFieldMissing, ref parametricdata);
+                ret = (int)CfcTestUtilities.SetUnitDataSetData(CurrentPhoneUnitData, "ATTK_PRODUCT_MODEL", modelVersion, CfcNexTestErrorCodes.UnitDataSetAttkProductModelFieldMissing, ref parametricdata);
                 if (ret != 0)
                 {
                     String resultInfo = string.Format("unit data set missing field ATTK_PRODUCT_MODEL");
@@ -474,7 +474,7 @@ namespace CfcNexTest.Tests
                     return ret;
                 }
 
-                ret = CfcTestUtilities.SetUnitDataSetData(CurrentPhoneUnitData, "ATTK_SECURITY_LEVEL", AttkSecurityLevel, CfcNexTestErrorCodes.UnitDataSetAttkSecurityLevelFieldMissing, ref parametricdata);
+                ret = (int)CfcTestUtilities.SetUnitDataSetData(CurrentPhoneUnitData, "ATTK_SECURITY_LEVEL", AttkSecurityLevel, CfcNexTestErrorCodes.UnitDataSetAttkSecurityLevelFieldMissing, ref parametricdata);
                 if (ret != 0)
                 {
                     String resultInfo = string.Format("unit data set missing field ATTK_SECURITY_LEVEL");
@@ -491,7 +491,7 @@ namespace CfcNexTest.Tests
             catch (testcommandsharp.TestCommandException testcommandexception)
             {
                 parametricdata.ErrorMessage = testcommandexception.Message;
-                ret = CfcNexTestErrorCodes.TestCommandError;
+                ret = (int)CfcNexTestErrorCodes.TestCommandError;
                 String exceptionInfo = string.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", testcommandexception.ErrorCode, testcommandexception.Message, testcommandexception.StackTrace);
                 Logger.LogMessage(LogGroup, LogInfo, exceptionInfo, TraceEventType.Error, AddTimeToLogMessage);
             }
@@ -501,7 +501,7 @@ namespace CfcNexTest.Tests
                 String exceptionInfo = string.Format("Exception Message {0}, Stack Trace {1}", exception.Message, exception.StackTrace);
                 Logger.LogMessage(LogGroup, LogInfo, exceptionInfo, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = exception.Message;
-                ret = CfcNexTestErrorCodes.InternalTestFailure;
+                ret = (int)CfcNexTestErrorCodes.InternalTestFailure;
             }
             finally
             {

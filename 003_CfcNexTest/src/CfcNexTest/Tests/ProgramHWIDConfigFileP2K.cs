@@ -66,7 +66,7 @@ namespace CfcNexTest.Tests
                                     ref ParametricDataStruct parametricdata)
         {
             string cSharpMethod = MethodBase.GetCurrentMethod().Name;
-            Logger.LogMessage(LogGroup, cSharpMethod, @"enter...");
+            Logger.LogMessage(LogGroup, cSharpMethod, @"enter...", System.Diagnostics.TraceEventType.Information);
 
             int exitCode = (int)CfcNexTestErrorCodes.Success;
            
@@ -191,7 +191,7 @@ namespace CfcNexTest.Tests
             finally
             {
                 // log this function
-                Logger.LogMessage(LogGroup, cSharpMethod, @"exit...");
+                Logger.LogMessage(LogGroup, cSharpMethod, @"exit...", System.Diagnostics.TraceEventType.Information);
             }
             return exitCode;
         }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using Pritatro.DraleBex.Conversions;
 using CfcNexTest.DataAccess;
-using CfcConstants;
 using System.Net.Sockets;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -70,7 +69,7 @@ namespace CfcNexTest.Tests
                     out imeiString);
                 // The IMEI must be present, IMEI_LENGTH characters long and all decimal, or the
                 // test ends before the file is read or the phone is queried.
-                if (errorCode != (int)CfcConstants.CfcNexTestErrorCodes.NoError)
+                if (errorCode != (int)CfcNexTestErrorCodes.NoError)
                     return errorCode;
                 else if (false == (CfcTestUtilities.ValidateLength(imeiString, CfcNexTestConstants.IMEI_LENGTH, CfcNexTestConstants.IMEI_LENGTH)
                    && CfcTestUtilities.IsDecimal(imeiString)))
@@ -120,7 +119,7 @@ namespace CfcNexTest.Tests
                 string response_data = String.Empty;
                 CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData,
                     "RSD_LOG_ID",
-                    CfcConstants.CfcNexTestErrorCodes.UnitDataSetMissing,
+                    CfcNexTestErrorCodes.UnitDataSetMissing,
                     ref parametricdata, out challenge);
 
                 // The five lock tickets are signed in one request. Nothing is written to the phone
@@ -167,7 +166,7 @@ namespace CfcNexTest.Tests
                     // checked here either.
                     CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData,
                         "RSD_LOG_ID",
-                        CfcConstants.CfcNexTestErrorCodes.UnitDataSetMissing,
+                        CfcNexTestErrorCodes.UnitDataSetMissing,
                         ref parametricdata, out challenge);
 
                     // The response is cleared so that nothing from the ticket request is left in

@@ -5,7 +5,6 @@ using System.Text;
 using Pritatro.DraleBex.Conversions;
 using CfcNexTest.DataAccess;
 using System.Runtime.InteropServices;
-using CfcConstants;
 using PnPDeviceManagement;
 
 namespace CfcNexTest.Tests
@@ -78,7 +77,7 @@ namespace CfcNexTest.Tests
                     out imeiString);
                 // The IMEI must be exactly IMEI_LENGTH characters and all decimal. Any other value
                 // fails with UnitDataSetIMEIValueIsInvalid.
-                if (errorCode != (int)CfcConstants.CfcNexTestErrorCodes.NoError)
+                if (errorCode != (int)CfcNexTestErrorCodes.NoError)
                     return errorCode;
                 else if (false == (CfcTestUtilities.ValidateLength(imeiString, CfcNexTestConstants.IMEI_LENGTH, CfcNexTestConstants.IMEI_LENGTH)
                    && CfcTestUtilities.IsDecimal(imeiString)))
@@ -146,7 +145,7 @@ namespace CfcNexTest.Tests
                 // code is not checked.
                 CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData,
                     "RSD_LOG_ID",
-                    CfcConstants.CfcNexTestErrorCodes.UnitDataSetMissing,
+                    CfcNexTestErrorCodes.UnitDataSetMissing,
                     ref parametricdata, out challenge);
 
                 // A non-zero result here skips all writes to the phone and is returned as is.

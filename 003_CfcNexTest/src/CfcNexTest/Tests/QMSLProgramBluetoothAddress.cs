@@ -43,7 +43,7 @@ namespace CfcNexTest.Tests
 
                 if (diag_port == 0)
                 {
-                    ret = CfcNexTestErrorCodes.QCMESsdkManualTestFactToQuartetComPortInvalid;
+                    ret = (int)CfcNexTestErrorCodes.QCMESsdkManualTestFactToQuartetComPortInvalid;
                     string errMsg = string.Format("Fail to connect to diag comport");
                     Logger.LogMessage(LogGroup, methodName, errMsg, TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = errMsg;
@@ -68,7 +68,7 @@ namespace CfcNexTest.Tests
                     Logger.LogMessage(LogGroup, methodName, string.Format("Business system ULMA {0} is not valid", ulma1), TraceEventType.Error, AddTimeToLogMessage);
                     // This failure reuses the missing-field code and sets no ErrorMessage, unlike
                     // the WLAN step.
-                    ret = CfcNexTestErrorCodes.UnitDataSetULMA1FieldMissing;
+                    ret = (int)CfcNexTestErrorCodes.UnitDataSetULMA1FieldMissing;
                     return ret;
                 }
 
@@ -83,7 +83,7 @@ namespace CfcNexTest.Tests
                 string logMessage = string.Format("Exception Message {0}, Stack Trace {1}", e.Message, e.StackTrace);
                 Logger.LogMessage(LogGroup, methodName, logMessage, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = e.Message;
-                ret = CfcNexTestErrorCodes.SystemException;
+                ret = (int)CfcNexTestErrorCodes.SystemException;
             }
             finally
             {

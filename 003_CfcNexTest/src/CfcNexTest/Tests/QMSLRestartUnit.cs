@@ -34,7 +34,7 @@ namespace CfcNexTest.Tests
 
                 if (diag_port == 0)
                 {
-                    ret = CfcNexTestErrorCodes.QCMESsdkManualTestFactToQuartetComPortInvalid;
+                    ret = (int)CfcNexTestErrorCodes.QCMESsdkManualTestFactToQuartetComPortInvalid;
                     string errMsg = string.Format("Fail to connect to diag comport");
                     Logger.LogMessage(LogGroup, methodName, errMsg, TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = errMsg;

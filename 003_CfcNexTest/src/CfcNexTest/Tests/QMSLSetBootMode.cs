@@ -62,7 +62,7 @@ namespace CfcNexTest.Tests
 
                 if (diag_port == 0)
                 {
-                    ret = CfcNexTestErrorCodes.QCMESsdkManualTestFactToQuartetComPortInvalid;
+                    ret = (int)CfcNexTestErrorCodes.QCMESsdkManualTestFactToQuartetComPortInvalid;
                     string errMsg = string.Format("Fail to connect to diag comport");
                     Logger.LogMessage(LogGroup, methodName, errMsg, TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = errMsg;
@@ -79,7 +79,7 @@ namespace CfcNexTest.Tests
                 }
                 else
                 {
-                    ret = CfcNexTestErrorCodes.GeneralError;
+                    ret = (int)CfcNexTestErrorCodes.GeneralError;
                     string errMsg = string.Format("Mode not supported");
                     Logger.LogMessage(LogGroup, methodName, errMsg, TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = errMsg;

@@ -48,7 +48,7 @@ namespace CfcNexTest.Tests
                 comport = ConnectDiagPort(portNumber);
                 if (comport == 0)
                 {
-                    resultCode = CfcNexTestErrorCodes.DiagPortFailureGeneral;
+                    resultCode = (int)CfcNexTestErrorCodes.DiagPortFailureGeneral;
                     string errorMessage = String.Format("Fail to connect to diag comport" );
                     Logger.LogMessage(LogGroup, methodName, errorMessage, TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = errorMessage;
@@ -79,12 +79,12 @@ namespace CfcNexTest.Tests
                 else
                 {
                     Logger.LogMessage(LogGroup, methodName, string.Format("Reading of factory info failed with return code {0}", resultCode), TraceEventType.Error, AddTimeToLogMessage);
-                    resultCode = CfcNexTestErrorCodes.ReadFactoryInfoReadError;
+                    resultCode = (int)CfcNexTestErrorCodes.ReadFactoryInfoReadError;
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), resultCode);
                 }
                 // This overwrites the failure code set in the else branch, so a failed read still
                 // reports success to the caller.
-                resultCode = CfcNexTestErrorCodes.Success;
+                resultCode = (int)CfcNexTestErrorCodes.Success;
                 return resultCode;
             }
             catch (Exception ex)
@@ -95,7 +95,7 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(LogGroup, methodName, errorMessage, TraceEventType.Error, AddTimeToLogMessage);
 
                 parametricdata.ErrorMessage = ex.Message;
-                resultCode = CfcNexTestErrorCodes.PELRIVEXException;
+                resultCode = (int)CfcNexTestErrorCodes.PELRIVEXException;
             }
             finally
             {
@@ -162,7 +162,7 @@ namespace CfcNexTest.Tests
                 comport = ConnectDiagPort(portNumber);
                 if (comport == 0)
                 {
-                    resultCode = CfcNexTestErrorCodes.DiagPortFailureGeneral;
+                    resultCode = (int)CfcNexTestErrorCodes.DiagPortFailureGeneral;
                     string errorMessage = String.Format("Fail to connect to diag comport");
                     Logger.LogMessage(LogGroup, methodName, errorMessage, TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = errorMessage;
@@ -193,7 +193,7 @@ namespace CfcNexTest.Tests
 
                 if (packetResp == 0)
                 {
-                    resultCode = CfcNexTestErrorCodes.FTM0x29RunFailed;
+                    resultCode = (int)CfcNexTestErrorCodes.FTM0x29RunFailed;
 
                     string errorMessage = String.Format("Fail to send sync command to get software version");
                     Logger.LogMessage(LogGroup, methodName, errorMessage, TraceEventType.Error, AddTimeToLogMessage);
@@ -207,7 +207,7 @@ namespace CfcNexTest.Tests
                     string errorMessage = String.Format("SendSync command returned empty");
                     Logger.LogMessage(LogGroup, methodName, errorMessage, TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = errorMessage;
-                    resultCode = CfcNexTestErrorCodes.ValueMissing;
+                    resultCode = (int)CfcNexTestErrorCodes.ValueMissing;
 
                     return resultCode;
                 }
@@ -242,7 +242,7 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(LogGroup, methodName, errorMessage, TraceEventType.Error, AddTimeToLogMessage);
 
                 parametricdata.ErrorMessage = ex.Message;
-                resultCode = CfcNexTestErrorCodes.PELRIVEXException;
+                resultCode = (int)CfcNexTestErrorCodes.PELRIVEXException;
             }
             finally
             {

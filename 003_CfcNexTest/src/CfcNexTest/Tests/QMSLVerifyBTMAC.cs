@@ -45,7 +45,7 @@ namespace CfcNexTest.Tests
 
                 if (diag_port == 0)
                 {
-                    ret = CfcNexTestErrorCodes.QCMESsdkManualTestFactToQuartetComPortInvalid;
+                    ret = (int)CfcNexTestErrorCodes.QCMESsdkManualTestFactToQuartetComPortInvalid;
                     string errMsg = string.Format("Fail to connect to diag comport");
                     Logger.LogMessage(LogGroup, methodName, errMsg, TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = errMsg;
@@ -67,7 +67,7 @@ namespace CfcNexTest.Tests
                 if (ulma1.Length != 12 || !CfcTestUtilities.IsHex(ulma1) || ulma1.Equals("000000000000") || ulma1.Equals("FFFFFFFFFFFF"))
                 {
                     Logger.LogMessage(LogGroup, methodName, string.Format("Business system ULMA {0} is not valid", ulma1), TraceEventType.Error, AddTimeToLogMessage);
-                    ret = CfcNexTestErrorCodes.UnitDataSetULMA1FieldMissing;
+                    ret = (int)CfcNexTestErrorCodes.UnitDataSetULMA1FieldMissing;
                     return ret;
                 }
                 
@@ -82,7 +82,7 @@ namespace CfcNexTest.Tests
                         Logger.LogMessage(LogGroup, methodName, string.Format("Bluetooth MAC <{0}> does not match phone value <{1}>", ulma1, phoneULMA), TraceEventType.Error, AddTimeToLogMessage);
                         // On a mismatch, ErrorMessage is not set. Only the log holds the two
                         // values.
-                        ret = CfcNexTestErrorCodes.BTMissMatch;
+                        ret = (int)CfcNexTestErrorCodes.BTMissMatch;
                     }
                     else
                         ret = 0;
@@ -91,7 +91,7 @@ namespace CfcNexTest.Tests
                 {
                     Logger.LogMessage(LogGroup, methodName, string.Format("Bluetooth MAC from phone is {0}", phoneULMA), TraceEventType.Information, AddTimeToLogMessage);
                     // Returns straight away, and the finally block still disconnects the port.
-                    return CfcNexTestErrorCodes.ReadBlueToothFailure;
+                    return (int)CfcNexTestErrorCodes.ReadBlueToothFailure;
                 }
             }
             catch (Exception e)
@@ -99,7 +99,7 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(LogGroup, methodName, string.Format("Exception raised"), TraceEventType.Error, AddTimeToLogMessage);
                 Logger.LogMessage(LogGroup, methodName, string.Format("Exception Message {0}, Stack Trace {1}", e.Message, e.StackTrace), TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = e.Message;
-                ret = CfcNexTestErrorCodes.SystemException;
+                ret = (int)CfcNexTestErrorCodes.SystemException;
             }
             finally
             {

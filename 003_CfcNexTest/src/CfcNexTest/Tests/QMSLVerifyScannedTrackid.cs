@@ -42,7 +42,7 @@ namespace CfcNexTest.Tests
 
                     if (diag_port == 0)
                     {
-                        ret = CfcNexTestErrorCodes.QCMESsdkManualTestFactToQuartetComPortInvalid;
+                        ret = (int)CfcNexTestErrorCodes.QCMESsdkManualTestFactToQuartetComPortInvalid;
                         string errMsg = string.Format("Fail to connect to diag comport");
                         Logger.LogMessage(LogGroup, methodName, errMsg, TraceEventType.Error, AddTimeToLogMessage);
                         parametricdata.ErrorMessage = errMsg;
@@ -59,7 +59,7 @@ namespace CfcNexTest.Tests
                     {
                         string logMessage = string.Format("Scanned Trackid <{0}> does not match phone value <{1}>", CurrentPhoneIdentifiers.ScannedTrackId, phoneTrackID);
                         Logger.LogMessage(LogGroup, methodName, logMessage, TraceEventType.Error, AddTimeToLogMessage);
-                        ret = CfcNexTestErrorCodes.TrackIDMissMatch;
+                        ret = (int)CfcNexTestErrorCodes.TrackIDMissMatch;
                         parametricdata.ErrorMessage = logMessage;
                     }
                     else
@@ -71,7 +71,7 @@ namespace CfcNexTest.Tests
                     string logMessage = string.Format("Exception Message {0}, Stack Trace {1}", e.Message, e.StackTrace);
                     Logger.LogMessage(LogGroup, methodName, logMessage, TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = e.Message;
-                    ret = CfcNexTestErrorCodes.SystemException;
+                    ret = (int)CfcNexTestErrorCodes.SystemException;
                 }
                 finally
                 {
@@ -83,7 +83,7 @@ namespace CfcNexTest.Tests
             }
             else
             {
-                ret = CfcNexTestErrorCodes.TrackIDMissMatch;
+                ret = (int)CfcNexTestErrorCodes.TrackIDMissMatch;
             }
             return ret;
         }

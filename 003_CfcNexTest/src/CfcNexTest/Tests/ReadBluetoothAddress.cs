@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using CfcNexTest.DataAccess;
 using PnPDeviceManagement;
 using testcommandsharp;
-using CfcTestValidation;
 using CfcNexTest.Common;
 
 namespace CfcNexTest.Tests
@@ -40,7 +39,7 @@ namespace CfcNexTest.Tests
 
         #region PreConditionEnum
         
-        [CfcTestValidation.PreCondition]
+        [PreCondition]
         public enum PreConditionEnum
         {
             /// <summary>
@@ -234,7 +233,7 @@ namespace CfcNexTest.Tests
 
         #region PreConditionEnum
 
-        [CfcTestValidation.PreCondition]
+        [PreCondition]
         public enum PreConditionEnum
         {
             /// <summary>
@@ -356,7 +355,7 @@ namespace CfcNexTest.Tests
 
         #region PreConditionEnum
 
-        [CfcTestValidation.PreCondition]
+        [PreCondition]
         public enum PreConditionEnum
         {
             /// <summary>
@@ -486,7 +485,7 @@ namespace CfcNexTest.Tests
 
         #region PreConditionEnum
 
-        [CfcTestValidation.PreCondition]
+        [PreCondition]
         public enum PreConditionEnum
         {
             /// <summary>
@@ -591,7 +590,7 @@ namespace CfcNexTest.Tests
 
         #region PreConditionEnum
 
-        [CfcTestValidation.PreCondition]
+        [PreCondition]
         public enum PreConditionEnum
         {
             /// <summary>

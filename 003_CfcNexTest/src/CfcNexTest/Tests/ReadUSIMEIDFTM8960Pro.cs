@@ -59,8 +59,8 @@ namespace CfcNexTest.Tests
             {
                 string number_of_usim_cards_str = string.Empty;
                 int number_of_usim_cards = 0;
-                errcode = CfcTestUtilities.GetDownloadSetData(CurrentPhoneUnitData, "CATEGORY", "NUMBER_OF_USIM_CARDS", "VERSION", CfcNexTestErrorCodes.DownloadSetIsMissingCategoryColumn, CfcNexTestErrorCodes.DownloadSetIsMissingCategoryColumnSIM_CARD, ref parametricdata, out number_of_usim_cards_str);
-                if (errcode != CfcNexTestErrorCodes.NO_ERROR)
+                errcode = (int)CfcTestUtilities.GetDownloadSetData(CurrentPhoneUnitData, "CATEGORY", "NUMBER_OF_USIM_CARDS", "VERSION", CfcNexTestErrorCodes.DownloadSetIsMissingCategoryColumn, CfcNexTestErrorCodes.DownloadSetIsMissingCategoryColumnSIM_CARD, ref parametricdata, out number_of_usim_cards_str);
+                if (errcode != (int)CfcNexTestErrorCodes.NO_ERROR)
                     return errcode;
 
                 // A non-numeric count fails with its own code rather than being treated as zero.
@@ -90,16 +90,16 @@ namespace CfcNexTest.Tests
                 // The order is fixed: register a client, then open the session, then read. Each
                 // later request uses identifiers set by the step before it.
                 errcode = RegisterAClient(portNumber, ref parametricdata);
-                if (errcode != CfcNexTestErrorCodes.NO_ERROR)
+                if (errcode != (int)CfcNexTestErrorCodes.NO_ERROR)
                     return errcode;
 
                 errcode = OpenAUSIMClientSession(portNumber, ref parametricdata);
-                if (errcode != CfcNexTestErrorCodes.NO_ERROR)
+                if (errcode != (int)CfcNexTestErrorCodes.NO_ERROR)
                     return errcode;
 
                 string eid_value = string.Empty;
                 errcode = ReadEID(portNumber, ref parametricdata, out eid_value);
-                if (errcode != CfcNexTestErrorCodes.NO_ERROR)
+                if (errcode != (int)CfcNexTestErrorCodes.NO_ERROR)
                     return errcode;
 
                 // Any EID at least ExpectedEidLength long passes. The all-zero check only matches
@@ -116,7 +116,7 @@ namespace CfcNexTest.Tests
 
                 // The EID is stored under the unit's SIM field. The error code from the store is
                 // what Execute returns, but TestTextValue is set regardless.
-                errcode = CfcTestUtilities.SetUnitDataSetData(CurrentPhoneUnitData, "SIM", eid_value, CfcNexTestErrorCodes.UnitDataSIMFieldMissing, ref parametricdata);
+                errcode = (int)CfcTestUtilities.SetUnitDataSetData(CurrentPhoneUnitData, "SIM", eid_value, CfcNexTestErrorCodes.UnitDataSIMFieldMissing, ref parametricdata);
                 parametricdata.TestTextValue = eid_value;
                 BaseTest.Logger.LogMessage(LogGroup, currentMethodName,
                                            string.Format("eid read is:{0}", eid_value),
@@ -160,7 +160,7 @@ namespace CfcNexTest.Tests
         /// </summary>
         internal int OpenAUSIMClientSession(Int32 portNumber, ref ParametricDataStruct parametricdata)
         {
-            int errorCode = CfcNexTestErrorCodes.NO_ERROR;
+            int errorCode = (int)CfcNexTestErrorCodes.NO_ERROR;
             string currentMethodName = MethodBase.GetCurrentMethod().Name;
             BaseTest.Logger.LogMessage(LogGroup, currentMethodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
 
@@ -175,14 +175,14 @@ namespace CfcNexTest.Tests
             // runs before this method.
             data = CMD_CODE + SUBSYS_ID + SUBSYS_CMD_CODE + CLIENT_ID_LOW + CLIENT_ID_HIGH + SESSION_TYPE + CLIENT_OPEN_REQ_TYPE;
             errorCode = SendAndEvaluateSolcitedResponse(portNumber, ref parametricdata, CfcNexTestErrorCodes.OpenAClientSendFailed, CfcNexTestErrorCodes.OpenAClientReceivedFailed);
-            if (errorCode != CfcNexTestErrorCodes.NO_ERROR) return errorCode;
+            if (errorCode != (int)CfcNexTestErrorCodes.NO_ERROR) return errorCode;
             // Index 0 means only the immediate reply arrived. The session data is then in a
             // delayed reply, which is fetched before parsing.
             int lastResponseIndex = qcomRawCommand.ResponseDataList.Count - 1;
             if (lastResponseIndex == 0) 
             {
                 errorCode = SendAndEvaluateUnSolcitedResponse(portNumber, ref parametricdata, CfcNexTestErrorCodes.OpenAClientDelayedReceivedFailed);
-                if (errorCode != CfcNexTestErrorCodes.NO_ERROR)
+                if (errorCode != (int)CfcNexTestErrorCodes.NO_ERROR)
                 {//set session id to default for teardown
                     SESSION_ID_HIGH = string.Empty;
                     SESSION_ID_LOW = string.Empty;
@@ -215,7 +215,7 @@ namespace CfcNexTest.Tests
         internal int ReadEID(Int32 portNumber, ref ParametricDataStruct parametricdata, out string eid)
         {
             eid = string.Empty;
-            int errorCode = CfcNexTestErrorCodes.NO_ERROR;
+            int errorCode = (int)CfcNexTestErrorCodes.NO_ERROR;
             string currentMethodName = MethodBase.GetCurrentMethod().Name;
             BaseTest.Logger.LogMessage(LogGroup, currentMethodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
 
@@ -225,13 +225,13 @@ namespace CfcNexTest.Tests
             REQUEST_TYPE = "010000000500000000A0000100";
             data = CMD_CODE + SUBSYS_ID + SUBSYS_CMD_CODE + CLIENT_ID_LOW + CLIENT_ID_HIGH + REQUEST_TYPE;
             errorCode = SendAndEvaluateSolcitedResponse(portNumber, ref parametricdata, CfcNexTestErrorCodes.ActivateSubsidyLockSendFailed, CfcNexTestErrorCodes.ActivateSubsidyLockReceivedFailed);
-            if (errorCode != CfcNexTestErrorCodes.NO_ERROR) return errorCode;
+            if (errorCode != (int)CfcNexTestErrorCodes.NO_ERROR) return errorCode;
             int lastResponseIndex = qcomRawCommand.ResponseDataList.Count - 1;
             // As with the session open, a single reply means the data comes in a delayed response.
             if (lastResponseIndex == 0) 
             {
                 errorCode = SendAndEvaluateUnSolcitedResponse(portNumber, ref parametricdata, CfcNexTestErrorCodes.ActivateSubsidyLockDelayedReceivedFailed);
-                if (errorCode != CfcNexTestErrorCodes.NO_ERROR)
+                if (errorCode != (int)CfcNexTestErrorCodes.NO_ERROR)
                     return errorCode;
             }
             int length = 0;
@@ -264,12 +264,12 @@ namespace CfcNexTest.Tests
             // errorCode is reassigned here, so a format failure from the first command above is
             // not what this method returns.
             errorCode = SendAndEvaluateSolcitedResponse(portNumber, ref parametricdata, CfcNexTestErrorCodes.ActivateSubsidyLockSendFailed, CfcNexTestErrorCodes.ActivateSubsidyLockReceivedFailed);
-            if (errorCode != CfcNexTestErrorCodes.NO_ERROR) return errorCode;
+            if (errorCode != (int)CfcNexTestErrorCodes.NO_ERROR) return errorCode;
             lastResponseIndex = qcomRawCommand.ResponseDataList.Count - 1;
             if (lastResponseIndex == 0) 
             {
                 errorCode = SendAndEvaluateUnSolcitedResponse(portNumber, ref parametricdata, CfcNexTestErrorCodes.ActivateSubsidyLockDelayedReceivedFailed);
-                if (errorCode != CfcNexTestErrorCodes.NO_ERROR)
+                if (errorCode != (int)CfcNexTestErrorCodes.NO_ERROR)
                     return errorCode;
             }
 

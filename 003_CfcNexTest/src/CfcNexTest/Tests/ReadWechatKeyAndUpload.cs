@@ -59,7 +59,7 @@ namespace CfcNexTest.Tests
             try
             {
                 string attk_pub_key = string.Empty;
-                retval = CfcTestUtilities.GetUnitDataSetData(
+                retval = (int)CfcTestUtilities.GetUnitDataSetData(
                     CurrentPhoneUnitData,
                     "ATTK_PUB_KEY",
                     CfcNexTestErrorCodes.UnitDataSetAttkPubKeyFieldMissing,
@@ -72,7 +72,7 @@ namespace CfcNexTest.Tests
                 }
 
                 string attk_pub_key_uid = string.Empty;
-                retval = CfcTestUtilities.GetUnitDataSetData(
+                retval = (int)CfcTestUtilities.GetUnitDataSetData(
                     CurrentPhoneUnitData,
                     "ATTK_PUB_KEY_UID",
                     CfcNexTestErrorCodes.UnitDataSetAttkPubKeyUidFieldMissing,
@@ -87,7 +87,7 @@ namespace CfcNexTest.Tests
                 string attk_product_model = string.Empty;
                 // The product model, security level and brand lookups reuse the UID error code, so
                 // a missing field of these reports as a missing UID.
-                retval = CfcTestUtilities.GetUnitDataSetData(
+                retval = (int)CfcTestUtilities.GetUnitDataSetData(
                     CurrentPhoneUnitData,
                     "ATTK_PRODUCT_MODEL",
                     CfcNexTestErrorCodes.UnitDataSetAttkPubKeyUidFieldMissing,
@@ -100,7 +100,7 @@ namespace CfcNexTest.Tests
                 }
 
                 string attk_security_level = string.Empty;
-                retval = CfcTestUtilities.GetUnitDataSetData(
+                retval = (int)CfcTestUtilities.GetUnitDataSetData(
                     CurrentPhoneUnitData,
                     "ATTK_SECURITY_LEVEL",
                     CfcNexTestErrorCodes.UnitDataSetAttkPubKeyUidFieldMissing,
@@ -113,7 +113,7 @@ namespace CfcNexTest.Tests
                 }
 
                 string attk_brand_name = string.Empty;
-                retval = CfcTestUtilities.GetUnitDataSetData(
+                retval = (int)CfcTestUtilities.GetUnitDataSetData(
                     CurrentPhoneUnitData,
                     "ATTK_BRAND_NAME",
                     CfcNexTestErrorCodes.UnitDataSetAttkPubKeyUidFieldMissing,
@@ -126,7 +126,7 @@ namespace CfcNexTest.Tests
                 }
 
                 string trackId = string.Empty;
-                retval = CfcTestUtilities.GetUnitDataSetData(
+                retval = (int)CfcTestUtilities.GetUnitDataSetData(
                     CurrentPhoneUnitData,
                     "TRACK_ID",
                     CfcNexTestErrorCodes.UnitDataSetTrackIdFieldMissing,
@@ -156,7 +156,7 @@ namespace CfcNexTest.Tests
                         AddTimeToLogMessage);
 
                     string imeiValue = string.Empty;
-                    retval = CfcTestUtilities.GetUnitDataSetData(
+                    retval = (int)CfcTestUtilities.GetUnitDataSetData(
                         CurrentPhoneUnitData,
                         "IMEI",
                         CfcNexTestErrorCodes.UnitDataSetIMEIFieldMissing,
@@ -197,7 +197,7 @@ namespace CfcNexTest.Tests
                         AddTimeToLogMessage);
 
                     string imei2Value = string.Empty;
-                    retval = CfcTestUtilities.GetUnitDataSetData(
+                    retval = (int)CfcTestUtilities.GetUnitDataSetData(
                         CurrentPhoneUnitData,
                         "IMEI2",
                         CfcNexTestErrorCodes.UnitDataSetIMEIFieldMissing,
@@ -236,7 +236,7 @@ namespace CfcNexTest.Tests
                         AddTimeToLogMessage);
 
                     string meidValue = string.Empty;
-                    retval = CfcTestUtilities.GetUnitDataSetData(
+                    retval = (int)CfcTestUtilities.GetUnitDataSetData(
                         CurrentPhoneUnitData,
                         "MEID",
                         CfcNexTestErrorCodes.UnitDataSetMEIDFieldMissing,

@@ -38,7 +38,7 @@ namespace CfcNexTest.Tests
             Logger.LogMessage(LogGroup, methodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
 
             // This stays the result code only if an exception hits before the first command runs.
-            int resultCode = CfcNexTestErrorCodes.RegisterReadWriteFailed;
+            int resultCode = (int)CfcNexTestErrorCodes.RegisterReadWriteFailed;
             Rdelem cmdrdelem = new Rdelem();
             STELEM cmdstelem = new STELEM();
             CFactoryInfo CFactInfo = new CFactoryInfo(); // SEEM location constants
@@ -50,7 +50,7 @@ namespace CfcNexTest.Tests
                 cmdrdelem.Build(SetProductAttributes.FactorySeemLocationInHex);
                 resultCode = cmdrdelem.Execute(portNumber, InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
 
-                if (resultCode != CfcNexTestErrorCodes.Success)
+                if (resultCode != (int)CfcNexTestErrorCodes.Success)
                 {
                     Logger.LogMessage(LogGroup, methodName, string.Format("Reading of factory flags failed with return code {0}", resultCode), TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = "Failed to read factory flags";
@@ -84,7 +84,7 @@ namespace CfcNexTest.Tests
                 cmdstelem.Build(SetProductAttributes.FactorySeemLocationInHex + szSeemData);
                 resultCode = cmdstelem.Execute(portNumber, InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
 
-                if (resultCode != CfcNexTestErrorCodes.Success)
+                if (resultCode != (int)CfcNexTestErrorCodes.Success)
                 {
                     Logger.LogMessage(LogGroup, methodName, string.Format("Storing of factory flags failed with return code {0}", resultCode), TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = "Failed to store factory flags";
@@ -101,7 +101,7 @@ namespace CfcNexTest.Tests
             {
                 // Any command exception, on either the read or the write, is reported as a read
                 // error.
-                resultCode = CfcNexTestErrorCodes.ReadFactoryInfoReadError;
+                resultCode = (int)CfcNexTestErrorCodes.ReadFactoryInfoReadError;
                 parametricdata.ErrorMessage = ex.Message;
                 string errorMessage = String.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", ex.ErrorCode, ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, methodName, errorMessage, TraceEventType.Error, AddTimeToLogMessage);
@@ -112,7 +112,7 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(LogGroup, methodName, errorMessage, TraceEventType.Error, AddTimeToLogMessage);
 
                 parametricdata.ErrorMessage = ex.Message;
-                resultCode = CfcNexTestErrorCodes.PELRIVEXException;
+                resultCode = (int)CfcNexTestErrorCodes.PELRIVEXException;
             }
             finally
             {
@@ -253,13 +253,13 @@ namespace CfcNexTest.Tests
                 // Try read factory info
                 resultCode = base.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
 
-                if (resultCode == CfcNexTestErrorCodes.Success)
+                if (resultCode == (int)CfcNexTestErrorCodes.Success)
                 {
                     // A missing TRACK_ID field is reported as UnitDataSetTrackIdFieldMissing. That
                     // code is returned without overwriting it.
-                    resultCode = CfcTestUtilities.SetUnitDataSetData(CurrentPhoneUnitData, trackIdColumn, TrackId, CfcNexTestErrorCodes.UnitDataSetTrackIdFieldMissing, ref parametricdata);
+                    resultCode = (int)CfcTestUtilities.SetUnitDataSetData(CurrentPhoneUnitData, trackIdColumn, TrackId, CfcNexTestErrorCodes.UnitDataSetTrackIdFieldMissing, ref parametricdata);
 
-                    if (resultCode != CfcNexTestErrorCodes.Success)
+                    if (resultCode != (int)CfcNexTestErrorCodes.Success)
                     {
                         Logger.LogMessage(LogGroup, methodName, string.Format("Failed to save TrackId {0} to column {1}", TrackId, trackIdColumn), TraceEventType.Information, AddTimeToLogMessage);
                         return resultCode;
@@ -274,7 +274,7 @@ namespace CfcNexTest.Tests
                     Logger.LogMessage(LogGroup, methodName, string.Format("Reading of factory info failed with return code {0}", resultCode), TraceEventType.Error, AddTimeToLogMessage);
                     // Any non-success from the base read is reported as ReadFactoryInfoReadError,
                     // and the original code is only kept in the log.
-                    resultCode = CfcNexTestErrorCodes.ReadFactoryInfoReadError;
+                    resultCode = (int)CfcNexTestErrorCodes.ReadFactoryInfoReadError;
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), resultCode);
                 }
 
@@ -285,7 +285,7 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(LogGroup, methodName, errorMessage, TraceEventType.Error, AddTimeToLogMessage);
 
                 parametricdata.ErrorMessage = ex.Message;
-                resultCode = CfcNexTestErrorCodes.PELRIVEXException;
+                resultCode = (int)CfcNexTestErrorCodes.PELRIVEXException;
             }
             finally
             {

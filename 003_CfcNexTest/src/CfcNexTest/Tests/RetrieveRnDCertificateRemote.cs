@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using Pritatro.DraleBex.Conversions;
 using CfcNexTest.DataAccess;
-using CfcConstants;
 using System.Net.Sockets;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -117,7 +116,7 @@ namespace CfcNexTest.Tests
                 // checked.
                 CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData,
                     "RSD_LOG_ID",
-                    CfcConstants.CfcNexTestErrorCodes.UnitDataSetMissing,
+                    CfcNexTestErrorCodes.UnitDataSetMissing,
                     ref parametricdata, out challenge);
                 
                 ResponseString = string.Empty;

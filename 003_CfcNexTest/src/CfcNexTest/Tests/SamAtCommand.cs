@@ -37,7 +37,7 @@ namespace CfcNexTest.Tests
             string methodName = MethodBase.GetCurrentMethod().Name;
             BaseTest.Logger.LogMessage(BaseTest.LogGroup, methodName, "enter...", TraceEventType.Information, BaseTest.AddTimeToLogMessage);
 
-            int ret = CfcNexTestErrorCodes.NoError;
+            int ret = (int)CfcNexTestErrorCodes.NoError;
             int sPortid = portNumber;
             string samCom;
             SamsungIOApi.SamsungIO samsungIO = new SamsungIOApi.SamsungIO();

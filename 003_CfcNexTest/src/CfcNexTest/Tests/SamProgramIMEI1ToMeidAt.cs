@@ -46,8 +46,8 @@ namespace CfcNexTest.Tests
 
             try
             {
-                ret = CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "TRACK_ID", CfcNexTestErrorCodes.UnitDataSetTrackIdFieldMissing, ref parametricdata, out trackid);
-                if (CfcNexTestErrorCodes.NoError != ret)
+                ret = (int)CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "TRACK_ID", CfcNexTestErrorCodes.UnitDataSetTrackIdFieldMissing, ref parametricdata, out trackid);
+                if ((int)CfcNexTestErrorCodes.NoError != ret)
                 {
                     return ret;
                 }
@@ -56,8 +56,8 @@ namespace CfcNexTest.Tests
 
                 // A missing IMEI field here is reported with the MEID missing-field error code,
                 // not the IMEI one.
-                ret = CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, fieldname, CfcNexTestErrorCodes.UnitDataSetMEIDFieldMissing, ref parametricdata, out valueFromBiz);
-                if (CfcNexTestErrorCodes.NoError != ret)
+                ret = (int)CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, fieldname, CfcNexTestErrorCodes.UnitDataSetMEIDFieldMissing, ref parametricdata, out valueFromBiz);
+                if ((int)CfcNexTestErrorCodes.NoError != ret)
                 {
                     return ret;
                 }
@@ -77,7 +77,7 @@ namespace CfcNexTest.Tests
 
                 RequestAtCommand = string.Format("SAT+WRMEID={0}", valueFromBiz.Substring(0, 14));
                 ret = base.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
-                if (CfcNexTestErrorCodes.NoError != ret)
+                if ((int)CfcNexTestErrorCodes.NoError != ret)
                 {
                     return ret;
                 }
@@ -85,7 +85,7 @@ namespace CfcNexTest.Tests
                 // Only a response with "OK" after some other text counts as written. Nothing is
                 // read back, so that check is left to the MEID verify test.
                 if (ResponseAtCommand.IndexOf("OK") > 0)
-                    ret = CfcNexTestErrorCodes.NoError;
+                    ret = (int)CfcNexTestErrorCodes.NoError;
                 else
                 {
                     string err = string.Format("{0} failed, response is {1}", RequestAtCommand, ResponseAtCommand);

@@ -52,16 +52,16 @@ namespace CfcNexTest.Tests
 
             try
             {
-                ret = CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "TRACK_ID", CfcNexTestErrorCodes.UnitDataSetTrackIdFieldMissing, ref parametricdata, out trackid);
-                if (CfcNexTestErrorCodes.NoError != ret)
+                ret = (int)CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "TRACK_ID", CfcNexTestErrorCodes.UnitDataSetTrackIdFieldMissing, ref parametricdata, out trackid);
+                if ((int)CfcNexTestErrorCodes.NoError != ret)
                 {
                     return ret;
                 }
 
                 sn = trackid;
 
-                ret = CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, fieldname, CfcNexTestErrorCodes.UnitDataSetIMEIFieldMissing, ref parametricdata, out valueFromBiz);
-                if (CfcNexTestErrorCodes.NoError != ret)
+                ret = (int)CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, fieldname, CfcNexTestErrorCodes.UnitDataSetIMEIFieldMissing, ref parametricdata, out valueFromBiz);
+                if ((int)CfcNexTestErrorCodes.NoError != ret)
                 {
                     return ret;
                 }
@@ -82,8 +82,8 @@ namespace CfcNexTest.Tests
                 NewSerialNumber = valueFromBiz;
 
                 fieldname = "IMEI2";
-                ret = CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, fieldname, CfcNexTestErrorCodes.UnitDataSetIMEIFieldMissing, ref parametricdata, out valueFromBiz);
-                if (CfcNexTestErrorCodes.NoError != ret)
+                ret = (int)CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, fieldname, CfcNexTestErrorCodes.UnitDataSetIMEIFieldMissing, ref parametricdata, out valueFromBiz);
+                if ((int)CfcNexTestErrorCodes.NoError != ret)
                 {
                     return ret;
                 }
@@ -105,7 +105,7 @@ namespace CfcNexTest.Tests
 
                 RequestAtCommand = "SAT+RDIMEI=1";
                 ret = base.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
-                if (CfcNexTestErrorCodes.NoError != ret)
+                if ((int)CfcNexTestErrorCodes.NoError != ret)
                 {
                     return ret;
                 }
@@ -119,7 +119,7 @@ namespace CfcNexTest.Tests
                     // -7739999.
                     valueFromPhone1 = ResponseAtCommand.Substring(ResponseAtCommand.IndexOf("RDIMEI:") + 7, 14);
                     if (valueFromPhone1.Substring(0, CfcNexTestConstants.IMEI_COMPARE_LENGTH).Equals(valueFromBiz.Substring(0, CfcNexTestConstants.IMEI_COMPARE_LENGTH)) && !CfcTestUtilities.IsDefaultImei(valueFromPhone1))
-                        ret = CfcNexTestErrorCodes.NoError;
+                        ret = (int)CfcNexTestErrorCodes.NoError;
                     else
                     {
                         string err = string.Format("business system IMEI1 value {0} does not match phone value {1} or imei1 is default value", valueFromBiz, valueFromPhone1);
@@ -146,7 +146,7 @@ namespace CfcNexTest.Tests
                 // Switches the expected value to IMEI2 for the slot 2 compare and error message.
                 valueFromBiz = IMEI2;
                 ret = base.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
-                if (CfcNexTestErrorCodes.NoError != ret)
+                if ((int)CfcNexTestErrorCodes.NoError != ret)
                 {
                     return ret;
                 }
@@ -155,7 +155,7 @@ namespace CfcNexTest.Tests
                 {
                     valueFromPhone2 = ResponseAtCommand.Substring(ResponseAtCommand.IndexOf("RDIMEI:") + 7, 14);
                     if (valueFromPhone2.Substring(0, CfcNexTestConstants.IMEI_COMPARE_LENGTH).Equals(valueFromBiz.Substring(0, CfcNexTestConstants.IMEI_COMPARE_LENGTH)) && !CfcTestUtilities.IsDefaultImei(valueFromPhone2))
-                        ret = CfcNexTestErrorCodes.NoError;
+                        ret = (int)CfcNexTestErrorCodes.NoError;
                     else
                     {
                         string err = string.Format("business system IMEI2 value {0} does not match phone value {1} or imei2 is default value", valueFromBiz, valueFromPhone2);

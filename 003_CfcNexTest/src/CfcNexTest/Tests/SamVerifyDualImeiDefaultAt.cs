@@ -41,8 +41,8 @@ namespace CfcNexTest.Tests
 
             try
             {
-                ret = CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "TRACK_ID", CfcNexTestErrorCodes.UnitDataSetTrackIdFieldMissing, ref parametricdata, out serialnumber);
-                if (CfcNexTestErrorCodes.NoError != ret)
+                ret = (int)CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "TRACK_ID", CfcNexTestErrorCodes.UnitDataSetTrackIdFieldMissing, ref parametricdata, out serialnumber);
+                if ((int)CfcNexTestErrorCodes.NoError != ret)
                 {
                     return ret;
                 }
@@ -51,7 +51,7 @@ namespace CfcNexTest.Tests
 
                 RequestAtCommand = "SAT+RDIMEI=1";
                 ret = base.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
-                if (CfcNexTestErrorCodes.NoError != ret)
+                if ((int)CfcNexTestErrorCodes.NoError != ret)
                 {
                     return ret;
                 }
@@ -66,7 +66,7 @@ namespace CfcNexTest.Tests
                     // What counts as default is decided by IsDefaultImei. The text in the error
                     // message below is only a display string.
                     if (CfcTestUtilities.IsDefaultImei(imei1ValueFromPhone))
-                        ret = CfcNexTestErrorCodes.NoError;
+                        ret = (int)CfcNexTestErrorCodes.NoError;
                     else
                     {
                         string err = string.Format("phone value {0} is not default value(00000001123456,00000000000000)", imei1ValueFromPhone);
@@ -91,7 +91,7 @@ namespace CfcNexTest.Tests
                 // second exchange fails.
                 ResponseAtCommand = string.Empty;
                 ret = base.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
-                if (CfcNexTestErrorCodes.NoError != ret)
+                if ((int)CfcNexTestErrorCodes.NoError != ret)
                 {
                     return ret;
                 }
@@ -100,7 +100,7 @@ namespace CfcNexTest.Tests
                 {
                     imei2ValueFromPhone = ResponseAtCommand.Substring(ResponseAtCommand.IndexOf("RDIMEI:") + 7, 14);
                     if (CfcTestUtilities.IsDefaultImei(imei2ValueFromPhone))
-                        ret = CfcNexTestErrorCodes.NoError;
+                        ret = (int)CfcNexTestErrorCodes.NoError;
                     else
                     {
                         string err = string.Format("phone value {0} is not default value(00000001123456,00000000000000)", imei2ValueFromPhone);

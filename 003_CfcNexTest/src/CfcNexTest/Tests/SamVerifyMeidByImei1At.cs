@@ -45,16 +45,16 @@ namespace CfcNexTest.Tests
 
             try
             {
-                ret = CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "TRACK_ID", CfcNexTestErrorCodes.UnitDataSetTrackIdFieldMissing, ref parametricdata, out serialnumber);
-                if (CfcNexTestErrorCodes.NoError != ret)
+                ret = (int)CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "TRACK_ID", CfcNexTestErrorCodes.UnitDataSetTrackIdFieldMissing, ref parametricdata, out serialnumber);
+                if ((int)CfcNexTestErrorCodes.NoError != ret)
                 {
                     return ret;
                 }
 
                 sn = serialnumber;
 
-                ret = CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, fieldname, CfcNexTestErrorCodes.UnitDataSetIMEIFieldMissing, ref parametricdata, out valueFromBiz);
-                if (CfcNexTestErrorCodes.NoError != ret)
+                ret = (int)CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, fieldname, CfcNexTestErrorCodes.UnitDataSetIMEIFieldMissing, ref parametricdata, out valueFromBiz);
+                if ((int)CfcNexTestErrorCodes.NoError != ret)
                 {
                     return ret;
                 }
@@ -71,7 +71,7 @@ namespace CfcNexTest.Tests
 
                 RequestAtCommand = "SAT+RDMEID";
                 ret = base.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
-                if (CfcNexTestErrorCodes.NoError != ret)
+                if ((int)CfcNexTestErrorCodes.NoError != ret)
                 {
                     return ret;
                 }
@@ -86,7 +86,7 @@ namespace CfcNexTest.Tests
                     // MEID fails even when the prefix matches. A mismatch returns -7739950, not
                     // the IMEI mismatch code.
                     if (valueFromPhone.Substring(0, CfcNexTestConstants.MEID_COMPARE_LENGTH).Equals(valueFromBiz.Substring(0, CfcNexTestConstants.MEID_COMPARE_LENGTH)) && !CfcTestUtilities.IsDefaultMEID(valueFromPhone))
-                        ret = CfcNexTestErrorCodes.NoError;
+                        ret = (int)CfcNexTestErrorCodes.NoError;
                     else
                     {
                         string err = string.Format("business system MEID value {0} does not match phone value {1} or meid is default value", valueFromBiz, valueFromPhone);

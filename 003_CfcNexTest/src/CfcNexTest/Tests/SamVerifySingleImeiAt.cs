@@ -53,16 +53,16 @@ namespace CfcNexTest.Tests
             {
                 // The track id is read first because the base Execute hands it to the port layer
                 // through sn before any command is sent.
-                ret = CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "TRACK_ID", CfcNexTestErrorCodes.UnitDataSetTrackIdFieldMissing, ref parametricdata, out serialnumber);
-                if (CfcNexTestErrorCodes.NoError != ret)
+                ret = (int)CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "TRACK_ID", CfcNexTestErrorCodes.UnitDataSetTrackIdFieldMissing, ref parametricdata, out serialnumber);
+                if ((int)CfcNexTestErrorCodes.NoError != ret)
                 {
                     return ret;
                 }
 
                 sn = serialnumber;
 
-                ret = CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, fieldname, CfcNexTestErrorCodes.UnitDataSetIMEIFieldMissing, ref parametricdata, out valueFromBiz);
-                if (CfcNexTestErrorCodes.NoError != ret)
+                ret = (int)CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, fieldname, CfcNexTestErrorCodes.UnitDataSetIMEIFieldMissing, ref parametricdata, out valueFromBiz);
+                if ((int)CfcNexTestErrorCodes.NoError != ret)
                 {
                     return ret;
                 }
@@ -82,7 +82,7 @@ namespace CfcNexTest.Tests
 
                 RequestAtCommand = "SAT+RDIMEI=1";
                 ret = base.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
-                if (CfcNexTestErrorCodes.NoError != ret)
+                if ((int)CfcNexTestErrorCodes.NoError != ret)
                 {
                     return ret;
                 }
@@ -99,7 +99,7 @@ namespace CfcNexTest.Tests
                     // after that, such as a check digit, may differ. A default IMEI on the phone
                     // fails even when its prefix matches.
                     if (valueFromPhone.Substring(0, CfcNexTestConstants.IMEI_COMPARE_LENGTH).Equals(valueFromBiz.Substring(0, CfcNexTestConstants.IMEI_COMPARE_LENGTH)) && !CfcTestUtilities.IsDefaultImei(valueFromPhone))
-                        ret = CfcNexTestErrorCodes.NoError;
+                        ret = (int)CfcNexTestErrorCodes.NoError;
                     else
                     {
                         string err = string.Format("business system IMEI1 value {0} does not match phone value {1} or imei1 is default value", valueFromBiz, valueFromPhone);

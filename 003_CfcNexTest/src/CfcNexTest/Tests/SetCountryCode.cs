@@ -61,14 +61,14 @@ namespace CfcNexTest.Tests
         {
             string methodName = MethodBase.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, methodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
-            int resultCode = CfcNexTestErrorCodes.Success;
+            int resultCode = (int)CfcNexTestErrorCodes.Success;
             
             try
             {
                 // wake up phone
                 Command = "shell dumpsys power";
                 resultCode = base.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
-                if (resultCode != CfcNexTestErrorCodes.Success)
+                if (resultCode != (int)CfcNexTestErrorCodes.Success)
                 {
                     return resultCode;
                 }
@@ -81,7 +81,7 @@ namespace CfcNexTest.Tests
                     Command = "shell input keyevent 26";
                     resultCode = base.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
                     Thread.Sleep(1000);
-                    if (resultCode != CfcNexTestErrorCodes.Success)
+                    if (resultCode != (int)CfcNexTestErrorCodes.Success)
                     {
                         return resultCode;
                     }
@@ -91,7 +91,7 @@ namespace CfcNexTest.Tests
                 // display.
                 Command = "shell dumpsys power";
                 resultCode = base.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
-                if (resultCode != CfcNexTestErrorCodes.Success)
+                if (resultCode != (int)CfcNexTestErrorCodes.Success)
                 {
                     return resultCode;
                 }
@@ -101,7 +101,7 @@ namespace CfcNexTest.Tests
                     Command = "shell input keyevent 26";
                     resultCode = base.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
                     Thread.Sleep(1000);
-                    if (resultCode != CfcNexTestErrorCodes.Success)
+                    if (resultCode != (int)CfcNexTestErrorCodes.Success)
                     {
                         return resultCode;
                     }
@@ -110,7 +110,7 @@ namespace CfcNexTest.Tests
                 Command = "shell input swipe 200 850 200 50";
                 resultCode = base.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
                 Thread.Sleep(1000);
-                if (resultCode != CfcNexTestErrorCodes.Success)
+                if (resultCode != (int)CfcNexTestErrorCodes.Success)
                 {
                     return resultCode;
                 }
@@ -120,7 +120,7 @@ namespace CfcNexTest.Tests
                 Command = "shell input swipe 200 850 200 50";
                 resultCode = base.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
                 Thread.Sleep(1000);
-                if (resultCode != CfcNexTestErrorCodes.Success)
+                if (resultCode != (int)CfcNexTestErrorCodes.Success)
                 {
                     return resultCode;
                 }
@@ -129,7 +129,7 @@ namespace CfcNexTest.Tests
                 Command = "shell input keyevent 3";
                 resultCode = base.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
                 Thread.Sleep(1000);
-                if (resultCode != CfcNexTestErrorCodes.Success)
+                if (resultCode != (int)CfcNexTestErrorCodes.Success)
                 {
                     return resultCode;
                 }
@@ -138,7 +138,7 @@ namespace CfcNexTest.Tests
                 Command = "shell am start -a android.intent.action.DIAL";
                 resultCode = base.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
                 Thread.Sleep(3000);
-                if (resultCode != CfcNexTestErrorCodes.Success)
+                if (resultCode != (int)CfcNexTestErrorCodes.Success)
                 {
                     return resultCode;
                 }
@@ -147,7 +147,7 @@ namespace CfcNexTest.Tests
                 Command = "shell input tap 400 300";
                 resultCode = base.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
                 Thread.Sleep(1000);
-                if (resultCode != CfcNexTestErrorCodes.Success)
+                if (resultCode != (int)CfcNexTestErrorCodes.Success)
                 {
                     return resultCode;
                 }
@@ -166,7 +166,7 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(LogGroup, methodName, "Command: adb " + Command, TraceEventType.Verbose, AddTimeToLogMessage);
                 resultCode = base.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
                 Thread.Sleep(100);
-                if (resultCode != CfcNexTestErrorCodes.Success)
+                if (resultCode != (int)CfcNexTestErrorCodes.Success)
                 {
                     return resultCode;
                 }
@@ -197,7 +197,7 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(LogGroup, methodName, errorMessage, TraceEventType.Error, AddTimeToLogMessage);
 
                 parametricdata.ErrorMessage = ex.Message;
-                resultCode = CfcNexTestErrorCodes.PELRIVEXException;
+                resultCode = (int)CfcNexTestErrorCodes.PELRIVEXException;
             }
             finally
             {

@@ -58,7 +58,7 @@ namespace CfcNexTest.Tests
             string MethodName = MethodBase.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, MethodName, "enter...", System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
 
-            int result = CfcNexTestErrorCodes.Passed;
+            int result = (int)CfcNexTestErrorCodes.Passed;
             try
             {
 
@@ -67,7 +67,7 @@ namespace CfcNexTest.Tests
                 // a null here would otherwise surface as the catch-all error code.
                 if (mydevice == null || mydevice.NetworkConfiguration == null)
                 {
-                    result = CfcNexTestErrorCodes.ExpectedValueNotFound;
+                    result = (int)CfcNexTestErrorCodes.ExpectedValueNotFound;
                     if (mydevice == null)
                         parametricdata.ErrorMessage = string.Format("Network Interface not found for port {0}", portNumber);
                     else
@@ -114,7 +114,7 @@ namespace CfcNexTest.Tests
                         string message = string.Format("StopActivity Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                         Logger.LogMessage(LogGroup, MethodName, message, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                         parametricdata.ErrorMessage = ex.Message;
-                        result = CfcNexTestErrorCodes.APKStopCommandFailed;
+                        result = (int)CfcNexTestErrorCodes.APKStopCommandFailed;
                         return result;
                     }
                 }
@@ -127,7 +127,7 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(LogGroup, MethodName, message, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
 
                 parametricdata.ErrorMessage = ex.Message;
-                result = CfcNexTestErrorCodes.CatchAllErrorCode;
+                result = (int)CfcNexTestErrorCodes.CatchAllErrorCode;
             }
             finally
             {

@@ -37,7 +37,7 @@ namespace CfcNexTest.Tests
         {
             String LogInfo = MethodBase.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, LogInfo, "enter...", TraceEventType.Information, AddTimeToLogMessage);
-            int ret = CfcNexTestErrorCodes.TestNotExecuted;
+            int ret = (int)CfcNexTestErrorCodes.TestNotExecuted;
 
             String attk_pub_key = string.Empty;
             String attk_pub_key_uid = string.Empty;
@@ -47,13 +47,13 @@ namespace CfcNexTest.Tests
             {
                 // The stored values are read first, so a unit without ATTK data fails before any
                 // device command is sent.
-                ret = CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "ATTK_PUB_KEY", CfcNexTestErrorCodes.UnitDataSetAttkPubKeyFieldMissing, ref parametricdata, out attk_pub_key);
+                ret = (int)CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "ATTK_PUB_KEY", CfcNexTestErrorCodes.UnitDataSetAttkPubKeyFieldMissing, ref parametricdata, out attk_pub_key);
                 if (ret != 0)
                 {
                     return ret;
                 }
 
-                ret = CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "ATTK_PUB_KEY_UID", CfcNexTestErrorCodes.UnitDataSetAttkPubKeyUidFieldMissing, ref parametricdata, out attk_pub_key_uid);
+                ret = (int)CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "ATTK_PUB_KEY_UID", CfcNexTestErrorCodes.UnitDataSetAttkPubKeyUidFieldMissing, ref parametricdata, out attk_pub_key_uid);
                 if (ret != 0)
                 {
                     return ret;
@@ -70,7 +70,7 @@ namespace CfcNexTest.Tests
                 {
                     string resultInfo = string.Format("verify attk pub key failed with test command return code {0}", ret);
                     Logger.LogMessage(LogGroup, LogInfo, resultInfo, TraceEventType.Error, AddTimeToLogMessage);
-                    ret = CfcNexTestErrorCodes.TestCommandError;
+                    ret = (int)CfcNexTestErrorCodes.TestCommandError;
                     parametricdata.ErrorMessage = resultInfo;
                     return ret;
                 }
@@ -79,7 +79,7 @@ namespace CfcNexTest.Tests
                 {
                     string resultInfo = string.Format("ATTK Pub Key generation failed with response " + testcommandobject.TestCommandDataStringAscii.Substring(1));
                     Logger.LogMessage(LogGroup, LogInfo, resultInfo, TraceEventType.Information, AddTimeToLogMessage);
-                    ret = CfcNexTestErrorCodes.TestCommandWriteTimeOut;
+                    ret = (int)CfcNexTestErrorCodes.TestCommandWriteTimeOut;
                     parametricdata.ErrorMessage = resultInfo;
                     return ret;
                 }
@@ -92,7 +92,7 @@ namespace CfcNexTest.Tests
                 {
                     string resultInfo = string.Format("get attk pub key failed with test command return code {0}", ret);
                     Logger.LogMessage(LogGroup, LogInfo, resultInfo, TraceEventType.Error, AddTimeToLogMessage);
-                    ret = CfcNexTestErrorCodes.TestCommandWriteTimeOut;
+                    ret = (int)CfcNexTestErrorCodes.TestCommandWriteTimeOut;
                     parametricdata.ErrorMessage = resultInfo;
                     return ret;
                 }
@@ -101,7 +101,7 @@ namespace CfcNexTest.Tests
                 {
                     string resultInfo = string.Format("get ATTK Pub Key failed with response {0}", testcommandobject.TestCommandDataStringAscii.Substring(1));
                     Logger.LogMessage(LogGroup, LogInfo, resultInfo, TraceEventType.Information, AddTimeToLogMessage);
-                    ret = CfcNexTestErrorCodes.TestCommandWriteTimeOut;
+                    ret = (int)CfcNexTestErrorCodes.TestCommandWriteTimeOut;
                     parametricdata.ErrorMessage = resultInfo;
                     return ret;
                 }
@@ -118,7 +118,7 @@ namespace CfcNexTest.Tests
                 {
                     String resultInfo = string.Format("attk pub key {0} doesnt match business value {1}", attkPubKeySizeData, attk_pub_key);
                     Logger.LogMessage(LogGroup, LogInfo, resultInfo, TraceEventType.Error, AddTimeToLogMessage);
-                    ret = CfcNexTestErrorCodes.TestCommandWriteTimeOut;
+                    ret = (int)CfcNexTestErrorCodes.TestCommandWriteTimeOut;
                     parametricdata.ErrorMessage = "attk pubkey doesnt match business system value";
                     return ret;
                 }
@@ -131,7 +131,7 @@ namespace CfcNexTest.Tests
                 {
                     string resultInfo = string.Format("get attk uid failed with test command return code {0}", ret);
                     Logger.LogMessage(LogGroup, LogInfo, resultInfo, TraceEventType.Error, AddTimeToLogMessage);
-                    ret = CfcNexTestErrorCodes.TestCommandWriteTimeOut;
+                    ret = (int)CfcNexTestErrorCodes.TestCommandWriteTimeOut;
                     parametricdata.ErrorMessage = resultInfo;
                     return ret;
                 }
@@ -140,7 +140,7 @@ namespace CfcNexTest.Tests
                 {
                     string resultInfo = string.Format("get ATTK UID failed with response {0}", testcommandobject.TestCommandDataStringAscii.Substring(1));
                     Logger.LogMessage(LogGroup, LogInfo, resultInfo, TraceEventType.Information, AddTimeToLogMessage);
-                    ret = CfcNexTestErrorCodes.TestCommandWriteTimeOut;
+                    ret = (int)CfcNexTestErrorCodes.TestCommandWriteTimeOut;
                     parametricdata.ErrorMessage = resultInfo;
                     return ret;
                 }
@@ -160,19 +160,19 @@ namespace CfcNexTest.Tests
                 {
                     String resultInfo = string.Format("attk pub key uid {0} doesnt match business value {1}", pubkeyuidsizedata, attk_pub_key_uid);
                     Logger.LogMessage(LogGroup, LogInfo, resultInfo, TraceEventType.Error, AddTimeToLogMessage);
-                    ret = CfcNexTestErrorCodes.TestCommandWriteTimeOut;
+                    ret = (int)CfcNexTestErrorCodes.TestCommandWriteTimeOut;
                     parametricdata.ErrorMessage = "attk pubkey uid doesnt match business system value";
                     return ret;
                 }
 
                 // This is reached only after both the key and the UID have matched.
-                ret = CfcNexTestErrorCodes.TestPassed;
+                ret = (int)CfcNexTestErrorCodes.TestPassed;
 
             }
             catch (testcommandsharp.TestCommandException testcommandexception)
             {
                 parametricdata.ErrorMessage = testcommandexception.Message;
-                ret = CfcNexTestErrorCodes.TestCommandWriteTimeOut;
+                ret = (int)CfcNexTestErrorCodes.TestCommandWriteTimeOut;
                 String exceptionInfo = string.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", testcommandexception.ErrorCode, testcommandexception.Message, testcommandexception.StackTrace);
                 Logger.LogMessage(LogGroup, LogInfo, exceptionInfo, TraceEventType.Error, AddTimeToLogMessage);
             }
@@ -182,7 +182,7 @@ namespace CfcNexTest.Tests
                 String exceptionInfo = string.Format("Exception Message {0}, Stack Trace {1}", exception.Message, exception.StackTrace);
                 Logger.LogMessage(LogGroup, LogInfo, exceptionInfo, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = exception.Message;
-                ret = CfcNexTestErrorCodes.InternalTestFailure;
+                ret = (int)CfcNexTestErrorCodes.InternalTestFailure;
             }
             finally
             {

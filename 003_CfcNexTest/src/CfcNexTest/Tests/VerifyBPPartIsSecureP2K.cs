@@ -33,7 +33,7 @@ namespace CfcNexTest.Tests
         public override int Execute(string testname, int portNumber, testcommandsharp.testcommandclass testcommandsharp, ref CfcNexTest.DataAccess.ParametricDataStruct parametricdata)
         {            
             string step;
-            int status = CfcNexTestErrorCodes.OK;
+            int status = (int)CfcNexTestErrorCodes.OK;
             // Fresh command object per run; the injected testcommandsharp is not used.
             testcommandclass localtestcommandsharp = new testcommandclass();            
 
@@ -47,12 +47,12 @@ namespace CfcNexTest.Tests
                 // subsidy query.
                 localtestcommandsharp.Build("0C2E", "0001");
                 status = localtestcommandsharp.Execute(portNumber, PnPDeviceManagement.InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
-                if (status != CfcNexTestErrorCodes.OK)
+                if (status != (int)CfcNexTestErrorCodes.OK)
                 {
                     Logger.LogMessage(LogGroup, step, String.Format("BP part status test command return code {0}", status), TraceEventType.Error, AddTimeToLogMessage);
                     // Transport failure and command exceptions both report the same E code, so
                     // they cannot be told apart from the result alone.
-                    status = CfcNexTestErrorCodes.VFX0006E_COV_List_CommandExecutionFail;
+                    status = (int)CfcNexTestErrorCodes.VFX0006E_COV_List_CommandExecutionFail;
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), status);
                     return status;
                 }
@@ -64,7 +64,7 @@ namespace CfcNexTest.Tests
                     if (localtestcommandsharp.GetTestCommandDataStringHex().EndsWith("00"))
                     {
                         Logger.LogMessage(LogGroup, step, String.Format("BP Part status test command response is {0}", localtestcommandsharp.GetTestCommandDataStringHex()), TraceEventType.Error, AddTimeToLogMessage);
-                        status = CfcNexTestErrorCodes.VFX0006F_response_is_invalid;
+                        status = (int)CfcNexTestErrorCodes.VFX0006F_response_is_invalid;
                         parametricdata.ErrorMessage = String.Format("phone has wrong BP part on board");                        
                     }
                 }
@@ -74,7 +74,7 @@ namespace CfcNexTest.Tests
                 parametricdata.ErrorMessage = dse.Message;
                 // Same code as a transport failure, unlike the subsidy checks, which use a
                 // separate S code.
-                status = CfcNexTestErrorCodes.VFX0006E_COV_List_CommandExecutionFail;
+                status = (int)CfcNexTestErrorCodes.VFX0006E_COV_List_CommandExecutionFail;
                 string msg = String.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", dse.ErrorCode, dse.Message, dse.StackTrace);
                 Logger.LogMessage(LogGroup, step, msg, TraceEventType.Error, AddTimeToLogMessage);
             }
@@ -85,7 +85,7 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(LogGroup, step, msg, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
                 // Unexpected exceptions get this family's default code.
-                status = CfcNexTestErrorCodes.VFX0006D_Default_Exception_Value;
+                status = (int)CfcNexTestErrorCodes.VFX0006D_Default_Exception_Value;
             }
             finally
             {

@@ -101,7 +101,7 @@ namespace CfcNexTest.Tests
                 var found = global::testcommandsharp.testcommandclass.MyManager.FindInterfaceForDevice((int)portNumber, InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK);
                 if (found == null || found.NetworkConfiguration == null)
                 {
-                    error = CfcNexTestErrorCodes.NetworkInterfaceNotFoundError;
+                    error = (int)CfcNexTestErrorCodes.NetworkInterfaceNotFoundError;
                     if (found == null)
                     {
                         parametricdata.ErrorMessage = string.Format("Network Interface not found for port {0}", portNumber);
@@ -143,7 +143,7 @@ namespace CfcNexTest.Tests
                     // try.
                     error = (int)CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, utagName, CfcNexTestErrorCodes.UnitDataSetULMA1FieldMissing,
                                                                      ref parametricdata, out BusinessMacAddress);
-                    if (error != CfcNexTestErrorCodes.NoError)
+                    if (error != (int)CfcNexTestErrorCodes.NoError)
                     {
                         // A missing ULMA1 value returns at once, without stopping the helper app.
                         return error;
@@ -160,14 +160,14 @@ namespace CfcNexTest.Tests
 					
                     if (!PhoneSetBusinessBDADDR.Equals(BusinessMacAddress, StringComparison.OrdinalIgnoreCase))
                     {
-                        error = CfcNexTestErrorCodes.BLUETOOTH_MAC_MISMATCH;
+                        error = (int)CfcNexTestErrorCodes.BLUETOOTH_MAC_MISMATCH;
                         parametricdata.ErrorMessage = string.Format("business system BT MAC_ADDRESS <{0}> does not match phone value <{1}>", BusinessMacAddress, PhoneSetBusinessBDADDR);
                         Logger.LogMessage(LogGroup, methodName, parametricdata.ErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
                     }
 
                     PropertiesQueriedCount++;
 
-                } while ((watch.ElapsedMilliseconds < PropertiesTimeoutInMilliSeconds) && (error != CfcNexTestErrorCodes.NoError));
+                } while ((watch.ElapsedMilliseconds < PropertiesTimeoutInMilliSeconds) && (error != (int)CfcNexTestErrorCodes.NoError));
 
                 // Only a stop failure can change the result from here on; the value of error from
                 // the loop is overwritten below.
@@ -185,19 +185,19 @@ namespace CfcNexTest.Tests
                             string exceptionMsg = string.Format("StopActivity Exception Message {0}, Stack Trace {1}", e3.Message, e3.StackTrace);
                             Logger.LogMessage(LogGroup, methodName, exceptionMsg, TraceEventType.Error, AddTimeToLogMessage);
                             parametricdata.ErrorMessage = e3.Message;
-                            error = CfcNexTestErrorCodes.StopActivityException;
+                            error = (int)CfcNexTestErrorCodes.StopActivityException;
                             return error;
                         }
                     }
                 }
                 // Returns NoError even when the loop ended on a timeout after a mismatch; the
                 // mismatch text stays in ErrorMessage.
-                error = CfcNexTestErrorCodes.NoError;
+                error = (int)CfcNexTestErrorCodes.NoError;
             }
             catch (testcommandsharp.TestCommandException tcs)
             {
                 parametricdata.ErrorMessage = tcs.Message;
-                error = CfcNexTestErrorCodes.ADBSHEXCEPTIONERROR;
+                error = (int)CfcNexTestErrorCodes.ADBSHEXCEPTIONERROR;
                 string exceptionMsg = string.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", tcs.ErrorCode, tcs.Message, tcs.StackTrace);
                 Logger.LogMessage(LogGroup, methodName, exceptionMsg, TraceEventType.Error, AddTimeToLogMessage);
             }
@@ -206,7 +206,7 @@ namespace CfcNexTest.Tests
                 string exceptionMsg = string.Format("Exception Message {0}, Stack Trace {1}", e2.Message, e2.StackTrace);
                 Logger.LogMessage(LogGroup, methodName, exceptionMsg, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = e2.Message;
-                error = CfcNexTestErrorCodes.GenericExceptionError;
+                error = (int)CfcNexTestErrorCodes.GenericExceptionError;
             }
             finally
             {

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using CfcNexTest.DataAccess;
 using PnPDeviceManagement;
 using testcommandsharp;
-using CfcTestValidation;
 
 namespace CfcNexTest.Tests
 {
@@ -15,7 +14,7 @@ namespace CfcNexTest.Tests
     /// configured limits. The lower limit is always checked; the upper limit is checked only when
     /// VerifyMaximumBatteryLevel is set.
     /// </summary>
-    [CfcTestValidation.Test(Code = "VFBGUV", Name = "VERIFY_FLIP_BATTERY_VOLTAGE", Group = "BATTERY", CqaGroup = "Battery/Charging", Description = "verifies the flip battery voltage reading in the device")]
+    [Test(Code = "VFBGUV", Name = "VERIFY_FLIP_BATTERY_VOLTAGE", Group = "BATTERY", CqaGroup = "Battery/Charging", Description = "verifies the flip battery voltage reading in the device")]
     public class VerifyFlipBatteryGuageVoltage : BaseTest
     {
         #region private method data's
@@ -48,7 +47,7 @@ namespace CfcNexTest.Tests
         /// Names the pre-condition results a sequence can gate this step on. The numeric values are
         /// kept as they are shown, because other sequences may refer to them.
         /// </summary>
-        [CfcTestValidation.PreCondition]
+        [PreCondition]
         public enum PreConditionEnum
         {
             /// <summary>

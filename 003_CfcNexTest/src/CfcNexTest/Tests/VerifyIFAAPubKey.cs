@@ -59,7 +59,7 @@ namespace CfcNexTest.Tests
             {
                 // Both business values are fetched before the device is touched. A missing field
                 // returns that field's own error code, and nothing is sent to the phone.
-                rc = CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "ALIPAY_PUB_KEY", 
+                rc = (int)CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "ALIPAY_PUB_KEY", 
                     CfcNexTestErrorCodes.UnitDataSetIfaaPubKeyFieldMissing, ref parametricdata, 
                     out businessesalipubkey);
 
@@ -68,7 +68,7 @@ namespace CfcNexTest.Tests
                     return rc;
                 }
 
-                rc = CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "ALIPAY_PUB_KEY_UID", 
+                rc = (int)CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "ALIPAY_PUB_KEY_UID", 
                     CfcNexTestErrorCodes.UnitDataSetIfaaPubKeyUidFieldMissing, ref parametricdata, 
                     out businessesalipubkeyuid);
 
@@ -243,7 +243,7 @@ namespace CfcNexTest.Tests
                 // The product model is fetched only after the key and UID have passed. A unit that
                 // fails earlier never reports a missing model field.
                 string businessesalipubkeyproductmodel = string.Empty;
-                rc = CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "ALIPAY_PRODUCT_MODEL",
+                rc = (int)CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "ALIPAY_PRODUCT_MODEL",
                     CfcNexTestErrorCodes.UnitDataSetIfaaProductModelFieldMissing, ref parametricdata,
                     out businessesalipubkeyproductmodel);
 
@@ -308,7 +308,7 @@ namespace CfcNexTest.Tests
                 }
 
                 // Only reached when all three values matched.
-                rc = CfcNexTestErrorCodes.TestPassed;
+                rc = (int)CfcNexTestErrorCodes.TestPassed;
             }
             catch (TestCommandException tcex)
             {
@@ -325,7 +325,7 @@ namespace CfcNexTest.Tests
                 string datarules_ErrorString = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, FunctionName, datarules_ErrorString, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
-                rc = CfcNexTestErrorCodes.ExceptionRaisedDuringTestExecution;
+                rc = (int)CfcNexTestErrorCodes.ExceptionRaisedDuringTestExecution;
             }
             finally
             {

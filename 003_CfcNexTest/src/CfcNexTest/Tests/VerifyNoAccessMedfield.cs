@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using Pritatro.DraleBex.Conversions;
 using CfcNexTest.DataAccess;
-using CfcConstants;
 using System.Linq;
 using PnPDeviceManagement;
 

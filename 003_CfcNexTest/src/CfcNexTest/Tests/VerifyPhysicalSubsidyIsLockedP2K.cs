@@ -37,7 +37,7 @@ namespace CfcNexTest.Tests
         public override int Execute(string testname, int portNumber, testcommandsharp.testcommandclass testcommandsharp, ref CfcNexTest.DataAccess.ParametricDataStruct parametricdata)
         {
             string step;
-            int status = CfcNexTestErrorCodes.OK;
+            int status = (int)CfcNexTestErrorCodes.OK;
             // A fresh command object is built per run; the testcommandsharp parameter passed in is
             // never used here.
             testcommandclass localtestcommandsharp = new testcommandclass();
@@ -51,12 +51,12 @@ namespace CfcNexTest.Tests
                 // is sent by the unlocked check.
                 localtestcommandsharp.Build("0035", "00");
                 status = localtestcommandsharp.Execute(portNumber, PnPDeviceManagement.InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
-                if (status != CfcNexTestErrorCodes.OK)
+                if (status != (int)CfcNexTestErrorCodes.OK)
                 {
                     Logger.LogMessage(LogGroup, step, String.Format("subsidy lock test command return code {0}", status), TraceEventType.Error, AddTimeToLogMessage);
                     // The transport code is logged above and then replaced, so callers see only
                     // this step's failure code.
-                    status = CfcNexTestErrorCodes.VFX0007L_COV_List_CommandExecutionFail;
+                    status = (int)CfcNexTestErrorCodes.VFX0007L_COV_List_CommandExecutionFail;
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), status);
                     // Early return from inside try still runs the finally block, so the exit line
                     // is always logged.
@@ -70,7 +70,7 @@ namespace CfcNexTest.Tests
                     if (!localtestcommandsharp.GetTestCommandDataStringHex().EndsWith("01"))//01 = locked
                     {
                         Logger.LogMessage(LogGroup, step, String.Format("subsidy lock status test command response is {0}", localtestcommandsharp.GetTestCommandDataStringHex()), TraceEventType.Error, AddTimeToLogMessage);
-                        status = CfcNexTestErrorCodes.VFX0007A_response_is_invalid;
+                        status = (int)CfcNexTestErrorCodes.VFX0007A_response_is_invalid;
                         // Status stays non-OK but execution continues to the normal return, unlike
                         // the transport failure above.
                         parametricdata.ErrorMessage = String.Format("phone is not subsidy locked");                        
@@ -82,7 +82,7 @@ namespace CfcNexTest.Tests
                 // The exception text becomes the failure reason, replacing any message set earlier
                 // in the step.
                 parametricdata.ErrorMessage = dse.Message;
-                status = CfcNexTestErrorCodes.VFX0007S_TestCommandClass_ExecutionFail;
+                status = (int)CfcNexTestErrorCodes.VFX0007S_TestCommandClass_ExecutionFail;
                 string msg = String.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", dse.ErrorCode, dse.Message, dse.StackTrace);
                 Logger.LogMessage(LogGroup, step, msg, TraceEventType.Error, AddTimeToLogMessage);
             }
@@ -93,7 +93,7 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(LogGroup, step, msg, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
                 // Any non-command exception maps to the generic default code for this step family.
-                status = CfcNexTestErrorCodes.VFX0007D_Default_Exception_Value;
+                status = (int)CfcNexTestErrorCodes.VFX0007D_Default_Exception_Value;
             }
             finally
             {

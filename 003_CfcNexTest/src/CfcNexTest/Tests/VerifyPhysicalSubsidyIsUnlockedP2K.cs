@@ -36,7 +36,7 @@ namespace CfcNexTest.Tests
         public override int Execute(string testname, int portNumber, testcommandsharp.testcommandclass testcommandsharp, ref CfcNexTest.DataAccess.ParametricDataStruct parametricdata)
         {
             string step;
-            int status = CfcNexTestErrorCodes.OK;
+            int status = (int)CfcNexTestErrorCodes.OK;
             // A new command object is used; the passed-in testcommandsharp is not used.
             testcommandclass localtestcommandsharp = new testcommandclass();           
 
@@ -49,12 +49,12 @@ namespace CfcNexTest.Tests
                 // differs.
                 localtestcommandsharp.Build("0035", "00");
                 status = localtestcommandsharp.Execute(portNumber, PnPDeviceManagement.InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
-                if (status != CfcNexTestErrorCodes.OK)
+                if (status != (int)CfcNexTestErrorCodes.OK)
                 {
                     Logger.LogMessage(LogGroup, step, String.Format("subsidy lock test command return code {0}", status), TraceEventType.Error, AddTimeToLogMessage);
                     // The raw transport code appears only in the log; the caller gets this step's
                     // code.
-                    status = CfcNexTestErrorCodes.VFX0007L_COV_List_CommandExecutionFail;
+                    status = (int)CfcNexTestErrorCodes.VFX0007L_COV_List_CommandExecutionFail;
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), status);
                     return status;
                 }
@@ -68,7 +68,7 @@ namespace CfcNexTest.Tests
                         Logger.LogMessage(LogGroup, step, String.Format("subsidy lock status test command response is {0}", localtestcommandsharp.GetTestCommandDataStringHex()), TraceEventType.Error, AddTimeToLogMessage);
                         // Uses the B variant of the invalid response code so the two subsidy
                         // checks can be told apart in results.
-                        status = CfcNexTestErrorCodes.VFX0007B_response_is_invalid;
+                        status = (int)CfcNexTestErrorCodes.VFX0007B_response_is_invalid;
                         parametricdata.ErrorMessage = String.Format("phone is subsidy locked");                        
                     }
                 }
@@ -77,7 +77,7 @@ namespace CfcNexTest.Tests
             {
                 // The exception message overrides any earlier failure reason.
                 parametricdata.ErrorMessage = dse.Message;
-                status = CfcNexTestErrorCodes.VFX0007S_TestCommandClass_ExecutionFail;
+                status = (int)CfcNexTestErrorCodes.VFX0007S_TestCommandClass_ExecutionFail;
                 string msg = String.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", dse.ErrorCode, dse.Message, dse.StackTrace);
                 Logger.LogMessage(LogGroup, step, msg, TraceEventType.Error, AddTimeToLogMessage);
             }
@@ -88,7 +88,7 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(LogGroup, step, msg, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
                 // Unexpected exceptions share the default code with the locked check.
-                status = CfcNexTestErrorCodes.VFX0007D_Default_Exception_Value;
+                status = (int)CfcNexTestErrorCodes.VFX0007D_Default_Exception_Value;
             }
             finally
             {

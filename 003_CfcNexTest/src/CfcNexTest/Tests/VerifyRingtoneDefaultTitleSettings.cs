@@ -97,7 +97,7 @@ namespace CfcNexTest.Tests
 				string currenttitle = string.Empty;
 
 				if (!string.IsNullOrEmpty(RingtoneTitleName)) {
-					currenttitle = getringtonepathapk.ringtoneinfo[SetRingtone.ANDROID_RINGTONE_TYPE.RINGTONE].title;
+					currenttitle = getringtonepathapk.ringtoneinfo[ANDROID_RINGTONE_TYPE.RINGTONE].title;
 					// Ordinal comparison that is case-sensitive; a null title from the handset
 					// would throw here and be reported under the general exception code.
 					if (currenttitle.Equals(RingtoneTitleName))
@@ -112,7 +112,7 @@ namespace CfcNexTest.Tests
 				// Checked only when the ringtone title did not already match, since a match
 				// returns at once.
 				if (!string.IsNullOrEmpty(NotificationTitleName)) {
-					currenttitle = getringtonepathapk.ringtoneinfo[SetRingtone.ANDROID_RINGTONE_TYPE.NOTIFICATION].title;
+					currenttitle = getringtonepathapk.ringtoneinfo[ANDROID_RINGTONE_TYPE.NOTIFICATION].title;
 					if (currenttitle.Equals(NotificationTitleName))
 					{
 						parametricdata.ErrorMessage = string.Format("Phone Notification Title name {0} match {1}", currenttitle, NotificationTitleName);

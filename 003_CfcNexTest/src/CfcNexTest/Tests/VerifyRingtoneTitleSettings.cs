@@ -98,7 +98,7 @@ namespace CfcNexTest.Tests
 				string currenttitle = string.Empty;
 
 				if (!string.IsNullOrEmpty(RingtoneTitleName)) {
-					currenttitle = getringtonepathapk.ringtoneinfo[SetRingtone.ANDROID_RINGTONE_TYPE.RINGTONE].title;
+					currenttitle = getringtonepathapk.ringtoneinfo[ANDROID_RINGTONE_TYPE.RINGTONE].title;
 					// Ordinal comparison that is case-sensitive; a null title from the handset
 					// would throw here and be reported under the general exception code.
 					if (!currenttitle.Equals(RingtoneTitleName))
@@ -113,7 +113,7 @@ namespace CfcNexTest.Tests
 				// Checks run in the order ringtone, notification, alarm, and only the first
 				// mismatch is reported.
 				if (!string.IsNullOrEmpty(NotificationTitleName)) {
-					currenttitle = getringtonepathapk.ringtoneinfo[SetRingtone.ANDROID_RINGTONE_TYPE.NOTIFICATION].title;
+					currenttitle = getringtonepathapk.ringtoneinfo[ANDROID_RINGTONE_TYPE.NOTIFICATION].title;
 					if (!currenttitle.Equals(NotificationTitleName))
 					{
 						parametricdata.ErrorMessage = string.Format("Phone Notification Title name {0} does not match {1}", currenttitle, NotificationTitleName);
@@ -124,7 +124,7 @@ namespace CfcNexTest.Tests
 				}
 
 				if (!string.IsNullOrEmpty(AlarmTitleName)) {
-					currenttitle = getringtonepathapk.ringtoneinfo[SetRingtone.ANDROID_RINGTONE_TYPE.ALARM].title;
+					currenttitle = getringtonepathapk.ringtoneinfo[ANDROID_RINGTONE_TYPE.ALARM].title;
 					if (!currenttitle.Equals(AlarmTitleName))
 					{
 						parametricdata.ErrorMessage = string.Format("Phone Alarm Title name {0} does not match {1}", currenttitle, AlarmTitleName);

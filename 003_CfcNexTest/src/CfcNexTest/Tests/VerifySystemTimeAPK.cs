@@ -97,7 +97,7 @@ namespace CfcNexTest.Tests
                 var found = global::testcommandsharp.testcommandclass.MyManager.FindInterfaceForDevice((int)portNumber, InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK);
                 if (found == null || found.NetworkConfiguration == null)
                 {
-                    error = CfcNexTestErrorCodes.NetworkInterfaceNotFoundError;
+                    error = (int)CfcNexTestErrorCodes.NetworkInterfaceNotFoundError;
                     if (found == null)
                     {
                         parametricdata.ErrorMessage = string.Format("Network Interface not found for port {0}", portNumber);
@@ -199,7 +199,7 @@ namespace CfcNexTest.Tests
                             Logger.LogMessage(LogGroup, methodName, msg, TraceEventType.Error, AddTimeToLogMessage);
                             // The first mismatch returns at once, so later fields are not logged
                             // and STOP is not sent.
-                            return error = CfcNexTestErrorCodes.INVALID_SYSTEM_TIME_ERROR;
+                            return error = (int)CfcNexTestErrorCodes.INVALID_SYSTEM_TIME_ERROR;
                         }
                     }
 
@@ -219,7 +219,7 @@ namespace CfcNexTest.Tests
                                 string exceptionMsg = string.Format("StopActivity Exception Message {0}, Stack Trace {1}", e3.Message, e3.StackTrace);
                                 Logger.LogMessage(LogGroup, methodName, exceptionMsg, TraceEventType.Error, AddTimeToLogMessage);
                                 parametricdata.ErrorMessage = e3.Message;
-                                error = CfcNexTestErrorCodes.StopActivityException;
+                                error = (int)CfcNexTestErrorCodes.StopActivityException;
                                 return error;
                             }
                         }
@@ -227,7 +227,7 @@ namespace CfcNexTest.Tests
                     }
 
                     // Set only after all fields matched and the stop step passed or was ignored.
-                    error = CfcNexTestErrorCodes.NoError;
+                    error = (int)CfcNexTestErrorCodes.NoError;
 
                 } // end lock
             }
@@ -236,7 +236,7 @@ namespace CfcNexTest.Tests
                 string exceptionMsg = string.Format("Exception Message {0}, Stack Trace {1}", e2.Message, e2.StackTrace);
                 Logger.LogMessage(LogGroup, methodName, exceptionMsg, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = e2.Message;
-                error = CfcNexTestErrorCodes.GenericExceptionError;
+                error = (int)CfcNexTestErrorCodes.GenericExceptionError;
             }
             finally
             {

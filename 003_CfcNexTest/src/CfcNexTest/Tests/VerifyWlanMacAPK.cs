@@ -91,7 +91,7 @@ namespace CfcNexTest.Tests
                 var found = global::testcommandsharp.testcommandclass.MyManager.FindInterfaceForDevice((int)portNumber, InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK);
                 if (found == null || found.NetworkConfiguration == null)
                 {
-                    error = CfcNexTestErrorCodes.NetworkInterfaceNotFoundError;
+                    error = (int)CfcNexTestErrorCodes.NetworkInterfaceNotFoundError;
                     if (found == null)
                     {
                         parametricdata.ErrorMessage = string.Format("Network Interface not found for port {0}", portNumber);
@@ -148,7 +148,7 @@ namespace CfcNexTest.Tests
                             // and leaves NoError for the disable command.
                             error = (int)CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, utagName, CfcNexTestErrorCodes.UnitDataSetWLANFieldMissing,
                                                                              ref parametricdata, out BusinessMacAddress);
-                            if (error != CfcNexTestErrorCodes.NoError)
+                            if (error != (int)CfcNexTestErrorCodes.NoError)
                             {
                                 // A missing WLAN value returns at once, leaving Wi-Fi on and the
                                 // app running.
@@ -166,14 +166,14 @@ namespace CfcNexTest.Tests
 							
 							if (!PhoneSetMacAddress.Equals(BusinessMacAddress, StringComparison.OrdinalIgnoreCase))
 							{
-								error = CfcNexTestErrorCodes.WLAN_MAC_MISMATCH;
+								error = (int)CfcNexTestErrorCodes.WLAN_MAC_MISMATCH;
 								parametricdata.ErrorMessage = string.Format("business system WLAN MAC_ADDRESS <{0}> does not match phone value <{1}>", BusinessMacAddress, PhoneSetMacAddress);
 								Logger.LogMessage(LogGroup, methodName, parametricdata.ErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
 							}
                         }
                         PropertiesQueriedCount++;
 
-                    } while ((watch.ElapsedMilliseconds < PropertiesTimeoutInMilliSeconds) && (error != CfcNexTestErrorCodes.NoError));
+                    } while ((watch.ElapsedMilliseconds < PropertiesTimeoutInMilliSeconds) && (error != (int)CfcNexTestErrorCodes.NoError));
                 }
 
                 if (HasDeviceResource)
@@ -190,19 +190,19 @@ namespace CfcNexTest.Tests
                             string exceptionMsg = string.Format("StopActivity Exception Message {0}, Stack Trace {1}", e3.Message, e3.StackTrace);
                             Logger.LogMessage(LogGroup, methodName, exceptionMsg, TraceEventType.Error, AddTimeToLogMessage);
                             parametricdata.ErrorMessage = e3.Message;
-                            error = CfcNexTestErrorCodes.StopActivityException;
+                            error = (int)CfcNexTestErrorCodes.StopActivityException;
                             return error;
                         }
                     }
                 }
                 // Returns NoError even when the comparison loop timed out on a mismatch; only the
                 // stop step or an exception can fail the test here.
-                error = CfcNexTestErrorCodes.NoError;
+                error = (int)CfcNexTestErrorCodes.NoError;
             }
             catch (testcommandsharp.TestCommandException tcs)
             {
                 parametricdata.ErrorMessage = tcs.Message;
-                error = CfcNexTestErrorCodes.ADBSHEXCEPTIONERROR;
+                error = (int)CfcNexTestErrorCodes.ADBSHEXCEPTIONERROR;
                 string exceptionMsg = string.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", tcs.ErrorCode, tcs.Message, tcs.StackTrace);
                 Logger.LogMessage(LogGroup, methodName, exceptionMsg, TraceEventType.Error, AddTimeToLogMessage);
             }
@@ -211,7 +211,7 @@ namespace CfcNexTest.Tests
                 string exceptionMsg = string.Format("Exception Message {0}, Stack Trace {1}", e2.Message, e2.StackTrace);
                 Logger.LogMessage(LogGroup, methodName, exceptionMsg, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = e2.Message;
-                error = CfcNexTestErrorCodes.GenericExceptionError;
+                error = (int)CfcNexTestErrorCodes.GenericExceptionError;
             }
             finally
             {

@@ -72,7 +72,7 @@ namespace CfcNexTest.Tests
             {
                 // A nonzero return means FLASHFILE_NAME is missing or unusable. The utility has
                 // already filled parametricdata for that case.
-                returnCode = CfcTestUtilities.GetOrderInfoData(CurrentPhoneUnitData, flashFileNameKey, false, CfcNexTestErrorCodes.OrderInfoFlashFileNameFieldMissing, ref parametricdata, out flashFilename);
+                returnCode = (int)CfcTestUtilities.GetOrderInfoData(CurrentPhoneUnitData, flashFileNameKey, false, CfcNexTestErrorCodes.OrderInfoFlashFileNameFieldMissing, ref parametricdata, out flashFilename);
                 if (returnCode != 0)
                 {
                     return returnCode;
@@ -238,7 +238,7 @@ namespace CfcNexTest.Tests
 			{
 				// The expected version comes from the download set row whose CATEGORY is
 				// BOOT_FLASH_FILE, taken from its VERSION key.
-				returnCode = CfcTestUtilities.GetDownloadSetData(CurrentPhoneUnitData, downloadSetColumn, downloadSetValue, keyValue,
+				returnCode = (int)CfcTestUtilities.GetDownloadSetData(CurrentPhoneUnitData, downloadSetColumn, downloadSetValue, keyValue,
 					CfcNexTestErrorCodes.DownloadSetIsMissingCategoryColumn, CfcNexTestErrorCodes.DownloadSetIsMissingCategoryColumnBOOT_FLASH_FILE,
 					ref parametricdata, out iswFirmwareVersion);
 				if (returnCode != 0)

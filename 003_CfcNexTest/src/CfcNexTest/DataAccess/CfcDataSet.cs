@@ -226,7 +226,7 @@ namespace CfcNexTest.DataAccess
             // ignored.
             int startLen = itemliststring.IndexOf(setName);
 
-            // Lines are split on "\r\n" only, the line ending that AppendLine produces on Windows.
+            // Lines are split on "\r\n" only, the line ending the item list is written with.
             string[] dataSourceParse = itemliststring.Substring(startLen).Split(new string[] { "\r\n" }, StringSplitOptions.None);
 
             if (dataSourceParse.Length == 0) return null;
@@ -296,14 +296,14 @@ namespace CfcNexTest.DataAccess
             sb.AppendFormat("{0}{1}{2}{3}{4}{5}", 
                 this.Name, separator, rowcount, separator, colcount, separator);
 
-            sb.AppendLine();
+            sb.Append("\r\n");
 
             foreach(string col in this.columnNames)
             {
                 sb.AppendFormat(
                     "{0}{1}", col, separator);
             }
-            sb.AppendLine();
+            sb.Append("\r\n");
 
             foreach(Dictionary<string, string> row in this.rows)
             {
@@ -322,7 +322,7 @@ namespace CfcNexTest.DataAccess
                     sb.AppendFormat(
                         "{0}{1}", entry, separator);
                 }
-                sb.AppendLine();
+                sb.Append("\r\n");
             }
             return sb.ToString();
         }

@@ -160,7 +160,7 @@ namespace CfcNexTest.DataAccess
             // The first line names the separator character so the reader can find it, e.g.
             // "SEPARATOR\x0002".
             sb.AppendFormat("{0}{1}", "SEPARATOR", DEFAULT_SEPARATOR);
-            sb.AppendLine();
+            sb.Append("\r\n");
 
             if (KeyValueList != null)
             {
@@ -180,7 +180,7 @@ namespace CfcNexTest.DataAccess
                         // The trailing separator makes each pair split into exactly 3 parts on
                         // reading.
                         sb.AppendFormat("{0}{1}{2}{3}", key, DEFAULT_SEPARATOR, value, DEFAULT_SEPARATOR);
-                        sb.AppendLine();
+                        sb.Append("\r\n");
                     }
                 }
             }
@@ -188,7 +188,7 @@ namespace CfcNexTest.DataAccess
             if (VersionSet != null)
             {
                 sb.Append(VersionSet.ToItemListString(DEFAULT_SEPARATOR));
-                sb.AppendLine();
+                sb.Append("\r\n");
             }
 
             return sb.ToString();

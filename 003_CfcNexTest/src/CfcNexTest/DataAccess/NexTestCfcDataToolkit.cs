@@ -288,7 +288,7 @@ namespace CfcNexTest.DataAccess
 				// FromItemListString looks for this marker to learn the separator character.
 				sb.AppendFormat ("{0}{1}", "SEPARATOR", DEFAULT_SEPARATOR);
 			}
-			sb.AppendLine ();
+			sb.Append ("\r\n");
 			// Only these seven sets and the extra sets are written; the hardware, USB card, PC
 			// info and port path prefix sets never appear in the text form.
 			CfcDataSet[] list = { OptionSet, VersionSet, DownloadSet, ExtendedOperationSet, UnitDataSet, ReworkDataSet, PkiDataSet
@@ -298,7 +298,7 @@ namespace CfcNexTest.DataAccess
 				if (dataset != null)
 				{
 					sb.Append (dataset.ToItemListString (DEFAULT_SEPARATOR));
-					sb.AppendLine ();
+					sb.Append ("\r\n");
 				}
 			}
 
@@ -310,7 +310,7 @@ namespace CfcNexTest.DataAccess
 					if (dataset != null)
 					{
 						sb.Append (dataset.ToItemListString (DEFAULT_SEPARATOR));
-						sb.AppendLine ();
+						sb.Append ("\r\n");
 					}
 				}
 			}

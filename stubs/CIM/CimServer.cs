@@ -30,6 +30,7 @@ namespace CimStandIn
         {
             this.dataDir = dataDir;
             listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
         }
 
         public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }

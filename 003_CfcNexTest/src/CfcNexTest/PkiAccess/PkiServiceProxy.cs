@@ -10,7 +10,6 @@ using System.Management;
 using RemoteDebugger = LoggingLibrary.LoggingProxy;
 using LoggingLibrary;
 using IxmeZo;
-using CfcNexTest.Common;
 using System.Globalization;
 
 namespace CfcNexTest.PkiAccess

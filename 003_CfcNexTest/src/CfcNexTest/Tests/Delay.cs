@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Reflection;
 using testcommandsharp;
 using CfcNexTest.DataAccess;
-using CfcNexTest.Common;
 
 /* IDELAY */
 

@@ -8,7 +8,6 @@ using System.Collections.Generic;
  
 using CfcNexTest.DataAccess;
 
-using PnPDeviceManagement.InterfaceDescriptorTypeHelper;
 using CfcNexTest;
 using testcommandsharp;
 

@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Windows.Forms;
 
 using CfcNexTest.DataAccess;
-using CfcNexTest.Common;
 
 
 using testcommandsharp;

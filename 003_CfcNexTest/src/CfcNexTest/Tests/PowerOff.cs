@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using testcommandsharp;
 using CfcNexTest.DataAccess;
-using CfcNexTest.Common;
 
 namespace CfcNexTest.Tests
 {

@@ -1,5 +1,4 @@
 using System;
-using CfcNexTest.Common;
 using CfcNexTest.DataAccess;
 using System.Diagnostics;
 

@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using CfcNexTest.DataAccess;
 using PnPDeviceManagement;
 using testcommandsharp;
-using CfcNexTest.Common;
 
 namespace CfcNexTest.Tests
 {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -24,6 +25,7 @@ namespace Tests
 
         public PnPPhoneTests()
         {
+            new EllaNo.Moto().SetStatic(new LogOnlyLoader());
             Directory.CreateDirectory(dir);
             state = Path.Combine(dir, "phone-state.txt");
             File.WriteAllLines(state, new[] { "serial=TST0001", "power=on", "utag:sku=XT0001", "prop:ro.product.model=Stand-in Phone" });
@@ -64,7 +66,9 @@ namespace Tests
         public void TestCommandsAreAnsweredFromThePhoneState()
         {
             StartManager($"1 NETWORK 127.0.0.1:{StartPhone()}\n");
-            Assert.Equal(0, new PING { MaxRetries = 1 }.Execute(1, Kind.NETWORK, 2000, 2000));
+            PING ping = new PING { MaxRetries = 1 };
+            ping.Build();
+            Assert.Equal(0, ping.Execute(1, Kind.NETWORK, 2000, 2000));
 
             UTAG write = new UTAG { UTAGAction = UTAG.Action.WriteAccess, UTAGItemField = UTAG.ItemField.sku, DataField = "XT0042" };
             write.Build();
@@ -95,10 +99,34 @@ namespace Tests
             unused.Stop();
             StartManager($"1 NETWORK 127.0.0.1:{port}\n");
 
+            PING ping = new PING { MaxRetries = 1 };
+            ping.Build();
             Stopwatch watch = Stopwatch.StartNew();
-            TestCommandException error = Assert.Throws<TestCommandException>(() => new PING { MaxRetries = 1 }.Execute(1, Kind.NETWORK, 2000, 2000));
+            TestCommandException error = Assert.Throws<TestCommandException>(() => ping.Execute(1, Kind.NETWORK, 2000, 2000));
             Assert.Equal(TestCommandResponseCode.SendDataFailed, error.ResponseCode);
             Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30));
         }
+    }
+
+    /// <summary>
+    /// The host's loader as far as 003's logging needs it: an ILog that drops every message.
+    /// </summary>
+    class LogOnlyLoader : IMoto.ILoader, IMoto.ILog
+    {
+        public T LoadInterface<T>() => this is T self ? self : default(T);
+        public T LoadInterface<T>(string assemblyName) => LoadInterface<T>();
+        public List<T> LoadInterfaces<T>(List<string> assemblyNames) => new List<T>();
+        public object UnWrap(object wrapper) => wrapper;
+        public void Assert(string tag, bool value, string message) { }
+        public void Critical(string tag, string message) { }
+        public void Error(string tag, string message) { }
+        public void Warning(string tag, string message) { }
+        public void Info(string tag, string message) { }
+        public void Debug(string tag, string message) { }
+        public void Verbose(string tag, string message) { }
+        public void Log(IMoto.LogLevel level, string tag, string message) { }
+        public string GenerateErrorReport(string folder, string tag) => string.Empty;
+        public string OutputMemoryLog() => string.Empty;
+        public void ShowLogViewer() { }
     }
 }

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Text;
 using IMoto;
 using MotoService;
 using Xunit;
@@ -48,6 +50,96 @@ namespace Tests
 			Assert.Empty(file.FindFiles("*.txt", folder, false));
 			file.Remove(folder);
 			Assert.False(file.Exists(path));
+		}
+
+		[Theory]
+		[InlineData(typeof(ILog))]
+		[InlineData(typeof(IFile))]
+		[InlineData(typeof(IThread))]
+		[InlineData(typeof(ISecurity))]
+		[InlineData(typeof(IUser))]
+		[InlineData(typeof(ILocale))]
+		[InlineData(typeof(IGraphics))]
+		[InlineData(typeof(INet))]
+		[InlineData(typeof(IHealthCheck))]
+		[InlineData(typeof(IMessages))]
+		[InlineData(typeof(ICsvFile))]
+		[InlineData(typeof(ITimedCache))]
+		[InlineData(typeof(IDownloadRequest))]
+		[InlineData(typeof(ITestSet))]
+		[InlineData(typeof(ITestSetAgilent8960))]
+		[InlineData(typeof(ITestSetCMW500))]
+		[InlineData(typeof(IPowerSupply))]
+		[InlineData(typeof(IPowerSupply_Agilent))]
+		[InlineData(typeof(IPowerSupply_Keithley))]
+		[InlineData(typeof(IDMM))]
+		[InlineData(typeof(IDMM_34972A_34901A))]
+		[InlineData(typeof(IPowerMeterV3500))]
+		public void EveryWrapperFindsItsClass(Type service)
+		{
+			object loaded = typeof(Loader).GetMethod("LoadInterface", Type.EmptyTypes).MakeGenericMethod(service).Invoke(loader, null);
+			Assert.IsAssignableFrom<IWrapper>(loaded);
+			Assert.NotNull(((IWrapper)loaded).UnWrap());
+		}
+
+		[Fact]
+		public void SecurityEncryptsDecryptsAndKeepsSecretCodes()
+		{
+			ISecurity security = loader.LoadInterface<ISecurity>();
+			byte[] key = Encoding.ASCII.GetBytes("a key");
+			MemoryStream encrypted = new MemoryStream();
+			security.Encrypt(key, CryptoType.PLAIN, new MemoryStream(Encoding.ASCII.GetBytes("plain text")), encrypted);
+			MemoryStream decrypted = new MemoryStream();
+			security.Decrypt(key, CryptoType.PLAIN, new MemoryStream(encrypted.ToArray()), decrypted);
+			Assert.Equal("plain text", Encoding.ASCII.GetString(decrypted.ToArray()));
+			Assert.Equal("secret", security.DecryptString(security.EncryptString("secret")));
+			Assert.Equal("BSCODE", security.SecretCodeCheck(security.SecretCode("BSCODE")));
+			Assert.Equal(string.Empty, security.SecretCodeCheck("UNKNOWN"));
+			DateTime date = new DateTime(2026, 12, 14, 5, 6, 7);
+			Assert.Equal(date, security.SecretDateCodeCheck(security.SecretDateCode(date)));
+			Assert.True(security.HashCheck("pw", security.Hash("pw")));
+			Assert.False(security.HashCheck("other", security.Hash("pw")));
+		}
+
+		[Fact]
+		public void TimedCacheEntriesExpire()
+		{
+			ITimedCache cache = loader.LoadInterface<ITimedCache>();
+			Assert.NotSame(cache, loader.LoadInterface<ITimedCache>());
+			cache.Add("short", "1", TimeSpan.FromMilliseconds(100));
+			cache.Add("long", "2", TimeSpan.FromHours(1));
+			Assert.True(cache.ContainsKey("short"));
+			System.Threading.Thread.Sleep(200);
+			Assert.False(cache.ContainsKey("short"));
+			string value;
+			Assert.True(cache.TryGetValue("long", out value));
+			Assert.Equal("2", value);
+			Assert.True(cache.Remove("long"));
+			Assert.Equal(0, cache.Count);
+		}
+
+		[Fact]
+		public void InstrumentKeepsItsSettings()
+		{
+			IPowerSupply supply = loader.LoadInterface<IPowerSupply_Keithley>();
+			Assert.Equal("MotoEquipment.PowerSupply_Keithley", ((IWrapper)supply).UnWrap().GetType().FullName);
+			supply.SetCurrent(0.5);
+			Assert.Equal(0.0, supply.ReadCurrent());
+			supply.SetOutputOn();
+			Assert.Equal(0.5, supply.ReadCurrent());
+			Assert.Equal("ON", supply.Read("OUTP?"));
+		}
+
+		[Fact]
+		public void ConvertCheckDigitAndPseudoEsn()
+		{
+			IConvert convert = loader.LoadInterface<IConvert>();
+			Assert.Equal("490154203237518", convert.CalculateCheckDigit("49015420323751"));
+			Assert.Equal("490154203237518", convert.CalculateCheckDigit("490154203237518"));
+			Assert.Equal("A0000000002329", convert.CalculateCheckDigit("A0000000002329"));
+			Assert.Equal("8051F1AB", convert.ToPEsn("A0000000002329"));
+			Assert.Equal(SerialNumberType.MEID, convert.ToSerialNumberType("A0000000002329"));
+			Assert.Equal(SerialNumberType.IMEI, convert.ToSerialNumberType("490154203237518"));
 		}
 	}
 }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using IMoto;
-using Torlalio;
+using Moto;
 
 
 namespace TorreDex
@@ -37,7 +37,7 @@ namespace TorreDex
 			{
 				if (secondarySerialNumber.Trim() == String.Empty)
                 {
-					string message = Torlalio.Locale.Xlate("Please scan or type the new outgoing secondary device serial number");
+					string message = Moto.Locale.Xlate("Please scan or type the new outgoing secondary device serial number");
 					string title = "Enter New Outgoing Secondary Serial Number for Device ";
 					secondarySerialNumber = User.Input(message, title);
 					Data.Add(new KeyValuePair<string, string>("InputSerialNumber", secondarySerialNumber));
@@ -46,7 +46,7 @@ namespace TorreDex
 						throw new OperationCanceledException("User canceled process");
 					}
 					// Store check digit
-					string secondarySerialNumberWithCheckDigit = Torlalio.Convert.CalculateCheckDigit(secondarySerialNumber);
+					string secondarySerialNumberWithCheckDigit = Moto.Convert.CalculateCheckDigit(secondarySerialNumber);
 					if (secondarySerialNumberWithCheckDigit != secondarySerialNumber)
                     {
 						Log.Info(TAG, "Added check digit to scanned SN " + secondarySerialNumber);

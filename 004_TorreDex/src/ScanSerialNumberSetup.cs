@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using IMoto;
-using Torlalio;
+using Moto;
 
 
 namespace TorreDex
@@ -27,7 +27,7 @@ namespace TorreDex
 				string vpn = CyvaTec.Login.UserName;
 				string expectCode = "BS" + vpn.Trim().PadRight(8, 'X').ToUpperInvariant().Substring(0, 8);
 				string secretCode = cache.Read("EnableBoardSwap", UNKNOWN);
-				if (Torlalio.Security.SecretCodeCheck(secretCode) != expectCode)
+				if (Moto.Security.SecretCodeCheck(secretCode) != expectCode)
 				{
 					throw new NotSupportedException("Board Swap is not enabled for this account");
 				}
@@ -43,7 +43,7 @@ namespace TorreDex
 
 			if (scannedSerialNumber.Trim() == string.Empty)
 			{
-				string message = Torlalio.Locale.Xlate("Please scan or type the original serial number of the device being programmed");
+				string message = Moto.Locale.Xlate("Please scan or type the original serial number of the device being programmed");
 				string title = "Enter Serial Number for Device " + device.DeviceIndex.ToString();
 				scannedSerialNumber = User.Input(message, title);
 				Data.Add(new KeyValuePair<string, string>("InputSerialNumber", scannedSerialNumber));
@@ -54,7 +54,7 @@ namespace TorreDex
 				throw new OperationCanceledException("User canceled process");
 			}
 
-			string scannedSerialNumberWithCheckDigit = Torlalio.Convert.CalculateCheckDigit(scannedSerialNumber);
+			string scannedSerialNumberWithCheckDigit = Moto.Convert.CalculateCheckDigit(scannedSerialNumber);
 			if (scannedSerialNumberWithCheckDigit != scannedSerialNumber)
 			{
 				Log.Info(TAG, "Added check digit to scanned SN " + scannedSerialNumber);

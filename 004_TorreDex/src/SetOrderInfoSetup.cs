@@ -4,7 +4,7 @@ using System.IO;
 using System.Diagnostics;
 
 using IMoto;
-using Torlalio;
+using Log = Moto.Log; using Security = Moto.Security;
 
 using CfcNexTest.DataAccess;
 
@@ -50,7 +50,7 @@ namespace TorreDex
 				string msn = string.Empty;
 
 				// Store the serial number as appropriate
-				SerialNumberType serialNumberType = Torlalio.Convert.ToSerialNumberType(serialNumber);
+				SerialNumberType serialNumberType = Moto.Convert.ToSerialNumberType(serialNumber);
 				if (serialNumberType == SerialNumberType.IMEI)
 				{
 					imeis.Add(serialNumber);
@@ -65,7 +65,7 @@ namespace TorreDex
 				}
 				if (dualSerialNumber != null && dualSerialNumber.Trim() != string.Empty)
 				{
-					SerialNumberType dualSerialNumberType = Torlalio.Convert.ToSerialNumberType(dualSerialNumber);
+					SerialNumberType dualSerialNumberType = Moto.Convert.ToSerialNumberType(dualSerialNumber);
 					if (dualSerialNumberType == SerialNumberType.IMEI)
 					{
 						imeis.Add(dualSerialNumber);
@@ -77,7 +77,7 @@ namespace TorreDex
 				}
 				if (triSerialNumber != null && triSerialNumber.Trim() != string.Empty)
 				{
-					SerialNumberType triSerialNumberType = Torlalio.Convert.ToSerialNumberType(triSerialNumber);
+					SerialNumberType triSerialNumberType = Moto.Convert.ToSerialNumberType(triSerialNumber);
 					if (triSerialNumberType == SerialNumberType.IMEI)
 					{
 						imeis.Add(triSerialNumber);
@@ -238,7 +238,7 @@ namespace TorreDex
 			{
 				Log.Debug(TAG, "Fetched serial number is " + fetchedSerialNumber);
 				Log.Debug(TAG, "Fetched dual serial number is " + fetchedDualSerialNumber);
-				string fileName = Torlalio.Rsd.GetCustomizationFileName(fetchedSnList);
+				string fileName = Moto.Rsd.GetCustomizationFileName(fetchedSnList);
 				if (fileName != String.Empty)
 				{
 					Log.Debug(TAG, "Customization data found at " + fileName);

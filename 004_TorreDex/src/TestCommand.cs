@@ -64,7 +64,7 @@ namespace TorreDex
 
         public void SwitchMode(Mode mode)
         {
-            Torlalio.Log.Debug(TAG, "Switching to " + mode.ToString());
+            Moto.Log.Debug(TAG, "Switching to " + mode.ToString());
 
             // Leaving FTM for BP has to go through FTM. When the current mode is unknown, the FTM
             // flag is read first so a device already in normal mode is not switched at all.
@@ -72,10 +72,10 @@ namespace TorreDex
             {
                 if (this.mode != Mode.FTM)
                 {
-                    Torlalio.Log.Debug(TAG, "Checking if FTM mode flag is set");
+                    Moto.Log.Debug(TAG, "Checking if FTM mode flag is set");
                     if (Rdelem("01C5000000000001") == "0000")
                     {
-                        Torlalio.Log.Debug(TAG, "Device is already in normal mode");
+                        Moto.Log.Debug(TAG, "Device is already in normal mode");
                         // This early return does not update this.mode.
                         return;
                     }
@@ -85,7 +85,7 @@ namespace TorreDex
                     SwitchMode(Mode.FTM);
                 }
 
-                Torlalio.Log.Debug(TAG, "Clearing FTM Mode");
+                Moto.Log.Debug(TAG, "Clearing FTM Mode");
 
                 SendRawFtm("290400893E7E");
                 // The two raw commands are separated by a one-second pause. Their order must stay
@@ -132,10 +132,10 @@ namespace TorreDex
         /// </summary>
         public void ConnectToNetworkInterface(NetworkInterfaceType networkInterfaceType)
         {
-            Torlalio.Log.Debug(TAG, "Connect To " + networkInterfaceType.ToString());
+            Moto.Log.Debug(TAG, "Connect To " + networkInterfaceType.ToString());
             int newPortNumber = FindPort(networkInterfaceType);
 
-            Torlalio.Log.Debug(TAG, "Socket port to be connected to " + newPortNumber.ToString());
+            Moto.Log.Debug(TAG, "Socket port to be connected to " + newPortNumber.ToString());
             Dictionary<string, string> Extras = new Dictionary<string, string>();
             Extras.Add("PortNumber", newPortNumber.ToString());
             if (!this.pnp.Connect(this.portNumber, this.interfaceType, Extras))
@@ -178,7 +178,7 @@ namespace TorreDex
                 String version = Version("0011");
                 if (version != null && version.Trim() != string.Empty)
                 {
-                    Torlalio.Log.Debug(TAG, "Read version: " + version);
+                    Moto.Log.Debug(TAG, "Read version: " + version);
                     return true;
                 }
             }
@@ -191,7 +191,7 @@ namespace TorreDex
                 String name = this.Property("ro.build.version.full");
                 if (name != null && name.Trim() != string.Empty)
                 {
-                    Torlalio.Log.Debug(TAG, "Read property: " + name);
+                    Moto.Log.Debug(TAG, "Read property: " + name);
                     return true;
                 }
             }
@@ -237,7 +237,7 @@ namespace TorreDex
                 resp[17],
                 resp[16]
             });
-            resp = Torlalio.Convert.CalculateCheckDigit(resp);
+            resp = Moto.Convert.CalculateCheckDigit(resp);
             return resp;
         }
     
@@ -265,15 +265,15 @@ namespace TorreDex
                 text[17],
                 text[16]
             });
-            text = Torlalio.Convert.CalculateCheckDigit(text);
+            text = Moto.Convert.CalculateCheckDigit(text);
             return text;
         }
 
         public string ImeiSamsung(String data)
         {
             String responseData = Send("0F01", data);
-            byte[] bytes = Torlalio.Convert.HexToBytes(responseData);
-            String result = Torlalio.Convert.BytesToAscii(bytes);
+            byte[] bytes = Moto.Convert.HexToBytes(responseData);
+            String result = Moto.Convert.BytesToAscii(bytes);
             String imei = string.Empty;
 
             // Returns an empty string when the reply lacks the expected prefix or has no colon
@@ -295,8 +295,8 @@ namespace TorreDex
         public string ImeiMtk(String data)
         {
             string text = this.Send("0FF0", data);
-            byte[] bytes = Torlalio.Convert.HexToBytes(text);
-            string text2 = Torlalio.Convert.BytesToAscii(bytes);
+            byte[] bytes = Moto.Convert.HexToBytes(text);
+            string text2 = Moto.Convert.BytesToAscii(bytes);
             // An "ERROR" reply, compared case-insensitively, is reported as 15 zeros instead of
             // throwing. Callers must treat that value as not read.
             if (string.Compare(text2, "ERROR", true) == 0)
@@ -329,7 +329,7 @@ namespace TorreDex
                 responseData[0],
                 responseData[1]
             });
-            responseData = Torlalio.Convert.CalculateCheckDigit(responseData);
+            responseData = Moto.Convert.CalculateCheckDigit(responseData);
             return responseData;
         }
 
@@ -354,7 +354,7 @@ namespace TorreDex
         {
             // The property name is sent as ASCII hex, with a "00" byte before it and a "00"
             // terminator after it.
-            string hex = Torlalio.Convert.BytesToHex(Torlalio.Convert.AsciiToBytes(propertyName));
+            string hex = Moto.Convert.BytesToHex(Moto.Convert.AsciiToBytes(propertyName));
             string cmdData = "00" + hex + "00";
             String text = this.Send("0102", cmdData);
             // At least 5 hex characters are required: 4 for the length prefix plus some value
@@ -366,17 +366,17 @@ namespace TorreDex
             // The first 4 hex characters are a 16-bit length. The rest is the value in ASCII hex.
             string s = text.Substring(0, 4);
             text = text.Substring(4);
-            string text2 = Torlalio.Convert.BytesToAscii(Torlalio.Convert.HexToBytes(text));
-            string text3 = Torlalio.Convert.BytesToHex(Torlalio.Convert.UShortToBytes((ushort)text2.Length));
+            string text2 = Moto.Convert.BytesToAscii(Moto.Convert.HexToBytes(text));
+            string text3 = Moto.Convert.BytesToHex(Moto.Convert.UShortToBytes((ushort)text2.Length));
             // The prefix is compared, ignoring case, with the decoded value's length encoded the
             // same way through UShortToBytes.
-            Torlalio.Log.Assert(TAG, s.ToLowerInvariant() == text3.ToLowerInvariant(), string.Format("Property value '{0}' should have length {1}", text2, s));
+            Moto.Log.Assert(TAG, s.ToLowerInvariant() == text3.ToLowerInvariant(), string.Format("Property value '{0}' should have length {1}", text2, s));
             return text2;
         }
         
         public string PwrOff(String data)
         {
-            Torlalio.Log.Assert(TAG, data == null || data == string.Empty, "No data is supported yet for PwrOff");
+            Moto.Log.Assert(TAG, data == null || data == string.Empty, "No data is supported yet for PwrOff");
             PWR_OFF testCommand = new PWR_OFF();
             // An empty string, not null, is passed, so Build(data) is called rather than Build().
             String result = Send(testCommand, string.Empty);
@@ -398,13 +398,13 @@ namespace TorreDex
 
         public String Restart(String data)
         {
-            Torlalio.Log.Assert(TAG, data == null || data == string.Empty, "No data is supported yet for PwrOff");
+            Moto.Log.Assert(TAG, data == null || data == string.Empty, "No data is supported yet for PwrOff");
             Send("0022", string.Empty);
             // The short pause gives the device time to drop before polling starts. Otherwise
             // CheckConnection could succeed against the device that has not yet gone down.
-            Torlalio.Thread.Wait(TimeSpan.FromSeconds(2));
+            Moto.Thread.Wait(TimeSpan.FromSeconds(2));
             // Polls CheckConnection for up to 60 seconds and returns the result of Wait as text.
-            return Torlalio.Thread.Wait(TimeSpan.FromSeconds(60), CheckConnection).ToString();
+            return Moto.Thread.Wait(TimeSpan.FromSeconds(60), CheckConnection).ToString();
         }
           
         public String Rq(String data)
@@ -622,7 +622,7 @@ namespace TorreDex
             var tst = new CfcNexTest.Tests.FastBootReboot();
             CfcNexTest.DataAccess.ParametricDataStruct parm = new CfcNexTest.DataAccess.ParametricDataStruct();
             testcommandsharp.testcommandclass testCommand = new testcommandsharp.testcommandclass();
-            Torlalio.Thread.Wait(TimeSpan.FromSeconds(5));
+            Moto.Thread.Wait(TimeSpan.FromSeconds(5));
             tst.Execute("Reboot", this.portNumber, testCommand, ref parm);
         }
 
@@ -634,7 +634,7 @@ namespace TorreDex
             tst.CurrentPhoneIdentifiers = new PhoneIdentifiers();
             CfcNexTest.DataAccess.ParametricDataStruct parm = new CfcNexTest.DataAccess.ParametricDataStruct();
             testcommandsharp.testcommandclass testCommand = new testcommandsharp.testcommandclass();
-            Torlalio.Thread.Wait(TimeSpan.FromMilliseconds(50));
+            Moto.Thread.Wait(TimeSpan.FromMilliseconds(50));
             tst.Execute("Read SN", this.portNumber, testCommand, ref parm);
             string sn = tst.CurrentPhoneIdentifiers.PhoneMeid;
             if (sn == null || sn.Trim() == string.Empty)
@@ -650,7 +650,7 @@ namespace TorreDex
             oem.OemCommand = command;
             CfcNexTest.DataAccess.ParametricDataStruct parm = new CfcNexTest.DataAccess.ParametricDataStruct();
             testcommandsharp.testcommandclass testCommand = new testcommandsharp.testcommandclass();
-            Torlalio.Thread.Wait(TimeSpan.FromMilliseconds(50));
+            Moto.Thread.Wait(TimeSpan.FromMilliseconds(50));
             int ret = oem.Execute("OEM Command", this.portNumber, testCommand, ref parm);
             // Any nonzero fastboot status throws. Only a zero status returns the OEM response
             // text.
@@ -726,7 +726,7 @@ namespace TorreDex
 
         public string SendRawFtm(String data)
         {
-            Torlalio.Log.Verbose(TAG, string.Format("Sending Raw FTM Command: {0}", data ?? string.Empty));
+            Moto.Log.Verbose(TAG, string.Format("Sending Raw FTM Command: {0}", data ?? string.Empty));
 
             QualcommRawCommand testCommand = new QualcommRawCommand();
             string commandData = data;
@@ -737,7 +737,7 @@ namespace TorreDex
                 return ExecuteRawFtm(testCommandToExecute, commandData);
             });
             string ftmResponse = testCommand.ResponseData;
-            Torlalio.Log.Verbose(TAG, "FTM response: " + (ftmResponse ?? "NULL"));
+            Moto.Log.Verbose(TAG, "FTM response: " + (ftmResponse ?? "NULL"));
             return ftmResponse;
         }
 
@@ -755,7 +755,7 @@ namespace TorreDex
 
         public String ReadRawFtm()
         {
-            Torlalio.Log.Verbose(TAG, string.Format("Reading Raw FTM Command"));
+            Moto.Log.Verbose(TAG, string.Format("Reading Raw FTM Command"));
 
             QualcommRawCommand testCommand = new QualcommRawCommand();
 
@@ -764,13 +764,13 @@ namespace TorreDex
                 return ExecuteRawFtm(testCommandToExecute);
             });
             string ftmResponse = testCommand.ResponseData;
-            Torlalio.Log.Verbose(TAG, "FTM response: " + (ftmResponse ?? "NULL"));
+            Moto.Log.Verbose(TAG, "FTM response: " + (ftmResponse ?? "NULL"));
             return ftmResponse;
         }
 
         public List<string> SendRawFtmBuffered(string data)
         {
-            Torlalio.Log.Verbose(TAG, string.Format("Sending Buffered Raw FTM Command: {0}", data ?? string.Empty));
+            Moto.Log.Verbose(TAG, string.Format("Sending Buffered Raw FTM Command: {0}", data ?? string.Empty));
 
             QualcommCommandBuffered testCommand = new QualcommCommandBuffered();
             string commandData = data;
@@ -784,14 +784,14 @@ namespace TorreDex
             // arrived, and it is not an error.
             foreach (List<byte> response in testCommand.BufferedResponses)
             {
-                string ftmResponse = Torlalio.Convert.BytesToHex(response.ToArray());
-                Torlalio.Log.Verbose(TAG, "FTM response: " + ftmResponse);
+                string ftmResponse = Moto.Convert.BytesToHex(response.ToArray());
+                Moto.Log.Verbose(TAG, "FTM response: " + ftmResponse);
                 ftmResponses.Add(ftmResponse);
             }
 
             if (ftmResponses.Count < 1)
             {
-                Torlalio.Log.Verbose(TAG, "No FTM response");
+                Moto.Log.Verbose(TAG, "No FTM response");
             }
             return ftmResponses;
         }
@@ -801,7 +801,7 @@ namespace TorreDex
 
         public String Send(String opcode, String data)
         {
-            Torlalio.Log.Verbose(TAG, string.Format("Sending TCMD: {0} - {1}", opcode ?? "NULL", data ?? string.Empty));
+            Moto.Log.Verbose(TAG, string.Format("Sending TCMD: {0} - {1}", opcode ?? "NULL", data ?? string.Empty));
             // A null opcode is rejected after logging so the attempt still shows in the log. Null
             // data is passed straight to Build.
             if (opcode == null)
@@ -816,7 +816,7 @@ namespace TorreDex
 
         public String Send(String opcode, String data, int SendTimeout, int ReceiveTimeout)
         {
-            Torlalio.Log.Verbose(TAG, string.Format("Sending TCMD: {0} - {1}", opcode ?? "NULL", data ?? string.Empty));
+            Moto.Log.Verbose(TAG, string.Format("Sending TCMD: {0} - {1}", opcode ?? "NULL", data ?? string.Empty));
             if (opcode == null)
             {
                 throw new NotSupportedException("Opcode cannot be null");
@@ -833,7 +833,7 @@ namespace TorreDex
         /// </summary>
         private String Send(testcommandclass testCommand, string data)
         {
-            Torlalio.Log.Verbose(TAG, string.Format("Sending TCMD: {0} - {1}", testCommand.OpCode ?? "NULL", data ?? string.Empty));
+            Moto.Log.Verbose(TAG, string.Format("Sending TCMD: {0} - {1}", testCommand.OpCode ?? "NULL", data ?? string.Empty));
             if (data != null)
             {
                 testCommand.Build(data);
@@ -890,12 +890,12 @@ namespace TorreDex
                 else
                 {
                     failReason = "Command failed with status " + result.ToString();
-                    Torlalio.Log.Verbose(TAG, failReason);
+                    Moto.Log.Verbose(TAG, failReason);
                 }
             }
             catch (Exception ex)
             {
-                Torlalio.Log.Verbose(TAG, ex.ToString());
+                Moto.Log.Verbose(TAG, ex.ToString());
                 failReason = "Error sending command: " + ex.Message;
             }
 
@@ -909,11 +909,11 @@ namespace TorreDex
             string responseData = testCommand.GetTestCommandDataStringHex();
             if (responseData != null && responseData.Trim() != string.Empty)
             {
-                Torlalio.Log.Verbose(TAG, "TCMD response: " + responseData);
+                Moto.Log.Verbose(TAG, "TCMD response: " + responseData);
             }
             else
             {
-                Torlalio.Log.Verbose(TAG, "TCMD response is empty");
+                Moto.Log.Verbose(TAG, "TCMD response is empty");
             }
 
             return responseData;
@@ -952,12 +952,12 @@ namespace TorreDex
                 else
                 {
                     failReason = "Command failed with status " + result.ToString();
-                    Torlalio.Log.Verbose(TAG, failReason);
+                    Moto.Log.Verbose(TAG, failReason);
                 }
             }
             catch (Exception ex)
             {
-                Torlalio.Log.Verbose(TAG, ex.ToString());
+                Moto.Log.Verbose(TAG, ex.ToString());
                 failReason = "Error sending command: " + ex.Message;
             }
 
@@ -969,11 +969,11 @@ namespace TorreDex
             string responseData = testCommand.GetTestCommandDataStringHex();
             if (responseData != null && responseData.Trim() != string.Empty)
             {
-                Torlalio.Log.Verbose(TAG, "TCMD response: " + responseData);
+                Moto.Log.Verbose(TAG, "TCMD response: " + responseData);
             }
             else
             {
-                Torlalio.Log.Verbose(TAG, "TCMD response is empty");
+                Moto.Log.Verbose(TAG, "TCMD response is empty");
             }
 
             return responseData;

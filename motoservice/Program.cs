@@ -22,9 +22,9 @@ namespace MotoService
 			int port = args.Length > 1 ? int.Parse(args[1]) : 1;
 
 			Loader loader = new Loader(AppDomain.CurrentDomain.BaseDirectory);
-			LinkParts(loader);
 			ILog log = loader.LoadInterface<ILog>();
 			log.Info(TAG, string.Format("motoservice {0} started: use case {1}, port {2}", loader.LoadInterface<IApp>().Version, useCase.HasValue ? useCase.ToString() : "(none)", port));
+			LinkParts(loader, log);
 
 			ICache options = loader.LoadInterface<IAppOptions>().Cache;
 			DeviceManager deviceManager = (DeviceManager)loader.LoadInterface<IDeviceManager>();
@@ -32,7 +32,7 @@ namespace MotoService
 			List<IRecipeCreator> creators = loader.LoadInterfaces<IRecipeCreator>(new List<string> { "torredex" });
 			if (!useCase.HasValue)
 			{
-				log.Info(TAG, "Use cases: " + string.Join(", ", creators.SelectMany(c => c.SupportedUseCases).Distinct()));
+				log.Info(TAG, creators.Count == 0 ? "No recipe creator in torredex" : "Use cases: " + string.Join(", ", creators.SelectMany(c => c.SupportedUseCases).Distinct()));
 				return 0;
 			}
 			return RunRecipe(log, creators, deviceManager, device, useCase.Value, options) ? 0 : 1;
@@ -42,23 +42,28 @@ namespace MotoService
 		/// Hands the loader to each part's link: EllaNo.Moto (003), PelvoMex.Moto (005), 001's
 		/// facade, a link of 004 if it has one, and motoutil's.
 		/// </summary>
-		private static void LinkParts(Loader loader)
+		private static void LinkParts(Loader loader, ILog log)
 		{
 			new Moto.Link().SetStatic(loader);
 			foreach (string part in new[] { "CfcNexTest", "PelvoMex", "torredex" })
 			{
-				Link(loader, part, new MotoWrapper());
+				Link(loader, log, part, new MotoWrapper());
 			}
-			Link(loader, "CyvaTec", new TorlalioWrapper());
+			Link(loader, log, "CyvaTec", new TorlalioWrapper());
 		}
 
-		private static void Link(Loader loader, string part, MotoWrapper link)
+		private static void Link(Loader loader, ILog log, string part, MotoWrapper link)
 		{
 			Assembly assembly = loader.LoadAssembly(part);
 			if (assembly != null && link.Verify(assembly))
 			{
 				link.LoadFrom(assembly);
 				link.SetStatic(loader);
+				log.Debug(TAG, string.Format("Linked {0} ({1})", part, link.UnWrap().GetType().FullName));
+			}
+			else
+			{
+				log.Warning(TAG, "No link class in " + part);
 			}
 		}
 

@@ -37,6 +37,17 @@ namespace Tests
 		}
 
 		[Fact]
+		public void StartLinksThePartsAndLogsItsStart()
+		{
+			string logFile = TempPath("start.log");
+			Moto.Logger.LogFilePath = logFile;
+			Assert.Equal(0, typeof(Loader).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] }));
+			Moto.Logger.Dispose();
+			Assert.Contains("[MotoService.Program] motoservice", System.IO.File.ReadAllText(logFile));
+			Assert.IsType<TorneTo.LogWrapper>(EllaNo.Moto.Log);
+		}
+
+		[Fact]
 		public void FileWritesReadsAndFindsFiles()
 		{
 			IFile file = loader.LoadInterface<IFile>();
@@ -80,6 +91,28 @@ namespace Tests
 			object loaded = typeof(Loader).GetMethod("LoadInterface", Type.EmptyTypes).MakeGenericMethod(service).Invoke(loader, null);
 			Assert.IsAssignableFrom<IWrapper>(loaded);
 			Assert.NotNull(((IWrapper)loaded).UnWrap());
+		}
+
+		[Fact]
+		public void UserAnswersFromTheAnswersFileWhenUnattended()
+		{
+			string answers = TempPath("answers.txt");
+			Directory.CreateDirectory(Path.GetDirectoryName(answers));
+			System.IO.File.WriteAllText(answers, "Scan=490154203237518\nSure?=Yes\nLogin=tech:pw\n");
+			Environment.SetEnvironmentVariable("MOTO_ANSWERS", answers);
+			try
+			{
+				IUser user = loader.LoadInterface<IUser>();
+				Assert.Equal("490154203237518", user.Input("Please scan", "Scan"));
+				Assert.Equal("none", user.Input("Not answered", "Other", "none"));
+				Assert.Equal(DialogResult.Yes, user.YesNo("Sure?", "Question"));
+				Assert.Equal(DialogResult.No, user.YesNo("Not answered", "Question"));
+				Assert.Equal("tech", user.ShowLogin("Login", "Please log in", "User", "Password", "OK", "Cancel").UserName);
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("MOTO_ANSWERS", null);
+			}
 		}
 
 		[Fact]
@@ -140,6 +173,36 @@ namespace Tests
 			Assert.Equal("8051F1AB", convert.ToPEsn("A0000000002329"));
 			Assert.Equal(SerialNumberType.MEID, convert.ToSerialNumberType("A0000000002329"));
 			Assert.Equal(SerialNumberType.IMEI, convert.ToSerialNumberType("490154203237518"));
+		}
+
+		[Fact]
+		public void LoaderServesHostServicesAndTheTestAppClient()
+		{
+			IAppOptions options = loader.LoadInterface<IAppOptions>("motoservice");
+			options.Cache.Store("when", 5);
+			Assert.Equal(5, loader.LoadInterface<IAppOptions>("motoservice").Cache.Read<int>("when"));
+			Assert.False(loader.LoadInterface<ICache>().Contains("when"));
+			Assert.IsType<Moto.Security>(loader.UnWrap(loader.LoadInterface<ISecurity>()));
+
+			string state = TempPath("phone-state.txt");
+			Directory.CreateDirectory(Path.GetDirectoryName(state));
+			System.IO.File.WriteAllText(state, "app:Audio:VOLUME=LEVEL=5\n");
+			Phone.TestAppServer server = new Phone.TestAppServer(state, 0);
+			server.Start();
+			try
+			{
+				ICommServerClient client = loader.LoadInterface<ICommServerClient>();
+				client.SetEndPoint("127.0.0.1:" + server.Port);
+				client.Connect();
+				Assert.Throws<InvalidOperationException>(() => client.SendCommand("START", string.Empty));
+				client.SendCommand("START", "Audio");
+				Assert.Equal("5", client.SendCommand("TELL Audio VOLUME")["LEVEL"]);
+				((IDisposable)client).Dispose();
+			}
+			finally
+			{
+				server.Stop();
+			}
 		}
 	}
 }

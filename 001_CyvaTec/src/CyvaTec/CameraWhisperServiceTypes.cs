@@ -159,6 +159,7 @@ namespace CyvaTec
             values["SemuVector"] = SemuVector;
             values["CameraKey"] = CameraKey;
             values["CalibrationFilename"] = CalibrationFilename;
+            values["FileSize"] = FileSize;
             values["Md5Checksum"] = Md5Checksum;
             return Torlalio.Convert.ToString(GetType().Name, values.ToList());
         }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using IMoto;
-using Torlalio;
+using static CyvaTec.Torlalio;
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
 
@@ -28,7 +28,7 @@ namespace CyvaTec
 
         ITimedCache oauth = Torlalio.NewTimedCache();
 
-        private ServiceAccessType accessType = ServiceAccessType.Production;
+        private ServiceAccessType accessType = ServiceAccessType.Internal;
 
         private WarrantyCheckService warranty = new WarrantyCheckService();
         private SignDataBlockService dbs = new SignDataBlockService();
@@ -300,9 +300,7 @@ namespace CyvaTec
             string stationId = rsd.ToId();
             string token = RequestSecuirtyToken(SOATokenType.Step_Up);
             TokenInfo parameters = ValidateToken();
-            // The user comes from the static CyvaTec.Login.UserName and not from this instance's
-            // Login property.
-            string userId = CyvaTec.Login.UserName;
+            string userId = Login.UserName;
             string sn = serialNumber;
             string imsi = null;
             string imei = null; // True IMEI
@@ -595,7 +593,7 @@ namespace CyvaTec
             GpsRsuInput input = new GpsRsuInput(serialNumber, trackID);
             GpsRsuOutput output = gpsRsu.GpsRsu(input, Login);
             // Only "0" is accepted as success.
-            if (output.ErrorCode != "0" && output.ErrorCode != "0")
+            if (output.ErrorCode != "0")
             {
                 string message = string.Format("Invalid response code '{0}' from GPS RSU Service: {1}", output.ErrorCode, output.ErrorMessage);
                 HealthCheck.ReportStatus(new HealthStatus("GPSRSU", StatusLevel.Error, "Failed", message));

@@ -1,0 +1,334 @@
+// Stand-in for the corporate web services that 001's CyvaTec.Web calls. One HttpListener on
+// 127.0.0.1 answers every service: SOAP 1.1 requests (the operation is the first element of the
+// body, its fields the elements holding text) and JSON posts (the operation is the last segment of
+// the path). It answers from its data file (warranty records, unlock codes, board swaps, whisper
+// vectors, PCBA serial pools and serials, GPS RSU keys, known devices, token keys) and records
+// each update (signing, process logs, dispatches, WeChat/RSU keys, syncs, swaps, dual
+// connections, repair data) as one line in its updates file. Signing checks the hardware token's
+// signature with the token's key and signs the data block with the server's own key.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Web.Script.Serialization;
+using System.Xml.Linq;
+
+namespace Web
+{
+    public class WebServer
+    {
+        const string SoapNs = "http://schemas.xmlsoap.org/soap/envelope/";
+
+        readonly XElement data;
+        readonly string updatesFile;
+        readonly HttpListener listener = new HttpListener();
+        readonly object gate = new object();
+        readonly HashSet<string> transactions = new HashSet<string>();
+        int lastTransaction;
+
+        public int Port { get; private set; }
+
+        public WebServer(string dataFile, string updatesFile, int port)
+        {
+            data = XElement.Load(dataFile);
+            this.updatesFile = updatesFile;
+            if (port == 0)
+            {
+                var free = new TcpListener(IPAddress.Loopback, 0);
+                free.Start();
+                port = ((IPEndPoint)free.LocalEndpoint).Port;
+                free.Stop();
+            }
+            Port = port;
+            listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
+        }
+
+        public void Start()
+        {
+            listener.Start();
+            new Thread(() =>
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try { context = listener.GetContext(); }
+                    catch (Exception) { return; }
+                    ThreadPool.QueueUserWorkItem(_ => Serve(context));
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        public void Stop()
+        {
+            listener.Close();
+        }
+
+        class Fault : Exception
+        {
+            public Fault(string message) : base(message) { }
+        }
+
+        void Serve(HttpListenerContext context)
+        {
+            string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
+            string reply;
+            try
+            {
+                lock (gate)
+                {
+                    if ((context.Request.ContentType ?? "").Contains("json"))
+                    {
+                        context.Response.ContentType = "application/json";
+                        reply = ServeJson(context.Request, body);
+                    }
+                    else
+                    {
+                        context.Response.ContentType = "text/xml; charset=utf-8";
+                        reply = ServeSoap(body);
+                    }
+                }
+            }
+            catch (UnauthorizedAccessException e)
+            {
+                context.Response.StatusCode = 401;
+                reply = e.Message;
+            }
+            catch (Fault e)
+            {
+                context.Response.StatusCode = 500;
+                reply = Envelope(new XElement(XName.Get("Fault", SoapNs), new XElement("faultcode", "s:Client"), new XElement("faultstring", e.Message)));
+            }
+            byte[] bytes = Encoding.UTF8.GetBytes(reply);
+            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            context.Response.Close();
+        }
+
+        string ServeSoap(string body)
+        {
+            XElement operation = XElement.Parse(body).Element(XName.Get("Body", SoapNs)).Elements().First();
+            var fields = new Dictionary<string, string>();
+            foreach (XElement field in operation.Descendants().Where(e => !e.HasElements))
+            {
+                fields[field.Name.LocalName] = field.Value;
+            }
+            SortedDictionary<string, string> result = Soap(operation.Name.LocalName, fields);
+            XNamespace ns = operation.Name.Namespace;
+            string name = operation.Name.LocalName;
+            return Envelope(new XElement(ns + (name + "Response"), new XElement(ns + (name + "Result"),
+                result.OrderBy(f => f.Key, StringComparer.Ordinal).Select(f => new XElement(ns + f.Key, f.Value ?? "")))));
+        }
+
+        static string Envelope(XElement content)
+        {
+            return new XElement(XName.Get("Envelope", SoapNs), new XAttribute(XNamespace.Xmlns + "s", SoapNs),
+                new XElement(XName.Get("Body", SoapNs), content)).ToString(SaveOptions.DisableFormatting);
+        }
+
+        string ServeJson(HttpListenerRequest request, string body)
+        {
+            var json = new JavaScriptSerializer();
+            string operation = request.Url.AbsolutePath.TrimEnd('/').Split('/').Last();
+            if (operation != "postRepairToolsData" && string.IsNullOrEmpty(request.Headers["Authorization"]))
+            {
+                throw new UnauthorizedAccessException("No SOA token");
+            }
+            var fields = json.Deserialize<Dictionary<string, object>>(body)
+                .ToDictionary(f => f.Key, f => f.Value == null ? null : f.Value.ToString());
+            return json.Serialize(Rest(operation, fields));
+        }
+
+        SortedDictionary<string, string> Soap(string operation, Dictionary<string, string> f)
+        {
+            XElement record;
+            switch (operation)
+            {
+                case "warrantyCheck":
+                    record = Find(Get(f, "requestType") == "Unlock" ? "unlock" : "warranty", "sn", Get(f, "serialNumber"));
+                    if (record == null) throw new Fault("Serial number " + Get(f, "serialNumber") + " not found");
+                    return Fields(record);
+                case "signDataBlock":
+                    return SignDataBlock(f);
+                case "boardSwapService":
+                    record = Find("boardswap", "sn", Get(f, "SerialNo"));
+                    if (record == null) return Reply("ResponseCode", "5001", "ResponseMsg", "Serial number not found");
+                    var swap = Fields(record);
+                    swap["OldSerialNo"] = Get(f, "SerialNo");
+                    swap["MascID"] = Get(f, "MascID");
+                    swap["RsdID"] = Get(f, "RsdID");
+                    swap["RequestType"] = Get(f, "RequestType");
+                    swap["ResponseCode"] = "5000";
+                    swap["ResponseMsg"] = "Board swap data found";
+                    if (Get(f, "RequestType") == "D")
+                    {
+                        if (record.Attribute("dispatched") != null)
+                        {
+                            swap["ResponseCode"] = "5008";
+                            swap["ResponseMsg"] = "Board swap data already dispatched";
+                        }
+                        record.SetAttributeValue("dispatched", DateTime.Now.ToString("s"));
+                        Record(operation, f);
+                    }
+                    swap.Remove("dispatched");
+                    return swap;
+                case "service":
+                    if (Get(f, "requestType") == "01")
+                    {
+                        record = Find("whisper", "masc", Get(f, "mascId"));
+                        if (record == null) return Reply("responce_code", "1", "responce_desc", "MASC ID not registered");
+                        var whisper = Reply("responce_code", "0", "responce_desc", "Semu vector found");
+                        whisper["semu_vector"] = (string)record.Attribute("semu_vector");
+                        return whisper;
+                    }
+                    Record(operation, f);
+                    return Reply("responce_code", "0", "responce_desc", "Calibration data stored");
+                case "updateProcessLog":
+                    if (!transactions.Contains(Get(f, "txnID"))) return Reply("resCode", "8028", "resMess", "Transaction ID not found");
+                    Record(operation, f);
+                    return Reply("resCode", "8027", "resMess", "Process log updated");
+                case "pcbaDispatch":
+                    record = data.Elements("pcbapool").FirstOrDefault(p => (string)p.Attribute("customer") == Get(f, "customer") && string.Equals((string)p.Attribute("sntype"), Get(f, "serialNumberType"), StringComparison.OrdinalIgnoreCase));
+                    if (record == null) return Reply("responseCode", "5002", "responseMsg", "No serial numbers for customer " + Get(f, "customer"));
+                    string next = (string)record.Attribute("next");
+                    int prefix = next.Length;
+                    while (prefix > 0 && char.IsDigit(next[prefix - 1])) prefix--;
+                    string number = next.Substring(prefix);
+                    record.SetAttributeValue("next", next.Substring(0, prefix) + (decimal.Parse(number) + 1).ToString().PadLeft(number.Length, '0'));
+                    f["newSerialNo"] = next;
+                    Record(operation, f);
+                    var dispatch = Reply("responseCode", "0000", "responseMsg", "Serial number dispatched");
+                    dispatch["newSerialNo"] = next;
+                    return dispatch;
+                case "pcbaSerialFetch":
+                    record = Find("pcba", "sn", Get(f, "serialNumber"));
+                    if (record == null) return Reply("responseCode", "5014", "responseMsg", "Serial number not found");
+                    var fetch = Reply("responseCode", "0000", "responseMsg", "Serial number found");
+                    fetch["serialOut"] = (string)record.Attribute("serialout");
+                    return fetch;
+                case "weChat":
+                    return Store(operation, f, "serialNo", "responseCode", "0000", "5101", "responseMsg", "WeChat key stored");
+                case "rsu":
+                    return Store(operation, f, "serialNo", "responseCode", "0000", "5201", "responseMsg", "RSU key stored");
+                case "gpsRsu":
+                    record = Find("gpsrsu", "sn", Get(f, "serialNumber"));
+                    if (record == null) return Reply("errorCode", "3", "errorMessage", "Serial number not found");
+                    var gps = Reply("errorCode", "0", "errorMessage", "");
+                    gps["vzwKd"] = (string)record.Attribute("vzwkd");
+                    return gps;
+            }
+            throw new Fault("Unknown operation " + operation);
+        }
+
+        SortedDictionary<string, string> Rest(string operation, Dictionary<string, string> f)
+        {
+            switch (operation)
+            {
+                case "postRepairToolsData":
+                    return Store(operation, f, "serialNumber", "responseCode", "0", "1", "responseDescription", "Repair data stored");
+                case "validate":
+                    return Known(Get(f, "serialNoIn")) ? Reply("responseCode", "0000", "responseMessage", "Swap is valid")
+                        : Reply("responseCode", "4004", "responseMessage", "Serial number not found");
+                case "swap":
+                    return Store(operation, f, "serialNoIn", "statusCode", "001", "004", "statusDesc", "Swap recorded");
+                case "sync":
+                    return Store(operation, f, "serialNo", "statusCode", "001", "004", "statusDesc", "Unit data updated");
+                case "imei_info":
+                    return Store(operation, f, "serialNumber", "responseCode", "0000", "4001", "responseMessage", "Dual connection recorded");
+            }
+            throw new UnauthorizedAccessException("Unknown operation " + operation);
+        }
+
+        /// <summary>
+        /// The signed request is "header\0data" and the token's HMAC-SHA256 over it; the header
+        /// names the token (second ';' field). The reply carries the data signed with the server's key.
+        /// </summary>
+        SortedDictionary<string, string> SignDataBlock(Dictionary<string, string> f)
+        {
+            byte[] block = Convert.FromBase64String(Get(f, "dataBlock"));
+            int zero = Array.IndexOf(block, (byte)0);
+            string[] header = zero > 0 ? Encoding.ASCII.GetString(block, 0, zero).Split(';') : new string[0];
+            XElement token = header.Length > 1 ? Find("token", "id", header[1]) : null;
+            if (token == null || block.Length < zero + 33)
+            {
+                return Reply("statusCode", "8051", "statusData", "Unknown token or malformed data block");
+            }
+            byte[] signed = block.Take(block.Length - 32).ToArray();
+            if (!Hmac((string)token.Attribute("key"), signed).SequenceEqual(block.Skip(block.Length - 32)))
+            {
+                return Reply("statusCode", "8050", "statusData", "Data block signature not valid");
+            }
+            byte[] payload = signed.Skip(zero + 1).ToArray();
+            string transaction = string.Format("TXN{0:D6}", ++lastTransaction);
+            transactions.Add(transaction);
+            f["transactionId"] = transaction;
+            Record("signDataBlock", f);
+            var result = Reply("statusCode", "8049", "statusData", "Data block signing successfully completed");
+            result["transactionId"] = transaction;
+            result["pkiResponse"] = Convert.ToBase64String(payload.Concat(Hmac((string)data.Element("signer").Attribute("key"), payload)).ToArray());
+            return result;
+        }
+
+        static byte[] Hmac(string hexKey, byte[] data)
+        {
+            byte[] key = Enumerable.Range(0, hexKey.Length / 2).Select(i => Convert.ToByte(hexKey.Substring(i * 2, 2), 16)).ToArray();
+            using (var hmac = new HMACSHA256(key))
+            {
+                return hmac.ComputeHash(data);
+            }
+        }
+
+        SortedDictionary<string, string> Store(string operation, Dictionary<string, string> f, string snField, string codeField, string ok, string unknown, string messageField, string message)
+        {
+            if (!Known(Get(f, snField)))
+            {
+                return Reply(codeField, unknown, messageField, "Serial number not found");
+            }
+            Record(operation, f);
+            return Reply(codeField, ok, messageField, message);
+        }
+
+        bool Known(string serialNumber)
+        {
+            return Find("device", "sn", serialNumber) != null;
+        }
+
+        XElement Find(string kind, string key, string value)
+        {
+            return data.Elements(kind).FirstOrDefault(e => (string)e.Attribute(key) == value);
+        }
+
+        static string Get(Dictionary<string, string> fields, string name)
+        {
+            string value;
+            return fields.TryGetValue(name, out value) ? value : string.Empty;
+        }
+
+        static SortedDictionary<string, string> Fields(XElement record)
+        {
+            var fields = new SortedDictionary<string, string>();
+            foreach (XAttribute attribute in record.Attributes().Where(a => a.Name != "sn"))
+            {
+                fields[attribute.Name.LocalName] = attribute.Value;
+            }
+            return fields;
+        }
+
+        static SortedDictionary<string, string> Reply(string codeField, string code, string messageField, string message)
+        {
+            return new SortedDictionary<string, string> { { codeField, code }, { messageField, message } };
+        }
+
+        /// <summary>
+        /// One line per update: time, operation and the request's fields.
+        /// </summary>
+        void Record(string operation, Dictionary<string, string> fields)
+        {
+            File.AppendAllText(updatesFile, string.Format("{0:s} {1} {2}{3}", DateTime.Now, operation,
+                string.Join(";", fields.OrderBy(f => f.Key, StringComparer.Ordinal).Select(f => f.Key + "=" + f.Value)), Environment.NewLine));
+        }
+    }
+}

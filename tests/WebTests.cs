@@ -1,0 +1,255 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using System.Security.Cryptography;
+using System.ServiceModel;
+using System.Text;
+using IMoto;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// 001's IWeb (CyvaTec.Web, its link set up through TorneTo.TorlalioWrapper as the host does) against
+	/// the web stand-in (stubs/Web) on a free 127.0.0.1 port and the token stand-in (stubs/Token).
+	/// </summary>
+	public class WebTests
+	{
+		const string Sn = "351234567890123";
+		const string Unknown = "359999999999999";
+		static readonly string Updates = Path.GetTempFileName();
+
+		static WebTests()
+		{
+			var server = new global::Web.WebServer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "web.xml"), Updates, 0);
+			server.Start();
+			Environment.SetEnvironmentVariable("CYVATEC_WEB_HOST", "http://127.0.0.1:" + server.Port);
+			var services = new Dictionary<Type, Func<object>>
+			{
+				{ typeof(ILog), () => Fake<ILog>((m, a) => null) },
+				{ typeof(IHealthCheck), () => Fake<IHealthCheck>((m, a) => null) },
+				{ typeof(IRsd), () => Fake<IRsd>((m, a) =>
+				{
+					if (m.Name == "GetStationDescriptor") return new StationDescriptor("MASC0001", "bench");
+					a[1] = "3600";
+					return "soa-" + a[0];
+				}) },
+				{ typeof(IConvert), () => Fake<IConvert>((m, a) =>
+				{
+					if (m.Name == "ToSerialNumberType") return ((string)a[0]).Length == 15 ? SerialNumberType.IMEI : SerialNumberType.MSN;
+					if (m.Name == "HexToBytes") return Hex((string)a[0]);
+					if (m.Name == "BytesToAscii") return Encoding.ASCII.GetString((byte[])a[0]);
+					return a[0] + string.Join(",", (List<KeyValuePair<string, object>>)a[1]);
+				}) },
+				{ typeof(ITimedCache), () =>
+				{
+					var cache = new Dictionary<string, string>();
+					return Fake<ITimedCache>((m, a) =>
+					{
+						if (m.Name == "ContainsKey") return cache.ContainsKey((string)a[0]);
+						if (m.Name == "get_Item") return cache[(string)a[0]];
+						cache[(string)a[0]] = (string)a[1];
+						return null;
+					});
+				} },
+			};
+			var link = new TorneTo.TorlalioWrapper();
+			link.LoadFrom(typeof(CyvaTec.Web).Assembly);
+			link.SetStatic(Fake<ILoader>((m, a) => services[m.GetGenericArguments()[0]]()));
+		}
+
+		static IWeb NewWeb()
+		{
+			IWeb web = new CyvaTec.Web();
+			web.Login = new Login("tech1", "secret");
+			return web;
+		}
+
+		[Fact]
+		public void WarrantyUnlockWhisperAndBoardSwapComeFromTheServersRecords()
+		{
+			IWeb web = NewWeb();
+			Assert.Equal("XT2041-4", web.WarrantyRequest(Sn)["model"]);
+			var unlock = web.UnlockRequest(Sn);
+			Assert.Equal("73910248", unlock[UnlockCode.CodeType.APC].Code);
+			Assert.Equal("5512 9087 3311 4420", unlock[UnlockCode.CodeType.AKey1].Code);
+			Assert.False(unlock.ContainsKey(UnlockCode.CodeType.AKey2));
+			Assert.Equal("9F3A61C2E07B54D18A2C0E6F3B7D9A41", web.WhisperRequest(Sn));
+			var swap = web.BoardSwapRequest(Sn);
+			Assert.Equal("351234567890131", swap[UnlockCode.CodeType.NewSerialNumber].Code);
+			Assert.Equal("81120935", swap[UnlockCode.CodeType.D_Key].Code);
+			Assert.Equal("4417 2290 1188 0031", swap[UnlockCode.CodeType.A_Key1].Code);
+			Assert.Contains("boardSwapService", File.ReadAllText(Updates));
+		}
+
+		[Fact]
+		public void SigningSendsTheTokenSignedBlockAndReturnsTheServersSignature()
+		{
+			IWeb web = NewWeb();
+			byte[] pki = web.PkiRequest(Sn, "Janus3014", "ABCD", "LOG1");
+			Assert.StartsWith("PKI;Janus3014;" + Sn + ";ABCD", Encoding.ASCII.GetString(pki));
+			Assert.Equal("PKI;Janus3014;351234567890123;ABCD".Length + 32, pki.Length);
+
+			byte[] signed = new CyvaTec.HardwareToken().BuildDbsMessage(new byte[] { 1, 2, 3 }, "tech1");
+			string serverId, message;
+			int error;
+			byte[] block = web.DbsRequest("127.0.0.1", "CFC", "0x01", true, "000000000000000", Sn, "0x00", signed, "LOG2", out serverId, out error, out message);
+			Assert.Equal(new byte[] { 1, 2, 3 }, block.Take(3));
+			Assert.StartsWith("TXN", serverId);
+			Assert.Equal(0, error);
+
+			signed[signed.Length - 40] ^= 1;
+			Assert.Throws<WebException>(() => web.DbsRequest("127.0.0.1", "CFC", "0x01", true, Sn, Sn, "0x00", signed, "LOG4", out serverId, out error, out message));
+		}
+
+		[Fact]
+		public void ProcessLogAndUnitDataUpdatesAreRecorded()
+		{
+			IWeb web = NewWeb();
+			string serverId, message;
+			int error;
+			byte[] signed = new CyvaTec.HardwareToken().BuildDbsMessage(new byte[] { 9 }, "tech1");
+			web.DbsRequest("127.0.0.1", "CFC", "0x01", true, Sn, Sn, "0x00", signed, "LOG5", out serverId, out error, out message);
+			web.ProcessLogUpdate(Sn, serverId, true);
+			Assert.Contains("updateProcessLog IMEI=" + Sn + ";MASCID=MASC0001;clientIP=127.0.0.1;status=PASS", File.ReadAllText(Updates));
+			Assert.Contains("8028", Assert.Throws<WebException>(() => web.ProcessLogUpdate(Sn, "TXN-NONE", false)).Message);
+
+			web.UpdUpdate(Sn, new SortedList<UpdDataType, string> { { UpdDataType.Icc, "8901410321111851072" }, { UpdDataType.Gbl, "1" } });
+			Assert.Contains("gblStatus=1;gpsStatus=;iccid=8901410321111851072", File.ReadAllText(Updates));
+			Assert.Throws<NotSupportedException>(() => web.UpdUpdate(Sn, new SortedList<UpdDataType, string> { { UpdDataType.Imei, Sn } }));
+		}
+
+		[Fact]
+		public void PcbaSerialsAreDispatchedFetchedAndSwapped()
+		{
+			IWeb web = NewWeb();
+			string first = web.PcbaSerialNumberRequest("IMEI", "RETAIL", "1", "G1", "PROD", "P1", "BA1", " ");
+			Assert.Equal((long.Parse(first) + 1).ToString(), web.PcbaSerialNumberRequest("IMEI", "RETAIL", "1", "G1", "PROD", "P1", "BA1", "T1"));
+			Assert.StartsWith("ZY224", web.PcbaSerialNumberRequest("MSN", "RETAIL", "1", "ZY", "PROD", "P1", "BA1", "T1"));
+			Assert.Contains("5002", Assert.Throws<WebException>(() => web.PcbaSerialNumberRequest("IMEI", "NOBODY", "1", "G1", "PROD", "P1", "BA1", "T1")).Message);
+			Assert.Equal("ZY22412345", web.PcbaSerialFetch(Sn));
+			web.PcbaSuccessUpdate(Sn, "IMEI", "PASS", "MSL1", "OTK1", "SPC1");
+			web.PcbaSwapRequest("127.0.0.1", Sn, "351234567890131", "IMEI", "", "", "", "", "", "", "2026-01-01", "", "", "", "T", "C", "M", "I", "K", false);
+			string updates = File.ReadAllText(Updates);
+			Assert.Contains("trackId=11111111", updates);
+			Assert.Contains("gblStatus=MSL1;gpsStatus=OTK1;iccid=SPC1", updates);
+			Assert.Contains("swap ", updates);
+		}
+
+		[Fact]
+		public void WeChatRsuGpsAndDualConnectionReachTheirServices()
+		{
+			IWeb web = NewWeb();
+			web.WeChat(Sn, "IMEI", "", "", "XT2041", new string('4', 64), "1", "PUB", "brand", "T1");
+			web.Rsu(Sn, "SM8250", "SUID", "RECEIPT", "SIP", "XT2041", "OP", "T1");
+			Assert.Equal("3C7E91A0B24D", web.GpsRsu(Sn, "T1"));
+			web.DualConnection(Sn, "351234567890131", "T1");
+			string updates = File.ReadAllText(Updates);
+			Assert.Contains("deviceIds=" + new string('D', 32), updates);
+			Assert.Contains("rsu ", updates);
+			Assert.Contains("imei_info mascId=MASC0001;serialNumber=" + Sn, updates);
+		}
+
+		[Fact]
+		public void TokenFunctionsDriveTheToken()
+		{
+			IWeb web = NewWeb();
+			Assert.True(web.IsHardwareTokenValid());
+			Assert.Equal("127.0.0.1", web.ValidateToken().HwDongleIp);
+			string key = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "token.txt")).First(l => l.StartsWith("key=")).Substring(4);
+			byte[] clear = null;
+			Assert.Equal(TOKEN_ERROR.SUCCESS, web.TokenDecrypt(Encrypt(Hex(key), Encoding.ASCII.GetBytes("unlock 1234")), ref clear));
+			Assert.Equal("unlock 1234", Encoding.ASCII.GetString(clear));
+			Assert.Equal(TOKEN_ERROR.TOKEN_DECRYPT_FAILED, web.TokenDecrypt(Encrypt(new byte[32], new byte[5]), ref clear));
+			byte[] request = new byte[0];
+			string ip, location, sourceType, benchId;
+			Assert.Equal(TOKEN_ERROR.SUCCESS, web.TokenGenerateDBSRequest(1, ref request, "tech1", out ip, out location, out sourceType, out benchId));
+			Assert.Equal("XWRHRA-0001", benchId);
+			Assert.StartsWith("DBS1;TOKEN-0001;tech1;127.0.0.1;XWRH;RA;XWRHRA-0001;", Encoding.ASCII.GetString(request));
+			Assert.Equal(TOKEN_ERROR.INVALID_VERSION, web.TokenGenExtendFieldType1(3, ref request, "tech1", out ip, out location, out sourceType, out benchId));
+			Assert.Equal(TOKEN_ERROR.SUCCESS, web.TokenGenExtendFieldType2(2, ref request, "tech1", out ip, out location, out sourceType, out benchId));
+			Assert.Equal(web.TokenGetExtendFieldLen(2), request.Length);
+			try
+			{
+				Environment.SetEnvironmentVariable("HW_TOKEN", "/nonexistent/token.txt");
+				Assert.False(web.IsHardwareTokenValid());
+				Assert.Equal(TOKEN_ERROR.TOKEN_NOT_PRESENT, web.TokenDecrypt(new byte[32], ref clear));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("HW_TOKEN", null);
+			}
+		}
+
+		[Fact]
+		public void SelfTestReportsEachServicesPassOrFail()
+		{
+			IWeb web = NewWeb();
+			var known = web.TestWebServices(Sn, true, true, web.Login);
+			Assert.Equal(new[] { "BoardSwap", "CameraWhisper", "SignDataBlock", "UpdateProcessLog", "Warranty" }, known.Keys);
+			Assert.All(known.Values, v => Assert.StartsWith("Success: ", v));
+			var unknown = web.TestWebServices(Unknown, true, true, web.Login);
+			Assert.Equal("Failure: Serial number " + Unknown + " not found", unknown["Warranty"]);
+			Assert.Equal("Failure: 5001: Serial number not found", unknown["BoardSwap"]);
+			Assert.StartsWith("Success: ", unknown["SignDataBlock"]);
+			Assert.StartsWith("Failure: ", web.TestWebServices(Sn, true, false, web.Login)["Warranty"]);
+		}
+
+		[Fact]
+		public void UnknownSerialNumberComesBackAsTheServicesError()
+		{
+			IWeb web = NewWeb();
+			Assert.Throws<FaultException>(() => web.WarrantyRequest(Unknown));
+			Assert.Contains("'5001'", Assert.Throws<WebException>(() => web.BoardSwapRequest(Unknown)).Message);
+			Assert.Contains("'5014'", Assert.Throws<WebException>(() => web.PcbaSerialFetch(Unknown)).Message);
+			Assert.Contains("'3'", Assert.Throws<WebException>(() => web.GpsRsu(Unknown, "T1")).Message);
+			Assert.Contains("'004'", Assert.Throws<WebException>(() => web.UpdUpdate(Unknown, new SortedList<UpdDataType, string>())).Message);
+		}
+
+		static byte[] Hex(string hex)
+		{
+			return Enumerable.Range(0, hex.Length / 2).Select(i => Convert.ToByte(hex.Substring(i * 2, 2), 16)).ToArray();
+		}
+
+		static byte[] Encrypt(byte[] key, byte[] clear)
+		{
+			using (Aes aes = Aes.Create())
+			{
+				aes.Key = key;
+				aes.GenerateIV();
+				return aes.IV.Concat(aes.CreateEncryptor().TransformFinalBlock(clear, 0, clear.Length)).ToArray();
+			}
+		}
+
+		/// <summary>
+		/// An object of the interface T whose calls go to the handler (ref arguments written back).
+		/// </summary>
+		static T Fake<T>(Func<MethodInfo, object[], object> handler)
+		{
+			return (T)new FakeProxy(typeof(T), handler).GetTransparentProxy();
+		}
+
+		class FakeProxy : RealProxy
+		{
+			readonly Func<MethodInfo, object[], object> handler;
+
+			public FakeProxy(Type type, Func<MethodInfo, object[], object> handler) : base(type)
+			{
+				this.handler = handler;
+			}
+
+			public override IMessage Invoke(IMessage message)
+			{
+				var call = (IMethodCallMessage)message;
+				object[] args = call.Args;
+				object result = handler((MethodInfo)call.MethodBase, args);
+				return new ReturnMessage(result, args, args.Length, call.LogicalCallContext, call);
+			}
+		}
+	}
+}

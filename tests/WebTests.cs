@@ -15,7 +15,7 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// 001's IWeb (CyvaTec.Web, its link set up through TorneTo.TorlalioWrapper as the host does) against
+	/// 001's IWeb (CyvaTec.Web, its link set up by a MotoWrapper for "Torlalio" as the host does) against
 	/// the web stand-in (stubs/Web) on a free 127.0.0.1 port and the token stand-in (stubs/Token).
 	/// </summary>
 	public class WebTests
@@ -58,9 +58,14 @@ namespace Tests
 					});
 				} },
 			};
-			var link = new TorneTo.TorlalioWrapper();
+			var link = new TorlalioWrapper();
 			link.LoadFrom(typeof(CyvaTec.Web).Assembly);
 			link.SetStatic(Fake<ILoader>((m, a) => services[m.GetGenericArguments()[0]]()));
+		}
+
+		class TorlalioWrapper : TorneTo.MotoWrapper
+		{
+			public TorlalioWrapper() { WrappedTypeName = "Torlalio"; }
 		}
 
 		static IWeb NewWeb()

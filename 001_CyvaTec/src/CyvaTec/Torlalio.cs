@@ -3,9 +3,9 @@ namespace CyvaTec
     using IMoto;
 
     /// <summary>
-    /// This part's link to the host, as PelvoMex.Moto is 005's: the host calls SetStatic with its
-    /// loader (TorneTo.TorlalioWrapper finds this class by name), and the static members then
-    /// serve the loader's services to 001's classes.
+    /// This part's link to the host, as PelvoMex.Moto is 005's: the host finds it by name with a
+    /// MotoWrapper whose WrappedTypeName is "Torlalio" and calls SetStatic with its loader; the
+    /// static members then serve the loader's services to 001's classes.
     /// </summary>
     class Torlalio : TorlalioLink
     {

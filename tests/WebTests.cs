@@ -127,6 +127,9 @@ namespace Tests
 			web.UpdUpdate(Sn, new SortedList<UpdDataType, string> { { UpdDataType.Icc, "8901410321111851072" }, { UpdDataType.Gbl, "1" } });
 			Assert.Contains("gblStatus=1;gpsStatus=;iccid=8901410321111851072", File.ReadAllText(Updates));
 			Assert.Throws<NotSupportedException>(() => web.UpdUpdate(Sn, new SortedList<UpdDataType, string> { { UpdDataType.Imei, Sn } }));
+
+			web.ServiceCentral("WO1", Sn, "1.0", "1.1", "F1", "F2", new DateTime(2026, 1, 2), new DateTime(2026, 1, 3), StepResult.Passed, "ok");
+			Assert.Contains("postRepairToolsData flexVersionIn=F1;flexVersionOut=F2;serialNumber=" + Sn + ";serialNumberType=IMEI", File.ReadAllText(Updates));
 		}
 
 		[Fact]

@@ -30,7 +30,7 @@ namespace TorreDex
                 return StepResult.ErrorStop;
             }
             
-            String dualSerialNumber = cache.Read<string>("serialNumberDual", String.Empty);
+            String dualSerialNumber = cache.Read<string>("dualSerialNumber", String.Empty);
             DeviceDataType[] specialTypes = { DeviceDataType.DISPLAY_BARCODE_MAC_ADDRESS, DeviceDataType.DISPLAY_BARCODE_BLUETOOTH_ADDRESS, DeviceDataType.DISPLAY_BARCODE_SSF_VALUE };
             List<string> serialnums = new List<string>();
             serialnums.Add(serial);

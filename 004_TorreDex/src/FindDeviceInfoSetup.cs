@@ -53,7 +53,7 @@ namespace TorreDex
             
             if (dualSerialNumber != String.Empty)
             {
-                cache.Store<string>("serialNumberDual", dualSerialNumber);
+                cache.Store<string>("dualSerialNumber", dualSerialNumber);
             }
 
             string type = Moto.Convert.ToSerialNumberType(serialNumber).ToString().ToUpperInvariant();
@@ -106,7 +106,7 @@ namespace TorreDex
 
             if (dualSerialNumber != String.Empty)
             {
-                cache.Store<string>("serialNumberDual", dualSerialNumber);
+                cache.Store<string>("dualSerialNumber", dualSerialNumber);
             }
 
             if (cache.Contains("scannedTrackId"))

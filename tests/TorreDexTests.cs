@@ -1,0 +1,175 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using CfcNexTest.DataAccess;
+using IMoto;
+using MotoService;
+using TorreDex;
+using Xunit;
+
+// The tests set process-wide settings (answers file, web host, the parts' links): one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+	/// <summary>
+	/// 004's recipe steps as the start runs them: made by name, run on the program's Device and
+	/// Cache, the operator's answers taken from an answers file, the web calls going through the
+	/// loader to 001's IWeb and a web stand-in with this class's own records.
+	/// </summary>
+	public class TorreDexTests : IDisposable
+	{
+		const string Scrapped = "351234567890124", Active = "351234567890132", Dual = "351234567890140";
+		static readonly string WebData = Path.Combine(Path.GetTempPath(), "torredex-web-" + Guid.NewGuid().ToString("N") + ".xml");
+		static readonly global::Web.WebServer Server = StartWeb();
+		readonly Loader loader = new Loader(AppDomain.CurrentDomain.BaseDirectory);
+		readonly string dir = Path.Combine(Path.GetTempPath(), "torredex-" + Guid.NewGuid().ToString("N"));
+		readonly string webHost = Environment.GetEnvironmentVariable("CYVATEC_WEB_HOST");
+		readonly Cache cache = new Cache();
+		readonly Device device = new Device(1, 0);
+
+		static global::Web.WebServer StartWeb()
+		{
+			File.WriteAllText(WebData, "<web>" +
+				$"<warranty sn='{Scrapped}' status_code='SCR' swap_reference_number='{Active}' />" +
+				$"<warranty sn='{Active}' status_code='ACT' dual_mode_serial_no='{Dual}' upd_date_processed='1/4/2010 8:26:35 AM' />" +
+				$"<warranty sn='{Dual}' status_code='ACT' /></web>");
+			var server = new global::Web.WebServer(WebData, Path.GetTempFileName(), 0);
+			server.Start();
+			return server;
+		}
+
+		public TorreDexTests()
+		{
+			Directory.CreateDirectory(dir);
+			Environment.SetEnvironmentVariable("MOTO_ANSWERS", Path.Combine(dir, "answers.txt"));
+			Environment.SetEnvironmentVariable("CYVATEC_WEB_HOST", "http://127.0.0.1:" + Server.Port);
+			new Moto.Link().SetStatic(loader);
+			new TorreDex.Link.Moto().SetStatic(loader);
+			var web = new WebLink();
+			web.LoadFrom(typeof(CyvaTec.Web).Assembly);
+			web.SetStatic(loader);
+			loader.LoadInterface<IWeb>().Login = new Login("tech1", "secret");
+		}
+
+		public void Dispose()
+		{
+			Environment.SetEnvironmentVariable("MOTO_ANSWERS", null);
+			Environment.SetEnvironmentVariable("CYVATEC_WEB_HOST", webHost);
+			Directory.Delete(dir, true);
+		}
+
+		class WebLink : TorneTo.MotoWrapper
+		{
+			public WebLink() { WrappedTypeName = "Torlalio"; }
+		}
+
+		StepResult Run(string step) => SetupTest.CreateTest(step, new DeviceManager()).Run(device, cache);
+
+		void UseCaseIs(UseCase useCase) => cache.Store("useCaseData", new UseCaseData { UseCaseName = useCase, MSMarketName = "moto g" });
+
+		[Fact]
+		public void ScannedSerialNumberGetsItsCheckDigit()
+		{
+			UseCaseIs(UseCase.Pcb_Program);
+			File.WriteAllText(Path.Combine(dir, "answers.txt"), "Enter Serial Number for Device 0=35123456789012\n");
+			Assert.Equal(StepResult.Passed, Run("ScanSerialNumberSetup"));
+			Assert.Equal("351234567890124", cache.Read<string>("serialNumber"));
+		}
+
+		[Fact]
+		public void BoardSwapIsRefusedForAnAccountWithoutTheEnablementCode()
+		{
+			UseCaseIs(UseCase.BoardSwap);
+			Assert.Contains("not enabled", Assert.Throws<NotSupportedException>(() => Run("ScanSerialNumberSetup")).Message);
+		}
+
+		[Fact]
+		public void LookupFollowsAScrappedSerialNumberToTheActiveOneAndItsDual()
+		{
+			device.Data[DeviceDataType.SerialNumber] = Scrapped;
+			Assert.Equal(StepResult.Success, Run("FindActiveSerialNumberSetup"));
+			Assert.Equal(new[] { Active, Dual, "01-04-2010", "ACT" }, new[] { "serialNumber", "dualSerialNumber", "dateCode", "statusCode" }.Select(k => cache.Read<string>(k)));
+
+			cache.Store("serialNumber", "359999999999999");
+			Assert.ThrowsAny<Exception>(() => Run("FindActiveSerialNumberSetup"));
+		}
+
+		[Fact]
+		public void BarcodesShowTheDualSerialNumberTheLookupFound()
+		{
+			device.Data[DeviceDataType.SerialNumber] = Active;
+			device.Data[DeviceDataType.SERIAL_NUMBER_2] = Dual;
+			Assert.Equal(StepResult.Success, Run("FindDeviceInfoSetup"));
+			Assert.Equal(StepResult.Success, Run("DisplayBarcodeSetup"));
+			string image = Path.Combine(Moto.File.CommonStorageDir, "Images", $"Device 1 Serial Number {Active}.png");
+			using (Image shown = Image.FromFile(image))
+			{
+				Assert.Equal(Moto.Graphics.JoinImages(new List<Image> { Moto.Graphics.Barcode(Active), Moto.Graphics.Barcode(Dual) }).Size, shown.Size);
+			}
+			File.Delete(image);
+		}
+
+		[Fact]
+		public void OrderInfoCarriesBothImeisTheSkuAndPcbProgramming()
+		{
+			UseCaseIs(UseCase.Pcb_Program);
+			device.Model = "XT2041-4-DS";
+			cache.Store("serialNumber", Active);
+			cache.Store("dualSerialNumber", Dual);
+			Assert.Equal(StepResult.Passed, Run("SetOrderInfoSetup"));
+			Dictionary<string, string> unit = cache.Read<NexTestCfcDataToolkit>("orderInfo").UnitDataSet.GetRows().Single();
+			Assert.Equal(new[] { Active, Dual, Active, "0000000000", "XT2041-4", "yes" }, new[] { "IMEI", "IMEI2", "MEID", "MSN", "SKU", "PCB_PROGRAMMING" }.Select(k => unit[k]));
+			Assert.True(cache.Contains("phoneId"));
+		}
+
+		static string Encrypted(string serialNumber)
+		{
+			using (MemoryStream output = new MemoryStream())
+			{
+				Moto.Security.Encrypt(System.Text.Encoding.ASCII.GetBytes("SERIAL_NUMBER_KEY_PLACEHOLDER"), CryptoType.PLAIN, new MemoryStream(Moto.Convert.AsciiToBytes(serialNumber + "|new")), output);
+				return Moto.Convert.BytesToHex(output.ToArray());
+			}
+		}
+
+		[Fact]
+		public void SerialPoolHandsOutEachNumberOnceAndMarksItUsed()
+		{
+			string model = "pool" + Guid.NewGuid().ToString("N");
+			string folder = Path.Combine(Moto.File.CommonStorageDir, "SerialNumbers", model);
+			Directory.CreateDirectory(folder);
+			string[] numbers = { "35" + DateTime.Now.Ticks.ToString("D13").Substring(0, 13), "36" + DateTime.Now.Ticks.ToString("D13").Substring(0, 13) };
+			File.WriteAllLines(Path.Combine(folder, "a.txt"), numbers.Select(Encrypted));
+			try
+			{
+				new TempTest().Testing(null);
+				SerialNumberStorex pool = new SerialNumberStorex(Moto.File.PathJoin(Moto.File.CommonStorageDir, "SerialNumbers"));
+				Assert.Equal(numbers, new[] { pool.FindNextSerialNumber(model), pool.FindNextSerialNumber(model) });
+				Assert.False(pool.SerialNumbersAvailable(model));
+				Assert.Contains(numbers[1], Moto.File.ReadText(Path.Combine(Moto.File.CommonStorageDir, "SerialNumbers", "used.json")));
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
+
+		[Fact]
+		public void RecipeRunsTheSetupStepsAroundTheCfcTestsThatSkipWhenTold()
+		{
+			string recipe = Path.Combine(dir, "recipe.xml");
+			File.WriteAllText(recipe, "<Recipe xmlns='http://www.pritatro.com/globaltest/nextest2010/cfcrecipe'><RecipeSections><MainEntry>" +
+				"<Test><TestName>Skipped</TestName><ApiToExecute>CfcNexTest.Tests.Delay</ApiToExecute><Skip>true</Skip></Test>" +
+				"<Test><TestName>AfterMissing</TestName><ApiToExecute>CfcNexTest.Tests.Delay</ApiToExecute><PreConditionTestName>Skipped</PreConditionTestName><PreConditionValue>TestPassed</PreConditionValue></Test>" +
+				"</MainEntry></RecipeSections></Recipe>");
+			cache.Store("useCaseData", new UseCaseData { UseCaseName = UseCase.Program_Wifi_only, RecipeFileName = recipe });
+			IRecipeCreator creator = loader.LoadInterfaces<IRecipeCreator>(new List<string> { "torredex" }).Single();
+			List<string> steps = creator.CreateRecipe(new DeviceManager(), UseCase.Program_Wifi_only, 1, null, null, cache);
+			Assert.Equal(new[] { "SetOrderInfoSetup", "Skipped", "AfterMissing", "SetFactoryFlagsSetup" }, steps);
+			Assert.All(steps.Skip(1).Take(2), s => Assert.Equal(StepResult.Skip, creator.CreateStep(s, cache).Run(device, cache)));
+			Assert.Equal(3, cache.Read<int>("sequenceNumber"));
+		}
+	}
+}

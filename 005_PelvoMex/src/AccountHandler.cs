@@ -55,6 +55,7 @@ namespace PelvoMex
 
         public AccountHandler(string userName, string password, bool changed)
         {
+            Configurations.Initialize();
             AllowedUseCases = new List<UseCase>();
             SrpOperation = new SRPOperationRest(userName, password);
             UserName = userName;

@@ -56,7 +56,7 @@ namespace PelvoMex
         {
             get
             {
-                string phoneLogsDir = IO.Path.Combine(Moto.File.CommonStorageDir, "PhoneFileLogs\\");
+                string phoneLogsDir = IO.Path.Combine(Moto.File.CommonStorageDir, "PhoneFileLogs" + IO.Path.DirectorySeparatorChar);
                 if (!IO.Directory.Exists(phoneLogsDir))
                     IO.Directory.CreateDirectory(phoneLogsDir);
 
@@ -68,7 +68,7 @@ namespace PelvoMex
         {
             get
             {
-                string errorLogsDir = IO.Path.Combine(PhoneLogPath, "ErrorLogs\\");
+                string errorLogsDir = IO.Path.Combine(PhoneLogPath, "ErrorLogs" + IO.Path.DirectorySeparatorChar);
                 if (!IO.Directory.Exists(errorLogsDir))
                     IO.Directory.CreateDirectory(errorLogsDir);
 
@@ -80,7 +80,7 @@ namespace PelvoMex
         {
             get
             {
-                string phoneLogsDir = IO.Path.Combine(Moto.File.CommonStorageDir, "PhoneMQSLogs\\");
+                string phoneLogsDir = IO.Path.Combine(Moto.File.CommonStorageDir, "PhoneMQSLogs" + IO.Path.DirectorySeparatorChar);
                 if (!IO.Directory.Exists(phoneLogsDir))
                     IO.Directory.CreateDirectory(phoneLogsDir);
 
@@ -92,7 +92,7 @@ namespace PelvoMex
         {
             get
             {
-                string errorLogsDir = IO.Path.Combine(MQSLogPath, "ErrorLogs\\");
+                string errorLogsDir = IO.Path.Combine(MQSLogPath, "ErrorLogs" + IO.Path.DirectorySeparatorChar);
                 if (!IO.Directory.Exists(errorLogsDir))
                     IO.Directory.CreateDirectory(errorLogsDir);
 
@@ -104,7 +104,7 @@ namespace PelvoMex
         {
             get
             {
-                string upmDir = IO.Path.Combine(Moto.File.CommonStorageDir, "UpgradeMatrixes\\");
+                string upmDir = IO.Path.Combine(Moto.File.CommonStorageDir, "UpgradeMatrixes" + IO.Path.DirectorySeparatorChar);
                 if (!IO.Directory.Exists(upmDir))
                     IO.Directory.CreateDirectory(upmDir);
 
@@ -116,7 +116,7 @@ namespace PelvoMex
         {
             get
             {
-                string backupDir = IO.Path.Combine(UpgradeMatrixPath, "Backup\\");
+                string backupDir = IO.Path.Combine(UpgradeMatrixPath, "Backup" + IO.Path.DirectorySeparatorChar);
                 if (!IO.Directory.Exists(backupDir))
                     IO.Directory.CreateDirectory(backupDir);
 
@@ -128,7 +128,7 @@ namespace PelvoMex
         {
             get
             {
-                string tmDir = IO.Path.Combine(Moto.File.CommonStorageDir, "TriageMatrixes\\");
+                string tmDir = IO.Path.Combine(Moto.File.CommonStorageDir, "TriageMatrixes" + IO.Path.DirectorySeparatorChar);
                 if (!IO.Directory.Exists(tmDir))
                     IO.Directory.CreateDirectory(tmDir);
 
@@ -140,7 +140,7 @@ namespace PelvoMex
         {
             get
             {
-                string backupDir = IO.Path.Combine(TriageMatrixPath, "Backup\\");
+                string backupDir = IO.Path.Combine(TriageMatrixPath, "Backup" + IO.Path.DirectorySeparatorChar);
                 if (!IO.Directory.Exists(backupDir))
                     IO.Directory.CreateDirectory(backupDir);
 
@@ -152,7 +152,7 @@ namespace PelvoMex
         {
             get
             {
-                string tmDir = IO.Path.Combine(Moto.File.CommonStorageDir, "AllMatrices\\");
+                string tmDir = IO.Path.Combine(Moto.File.CommonStorageDir, "AllMatrices" + IO.Path.DirectorySeparatorChar);
                 if (!IO.Directory.Exists(tmDir))
                     IO.Directory.CreateDirectory(tmDir);
 
@@ -164,7 +164,7 @@ namespace PelvoMex
         {
             get
             {
-                string tDir = IO.Path.Combine(Moto.File.CommonStorageDir, "TriageRecipes\\");
+                string tDir = IO.Path.Combine(Moto.File.CommonStorageDir, "TriageRecipes" + IO.Path.DirectorySeparatorChar);
                 if (!IO.Directory.Exists(tDir))
                     IO.Directory.CreateDirectory(tDir);
 
@@ -177,7 +177,7 @@ namespace PelvoMex
             get
             {
                 if (mFirmwarePath0 == string.Empty)
-                    mFirmwarePath0 = IO.Path.Combine(mStationInfo.AlternateAppPath == "no" ? Moto.File.CommonStorageDir : mStationInfo.AlternateAppPath, "Firmwares\\");
+                    mFirmwarePath0 = IO.Path.Combine(mStationInfo.AlternateAppPath == "no" ? Moto.File.CommonStorageDir : mStationInfo.AlternateAppPath, "Firmwares" + IO.Path.DirectorySeparatorChar);
 
                 return mFirmwarePath0;
             }
@@ -189,6 +189,8 @@ namespace PelvoMex
             {
                 if (mFirmwarePath == string.Empty)
                 {
+                    if (SharedFirmwarePath == string.Empty)
+                        SharedFirmwarePath = SharedFirmwarePath0;
                     mFirmwarePath = SharedFirmwarePath;
                     if (!IO.Directory.Exists(mFirmwarePath))
                         IO.Directory.CreateDirectory(mFirmwarePath);
@@ -209,7 +211,7 @@ namespace PelvoMex
             get
             {
                 if (mSharedFirmwarePath0 == string.Empty)
-                    mSharedFirmwarePath0 = IO.Path.Combine(mStationInfo.AlternateAppPath == "no" ? IO.Path.GetDirectoryName(Moto.File.CommonStorageDir) : mStationInfo.AlternateAppPath, "SharedFirmwares\\");
+                    mSharedFirmwarePath0 = IO.Path.Combine(mStationInfo.AlternateAppPath == "no" ? IO.Path.GetDirectoryName(Moto.File.CommonStorageDir) : mStationInfo.AlternateAppPath, "SharedFirmwares" + IO.Path.DirectorySeparatorChar);
 
                 return mSharedFirmwarePath0;
             }
@@ -219,7 +221,7 @@ namespace PelvoMex
         {
             get
             {
-                string tempDir = IO.Path.Combine(Moto.File.CommonStorageDir, "Temp\\");
+                string tempDir = IO.Path.Combine(Moto.File.CommonStorageDir, "Temp" + IO.Path.DirectorySeparatorChar);
                 if (!IO.Directory.Exists(tempDir))
                     IO.Directory.CreateDirectory(tempDir);
 
@@ -231,7 +233,7 @@ namespace PelvoMex
         {
             get
             {
-                string imagesDir = IO.Path.Combine(Moto.File.CommonStorageDir, "DeviceImages\\");
+                string imagesDir = IO.Path.Combine(Moto.File.CommonStorageDir, "DeviceImages" + IO.Path.DirectorySeparatorChar);
                 if (!IO.Directory.Exists(imagesDir))
                     IO.Directory.CreateDirectory(imagesDir);
 
@@ -243,7 +245,7 @@ namespace PelvoMex
         {
             get
             {
-                string modelInfoDir = IO.Path.Combine(Moto.File.CommonStorageDir, "ModelInfo\\");
+                string modelInfoDir = IO.Path.Combine(Moto.File.CommonStorageDir, "ModelInfo" + IO.Path.DirectorySeparatorChar);
                 if (!IO.Directory.Exists(modelInfoDir))
                     IO.Directory.CreateDirectory(modelInfoDir);
                 return modelInfoDir;
@@ -254,7 +256,7 @@ namespace PelvoMex
         {
             get
             {
-                string customizationDir = IO.Path.Combine(Moto.File.CommonStorageDir, "Customizations\\");
+                string customizationDir = IO.Path.Combine(Moto.File.CommonStorageDir, "Customizations" + IO.Path.DirectorySeparatorChar);
                 if (!IO.Directory.Exists(customizationDir))
                     IO.Directory.CreateDirectory(customizationDir);
                 return customizationDir;
@@ -265,7 +267,7 @@ namespace PelvoMex
         {
             get
             {
-                string configInfoDir = IO.Path.Combine(Moto.File.CommonStorageDir, "ConfigInfo\\");
+                string configInfoDir = IO.Path.Combine(Moto.File.CommonStorageDir, "ConfigInfo" + IO.Path.DirectorySeparatorChar);
                 if (!IO.Directory.Exists(configInfoDir))
                     IO.Directory.CreateDirectory(configInfoDir);
                 return configInfoDir;
@@ -276,7 +278,7 @@ namespace PelvoMex
         {
             get
             {
-                string currDir = IO.Path.Combine(Moto.File.CommonStorageDir, "CitFiles\\");
+                string currDir = IO.Path.Combine(Moto.File.CommonStorageDir, "CitFiles" + IO.Path.DirectorySeparatorChar);
                 if (!IO.Directory.Exists(currDir))
                     IO.Directory.CreateDirectory(currDir);
 
@@ -288,7 +290,7 @@ namespace PelvoMex
         {
             get
             {
-                string currDir = IO.Path.Combine(Moto.File.CommonStorageDir, "RFDefaultFiles\\");
+                string currDir = IO.Path.Combine(Moto.File.CommonStorageDir, "RFDefaultFiles" + IO.Path.DirectorySeparatorChar);
                 if (!IO.Directory.Exists(currDir))
                     IO.Directory.CreateDirectory(currDir);
 
@@ -301,7 +303,7 @@ namespace PelvoMex
             get
             {
                 if (mCurrentDir.Length == 0)
-                    mCurrentDir = IO.Directory.GetCurrentDirectory() + "\\";
+                    mCurrentDir = IO.Directory.GetCurrentDirectory() + IO.Path.DirectorySeparatorChar;
 
                 return mCurrentDir;
             }
@@ -317,7 +319,7 @@ namespace PelvoMex
             get
             {
                 if (mFirmwareDriveName.Length == 0)
-                    mFirmwareDriveName = FirmwarePath.Substring(0, 3);
+                    mFirmwareDriveName = FirmwarePath;
 
                 return mFirmwareDriveName;
             }
@@ -327,7 +329,7 @@ namespace PelvoMex
         {
             get
             {
-                string cfcRecipeDir = IO.Path.Combine(Moto.File.CommonStorageDir, "CfcRecipes\\");
+                string cfcRecipeDir = IO.Path.Combine(Moto.File.CommonStorageDir, "CfcRecipes" + IO.Path.DirectorySeparatorChar);
                 if (!IO.Directory.Exists(cfcRecipeDir))
                     IO.Directory.CreateDirectory(cfcRecipeDir);
                 return cfcRecipeDir;

@@ -27,7 +27,7 @@ namespace PelvoMex {
         public string name;
         public string technology;
         public string samesoftwareupdate;
-        public string torlalioServiceMKTName;
+        public string motoServiceMKTName;
         public ConfigListDef configList;
         public RecipeDef[] recipes;
         public FileEntryDef image;

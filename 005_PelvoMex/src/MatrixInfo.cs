@@ -13,12 +13,12 @@ namespace PelvoMex {
         /// The two lookup tables are stored by reference, so later changes by the caller show
         /// through here. FullyParsed is kept as given and not checked against them.
         /// </summary>
-        public MatrixInfo(bool fullyParsed, string dir, Dictionary<string, StringValue> fingerprintLookupTable,
-            Dictionary<string, StringValue> firmwareLookupTable) {
-            this.FullyParsed = fullyParsed;
-            this.DirectoryPath = dir;
-            this.FingerprintLookupTable = fingerprintLookupTable;
-            this.FirmwareLookupTable = firmwareLookupTable;
+        public MatrixInfo(bool isNamePopulatedUsingCache, string matrixDirectoryPath, Dictionary<string, StringValue> fingerPrintLookup,
+            Dictionary<string, StringValue> firmwareLookup) {
+            this.FullyParsed = isNamePopulatedUsingCache;
+            this.DirectoryPath = matrixDirectoryPath;
+            this.FingerprintLookupTable = fingerPrintLookup;
+            this.FirmwareLookupTable = firmwareLookup;
         }
 
         public bool FullyParsed { get; private set; }

@@ -74,7 +74,7 @@ namespace PelvoMex {
                 // The whole body, file bytes included, is decoded as UTF-8 text only for the log.
                 // The returned bytes are unaffected.
                 string logMessage = mEncoder.GetString(mFormData);
-                Torlalio.Log.Info(this.TAG, "MultiformData:\n\r" + logMessage);
+                Moto.Log.Info(this.TAG, "MultiformData:\n\r" + logMessage);
 
                 return mFormData;
             }

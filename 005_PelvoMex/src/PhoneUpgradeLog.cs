@@ -669,9 +669,7 @@ namespace PelvoMex
                 // appends the records to local UpgradeLogs file
                 lock (sSharedLock)
                 {
-                    // The folder path is joined to the file name without a separator, unlike the
-                    // JSON path above.
-                    using (StreamWriter sw = File.AppendText(jsonLogFile + GetMonthlyLogFileName()))
+                    using (StreamWriter sw = File.AppendText(Path.Combine(jsonLogFile, GetMonthlyLogFileName())))
                     {
                         foreach(string line in mLocalRecords)
                         {
@@ -768,9 +766,9 @@ namespace PelvoMex
 
                 bool is5minuteCutOff;
                 Moto.Log.Info(TAG, "Start to upload Upgrade log(RSD server Log/BigQuery Log) for " + jsonLogFileName);
-                SrpError srpResult = mAccount.SrpOperation.UploadLogRealTime(jsonLogFile, logName, "Repairlog", out is5minuteCutOff);
+                ErrorCode srpResult = mAccount.SrpOperation.UploadLogRealTime(jsonLogFile, logName, "Repairlog", out is5minuteCutOff);
 
-                if (srpResult == SrpError.Ok)
+                if (srpResult == ErrorCode.SUCCESS)
                 {
                     Moto.Log.Info(TAG, "Upgrade log(RSD server Log/BigQuery Log) uploaded successfully");
                     System.IO.File.Delete(jsonLogFileName);

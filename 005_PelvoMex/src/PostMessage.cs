@@ -17,6 +17,10 @@ namespace PelvoMex
         public string Result { get; private set; }
         public long Value { get; private set; }
 
+        public PostMessage(string eventName, string result) : this(eventName, result, 0)
+        {
+        }
+
         public PostMessage(string eventName, string result, long value)
         {
             this.EvenName = eventName;

@@ -144,7 +144,7 @@ namespace PelvoMex
 		}
 
 		/// <summary>
-		/// Fills the outputs only for LEGACY matrices. Otherwise all three stay empty.
+		/// Fills the outputs only for UPGRADE matrices (the ones Phone asks). Otherwise all three stay empty.
 		/// </summary>
 		public void GetCFCFileAndFirmware(IMoto.UseCase usecase, out string cfcFile, out string firmware, out string bootloader)
 		{
@@ -154,7 +154,7 @@ namespace PelvoMex
 			firmware = string.Empty;
 			bootloader = string.Empty;
 
-			if (PhoneIdString.PhoneModel.RootMatrix.MxType == MatrixType.LEGACY)
+			if (PhoneIdString.PhoneModel.RootMatrix.MxType == MatrixType.UPGRADE)
 			{
 				if (UsecaseToRecipeLookup.Count > 0)
 				{
@@ -176,14 +176,14 @@ namespace PelvoMex
 						}
 						else if (step.Type == "FASTBOOTFILE")
 						{
-							// FASTBOOTFILE prepends its path and XMLFILE appends "\name", so
+							// FASTBOOTFILE prepends its path and XMLFILE appends "/name", so
 							// either order gives the same result. Steps "x.xml" then "fw" give
-							// "<dir>\fw\x.xml".
+							// "<dir>/fw/x.xml".
 							firmware = Path.Combine(Configurations.FileTypeInfos[step.Type].ParentDir, step.FileName) + firmware;
 						}
 						else if (step.Type == "XMLFILE")
 						{
-							firmware = firmware + "\\" + step.FileName;
+							firmware = firmware + Path.DirectorySeparatorChar + step.FileName;
 						}
 						else if (step.Type == "BOOTLOADERFILE")
 						{

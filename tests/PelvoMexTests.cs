@@ -78,7 +78,8 @@ namespace Tests
 	}
 
 	/// <summary>
-	/// The program's loader, with the user's dialogs answered by the test and an exit that does not end the test run.
+	/// The program's loader, with the user's dialogs answered by the test, an exit that does not
+	/// end the test run, and no download helper (the back end downloads itself).
 	/// </summary>
 	public class TestLoader : ILoader, IUser, IApp
 	{
@@ -91,9 +92,26 @@ namespace Tests
 			this.user = user;
 		}
 
-		public T LoadInterface<T>() { return this is T && (typeof(T) == typeof(IUser) || typeof(T) == typeof(IApp)) ? (T)(object)this : loader.LoadInterface<T>(); }
+		public T LoadInterface<T>()
+		{
+			if (typeof(T) == typeof(IDownloadRequest))
+			{
+				return default(T);
+			}
+			return typeof(T) == typeof(IUser) || typeof(T) == typeof(IApp) ? (T)(object)this : loader.LoadInterface<T>();
+		}
+
 		public T LoadInterface<T>(string assemblyName) { return loader.LoadInterface<T>(assemblyName); }
-		public List<T> LoadInterfaces<T>(List<string> assemblyNames) { return loader.LoadInterfaces<T>(assemblyNames); }
+		/// <summary>
+		/// While 004's recipe creator does not build, one that names no CFC use case stands in for it
+		/// (PhoneUpgradeLog logs every other use case as CIT).
+		/// </summary>
+		public List<T> LoadInterfaces<T>(List<string> assemblyNames)
+		{
+			List<T> loaded = loader.LoadInterfaces<T>(assemblyNames);
+			return loaded.Count == 0 && typeof(T) == typeof(IRecipeCreator) ? new List<T> { (T)(object)new NoCfcRecipeCreator() } : loaded;
+		}
+
 		public object UnWrap(object wrapper) { return loader.UnWrap(wrapper); }
 
 		public string Version { get { return "1.0.0"; } }
@@ -119,6 +137,15 @@ namespace Tests
 		public void ShowImage(string t, System.Drawing.Image i) { throw new NotSupportedException(); }
 	}
 
+	public class NoCfcRecipeCreator : IRecipeCreator
+	{
+		public string Name { get { return "none"; } }
+		public List<UseCase> SupportedUseCases { get { return new List<UseCase>(); } }
+		public List<string> SupportedSteps { get { return new List<string>(); } }
+		public List<string> CreateRecipe(IDeviceManager d, UseCase u, int p, StepResultCallback s, DataCallback c, ICache o) { throw new NotSupportedException(); }
+		public IRecipeStep CreateStep(string testName, ICache options) { throw new NotSupportedException(); }
+	}
+
 	public class PelvoMexTests : IClassFixture<PelvoMexFixture>
 	{
 		private readonly PelvoMexFixture fixture;
@@ -134,7 +161,7 @@ namespace Tests
 			string error;
 			var account = new AccountHandler("tech1", "srp-tech1", false);
 			Assert.True(account.UserLogin(out error), error);
-			Assert.Equal(new[] { UseCase.MotoServiceRSD, UseCase.Triage, UseCase.BlankFlash, UseCase.ReadDeviceInfo }, account.AllowedUseCases);
+			Assert.Equal(new[] { UseCase.MotoServiceRSD, UseCase.Triage, UseCase.BlankFlash, UseCase.ReadDeviceInfo }, account.AllowedUseCases.ToArray());
 			Assert.Equal("SHOP01", fixture.Rsd.GetStationDescriptor().ShopId);
 			Assert.StartsWith("SHOP01-", fixture.Rsd.GetStationDescriptor().StationId);
 

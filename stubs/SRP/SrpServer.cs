@@ -342,7 +342,7 @@ namespace SRP
 				{
 					yield break;
 				}
-				yield return body.Skip(start + 2).Take(next - start - 2).ToArray();
+				yield return body.Skip(start + 2).Take(next - start - 4).ToArray();
 				start = next;
 			}
 		}

@@ -213,6 +213,26 @@ namespace Tests
 		}
 
 		[Fact]
+		public void CalSweepMeasurementsComeBackAsSegmentResults()
+		{
+			StartPhone();
+			ConfigAndExecuteCalSweep sweep = new ConfigAndExecuteCalSweep();
+			ConfigAndExecuteCalSweep.EnhSweepSegment segment = new ConfigAndExecuteCalSweep.EnhSweepSegment(1000);
+			segment.addRxMeasOnly(0, ConfigAndExecuteCalSweep.EnhSweepRxPwrModes.lowPowerMode, -300, 3);
+			segment.addHdetMeasOnly(1, 0, 0);
+			sweep.SegmentList.Add(segment);
+			sweep.Execute(1, Kind.NETWORK, 2000, 2000);
+
+			GetCalSweepResultsV4 results = new GetCalSweepResultsV4();
+			results.Execute(1, Kind.NETWORK, 2000, 2000);
+			results.BuildResponseDictionary(sweep.SegmentList);
+			Assert.Equal(0, results.Status);
+			Assert.Equal(9, results.PayloadLength);
+			Assert.Equal(6, results.ResponseSegments[0].ResponseLength);
+			Assert.Null(State("ftm:sweep_results"));
+		}
+
+		[Fact]
 		public void ReplyWithABadCrcIsNotTakenAsTheResponse()
 		{
 			// A diag port that answers every request with its own frame but a wrong CRC.

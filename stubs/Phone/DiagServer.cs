@@ -4,7 +4,8 @@
 // not know, get the diag "bad command" reply (0x13 and the request). State keys: nv:<item> (hex of
 // the 128 data bytes), file:<path> (EFS files, as for the other sides), esn (hex), diag:mode,
 // diag:event_report, diag:event_mask and diag:log_mask:<equipment> (hex), uim:client (next client
-// id), ftm:rf_mode, ftm:channel, ftm:tx, ftm:rx_agc and ftm:adc:<channel> (numbers), wcdma:events
+// id), ftm:rf_mode, ftm:channel, ftm:tx, ftm:rx_agc, ftm:hdet, ftm:lpm_hdet and ftm:adc:<channel> (numbers),
+// ftm:sweep_results (hex, the results of the last cal sweep), wcdma:events
 // (confirmed WCDMA non-signalling events, e.g. "0,1").
 //   new DiagServer(stateFile, port).Start()   (port 0 takes a free one; Port tells which)
 using System;
@@ -381,6 +382,11 @@ namespace Phone
             ushort command = BitConverter.ToUInt16(request, 4);
             switch (command)
             {
+                case 608:
+                    CalSweep(state, request);
+                    break;
+                case 609:
+                    return CalSweepResults(state, request);
                 case 2:
                 case 3:
                     state["ftm:tx"] = command == 2 ? "on" : "off";
@@ -411,6 +417,94 @@ namespace Phone
                     break;
             }
             return reply;
+        }
+
+        /// <summary>
+        /// Payload bytes of the single-word (V3) cal sweep actions, by opcode bit.
+        /// </summary>
+        private static readonly int[] SweepActionSize = { 14, 5, 3, 8, 3, 4, 6 };
+
+        /// <summary>
+        /// Configure and execute cal sweep: the segments of each packet are added to the sweep;
+        /// the packet that starts it (byte 10) runs the sweep. A segment that measures gets its
+        /// results: segment number, length, then the Rx reading (ftm:rx_agc) of each device of
+        /// its Rx flag and its HDET (ftm:hdet) and LPM HDET (ftm:lpm_hdet) readings. Segments
+        /// with more than one opcode word (V4) are not measured.
+        /// </summary>
+        private static void CalSweep(PhoneState state, byte[] request)
+        {
+            int count = BitConverter.ToUInt16(request, 13);
+            int index = 19;
+            int segment = (int)Number(state, "ftm:sweep_segments");
+            List<byte> results = new List<byte>(Hex(state["ftm:sweep_results"], (state["ftm:sweep_results"] ?? string.Empty).Length / 2));
+            for (int i = 0; i < count && index + 4 <= request.Length; i++, segment++)
+            {
+                ushort opcode = BitConverter.ToUInt16(request, index);
+                if ((opcode & 0xFF80) != 0)
+                {
+                    break;
+                }
+                index += 4;
+                List<byte> readings = new List<byte>();
+                List<byte> hdet = new List<byte>();
+                for (int bit = 0; bit < SweepActionSize.Length; bit++)
+                {
+                    if ((opcode & (1 << bit)) == 0)
+                    {
+                        continue;
+                    }
+                    if (bit == 6)
+                    {
+                        for (int device = 0; device < 8; device++)
+                        {
+                            if ((request[index + 5] & (1 << device)) != 0)
+                            {
+                                readings.AddRange(BitConverter.GetBytes((short)Number(state, "ftm:rx_agc")));
+                            }
+                        }
+                    }
+                    if (bit == 4)
+                    {
+                        if (request[index] > 0)
+                        {
+                            hdet.AddRange(BitConverter.GetBytes((ushort)Number(state, "ftm:hdet")));
+                        }
+                        if (request[index + 1] > 0)
+                        {
+                            hdet.AddRange(BitConverter.GetBytes((ushort)Number(state, "ftm:lpm_hdet")));
+                        }
+                    }
+                    index += SweepActionSize[bit];
+                }
+                readings.AddRange(hdet);
+                if ((opcode & 0x50) != 0)
+                {
+                    results.AddRange(BitConverter.GetBytes((ushort)segment));
+                    results.Add((byte)readings.Count);
+                    results.AddRange(readings);
+                }
+            }
+            bool start = request[10] != 0;
+            state["ftm:sweep_segments"] = start ? null : segment.ToString();
+            state["ftm:sweep_results"] = Hex(results);
+        }
+
+        /// <summary>
+        /// Cal sweep results: status 0, error code 0, then the results of the last sweep, which are
+        /// then gone (the empty-buffer byte is 1 once nothing is left).
+        /// </summary>
+        private static byte[] CalSweepResults(PhoneState state, byte[] request)
+        {
+            string text = state["ftm:sweep_results"] ?? string.Empty;
+            byte[] results = Hex(text, text.Length / 2);
+            state["ftm:sweep_results"] = null;
+            List<byte> reply = new List<byte>(request.Take(6));
+            reply.AddRange(new byte[5]);
+            reply.AddRange(new byte[10]);
+            reply.Add((byte)(results.Length == 0 ? 1 : 0));
+            reply.AddRange(BitConverter.GetBytes((ushort)results.Length));
+            reply.AddRange(results);
+            return reply.ToArray();
         }
 
         /// <summary>

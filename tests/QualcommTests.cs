@@ -233,6 +233,30 @@ namespace Tests
 		}
 
 		[Fact]
+		public void CommandsRoutedThroughQmslReachThePhone()
+		{
+			StartPhone();
+			Environment.SetEnvironmentVariable("QMSL_COM5", "127.0.0.1:" + phone.Port);
+			Assert.NotEqual(IntPtr.Zero, QMSL_Interfacing.QMSL.QLIB_ConnectServer(5, (equipment, group, message, level) => { }));
+			QualcommCommand.QmslInterface = new QmslCommand { SendSyncHandler = QMSL_Interfacing.QMSL.QLIB_SendSync };
+			QualcommCommand.UsinQPSTCommandRouter = true;
+			try
+			{
+				Assert.Equal(1, QMSL_Interfacing.QMSL.QLIB_IsPhoneConnected());
+				new NvItemWrite { NvItem = 552, ItemData = new List<byte> { 0x7E, 0x42 } }.Execute(1, Kind.NETWORK, 2000, 2000);
+				NvItemRead read = new NvItemRead { NvItem = 552 };
+				read.Execute(1, Kind.NETWORK, 2000, 2000);
+				Assert.Equal(new byte[] { 0x7E, 0x42 }, read.ItemData.Take(2));
+			}
+			finally
+			{
+				QualcommCommand.UsinQPSTCommandRouter = false;
+				QualcommCommand.QmslInterface = null;
+				QMSL_Interfacing.QMSL.QLIB_DisconnectServer();
+			}
+		}
+
+		[Fact]
 		public void ReplyWithABadCrcIsNotTakenAsTheResponse()
 		{
 			// A diag port that answers every request with its own frame but a wrong CRC.

@@ -22,7 +22,7 @@ namespace Phone
     public class DiagServer
     {
         private const byte BadCommand = 0x13;
-        private const ushort WcdmaBerMode = 10;
+        private const ushort WcdmaBerMode = 13;
         private const ushort WcdmaBerResponseId = 0x1002;
 
         private readonly string stateFile;
@@ -351,7 +351,7 @@ namespace Phone
                 reply.AddRange(BitConverter.GetBytes((ushort)0));
                 reply.AddRange(BitConverter.GetBytes((ushort)1));
                 reply.AddRange(BitConverter.GetBytes(0u));
-                if (code == 0)
+                if (code == 1)
                 {
                     long client = Number(state, "uim:client") + 1;
                     state["uim:client"] = client.ToString();
@@ -368,7 +368,7 @@ namespace Phone
         }
 
         /// <summary>
-        /// FTM: WCDMA non-signalling (mode 10) or an RF command, which is answered with the request
+        /// FTM: WCDMA non-signalling (mode 13) or an RF command, which is answered with the request
         /// itself after recording what it sets and filling in what it reads.
         /// </summary>
         private static byte[] Ftm(PhoneState state, byte[] request)

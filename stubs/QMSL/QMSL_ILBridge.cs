@@ -208,7 +208,7 @@ namespace QMSL_Interfacing
         {
             adcValue = 0;
             List<byte> request = new List<byte> { 0x4B, 0x0B };
-            request.AddRange(BitConverter.GetBytes((ushort)24));
+            request.AddRange(BitConverter.GetBytes((ushort)26));
             request.AddRange(BitConverter.GetBytes((ushort)59));
             request.AddRange(BitConverter.GetBytes(adcType));
             request.AddRange(BitConverter.GetBytes((ushort)0));

@@ -3,8 +3,8 @@ namespace QualcommCommands
     /// <summary>
     /// FTM mode ids, sent as the 16-bit subsystem command code of every FTM request and echoed at
     /// offset 2 of the reply. FTM_MODE_FTM_RF_TEST is 0x69 (see FtmRfTestCommand.SelfTest). The
-    /// other ids only have to be distinct; 11 and 22 are left out because raw FTM requests of the
-    /// tests use them for commands that have no name here.
+    /// other ids only have to be distinct; 4, 9, 11, 22, 36 and 0x8000 are left out because other
+    /// FTM commands send them (Bluetooth, FTM log, WLAN, CheckFtmReady and raw requests).
     /// </summary>
     public enum FTM_Mode_Id_Enum : ushort
     {
@@ -12,30 +12,30 @@ namespace QualcommCommands
         FTM_MODE_ID_WCDMA = 1,
         FTM_MODE_ID_GSM = 2,
         FTM_MODE_ID_CDMA_1X_RX1 = 3,
-        FTM_MODE_ID_CDMA_1X_C2 = 4,
-        FTM_MODE_ID_1X_C3_C = 5,
-        FTM_MODE_ID_1X_C4_C = 6,
-        FTM_MODE_ID_CDMA_1X_CALL = 7,
-        FTM_MODE_CDMA_API_V2 = 8,
-        FTM_MODE_WCDMA_RX1 = 9,
-        FTM_MODE_WCDMA_BER = 10,
-        FTM_MODE_ID_GSM_C2 = 12,
-        FTM_MODE_ID_GSM_EXTENDED_C = 13,
-        FTM_MODE_ID_GSM_EXTENDED_C2 = 14,
-        FTM_MODE_ID_GSM_BER_C2 = 15,
-        FTM_MODE_GSM_BER = 16,
-        FTM_MODE_ID_LTE = 17,
-        FTM_MODE_LTE_RX1 = 18,
-        FTM_MODE_LTE_NS = 19,
-        FTM_MODE_ID_TDSCDMA = 20,
-        FTM_MODE_ID_TDSCDMA_RX1 = 21,
-        FTM_MODE_ID_TDSCDMA_BER = 23,
-        FTM_MODE_RF_COMMON = 24,
-        FTM_MODE_RFM_C = 25,
-        FTM_MODE_RFNV = 26,
-        FTM_MODE_SEQUENCER = 27,
-        FTM_MODE_SE_BER = 28,
-        FTM_MODE_FTM_RF_ANT_TUNER = 29,
+        FTM_MODE_ID_CDMA_1X_C2 = 5,
+        FTM_MODE_ID_1X_C3_C = 6,
+        FTM_MODE_ID_1X_C4_C = 7,
+        FTM_MODE_ID_CDMA_1X_CALL = 8,
+        FTM_MODE_CDMA_API_V2 = 10,
+        FTM_MODE_WCDMA_RX1 = 12,
+        FTM_MODE_WCDMA_BER = 13,
+        FTM_MODE_ID_GSM_C2 = 14,
+        FTM_MODE_ID_GSM_EXTENDED_C = 15,
+        FTM_MODE_ID_GSM_EXTENDED_C2 = 16,
+        FTM_MODE_ID_GSM_BER_C2 = 17,
+        FTM_MODE_GSM_BER = 18,
+        FTM_MODE_ID_LTE = 19,
+        FTM_MODE_LTE_RX1 = 20,
+        FTM_MODE_LTE_NS = 21,
+        FTM_MODE_ID_TDSCDMA = 23,
+        FTM_MODE_ID_TDSCDMA_RX1 = 24,
+        FTM_MODE_ID_TDSCDMA_BER = 25,
+        FTM_MODE_RF_COMMON = 26,
+        FTM_MODE_RFM_C = 27,
+        FTM_MODE_RFNV = 28,
+        FTM_MODE_SEQUENCER = 29,
+        FTM_MODE_SE_BER = 30,
+        FTM_MODE_FTM_RF_ANT_TUNER = 31,
         FTM_MODE_FTM_RF_TEST = 0x69,
         /// <summary>
         /// Not a mode: RfCommand.getRfModeId returns it when the current RF mode names no
@@ -356,12 +356,13 @@ namespace QualcommCommands
     }
 
     /// <summary>
-    /// UIM diag (MMGSDI) sub-commands, the 16-bit subsystem command code of subsystem UIMDIAG.
+    /// UIM diag (MMGSDI) sub-commands, the 16-bit subsystem command code of subsystem UIMDIAG
+    /// (0 and 23 are taken by the SIM read and USIM detect commands).
     /// </summary>
     public enum UIMDIAG_SubCommand_ID_Type : ushort
     {
-        UIMDIAG_MMGSDI_CLIENT_ID_AND_EVT_REG_CMD = 0,
-        UIMDIAG_MMGSDI_CLIENT_ID_AND_EVT_DEREG_CMD = 1,
-        UIMDIAG_MMGSDI_GET_ALL_AVAILABLE_APPS_CMD = 2,
+        UIMDIAG_MMGSDI_CLIENT_ID_AND_EVT_REG_CMD = 1,
+        UIMDIAG_MMGSDI_CLIENT_ID_AND_EVT_DEREG_CMD = 2,
+        UIMDIAG_MMGSDI_GET_ALL_AVAILABLE_APPS_CMD = 3,
     }
 }

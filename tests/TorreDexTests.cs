@@ -10,7 +10,6 @@ using TorreDex;
 using Xunit;
 
 // The tests set process-wide settings (answers file, web host, the parts' links): one test at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Tests
 {

@@ -202,6 +202,17 @@ namespace Tests
 		}
 
 		[Fact]
+		public void EnabledFtmLogIsReadAsynchronously()
+		{
+			StartPhone();
+			new FtmLogEnable { FtmLogId = log_FTM2_id_enum.LOG_FTM2_LOG_1X_AGC, LogPacketIntervalMsec = 50, NumberOfBuffersPerLogPacket = 1 }.Execute(1, Kind.NETWORK, 2000, 2000);
+			CdmaAgcFtmLog log = new CdmaAgcFtmLog();
+			log.ExecuteAsynchronousRead(1, Kind.NETWORK, 2000);
+			Assert.Equal(-512, log.RxAgc);
+			new FtmLogDisable { FtmLogId = log_FTM2_id_enum.LOG_FTM2_LOG_1X_AGC }.Execute(1, Kind.NETWORK, 2000, 2000);
+		}
+
+		[Fact]
 		public void WcdmaEventIsConfirmedOnlyAfterItsCommand()
 		{
 			StartPhone();

@@ -5,8 +5,8 @@
 // the 128 data bytes), file:<path> (EFS files, as for the other sides), esn (hex), diag:mode,
 // diag:event_report, diag:event_mask and diag:log_mask:<equipment> (hex), uim:client (next client
 // id), ftm:rf_mode, ftm:channel, ftm:tx, ftm:rx_agc, ftm:hdet, ftm:lpm_hdet and ftm:adc:<channel> (numbers),
-// ftm:sweep_results (hex, the results of the last cal sweep), wcdma:events
-// (confirmed WCDMA non-signalling events, e.g. "0,1").
+// ftm:sweep_results (hex, the results of the last cal sweep), ftm:log:<id> (hex), wcdma:events
+// (confirmed WCDMA non-signalling events, e.g. "0,1"). Enabled FTM logs are sent as they come.
 //   new DiagServer(stateFile, port).Start()   (port 0 takes a free one; Port tells which)
 using System;
 using System.Collections.Generic;
@@ -70,6 +70,7 @@ namespace Phone
             using (client)
             {
                 NetworkStream stream = client.GetStream();
+                Dictionary<ushort, Timer> logging = new Dictionary<ushort, Timer>();
                 List<byte> frame = new List<byte>();
                 byte[] buffer = new byte[4096];
                 try
@@ -96,13 +97,90 @@ namespace Phone
                                 return;
                             }
                             byte[] framed = Frame(reply);
-                            stream.Write(framed, 0, framed.Length);
+                            lock (stream)
+                            {
+                                stream.Write(framed, 0, framed.Length);
+                            }
+                            this.StartOrStopFtmLog(stream, request, logging);
                         }
                     }
                 }
                 catch (IOException)
                 {
                 }
+                finally
+                {
+                    lock (logging)
+                    {
+                        foreach (Timer timer in logging.Values)
+                        {
+                            timer.Dispose();
+                        }
+                        logging.Clear();
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// FTM log enable (FTM command 9, id 0) starts sending the FTM log (log code 0x117C) of the
+        /// requested log id every interval, until FTM log disable (id 1) stops it. The log data is
+        /// ftm:log:&lt;id&gt; (hex), or else the Rx AGC (ftm:rx_agc) followed by zeros.
+        /// </summary>
+        private void StartOrStopFtmLog(NetworkStream stream, byte[] request, Dictionary<ushort, Timer> logging)
+        {
+            if (request.Length < 12 || request[0] != 0x4B || request[1] != 11 || BitConverter.ToUInt16(request, 2) != 9)
+            {
+                return;
+            }
+            ushort command = BitConverter.ToUInt16(request, 4);
+            ushort logId = BitConverter.ToUInt16(request, 10);
+            lock (logging)
+            {
+                Timer timer;
+                if (logging.TryGetValue(logId, out timer))
+                {
+                    timer.Dispose();
+                    logging.Remove(logId);
+                }
+                if (command != 0 || request.Length < 16)
+                {
+                    return;
+                }
+                int interval = Math.Max(20, (int)BitConverter.ToUInt32(request, 12));
+                logging[logId] = new Timer(_ =>
+                {
+                    byte[] data = PhoneState.Update(this.stateFile, state =>
+                    {
+                        string text = state["ftm:log:" + logId];
+                        if (text != null)
+                        {
+                            return Hex(text, text.Length / 2);
+                        }
+                        byte[] agc = new byte[24];
+                        Array.Copy(BitConverter.GetBytes((short)Number(state, "ftm:rx_agc")), agc, 2);
+                        return agc;
+                    });
+                    List<byte> log = new List<byte> { 0x10, 0 };
+                    log.AddRange(BitConverter.GetBytes((ushort)(14 + data.Length)));
+                    log.AddRange(BitConverter.GetBytes((ushort)(14 + data.Length)));
+                    log.AddRange(BitConverter.GetBytes((ushort)0x117C));
+                    log.AddRange(BitConverter.GetBytes((ulong)DateTime.UtcNow.Ticks));
+                    log.AddRange(BitConverter.GetBytes(logId));
+                    log.AddRange(data);
+                    byte[] framed = Frame(log.ToArray());
+                    try
+                    {
+                        lock (stream)
+                        {
+                            stream.Write(framed, 0, framed.Length);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        // The host closed the connection; the timer goes with it.
+                    }
+                }, null, interval, interval);
             }
         }
 

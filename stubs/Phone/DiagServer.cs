@@ -185,8 +185,8 @@ namespace Phone
         }
 
         /// <summary>
-        /// Unescapes a frame (without its flag); a frame whose CRC does not match becomes a bad
-        /// command request. Empty frames (flags in a row) give null.
+        /// Unescapes a frame (without its flag); a frame whose CRC does not match becomes the bad
+        /// command reply (0x13 and the frame). Empty frames (flags in a row) give null.
         /// </summary>
         private static byte[] Unframe(List<byte> frame)
         {
@@ -201,7 +201,8 @@ namespace Phone
             }
             if (data.Count < 3 || Crc(data, data.Count - 2) != (ushort)(data[data.Count - 2] | (data[data.Count - 1] << 8)))
             {
-                return new byte[] { BadCommand };
+                data.Insert(0, BadCommand);
+                return data.ToArray();
             }
             return data.GetRange(0, data.Count - 2).ToArray();
         }
@@ -247,6 +248,7 @@ namespace Phone
         {
             switch (request[0])
             {
+                case BadCommand: return request;
                 case 0x0C: return DmssStatus(state);
                 case 0x26: return NvRead(state, request);
                 case 0x27: return NvWrite(state, request);

@@ -81,6 +81,13 @@ namespace CfcNexTest.DataAccess
 
 
     }
+    /// <summary>
+    /// Unit_Data_Set field names; const, as data attributes take them.
+    /// </summary>
+    public static class TestConstants
+    {
+        public const string ULMA1_FieldName = "ULMA1";
+    }
     public enum PhonePartStatus
     {
         Unknown = 0,

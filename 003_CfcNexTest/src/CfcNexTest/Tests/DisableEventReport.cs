@@ -1,5 +1,5 @@
 using CfcNexTest.DataAccess;
-using CfcNexTest.QualcommCommands;
+using QualcommCommands;
 using System;
 using System.Reflection;
 using System.Diagnostics;
@@ -28,7 +28,7 @@ namespace CfcNexTest.Tests
             int status = (int)CfcNexTestErrorCodes.OK;
             QualcommCommands.QualcommRawCommand localQcomRaw;
             // New raw command object for each run.
-            localQcomRaw = new CfcNexTest.QualcommCommands.QualcommRawCommand();
+            localQcomRaw = new QualcommCommands.QualcommRawCommand();
 
             step = MethodBase.GetCurrentMethod().Name;
 

@@ -1,5 +1,5 @@
 using CfcNexTest.DataAccess;
-using CfcNexTest.QualcommCommands;
+using QualcommCommands;
 using System;
 using System.Diagnostics;
 using System.Reflection;

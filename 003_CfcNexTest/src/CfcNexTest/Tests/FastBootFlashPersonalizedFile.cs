@@ -9,7 +9,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using CfcNexTest.DataAccess;
 using System.Windows.Forms;
-using PnPDeviceManagement.InterfaceDescriptorTypeHelper;
+using static PnPDeviceManagement.InterfaceDescriptorTypeHelper;
 using CfcNexTest;
 using testcommandsharp;
 

@@ -152,7 +152,7 @@ namespace CfcNexTest.Tests
                 parametricdata.ErrorMessage = tce.Message;
                 returncode = (int)CfcNexTestErrorCodes.FormattingMsdDeviceFailed;
                 string logStr = string.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", tce.ErrorCode, tce.Message, tce.StackTrace);
-                Logger.LogMessage(LogGroup, functionname, logStr, System.Diagnostics.TraceEventType.Error, this.AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, functionname, logStr, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
             }
             catch (Exception e)
             {

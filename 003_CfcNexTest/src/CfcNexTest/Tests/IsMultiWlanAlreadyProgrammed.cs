@@ -107,7 +107,7 @@ namespace CfcNexTest.Tests
         // 4B 0B 16 00 00 00 0A 00 00 00 02 00 01 00 ** first byte is the command might be 0B ** sub system is third byte
         errorCode = (int)CfcNexTestErrorCodes.WLANSetUserMode;
         string ftmsetusermode = "4B0B160000000A00000002000100";
-        errorCode = qualcommRawCommand.Execute(ftmsetusermode, portNumber, BaseTest.SetProductAttributes.FtmInterfaceType, BaseTest.WriteTimeOutInMilliseconds, BaseTest.ReadTimeOutInMilliseconds);
+        errorCode = qualcommRawCommand.Execute(ftmsetusermode, portNumber, SetProductAttributes.FtmInterfaceType, BaseTest.WriteTimeOutInMilliseconds, BaseTest.ReadTimeOutInMilliseconds);
         if (errorCode != 0)
         {
           errString = string.Format("unable to start WLAN radio in FTM mode with FTM command return code {0}", errorCode);
@@ -119,7 +119,7 @@ namespace CfcNexTest.Tests
         // write FTMWlanGetMacAddress
         errorCode = (int)CfcNexTestErrorCodes.WLANGetMacAddressFromRadio;
         string ftmWlanGetMacAddress = "4B0B160000001C00000002000300203024000000000004000000000000000000000000000000000000000000000000000000";
-        errorCode = qualcommRawCommand.Execute(ftmWlanGetMacAddress, portNumber, BaseTest.SetProductAttributes.FtmInterfaceType, BaseTest.WriteTimeOutInMilliseconds, BaseTest.ReadTimeOutInMilliseconds);
+        errorCode = qualcommRawCommand.Execute(ftmWlanGetMacAddress, portNumber, SetProductAttributes.FtmInterfaceType, BaseTest.WriteTimeOutInMilliseconds, BaseTest.ReadTimeOutInMilliseconds);
         if (errorCode != 0)
         {
           errString = string.Format("Failed to read WLAN MAC addresses with FTM command return code {0}", errorCode);
@@ -168,7 +168,7 @@ namespace CfcNexTest.Tests
         // write FTMSetUserMode 0
         errorCode = (int)CfcNexTestErrorCodes.WLANSetUserMode;
         ftmsetusermode = "4B0B160000000A00000002000200";
-        errorCode = qualcommRawCommand.Execute(ftmsetusermode, portNumber, BaseTest.SetProductAttributes.FtmInterfaceType, BaseTest.WriteTimeOutInMilliseconds, BaseTest.ReadTimeOutInMilliseconds);
+        errorCode = qualcommRawCommand.Execute(ftmsetusermode, portNumber, SetProductAttributes.FtmInterfaceType, BaseTest.WriteTimeOutInMilliseconds, BaseTest.ReadTimeOutInMilliseconds);
         if (errorCode != 0)
         {
           errString = string.Format("Failed to stop WLAN module with FTM command return code {0}", errorCode);

@@ -98,7 +98,7 @@ namespace CfcNexTest.Tests
                     return rtnVal;
                 }
             }
-            catch (Pritatro.DraleBex.testcommandsharp.TestCommandException tcex)
+            catch (global::testcommandsharp.TestCommandException tcex)
             {
                 parametricdata.ErrorMessage = tcex.Message;
                 rtnVal = (int)CfcNexTestErrorCodes.UnlockingSubsidyLockFailedUnableToReadLockSeem;

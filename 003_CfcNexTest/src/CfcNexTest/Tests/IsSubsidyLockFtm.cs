@@ -1,5 +1,5 @@
 using CfcNexTest.DataAccess;
-using CfcNexTest.QualcommCommands;
+using QualcommCommands;
 using System;
 using System.Reflection;
 using System.Diagnostics;
@@ -46,7 +46,7 @@ namespace CfcNexTest.Tests
             string step;
             int status = (int)CfcNexTestErrorCodes.OK;
             QualcommCommands.QualcommRawCommand localQcomRaw;
-            localQcomRaw = new CfcNexTest.QualcommCommands.QualcommRawCommand();
+            localQcomRaw = new QualcommCommands.QualcommRawCommand();
             string ftmAsyncReadCommand;
             string transactionID;
             GetMaskRequest localGetMaskRequest = new GetMaskRequest();

@@ -1,5 +1,5 @@
 using CfcNexTest.DataAccess;
-using CfcNexTest.QualcommCommands;
+using QualcommCommands;
 using Pritatro.DraleBex.Conversions;
 using System;
 using System.Collections.Generic;

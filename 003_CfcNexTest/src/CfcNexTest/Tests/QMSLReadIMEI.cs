@@ -2,7 +2,7 @@ using Pritatro.DraleBex.Conversions;
 using System;
 using System.Globalization;
 using System.Reflection;
-using static QualcommCommands;
+using QualcommCommands;
 
 namespace CfcNexTest.Tests
 {

@@ -142,7 +142,7 @@ namespace CfcNexTest.Tests
                     rtnVal = disableEventReport.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
                 }
             }
-            catch (Pritatro.DraleBex.testcommandsharp.TestCommandException tcex)
+            catch (global::testcommandsharp.TestCommandException tcex)
             {
                 parametricdata.ErrorMessage = tcex.Message;
                 rtnVal = (int)CfcNexTestErrorCodes.SetupNwscpPasscodeInFileFailed;

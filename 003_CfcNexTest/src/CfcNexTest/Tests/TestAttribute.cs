@@ -18,6 +18,15 @@ namespace CfcNexTest.Tests
             CqaGroup = string.Empty;
         }
 
+        public TestAttribute(string code, string name, string group, string cqaGroup, string description)
+        {
+            Code = code;
+            Name = name;
+            Group = group;
+            CqaGroup = cqaGroup;
+            Description = description;
+        }
+
         public string Code   //The Code of the test
         { get; set; }
 

@@ -18,6 +18,12 @@ namespace CfcNexTest.Tests
             Description = string.Empty;
         }
 
+        public TestParameterAttribute(string defaultValue, string description)
+        {
+            DefaultValue = defaultValue;
+            Description = description;
+        }
+
         public string DefaultValue
         { get; set; } //Default value of the test parameter
         public string Description   //Description of the property

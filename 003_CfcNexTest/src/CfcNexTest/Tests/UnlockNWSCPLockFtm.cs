@@ -282,7 +282,7 @@ namespace CfcNexTest.Tests
                 }
             }
 
-            catch (Pritatro.DraleBex.testcommandsharp.TestCommandException tcex)
+            catch (global::testcommandsharp.TestCommandException tcex)
             {
                 parametricdata.ErrorMessage = tcex.Message;
                 rtnVal = (int)CfcNexTestErrorCodes.UnLockNWSCPSubsidyLockFailed;

@@ -7,7 +7,7 @@ using System.Diagnostics;
 using System.Collections;
 using System.Collections.Generic;   
 using Pritatro.AndroidInterface;
-using PnPDeviceManagement.InterfaceDescriptorTypeHelper;
+using static PnPDeviceManagement.InterfaceDescriptorTypeHelper;
 
 namespace CfcNexTest.Tests
 {

@@ -37,7 +37,7 @@ namespace CfcNexTest.Tests
             int testStatus = testPassed;
             string strLogMessage = string.Empty;
 
-            CfcNexTest.QualcommCommands.QualcommRawCommand QualcommRawCommand = new CfcNexTest.QualcommCommands.QualcommRawCommand();
+            QualcommCommands.QualcommRawCommand QualcommRawCommand = new QualcommCommands.QualcommRawCommand();
 
             try
             {

@@ -54,7 +54,7 @@ namespace CfcNexTest.Tests
                 // calls further down.
                 if (!CfcTestUtilities.ValidateLength(businessImeiValue, CfcNexTestConstants.IMEI_LENGTH,
                                                      CfcNexTestConstants.IMEI_CHECK_LENGTH) ||
-                    !businessImeiValue.IsDecimal())
+                    !CfcTestUtilities.IsDecimal(businessImeiValue))
                 {
                     formattedErrorString = string.Format("value from business system for {0} is {1} is invalid", FIELDNAME,
                                                          businessImeiValue);

@@ -53,7 +53,7 @@ namespace CfcNexTest.Tests
                 // MEID_COMPARE_LENGTH characters in both strings.
                 if (!CfcTestUtilities.ValidateLength(businessMeidValue, CfcNexTestConstants.MEID_LENGTH,
                                                      CfcNexTestConstants.MEID_CHECK_LENGTH) ||
-                    !businessMeidValue.IsDecimal())
+                    !CfcTestUtilities.IsDecimal(businessMeidValue))
                 {
                     formattedErrorString = string.Format("value from business system for {0} is {1} is invalid", FIELDNAME,
                                                          businessMeidValue);

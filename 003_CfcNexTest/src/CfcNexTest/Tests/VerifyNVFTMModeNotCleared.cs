@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using System.Reflection;
-using static QualcommCommands;
+using QualcommCommands;
 using Pritatro.DraleBex.Conversions;
 
 namespace CfcNexTest.Tests

@@ -8,7 +8,7 @@ using System.Collections.Generic;
  
 using CfcNexTest.DataAccess;
 
-using PnPDeviceManagement.InterfaceDescriptorTypeHelper;
+using static PnPDeviceManagement.InterfaceDescriptorTypeHelper;
 using CfcNexTest;
 using testcommandsharp;
 

@@ -173,6 +173,16 @@ namespace Tests
 		}
 
 		[Fact]
+		public void GraphicsBarcodeReadsBackAndImagesJoin()
+		{
+			IGraphics graphics = loader.LoadInterface<IGraphics>();
+			System.Drawing.Bitmap barcode = (System.Drawing.Bitmap)graphics.Barcode("490154203237518");
+			Assert.Equal("490154203237518", new ZXing.BarcodeReader().Decode(barcode).Text);
+			System.Drawing.Image joined = graphics.JoinImages(new List<System.Drawing.Image> { barcode, barcode });
+			Assert.Equal(barcode.Height * 2, joined.Height);
+		}
+
+		[Fact]
 		public void ConvertCheckDigitAndPseudoEsn()
 		{
 			IConvert convert = loader.LoadInterface<IConvert>();

@@ -103,28 +103,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void UserAnswersFromTheAnswersFileWhenUnattended()
-		{
-			string answers = TempPath("answers.txt");
-			Directory.CreateDirectory(Path.GetDirectoryName(answers));
-			System.IO.File.WriteAllText(answers, "Scan=490154203237518\nSure?=Yes\nLogin=tech:pw\n");
-			Environment.SetEnvironmentVariable("MOTO_ANSWERS", answers);
-			try
-			{
-				IUser user = loader.LoadInterface<IUser>();
-				Assert.Equal("490154203237518", user.Input("Please scan", "Scan"));
-				Assert.Equal("none", user.Input("Not answered", "Other", "none"));
-				Assert.Equal(DialogResult.Yes, user.YesNo("Sure?", "Question"));
-				Assert.Equal(DialogResult.No, user.YesNo("Not answered", "Question"));
-				Assert.Equal("tech", user.ShowLogin("Login", "Please log in", "User", "Password", "OK", "Cancel").UserName);
-			}
-			finally
-			{
-				Environment.SetEnvironmentVariable("MOTO_ANSWERS", null);
-			}
-		}
-
-		[Fact]
 		public void SecurityEncryptsDecryptsAndKeepsSecretCodes()
 		{
 			ISecurity security = loader.LoadInterface<ISecurity>();

@@ -112,23 +112,25 @@ namespace Moto
 		{
 			get
 			{
+				string dir = Environment.GetEnvironmentVariable("MOTO_STORAGE");
+				if (!string.IsNullOrEmpty(dir))
+				{
+					Directory.CreateDirectory(dir);
+					return dir;
+				}
 				if (commonStorageDir == null)
 				{
-					string dir = Environment.GetEnvironmentVariable("MOTO_STORAGE");
-					if (string.IsNullOrEmpty(dir))
+					dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), storageDirName);
+					try
 					{
-						dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), storageDirName);
-						try
-						{
-							Directory.CreateDirectory(dir);
-							string probe = Path.Combine(dir, ".write");
-							System.IO.File.WriteAllText(probe, string.Empty);
-							System.IO.File.Delete(probe);
-						}
-						catch (Exception e) when (e is UnauthorizedAccessException || e is IOException)
-						{
-							dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), storageDirName);
-						}
+						Directory.CreateDirectory(dir);
+						string probe = Path.Combine(dir, ".write");
+						System.IO.File.WriteAllText(probe, string.Empty);
+						System.IO.File.Delete(probe);
+					}
+					catch (Exception e) when (e is UnauthorizedAccessException || e is IOException)
+					{
+						dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), storageDirName);
 					}
 					Directory.CreateDirectory(dir);
 					commonStorageDir = dir;

@@ -54,6 +54,8 @@ namespace Tests
 			Assert.Contains("[MotoService.Program] motoservice", log);
 			Assert.Contains("Linked CfcNexTest (EllaNo.Moto)", log);
 			Assert.Contains("Linked PelvoMex (PelvoMex.Moto)", log);
+			Assert.Contains("Linked torredex (TorreDex.Link.Moto)", log);
+			Assert.Contains("Linked CyvaTec (CyvaTec.Torlalio)", log);
 		}
 
 		[Fact]

@@ -18,17 +18,34 @@ namespace Tests
 	/// 001's IWeb (CyvaTec.Web, its link set up by a MotoWrapper for "Torlalio" as the host does) against
 	/// the web stand-in (stubs/Web) on a free 127.0.0.1 port and the token stand-in (stubs/Token).
 	/// </summary>
+	[Collection("Links")]
 	public class WebTests
 	{
 		const string Sn = "351234567890123";
 		const string Unknown = "359999999999999";
 		static readonly string Updates = Path.GetTempFileName();
 
+		static readonly global::Web.WebServer Server = new global::Web.WebServer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "web.xml"), Updates, 0);
+		static readonly ILoader Loader = FakeLoader();
+
 		static WebTests()
 		{
-			var server = new global::Web.WebServer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "web.xml"), Updates, 0);
-			server.Start();
-			Environment.SetEnvironmentVariable("CYVATEC_WEB_HOST", "http://127.0.0.1:" + server.Port);
+			Server.Start();
+		}
+
+		/// <summary>
+		/// The link is process-wide (the start's test links it too): each test links it to this loader.
+		/// </summary>
+		public WebTests()
+		{
+			Environment.SetEnvironmentVariable("CYVATEC_WEB_HOST", "http://127.0.0.1:" + Server.Port);
+			var link = new TorlalioWrapper();
+			link.LoadFrom(typeof(CyvaTec.Web).Assembly);
+			link.SetStatic(Loader);
+		}
+
+		static ILoader FakeLoader()
+		{
 			var services = new Dictionary<Type, Func<object>>
 			{
 				{ typeof(ILog), () => Fake<ILog>((m, a) => null) },
@@ -58,9 +75,7 @@ namespace Tests
 					});
 				} },
 			};
-			var link = new TorlalioWrapper();
-			link.LoadFrom(typeof(CyvaTec.Web).Assembly);
-			link.SetStatic(Fake<ILoader>((m, a) => services[m.GetGenericArguments()[0]]()));
+			return Fake<ILoader>((m, a) => services[m.GetGenericArguments()[0]]());
 		}
 
 		class TorlalioWrapper : TorneTo.MotoWrapper

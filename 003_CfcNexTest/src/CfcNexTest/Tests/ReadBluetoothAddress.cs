@@ -7,8 +7,6 @@ using System.Windows.Forms;
 using CfcNexTest.DataAccess;
 using PnPDeviceManagement;
 using testcommandsharp;
-using CfcTestValidation;
-using CfcNexTest.Common;
 
 namespace CfcNexTest.Tests
 {
@@ -40,7 +38,7 @@ namespace CfcNexTest.Tests
 
         #region PreConditionEnum
         
-        [CfcTestValidation.PreCondition]
+        [PreCondition]
         public enum PreConditionEnum
         {
             /// <summary>
@@ -234,7 +232,7 @@ namespace CfcNexTest.Tests
 
         #region PreConditionEnum
 
-        [CfcTestValidation.PreCondition]
+        [PreCondition]
         public enum PreConditionEnum
         {
             /// <summary>
@@ -356,7 +354,7 @@ namespace CfcNexTest.Tests
 
         #region PreConditionEnum
 
-        [CfcTestValidation.PreCondition]
+        [PreCondition]
         public enum PreConditionEnum
         {
             /// <summary>
@@ -486,7 +484,7 @@ namespace CfcNexTest.Tests
 
         #region PreConditionEnum
 
-        [CfcTestValidation.PreCondition]
+        [PreCondition]
         public enum PreConditionEnum
         {
             /// <summary>
@@ -591,7 +589,7 @@ namespace CfcNexTest.Tests
 
         #region PreConditionEnum
 
-        [CfcTestValidation.PreCondition]
+        [PreCondition]
         public enum PreConditionEnum
         {
             /// <summary>

@@ -142,6 +142,7 @@ namespace PelvoMex
             {
                 Moto.Log.Info(TAG, string.Format("Set station descriptor: {0} with macId: {1}", newDescriptor.ToString(), macId));
                 Configurations.StationDescriptor = newDescriptor;
+                Configurations.UpdateStationIdFile();
             }
 
             MergeFirmwaresFolders(Configurations.FirmwarePath0, Configurations.SharedFirmwarePath);

@@ -27,6 +27,7 @@ namespace Tests
 		public PelvoMexFixture()
 		{
 			Environment.SetEnvironmentVariable("MOTO_STORAGE", Storage);
+			Moto.File.StorageDirName = Moto.File.StorageDirName;	// reads MOTO_STORAGE again
 			Server = new SRP.SrpServer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "srp-data"), Path.Combine(Storage, "..", "srp"));
 			Server.Start(0);
 			Environment.SetEnvironmentVariable(SRPOperationRest.BASE_URL_VARIABLE, Server.BaseUrl);

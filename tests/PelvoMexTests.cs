@@ -27,7 +27,8 @@ namespace Tests
 		public PelvoMexFixture()
 		{
 			Environment.SetEnvironmentVariable("MOTO_STORAGE", Storage);
-			Server = new SRP.SrpServer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"), Path.Combine(Storage, "..", "srp"));
+			Moto.File.StorageDirName = Moto.File.StorageDirName;	// reads MOTO_STORAGE again
+			Server = new SRP.SrpServer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "srp-data"), Path.Combine(Storage, "..", "srp"));
 			Server.Start(0);
 			Environment.SetEnvironmentVariable(SRPOperationRest.BASE_URL_VARIABLE, Server.BaseUrl);
 			Loader = new TestLoader(new MotoService.Loader(AppDomain.CurrentDomain.BaseDirectory), User);

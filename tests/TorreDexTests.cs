@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using CfcNexTest.DataAccess;
 using IMoto;
 using MotoService;
 using TorreDex;
@@ -112,19 +111,6 @@ namespace Tests
 			File.Delete(image);
 		}
 
-		[Fact]
-		public void OrderInfoCarriesBothImeisTheSkuAndPcbProgramming()
-		{
-			UseCaseIs(UseCase.Pcb_Program);
-			device.Model = "XT2041-4-DS";
-			cache.Store("serialNumber", Active);
-			cache.Store("dualSerialNumber", Dual);
-			Assert.Equal(StepResult.Passed, Run("SetOrderInfoSetup"));
-			Dictionary<string, string> unit = cache.Read<NexTestCfcDataToolkit>("orderInfo").UnitDataSet.GetRows().Single();
-			Assert.Equal(new[] { Active, Dual, Active, "0000000000", "XT2041-4", "yes" }, new[] { "IMEI", "IMEI2", "MEID", "MSN", "SKU", "PCB_PROGRAMMING" }.Select(k => unit[k]));
-			Assert.True(cache.Contains("phoneId"));
-		}
-
 		static string Encrypted(string serialNumber)
 		{
 			using (MemoryStream output = new MemoryStream())
@@ -156,20 +142,5 @@ namespace Tests
 			}
 		}
 
-		[Fact]
-		public void RecipeRunsTheSetupStepsAroundTheCfcTestsThatSkipWhenTold()
-		{
-			string recipe = Path.Combine(dir, "recipe.xml");
-			File.WriteAllText(recipe, "<Recipe xmlns='http://www.pritatro.com/globaltest/nextest2010/cfcrecipe'><RecipeSections><MainEntry>" +
-				"<Test><TestName>Skipped</TestName><ApiToExecute>CfcNexTest.Tests.Delay</ApiToExecute><Skip>true</Skip></Test>" +
-				"<Test><TestName>AfterMissing</TestName><ApiToExecute>CfcNexTest.Tests.Delay</ApiToExecute><PreConditionTestName>Skipped</PreConditionTestName><PreConditionValue>TestPassed</PreConditionValue></Test>" +
-				"</MainEntry></RecipeSections></Recipe>");
-			cache.Store("useCaseData", new UseCaseData { UseCaseName = UseCase.Program_Wifi_only, RecipeFileName = recipe });
-			IRecipeCreator creator = loader.LoadInterfaces<IRecipeCreator>(new List<string> { "torredex" }).Single();
-			List<string> steps = creator.CreateRecipe(new DeviceManager(), UseCase.Program_Wifi_only, 1, null, null, cache);
-			Assert.Equal(new[] { "SetOrderInfoSetup", "Skipped", "AfterMissing", "SetFactoryFlagsSetup" }, steps);
-			Assert.All(steps.Skip(1).Take(2), s => Assert.Equal(StepResult.Skip, creator.CreateStep(s, cache).Run(device, cache)));
-			Assert.Equal(3, cache.Read<int>("sequenceNumber"));
-		}
 	}
 }

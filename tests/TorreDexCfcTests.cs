@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using CfcNexTest.DataAccess;
+using IMoto;
+using MotoService;
+using TorreDex;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// 004's steps that hand over to 003: the CFC order info, and the recipe creator's CfcTest steps.
+	/// </summary>
+	public class TorreDexCfcTests : IDisposable
+	{
+		readonly Loader loader = new Loader(AppDomain.CurrentDomain.BaseDirectory);
+		readonly string dir = Path.Combine(Path.GetTempPath(), "torredex-cfc-" + Guid.NewGuid().ToString("N"));
+		readonly Cache cache = new Cache();
+		readonly Device device = new Device(1, 0);
+		const string Active = "351234567890132", Dual = "351234567890140";
+
+		public TorreDexCfcTests()
+		{
+			Directory.CreateDirectory(dir);
+			new Moto.Link().SetStatic(loader);
+			new EllaNo.Moto().SetStatic(loader);
+		}
+
+		public void Dispose()
+		{
+			Directory.Delete(dir, true);
+		}
+
+		[Fact]
+		public void OrderInfoCarriesBothImeisTheSkuAndPcbProgramming()
+		{
+			cache.Store("useCaseData", new UseCaseData { UseCaseName = UseCase.Pcb_Program, MSMarketName = "moto g" });
+			device.Model = "XT2041-4-DS";
+			cache.Store("serialNumber", Active);
+			cache.Store("dualSerialNumber", Dual);
+			Assert.Equal(StepResult.Passed, SetupTest.CreateTest("SetOrderInfoSetup", null).Run(device, cache));
+			Dictionary<string, string> unit = cache.Read<NexTestCfcDataToolkit>("orderInfo").UnitDataSet.GetRows().Single();
+			Assert.Equal(new[] { Active, Dual, Active, "0000000000", "XT2041-4", "yes" }, new[] { "IMEI", "IMEI2", "MEID", "MSN", "SKU", "PCB_PROGRAMMING" }.Select(k => unit[k]));
+			Assert.True(cache.Contains("phoneId"));
+		}
+
+		[Fact]
+		public void RecipeRunsTheSetupStepsAroundTheCfcTestsThatSkipWhenTold()
+		{
+			string recipe = Path.Combine(dir, "recipe.xml");
+			File.WriteAllText(recipe, "<Recipe xmlns='http://www.pritatro.com/globaltest/nextest2010/cfcrecipe'><RecipeSections><MainEntry>" +
+				"<Test><TestName>Skipped</TestName><ApiToExecute>CfcNexTest.Tests.Delay</ApiToExecute><Skip>true</Skip></Test>" +
+				"<Test><TestName>AfterMissing</TestName><ApiToExecute>CfcNexTest.Tests.Delay</ApiToExecute><PreConditionTestName>Skipped</PreConditionTestName><PreConditionValue>TestPassed</PreConditionValue></Test>" +
+				"</MainEntry></RecipeSections></Recipe>");
+			cache.Store("useCaseData", new UseCaseData { UseCaseName = UseCase.Program_Wifi_only, RecipeFileName = recipe });
+			IRecipeCreator creator = loader.LoadInterfaces<IRecipeCreator>(new List<string> { "torredex" }).Single();
+			List<string> steps = creator.CreateRecipe(new DeviceManager(), UseCase.Program_Wifi_only, 1, null, null, cache);
+			Assert.Equal(new[] { "SetOrderInfoSetup", "Skipped", "AfterMissing", "SetFactoryFlagsSetup" }, steps);
+			Assert.All(steps.Skip(1).Take(2), s => Assert.Equal(StepResult.Skip, creator.CreateStep(s, cache).Run(device, cache)));
+			Assert.Equal(3, cache.Read<int>("sequenceNumber"));
+		}
+	}
+}

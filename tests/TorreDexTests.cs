@@ -130,7 +130,7 @@ namespace Tests
 			File.WriteAllLines(Path.Combine(folder, "a.txt"), numbers.Select(Encrypted));
 			try
 			{
-				new TempTest().Testing(null);
+				loader.LoadInterface<ITempTest>().Testing(null);
 				SerialNumberStorex pool = new SerialNumberStorex(Moto.File.PathJoin(Moto.File.CommonStorageDir, "SerialNumbers"));
 				Assert.Equal(numbers, new[] { pool.FindNextSerialNumber(model), pool.FindNextSerialNumber(model) });
 				Assert.False(pool.SerialNumbersAvailable(model));

@@ -46,20 +46,28 @@ namespace Tests
 			Assert.True(cache.Contains("phoneId"));
 		}
 
+		static string Test(string name, string delay, string more = "<PreConditionTestName />") =>
+			$"<Test><TestName>{name}</TestName><ApiToExecute>CfcNexTest.Tests.Delay</ApiToExecute>{more}<Parameters><TestParameter><ParamName>DelayTimeInMilliseconds</ParamName><Value>{delay}</Value></TestParameter></Parameters></Test>";
+
 		[Fact]
-		public void RecipeRunsTheSetupStepsAroundTheCfcTestsThatSkipWhenTold()
+		public void RecipeRunsTheCfcTestsWithTheirSkipPreconditionAndRetryRules()
 		{
 			string recipe = Path.Combine(dir, "recipe.xml");
 			File.WriteAllText(recipe, "<Recipe xmlns='http://www.pritatro.com/globaltest/nextest2010/cfcrecipe'><RecipeSections><MainEntry>" +
-				"<Test><TestName>Skipped</TestName><ApiToExecute>CfcNexTest.Tests.Delay</ApiToExecute><Skip>true</Skip></Test>" +
-				"<Test><TestName>AfterMissing</TestName><ApiToExecute>CfcNexTest.Tests.Delay</ApiToExecute><PreConditionTestName>Skipped</PreConditionTestName><PreConditionValue>TestPassed</PreConditionValue></Test>" +
+				Test("Wait", "0") + Test("Skipped", "0", "<PreConditionTestName /><Skip>true</Skip>") +
+				Test("AfterWait", "0", "<PreConditionTestName>Wait</PreConditionTestName><PreConditionValue>TestPassed</PreConditionValue>") +
+				Test("AfterSkipped", "0", "<PreConditionTestName>Skipped</PreConditionTestName><PreConditionValue>TestPassed</PreConditionValue>") +
+				Test("Retried", "-2", "<MaxAttempts>3</MaxAttempts><StopOnFail>false</StopOnFail><PreConditionTestName />") + Test("Stopping", "-2") +
 				"</MainEntry></RecipeSections></Recipe>");
 			cache.Store("useCaseData", new UseCaseData { UseCaseName = UseCase.Program_Wifi_only, RecipeFileName = recipe });
 			IRecipeCreator creator = loader.LoadInterfaces<IRecipeCreator>(new List<string> { "torredex" }).Single();
 			List<string> steps = creator.CreateRecipe(new DeviceManager(), UseCase.Program_Wifi_only, 1, null, null, cache);
-			Assert.Equal(new[] { "SetOrderInfoSetup", "Skipped", "AfterMissing", "SetFactoryFlagsSetup" }, steps);
-			Assert.All(steps.Skip(1).Take(2), s => Assert.Equal(StepResult.Skip, creator.CreateStep(s, cache).Run(device, cache)));
-			Assert.Equal(3, cache.Read<int>("sequenceNumber"));
+			Assert.Equal(new[] { "SetOrderInfoSetup", "Wait", "Skipped", "AfterWait", "AfterSkipped", "Retried", "Stopping", "SetFactoryFlagsSetup" }, steps);
+			cache.Store("orderInfo", new NexTestCfcDataToolkit());
+			cache.Store("phoneId", new PhoneIdentifiers());
+			List<StepResult> results = steps.Skip(1).Take(6).Select(s => creator.CreateStep(s, cache).Run(device, cache)).ToList();
+			Assert.Equal(new List<StepResult> { StepResult.Success, StepResult.Skip, StepResult.Success, StepResult.Skip, StepResult.Warning, StepResult.ErrorStop }, results);
+			Assert.Equal(7, cache.Read<int>("sequenceNumber"));
 		}
 	}
 }

@@ -25,6 +25,7 @@ namespace Tests
 		readonly Loader loader = new Loader(AppDomain.CurrentDomain.BaseDirectory);
 		readonly string dir = Path.Combine(Path.GetTempPath(), "torredex-" + Guid.NewGuid().ToString("N"));
 		readonly string webHost = Environment.GetEnvironmentVariable("CYVATEC_WEB_HOST");
+		readonly string storageSetting = Environment.GetEnvironmentVariable("MOTO_STORAGE"), storage = Moto.File.CommonStorageDir;
 		readonly Cache cache = new Cache();
 		readonly Device device = new Device(1, 0);
 
@@ -44,6 +45,7 @@ namespace Tests
 			Directory.CreateDirectory(dir);
 			Environment.SetEnvironmentVariable("MOTO_ANSWERS", Path.Combine(dir, "answers.txt"));
 			Environment.SetEnvironmentVariable("CYVATEC_WEB_HOST", "http://127.0.0.1:" + Server.Port);
+			StorageIn(Path.Combine(dir, "storage"));
 			new Moto.Link().SetStatic(loader);
 			new TorreDex.Link.Moto().SetStatic(loader);
 			var web = new WebLink();
@@ -56,7 +58,18 @@ namespace Tests
 		{
 			Environment.SetEnvironmentVariable("MOTO_ANSWERS", null);
 			Environment.SetEnvironmentVariable("CYVATEC_WEB_HOST", webHost);
+			StorageIn(storage);
+			Environment.SetEnvironmentVariable("MOTO_STORAGE", storageSetting);
 			Directory.Delete(dir, true);
+		}
+
+		// Setting StorageDirName makes motoutil's File read MOTO_STORAGE again; the storage the
+		// other tests found is given back afterwards.
+		static void StorageIn(string folder)
+		{
+			Environment.SetEnvironmentVariable("MOTO_STORAGE", folder);
+			Moto.File.StorageDirName = Moto.File.StorageDirName;
+			Assert.Equal(folder, Moto.File.CommonStorageDir);
 		}
 
 		class WebLink : TorneTo.MotoWrapper
@@ -107,7 +120,6 @@ namespace Tests
 			{
 				Assert.Equal(Moto.Graphics.JoinImages(new List<Image> { Moto.Graphics.Barcode(Active), Moto.Graphics.Barcode(Dual) }).Size, shown.Size);
 			}
-			File.Delete(image);
 		}
 
 		static string Encrypted(string serialNumber)
@@ -122,24 +134,14 @@ namespace Tests
 		[Fact]
 		public void SerialPoolHandsOutEachNumberOnceAndMarksItUsed()
 		{
-			string model = "pool" + Guid.NewGuid().ToString("N");
-			string folder = Path.Combine(Moto.File.CommonStorageDir, "SerialNumbers", model);
+			string folder = Path.Combine(Moto.File.CommonStorageDir, "SerialNumbers", "XT2041");
 			Directory.CreateDirectory(folder);
-			string[] numbers = { "35" + DateTime.Now.Ticks.ToString("D13").Substring(0, 13), "36" + DateTime.Now.Ticks.ToString("D13").Substring(0, 13) };
-			File.WriteAllLines(Path.Combine(folder, "a.txt"), numbers.Select(Encrypted));
-			try
-			{
-				loader.LoadInterface<ITempTest>().Testing(null);
-				SerialNumberStorex pool = new SerialNumberStorex(Moto.File.PathJoin(Moto.File.CommonStorageDir, "SerialNumbers"));
-				Assert.Equal(numbers, new[] { pool.FindNextSerialNumber(model), pool.FindNextSerialNumber(model) });
-				Assert.False(pool.SerialNumbersAvailable(model));
-				Assert.Contains(numbers[1], Moto.File.ReadText(Path.Combine(Moto.File.CommonStorageDir, "SerialNumbers", "used.json")));
-			}
-			finally
-			{
-				Directory.Delete(folder, true);
-			}
+			File.WriteAllLines(Path.Combine(folder, "a.txt"), new[] { Active, Dual }.Select(Encrypted));
+			loader.LoadInterface<ITempTest>().Testing(null);
+			SerialNumberStorex pool = new SerialNumberStorex(Moto.File.PathJoin(Moto.File.CommonStorageDir, "SerialNumbers"));
+			Assert.Equal(new[] { Active, Dual }, new[] { pool.FindNextSerialNumber("xt2041"), pool.FindNextSerialNumber("XT2041") });
+			Assert.False(pool.SerialNumbersAvailable("XT2041"));
+			Assert.Contains(Dual, Moto.File.ReadText(Path.Combine(Moto.File.CommonStorageDir, "SerialNumbers", "used.json")));
 		}
-
 	}
 }

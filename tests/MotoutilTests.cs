@@ -12,7 +12,6 @@ namespace Tests
 	/// Each 002 wrapper family as the program reaches it: the loader hands out the wrapper, the
 	/// wrapper forwards by name to its class in motoutil or motoequipment.
 	/// </summary>
-	[Collection("Links")]
 	public class MotoutilTests
 	{
 		private readonly Loader loader = new Loader(AppDomain.CurrentDomain.BaseDirectory);

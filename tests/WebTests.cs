@@ -18,7 +18,6 @@ namespace Tests
 	/// 001's IWeb (CyvaTec.Web, its link set up by a MotoWrapper for "Torlalio" as the host does) against
 	/// the web stand-in (stubs/Web) on a free 127.0.0.1 port and the token stand-in (stubs/Token).
 	/// </summary>
-	[Collection("Links")]
 	public class WebTests
 	{
 		const string Sn = "351234567890123";

@@ -15,7 +15,7 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// 001's IWeb (CyvaTec.Web, its link set up by a MotoWrapper for "Torlalio" as the host does) against
+	/// 001's IWeb (CyvaTec.Web, linked to the program's loader by a MotoWrapper for "Torlalio" as the start does) against
 	/// the web stand-in (stubs/Web) on a free 127.0.0.1 port and the token stand-in (stubs/Token).
 	/// </summary>
 	public class WebTests
@@ -25,7 +25,7 @@ namespace Tests
 		static readonly string Updates = Path.GetTempFileName();
 
 		static readonly global::Web.WebServer Server = new global::Web.WebServer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "web.xml"), Updates, 0);
-		static readonly ILoader Loader = FakeLoader();
+		static readonly ILoader Loader = ProgramLoader();
 
 		static WebTests()
 		{
@@ -43,38 +43,19 @@ namespace Tests
 			link.SetStatic(Loader);
 		}
 
-		static ILoader FakeLoader()
+		/// <summary>
+		/// The program's loader, with a back end (IRsd) that names the station and hands out SOA tokens.
+		/// </summary>
+		static ILoader ProgramLoader()
 		{
-			var services = new Dictionary<Type, Func<object>>
+			var loader = new MotoService.Loader(AppDomain.CurrentDomain.BaseDirectory);
+			IRsd rsd = Fake<IRsd>((m, a) =>
 			{
-				{ typeof(ILog), () => Fake<ILog>((m, a) => null) },
-				{ typeof(IHealthCheck), () => Fake<IHealthCheck>((m, a) => null) },
-				{ typeof(IRsd), () => Fake<IRsd>((m, a) =>
-				{
-					if (m.Name == "GetStationDescriptor") return new StationDescriptor("MASC0001", "bench");
-					a[1] = "3600";
-					return "soa-" + a[0];
-				}) },
-				{ typeof(IConvert), () => Fake<IConvert>((m, a) =>
-				{
-					if (m.Name == "ToSerialNumberType") return ((string)a[0]).Length == 15 ? SerialNumberType.IMEI : SerialNumberType.MSN;
-					if (m.Name == "HexToBytes") return Hex((string)a[0]);
-					if (m.Name == "BytesToAscii") return Encoding.ASCII.GetString((byte[])a[0]);
-					return a[0] + string.Join(",", (List<KeyValuePair<string, object>>)a[1]);
-				}) },
-				{ typeof(ITimedCache), () =>
-				{
-					var cache = new Dictionary<string, string>();
-					return Fake<ITimedCache>((m, a) =>
-					{
-						if (m.Name == "ContainsKey") return cache.ContainsKey((string)a[0]);
-						if (m.Name == "get_Item") return cache[(string)a[0]];
-						cache[(string)a[0]] = (string)a[1];
-						return null;
-					});
-				} },
-			};
-			return Fake<ILoader>((m, a) => services[m.GetGenericArguments()[0]]());
+				if (m.Name == "GetStationDescriptor") return new StationDescriptor("MASC0001", "bench");
+				a[1] = "3600";
+				return "soa-" + a[0];
+			});
+			return Fake<ILoader>((m, a) => m.IsGenericMethod && m.GetGenericArguments()[0] == typeof(IRsd) ? rsd : m.Invoke(loader, a));
 		}
 
 		class TorlalioWrapper : TorneTo.MotoWrapper

@@ -1903,11 +1903,15 @@ namespace CfcNexTest.Tests
         TEST_PASS_BUT_WITH_TEST_SPECIFICATION_OUT_OF_LIMITS = -7738208,
         TEST_EXCUTION_PROGRAM_ERROR = -7738207,
         TEST_EXCUTION_RANDOM_KEY_GENERATION_FAILED = -7738206,
+        DataLoggingAPKReturnedFailure = -7738205,
+        General_Failure = -7738204,
+        QCATClient_ConnectionFailure = -7738203,
+        QCATClient_NexTestSendCommandFailure = -7738202,
         /// <summary>
-        /// -7738205 is the most recent value in the series. A new member belongs after this line
-        /// with the value -7738204, and the comma on this line has to be added first.
+        /// -7738201 is the most recent value in the series. A new member belongs after this line
+        /// with the value -7738200, and the comma on this line has to be added first.
         /// </summary>
-        DataLoggingAPKReturnedFailure = -7738205
+        FAIL_SECURITYPROVISIONING_KEYBOXFILENOTPRESENT = -7738201
     }
     /// <summary>
     /// The int form of a result code, as Execute returns it.

@@ -1,5 +1,7 @@
 using System;
-using ElvoVio.DataAccess;
+using CfcNexTest.DataAccess;
+using CfcNexTest.Tests;
+using ElvoVioErrorCodes = CfcNexTest.Tests.CfcNexTestErrorCodes;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Forms;
 
@@ -48,7 +50,7 @@ namespace ElvoVio.Tests
 
             // Reset to Unknown first, so any failure or unrecognized response leaves the phone
             // type as Unknown rather than a value from an earlier unit.
-            CurrentPhoneIdentifiers.PhoneType = ElvoVio.DataAccess.PhonePartStatus.Unknown;
+            CurrentPhoneIdentifiers.PhoneType = CfcNexTest.DataAccess.PhonePartStatus.Unknown;
 
             // send test command to get part state
             testcommandsharp.testcommandclass myTestCommandSharp = new testcommandsharp.testcommandclass();
@@ -80,14 +82,14 @@ namespace ElvoVio.Tests
                 Int32.TryParse(myTestCommandSharp.TestCommandDataStringHex, out phonetypeint);
                 if (0 == phonetypeint)
                 {
-                    CurrentPhoneIdentifiers.PhoneType = ElvoVio.DataAccess.PhonePartStatus.Engineering;
+                    CurrentPhoneIdentifiers.PhoneType = CfcNexTest.DataAccess.PhonePartStatus.Engineering;
                     // ResultReading 1 and 2 match the Engineering and Production values of
                     // PreConditionEnum, which the test framework can use as preconditions.
                     parametricdata.ResultReading = 1;
                 }
                 else if (1 == phonetypeint)
                 {
-                    CurrentPhoneIdentifiers.PhoneType = ElvoVio.DataAccess.PhonePartStatus.Production;
+                    CurrentPhoneIdentifiers.PhoneType = CfcNexTest.DataAccess.PhonePartStatus.Production;
                     parametricdata.ResultReading = 2;
                 }
                 else

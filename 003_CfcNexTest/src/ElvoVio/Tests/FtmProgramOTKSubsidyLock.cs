@@ -1,4 +1,7 @@
-using ElvoVio.DataAccess;
+using CfcNexTest.DataAccess;
+using CfcNexTest.Tests;
+using ElvoVioErrorCodes = CfcNexTest.Tests.CfcNexTestErrorCodes;
+using MivoriaTestUtilities = CfcNexTest.Tests.CfcTestUtilities;
 using QualcommCommands;
 using System;
 using System.Collections.Generic;
@@ -63,7 +66,7 @@ namespace ElvoVio.Tests
             {
 
                 //Get one time keypad subsidy lock value
-                returnResult = MivoriaTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, unitDataField, ElvoVioErrorCodes.UnitDataSetOneTimeKeypadSubsidyLockFieldMissing, ref parametricdata, out unitDataFieldValue);
+                returnResult = (int)MivoriaTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, unitDataField, ElvoVioErrorCodes.UnitDataSetOneTimeKeypadSubsidyLockFieldMissing, ref parametricdata, out unitDataFieldValue);
                 // A non-zero result means the field was missing or empty; the helper has already
                 // set the error, so it is passed back unchanged.
                 if (returnResult != 0)

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using testcommandsharp;
-using ElvoVio.DataAccess;
+using CfcNexTest.DataAccess;
+using CfcNexTest.Tests;
+using ElvoVioErrorCodes = CfcNexTest.Tests.CfcNexTestErrorCodes;
 using PnPDeviceManagement;
 
 namespace ElvoVio.Tests

@@ -2,7 +2,9 @@ using System;
 using System.IO.Ports;
 using System.Reflection;
 using System.Collections.Generic;
-using ElvoVio.DataAccess;
+using CfcNexTest.DataAccess;
+using CfcNexTest.Tests;
+using ElvoVioErrorCodes = CfcNexTest.Tests.CfcNexTestErrorCodes;
 using testcommandsharp;
 
 namespace ElvoVio.Tests

@@ -1,5 +1,8 @@
 using System;
-using ElvoVio.DataAccess;
+using CfcNexTest.DataAccess;
+using CfcNexTest.Tests;
+using ElvoVioErrorCodes = CfcNexTest.Tests.CfcNexTestErrorCodes;
+using MivoriaTestUtilities = CfcNexTest.Tests.CfcTestUtilities;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Forms;
 using System.Collections.Generic;

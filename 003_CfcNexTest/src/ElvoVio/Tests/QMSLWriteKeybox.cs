@@ -6,7 +6,9 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using Conversion = Pritatro.DraleBex.Conversions.Conversion;
-using ElvoVio.DataAccess;
+using CfcNexTest.DataAccess;
+using CfcNexTest.Tests;
+using MivoriaTestUtilities = CfcNexTest.Tests.CfcTestUtilities;
 
 namespace ElvoVio.Tests
 {

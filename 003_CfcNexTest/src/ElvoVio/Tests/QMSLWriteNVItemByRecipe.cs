@@ -3,7 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Conversion = Pritatro.DraleBex.Conversions.Conversion;
-using ElvoVio.DataAccess;
+using CfcNexTest.DataAccess;
+using CfcNexTest.Tests;
 
 namespace ElvoVio.Tests
 {

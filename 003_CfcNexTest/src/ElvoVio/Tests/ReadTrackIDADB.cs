@@ -1,4 +1,6 @@
-using ElvoVio.DataAccess;
+using CfcNexTest.DataAccess;
+using CfcNexTest.Tests;
+using ElvoVioErrorCodes = CfcNexTest.Tests.CfcNexTestErrorCodes;
 using PnPDeviceManagement;
 using System;
 using System.Collections.Generic;

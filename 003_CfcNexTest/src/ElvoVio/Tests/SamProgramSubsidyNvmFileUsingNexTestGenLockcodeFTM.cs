@@ -2,7 +2,12 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.Text;
-using ElvoVio.DataAccess;
+using CfcNexTest.DataAccess;
+using CfcNexTest.Tests;
+using ElvoVioErrorCodes = CfcNexTest.Tests.CfcNexTestErrorCodes;
+using MivoriaTestUtilities = CfcNexTest.Tests.CfcTestUtilities;
+using MivoriaDataConnector = CfcNexTest.DataAccess.CfcDataConnector;
+using MivoriaKeyValueList = CfcNexTest.DataAccess.CfcKeyValueList;
 using ElvoVio;
 using System.Diagnostics;
 using System.Xml.Linq;
@@ -12,7 +17,8 @@ using System.Security.Cryptography;
 using SamsungIOApi;
 using System.Reflection;
 using System.Xml.XPath;
-using ElvoVio.Data;
+using CfcNexTest;
+using CfcNexTest.Data;
 
 namespace ElvoVio.Tests
 {

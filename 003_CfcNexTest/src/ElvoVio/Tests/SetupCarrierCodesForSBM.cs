@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Diagnostics;
 using testcommandsharp;
-using ElvoVio.DataAccess;
+using CfcNexTest.DataAccess;
+using CfcNexTest.Tests;
+using ElvoVioErrorCodes = CfcNexTest.Tests.CfcNexTestErrorCodes;
 using QualcommCommands;
 
 namespace ElvoVio.Tests

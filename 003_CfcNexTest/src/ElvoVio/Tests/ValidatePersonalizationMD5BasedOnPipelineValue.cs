@@ -1,8 +1,10 @@
 using System;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
-using ElvoVio.DataAccess;
-using ElvoVio.Utilities;
+using CfcNexTest.DataAccess;
+using CfcNexTest.Tests;
+using ElvoVioErrorCodes = CfcNexTest.Tests.CfcNexTestErrorCodes;
+using MivoriaTestUtilities = CfcNexTest.Tests.CfcTestUtilities;
 using Pritatro.DraleBex.Conversions;
 using System.Linq;
 using System.Xml.XPath;

@@ -7,8 +7,10 @@ using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
 using System.Xml.XPath;
-using ElvoVio.DataAccess;
-using ElvoVio.Utilities;
+using CfcNexTest.DataAccess;
+using CfcNexTest.Tests;
+using ElvoVioErrorCodes = CfcNexTest.Tests.CfcNexTestErrorCodes;
+using MivoriaTestUtilities = CfcNexTest.Tests.CfcTestUtilities;
 using Pritatro.DraleBex.Conversions;
 using System.Collections.Generic;
 
@@ -79,7 +81,7 @@ namespace ElvoVio.Tests
         /// and status then holds the result of that file alone. An empty dictionary returns
         /// NoError.
         /// </summary>
-        protected int ExecuteIndividualChecksums(Dictionary<string, string> filechecksums, string testname, int portNumber, testcommandsharp.testcommandclass testcommandsharp, ref ElvoVio.DataAccess.ParametricDataStruct parametricdata, out string errormessage)
+        protected int ExecuteIndividualChecksums(Dictionary<string, string> filechecksums, string testname, int portNumber, testcommandsharp.testcommandclass testcommandsharp, ref CfcNexTest.DataAccess.ParametricDataStruct parametricdata, out string errormessage)
         {
             string METHOD_NAME = System.Reflection.MethodBase.GetCurrentMethod().Name;
             int status = (int)ElvoVioErrorCodes.NoError;

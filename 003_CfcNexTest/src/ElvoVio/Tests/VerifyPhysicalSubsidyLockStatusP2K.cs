@@ -1,5 +1,7 @@
 using System;
-using ElvoVio.DataAccess;
+using CfcNexTest.DataAccess;
+using CfcNexTest.Tests;
+using ElvoVioErrorCodes = CfcNexTest.Tests.CfcNexTestErrorCodes;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Forms;
 

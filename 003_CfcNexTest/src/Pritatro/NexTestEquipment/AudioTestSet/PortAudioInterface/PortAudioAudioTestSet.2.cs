@@ -252,7 +252,7 @@ namespace Pritatro.NexTestEquipment.AudioTestSet.PortAudioInterface
 
         #region Signal Members
 
-        private enum OS { WindowsXP = 0, WindowsVista, Windows7, Windows8 }
+        private enum OS { WindowsXP = 0, WindowsVista, Windows7, Windows8, NotWindows }
 
         private List<AudioDevice> InputDevicesList;
         private List<AudioDevice> OutputDevicesList;
@@ -331,6 +331,10 @@ namespace Pritatro.NexTestEquipment.AudioTestSet.PortAudioInterface
 
             // Only the first WMI result is used. Anything that is not XP, Vista or 7 is treated as
             // Windows 8 and uses the NAudio volume path.
+            // Off Windows there is no WMI; PortAudioInit then takes the host API PortAudio offers.
+            OperatingSystem = OS.NotWindows;
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
             ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem");
             foreach (ManagementObject wmi in searcher.Get())
             {
@@ -352,6 +356,7 @@ namespace Pritatro.NexTestEquipment.AudioTestSet.PortAudioInterface
                 }
                 OperatingSystem = OS.Windows8;
                 break;
+            }
             }
 
             SampleRate = SampleRateType._48khz;
@@ -405,7 +410,7 @@ namespace Pritatro.NexTestEquipment.AudioTestSet.PortAudioInterface
             for (int hostcounter = 0; hostcounter < numHosts; hostcounter++)
             {
                 hostapiinfo = PortAudio.Pa_GetHostApiInfo(hostcounter);
-                if (hostapiinfo.name.Contains("MME"))
+                if (hostapiinfo.name.Contains("MME") || OperatingSystem == OS.NotWindows)
                 {
                     MME_Found = true;
                     break;
@@ -617,6 +622,41 @@ namespace Pritatro.NexTestEquipment.AudioTestSet.PortAudioInterface
                 throw new AudioTestSetException("No device online for input " + StationMicInUse.ToString(), System.Diagnostics.TraceEventType.Error);
             else
                 Log("AssignInputDevice", "Input Device assigned to " + SelectedInputDevice.FriendlyName, System.Diagnostics.TraceEventType.Information);            
+        }
+
+        /// <summary>
+        /// Opens the selected input device as a float stream that hands each frame of SamplesPerFrame
+        /// samples to the callback.
+        /// </summary>
+        private IntPtr PortAudioOpenInputStream(PortAudio.PaStreamCallbackDelegate callback)
+        {
+            IntPtr stream;
+            PortAudio.PaStreamParameters input = new PortAudio.PaStreamParameters();
+            input.device = SelectedInputDevice.DeviceIndex;
+            input.channelCount = SelectedInputDevice.IsStereo ? 2 : 1;
+            input.sampleFormat = PortAudio.PaSampleFormat.paFloat32;
+            input.suggestedLatency = PortAudio.Pa_GetDeviceInfo(input.device).defaultHighInputLatency;
+            PAerr = PortAudio.Pa_OpenStream(out stream, input, null, (int)SampleRate, (UInt32)SamplesPerFrame, callback, IntPtr.Zero);
+            if (PAerr != PortAudio.PaError.paNoError)
+                throw new AudioTestSetException(AudioTestSetErrorCode.PortAudioError, MethodBase.GetCurrentMethod().Name + ": " + PAerr, TraceEventType.Error);
+            return stream;
+        }
+
+        /// <summary>
+        /// Opens the selected output device as a blocking float stream written with Pa_WriteStream.
+        /// </summary>
+        private IntPtr PortAudioOpenOutputStream(UInt32 framesPerBuffer)
+        {
+            IntPtr stream;
+            PortAudio.PaStreamParameters output = new PortAudio.PaStreamParameters();
+            output.device = SelectedOutputDevice.DeviceIndex;
+            output.channelCount = SelectedOutputDevice.IsStereo ? 2 : 1;
+            output.sampleFormat = PortAudio.PaSampleFormat.paFloat32;
+            output.suggestedLatency = PortAudio.Pa_GetDeviceInfo(output.device).defaultHighOutputLatency;
+            PAerr = PortAudio.Pa_OpenStream(out stream, null, output, (int)SampleRate, framesPerBuffer / (UInt32)output.channelCount, null, IntPtr.Zero);
+            if (PAerr != PortAudio.PaError.paNoError)
+                throw new AudioTestSetException(AudioTestSetErrorCode.PortAudioError, MethodBase.GetCurrentMethod().Name + ": " + PAerr, TraceEventType.Error);
+            return stream;
         }
 
         private MixerInfo GetMixerControls()

@@ -234,7 +234,7 @@ namespace Pritatro.NexTestEquipment.AudioTestSet.PortAudioInterface
                 OutputStream = PortAudioOpenOutputStream((UInt32)chirpBuffer.Count);
                 if (PortAudio.Pa_StartStream(OutputStream) != PortAudio.PaError.paNoError)
                 {
-                    throw new AudioTestSetException(AudioTestSetErrorCode.StreamStopError, MethodBase.GetCurrentMethod().Name, TraceEventType.Error);
+                    throw new AudioTestSetException(AudioTestSetErrorCode.StreamStartError, MethodBase.GetCurrentMethod().Name, TraceEventType.Error);
                 }
 
                 ChirpActiveEvent.Set();
@@ -258,7 +258,7 @@ namespace Pritatro.NexTestEquipment.AudioTestSet.PortAudioInterface
 
             if (PortAudio.Pa_CloseStream(OutputStream) != PortAudio.PaError.paNoError)
             {
-                throw new AudioTestSetException(AudioTestSetErrorCode.StreamStopError, MethodBase.GetCurrentMethod().Name, TraceEventType.Error);
+                throw new AudioTestSetException(AudioTestSetErrorCode.CloseStreamError, MethodBase.GetCurrentMethod().Name, TraceEventType.Error);
             }
             Log("Chirp", "Chirp output stopped", TraceEventType.Information);
         }
@@ -480,7 +480,7 @@ namespace Pritatro.NexTestEquipment.AudioTestSet.PortAudioInterface
 
                 if (PAerr != PortAudio.PaError.paNoError)
                 {
-                    new AudioTestSetException(AudioTestSetErrorCode.WriteStreamError, MethodBase.GetCurrentMethod().Name, TraceEventType.Error);
+                    throw new AudioTestSetException(AudioTestSetErrorCode.WriteStreamError, MethodBase.GetCurrentMethod().Name, TraceEventType.Error);
                 }
             }
         }

@@ -377,11 +377,9 @@ namespace Pritatro.NexTestEquipment.AudioTestSet.PortAudioInterface
                 if (noiseLevel > NoiseHighLimit)
                     Thread.Sleep(1000);
 
-            } while ((noiseLevel > NoiseHighLimit) && (timesThroughLoop <= maxTimesThroughLoop));
+            } while ((noiseLevel > NoiseHighLimit) && (timesThroughLoop < maxTimesThroughLoop));
 
-            // This check also fires when the final try came in under the limit on its tenth pass,
-            // because timesThroughLoop is then already 10.
-            if (timesThroughLoop >= maxTimesThroughLoop)
+            if (noiseLevel > NoiseHighLimit)
                 throw new AudioTestSetException(AudioTestSetErrorCode.MaxTriesExceeded, MethodBase.GetCurrentMethod().Name, TraceEventType.Error);
 
             return noiseLevel;

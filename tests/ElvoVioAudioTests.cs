@@ -27,7 +27,11 @@ namespace Tests
         {
             Directory.CreateDirectory(dir);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root(), "stubs", "Audio"));
+            File.WriteAllBytes(Loop, new byte[0]);
         }
+
+        /// <summary>What the stand-in's USB Sound Blaster plays and hears (stubs/Audio/alsa/asoundrc).</summary>
+        const string Loop = "/tmp/audio-standin-usb.raw";
 
         public void Dispose()
         {
@@ -79,6 +83,45 @@ namespace Tests
         }
 
         [Fact]
+        public void AnalyzerMeasuresTheToneTheGeneratorPlays()
+        {
+            PortAudioAudioTestSet set = new TestSetAt(Path.Combine(dir, "audiocal.cfg"));
+            try
+            {
+                Assert.Equal(Status.OnLine, Activate(set));
+                IAudioSignalAnalyzer analyzer = set;
+                IAudioSignalGenerator generator = set;
+                analyzer.Initialize(SampleRateType._48khz, 2048, BenchMicrophoneTypes.BenchMic, true);
+                generator.Initialize(PhoneMicrophoneTypes.PrimaryMic, StimulusSource.External, true);
+
+                // 1500 Hz is bin 64 of a 2048-sample frame: whole periods in every frame and buffer.
+                const double amplitude = 0.5;
+                generator.SetChirpParameters(amplitude, 1500, 1500, 1024);
+                generator.StartChirpOutput();
+                while (new FileInfo(Loop).Length == 0)
+                    System.Threading.Thread.Sleep(1);
+                generator.StopChirpOutput();
+
+                analyzer.StartAnalyzer();
+                analyzer.TriggerAmplitudeAndDistortion(1500, 1, 2);
+                Assert.True(analyzer.WaitForAmplitudeAndDistortionToComplete(10000));
+                List<double> level, thd, hohd;
+                List<List<double>> raw;
+                Assert.True(analyzer.FetchAmplitudeAndDistortion(out level, out thd, out hohd, out raw, new List<int> { 1500 }));
+                analyzer.StopAnalyzer();
+
+                // Hann window, single-sided magnitude: A / (2 * sqrt 2) at unit bench factors, re 20 uPa.
+                double expected = 20 * Math.Log10(amplitude / (2 * Math.Sqrt(2)) / 0.00002);
+                Assert.InRange(level[0], expected - 0.5, expected + 0.5);
+                Assert.InRange(thd[0], 0.0, 1.0);
+            }
+            finally
+            {
+                PortAudioSharp.PortAudio.Pa_Terminate();
+            }
+        }
+
+        [Fact]
         public void CalFileThatCannotBeCreatedFailsWithItsErrorCode()
         {
             PortAudioAudioTestSet set = new TestSetAt(Path.Combine(dir, "missing", "audiocal.cfg"));
@@ -92,6 +135,78 @@ namespace Tests
             {
                 PortAudioSharp.PortAudio.Pa_Terminate();
             }
+        }
+    }
+}
+
+namespace Tests
+{
+    using CfcNexTest.DataAccess;
+    using CfcNexTest.Tests;
+    using PnPDeviceManagement;
+    using testcommandsharp;
+
+    /// <summary>
+    /// ElvoVio steps created by name and run as the test executive runs them, against the phone
+    /// stand-in (stubs/Phone) on a free 127.0.0.1 port.
+    /// </summary>
+    [Collection("PnP")]
+    public class ElvoVioStepTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "elvovio-" + Guid.NewGuid().ToString("N"));
+        readonly Phone.TestCommandServer phone;
+
+        public ElvoVioStepTests()
+        {
+            new EllaNo.Moto().SetStatic(new LogOnlyLoader());
+            Directory.CreateDirectory(dir);
+            string state = Path.Combine(dir, "phone-state.txt");
+            File.WriteAllLines(state, new[] { "power=on", "reading:0C2E:01=01", "reading:0035:00=0100", "reading:010C:02=9E107D9D372BB6826BD81D3542A419D6" });
+            phone = new Phone.TestCommandServer(state, 0);
+            phone.Start();
+            string devices = Path.Combine(dir, "pnpdevices.conf");
+            File.WriteAllText(devices, $"1 NETWORK 127.0.0.1:{phone.Port}\n");
+            Environment.SetEnvironmentVariable("PNP_DEVICES", devices);
+            testcommandclass.MyManager = new PnPDeviceManager();
+            testcommandclass.InitializePNPManager(1, null);
+        }
+
+        public void Dispose()
+        {
+            phone.Stop();
+            Directory.Delete(dir, true);
+        }
+
+        static int Run(string step, string orderTag, string orderValue, string unitField = null, string unitValue = null)
+        {
+            BaseTest test = BaseTest.CreateInstance(step);
+            NexTestCfcDataToolkit unit = new NexTestCfcDataToolkit();
+            unit.OrderInfo.KeyValueList.Add(orderTag, orderValue);
+            if (unitField != null)
+            {
+                unit.UnitDataSet = new CfcDataSet("Unit_Data_Set", new[] { unitField });
+                Dictionary<string, string> row = unit.UnitDataSet.NewRow();
+                row[unitField] = unitValue;
+                unit.UnitDataSet.AddRow(row);
+            }
+            test.CurrentPhoneUnitData = unit;
+            ParametricDataStruct data = new ParametricDataStruct();
+            return test.Execute(step, 1, new testcommandclass(), ref data);
+        }
+
+        [Fact]
+        public void ReadyToShipFuseMustAgreeWithTheOrder()
+        {
+            Assert.Equal(0, Run("ElvoVio.Tests.VerifyReadyToShipEfuseStatus", "PROGRAM_EFUSE", "YES"));
+            Assert.Equal((int)CfcNexTestErrorCodes.LTEBpEfuseProgram2UnexpectedResponseError, Run("ElvoVio.Tests.VerifyReadyToShipEfuseStatus", "PROGRAM_EFUSE", "NO"));
+        }
+
+        [Fact]
+        public void SubsidyLockAndPersonalizationAreReadFromThePhone()
+        {
+            Assert.Equal(0, Run("ElvoVio.Tests.VerifyPhysicalSubsidyLockStatusP2K", "ORDER_NUMBER", "ORD0001"));
+            Assert.Equal(0, Run("ElvoVio.Tests.ValidatePersonalizationMD5BasedOnPipelineValue", "ORDER_NUMBER", "ORD0001", "AFX_MD5", "9e107d9d372bb6826bd81d3542a419d6"));
+            Assert.Equal((int)CfcNexTestErrorCodes.Personalization_Sums_Mismatch, Run("ElvoVio.Tests.ValidatePersonalizationMD5BasedOnPipelineValue", "ORDER_NUMBER", "ORD0001", "AFX_MD5", "00000000000000000000000000000000"));
         }
     }
 }

@@ -619,7 +619,7 @@ namespace Pritatro.NexTestEquipment.AudioTestSet.PortAudioInterface
                 for (i = 0; i < SizeOfFrequencyDomain; i++)
                     SweepRawData[j][i] = AudioSignalAnalyzer.Calculate_dBSPL(SweepRawData[j][i]);
             }
-            return false;
+            return true;
         }
 
         void IAudioSignalAnalyzer.GenerateCorrelation(CorrelationInformation CorrInfo, List<double> FrequencyList, List<double> AmplitudeList)

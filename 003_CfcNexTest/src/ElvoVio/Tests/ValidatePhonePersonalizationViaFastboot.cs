@@ -102,8 +102,8 @@ namespace ElvoVio.Tests
                     var responsestring = CommandResponse;
                     // The doubled braces give a literal closing brace, so the recorded key ends in
                     // "}".
-                    MivoriaTestUtilities.AddComponentVersion(CurrentPhoneUnitData, string.Format("{0}_MD5_PHONE}}", item), responsestring);
-                    MivoriaTestUtilities.AddComponentVersion(CurrentPhoneUnitData, string.Format("{0}_MD5_FILE}}", item), filechecksums[item]);
+                    MivoriaTestUtilities.AddComponentVersion(CurrentPhoneUnitData, string.Format("{0}_MD5_PHONE", item), responsestring);
+                    MivoriaTestUtilities.AddComponentVersion(CurrentPhoneUnitData, string.Format("{0}_MD5_FILE", item), filechecksums[item]);
                     if (responsestring.Equals(filechecksums[item], StringComparison.OrdinalIgnoreCase) == false)
                     {
                         errormessage = String.Format("file {0} md5 from sums.xml {1} DOES NOT match phone value {2}", item, filechecksums[item], responsestring);

@@ -19,7 +19,7 @@ namespace Pritatro.NexTestEquipment.AudioTestSet.PortAudioInterface
     {
         #region IMixer Structures
         /// <summary>
-        /// PaName is the PortAudio device name. VolumeName drops the last 15 characters of it.
+        /// PaName is the PortAudio device name. VolumeName drops the last 15 characters of a longer one.
         /// IsStereo means samples arrive or leave interleaved as two channels.
         /// </summary>
         private class AudioDevice
@@ -427,8 +427,7 @@ namespace Pritatro.NexTestEquipment.AudioTestSet.PortAudioInterface
                     PortAudio.PaDeviceInfo pinfo = PortAudio.Pa_GetDeviceInfo(devicenamecounter);
                     device.PaName = pinfo.name;
                     device.DeviceIndex = devicenamecounter;
-                    // Names shorter than 15 characters make Remove throw.
-                    device.VolumeName = pinfo.name.Remove(pinfo.name.Length - 15);
+                    device.VolumeName = pinfo.name.Length > 15 ? pinfo.name.Remove(pinfo.name.Length - 15) : pinfo.name;
 
                     if ((pinfo.name.Contains("USB Sound Blaster") && OperatingSystem == OS.WindowsXP) || (pinfo.name.Contains("USB Sound Blaster") && pinfo.name.Contains("Line")) || (pinfo.name.Contains("USB Sound Blaster") && pinfo.name.Contains("Speaker")))
                     {

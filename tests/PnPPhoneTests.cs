@@ -1,10 +1,10 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using PnPDeviceManagement;
+using Pritatro.AndroidInterface;
 using testcommandsharp;
 using Xunit;
 using Kind = PnPDeviceManagement.InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE;
@@ -14,18 +14,20 @@ namespace Tests
     /// <summary>
     /// 003's PnP device manager and test commands against the phone stand-in (stubs/Phone), which
     /// each test starts on a free 127.0.0.1 port with its own state file; the manager finds the
-    /// phone's interfaces through the device settings file (PNP_DEVICES).
+    /// phone's interfaces through the device settings file (PNP_DEVICES). 003 reaches the host
+    /// (log, test app client) through the program's loader.
     /// </summary>
-    [Collection("PnP")]
     public class PnPPhoneTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "pnpphone-" + Guid.NewGuid().ToString("N"));
         readonly string state;
+        readonly PnPDeviceManager previousManager = testcommandclass.MyManager;
+        readonly string path = Environment.GetEnvironmentVariable("PATH");
         Phone.TestCommandServer phone;
 
         public PnPPhoneTests()
         {
-            new EllaNo.Moto().SetStatic(new LogOnlyLoader());
+            new EllaNo.Moto().SetStatic(new MotoService.Loader(AppDomain.CurrentDomain.BaseDirectory));
             Directory.CreateDirectory(dir);
             state = Path.Combine(dir, "phone-state.txt");
             File.WriteAllLines(state, new[] { "serial=TST0001", "power=on", "utag:sku=XT0001", "prop:ro.product.model=Stand-in Phone" });
@@ -34,6 +36,12 @@ namespace Tests
         public void Dispose()
         {
             phone?.Stop();
+            testcommandclass.MyManager = previousManager;
+            Environment.SetEnvironmentVariable("PNP_DEVICES", null);
+            Environment.SetEnvironmentVariable("PHONE_STATE", null);
+            Environment.SetEnvironmentVariable("PATH", path);
+            // The loader's log opened the common storage; the next test class picks its own (MOTO_STORAGE).
+            Moto.File.StorageDirName = Moto.File.StorageDirName;
             Directory.Delete(dir, true);
         }
 
@@ -91,6 +99,28 @@ namespace Tests
         }
 
         [Fact]
+        public void TestAppAnswersTellWhileItsActivityRuns()
+        {
+            File.AppendAllLines(state, new[] { "imei=358240051111110", "app:Factory:GET_DEVICE_ID=RESULT=PASS;DEVICE_ID=${imei}" });
+            Phone.TestAppServer app = new Phone.TestAppServer(state, 0);
+            app.Start();
+            try
+            {
+                AndroidAPI.ConnectToDevice("127.0.0.1:" + app.Port);
+                new START("Factory").Execute();
+                TELL tell = new TELL("Factory", "GET_DEVICE_ID");
+                tell.Execute();
+                new STOP("Factory").Execute();
+                Assert.Equal("358240051111110", tell.GetResponseParameterValue("DEVICE_ID"));
+                Assert.DoesNotContain("app:running=Factory", File.ReadAllLines(state));
+            }
+            finally
+            {
+                app.Stop();
+            }
+        }
+
+        [Fact]
         public void CommandFailsWithItsPnPErrorWhenNoPhoneListens()
         {
             TcpListener unused = new TcpListener(IPAddress.Loopback, 0);
@@ -106,27 +136,5 @@ namespace Tests
             Assert.Equal(TestCommandResponseCode.SendDataFailed, error.ResponseCode);
             Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30));
         }
-    }
-
-    /// <summary>
-    /// The host's loader as far as 003's logging needs it: an ILog that drops every message.
-    /// </summary>
-    class LogOnlyLoader : IMoto.ILoader, IMoto.ILog
-    {
-        public T LoadInterface<T>() => this is T self ? self : default(T);
-        public T LoadInterface<T>(string assemblyName) => LoadInterface<T>();
-        public List<T> LoadInterfaces<T>(List<string> assemblyNames) => new List<T>();
-        public object UnWrap(object wrapper) => wrapper;
-        public void Assert(string tag, bool value, string message) { }
-        public void Critical(string tag, string message) { }
-        public void Error(string tag, string message) { }
-        public void Warning(string tag, string message) { }
-        public void Info(string tag, string message) { }
-        public void Debug(string tag, string message) { }
-        public void Verbose(string tag, string message) { }
-        public void Log(IMoto.LogLevel level, string tag, string message) { }
-        public string GenerateErrorReport(string folder, string tag) => string.Empty;
-        public string OutputMemoryLog() => string.Empty;
-        public void ShowLogViewer() { }
     }
 }

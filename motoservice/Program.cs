@@ -35,7 +35,16 @@ namespace MotoService
 				log.Info(TAG, creators.Count == 0 ? "No recipe creator in torredex" : "Use cases: " + string.Join(", ", creators.SelectMany(c => c.SupportedUseCases).Distinct()));
 				return 0;
 			}
-			return RunRecipe(log, creators, deviceManager, device, useCase.Value, options) ? 0 : 1;
+			try
+			{
+				return RunRecipe(log, creators, deviceManager, device, useCase.Value, options) ? 0 : 1;
+			}
+			catch (Exception e)
+			{
+				log.Error(TAG, string.Format("{0} stopped: {1}", useCase, e.Message));
+				log.Debug(TAG, e.ToString());
+				return 1;
+			}
 		}
 
 		/// <summary>
@@ -81,6 +90,7 @@ namespace MotoService
 			}
 			StepResultCallback stepResult = (info, result) => log.Info(TAG, string.Format("{0}: {1}", info.StepName, result));
 			DataCallback data = (name, value) => log.Debug(TAG, string.Format("{0} = {1}", name, value));
+			options.Store("useCaseData", new UseCaseData { UseCaseName = useCase });
 			bool passed = true;
 			foreach (string stepName in creator.CreateRecipe(deviceManager, useCase, device.PortNumber, stepResult, data, options))
 			{

@@ -8,6 +8,7 @@ using System.Collections;
 using System.Collections.Generic;   
 using Pritatro.AndroidInterface;
 using static PnPDeviceManagement.InterfaceDescriptorTypeHelper;
+using CfcNexTest.DataAccess;
 
 namespace CfcNexTest.Tests
 {

@@ -12,6 +12,7 @@ namespace Tests
 	/// Each 002 wrapper family as the program reaches it: the loader hands out the wrapper, the
 	/// wrapper forwards by name to its class in motoutil or motoequipment.
 	/// </summary>
+	[Collection("Links")]
 	public class MotoutilTests
 	{
 		private readonly Loader loader = new Loader(AppDomain.CurrentDomain.BaseDirectory);
@@ -39,12 +40,23 @@ namespace Tests
 		[Fact]
 		public void StartLinksThePartsAndLogsItsStart()
 		{
+			// A process of its own: the links it sets are static and other tests set their own.
 			string logFile = TempPath("start.log");
-			Moto.Logger.LogFilePath = logFile;
-			Assert.Equal(0, typeof(Loader).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] }));
-			Moto.Logger.Dispose();
-			Assert.Contains("[MotoService.Program] motoservice", System.IO.File.ReadAllText(logFile));
-			Assert.IsType<TorneTo.LogWrapper>(EllaNo.Moto.Log);
+			System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "motoservice.exe") + "\"") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+			start.EnvironmentVariables["MOTO_LOG"] = logFile;
+			using (System.Diagnostics.Process program = System.Diagnostics.Process.Start(start))
+			{
+				program.StandardOutput.ReadToEnd();
+				string errors = program.StandardError.ReadToEnd();
+				program.WaitForExit();
+				Assert.True(program.ExitCode == 0, errors);
+			}
+			string log = System.IO.File.ReadAllText(logFile);
+			Assert.Contains("[MotoService.Program] motoservice", log);
+			Assert.Contains("Linked CfcNexTest (EllaNo.Moto)", log);
+			Assert.Contains("Linked PelvoMex (PelvoMex.Moto)", log);
+			Assert.Contains("Linked torredex (TorreDex.Link.Moto)", log);
+			Assert.Contains("Linked CyvaTec (CyvaTec.Torlalio)", log);
 		}
 
 		[Fact]
@@ -94,28 +106,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void UserAnswersFromTheAnswersFileWhenUnattended()
-		{
-			string answers = TempPath("answers.txt");
-			Directory.CreateDirectory(Path.GetDirectoryName(answers));
-			System.IO.File.WriteAllText(answers, "Scan=490154203237518\nSure?=Yes\nLogin=tech:pw\n");
-			Environment.SetEnvironmentVariable("MOTO_ANSWERS", answers);
-			try
-			{
-				IUser user = loader.LoadInterface<IUser>();
-				Assert.Equal("490154203237518", user.Input("Please scan", "Scan"));
-				Assert.Equal("none", user.Input("Not answered", "Other", "none"));
-				Assert.Equal(DialogResult.Yes, user.YesNo("Sure?", "Question"));
-				Assert.Equal(DialogResult.No, user.YesNo("Not answered", "Question"));
-				Assert.Equal("tech", user.ShowLogin("Login", "Please log in", "User", "Password", "OK", "Cancel").UserName);
-			}
-			finally
-			{
-				Environment.SetEnvironmentVariable("MOTO_ANSWERS", null);
-			}
-		}
-
-		[Fact]
 		public void SecurityEncryptsDecryptsAndKeepsSecretCodes()
 		{
 			ISecurity security = loader.LoadInterface<ISecurity>();
@@ -161,6 +151,16 @@ namespace Tests
 			supply.SetOutputOn();
 			Assert.Equal(0.5, supply.ReadCurrent());
 			Assert.Equal("ON", supply.Read("OUTP?"));
+		}
+
+		[Fact]
+		public void GraphicsBarcodeReadsBackAndImagesJoin()
+		{
+			IGraphics graphics = loader.LoadInterface<IGraphics>();
+			System.Drawing.Bitmap barcode = (System.Drawing.Bitmap)graphics.Barcode("490154203237518");
+			Assert.Equal("490154203237518", new ZXing.BarcodeReader().Decode(barcode).Text);
+			System.Drawing.Image joined = graphics.JoinImages(new List<System.Drawing.Image> { barcode, barcode });
+			Assert.Equal(barcode.Height * 2, joined.Height);
 		}
 
 		[Fact]

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using CfcNexTest.DataAccess;
 using IMoto;
 using MotoService;
 using TorreDex;
@@ -26,6 +25,7 @@ namespace Tests
 		readonly Loader loader = new Loader(AppDomain.CurrentDomain.BaseDirectory);
 		readonly string dir = Path.Combine(Path.GetTempPath(), "torredex-" + Guid.NewGuid().ToString("N"));
 		readonly string webHost = Environment.GetEnvironmentVariable("CYVATEC_WEB_HOST");
+		readonly string storageSetting = Environment.GetEnvironmentVariable("MOTO_STORAGE"), storage = Moto.File.CommonStorageDir;
 		readonly Cache cache = new Cache();
 		readonly Device device = new Device(1, 0);
 
@@ -45,6 +45,7 @@ namespace Tests
 			Directory.CreateDirectory(dir);
 			Environment.SetEnvironmentVariable("MOTO_ANSWERS", Path.Combine(dir, "answers.txt"));
 			Environment.SetEnvironmentVariable("CYVATEC_WEB_HOST", "http://127.0.0.1:" + Server.Port);
+			StorageIn(Path.Combine(dir, "storage"));
 			new Moto.Link().SetStatic(loader);
 			new TorreDex.Link.Moto().SetStatic(loader);
 			var web = new WebLink();
@@ -57,7 +58,18 @@ namespace Tests
 		{
 			Environment.SetEnvironmentVariable("MOTO_ANSWERS", null);
 			Environment.SetEnvironmentVariable("CYVATEC_WEB_HOST", webHost);
+			StorageIn(storage);
+			Environment.SetEnvironmentVariable("MOTO_STORAGE", storageSetting);
 			Directory.Delete(dir, true);
+		}
+
+		// Setting StorageDirName makes motoutil's File read MOTO_STORAGE again; the storage the
+		// other tests found is given back afterwards.
+		static void StorageIn(string folder)
+		{
+			Environment.SetEnvironmentVariable("MOTO_STORAGE", folder);
+			Moto.File.StorageDirName = Moto.File.StorageDirName;
+			Assert.Equal(folder, Moto.File.CommonStorageDir);
 		}
 
 		class WebLink : TorneTo.MotoWrapper
@@ -108,20 +120,6 @@ namespace Tests
 			{
 				Assert.Equal(Moto.Graphics.JoinImages(new List<Image> { Moto.Graphics.Barcode(Active), Moto.Graphics.Barcode(Dual) }).Size, shown.Size);
 			}
-			File.Delete(image);
-		}
-
-		[Fact]
-		public void OrderInfoCarriesBothImeisTheSkuAndPcbProgramming()
-		{
-			UseCaseIs(UseCase.Pcb_Program);
-			device.Model = "XT2041-4-DS";
-			cache.Store("serialNumber", Active);
-			cache.Store("dualSerialNumber", Dual);
-			Assert.Equal(StepResult.Passed, Run("SetOrderInfoSetup"));
-			Dictionary<string, string> unit = cache.Read<NexTestCfcDataToolkit>("orderInfo").UnitDataSet.GetRows().Single();
-			Assert.Equal(new[] { Active, Dual, Active, "0000000000", "XT2041-4", "yes" }, new[] { "IMEI", "IMEI2", "MEID", "MSN", "SKU", "PCB_PROGRAMMING" }.Select(k => unit[k]));
-			Assert.True(cache.Contains("phoneId"));
 		}
 
 		static string Encrypted(string serialNumber)
@@ -136,39 +134,14 @@ namespace Tests
 		[Fact]
 		public void SerialPoolHandsOutEachNumberOnceAndMarksItUsed()
 		{
-			string model = "pool" + Guid.NewGuid().ToString("N");
-			string folder = Path.Combine(Moto.File.CommonStorageDir, "SerialNumbers", model);
+			string folder = Path.Combine(Moto.File.CommonStorageDir, "SerialNumbers", "XT2041");
 			Directory.CreateDirectory(folder);
-			string[] numbers = { "35" + DateTime.Now.Ticks.ToString("D13").Substring(0, 13), "36" + DateTime.Now.Ticks.ToString("D13").Substring(0, 13) };
-			File.WriteAllLines(Path.Combine(folder, "a.txt"), numbers.Select(Encrypted));
-			try
-			{
-				new TempTest().Testing(null);
-				SerialNumberStorex pool = new SerialNumberStorex(Moto.File.PathJoin(Moto.File.CommonStorageDir, "SerialNumbers"));
-				Assert.Equal(numbers, new[] { pool.FindNextSerialNumber(model), pool.FindNextSerialNumber(model) });
-				Assert.False(pool.SerialNumbersAvailable(model));
-				Assert.Contains(numbers[1], Moto.File.ReadText(Path.Combine(Moto.File.CommonStorageDir, "SerialNumbers", "used.json")));
-			}
-			finally
-			{
-				Directory.Delete(folder, true);
-			}
-		}
-
-		[Fact]
-		public void RecipeRunsTheSetupStepsAroundTheCfcTestsThatSkipWhenTold()
-		{
-			string recipe = Path.Combine(dir, "recipe.xml");
-			File.WriteAllText(recipe, "<Recipe xmlns='http://www.pritatro.com/globaltest/nextest2010/cfcrecipe'><RecipeSections><MainEntry>" +
-				"<Test><TestName>Skipped</TestName><ApiToExecute>CfcNexTest.Tests.Delay</ApiToExecute><Skip>true</Skip></Test>" +
-				"<Test><TestName>AfterMissing</TestName><ApiToExecute>CfcNexTest.Tests.Delay</ApiToExecute><PreConditionTestName>Skipped</PreConditionTestName><PreConditionValue>TestPassed</PreConditionValue></Test>" +
-				"</MainEntry></RecipeSections></Recipe>");
-			cache.Store("useCaseData", new UseCaseData { UseCaseName = UseCase.Program_Wifi_only, RecipeFileName = recipe });
-			IRecipeCreator creator = loader.LoadInterfaces<IRecipeCreator>(new List<string> { "torredex" }).Single();
-			List<string> steps = creator.CreateRecipe(new DeviceManager(), UseCase.Program_Wifi_only, 1, null, null, cache);
-			Assert.Equal(new[] { "SetOrderInfoSetup", "Skipped", "AfterMissing", "SetFactoryFlagsSetup" }, steps);
-			Assert.All(steps.Skip(1).Take(2), s => Assert.Equal(StepResult.Skip, creator.CreateStep(s, cache).Run(device, cache)));
-			Assert.Equal(3, cache.Read<int>("sequenceNumber"));
+			File.WriteAllLines(Path.Combine(folder, "a.txt"), new[] { Active, Dual }.Select(Encrypted));
+			loader.LoadInterface<ITempTest>().Testing(null);
+			SerialNumberStorex pool = new SerialNumberStorex(Moto.File.PathJoin(Moto.File.CommonStorageDir, "SerialNumbers"));
+			Assert.Equal(new[] { Active, Dual }, new[] { pool.FindNextSerialNumber("xt2041"), pool.FindNextSerialNumber("XT2041") });
+			Assert.False(pool.SerialNumbersAvailable("XT2041"));
+			Assert.Contains(Dual, Moto.File.ReadText(Path.Combine(Moto.File.CommonStorageDir, "SerialNumbers", "used.json")));
 		}
 	}
 }

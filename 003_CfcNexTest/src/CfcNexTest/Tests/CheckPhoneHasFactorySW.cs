@@ -17,7 +17,7 @@ namespace CfcNexTest.Tests
 
     public class CheckPhoneHasFactorySW : BaseTest
     {
-        [global::SharedLibrary.PreCondition]
+        [PreCondition]
         public enum PreConditionEnum : Int32
         {
             TestPassed = 0,

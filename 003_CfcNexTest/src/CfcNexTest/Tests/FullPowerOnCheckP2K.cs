@@ -1,5 +1,6 @@
 using PnPDeviceManagement;
 using System;
+using static PnPDeviceManagement.InterfaceDescriptorTypeHelper;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;

@@ -77,7 +77,7 @@ namespace CfcNexTest.Tests
 
                     // A device-side error is reported with the transport status, which is OK at
                     // this point, so the caller gets OK while the failure reason is set.
-                    if (localGetMaskRequest.ErrorCode != CfcNexTestErrorCodes.OK)
+                    if (localGetMaskRequest.ErrorCode != (int)CfcNexTestErrorCodes.OK)
                     {
                         Logger.LogMessage(LogGroup, step, String.Format("ftm test command GetMaskRequest returned fail code {0}", localGetMaskRequest.ErrorCode), TraceEventType.Error, AddTimeToLogMessage);
                         parametricdata.ErrorMessage = String.Format("ftm test command GetMaskRequest returned nstatus of {0}", localGetMaskRequest.ErrorCode);
@@ -103,7 +103,7 @@ namespace CfcNexTest.Tests
                         return status;
                     }
 
-                    if (localSetMaskRequest.ErrorCode != CfcNexTestErrorCodes.OK)
+                    if (localSetMaskRequest.ErrorCode != (int)CfcNexTestErrorCodes.OK)
                     {
                         Logger.LogMessage(LogGroup, step, String.Format("ftm test command SetMaskRequest returned fail code {0}", localSetMaskRequest.ErrorCode), TraceEventType.Error, AddTimeToLogMessage);
                         parametricdata.ErrorMessage = String.Format("ftm test command SetMaskRequest returned nstatus of {0}", localSetMaskRequest.ErrorCode);

@@ -17,7 +17,7 @@ namespace CfcNexTest.Tests
         Description = "reads out the phone tranceiver in PELRIVEX FTM mode")]
     public class PELRIVEXReadPhoneTranceiver : BaseTest
     {
-        [global::SharedLibrary.PreCondition]
+        [PreCondition]
         public enum PreConditionEnum : Int32
         {
             TestPassed = 0,

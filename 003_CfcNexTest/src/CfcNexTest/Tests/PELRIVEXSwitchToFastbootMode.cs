@@ -17,7 +17,7 @@ namespace CfcNexTest.Tests
         Description = "switches the phone to fastboot mode using PELRIVEX commands")]
     public class PELRIVEXSwitchToFastbootMode : BaseTest
     {
-        [global::SharedLibrary.PreCondition]
+        [PreCondition]
         public enum PreConditionEnum : Int32
         {
             TestPassed = 0,

@@ -150,10 +150,10 @@ namespace CfcNexTest.Tests
                     // ret is overwritten by each of these calls, so only the last call's status
                     // survives to the checks that follow.
                     ret = (int)CfcTestUtilities.SetUnitDataSetData(this.CurrentPhoneUnitData, "PASS_FAIL", "U", CfcNexTestErrorCodes.UnitDataSetPassFailFieldMissing, ref parametricdata);
-                    ret = (int)CfcTestUtilities.SetUnitDataSetData(this.CurrentPhoneUnitData, "STATION_ID", this.CommandLineArguments.SystemStation, CfcNexTestErrorCodes.UnitDataSetStationIdFieldMissing, ref parametricdata);
+                    ret = (int)CfcTestUtilities.SetUnitDataSetData(this.CurrentPhoneUnitData, "STATION_ID", CommandLineArguments.SystemStation, CfcNexTestErrorCodes.UnitDataSetStationIdFieldMissing, ref parametricdata);
                     // Falls back to the machine host name when no station name was given on the
                     // command line.
-                    ret = (int)CfcTestUtilities.SetUnitDataSetData(this.CurrentPhoneUnitData, "HOST", string.IsNullOrEmpty(this.CommandLineArguments.SystemStation) ? Dns.GetHostName() : this.CommandLineArguments.SystemStation, CfcNexTestErrorCodes.UnitDataSetHostFieldMissing, ref parametricdata);
+                    ret = (int)CfcTestUtilities.SetUnitDataSetData(this.CurrentPhoneUnitData, "HOST", string.IsNullOrEmpty(CommandLineArguments.SystemStation) ? Dns.GetHostName() : CommandLineArguments.SystemStation, CfcNexTestErrorCodes.UnitDataSetHostFieldMissing, ref parametricdata);
 
                     // make sure the subsidy encryption keys exist, defaulting to not encrypt
                     if (!this.CurrentPhoneUnitData.OrderInfo.KeyValueList.ContainsKey("ENCRYPT_SUBSIDY_PASSCODE"))

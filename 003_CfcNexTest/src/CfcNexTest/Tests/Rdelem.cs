@@ -42,7 +42,7 @@ namespace CfcNexTest.Tests
             {
                 c.Build(SetProductAttributes.FsgVersionSeemLocationInHex);
 
-                retCode = c.Execute(portNumber, PnPDeviceManagementHelper.PnPDeviceManagement.InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
+                retCode = c.Execute(portNumber, PnPDeviceManagement.InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
 
                 if (retCode != 0)
                 {
@@ -512,7 +512,7 @@ namespace CfcNexTest.Tests
                 // file forces it to "FFFF" before Execute.
                 c.Build("0039", Option);
 
-                retCode = c.Execute(portNumber, PnPDeviceManagementHelper.PnPDeviceManagement.InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
+                retCode = c.Execute(portNumber, PnPDeviceManagement.InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
 
                 if (retCode != 0)
                 {

@@ -219,9 +219,9 @@ namespace CfcNexTest.Tests
                     string copyfileerrormessage = string.Empty;
                     // The copy counts as failed if the helper returns false or the target path it
                     // reports does not exist. Either case leads to the fallback check below.
-                    if (!PnPDeviceManagement.CopyFileHelper.CopyFileFrom(fileName,
+                    if (!CopyFileHelper.CopyFileFrom(fileName,
                         Logger,
-                        new PnPDeviceManagement.CopyFileHelper.DisplayMessageToUI(this.DisplyMessageFromCopyFileHelper),
+                        new CopyFileHelper.DisplayMessageToUI(this.DisplyMessageFromCopyFileHelper),
                         out expectedfilepath,
                         out copyfileerrormessage) || !File.Exists(expectedfilepath))
                     {

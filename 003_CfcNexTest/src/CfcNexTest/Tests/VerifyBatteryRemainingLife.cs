@@ -1,4 +1,5 @@
 using System;
+using PnPDeviceManagement;
 using System.Reflection;
 
 using CfcNexTest.DataAccess;

@@ -1,4 +1,5 @@
 using System;
+using PnPDeviceManagement;
 using System.Reflection;
 using System.Net.Sockets;
 using System.Management;

@@ -1,6 +1,6 @@
 // Stand-in for the SRP server of the service back end (005 PelvoMex): answers the SRP REST
 // endpoints on 127.0.0.1 from the data folder and keeps what it receives in the store folder.
-//   mono SRP.exe [--port 0] [--data data] [--store srp-store]
+//   mono SRP.exe [--port 0] [--data srp-data] [--store srp-store]
 // A port of 0 takes a free one. Point the client at it with SRP_BASE_URL=http://127.0.0.1:<port>/
 using System;
 using System.Threading;
@@ -12,7 +12,7 @@ namespace SRP
 		public static int Main(string[] args)
 		{
 			int port = 0;
-			string data = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
+			string data = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "srp-data");
 			string store = "srp-store";
 			for (int i = 0; i + 1 < args.Length; i += 2)
 			{

@@ -7,7 +7,8 @@ using System.Diagnostics;
 using System.Collections;
 using System.Collections.Generic;   
 using Pritatro.AndroidInterface;
-using PnPDeviceManagement.InterfaceDescriptorTypeHelper;
+using static PnPDeviceManagement.InterfaceDescriptorTypeHelper;
+using CfcNexTest.DataAccess;
 
 namespace CfcNexTest.Tests
 {

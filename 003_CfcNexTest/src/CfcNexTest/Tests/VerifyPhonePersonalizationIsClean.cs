@@ -1,4 +1,5 @@
 using System;
+using PnPDeviceManagement;
 using System.Reflection;
 using System.Net.Sockets;
 using System.Management;
@@ -8,7 +9,7 @@ using System.Collections.Generic;
  
 using CfcNexTest.DataAccess;
 
-using PnPDeviceManagement.InterfaceDescriptorTypeHelper;
+using static PnPDeviceManagement.InterfaceDescriptorTypeHelper;
 using CfcNexTest;
 using testcommandsharp;
 

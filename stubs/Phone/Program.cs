@@ -1,6 +1,7 @@
 // Stand-in for the phone on the test station: starts the phone's test-command server (P2K over
-// TCP) and the test app's command socket on 127.0.0.1, both working on the phone state file.
-//   mono Phone.exe [--state phone-state.txt] [--tcmd-port 11000] [--app-port 11001]
+// TCP), the test app's command socket and, when a port is given, its diag port on 127.0.0.1, all
+// working on the phone state file.
+//   mono Phone.exe [--state phone-state.txt] [--tcmd-port 11000] [--app-port 11001] [--diag-port n]
 // A port of 0 takes a free one; the ports in use are printed. The adb side is adb.exe (Adb/).
 using System;
 using System.IO;
@@ -15,6 +16,7 @@ namespace Phone
             string stateFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "phone-state.txt");
             int tcmdPort = 11000;
             int appPort = 11001;
+            int diagPort = -1;
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
                 switch (args[i])
@@ -22,8 +24,9 @@ namespace Phone
                     case "--state": stateFile = Path.GetFullPath(args[i + 1]); break;
                     case "--tcmd-port": tcmdPort = int.Parse(args[i + 1]); break;
                     case "--app-port": appPort = int.Parse(args[i + 1]); break;
+                    case "--diag-port": diagPort = int.Parse(args[i + 1]); break;
                     default:
-                        Console.Error.WriteLine("usage: Phone.exe [--state file] [--tcmd-port port] [--app-port port]");
+                        Console.Error.WriteLine("usage: Phone.exe [--state file] [--tcmd-port port] [--app-port port] [--diag-port port]");
                         return 2;
                 }
             }
@@ -34,6 +37,12 @@ namespace Phone
             Console.WriteLine("phone state {0}", stateFile);
             Console.WriteLine("test commands on 127.0.0.1:{0}", tcmd.Port);
             Console.WriteLine("test app on 127.0.0.1:{0}", app.Port);
+            if (diagPort >= 0)
+            {
+                DiagServer diag = new DiagServer(stateFile, diagPort);
+                diag.Start();
+                Console.WriteLine("diag on 127.0.0.1:{0}", diag.Port);
+            }
             Thread.Sleep(Timeout.Infinite);
             return 0;
         }

@@ -201,6 +201,9 @@ namespace Phone
                     return Ok(state["adb_enabled"] == null ? "FF" : state["adb_enabled"] == "1" ? "01" : "00");
                 case "0C2F":
                     return Batch(state, data);
+                case "0102":   // property read: 00, the name, 00; answered with the value's length (2 bytes) and the value
+                    string property = data.Length < 2 ? null : state["prop:" + Encoding.ASCII.GetString(data, 1, data.Length - 2)];
+                    return property == null ? Fail(UnsupportedParameter, "unknown property") : Ok(property.Length.ToString("X4") + Ascii(property));
                 default:
                     // Readings of the phone's sensors and other units, by request.
                     string reading = state["reading:" + opcode + ":" + hex];

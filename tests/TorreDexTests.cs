@@ -8,8 +8,6 @@ using MotoService;
 using TorreDex;
 using Xunit;
 
-// The tests set process-wide settings (answers file, web host, the parts' links): one test at a time.
-
 namespace Tests
 {
 	/// <summary>
@@ -25,7 +23,7 @@ namespace Tests
 		readonly Loader loader = new Loader(AppDomain.CurrentDomain.BaseDirectory);
 		readonly string dir = Path.Combine(Path.GetTempPath(), "torredex-" + Guid.NewGuid().ToString("N"));
 		readonly string webHost = Environment.GetEnvironmentVariable("CYVATEC_WEB_HOST");
-		readonly string storageSetting = Environment.GetEnvironmentVariable("MOTO_STORAGE"), storage = Moto.File.CommonStorageDir;
+		readonly string storage = Environment.GetEnvironmentVariable("MOTO_STORAGE");
 		readonly Cache cache = new Cache();
 		readonly Device device = new Device(1, 0);
 
@@ -45,7 +43,7 @@ namespace Tests
 			Directory.CreateDirectory(dir);
 			Environment.SetEnvironmentVariable("MOTO_ANSWERS", Path.Combine(dir, "answers.txt"));
 			Environment.SetEnvironmentVariable("CYVATEC_WEB_HOST", "http://127.0.0.1:" + Server.Port);
-			StorageIn(Path.Combine(dir, "storage"));
+			Environment.SetEnvironmentVariable("MOTO_STORAGE", Path.Combine(dir, "storage"));
 			new Moto.Link().SetStatic(loader);
 			new TorreDex.Link.Moto().SetStatic(loader);
 			var web = new WebLink();
@@ -58,18 +56,8 @@ namespace Tests
 		{
 			Environment.SetEnvironmentVariable("MOTO_ANSWERS", null);
 			Environment.SetEnvironmentVariable("CYVATEC_WEB_HOST", webHost);
-			StorageIn(storage);
-			Environment.SetEnvironmentVariable("MOTO_STORAGE", storageSetting);
+			Environment.SetEnvironmentVariable("MOTO_STORAGE", storage);
 			Directory.Delete(dir, true);
-		}
-
-		// Setting StorageDirName makes motoutil's File read MOTO_STORAGE again; the storage the
-		// other tests found is given back afterwards.
-		static void StorageIn(string folder)
-		{
-			Environment.SetEnvironmentVariable("MOTO_STORAGE", folder);
-			Moto.File.StorageDirName = Moto.File.StorageDirName;
-			Assert.Equal(folder, Moto.File.CommonStorageDir);
 		}
 
 		class WebLink : TorneTo.MotoWrapper

@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using testcommandsharp;
+using PnPDeviceManagement;
 
 namespace CfcNexTest.Tests
 {

@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using CfcNexTest.DataAccess;
+using CfcNexTest.Tests;
+using PnPDeviceManagement;
+using testcommandsharp;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// 003's factory-info, battery-helper, fixture and PKI steps against the phone stand-in (stubs/Phone,
+	/// started on a free 127.0.0.1 port with its own state file and found through PNP_DEVICES) and the
+	/// other stand-ins each test starts.
+	/// </summary>
+	[Collection("PnP")]
+	public class PkiDataBlockTests : IDisposable
+	{
+		readonly string dir = Path.Combine(Path.GetTempPath(), "pkidb-" + Guid.NewGuid().ToString("N"));
+		readonly string state;
+		readonly Phone.TestCommandServer phone;
+
+		public PkiDataBlockTests()
+		{
+			new EllaNo.Moto().SetStatic(new LogOnlyLoader());
+			Directory.CreateDirectory(dir);
+			state = Path.Combine(dir, "phone-state.txt");
+			File.WriteAllLines(state, new[] { "power=on", "imei=358240051111110", "meid=A0000031234567", "batt:gauge:5=4012" });
+			phone = new Phone.TestCommandServer(state, 0);
+			phone.Start();
+			string devices = Path.Combine(dir, "pnpdevices.conf");
+			File.WriteAllText(devices, $"1 NETWORK 127.0.0.1:{phone.Port}\n");
+			Environment.SetEnvironmentVariable("PNP_DEVICES", devices);
+			testcommandclass.MyManager = new PnPDeviceManager();
+			testcommandclass.InitializePNPManager(1, null);
+			SetProductAttributes.FactorySeemLocationInHex = "2726000100000080";
+		}
+
+		public void Dispose()
+		{
+			phone.Stop();
+			Directory.Delete(dir, true);
+		}
+
+		static PkiDataBlockTests()
+		{
+			BaseTest.WriteTimeOutInMilliseconds = 2000;
+			BaseTest.ReadTimeOutInMilliseconds = 2000;
+		}
+
+		static T Step<T>(NexTestCfcDataToolkit data = null) where T : BaseTest, new()
+		{
+			return new T { CurrentPhoneUnitData = data, CurrentOrderData = data, CurrentPhoneIdentifiers = new PhoneIdentifiers() };
+		}
+
+		static int Run(BaseTest step)
+		{
+			ParametricDataStruct p = new ParametricDataStruct();
+			return step.Execute("t", 1, null, ref p);
+		}
+
+		static NexTestCfcDataToolkit Order(string trackId)
+		{
+			NexTestCfcDataToolkit data = new NexTestCfcDataToolkit();
+			foreach (string tag in new[] { "XCVR_MODEL=XT2041-1", "TOPTION=T1", "ASSEMBLY_VERSION=A1", "BOARD_VERSION=B2", "PCB_VERSION=P3", "BOARD_ASSEMBLY_PART=84C0001", "RADIO_DESCRIPTION=LTE NA" })
+			{
+				data.OrderInfo.KeyValueList[tag.Split('=')[0]] = tag.Split('=')[1];
+			}
+			data.UnitDataSet = new CfcDataSet("Unit_Data_Set", new[] { "TRACK_ID" });
+			data.UnitDataSet.AddRow(new Dictionary<string, string> { { "TRACK_ID", trackId } });
+			return data;
+		}
+
+		[Fact]
+		public void FactoryInfoWrittenFromTheOrderReadsBackWithAValidChecksum()
+		{
+			Assert.Equal(0, Run(Step<ProgramInitialFactoryInfoP2K>(Order("ZY22TRK001"))));
+			ReadTrackIdP2K read = Step<ReadTrackIdP2K>();
+			Assert.Equal(0, Run(read));
+			Assert.Equal("ZY22TRK001", read.TrackId);
+
+			// The ten process bytes marked passed (0x80) and the checksum (last two bytes) made to match: CheckFTI accepts it.
+			byte[] record = Pritatro.DraleBex.Conversions.Conversion.HexStringToByteArray(Seem());
+			for (int i = 77; i < 87; i++)
+			{
+				record[i] = 0x80;
+			}
+			int sum = record.Take(126).Sum(b => b);
+			record[126] = (byte)(sum >> 8);
+			record[127] = (byte)sum;
+			Seem(BitConverter.ToString(record).Replace("-", ""));
+			Assert.Equal(0, CheckFti());
+
+			// A changed byte of the record no longer matches its checksum.
+			record[0] ^= 0x20;
+			Seem(BitConverter.ToString(record).Replace("-", ""));
+			Assert.Equal((int)CfcNexTestErrorCodes.CheckFTIChecksumNotVerified, CheckFti());
+		}
+
+		string Seem(string value = null)
+		{
+			string[] lines = File.ReadAllLines(state);
+			if (value != null)
+			{
+				File.WriteAllLines(state, lines.Select(l => l.StartsWith("seem:2726:1=") ? "seem:2726:1=" + value : l));
+			}
+			return lines.Single(l => l.StartsWith("seem:2726:1=")).Substring(12);
+		}
+
+		static int CheckFti()
+		{
+			CheckFTIP2K check = Step<CheckFTIP2K>();
+			check.IgnoreZeroPassAttempts = true;
+			return Run(check);
+		}
+	}
+}

@@ -186,6 +186,15 @@ namespace Phone
                 case "001E":   // PWR_OFF: answered, then the phone goes down
                     state["power"] = "off";
                     return new Reply { CloseAfter = true };
+                case "003E":   // LEDS: the LED, the action (00 off) and its colour
+                    if (data.Length < 2)
+                    {
+                        return Fail(UnsupportedParameter);
+                    }
+                    state["led:" + data[0].ToString("X2")] = hex.Substring(2);
+                    return Ok();
+                case "0022":   // RESTART: answered, then the phone restarts in the boot mode its UTAG names
+                    return new Reply { CloseAfter = true };
                 case "0036":   // SUSPEND
                     state["suspend_mode"] = hex.Length >= 2 ? hex.Substring(0, 2) : "00";
                     return Ok(state["suspend_mode"]);

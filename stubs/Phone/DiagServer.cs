@@ -2,7 +2,7 @@
 // (payload, CRC-16 low byte first, 0x7D/0x7E escaped, ended by 0x7E) and answering each from the
 // phone state file shared with the other sides. Requests whose CRC is wrong, and commands it does
 // not know, get the diag "bad command" reply (0x13 and the request). State keys: nv:<item> (hex of
-// the 128 data bytes), file:<path> (EFS files, as for the other sides), esn (hex), diag:mode,
+// the 128 data bytes; nv:<item>:<context> for another subscription), file:<path> (EFS files, as for the other sides), esn (hex), diag:mode,
 // diag:event_report, diag:event_mask and diag:log_mask:<equipment> (hex), uim:client (next client
 // id), ftm:rf_mode, ftm:channel, ftm:tx, ftm:rx_agc, ftm:hdet, ftm:lpm_hdet and ftm:adc:<channel> (numbers),
 // ftm:sweep_results (hex, the results of the last cal sweep), ftm:log:<id> (hex), wcdma:events
@@ -259,6 +259,8 @@ namespace Phone
                 case 0x80: return SubsystemDispatchV2(state, request);
                 case 0x81: return EventMask(state, request, false);
                 case 0x82: return EventMask(state, request, true);
+                case 0xB6: return NvExt(state, request, false);
+                case 0xB7: return NvExt(state, request, true);
             }
             return BadCommandReply(request);
         }
@@ -325,6 +327,32 @@ namespace Phone
             byte[] reply = (byte[])request.Clone();
             reply[131] = 0;
             reply[132] = 0;
+            return reply;
+        }
+
+        /// <summary>
+        /// NV read/write with a context (the subscription, e.g. the second IMEI): context 0 is the
+        /// plain item, another context keeps nv:&lt;item&gt;:&lt;context&gt;.
+        /// </summary>
+        private static byte[] NvExt(PhoneState state, byte[] request, bool write)
+        {
+            if (request.Length < 135)
+            {
+                return BadCommandReply(request);
+            }
+            ushort context = BitConverter.ToUInt16(request, 3);
+            string key = "nv:" + BitConverter.ToUInt16(request, 1) + (context == 0 ? string.Empty : ":" + context);
+            byte[] reply = (byte[])request.Clone();
+            if (write)
+            {
+                state[key] = Hex(request.Skip(5).Take(128));
+            }
+            else
+            {
+                Array.Copy(Hex(state[key], 128), 0, reply, 5, 128);
+            }
+            reply[133] = (byte)(!write && state[key] == null ? 5 : 0);
+            reply[134] = 0;
             return reply;
         }
 

@@ -3,9 +3,9 @@
 // internal delegates of that assembly). It does the library's transport work: a connection to a
 // phone's diag port (TCP, named per COM port by the setting QMSL_COM<n>=host:port) or over the
 // caller's own send/receive callbacks, diag framing (CRC-16, 0x7D escapes, 0x7E flag) both ways,
-// FTM mode and ADC reads as diag requests, traffic logging and structure-size checks against the
+// FTM mode, mode control, NV items with a context, EFS2 sync and ADC reads as diag requests, traffic logging and structure-size checks against the
 // layouts it knows (the QMSL_Interfacing structs). GSM Tx calibration NV generation is not
-// available here: those calls report failure (0).
+// available here, nor is the firehose protocol: those calls report failure (0).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -238,6 +238,113 @@ namespace QMSL_Interfacing
             Marshal.Copy(reply, 0, responseBytes, reply.Length);
             responseSize = (short)reply.Length;
             return 1;
+        }
+
+        /// <summary>
+        /// DIAG_CONTROL_F: switches the phone's mode (e.g. 2 reset, 3 FTM, 4 online).
+        /// </summary>
+        public static byte _QLIB_DIAG_CONTROL_F(IntPtr handle, int mode)
+        {
+            byte[] reply = Request(handle, new byte[] { 0x29, (byte)mode, (byte)(mode >> 8) }, 2000);
+            return (byte)(reply != null && reply.Length >= 3 && reply[0] == 0x29 ? 1 : 0);
+        }
+
+        /// <summary>
+        /// Sets the mode the phone boots in (the FTM mode item) and resets it when asked.
+        /// </summary>
+        public static byte _QLIB_ChangeFTM_BootMode(IntPtr handle, byte bootMode, byte reset)
+        {
+            byte result = _QLIB_ChangeFTM_ModeRuntime(handle, bootMode);
+            return result != 0 && reset != 0 ? _QLIB_DIAG_CONTROL_F(handle, 2) : result;
+        }
+
+        /// <summary>
+        /// NV read/write with a context (DIAG_NV_READ_EXT_F / DIAG_NV_WRITE_EXT_F): item, context,
+        /// 128 data bytes, status.
+        /// </summary>
+        public static byte _QLIB_DIAG_NV_READ_EXT_F(IntPtr handle, ushort item, byte[] data, ushort context, int size, ref ushort status)
+        {
+            return NvExt(handle, 0xB6, item, data, context, size, ref status);
+        }
+
+        public static byte _QLIB_DIAG_NV_WRITE_EXT_F(IntPtr handle, ushort item, byte[] data, ushort context, int size, ref ushort status)
+        {
+            return NvExt(handle, 0xB7, item, data, context, size, ref status);
+        }
+
+        private static byte NvExt(IntPtr handle, byte command, ushort item, byte[] data, ushort context, int size, ref ushort status)
+        {
+            byte[] request = new byte[135];
+            request[0] = command;
+            BitConverter.GetBytes(item).CopyTo(request, 1);
+            BitConverter.GetBytes(context).CopyTo(request, 3);
+            int count = Math.Min(Math.Min(size, data.Length), 128);
+            if (command == 0xB7)
+            {
+                Array.Copy(data, 0, request, 5, count);
+            }
+            byte[] reply = Request(handle, request, 2000);
+            if (reply == null || reply.Length < 135 || reply[0] != command)
+            {
+                return 0;
+            }
+            if (command == 0xB6)
+            {
+                Array.Copy(reply, 5, data, 0, count);
+            }
+            status = BitConverter.ToUInt16(reply, 133);
+            return 1;
+        }
+
+        /// <summary>
+        /// EFS2 sync (EFS2_DIAG_SYNC_NO_WAIT, then EFS2_DIAG_SYNC_GET_STATUS until done or timeout).
+        /// </summary>
+        public static ushort _QLIB_EFS2_SyncWithWait(IntPtr handle, ref byte status, uint timeout, ref byte syncStatus)
+        {
+            byte[] reply = Request(handle, new byte[] { 0x4B, 19, 48, 0, 0x2F, 0 }, 2000);
+            if (reply == null || reply.Length < 12 || reply[0] != 0x4B)
+            {
+                return 0;
+            }
+            byte[] token = new byte[4];
+            Array.Copy(reply, 6, token, 0, 4);
+            Stopwatch watch = Stopwatch.StartNew();
+            do
+            {
+                byte[] query = new byte[] { 0x4B, 19, 49, 0, 0, 0, token[0], token[1], token[2], token[3], 0x2F, 0 };
+                reply = Request(handle, query, 2000);
+                if (reply == null || reply.Length < 12 || reply[0] != 0x4B)
+                {
+                    return 0;
+                }
+                syncStatus = reply[6];
+                status = (byte)BitConverter.ToUInt32(reply, 8);
+            }
+            while (syncStatus == 0 && status == 0 && watch.ElapsedMilliseconds < timeout);
+            return (ushort)(syncStatus != 0 && status == 0 ? 1 : 0);
+        }
+
+        /// <summary>
+        /// EFS2_DIAG_MAKE_GOLDEN_COPY: the phone copies its EFS to the golden copy.
+        /// </summary>
+        public static ushort _QLIB_EFS2_DIAG_MAKE_GOLDEN_COPY(IntPtr handle, ref byte status, ref uint efs2Status)
+        {
+            byte[] reply = Request(handle, new byte[] { 0x4B, 19, 46, 0, 0, 0, 0, 0 }, 10000);
+            if (reply == null || reply.Length < 8 || reply[0] != 0x4B)
+            {
+                return 0;
+            }
+            efs2Status = BitConverter.ToUInt32(reply, 4);
+            status = (byte)(efs2Status == 0 ? 1 : 0);
+            return 1;
+        }
+
+        /// <summary>
+        /// The firehose (emergency download) protocol is not available here: the call fails (0).
+        /// </summary>
+        public static byte _QLIB_QPHONEMS_FireHosePower(IntPtr handle, string mode)
+        {
+            return 0;
         }
 
         /// <summary>

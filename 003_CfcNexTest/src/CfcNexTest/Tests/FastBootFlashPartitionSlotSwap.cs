@@ -50,7 +50,7 @@ namespace CfcNexTest.Tests
             string flashFileName = string.Empty;
             IntPtr var_name_ptr = IntPtr.Zero;
 
-            _myDevice = new IsMyDevice(Fastboot.IsMyFastbootDevice);
+            _myDevice = new IsMyDevice(IsMyFastbootDevice);
             try
             {
                 parametricdata.TestHasVariableResultReading = true;
@@ -71,7 +71,7 @@ namespace CfcNexTest.Tests
                 string xmlFilePath = String.Empty;
                 string errMsg = String.Empty;
 
-                if (!CopyFileHelper.CopyFileFrom(tempFilePath, this.Logger, null, out xmlFilePath, out errMsg))
+                if (!CopyFileHelper.CopyFileFrom(tempFilePath, Logger, null, out xmlFilePath, out errMsg))
                 {
                     Logger.LogMessage(LogGroup, MethodName, errMsg, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                     testResult = (int)CfcNexTestErrorCodes.FlashFileCopyFailed;
@@ -95,7 +95,7 @@ namespace CfcNexTest.Tests
                 dummyWindow.CreateHandle(createParams);
                 dummyWindow.PnPPortNumber = portNumber;
                 dummyWindow.test = this;
-                dummyWindow.Logger = this.Logger;
+                dummyWindow.Logger = Logger;
                 dummyWindow.LogGroup = LogGroup;
                 dummyWindow.LogMethodName = MethodName;
                 int fast_boot_class = SetProductAttributes.FastBootClass;
@@ -186,7 +186,7 @@ namespace CfcNexTest.Tests
                 dummyWindow.CreateHandle(createParams);
                 dummyWindow.PnPPortNumber = this._MyPortNumber;
                 dummyWindow.test = this;
-                dummyWindow.Logger = this.Logger;
+                dummyWindow.Logger = Logger;
                 dummyWindow.LogGroup = this.LogGroup;
                 dummyWindow.LogMethodName = MethodName;
                 // The string made for the XML path is never freed here.

@@ -46,7 +46,7 @@ namespace CfcNexTest.Tests
             int testResult = SUCCESS;
             string flashFileName = string.Empty;
 
-			_myDevice = new IsMyDevice(Fastboot.IsMyFastbootDevice);
+			_myDevice = new IsMyDevice(IsMyFastbootDevice);
             try
             {
                 parametricdata.TestHasVariableResultReading = true;
@@ -68,7 +68,7 @@ namespace CfcNexTest.Tests
                 if (XmlFileName == string.Empty)
                 {
                     string errMsg = String.Empty;
-                    if (!CopyFileHelper.CopyFileFrom(tempFilePath, this.Logger, null, out xmlFilePath, out errMsg))
+                    if (!CopyFileHelper.CopyFileFrom(tempFilePath, Logger, null, out xmlFilePath, out errMsg))
                     {
                         Logger.LogMessage(LogGroup, MethodName, errMsg, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                         testResult = (int)CfcNexTestErrorCodes.FlashFileCopyFailed;
@@ -142,7 +142,7 @@ namespace CfcNexTest.Tests
                 dummyWindow.CreateHandle(createParams);
                 dummyWindow.PnPPortNumber = this._MyPortNumber;
                 dummyWindow.test = this;
-                dummyWindow.Logger = this.Logger;
+                dummyWindow.Logger = Logger;
                 dummyWindow.LogGroup = this.LogGroup;
                 dummyWindow.LogMethodName = MethodName;
                 testResult = Fastboot.FlashXML(System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(xmlFilePath), SetProductAttributes.FastBootMultiFlashSize, fast_boot_class, dummyWindow.Handle, _myDevice);

@@ -47,7 +47,7 @@ namespace CfcNexTest.Tests
         public override int Execute(string testname, int portNumber, testcommandclass testcommandsharp, ref ParametricDataStruct parametricdata)
         {
             _MyPortNumber = portNumber;
-			_myDevice = new IsMyDevice(Fastboot.IsMyFastbootDevice);
+			_myDevice = new IsMyDevice(IsMyFastbootDevice);
             string MethodName = MethodInfo.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, MethodName, "enter...", System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
             int testResult = SUCCESS;
@@ -72,7 +72,7 @@ namespace CfcNexTest.Tests
                 dummyWindow.CreateHandle(createParams);
                 dummyWindow.PnPPortNumber = portNumber;
                 dummyWindow.test = this;
-                dummyWindow.Logger = this.Logger;
+                dummyWindow.Logger = Logger;
                 dummyWindow.LogGroup = LogGroup;
                 dummyWindow.LogMethodName = MethodName;
                 int fast_boot_class = SetProductAttributes.FastBootClass;

@@ -68,7 +68,7 @@ namespace CfcNexTest.Tests
                         // stays set unless the later query fails or an exception occurs, so a
                         // missing unit data field can make an otherwise finished format return
                         // non-zero.
-                        retval = CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "TRACK_ID", CfcNexTestErrorCodes.UnitDataSetIMEIFieldMissing, ref parametricdata, out trackId);
+                        retval = (int)CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "TRACK_ID", CfcNexTestErrorCodes.UnitDataSetIMEIFieldMissing, ref parametricdata, out trackId);
                         if (retval != BaseTest.NO_ERROR)
                         {
                             trackId = string.Empty;

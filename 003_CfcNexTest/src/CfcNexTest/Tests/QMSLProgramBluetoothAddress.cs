@@ -53,7 +53,7 @@ namespace CfcNexTest.Tests
                 string ulma1;
                 // A nonzero result means the field is missing or empty. The helper has already set
                 // the error message, so the step returns straight away.
-                ret = CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, fldName, CfcNexTestErrorCodes.UnitDataSetULMA1FieldMissing, ref parametricdata, out ulma1);
+                ret = (int)CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, fldName, CfcNexTestErrorCodes.UnitDataSetULMA1FieldMissing, ref parametricdata, out ulma1);
                 if (ret != CfcNexTestErrorCodesMriMe.TestPassedCode)
                 {
                     //error message is set by the GetUnitDataSetData function

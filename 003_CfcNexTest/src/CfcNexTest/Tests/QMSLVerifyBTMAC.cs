@@ -54,7 +54,7 @@ namespace CfcNexTest.Tests
 
                 string ulma1;
                 // A nonzero result means the field is missing. The helper sets the error message.
-                ret = CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, fldName, CfcNexTestErrorCodes.UnitDataSetULMA1FieldMissing, ref parametricdata, out ulma1);
+                ret = (int)CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, fldName, CfcNexTestErrorCodes.UnitDataSetULMA1FieldMissing, ref parametricdata, out ulma1);
                 if (ret != CfcNexTestErrorCodesMriMe.TestPassedCode)
                 {
                     //error message is set by the GetUnitDataSetData function

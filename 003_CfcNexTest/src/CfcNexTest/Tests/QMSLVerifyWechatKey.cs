@@ -20,6 +20,7 @@ using System.Windows.Forms.DataVisualization.Charting;
 using System.Security.Cryptography;
 using CfcNexTest.DataAccess;
 using Microsoft.VisualBasic;
+using Conversion = Pritatro.DraleBex.Conversions.Conversion;
 
 namespace CfcNexTest.Tests
 {

@@ -43,7 +43,7 @@ namespace CfcNexTest.Tests
                 // A device not in normal mode ends the sequence with the query's return code,
                 // which can be ReturnNoError, so nothing else runs.
                 if (RetCode != (int)CfcNexTestErrorCodes.ReturnNoError ||
-                    tempparametricdata.ResultReading != (int)DetermineDeviceEnumerationMode.PreConditionEnum.NormalMode)
+                    tempparametricdata.ResultReading != (int)DetermineDeviceEnumerationMode.EnumerationMode.Diagnostic)
                 {
                     return RetCode;
                 }
@@ -75,7 +75,7 @@ namespace CfcNexTest.Tests
                 // Enabling adb runs only when the daemon is reported off; otherwise the sequence
                 // goes straight to the log capture.
                 if (RetCode == (int)CfcNexTestErrorCodes.ReturnNoError &&
-                    tempparametricdata.ResultReading == (int)QueryAdbStateP2K.PreConditionEnum.AdbDaemonIsOff)
+                    tempparametricdata.ResultReading == (int)QueryAdbStateP2K.PreConditionEnum.AdbDisabled)
                 {
                     EnableAdbP2K EnableAdbP2K = new EnableAdbP2K();
                     EnableAdbP2K.UpdateFrom(this);

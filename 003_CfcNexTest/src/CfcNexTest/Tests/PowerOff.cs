@@ -105,10 +105,10 @@ namespace CfcNexTest.Tests
                 // The probe gets the caller's testcommandsharp, not the local instance.
                 result = determinedeviceenumerationmodetest.Execute(testname, portNumber, testcommandsharp, ref parametricdata_temp);
 
-                // Only the MSCK enumeration mode goes on to power off; any other mode returns
+                // Only the mass-storage enumeration mode goes on to power off; any other mode returns
                 // Success and does nothing.
                 if (result != (int)CfcNexTestErrorCodes.Success ||
-                    (int)parametricdata_temp.ResultReading != (int)DetermineDeviceEnumerationMode.PreConditionEnum.MSCK)
+                    (int)parametricdata_temp.ResultReading != (int)DetermineDeviceEnumerationMode.EnumerationMode.MASS_STORAGE)
                 {
                     return result;
                 }

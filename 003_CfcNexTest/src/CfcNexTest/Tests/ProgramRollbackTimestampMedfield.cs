@@ -75,10 +75,10 @@ namespace CfcNexTest.Tests
                 }
 
                 // send AT@SEC:STORE_TIMESTAMP(date)
-                testcommandsharp.IAT iat = new testcommandsharp.IAT();
+                global::testcommandsharp.IAT iat = new global::testcommandsharp.IAT();
                 // The command is sent as AT text over the DataPipe action on the network
                 // interface.
-                iat.IAT_Action = testcommandsharp.IAT.Action.DataPipe;
+                iat.IAT_Action = global::testcommandsharp.IAT.Action.DataPipe;
                 iat.Data = String.Format("at@sec:store_timestamp({0})", rollback_timestamp);
                 iat.Build();
                 BaseTest.Logger.LogMessage(LogGroup, MethodName, String.Format("Sending {0}", iat.Data), System.Diagnostics.TraceEventType.Information, BaseTest.AddTimeToLogMessage);

@@ -13,7 +13,7 @@ using CfcNexTest;
 
 namespace CfcNexTest.Tests
 {
-    [Pritatro.DraleBex.Plugins.Test(Code = "PSLCKP", Name = "PROGRAM_SUBSIDY_LOCK_8960PRO",
+    [Test(Code = "PSLCKP", Name = "PROGRAM_SUBSIDY_LOCK_8960PRO",
         Group = "SUBSIDY_LOCK", CqaGroup = "Security", Description = "programs the nwscp lockcode via ftm approach")]
     public class ProgramSubsidyLockTest8960Pro : BaseTest
     {

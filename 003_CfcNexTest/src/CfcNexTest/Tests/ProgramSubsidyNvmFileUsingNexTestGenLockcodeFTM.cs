@@ -102,7 +102,7 @@ namespace CfcNexTest.Tests
 
 		#region Properties
 
-		[CfcNexTest.Ntf.Test.TestParameter(DefaultValue = "true", Description = "is subsidy file mandatory in xml package")]
+		[TestParameter(DefaultValue = "true", Description = "is subsidy file mandatory in xml package")]
 		public bool IsSubsdiyNVMFileMandatory { get; set; }
 
 		private int PortNumber { get; set; }

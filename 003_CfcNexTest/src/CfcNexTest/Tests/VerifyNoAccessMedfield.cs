@@ -63,8 +63,8 @@ namespace CfcNexTest.Tests
             try
             {
                 // send AT@SEC:STATUS_INFO
-                testcommandsharp.IAT iat = new testcommandsharp.IAT();
-                iat.IAT_Action = testcommandsharp.IAT.Action.DataPipe;
+                global::testcommandsharp.IAT iat = new global::testcommandsharp.IAT();
+                iat.IAT_Action = global::testcommandsharp.IAT.Action.DataPipe;
                 iat.Data = @"at@sec:status_info()";
                 iat.Build();
                 BaseTest.Logger.LogMessage(LogGroup, MethodName, String.Format("Sending {0}", iat.Data), System.Diagnostics.TraceEventType.Information, BaseTest.AddTimeToLogMessage);

@@ -158,7 +158,7 @@ namespace Tests
 
         public ElvoVioStepTests()
         {
-            new EllaNo.Moto().SetStatic(new LogOnlyLoader());
+            new EllaNo.Moto().SetStatic(new MotoService.Loader(AppDomain.CurrentDomain.BaseDirectory));
             Directory.CreateDirectory(dir);
             string state = Path.Combine(dir, "phone-state.txt");
             File.WriteAllLines(state, new[] { "power=on", "reading:0C2E:01=01", "reading:0035:00=0100", "reading:010C:02=9E107D9D372BB6826BD81D3542A419D6" });

@@ -161,25 +161,37 @@ namespace Tests
             new EllaNo.Moto().SetStatic(new MotoService.Loader(AppDomain.CurrentDomain.BaseDirectory));
             Directory.CreateDirectory(dir);
             string state = Path.Combine(dir, "phone-state.txt");
-            File.WriteAllLines(state, new[] { "power=on", "reading:0C2E:01=01", "reading:0035:00=0100", "reading:010C:02=9E107D9D372BB6826BD81D3542A419D6" });
+            File.WriteAllLines(state, new[] { "serial=TST0001", "power=on", "reading:0C2E:01=01", "reading:0035:00=0100",
+                "reading:010C:02=9E107D9D372BB6826BD81D3542A419D6", "prop:gsm.serial=TRK0000001", "nv:550=" + Imei });
             phone = new Phone.TestCommandServer(state, 0);
             phone.Start();
+            diag = new Phone.DiagServer(state, 0);
+            diag.Start();
             string devices = Path.Combine(dir, "pnpdevices.conf");
-            File.WriteAllText(devices, $"1 NETWORK 127.0.0.1:{phone.Port}\n");
+            File.WriteAllText(devices, $"1 NETWORK 127.0.0.1:{phone.Port}\n1 ADB TST0001\n1 DIAGNOSTIC COM9\n");
             Environment.SetEnvironmentVariable("PNP_DEVICES", devices);
+            Environment.SetEnvironmentVariable("PHONE_STATE", state);
+            Environment.SetEnvironmentVariable("QMSL_COM9", "127.0.0.1:" + diag.Port);
             testcommandclass.MyManager = new PnPDeviceManager();
             testcommandclass.InitializePNPManager(1, null);
+            SetProductAttributes.AdbExePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "adb.exe");
         }
+
+        const string Imei = "083A854200151111010000";
+        readonly Phone.DiagServer diag;
 
         public void Dispose()
         {
             phone.Stop();
+            diag.Stop();
             Directory.Delete(dir, true);
         }
 
-        static int Run(string step, string orderTag, string orderValue, string unitField = null, string unitValue = null)
+        static int Run(string step, string orderTag, string orderValue, string unitField = null, string unitValue = null, Action<BaseTest> set = null)
         {
             BaseTest test = BaseTest.CreateInstance(step);
+            test.CurrentPhoneIdentifiers = new PhoneIdentifiers { UsbSerialNumber = "TST0001" };
+            set?.Invoke(test);
             NexTestCfcDataToolkit unit = new NexTestCfcDataToolkit();
             unit.OrderInfo.KeyValueList.Add(orderTag, orderValue);
             if (unitField != null)
@@ -207,6 +219,28 @@ namespace Tests
             Assert.Equal(0, Run("ElvoVio.Tests.VerifyPhysicalSubsidyLockStatusP2K", "ORDER_NUMBER", "ORD0001"));
             Assert.Equal(0, Run("ElvoVio.Tests.ValidatePersonalizationMD5BasedOnPipelineValue", "ORDER_NUMBER", "ORD0001", "AFX_MD5", "9e107d9d372bb6826bd81d3542a419d6"));
             Assert.Equal((int)CfcNexTestErrorCodes.Personalization_Sums_Mismatch, Run("ElvoVio.Tests.ValidatePersonalizationMD5BasedOnPipelineValue", "ORDER_NUMBER", "ORD0001", "AFX_MD5", "00000000000000000000000000000000"));
+        }
+
+        [Fact]
+        public void AdbAndQmslStepsReadThePhone()
+        {
+            Assert.Equal(0, Run("ElvoVio.Tests.ReadTrackIDADB", "ORDER_NUMBER", "ORD0001"));
+            Assert.Equal((int)CfcNexTestErrorCodes.TrackIDReadInvalidLength, Run("ElvoVio.Tests.ReadTrackIDADB", "ORDER_NUMBER", "ORD0001", set: t => ((ElvoVio.Tests.ReadTrackIDADB)t).TrackIDLength = 8));
+
+            // NV read of item 550: the reply carries the item's 128 data bytes and status 0.
+            string request = "262602" + new string('0', 256) + "0000";
+            string reply = "262602" + Imei.PadRight(256, '0') + "0000";
+            Assert.Equal(0, Run("ElvoVio.Tests.QMSLSendGeneralCommand", "ORDER_NUMBER", "ORD0001", set: t => Diag(t, request, reply)));
+            Assert.Equal((int)CfcNexTestErrorCodes.General_Failure, Run("ElvoVio.Tests.QMSLSendGeneralCommand", "ORDER_NUMBER", "ORD0001", set: t => Diag(t, request, reply.Replace(Imei, "083A854200152222020000"))));
+        }
+
+        static void Diag(BaseTest test, string request, string reply)
+        {
+            ElvoVio.Tests.QMSLSendGeneralCommand step = (ElvoVio.Tests.QMSLSendGeneralCommand)test;
+            step.RequestCommand = request;
+            step.ResponseExpected = reply;
+            step.SizeOfResponseBuffer = 256;
+            step.LenOfStatusCode = 4;
         }
     }
 }

@@ -71,9 +71,9 @@ namespace ElvoVio.Tests
                     return returnCode;
                 }
 
-                // The phone value is kept in swReq and not in the swVersion output property, which
-                // is never assigned in this method.
+                // The phone value, also handed out through the swVersion output property.
                 swReq = this.CommandResponse;
+                swVersion = swReq;
 
                 if (returnCode != (int)ElvoVioErrorCodes.DefaultSuccessCode)
                 {

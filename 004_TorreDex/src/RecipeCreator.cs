@@ -64,7 +64,12 @@ namespace TorreDex
                     recipe.Add(step);
                     continue;
                 }
-                foreach (TestType test in ReadCfcRecipe(options.Read<UseCaseData>("useCaseData").RecipeFileName))
+                string recipeFileName = options.Read<UseCaseData>("useCaseData").RecipeFileName;
+                if (string.IsNullOrEmpty(recipeFileName))
+                {
+                    throw new NotSupportedException("No CFC recipe file for use case " + useCase.ToString());
+                }
+                foreach (TestType test in ReadCfcRecipe(recipeFileName))
                 {
                     cfcSteps[test.TestName] = test;
                     recipe.Add(test.TestName);

@@ -309,7 +309,7 @@ int Boot(const char* file, const char*, const char*, int, void*, IsMyDevice isMy
 int FastbootErasePartition(const char* partition, int, void*, IsMyDevice isMyDevice)
 {
 	std::string name = Text(partition);
-	return Run(isMyDevice, true, [&](State& state) { return state.erase("partition:" + name) > 0 ? DONE : REFUSED; });
+	return Run(isMyDevice, true, [&](State& state) { state.erase("partition:" + name); return name.empty() ? BAD_ARGUMENT : DONE; });
 }
 
 int LoadXML(const char* path, int, void*)

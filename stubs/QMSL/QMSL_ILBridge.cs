@@ -3,9 +3,10 @@
 // internal delegates of that assembly). It does the library's transport work: a connection to a
 // phone's diag port (TCP, named per COM port by the setting QMSL_COM<n>=host:port) or over the
 // caller's own send/receive callbacks, diag framing (CRC-16, 0x7D escapes, 0x7E flag) both ways,
-// FTM mode, mode control, NV items with a context, EFS2 sync and ADC reads as diag requests, traffic logging and structure-size checks against the
-// layouts it knows (the QMSL_Interfacing structs). GSM Tx calibration NV generation is not
-// available here, nor is the firehose protocol: those calls report failure (0).
+// FTM mode, mode control, NV items with a context and ADC reads as diag requests, traffic logging
+// and structure-size checks against the layouts it knows (the QMSL_Interfacing structs). GSM Tx
+// calibration NV generation, EFS2 sync/golden copy and the firehose protocol are not available
+// here: those calls report failure (0).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -297,46 +298,16 @@ namespace QMSL_Interfacing
         }
 
         /// <summary>
-        /// EFS2 sync (EFS2_DIAG_SYNC_NO_WAIT, then EFS2_DIAG_SYNC_GET_STATUS until done or timeout).
+        /// EFS2 sync and golden copy are not available here: the calls fail (0).
         /// </summary>
         public static ushort _QLIB_EFS2_SyncWithWait(IntPtr handle, ref byte status, uint timeout, ref byte syncStatus)
         {
-            byte[] reply = Request(handle, new byte[] { 0x4B, 19, 48, 0, 0x2F, 0 }, 2000);
-            if (reply == null || reply.Length < 12 || reply[0] != 0x4B)
-            {
-                return 0;
-            }
-            byte[] token = new byte[4];
-            Array.Copy(reply, 6, token, 0, 4);
-            Stopwatch watch = Stopwatch.StartNew();
-            do
-            {
-                byte[] query = new byte[] { 0x4B, 19, 49, 0, 0, 0, token[0], token[1], token[2], token[3], 0x2F, 0 };
-                reply = Request(handle, query, 2000);
-                if (reply == null || reply.Length < 12 || reply[0] != 0x4B)
-                {
-                    return 0;
-                }
-                syncStatus = reply[6];
-                status = (byte)BitConverter.ToUInt32(reply, 8);
-            }
-            while (syncStatus == 0 && status == 0 && watch.ElapsedMilliseconds < timeout);
-            return (ushort)(syncStatus != 0 && status == 0 ? 1 : 0);
+            return 0;
         }
 
-        /// <summary>
-        /// EFS2_DIAG_MAKE_GOLDEN_COPY: the phone copies its EFS to the golden copy.
-        /// </summary>
         public static ushort _QLIB_EFS2_DIAG_MAKE_GOLDEN_COPY(IntPtr handle, ref byte status, ref uint efs2Status)
         {
-            byte[] reply = Request(handle, new byte[] { 0x4B, 19, 46, 0, 0, 0, 0, 0 }, 10000);
-            if (reply == null || reply.Length < 8 || reply[0] != 0x4B)
-            {
-                return 0;
-            }
-            efs2Status = BitConverter.ToUInt32(reply, 4);
-            status = (byte)(efs2Status == 0 ? 1 : 0);
-            return 1;
+            return 0;
         }
 
         /// <summary>

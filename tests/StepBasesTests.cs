@@ -23,6 +23,7 @@ namespace Tests
 		readonly Phone.DiagServer diag;
 		readonly PhoneIdentifiers ids = new PhoneIdentifiers { UsbSerialNumber = "TST0001" };
 		readonly NexTestCfcDataToolkit unit = new NexTestCfcDataToolkit();
+		readonly PnPDeviceManager previousManager = testcommandclass.MyManager;
 
 		public StepBasesTests()
 		{
@@ -45,6 +46,11 @@ namespace Tests
 		public void Dispose()
 		{
 			diag.Stop();
+			testcommandclass.MyManager = previousManager;
+			foreach (string name in new[] { "PNP_DEVICES", "PHONE_STATE", "QMSL_COM9" })
+			{
+				Environment.SetEnvironmentVariable(name, null);
+			}
 			Directory.Delete(dir, true);
 		}
 

@@ -115,5 +115,62 @@ namespace Tests
 			check.IgnoreZeroPassAttempts = true;
 			return Run(check);
 		}
+
+		[Fact]
+		public void ChargingStopsOnAnExtenderBoardTooOldToCharge()
+		{
+			File.AppendAllLines(state, new[] { "reading:0001:000C=00000E10", "batt:gauge:0=20" });
+			ExtenderBoard.Board board = new ExtenderBoard.Board(0, "3.1", new[] { 1 });
+			board.Start();
+			Environment.SetEnvironmentVariable("EXTENDER_BOARD", "127.0.0.1:" + board.Port);
+			try
+			{
+				ChargeBatteryInline charge = Step<ChargeBatteryInline>();
+				charge.MinimumBatteryGuageLevel = 40;
+				charge.MinimumVoltageLevelmV = 3700;
+				Assert.Equal((int)CfcNexTestErrorCodes.ChargeBatteryInlineUnsupported, Run(charge));
+				Assert.True(CfcNexTest.Hardware.CfcPhoneDetector.IsBoardConnectedFor(1));
+				Assert.False(CfcNexTest.Hardware.CfcPhoneDetector.IsBoardConnectedFor(2));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("EXTENDER_BOARD", null);
+				board.Stop();
+			}
+		}
+
+		[Fact]
+		public void CheckPkiDongleFailsWithItsCodeWhenNoTokenIsPresent()
+		{
+			IMoto.IWeb web = new CyvaTec.Web();
+			new EllaNo.Moto().SetStatic(new WebLoader(web));
+			Environment.SetEnvironmentVariable("HW_TOKEN", Path.Combine(dir, "no-token.txt"));
+			try
+			{
+				CheckPkiDongle check = Step<CheckPkiDongle>();
+				ParametricDataStruct p = new ParametricDataStruct();
+				Assert.Equal((int)CfcNexTestErrorCodes.PkiServiceAccessFailure, check.Execute("t", 1, null, ref p));
+				Assert.Equal("PkiServiceAccessFailure", p.ErrorMessage);
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("HW_TOKEN", null);
+			}
+		}
+
+		/// <summary>
+		/// The host's loader as far as these steps need it: 001's IWeb (the token path) and a log that drops every message.
+		/// </summary>
+		class WebLoader : IMoto.ILoader
+		{
+			readonly IMoto.IWeb web;
+			readonly LogOnlyLoader log = new LogOnlyLoader();
+
+			public WebLoader(IMoto.IWeb web) { this.web = web; }
+			public T LoadInterface<T>() => typeof(T) == typeof(IMoto.IWeb) ? (T)web : log.LoadInterface<T>();
+			public T LoadInterface<T>(string assemblyName) => LoadInterface<T>();
+			public List<T> LoadInterfaces<T>(List<string> assemblyNames) => new List<T>();
+			public object UnWrap(object wrapper) => wrapper;
+		}
 	}
 }

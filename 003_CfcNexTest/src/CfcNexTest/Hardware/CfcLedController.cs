@@ -515,6 +515,14 @@ namespace CfcNexTest.Hardware
         private static bool IsLedControllerOnline()
         {
             bool bretvalue = false;
+            // Off Windows (no WMI) the controller's serial port is the one the setting LED_CONTROLLER_PORT names.
+            string settingport = Environment.GetEnvironmentVariable("LED_CONTROLLER_PORT");
+            if (!string.IsNullOrEmpty(settingport))
+            {
+                CfcLedController.pnpdeviceid = settingport;
+                CfcLedController.comport = settingport;
+                return true;
+            }
             try
             {
                 Dictionary<string, string> contollers = new Dictionary<string, string>();

@@ -16,6 +16,7 @@ namespace CfcNexTest.Hardware
     public enum CfcNexTestHardwareErrorCodes
     {
         NoError = 0,
+        ERROR_NONE = NoError,
         UnhandledExceptionError = -7339999,
         UnknownError = -7339998,
         NoDataRead = -7339997,
@@ -40,7 +41,12 @@ namespace CfcNexTest.Hardware
         UnsupportedFeatureOnExtenderBoxVersion = -7339978,
         NoPCEquipmentInfo = -7339977,
         NoUSBHubInfo = -7339976,
-        NoPortPathPrefixInfo = -7339975
+        NoPortPathPrefixInfo = -7339975,
+        /// <summary>
+        /// A reading not taken yet.
+        /// </summary>
+        ERROR_OUTPUT_UNINITIALIZED = -7339974,
+        CfcNexTestHardwareErrorCatchAll_Execute = -7339973
     }
 
     #endregion Public Enums

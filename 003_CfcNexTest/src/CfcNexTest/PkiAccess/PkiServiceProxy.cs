@@ -600,7 +600,7 @@ namespace CfcNexTest.PkiAccess
                 byte[] unlockdevicecodetoken = new byte[128];
                 // A failed decrypt returns the token error value itself as the error code, so
                 // these codes can overlap the negative codes used elsewhere.
-                if ((tokenErrorLatched = token.Decrypt(unlockdevicecoderespencmsg, ref unlockdevicecodetoken)) != Token.TOKEN_ERROR.TOKEN_SUCCESS)
+                if ((tokenErrorLatched = token.Decrypt(unlockdevicecoderespencmsg, ref unlockdevicecodetoken)) != Token.TOKEN_ERROR.SUCCESS)
                 {
                     nErrorCode = (int)tokenErrorLatched;
                     sErrorMessage = "Failure to decrypt web service response";

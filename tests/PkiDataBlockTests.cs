@@ -44,8 +44,13 @@ namespace Tests
 			Directory.Delete(dir, true);
 		}
 
+		[System.Runtime.InteropServices.DllImport("libdl.so.2")]
+		static extern IntPtr dlopen(string file, int mode);
+
 		static PkiDataBlockTests()
 		{
+			// The test host loads assemblies without their folder, so Mono would not find the native stand-ins beside them.
+			dlopen(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libkernel32standin.so"), 0x102);
 			BaseTest.WriteTimeOutInMilliseconds = 2000;
 			BaseTest.ReadTimeOutInMilliseconds = 2000;
 		}
@@ -142,8 +147,7 @@ namespace Tests
 		[Fact]
 		public void CheckPkiDongleFailsWithItsCodeWhenNoTokenIsPresent()
 		{
-			IMoto.IWeb web = new CyvaTec.Web();
-			new EllaNo.Moto().SetStatic(new WebLoader(web));
+			LinkWeb();
 			Environment.SetEnvironmentVariable("HW_TOKEN", Path.Combine(dir, "no-token.txt"));
 			try
 			{
@@ -156,6 +160,46 @@ namespace Tests
 			{
 				Environment.SetEnvironmentVariable("HW_TOKEN", null);
 			}
+		}
+
+		[Fact]
+		public void MeidDataBlockIsSignedByTheDbsServiceAndWrittenToThePhone()
+		{
+			string token = Path.Combine(dir, "token.txt");
+			File.WriteAllLines(token, new[] { "id=TOKEN-0001", "key=245f8c1126b98e95012b3176a69e35ab0ff97ea8418827795ae26079c3aae3bb", "ip=127.0.0.1", "location=XWRH", "source_type=TESTSERVER", "bench_id=XWRHRA-0001" });
+			Environment.SetEnvironmentVariable("HW_TOKEN", token);
+			LinkWeb();
+			try
+			{
+				NexTestCfcDataToolkit data = new NexTestCfcDataToolkit { UnitDataSet = new CfcDataSet("Unit_Data_Set", new[] { "MEID", "USER_DEFINED2" }) };
+				data.UnitDataSet.AddRow(new Dictionary<string, string> { { "MEID", "A0000031234567" }, { "USER_DEFINED2", "" } });
+				ProgramMEIDDataBlock program = Step<ProgramMEIDDataBlock>(data);
+				program.IsUlmaRequiredInDataBlockRequest = "no";
+				program.ProgramFSGCarrierIDInDataBlockRequest = "no";
+				ParametricDataStruct p = new ParametricDataStruct();
+				Assert.Equal("0", program.Execute("t", 1, null, ref p) + p.ErrorMessage);
+
+				// The phone holds the block with the new MEID (bytes reversed), signed: 32 bytes longer than the request.
+				string signed = File.ReadAllLines(state).Single(l => l.StartsWith("datablock:000F=")).Substring(15);
+				Assert.Contains("674523310000A000", signed);
+				Assert.Equal("MEID_PROGRAMMED", data.UnitDataSet.GetRows()[0]["USER_DEFINED2"]);
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("HW_TOKEN", null);
+			}
+		}
+
+		/// <summary>
+		/// 001's IWeb against the web stand-in, linked to the program's loader as the web tests do, handed to 003.
+		/// </summary>
+		static void LinkWeb()
+		{
+			Environment.SetEnvironmentVariable("CYVATEC_WEB_HOST", "http://127.0.0.1:" + WebTests.Server.Port);
+			WebTests.TorlalioWrapper link = new WebTests.TorlalioWrapper();
+			link.LoadFrom(typeof(CyvaTec.Web).Assembly);
+			link.SetStatic(WebTests.Loader);
+			new EllaNo.Moto().SetStatic(new WebLoader(new CyvaTec.Web { Login = new IMoto.Login("tech1", "secret") }));
 		}
 
 		/// <summary>

@@ -24,8 +24,8 @@ namespace Tests
 		const string Unknown = "359999999999999";
 		static readonly string Updates = Path.GetTempFileName();
 
-		static readonly global::Web.WebServer Server = new global::Web.WebServer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "web.xml"), Updates, 0);
-		static readonly ILoader Loader = ProgramLoader();
+		internal static readonly global::Web.WebServer Server = new global::Web.WebServer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "web.xml"), Updates, 0);
+		internal static readonly ILoader Loader = ProgramLoader();
 
 		static WebTests()
 		{
@@ -58,7 +58,7 @@ namespace Tests
 			return Fake<ILoader>((m, a) => m.IsGenericMethod && m.GetGenericArguments()[0] == typeof(IRsd) ? rsd : m.Invoke(loader, a));
 		}
 
-		class TorlalioWrapper : TorneTo.MotoWrapper
+		internal class TorlalioWrapper : TorneTo.MotoWrapper
 		{
 			public TorlalioWrapper() { WrappedTypeName = "Torlalio"; }
 		}

@@ -195,6 +195,8 @@ namespace Phone
                     return Ok();
                 case "0022":   // RESTART: answered, then the phone restarts in the boot mode its UTAG names
                     return new Reply { CloseAfter = true };
+                case "0079":
+                    return Msl(state, hex);
                 case "0036":   // SUSPEND
                     state["suspend_mode"] = hex.Length >= 2 ? hex.Substring(0, 2) : "00";
                     return Ok(state["suspend_mode"]);
@@ -278,6 +280,32 @@ namespace Phone
                 return Ok("09");
             }
             return Ok("00" + (length > 0 ? element.Substring(offset, length) : element.Substring(offset)));
+        }
+
+        /// <summary>
+        /// MSL data blocks: 01 + type gives the phone's data block request (function id, sector size, request type,
+        /// a fresh nonce, the serial number area with size and type, one data block of that type with the IMEI in
+        /// swapped-nibble BCD); 02 + signed block keeps the signed block as "datablock:&lt;type&gt;".
+        /// </summary>
+        private static Reply Msl(PhoneState state, string hex)
+        {
+            if (hex.StartsWith("01") && hex.Length >= 6)
+            {
+                string type = hex.Substring(2, 4);
+                string imei = (state["imei"] ?? string.Empty).PadRight(16, 'F');
+                string bcd = string.Concat(Enumerable.Range(0, 8).Select(i => imei.Substring(i * 2 + 1, 1) + imei.Substring(i * 2, 1)));
+                string nonce = ToHex(Guid.NewGuid().ToByteArray());
+                state["datablock:requested"] = type;
+                string serial = Ascii(state["imei"] ?? string.Empty).PadRight(128, '0');
+                string block = type + "0001" + "00" + "00" + bcd + "000000000000" + "0000" + "0000";
+                return Ok("01" + "03" + "00" + nonce + serial + ((state["imei"] ?? string.Empty).Length).ToString("X2") + "00" + "0001" + block.PadRight(84, '0'));
+            }
+            if (hex.StartsWith("02") && hex.Length > 2 && state["datablock:requested"] != null)
+            {
+                state["datablock:" + state["datablock:requested"]] = hex.Substring(2);
+                return Ok("00");
+            }
+            return Fail(UnsupportedParameter, "unknown MSL function");
         }
 
         private static Reply Battery(PhoneState state, byte[] data)

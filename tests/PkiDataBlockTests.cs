@@ -24,7 +24,7 @@ namespace Tests
 
 		public PkiDataBlockTests()
 		{
-			new EllaNo.Moto().SetStatic(new LogOnlyLoader());
+			new EllaNo.Moto().SetStatic(new MotoService.Loader(AppDomain.CurrentDomain.BaseDirectory));
 			Directory.CreateDirectory(dir);
 			state = Path.Combine(dir, "phone-state.txt");
 			File.WriteAllLines(state, new[] { "power=on", "imei=358240051111110", "meid=A0000031234567", "batt:gauge:5=4012" });
@@ -203,12 +203,12 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// The host's loader as far as these steps need it: 001's IWeb (the token path) and a log that drops every message.
+		/// The program's loader, with 001's IWeb (the token path) handed in.
 		/// </summary>
 		class WebLoader : IMoto.ILoader
 		{
 			readonly IMoto.IWeb web;
-			readonly LogOnlyLoader log = new LogOnlyLoader();
+			readonly IMoto.ILoader log = new MotoService.Loader(AppDomain.CurrentDomain.BaseDirectory);
 
 			public WebLoader(IMoto.IWeb web) { this.web = web; }
 			public T LoadInterface<T>() => typeof(T) == typeof(IMoto.IWeb) ? (T)web : log.LoadInterface<T>();

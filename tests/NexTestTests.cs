@@ -11,21 +11,24 @@ namespace Tests
 	/// The test executive stand-in (stubs/NexTest) running CFC recipes: the shipped example against
 	/// the phone stand-in, the precondition rules, and a step that is not in the build.
 	/// </summary>
-	[Collection("PnP")]
 	public class NexTestTests : IDisposable
 	{
 		readonly string dir = Path.Combine(Path.GetTempPath(), "nextest-" + Guid.NewGuid().ToString("N"));
+		readonly PnPDeviceManager previousManager = testcommandclass.MyManager;
 		Phone.TestCommandServer phone;
 
 		public NexTestTests()
 		{
-			new EllaNo.Moto().SetStatic(new LogOnlyLoader());
+			new EllaNo.Moto().SetStatic(new MotoService.Loader(AppDomain.CurrentDomain.BaseDirectory));
 			Directory.CreateDirectory(dir);
 		}
 
 		public void Dispose()
 		{
 			phone?.Stop();
+			testcommandclass.MyManager = previousManager;
+			Environment.SetEnvironmentVariable("PNP_DEVICES", null);
+			Moto.File.StorageDirName = Moto.File.StorageDirName;
 			Directory.Delete(dir, true);
 		}
 

@@ -24,7 +24,7 @@ namespace Tests
 
 		public PkiDataBlockTests()
 		{
-			new EllaNo.Moto().SetStatic(new LogOnlyLoader());
+			new EllaNo.Moto().SetStatic(new MotoService.Loader(AppDomain.CurrentDomain.BaseDirectory));
 			Directory.CreateDirectory(dir);
 			state = Path.Combine(dir, "phone-state.txt");
 			File.WriteAllLines(state, new[] { "power=on", "imei=358240051111110", "meid=A0000031234567", "batt:gauge:5=4012" });

@@ -218,10 +218,7 @@ namespace NexTest
             input.KeyValueList.Add(key, value);
             string error;
             NexTestCfcDataToolkit data = key == "ORDER_NUMBER" ? dataManager.CollectOrderData(input, out error) : dataManager.CollectUnitData(input, out error);
-            if (data == null)
-            {
-                output.WriteLine("{0} {1}: not collected: {2}", key, value, error);
-            }
+            output.WriteLine(data == null ? "{0} {1}: not collected: {2}" : "{0} {1}: collected", key, value, error);
             return data;
         }
 

@@ -44,8 +44,13 @@ namespace Tests
 			Directory.Delete(dir, true);
 		}
 
+		[System.Runtime.InteropServices.DllImport("libdl.so.2")]
+		static extern IntPtr dlopen(string file, int mode);
+
 		static PkiDataBlockTests()
 		{
+			// The test host loads assemblies without their folder, so Mono would not find the native stand-ins beside them.
+			dlopen(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libkernel32standin.so"), 0x102);
 			BaseTest.WriteTimeOutInMilliseconds = 2000;
 			BaseTest.ReadTimeOutInMilliseconds = 2000;
 		}
@@ -114,6 +119,102 @@ namespace Tests
 			CheckFTIP2K check = Step<CheckFTIP2K>();
 			check.IgnoreZeroPassAttempts = true;
 			return Run(check);
+		}
+
+		[Fact]
+		public void ChargingStopsOnAnExtenderBoardTooOldToCharge()
+		{
+			File.AppendAllLines(state, new[] { "reading:0001:000C=00000E10", "batt:gauge:0=20" });
+			ExtenderBoard.Board board = new ExtenderBoard.Board(0, "3.1", new[] { 1 });
+			board.Start();
+			Environment.SetEnvironmentVariable("EXTENDER_BOARD", "127.0.0.1:" + board.Port);
+			try
+			{
+				ChargeBatteryInline charge = Step<ChargeBatteryInline>();
+				charge.MinimumBatteryGuageLevel = 40;
+				charge.MinimumVoltageLevelmV = 3700;
+				Assert.Equal((int)CfcNexTestErrorCodes.ChargeBatteryInlineUnsupported, Run(charge));
+				Assert.True(CfcNexTest.Hardware.CfcPhoneDetector.IsBoardConnectedFor(1));
+				Assert.False(CfcNexTest.Hardware.CfcPhoneDetector.IsBoardConnectedFor(2));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("EXTENDER_BOARD", null);
+				board.Stop();
+			}
+		}
+
+		[Fact]
+		public void CheckPkiDongleFailsWithItsCodeWhenNoTokenIsPresent()
+		{
+			LinkWeb();
+			Environment.SetEnvironmentVariable("HW_TOKEN", Path.Combine(dir, "no-token.txt"));
+			try
+			{
+				CheckPkiDongle check = Step<CheckPkiDongle>();
+				ParametricDataStruct p = new ParametricDataStruct();
+				Assert.Equal((int)CfcNexTestErrorCodes.PkiServiceAccessFailure, check.Execute("t", 1, null, ref p));
+				Assert.Equal("PkiServiceAccessFailure", p.ErrorMessage);
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("HW_TOKEN", null);
+			}
+		}
+
+		[Fact]
+		public void MeidDataBlockIsSignedByTheDbsServiceAndWrittenToThePhone()
+		{
+			string token = Path.Combine(dir, "token.txt");
+			File.WriteAllLines(token, new[] { "id=TOKEN-0001", "key=245f8c1126b98e95012b3176a69e35ab0ff97ea8418827795ae26079c3aae3bb", "ip=127.0.0.1", "location=XWRH", "source_type=TESTSERVER", "bench_id=XWRHRA-0001" });
+			Environment.SetEnvironmentVariable("HW_TOKEN", token);
+			LinkWeb();
+			try
+			{
+				NexTestCfcDataToolkit data = new NexTestCfcDataToolkit { UnitDataSet = new CfcDataSet("Unit_Data_Set", new[] { "MEID", "USER_DEFINED2" }) };
+				data.UnitDataSet.AddRow(new Dictionary<string, string> { { "MEID", "A0000031234567" }, { "USER_DEFINED2", "" } });
+				ProgramMEIDDataBlock program = Step<ProgramMEIDDataBlock>(data);
+				program.IsUlmaRequiredInDataBlockRequest = "no";
+				program.ProgramFSGCarrierIDInDataBlockRequest = "no";
+				ParametricDataStruct p = new ParametricDataStruct();
+				Assert.Equal("0", program.Execute("t", 1, null, ref p) + p.ErrorMessage);
+
+				// The phone holds the block with the new MEID (bytes reversed), signed: 32 bytes longer than the request.
+				string signed = File.ReadAllLines(state).Single(l => l.StartsWith("datablock:000F=")).Substring(15);
+				Assert.Contains("674523310000A000", signed);
+				Assert.Equal("MEID_PROGRAMMED", data.UnitDataSet.GetRows()[0]["USER_DEFINED2"]);
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("HW_TOKEN", null);
+			}
+		}
+
+		/// <summary>
+		/// 001's IWeb against the web stand-in, linked to the program's loader as the web tests do, handed to 003.
+		/// </summary>
+		static void LinkWeb()
+		{
+			Environment.SetEnvironmentVariable("CYVATEC_WEB_HOST", "http://127.0.0.1:" + WebTests.Server.Port);
+			WebTests.TorlalioWrapper link = new WebTests.TorlalioWrapper();
+			link.LoadFrom(typeof(CyvaTec.Web).Assembly);
+			link.SetStatic(WebTests.Loader);
+			new EllaNo.Moto().SetStatic(new WebLoader(new CyvaTec.Web { Login = new IMoto.Login("tech1", "secret") }));
+		}
+
+		/// <summary>
+		/// The program's loader, with 001's IWeb (the token path) handed in.
+		/// </summary>
+		class WebLoader : IMoto.ILoader
+		{
+			readonly IMoto.IWeb web;
+			readonly IMoto.ILoader log = new MotoService.Loader(AppDomain.CurrentDomain.BaseDirectory);
+
+			public WebLoader(IMoto.IWeb web) { this.web = web; }
+			public T LoadInterface<T>() => typeof(T) == typeof(IMoto.IWeb) ? (T)web : log.LoadInterface<T>();
+			public T LoadInterface<T>(string assemblyName) => LoadInterface<T>();
+			public List<T> LoadInterfaces<T>(List<string> assemblyNames) => new List<T>();
+			public object UnWrap(object wrapper) => wrapper;
 		}
 	}
 }

@@ -45,13 +45,32 @@ namespace Tests
 
         static Status Activate(PortAudioAudioTestSet set)
         {
+            // PortAudio lists the devices when first initialized; another activation in this process
+            // may have done so before the stand-in was set.
+            while (PortAudioSharp.PortAudio.Pa_Terminate() == PortAudioSharp.PortAudio.PaError.paNoError)
+            {
+            }
             GENDEVPROXY proxy = new GENDEVPROXY { name = "AUDIO", list = new List<PARAMETERSPROXY> { new PARAMETERSPROXY { token = "EQUIPMENT_NAME", value = "AudioTestSet" } } };
             Status pre = set.PreActivationInit(proxy, (n, g, m, t) => { });
             return pre == Status.OnLine ? set.PostActivationInit() : pre;
         }
 
         [Fact]
-        public void ActivationComesUpOnLineAndCalFileIsWrittenAndReadBack()
+        public void ExecutiveActivatesTheAudioTestSetOnLine()
+        {
+            string recipe = Path.Combine(dir, "audio.recipe");
+            File.WriteAllText(recipe, "<Recipe xmlns='http://www.pritatro.com/globaltest/nextest2010/cfcrecipe'><Equipment><EquipmentName>AUDIO</EquipmentName>" +
+                "<EquipmentLibrary>Pritatro.NexTestEquipment.AudioTestSet.PortAudioInterface.PortAudioAudioTestSet</EquipmentLibrary></Equipment><RecipeSections /></Recipe>");
+            while (PortAudioSharp.PortAudio.Pa_Terminate() == PortAudioSharp.PortAudio.PaError.paNoError)
+            {
+            }
+            StringWriter output = new StringWriter();
+            NexTest.Host.Run(recipe, 1, output);
+            Assert.Contains("equipment AUDIO: OnLine", output.ToString());
+        }
+
+        [Fact]
+        public void CalFileIsWrittenAndReadBack()
         {
             string cal = Path.Combine(dir, "audiocal.cfg");
             PortAudioAudioTestSet set = new TestSetAt(cal);

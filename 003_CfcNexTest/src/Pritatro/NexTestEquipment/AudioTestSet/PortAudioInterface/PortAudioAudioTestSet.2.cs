@@ -335,28 +335,28 @@ namespace Pritatro.NexTestEquipment.AudioTestSet.PortAudioInterface
             OperatingSystem = OS.NotWindows;
             if (Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem");
-            foreach (ManagementObject wmi in searcher.Get())
-            {
-                string caption = wmi["Caption"].ToString();
-                if (caption.Contains("Windows XP"))
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem");
+                foreach (ManagementObject wmi in searcher.Get())
                 {
-                    OperatingSystem = OS.WindowsXP;
+                    string caption = wmi["Caption"].ToString();
+                    if (caption.Contains("Windows XP"))
+                    {
+                        OperatingSystem = OS.WindowsXP;
+                        break;
+                    }
+                    if (caption.Contains("Windows Vista"))
+                    {
+                        OperatingSystem = OS.WindowsVista;
+                        break;
+                    }
+                    if (caption.Contains("Windows 7"))
+                    {
+                        OperatingSystem = OS.Windows7;
+                        break;
+                    }
+                    OperatingSystem = OS.Windows8;
                     break;
                 }
-                if (caption.Contains("Windows Vista"))
-                {
-                    OperatingSystem = OS.WindowsVista;
-                    break;
-                }
-                if (caption.Contains("Windows 7"))
-                {
-                    OperatingSystem = OS.Windows7;
-                    break;
-                }
-                OperatingSystem = OS.Windows8;
-                break;
-            }
             }
 
             SampleRate = SampleRateType._48khz;

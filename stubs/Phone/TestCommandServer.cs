@@ -186,6 +186,15 @@ namespace Phone
                 case "001E":   // PWR_OFF: answered, then the phone goes down
                     state["power"] = "off";
                     return new Reply { CloseAfter = true };
+                case "003E":   // LEDS: the LED, the action (00 off) and its colour
+                    if (data.Length < 2)
+                    {
+                        return Fail(UnsupportedParameter);
+                    }
+                    state["led:" + data[0].ToString("X2")] = hex.Substring(2);
+                    return Ok();
+                case "0022":   // RESTART: answered, then the phone restarts in the boot mode its UTAG names
+                    return new Reply { CloseAfter = true };
                 case "0036":   // SUSPEND
                     state["suspend_mode"] = hex.Length >= 2 ? hex.Substring(0, 2) : "00";
                     return Ok(state["suspend_mode"]);
@@ -201,6 +210,9 @@ namespace Phone
                     return Ok(state["adb_enabled"] == null ? "FF" : state["adb_enabled"] == "1" ? "01" : "00");
                 case "0C2F":
                     return Batch(state, data);
+                case "0102":   // property read: 00, the name, 00; answered with the value's length (2 bytes) and the value
+                    string property = data.Length < 2 ? null : state["prop:" + Encoding.ASCII.GetString(data, 1, data.Length - 2)];
+                    return property == null ? Fail(UnsupportedParameter, "unknown property") : Ok(property.Length.ToString("X4") + Ascii(property));
                 default:
                     // Readings of the phone's sensors and other units, by request.
                     string reading = state["reading:" + opcode + ":" + hex];

@@ -32,6 +32,7 @@ namespace PnPDeviceManagement
             { "DIAGNOSTIC", new[] { "qcusbser", "Phone USB Diagnostic Port" } },
             { "MODEM", new[] { "usbser", "Phone USB Modem" } },
             { "SERIAL", new[] { "usbser", "Phone USB Serial Port" } },
+            { "CSR", new[] { "csrbc", "Phone CSR Bluetooth Device" } },
         };
 
         public PnPRegistrationControl()
@@ -81,7 +82,7 @@ namespace PnPDeviceManagement
 
         /// <summary>
         /// Arrivals for the interfaces of the device settings file. One interface a line:
-        /// port number, interface kind (NETWORK, ADB, DIAGNOSTIC, MODEM, SERIAL) and where it is:
+        /// port number, interface kind (NETWORK, ADB, DIAGNOSTIC, MODEM, SERIAL, CSR) and where it is:
         /// "ip:tcpport" for NETWORK, the adb serial number for ADB, the device path otherwise.
         /// Text after '#' is a comment. A missing file gives no arrivals.
         /// </summary>

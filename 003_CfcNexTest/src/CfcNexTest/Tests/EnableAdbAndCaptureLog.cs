@@ -40,10 +40,10 @@ namespace CfcNexTest.Tests
                 ParametricDataStruct tempparametricdata = new ParametricDataStruct();
                 RetCode = BuildReadyCheck.Execute(testname, portNumber, testcommandsharp, ref tempparametricdata);
 
-                // A device not in normal mode ends the sequence with the query's return code,
+                // A device not in normal (networking, Blan) mode ends the sequence with the query's return code,
                 // which can be ReturnNoError, so nothing else runs.
                 if (RetCode != (int)CfcNexTestErrorCodes.ReturnNoError ||
-                    tempparametricdata.ResultReading != (int)DetermineDeviceEnumerationMode.EnumerationMode.Diagnostic)
+                    tempparametricdata.ResultReading != (int)DetermineDeviceEnumerationMode.EnumerationMode.Blan)
                 {
                     return RetCode;
                 }

@@ -3,14 +3,17 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using IMoto;
+using PelvoMex;
 using TorneTo;
 
 namespace MotoService
 {
 	/// <summary>
-	/// The program's start: motoservice.exe [use case] [port]. Links every part to the loader,
-	/// logs the start, reads the phone on the port and runs the use case's recipe step by step.
-	/// Without a use case it lists the use cases the recipe creators support.
+	/// The program's start: motoservice.exe [use case] [port]. Links every part to the loader and
+	/// logs the start; given a use case it logs in (the user's login dialog, answered from
+	/// MOTO_ANSWERS when unattended), brings the matrices up to date, reads the phone on the port,
+	/// looks up its profile and the use case's CFC recipe, runs the recipe step by step and files
+	/// the run's logs. Without a use case it lists the use cases the recipe creators support.
 	/// </summary>
 	internal static class Program
 	{
@@ -37,7 +40,24 @@ namespace MotoService
 			}
 			try
 			{
-				return RunRecipe(log, creators, deviceManager, device, useCase.Value, options) ? 0 : 1;
+				AccountHandler account = LogIn(loader, log);
+				if (account == null)
+				{
+					return 1;
+				}
+				deviceManager.ReadDeviceData(device, null);
+				DeviceProfile profile = loader.LoadInterface<IRsd>().LookupDeviceProfile(device);
+				// The phone's CFC recipe file: the use case's own, else the one its service recipe names.
+				DeviceProfile.CfcRecipe recipe;
+				if (!profile.CfcUseCases.TryGetValue(useCase.Value, out recipe) && (recipe = profile.CfcUseCases.Values.FirstOrDefault()) == null)
+				{
+					log.Error(TAG, string.Format("No CFC recipe for the phone on port {0} ({1}) in the matrices", port, device.SerialNumber));
+					return 1;
+				}
+				deviceManager.ReadDeviceData(device, profile.PhoneName);
+				log.Info(TAG, string.Format("Phone {0}: {1} {2}, recipe {3}", device, profile.PhoneModel, profile.Carrier, recipe.RecipeFile));
+				options.Store("useCaseData", new UseCaseData { UseCaseName = useCase.Value, RecipeFileName = recipe.RecipeFile, DetectedModel = profile.PhoneModel, MSMarketName = profile.PhoneModel, ChannelId = profile.ChannelId, Technology = profile.Technology, RoCarrier = device.GetData(DeviceDataType.RoCarrier) });
+				return RunRecipe(log, account, creators, deviceManager, device, useCase.Value, options) ? 0 : 1;
 			}
 			catch (Exception e)
 			{
@@ -77,10 +97,30 @@ namespace MotoService
 		}
 
 		/// <summary>
-		/// Creates the use case's recipe with the first creator that supports it and runs its steps
-		/// in order, printing each step's result; true when every step passed.
+		/// Logs in with the user's login (the dialog, or the answers file's "Login=user:password")
+		/// and brings the client, matrices and data files up to date; null when refused.
 		/// </summary>
-		private static bool RunRecipe(ILog log, List<IRecipeCreator> creators, IDeviceManager deviceManager, IDevice device, UseCase useCase, ICache options)
+		private static AccountHandler LogIn(ILoader loader, ILog log)
+		{
+			Login login = loader.LoadInterface<IUser>().ShowLogin();
+			AccountHandler account = new AccountHandler(login.UserName, login.Password, false);
+			string error;
+			if (!account.UserLogin(out error))
+			{
+				log.Error(TAG, string.Format("Login of '{0}' refused: {1}", login.UserName, error));
+				return null;
+			}
+			log.Info(TAG, string.Format("Logged in as {0} at station {1}", login.UserName, Configurations.StationDescriptor.StationId));
+			account.CheckForUpdate(true);
+			return account;
+		}
+
+		/// <summary>
+		/// Creates the use case's recipe with the first creator that supports it and runs its steps
+		/// in order, printing each step's result and logging it in the phone's upgrade log; the run's
+		/// result goes to its XML log. True when every step passed.
+		/// </summary>
+		private static bool RunRecipe(ILog log, AccountHandler account, List<IRecipeCreator> creators, IDeviceManager deviceManager, IDevice device, UseCase useCase, ICache options)
 		{
 			IRecipeCreator creator = creators.FirstOrDefault(c => c.SupportedUseCases.Contains(useCase));
 			if (creator == null)
@@ -90,21 +130,30 @@ namespace MotoService
 			}
 			StepResultCallback stepResult = (info, result) => log.Info(TAG, string.Format("{0}: {1}", info.StepName, result));
 			DataCallback data = (name, value) => log.Debug(TAG, string.Format("{0} = {1}", name, value));
-			options.Store("useCaseData", new UseCaseData { UseCaseName = useCase });
+			UseCaseData useCaseData = options.Read<UseCaseData>("useCaseData");
+			PhoneUpgradeLog upgradeLog = new PhoneUpgradeLog(account, device);
+			string logId = Guid.NewGuid().ToString("N");
 			bool passed = true;
-			foreach (string stepName in creator.CreateRecipe(deviceManager, useCase, device.PortNumber, stepResult, data, options))
+			List<string> steps = creator.CreateRecipe(deviceManager, useCase, device.PortNumber, stepResult, data, options);
+			for (int i = 0; i < steps.Count; i++)
 			{
-				using (IRecipeStep step = creator.CreateStep(stepName, options))
+				using (IRecipeStep step = creator.CreateStep(steps[i], options))
 				{
 					StepResult result = step.Run(device, options);
-					Console.WriteLine("{0,-40} {1}", stepName, result);
+					Console.WriteLine("{0,-40} {1}", steps[i], result);
 					passed &= result == StepResult.Passed || result == StepResult.Skip;
+					StepInfo info = new StepInfo(steps[i], System.IO.Path.GetFileName(useCaseData.RecipeFileName), steps[i], string.Empty, string.Empty, string.Empty, string.Empty, step.HighLimit, step.LowLimit, step.TestValue, string.Empty, useCaseData);
+					upgradeLog.AddRecordToLog(new RsdLog(info, result, useCase, i == steps.Count - 1 || result == StepResult.ErrorStop, logId), device);
 					if (result == StepResult.ErrorStop)
 					{
 						break;
 					}
 				}
 			}
+			upgradeLog.FinalizeLog();
+			PhoneXmlLog xmlLog = new PhoneXmlLog(account, device, Configurations.PhoneLogPath);
+			xmlLog.AddRecordToLog(new XmlLogRecord(passed ? "PASS" : "FAIL", useCase), device);
+			xmlLog.FinalizeLog();
 			return passed;
 		}
 

@@ -5,6 +5,9 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using IMoto;
+using PnPDeviceManagement;
+using testcommandsharp;
+using TorreDex;
 
 namespace MotoService
 {
@@ -138,10 +141,16 @@ namespace MotoService
 	}
 
 	/// <summary>
-	/// Keeps the phones of the ports and reads their data.
+	/// Keeps the phones of the ports and reads their data through 004's TestCommand on the
+	/// port's test-command interface (003's PnP manager).
 	/// </summary>
 	public class DeviceManager : IDeviceManager
 	{
+		private const string IMEI_NV_ITEM = "0226";
+		private const string MEID_NV_ITEM = "0797";
+		private const string SOFTWARE_VERSION = "FFFF";
+		private const string FLASH_VERSION = "0011";
+
 		private readonly SortedList<int, Device> devices = new SortedList<int, Device>();
 
 		/// <summary>
@@ -162,15 +171,59 @@ namespace MotoService
 		}
 
 		/// <summary>
-		/// Records the model the phone was detected as; the phone's items are read by the
-		/// recipe's device steps (004), which fill Data.
+		/// Reads the phone's IMEI, MEID, serial numbers, versions and properties into its Data (an
+		/// item the phone does not answer is left out) and records its model: the one given, else
+		/// the phone's product model.
 		/// </summary>
 		public void ReadDeviceData(IDevice device, string model)
 		{
-			Device known = device as Device;
-			if (known != null && !string.IsNullOrEmpty(model))
+			if (testcommandclass.MyManager == null)
 			{
-				known.Model = model;
+				testcommandclass.MyManager = new PnPDeviceManager();
+				testcommandclass.InitializePNPManager(device.PortNumber, null);
+			}
+			TestCommand phone = new TestCommand();
+			phone.Connect(device, testcommandclass.MyManager);
+			Read(device, DeviceDataType.Meid, () => phone.Meid(MEID_NV_ITEM));
+			Read(device, DeviceDataType.SerialNumber, () => phone.Imei(IMEI_NV_ITEM));
+			if (device.GetData(DeviceDataType.SerialNumber) == string.Empty)
+			{
+				Read(device, DeviceDataType.SerialNumber, () => device.GetData(DeviceDataType.Meid));
+			}
+			Read(device, DeviceDataType.TrackID, () => phone.Property("ro.boot.serialno"));
+			Read(device, DeviceDataType.FlexVersion, () => phone.Version(SOFTWARE_VERSION));
+			Read(device, DeviceDataType.FlashVersion, () => phone.Version(FLASH_VERSION));
+			Read(device, DeviceDataType.FingerPrint, () => phone.Property("ro.build.fingerprint"));
+			Read(device, DeviceDataType.RoCarrier, () => phone.Property("ro.carrier"));
+			Read(device, DeviceDataType.SW_BUILD_DISPLAY_ID, () => phone.Property("ro.build.display.id"));
+			Device known = device as Device;
+			if (known != null)
+			{
+				string productModel = string.Empty;
+				try
+				{
+					productModel = phone.Property("ro.product.model");
+				}
+				catch (Exception)
+				{
+				}
+				known.Model = string.IsNullOrEmpty(model) ? productModel : model;
+			}
+		}
+
+		private static void Read(IDevice device, DeviceDataType type, Func<string> read)
+		{
+			try
+			{
+				string value = read();
+				if (!string.IsNullOrEmpty(value))
+				{
+					device.Data[type] = value;
+				}
+			}
+			catch (Exception e)
+			{
+				Moto.Log.Debug("MotoService.DeviceManager", string.Format("{0} not read: {1}", type, e.Message));
 			}
 		}
 	}

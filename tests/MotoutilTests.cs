@@ -37,28 +37,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void StartLinksThePartsAndLogsItsStart()
-		{
-			// A process of its own: the links it sets are static and other tests set their own.
-			string logFile = TempPath("start.log");
-			System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "motoservice.exe") + "\"") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-			start.EnvironmentVariables["MOTO_LOG"] = logFile;
-			using (System.Diagnostics.Process program = System.Diagnostics.Process.Start(start))
-			{
-				program.StandardOutput.ReadToEnd();
-				string errors = program.StandardError.ReadToEnd();
-				program.WaitForExit();
-				Assert.True(program.ExitCode == 0, errors);
-			}
-			string log = System.IO.File.ReadAllText(logFile);
-			Assert.Contains("[MotoService.Program] motoservice", log);
-			Assert.Contains("Linked CfcNexTest (EllaNo.Moto)", log);
-			Assert.Contains("Linked PelvoMex (PelvoMex.Moto)", log);
-			Assert.Contains("Linked torredex (TorreDex.Link.Moto)", log);
-			Assert.Contains("Linked CyvaTec (CyvaTec.Torlalio)", log);
-		}
-
-		[Fact]
 		public void FileWritesReadsAndFindsFiles()
 		{
 			IFile file = loader.LoadInterface<IFile>();

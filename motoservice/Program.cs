@@ -41,22 +41,12 @@ namespace MotoService
 			try
 			{
 				AccountHandler account = LogIn(loader, log);
-				if (account == null)
+				UseCaseData useCaseData = account != null ? LookUpPhone(loader, log, deviceManager, device, useCase.Value) : null;
+				if (useCaseData == null)
 				{
 					return 1;
 				}
-				deviceManager.ReadDeviceData(device, null);
-				DeviceProfile profile = loader.LoadInterface<IRsd>().LookupDeviceProfile(device);
-				// The phone's CFC recipe file: the use case's own, else the one its service recipe names.
-				DeviceProfile.CfcRecipe recipe;
-				if (!profile.CfcUseCases.TryGetValue(useCase.Value, out recipe) && (recipe = profile.CfcUseCases.Values.FirstOrDefault()) == null)
-				{
-					log.Error(TAG, string.Format("No CFC recipe for the phone on port {0} ({1}) in the matrices", port, device.SerialNumber));
-					return 1;
-				}
-				deviceManager.ReadDeviceData(device, profile.PhoneName);
-				log.Info(TAG, string.Format("Phone {0}: {1} {2}, recipe {3}", device, profile.PhoneModel, profile.Carrier, recipe.RecipeFile));
-				options.Store("useCaseData", new UseCaseData { UseCaseName = useCase.Value, RecipeFileName = recipe.RecipeFile, DetectedModel = profile.PhoneModel, MSMarketName = profile.PhoneModel, ChannelId = profile.ChannelId, Technology = profile.Technology, RoCarrier = device.GetData(DeviceDataType.RoCarrier) });
+				options.Store("useCaseData", useCaseData);
 				return RunRecipe(log, account, creators, deviceManager, device, useCase.Value, options) ? 0 : 1;
 			}
 			catch (Exception e)
@@ -113,6 +103,26 @@ namespace MotoService
 			log.Info(TAG, string.Format("Logged in as {0} at station {1}", login.UserName, Configurations.StationDescriptor.StationId));
 			account.CheckForUpdate(true);
 			return account;
+		}
+
+		/// <summary>
+		/// Reads the phone and looks up its profile in the matrices: its model and CFC recipe file
+		/// (the use case's own, else the one the phone's service recipe names); null when the
+		/// matrices have none for it.
+		/// </summary>
+		private static UseCaseData LookUpPhone(ILoader loader, ILog log, DeviceManager deviceManager, IDevice device, UseCase useCase)
+		{
+			deviceManager.ReadDeviceData(device, null);
+			DeviceProfile profile = loader.LoadInterface<IRsd>().LookupDeviceProfile(device);
+			DeviceProfile.CfcRecipe recipe;
+			if (!profile.CfcUseCases.TryGetValue(useCase, out recipe) && (recipe = profile.CfcUseCases.Values.FirstOrDefault()) == null)
+			{
+				log.Error(TAG, string.Format("No CFC recipe for the phone {0} in the matrices", device));
+				return null;
+			}
+			((Device)device).Model = profile.PhoneName;
+			log.Info(TAG, string.Format("Phone {0}: {1} {2}, recipe {3}", device, profile.PhoneModel, profile.Carrier, recipe.RecipeFile));
+			return new UseCaseData { UseCaseName = useCase, RecipeFileName = recipe.RecipeFile, DetectedModel = profile.PhoneModel, MSMarketName = profile.PhoneModel, ChannelId = profile.ChannelId, Technology = profile.Technology, RoCarrier = device.GetData(DeviceDataType.RoCarrier) };
 		}
 
 		/// <summary>

@@ -55,5 +55,16 @@ namespace Tests
 			phoneCommands.WriteFlags(DeviceFlags.None);
 			Assert.Equal(DeviceFlags.None, phoneCommands.ReadFlags());
 		}
+
+		[Fact]
+		public void FactoryFlagStepsSetAndClearTheFlagTestCommandReads()
+		{
+			TestCommand phoneCommands = new TestCommand();
+			phoneCommands.Connect(device, testcommandclass.MyManager);
+			Assert.Equal(StepResult.Success, SetupTest.CreateTest("SetFactoryFlagsSetup", null).Run(device, new Cache()));
+			Assert.Equal(DeviceFlags.FilePhoneHalt, phoneCommands.ReadFlags());
+			Assert.Equal(StepResult.Success, SetupTest.CreateTest("ClearFactoryFlagsSetup", null).Run(device, new Cache()));
+			Assert.Equal(DeviceFlags.None, phoneCommands.ReadFlags());
+		}
 	}
 }

@@ -6,8 +6,9 @@ namespace CfcNexTest.Tests
     /// <summary>
     /// The factory information SEEM record (factory tracking info, SetProductAttributes.FactorySeemLocationInHex):
     /// 128 bytes of fixed fields followed at the end by a 16-bit checksum (big endian) of the bytes before it.
-    /// Text fields are NUL padded; the factory byte version, the option flags and the ten process bytes are
-    /// single bytes set from hex. ConvertToString loads the record as read from the phone (one character a byte),
+    /// Text fields are NUL padded; the factory byte version and the ten process bytes are single bytes, the two
+    /// option flags 8 bytes each at 100 and 108 (the 16-byte flag slot 004's TestCommand reads), all set from
+    /// hex. ConvertToString loads the record as read from the phone (one character a byte),
     /// SetData/SetDataHex change fields, BuildSeem lays them into the record, UpdateChecksum stores the checksum,
     /// and GetSeemDataPointerAsCharArray gives the record as hex text for the STELEM write.
     /// </summary>
@@ -38,8 +39,8 @@ namespace CfcNexTest.Tests
         public readonly int nProcessByteIndex = 11;
 
         // Offset and length of each field, by index; byte fields are set from hex.
-        private static readonly int[] fieldOffsets = { 0, 10, 22, 34, 38, 42, 46, 47, 67, 75, 76, 77, 78, 79, 80, 81, 82, 83, 84, 85, 86 };
-        private static readonly int[] fieldLengths = { 10, 12, 12, 4, 4, 4, 1, 20, 8, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1 };
+        private static readonly int[] fieldOffsets = { 0, 10, 22, 34, 38, 42, 46, 47, 67, 100, 108, 77, 78, 79, 80, 81, 82, 83, 84, 85, 86 };
+        private static readonly int[] fieldLengths = { 10, 12, 12, 4, 4, 4, 1, 20, 8, 8, 8, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1 };
 
         private readonly byte[][] fields = new byte[fieldOffsets.Length][];
         private readonly byte[] seem = new byte[SEEM_SIZE];

@@ -646,7 +646,7 @@ namespace TorreDex
 
         public string FastBootOem(string command)
         {
-            CfcNexTest.Tests.FastBootOem oem = new CfcNexTest.Tests.FastBootOem();
+            CfcNexTest.Tests.FastBootOEM oem = new CfcNexTest.Tests.FastBootOEM();
             oem.OemCommand = command;
             CfcNexTest.DataAccess.ParametricDataStruct parm = new CfcNexTest.DataAccess.ParametricDataStruct();
             testcommandsharp.testcommandclass testCommand = new testcommandsharp.testcommandclass();

@@ -165,10 +165,7 @@ namespace Tests
 		[Fact]
 		public void MeidDataBlockIsSignedByTheDbsServiceAndWrittenToThePhone()
 		{
-			string token = Path.Combine(dir, "token.txt");
-			File.WriteAllLines(token, new[] { "id=TOKEN-0001", "key=245f8c1126b98e95012b3176a69e35ab0ff97ea8418827795ae26079c3aae3bb", "ip=127.0.0.1", "location=XWRH", "source_type=TESTSERVER", "bench_id=XWRHRA-0001" });
-			Environment.SetEnvironmentVariable("HW_TOKEN", token);
-			LinkWeb();
+			LinkWebWithToken();
 			try
 			{
 				NexTestCfcDataToolkit data = new NexTestCfcDataToolkit { UnitDataSet = new CfcDataSet("Unit_Data_Set", new[] { "MEID", "USER_DEFINED2" }) };
@@ -190,9 +187,44 @@ namespace Tests
 			}
 		}
 
+		[Fact]
+		public void CidDataBlockFromFastbootIsSignedAndFlashedToThePhone()
+		{
+			string request = "0300" + new string('1', 32) + new string('0', 128) + "0004" + "0001" + "00F0" + "0001" + "0000" + new string('0', 16) + new string('0', 12) + "00000000";
+			File.AppendAllLines(state, new[] { "serial=TST0001", "bootmode=fastboot", "oem:cid_prov_req=" + request });
+			File.WriteAllText(Environment.GetEnvironmentVariable("PNP_DEVICES"), "1 ADB TST0001\n");
+			Environment.SetEnvironmentVariable("PHONE_STATE", state);
+			testcommandclass.MyManager = new PnPDeviceManager();
+			testcommandclass.InitializePNPManager(1, null);
+			LinkWebWithToken();
+			try
+			{
+				NexTestCfcDataToolkit data = new NexTestCfcDataToolkit { UnitDataSet = new CfcDataSet("Unit_Data_Set", new[] { "MSN" }) };
+				data.UnitDataSet.AddRow(new Dictionary<string, string> { { "MSN", "ZY22MSN001" } });
+				ParametricDataStruct p = new ParametricDataStruct();
+				Assert.Equal("0", Step<ProgramCIDViaFastbootMSN>(data).Execute("t", 1, null, ref p) + p.ErrorMessage);
+
+				// The cid partition holds the signed block: the request and the service's 32-byte signature.
+				Assert.EndsWith(":" + (request.Length / 2 + 32), File.ReadAllLines(state).Single(l => l.StartsWith("partition:cid=")));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("HW_TOKEN", null);
+				Environment.SetEnvironmentVariable("PHONE_STATE", null);
+			}
+		}
+
 		/// <summary>
 		/// 001's IWeb against the web stand-in, linked to the program's loader as the web tests do, handed to 003.
 		/// </summary>
+		void LinkWebWithToken()
+		{
+			string token = Path.Combine(dir, "token.txt");
+			File.WriteAllLines(token, new[] { "id=TOKEN-0001", "key=245f8c1126b98e95012b3176a69e35ab0ff97ea8418827795ae26079c3aae3bb", "ip=127.0.0.1", "location=XWRH", "source_type=TESTSERVER", "bench_id=XWRHRA-0001" });
+			Environment.SetEnvironmentVariable("HW_TOKEN", token);
+			LinkWeb();
+		}
+
 		static void LinkWeb()
 		{
 			Environment.SetEnvironmentVariable("CYVATEC_WEB_HOST", "http://127.0.0.1:" + WebTests.Server.Port);

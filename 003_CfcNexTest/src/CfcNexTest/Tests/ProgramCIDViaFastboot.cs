@@ -79,7 +79,7 @@ namespace CfcNexTest.Tests
                     return Fail(CfcNexTestErrorCodes.DataBlockTestCommandFailed, string.Format("fastboot oem {0} failed with {1}", prov_req_command_string, status), ref parametricdata);
                 }
                 string request = (oem.OemResponse ?? string.Empty).Replace("(bootloader)", string.Empty).Replace(" ", string.Empty).Replace("\r", string.Empty).Replace("\n", string.Empty);
-                if (request.Length < (ProgramDataBlock.DB_CARRIER_ID_OFFSET + 2) * 2 || !CfcTestUtilities.IsHex(request))
+                if (request.Length < (ProgramDataBlock.DB_CARRIER_ID_OFFSET + 2) * 2 || !System.Text.RegularExpressions.Regex.IsMatch(request, "^([0-9A-Fa-f]{2})+$"))
                 {
                     return Fail(CfcNexTestErrorCodes.DataBlockTestCommandReturnedInvalidResponse, string.Format("data block request {0} is invalid", request), ref parametricdata);
                 }

@@ -28,6 +28,7 @@ namespace Tests
 			phone?.Stop();
 			testcommandclass.MyManager = previousManager;
 			Environment.SetEnvironmentVariable("PNP_DEVICES", null);
+			Environment.SetEnvironmentVariable("VIRTUAL_MODE", null);
 			Moto.File.StorageDirName = Moto.File.StorageDirName;
 			Directory.Delete(dir, true);
 		}
@@ -61,12 +62,13 @@ namespace Tests
 			File.WriteAllText(devices, $"1 NETWORK 127.0.0.1:{phone.Port}\n");
 			Environment.SetEnvironmentVariable("PNP_DEVICES", devices);
 			testcommandclass.MyManager = new PnPDeviceManager();
+			Environment.SetEnvironmentVariable("VIRTUAL_MODE", "YES");
 
 			string[] lines = Run(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "example.recipe"), out bool passed);
 			Assert.True(passed, string.Join("\n", lines));
 			Assert.Equal(new[] { "SET_PRODUCT_ATTRIBUTES\t0", "IS_DEVICE_CONNECTED\t0", "READ_IMEI\t0", "SETTLE\t0", "WAIT_FOR_UNPROGRAMMED_IMEI\tSKIP" },
 				lines.Skip(2).Select(l => string.Join("\t", l.Split('\t').Take(2))));
-			Assert.StartsWith("equipment TCMD: OnLine", lines[0]);
+			Assert.Equal(new[] { "equipment TCMD: OnLine", "equipment AUDIO: OnLine" }, lines.Take(2));
 		}
 
 		[Fact]

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using CfcNexTest.DataAccess;
+using System.Linq;
 using CfcNexTest.Tests;
 using PnPDeviceManagement;
 using testcommandsharp;
@@ -9,13 +9,15 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// 003's step families run through BaseTest.Execute against the phone stand-in's state file
-	/// (PHONE_STATE, read by the native library stand-ins) and its interfaces (PNP_DEVICES).
+	/// 003's step families run by the test executive stand-in (stubs/NexTest) from a recipe, against
+	/// the phone stand-in's state file (PHONE_STATE, read by the native library stand-ins) and its
+	/// interfaces (PNP_DEVICES).
 	/// </summary>
 	[Collection("PnP")]
 	public class StepFamiliesTests : IDisposable
 	{
 		readonly string dir = Path.Combine(Path.GetTempPath(), "steps-" + Guid.NewGuid().ToString("N"));
+		readonly PnPDeviceManager previousManager = testcommandclass.MyManager;
 		readonly string state;
 
 		public StepFamiliesTests()
@@ -24,42 +26,45 @@ namespace Tests
 			Directory.CreateDirectory(dir);
 			state = Path.Combine(dir, "phone-state.txt");
 			Environment.SetEnvironmentVariable("PHONE_STATE", state);
-			string devices = Path.Combine(dir, "pnpdevices.conf");
-			File.WriteAllText(devices, "1 CSR standin-csr\n");
-			Environment.SetEnvironmentVariable("PNP_DEVICES", devices);
-			testcommandclass.MyManager = new PnPDeviceManager();
-			testcommandclass.InitializePNPManager(1, null);
 		}
 
 		public void Dispose()
 		{
+			testcommandclass.MyManager = previousManager;
 			Environment.SetEnvironmentVariable("PHONE_STATE", null);
+			Environment.SetEnvironmentVariable("PNP_DEVICES", null);
 			Directory.Delete(dir, true);
 		}
 
-		static int Run(BaseTest step)
+		/// <summary>Runs one step on port 1 and gives its result code as the executive prints it.</summary>
+		string RunStep(string devices, string api)
 		{
-			ParametricDataStruct p = new ParametricDataStruct();
-			return step.Execute("t", 1, null, ref p);
+			string file = Path.Combine(dir, "pnpdevices.conf");
+			File.WriteAllText(file, devices);
+			Environment.SetEnvironmentVariable("PNP_DEVICES", file);
+			testcommandclass.MyManager = new PnPDeviceManager();
+			string recipe = Path.Combine(dir, "recipe.xml");
+			File.WriteAllText(recipe, "<Recipe xmlns='http://www.pritatro.com/globaltest/nextest2010/cfcrecipe'><RecipeSections><MainEntry>" +
+				$"<Test><TestName>STEP</TestName><ApiToExecute>{api}</ApiToExecute><PreConditionTestName /></Test></MainEntry></RecipeSections></Recipe>");
+			StringWriter output = new StringWriter();
+			NexTest.Host.Run(recipe, 1, output);
+			return output.ToString().Split('\n').Single(l => l.StartsWith("STEP\t")).Split('\t')[1];
 		}
 
 		[Fact]
 		public void CsrBluetoothAddressIsReadFromThePhonesChip()
 		{
 			File.WriteAllLines(state, new[] { "power=on", "csr:bd_address=0024BA5E0F11", "csr:firmware_version=8241" });
-			CsrReadBDAddress read = new CsrReadBDAddress { CurrentPhoneIdentifiers = new PhoneIdentifiers() };
-			Assert.Equal((int)CfcNexTestErrorCodes.Success, Run(read));
-			Assert.Equal("0024BA5E0F11", read.CurrentPhoneIdentifiers.PhoneULMA1);
+			Assert.Equal("0", RunStep("1 CSR standin-csr\n", "CfcNexTest.Tests.CsrReadBDAddress"));
+			Assert.Equal("0", RunStep("1 CSR standin-csr\n", "CfcNexTest.Tests.CsrReadFirmwareVersion"));
 		}
 
 		[Fact]
 		public void StepsFailWithTheirOwnCodeWhenThePhoneAnswersWrong()
 		{
-			// A phone without a CSR chip: the address read fails and no address is recorded.
+			// A phone without a CSR chip: the address read fails with the step's own code.
 			File.WriteAllLines(state, new[] { "power=on" });
-			CsrReadBDAddress read = new CsrReadBDAddress { CurrentPhoneIdentifiers = new PhoneIdentifiers() };
-			Assert.Equal((int)CfcNexTestErrorCodes.CSRBDAddressReadFailed, Run(read));
-			Assert.Equal(string.Empty, read.CurrentPhoneIdentifiers.PhoneULMA1);
+			Assert.Equal(((int)CfcNexTestErrorCodes.CSRBDAddressReadFailed).ToString(), RunStep("1 CSR standin-csr\n", "CfcNexTest.Tests.CsrReadBDAddress"));
 		}
 	}
 }

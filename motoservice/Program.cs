@@ -149,12 +149,24 @@ namespace MotoService
 			{
 				using (IRecipeStep step = creator.CreateStep(steps[i], options))
 				{
-					StepResult result = step.Run(device, options);
-					Console.WriteLine("{0,-40} {1}", steps[i], result);
+					// A step that throws stops the run (a refusal, a cancelled prompt): its result is an error.
+					string error = string.Empty;
+					StepResult result;
+					try
+					{
+						result = step.Run(device, options);
+					}
+					catch (Exception e)
+					{
+						error = e.Message;
+						result = StepResult.Error;
+					}
+					Console.WriteLine("{0,-40} {1}{2}", steps[i], result, error == string.Empty ? string.Empty : ": " + error);
 					passed &= result == StepResult.Passed || result == StepResult.Skip;
-					StepInfo info = new StepInfo(steps[i], System.IO.Path.GetFileName(useCaseData.RecipeFileName), steps[i], string.Empty, string.Empty, string.Empty, string.Empty, step.HighLimit, step.LowLimit, step.TestValue, string.Empty, useCaseData);
-					upgradeLog.AddRecordToLog(new RsdLog(info, result, useCase, i == steps.Count - 1 || result == StepResult.ErrorStop, logId), device);
-					if (result == StepResult.ErrorStop)
+					bool stop = result == StepResult.ErrorStop || error != string.Empty;
+					StepInfo info = new StepInfo(steps[i], System.IO.Path.GetFileName(useCaseData.RecipeFileName), steps[i], string.Empty, string.Empty, string.Empty, string.Empty, step.HighLimit, step.LowLimit, step.TestValue, string.Empty, useCaseData) { ErrorMessage = error };
+					upgradeLog.AddRecordToLog(new RsdLog(info, result, useCase, stop || i == steps.Count - 1, logId), device);
+					if (stop)
 					{
 						break;
 					}

@@ -151,6 +151,7 @@ namespace MotoService
 				{
 					// A step that throws stops the run (a refusal, a cancelled prompt): its result is an error.
 					string error = string.Empty;
+					bool stop = false;
 					StepResult result;
 					try
 					{
@@ -160,10 +161,11 @@ namespace MotoService
 					{
 						error = e.Message;
 						result = StepResult.Error;
+						stop = true;
 					}
 					Console.WriteLine("{0,-40} {1}{2}", steps[i], result, error == string.Empty ? string.Empty : ": " + error);
 					passed &= result == StepResult.Passed || result == StepResult.Skip;
-					bool stop = result == StepResult.ErrorStop || error != string.Empty;
+					stop |= result == StepResult.ErrorStop;
 					StepInfo info = new StepInfo(steps[i], System.IO.Path.GetFileName(useCaseData.RecipeFileName), steps[i], string.Empty, string.Empty, string.Empty, string.Empty, step.HighLimit, step.LowLimit, step.TestValue, string.Empty, useCaseData) { ErrorMessage = error };
 					upgradeLog.AddRecordToLog(new RsdLog(info, result, useCase, stop || i == steps.Count - 1, logId), device);
 					if (stop)

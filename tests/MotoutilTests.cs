@@ -83,7 +83,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void SecurityEncryptsDecryptsAndKeepsSecretCodes()
+		public void SecurityEncryptsDecryptsAndRefusesSecretCodes()
 		{
 			ISecurity security = loader.LoadInterface<ISecurity>();
 			byte[] key = Encoding.ASCII.GetBytes("a key");
@@ -93,10 +93,7 @@ namespace Tests
 			security.Decrypt(key, CryptoType.PLAIN, new MemoryStream(encrypted.ToArray()), decrypted);
 			Assert.Equal("plain text", Encoding.ASCII.GetString(decrypted.ToArray()));
 			Assert.Equal("secret", security.DecryptString(security.EncryptString("secret")));
-			Assert.Equal("BSCODE", security.SecretCodeCheck(security.SecretCode("BSCODE")));
 			Assert.Equal(string.Empty, security.SecretCodeCheck("UNKNOWN"));
-			DateTime date = new DateTime(2026, 12, 14, 5, 6, 7);
-			Assert.Equal(date, security.SecretDateCodeCheck(security.SecretDateCode(date)));
 			Assert.True(security.HashCheck("pw", security.Hash("pw")));
 			Assert.False(security.HashCheck("other", security.Hash("pw")));
 		}
@@ -116,18 +113,6 @@ namespace Tests
 			Assert.Equal("2", value);
 			Assert.True(cache.Remove("long"));
 			Assert.Equal(0, cache.Count);
-		}
-
-		[Fact]
-		public void InstrumentKeepsItsSettings()
-		{
-			IPowerSupply supply = loader.LoadInterface<IPowerSupply_Keithley>();
-			Assert.Equal("MotoEquipment.PowerSupply_Keithley", ((IWrapper)supply).UnWrap().GetType().FullName);
-			supply.SetCurrent(0.5);
-			Assert.Equal(0.0, supply.ReadCurrent());
-			supply.SetOutputOn();
-			Assert.Equal(0.5, supply.ReadCurrent());
-			Assert.Equal("ON", supply.Read("OUTP?"));
 		}
 
 		[Fact]

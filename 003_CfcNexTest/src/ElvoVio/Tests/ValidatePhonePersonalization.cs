@@ -97,8 +97,6 @@ namespace ElvoVio.Tests
                         continue;
                     }
                     var responsestring = testcommand.TestCommandDataStringHex;
-                    // The doubled braces give a literal closing brace, so the recorded key ends in
-                    // "}".
                     MivoriaTestUtilities.AddComponentVersion(CurrentPhoneUnitData, string.Format("{0}_MD5_PHONE", item), responsestring);
                     MivoriaTestUtilities.AddComponentVersion(CurrentPhoneUnitData, string.Format("{0}_MD5_FILE", item), filechecksums[item]);
                     if (responsestring.Equals(filechecksums[item], StringComparison.OrdinalIgnoreCase) == false)

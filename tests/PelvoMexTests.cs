@@ -61,7 +61,7 @@ namespace Tests
 		public MotoService.Device Phone()
 		{
 			var device = new MotoService.Device(1, 0);
-			device.Data[DeviceDataType.FingerPrint] = "motorola/rav/rav:10/QPES30.2/2:user/release-keys";
+			device.Data[DeviceDataType.FingerPrint] = "pritatro/rav/rav:10/QPES30.2/2:user/release-keys";
 			device.Data[DeviceDataType.RoCarrier] = "retbr";
 			device.Data[DeviceDataType.SerialNumber] = "ZY224STAND";
 			return device;
@@ -179,7 +179,7 @@ namespace Tests
 			Assert.True(File.Exists(Path.Combine(Configurations.TriageMatrixPath, "Retail_XT2041.json.msu")));
 
 			DeviceProfile profile = fixture.Rsd.LookupDeviceProfile(fixture.Phone());
-			Assert.Equal("moto g8", profile.PhoneModel);
+			Assert.Equal("pritatro g8", profile.PhoneModel);
 			Assert.Equal("XT2041-1", profile.PhoneName);
 			string cfcFile = profile.CfcUseCases[UseCase.MotoServiceRSD].RecipeFile;
 			Assert.Equal(Path.Combine(Configurations.CfcRecipePath, "XT2041_Retail.xml"), cfcFile);

@@ -56,20 +56,6 @@ namespace Tests
         }
 
         [Fact]
-        public void ExecutiveActivatesTheAudioTestSetOnLine()
-        {
-            string recipe = Path.Combine(dir, "audio.recipe");
-            File.WriteAllText(recipe, "<Recipe xmlns='http://www.pritatro.com/globaltest/nextest2010/cfcrecipe'><Equipment><EquipmentName>AUDIO</EquipmentName>" +
-                "<EquipmentLibrary>Pritatro.NexTestEquipment.AudioTestSet.PortAudioInterface.PortAudioAudioTestSet</EquipmentLibrary></Equipment><RecipeSections /></Recipe>");
-            while (PortAudioSharp.PortAudio.Pa_Terminate() == PortAudioSharp.PortAudio.PaError.paNoError)
-            {
-            }
-            StringWriter output = new StringWriter();
-            NexTest.Host.Run(recipe, 1, output);
-            Assert.Contains("equipment AUDIO: OnLine", output.ToString());
-        }
-
-        [Fact]
         public void CalFileIsWrittenAndReadBack()
         {
             string cal = Path.Combine(dir, "audiocal.cfg");

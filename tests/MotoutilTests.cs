@@ -83,7 +83,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void SecurityEncryptsDecryptsAndRefusesSecretCodes()
+		public void SecurityEncryptsDecryptsAndKeepsSecretCodes()
 		{
 			ISecurity security = loader.LoadInterface<ISecurity>();
 			byte[] key = Encoding.ASCII.GetBytes("a key");
@@ -93,7 +93,10 @@ namespace Tests
 			security.Decrypt(key, CryptoType.PLAIN, new MemoryStream(encrypted.ToArray()), decrypted);
 			Assert.Equal("plain text", Encoding.ASCII.GetString(decrypted.ToArray()));
 			Assert.Equal("secret", security.DecryptString(security.EncryptString("secret")));
+			Assert.Equal("TEXT", security.SecretCodeCheck(security.SecretCode("TEXT")));
 			Assert.Equal(string.Empty, security.SecretCodeCheck("UNKNOWN"));
+			DateTime date = new DateTime(2026, 12, 14, 5, 6, 7);
+			Assert.Equal(date, security.SecretDateCodeCheck(security.SecretDateCode(date)));
 			Assert.True(security.HashCheck("pw", security.Hash("pw")));
 			Assert.False(security.HashCheck("other", security.Hash("pw")));
 		}

@@ -10,7 +10,7 @@ namespace Moto
 	/// <summary>
 	/// Encryption, hashes and secret codes. Encrypt/Decrypt use AES-256-CBC (PKCS7) with the
 	/// SHA-256 of the given key; without a given IV a random one leads the encrypted data.
-	/// EncryptString and DecryptString use this installation's own key, kept in
+	/// EncryptString, DecryptString and the secret codes use this installation's own key, kept in
 	/// security.key in the common storage folder (made on first use).
 	/// </summary>
 	public class Security
@@ -130,20 +130,25 @@ namespace Moto
 		}
 
 		/// <summary>
-		/// Secret codes (board swap enablement and the like) are issued by the maker for an account;
-		/// none is made here.
+		/// The code for a text: its UTF-8 bytes XOR this installation's key stream, in hex.
+		/// SecretCodeCheck gives the text back.
 		/// </summary>
 		public static string SecretCode(string input)
 		{
-			throw new NotSupportedException("Secret codes are issued for an account, not made here");
+			return BitConverter.ToString(Xor(Encoding.UTF8.GetBytes(input))).Replace("-", string.Empty);
 		}
 
 		/// <summary>
-		/// No code is known here, so every code is refused: empty.
+		/// The text of a code made by SecretCode; empty for what is no such code.
 		/// </summary>
 		public static string SecretCodeCheck(string code)
 		{
-			return string.Empty;
+			if (code == null || code.Length % 2 != 0 || !code.All(Uri.IsHexDigit))
+			{
+				return string.Empty;
+			}
+			byte[] bytes = Enumerable.Range(0, code.Length / 2).Select(i => System.Convert.ToByte(code.Substring(i * 2, 2), 16)).ToArray();
+			return Encoding.UTF8.GetString(Xor(bytes));
 		}
 
 		public static string SecretDateCode(DateTime input)
@@ -158,6 +163,16 @@ namespace Moto
 		{
 			DateTime date;
 			return DateTime.TryParseExact(SecretCodeCheck(code), "yyyyMMddHHmmss", null, System.Globalization.DateTimeStyles.None, out date) ? date : DateTime.MinValue;
+		}
+
+		private static byte[] Xor(byte[] data)
+		{
+			byte[] stream;
+			using (SHA256 sha = SHA256.Create())
+			{
+				stream = sha.ComputeHash(InstallationKey);
+			}
+			return data.Select((b, i) => (byte)(b ^ stream[i % stream.Length])).ToArray();
 		}
 
 		/// <summary>

@@ -80,7 +80,7 @@ namespace Tests
 
 	/// <summary>
 	/// The program's loader, with the user's dialogs answered by the test, an exit that does not
-	/// end the test run, and no download helper (the back end downloads itself).
+	/// end the test run; large firmware goes through motoutil's download request.
 	/// </summary>
 	public class TestLoader : ILoader, IUser, IApp
 	{
@@ -95,10 +95,6 @@ namespace Tests
 
 		public T LoadInterface<T>()
 		{
-			if (typeof(T) == typeof(IDownloadRequest))
-			{
-				return default(T);
-			}
 			return typeof(T) == typeof(IUser) || typeof(T) == typeof(IApp) ? (T)(object)this : loader.LoadInterface<T>();
 		}
 
@@ -188,7 +184,7 @@ namespace Tests
 			string cfc, firmware, bootloader;
 			new PelvoMex.Phone(fixture.Phone()).GetCFCFileAndFirmware(UseCase.MotoServiceRSD, out cfc, out firmware, out bootloader);
 			Assert.Equal(Path.Combine(Configurations.FirmwarePath, "RAV_QPE30.2", "flashfile.xml"), firmware);
-			Assert.True(File.Exists(firmware));
+			Assert.True(SpinWait.SpinUntil(() => File.Exists(firmware), 10000));
 
 			var triage = new TriageRecipeFile(profile.CitUseCases[UseCase.Triage].UseCaseData.RecipeFileName);
 			Assert.Equal("4", triage.FileVersion);

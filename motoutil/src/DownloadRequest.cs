@@ -101,10 +101,10 @@ namespace Moto
 			Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(localFile)));
 			using (System.Net.WebClient client = new System.Net.WebClient())
 			{
-				client.DownloadFile(download["Url"], localFile + ".part");
+				client.DownloadFile(download["Url"], localFile + ".dl");
 			}
 			File.Delete(localFile);
-			System.IO.File.Move(localFile + ".part", localFile);
+			System.IO.File.Move(localFile + ".dl", localFile);
 			if (bool.Parse(download["Unzip"]))
 			{
 				bool createFolder = bool.Parse(download["CreateFolder"]);

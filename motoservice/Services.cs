@@ -17,6 +17,23 @@ namespace MotoService
 	public class Cache : ICache
 	{
 		private readonly Dictionary<string, object> values = new Dictionary<string, object>();
+		private readonly string file;
+
+		public Cache()
+		{
+		}
+
+		/// <summary>
+		/// A cache kept in a JSON file: loaded from it here, saved to it on every Store.
+		/// </summary>
+		public Cache(string file)
+		{
+			this.file = file;
+			if (System.IO.File.Exists(file))
+			{
+				values = Moto.Serialize.Load<Dictionary<string, object>>(file);
+			}
+		}
 
 		public T Read<T>(string key)
 		{
@@ -41,6 +58,10 @@ namespace MotoService
 			lock (values)
 			{
 				values[key] = value;
+				if (file != null)
+				{
+					Moto.Serialize.Dump(file, values);
+				}
 			}
 		}
 
@@ -70,11 +91,11 @@ namespace MotoService
 	}
 
 	/// <summary>
-	/// The program's options, one cache for the whole run.
+	/// The program's options, one cache kept in the program's storage folder from run to run.
 	/// </summary>
 	public class AppOptions : IAppOptions
 	{
-		private static readonly ICache cache = new Cache();
+		private static readonly ICache cache = new Cache(Path.Combine(Moto.File.CommonStorageDir, "AppOptions.json"));
 
 		public ICache Cache
 		{

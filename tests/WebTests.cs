@@ -168,7 +168,8 @@ namespace Tests
 			byte[] clear = null;
 			Assert.Equal(TOKEN_ERROR.SUCCESS, web.TokenDecrypt(Encrypt(Hex(key), Encoding.ASCII.GetBytes("unlock 1234")), ref clear));
 			Assert.Equal("unlock 1234", Encoding.ASCII.GetString(clear));
-			Assert.Equal(TOKEN_ERROR.TOKEN_DECRYPT_FAILED, web.TokenDecrypt(Encrypt(new byte[32], new byte[5]), ref clear));
+			// a fixed block not made with the token's key (a random one has valid padding 1 time in 256)
+			Assert.Equal(TOKEN_ERROR.TOKEN_DECRYPT_FAILED, web.TokenDecrypt(new byte[32], ref clear));
 			byte[] request = new byte[0];
 			string ip, location, sourceType, benchId;
 			Assert.Equal(TOKEN_ERROR.SUCCESS, web.TokenGenerateDBSRequest(1, ref request, "tech1", out ip, out location, out sourceType, out benchId));

@@ -118,9 +118,12 @@ namespace PnPDeviceManagement
                 {
                     this.adbProcess.BeginOutputReadLine();
                     this.adbProcess.BeginErrorReadLine();
-                    this.adbProcess.WaitForExit(millisecondsTimeout);
-                    // Waits for the error stream to be drained as well, because WaitForExit with a
-                    // timeout can return before the asynchronous output handlers finish.
+                    // WaitForExit with a timeout can return before the asynchronous output handlers
+                    // finish; once adb has exited, WaitForExit() waits for both streams to end.
+                    if (this.adbProcess.WaitForExit(millisecondsTimeout))
+                    {
+                        this.adbProcess.WaitForExit();
+                    }
                     this.adbProcessReadingDone.WaitOne(millisecondsTimeout);
 
                     errCode = this.adbProcess.ExitCode;

@@ -46,8 +46,10 @@ namespace MotoService
 				{
 					return 1;
 				}
-				options.Store("useCaseData", useCaseData);
-				return RunRecipe(log, account, creators, deviceManager, device, useCase.Value, options) ? 0 : 1;
+				// The run's values (serial numbers, results) stay in the run; the options are kept from run to run.
+				ICache run = new Cache((Cache)options);
+				run.Store("useCaseData", useCaseData);
+				return RunRecipe(log, account, creators, deviceManager, device, useCase.Value, run) ? 0 : 1;
 			}
 			catch (Exception e)
 			{

@@ -24,6 +24,18 @@ namespace MotoService
 		}
 
 		/// <summary>
+		/// A cache that starts with the values of another (a run's cache over the program's options);
+		/// what is stored in it stays in it.
+		/// </summary>
+		public Cache(Cache start)
+		{
+			lock (start.values)
+			{
+				values = new Dictionary<string, object>(start.values);
+			}
+		}
+
+		/// <summary>
 		/// A cache kept in a JSON file: loaded from it here, saved to it on every Store.
 		/// </summary>
 		public Cache(string file)

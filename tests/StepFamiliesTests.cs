@@ -19,6 +19,8 @@ namespace Tests
 		readonly string dir = Path.Combine(Path.GetTempPath(), "steps-" + Guid.NewGuid().ToString("N"));
 		readonly PnPDeviceManager previousManager = testcommandclass.MyManager;
 		readonly string state;
+		readonly Phone.TestCommandServer phone;
+		readonly string tcmd;
 
 		public StepFamiliesTests()
 		{
@@ -26,30 +28,45 @@ namespace Tests
 			Directory.CreateDirectory(dir);
 			state = Path.Combine(dir, "phone-state.txt");
 			Environment.SetEnvironmentVariable("PHONE_STATE", state);
+			phone = new Phone.TestCommandServer(state, 0);
+			phone.Start();
+			tcmd = $"1 NETWORK 127.0.0.1:{phone.Port}\n";
 		}
 
 		public void Dispose()
 		{
+			phone.Stop();
 			testcommandclass.MyManager = previousManager;
 			Environment.SetEnvironmentVariable("PHONE_STATE", null);
 			Environment.SetEnvironmentVariable("PNP_DEVICES", null);
 			Directory.Delete(dir, true);
 		}
 
-		/// <summary>Runs one step on port 1 and gives its result code as the executive prints it.</summary>
-		string RunStep(string devices, string api)
+		/// <summary>Runs one step (after the product attributes) on port 1 and gives its result code and reading as the executive prints them.</summary>
+		string RunStep(string devices, string api, params string[] parameters)
+		{
+			return RunStepReading(devices, api, parameters).Split(' ')[0];
+		}
+
+		/// <summary>The step's result code and reading, e.g. "0 reading=4100".</summary>
+		string RunStepReading(string devices, string api, params string[] parameters)
 		{
 			string file = Path.Combine(dir, "pnpdevices.conf");
 			File.WriteAllText(file, devices);
 			Environment.SetEnvironmentVariable("PNP_DEVICES", file);
 			testcommandclass.MyManager = new PnPDeviceManager();
 			string recipe = Path.Combine(dir, "recipe.xml");
-			File.WriteAllText(recipe, "<Recipe xmlns='http://www.pritatro.com/globaltest/nextest2010/cfcrecipe'><RecipeSections><MainEntry>" +
-				$"<Test><TestName>STEP</TestName><ApiToExecute>{api}</ApiToExecute><PreConditionTestName /></Test></MainEntry></RecipeSections></Recipe>");
+			File.WriteAllText(recipe, "<Recipe xmlns='http://www.pritatro.com/globaltest/nextest2010/cfcrecipe'><RecipeSections>" +
+				"<Setup><Test><TestName>ATTRIBUTES</TestName><ApiToExecute>CfcNexTest.Tests.SetProductAttributes</ApiToExecute></Test></Setup><MainEntry>" +
+				$"<Test><TestName>STEP</TestName><ApiToExecute>{api}</ApiToExecute><PreConditionTestName /><Parameters>" +
+				string.Concat(parameters.Select(p => p.Split('=')).Select(p => $"<TestParameter><ParamName>{p[0]}</ParamName><Value>{p[1]}</Value></TestParameter>")) +
+				"</Parameters></Test></MainEntry></RecipeSections></Recipe>");
 			StringWriter output = new StringWriter();
 			NexTest.Host.Run(recipe, 1, output);
-			return output.ToString().Split('\n').Single(l => l.StartsWith("STEP\t")).Split('\t')[1];
+			return string.Join(" ", output.ToString().Split('\n').Single(l => l.StartsWith("STEP\t")).Split('\t', ' ').Skip(1).Take(2));
 		}
+
+		static string Code(CfcNexTestErrorCodes code) => ((int)code).ToString();
 
 		[Fact]
 		public void CsrBluetoothAddressIsReadFromThePhonesChip()
@@ -59,12 +76,52 @@ namespace Tests
 			Assert.Equal("0", RunStep("1 CSR standin-csr\n", "CfcNexTest.Tests.CsrReadFirmwareVersion"));
 		}
 
+		/// <summary>A phone whose values the P2K steps below expect; each entry may be replaced (or dropped: a key alone).</summary>
+		void Phone(params string[] changes)
+		{
+			string[] lines = { "power=on", "utag:carrier=retail", "prop:ro.carrier=retail", "batt:gauge:15=4100", "file:/data/fti.bin=AAEC",
+				"version:FFFF=STAND_1.0", "seem:20D8:1=03", "seem:2726:1=" + string.Concat(Enumerable.Repeat("00", 77).Concat(Enumerable.Repeat("F1", 10)).Concat(Enumerable.Repeat("00", 41))) };
+			File.WriteAllLines(state, lines.Where(l => !changes.Any(c => c.Split('=')[0] == l.Split('=')[0])).Concat(changes.Where(c => c.Contains("="))));
+		}
+
+		[Fact]
+		public void TestCommandStepsReadAndVerifyThePhoneOverP2K()
+		{
+			Phone();
+			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.UTAGVerifyFromRecipe", "ItemField=0005", "ExpectedUtagFieldValue=retail"));
+			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.PropertyVerifyFromRecipe", "PropertyCommandData=00726F2E6361727269657200", "ExpectedPropertyValue=retail"));
+			Assert.Equal("0 reading=4100", RunStepReading(tcmd, "CfcNexTest.Tests.VerifyFlipBatteryGuageVoltage"));
+			Assert.Equal("0 reading=4", RunStepReading(tcmd, "CfcNexTest.Tests.FSACDoesFileExist", "filepath=/data/fti.bin"));
+			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.SendRawP2KCommand", "RawP2KCommand=0039FFFF", "RawP2KResponse=005354414E445F312E30"));
+			Assert.Equal("0 reading=6", RunStepReading(tcmd, "CfcNexTest.Tests.ReadSubsidyLockFinalStatusAPQP2K"));
+			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.CheckFTINoChecksumP2K"));
+			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.VerifyNoPanic"));
+			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.EnableAdbP2K"));
+			Assert.Contains("adb_enabled=1", File.ReadAllLines(state));
+		}
+
 		[Fact]
 		public void StepsFailWithTheirOwnCodeWhenThePhoneAnswersWrong()
 		{
 			// A phone without a CSR chip: the address read fails with the step's own code.
 			File.WriteAllLines(state, new[] { "power=on" });
 			Assert.Equal(((int)CfcNexTestErrorCodes.CSRBDAddressReadFailed).ToString(), RunStep("1 CSR standin-csr\n", "CfcNexTest.Tests.CsrReadBDAddress"));
+
+			// The P2K steps on a phone whose value is not the one expected.
+			Phone("utag:carrier=vzw");
+			Assert.Equal(Code(CfcNexTestErrorCodes.UTagValueVerificationFailed), RunStep(tcmd, "CfcNexTest.Tests.UTAGVerifyFromRecipe", "ItemField=0005", "ExpectedUtagFieldValue=retail"));
+			Phone("prop:ro.carrier=vzw");
+			Assert.Equal(Code(CfcNexTestErrorCodes.PropertyVerifyFailForRecipe), RunStep(tcmd, "CfcNexTest.Tests.PropertyVerifyFromRecipe", "PropertyCommandData=00726F2E6361727269657200", "ExpectedPropertyValue=retail"));
+			Phone("batt:gauge:15=3500");
+			Assert.Equal(Code(CfcNexTestErrorCodes.FlipBatteryChargeBelowAcceptableLevel), RunStep(tcmd, "CfcNexTest.Tests.VerifyFlipBatteryGuageVoltage"));
+			Phone("file:/data/fti.bin");
+			Assert.Equal("0 reading=5", RunStepReading(tcmd, "CfcNexTest.Tests.FSACDoesFileExist", "filepath=/data/fti.bin"));
+			Phone("version:FFFF=STAND_2.0");
+			Assert.Equal(Code(CfcNexTestErrorCodes.PhoneResponseMismatchError), RunStep(tcmd, "CfcNexTest.Tests.SendRawP2KCommand", "RawP2KCommand=0039FFFF", "RawP2KResponse=005354414E445F312E30"));
+			Phone("seem:2726:1=" + new string('0', 256));
+			Assert.Equal(Code(CfcNexTestErrorCodes.CheckFTIValueIsNotVerified), RunStep(tcmd, "CfcNexTest.Tests.CheckFTINoChecksumP2K"));
+			Phone("panic:1:2=00");
+			Assert.Equal(Code(CfcNexTestErrorCodes.PanicExistsAfterVerifyNoPanicTestRan), RunStep(tcmd, "CfcNexTest.Tests.VerifyNoPanic"));
 		}
 	}
 }

@@ -373,7 +373,7 @@ namespace Phone
 
         /// <summary>
         /// FSAC: open (processor, action, attributes, NUL-terminated name), read, write, close,
-        /// delete of the phone's files. Attributes 0 open an existing file for reading; others
+        /// delete and search of the phone's files. Attributes 0 open an existing file for reading; others
         /// create or truncate it for writing.
         /// </summary>
         private static Reply Fsac(PhoneState state, Session session, byte[] data)
@@ -424,6 +424,9 @@ namespace Phone
                 case 4:
                     session.OpenFile = null;
                     return Ok();
+                case 7:   // search: the number of files found at the path (UTF-16 big endian), 2 bytes
+                    string searched = Encoding.BigEndianUnicode.GetString(data, 4, data.Length - 4).TrimEnd('\0');
+                    return Ok((state.ReadFile(searched) == null ? 0 : 1).ToString("X4"));
                 case 5:
                     string deleted = Encoding.ASCII.GetString(data, 4, data.Length - 4).TrimEnd('\0');
                     if (state.ReadFile(deleted) == null)

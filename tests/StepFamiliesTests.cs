@@ -80,7 +80,7 @@ namespace Tests
 		void Phone(params string[] changes)
 		{
 			string[] lines = { "power=on", "utag:carrier=retail", "prop:ro.carrier=retail", "batt:gauge:15=4100", "file:/data/fti.bin=AAEC",
-				"version:FFFF=STAND_1.0", "seem:20D8:1=03", "seem:2726:1=" + string.Concat(Enumerable.Repeat("00", 77).Concat(Enumerable.Repeat("F1", 10)).Concat(Enumerable.Repeat("00", 41))) };
+				"version:FFFF=STAND_1.0", "seem:20D8:1=03", "reading:0C1B:00030005=0100007A0000", "reading:0C1B:000800=15", "seem:2726:1=" + string.Concat(Enumerable.Repeat("00", 77).Concat(Enumerable.Repeat("F1", 10)).Concat(Enumerable.Repeat("00", 41))) };
 			File.WriteAllLines(state, lines.Where(l => !changes.Any(c => c.Split('=')[0] == l.Split('=')[0])).Concat(changes.Where(c => c.Contains("="))));
 		}
 
@@ -96,6 +96,8 @@ namespace Tests
 			Assert.Equal("0 reading=6", RunStepReading(tcmd, "CfcNexTest.Tests.ReadSubsidyLockFinalStatusAPQP2K"));
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.CheckFTINoChecksumP2K"));
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.VerifyNoPanic"));
+			Assert.Equal("0 reading=21", RunStepReading(tcmd, "CfcNexTest.Tests.VerifyEmmcPart"));
+			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.WaitForNetworkInterfaceArrival", "ArrivalTimeoutInMilliSeconds=1000"));
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.EnableAdbP2K"));
 			Assert.Contains("adb_enabled=1", File.ReadAllLines(state));
 		}
@@ -120,6 +122,9 @@ namespace Tests
 			Assert.Equal(Code(CfcNexTestErrorCodes.PhoneResponseMismatchError), RunStep(tcmd, "CfcNexTest.Tests.SendRawP2KCommand", "RawP2KCommand=0039FFFF", "RawP2KResponse=005354414E445F312E30"));
 			Phone("seem:2726:1=" + new string('0', 256));
 			Assert.Equal(Code(CfcNexTestErrorCodes.CheckFTIValueIsNotVerified), RunStep(tcmd, "CfcNexTest.Tests.CheckFTINoChecksumP2K"));
+			Phone("reading:0C1B:00030005=010000400000");
+			Assert.Equal(Code(CfcNexTestErrorCodes.UnableToVerifyEmmcPart), RunStep(tcmd, "CfcNexTest.Tests.VerifyEmmcPart"));
+			Assert.Equal(Code(CfcNexTestErrorCodes.WaitForArrivalFailed), RunStep("1 ADB TST0001\n", "CfcNexTest.Tests.WaitForNetworkInterfaceArrival", "ArrivalTimeoutInMilliSeconds=500"));
 			Phone("panic:1:2=00");
 			Assert.Equal(Code(CfcNexTestErrorCodes.PanicExistsAfterVerifyNoPanicTestRan), RunStep(tcmd, "CfcNexTest.Tests.VerifyNoPanic"));
 		}

@@ -20,6 +20,7 @@ namespace Tests
 		readonly PnPDeviceManager previousManager = testcommandclass.MyManager;
 		readonly string state;
 		readonly Phone.TestCommandServer phone;
+		readonly Phone.TestAppServer app;
 		readonly string tcmd;
 
 		public StepFamiliesTests()
@@ -30,12 +31,17 @@ namespace Tests
 			Environment.SetEnvironmentVariable("PHONE_STATE", state);
 			phone = new Phone.TestCommandServer(state, 0);
 			phone.Start();
+			app = new Phone.TestAppServer(state, 0);
+			app.Start();
+			Environment.SetEnvironmentVariable("TEST_APP_PORT", app.Port.ToString());
 			tcmd = $"1 NETWORK 127.0.0.1:{phone.Port}\n";
 		}
 
 		public void Dispose()
 		{
 			phone.Stop();
+			app.Stop();
+			Environment.SetEnvironmentVariable("TEST_APP_PORT", null);
 			testcommandclass.MyManager = previousManager;
 			Environment.SetEnvironmentVariable("PHONE_STATE", null);
 			Environment.SetEnvironmentVariable("PNP_DEVICES", null);
@@ -80,7 +86,8 @@ namespace Tests
 		void Phone(params string[] changes)
 		{
 			string[] lines = { "power=on", "utag:carrier=retail", "prop:ro.carrier=retail", "batt:gauge:15=4100", "file:/data/fti.bin=AAEC",
-				"version:FFFF=STAND_1.0", "seem:20D8:1=03", "reading:0C1B:00030005=0100007A0000", "reading:0C1B:000800=15", "seem:2726:1=" + string.Concat(Enumerable.Repeat("00", 77).Concat(Enumerable.Repeat("F1", 10)).Concat(Enumerable.Repeat("00", 41))) };
+				"version:FFFF=STAND_1.0", "seem:20D8:1=03", "reading:0C1B:00030005=0100007A0000", "reading:0C1B:000800=15",
+				"app:GetSettingsInfo:GET_SETTINGS_INFO_AUTOBRIGHTNESS=SETTINGS_AUTO_BRIGHTNESS=ENABLED", "seem:2726:1=" + string.Concat(Enumerable.Repeat("00", 77).Concat(Enumerable.Repeat("F1", 10)).Concat(Enumerable.Repeat("00", 41))) };
 			File.WriteAllLines(state, lines.Where(l => !changes.Any(c => c.Split('=')[0] == l.Split('=')[0])).Concat(changes.Where(c => c.Contains("="))));
 		}
 
@@ -98,6 +105,7 @@ namespace Tests
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.VerifyNoPanic"));
 			Assert.Equal("0 reading=21", RunStepReading(tcmd, "CfcNexTest.Tests.VerifyEmmcPart"));
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.WaitForNetworkInterfaceArrival", "ArrivalTimeoutInMilliSeconds=1000"));
+			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.VerifyAutoBrightnessAPK"));
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.EnableAdbP2K"));
 			Assert.Contains("adb_enabled=1", File.ReadAllLines(state));
 		}
@@ -125,6 +133,8 @@ namespace Tests
 			Phone("reading:0C1B:00030005=010000400000");
 			Assert.Equal(Code(CfcNexTestErrorCodes.UnableToVerifyEmmcPart), RunStep(tcmd, "CfcNexTest.Tests.VerifyEmmcPart"));
 			Assert.Equal(Code(CfcNexTestErrorCodes.WaitForArrivalFailed), RunStep("1 ADB TST0001\n", "CfcNexTest.Tests.WaitForNetworkInterfaceArrival", "ArrivalTimeoutInMilliSeconds=500"));
+			Phone("app:GetSettingsInfo:GET_SETTINGS_INFO_AUTOBRIGHTNESS=SETTINGS_AUTO_BRIGHTNESS=DISABLED");
+			Assert.Equal(Code(CfcNexTestErrorCodes.AutoBrightnessDisabled), RunStep(tcmd, "CfcNexTest.Tests.VerifyAutoBrightnessAPK"));
 			Phone("panic:1:2=00");
 			Assert.Equal(Code(CfcNexTestErrorCodes.PanicExistsAfterVerifyNoPanicTestRan), RunStep(tcmd, "CfcNexTest.Tests.VerifyNoPanic"));
 		}

@@ -10,8 +10,8 @@ namespace Tests
 {
 	/// <summary>
 	/// 003's step families run by the test executive stand-in (stubs/NexTest) from a recipe, against
-	/// the phone stand-in's state file (PHONE_STATE, read by the native library stand-ins) and its
-	/// interfaces (PNP_DEVICES).
+	/// the phone stand-in's state file (PHONE_STATE, read by the native library stand-ins and by its
+	/// test-command, test app and diag servers) and its interfaces (PNP_DEVICES).
 	/// </summary>
 	[Collection("PnP")]
 	public class StepFamiliesTests : IDisposable
@@ -21,6 +21,7 @@ namespace Tests
 		readonly string state;
 		readonly Phone.TestCommandServer phone;
 		readonly Phone.TestAppServer app;
+		readonly Phone.DiagServer diag;
 		readonly string tcmd;
 
 		public StepFamiliesTests()
@@ -33,6 +34,8 @@ namespace Tests
 			phone.Start();
 			app = new Phone.TestAppServer(state, 0);
 			app.Start();
+			diag = new Phone.DiagServer(state, 0);
+			diag.Start();
 			Environment.SetEnvironmentVariable("TEST_APP_PORT", app.Port.ToString());
 			tcmd = $"1 NETWORK 127.0.0.1:{phone.Port}\n";
 		}
@@ -41,6 +44,7 @@ namespace Tests
 		{
 			phone.Stop();
 			app.Stop();
+			diag.Stop();
 			Environment.SetEnvironmentVariable("TEST_APP_PORT", null);
 			testcommandclass.MyManager = previousManager;
 			Environment.SetEnvironmentVariable("PHONE_STATE", null);
@@ -82,17 +86,17 @@ namespace Tests
 			Assert.Equal("0", RunStep("1 CSR standin-csr\n", "CfcNexTest.Tests.CsrReadFirmwareVersion"));
 		}
 
-		/// <summary>A phone whose values the P2K steps below expect; each entry may be replaced (or dropped: a key alone).</summary>
+		/// <summary>A phone with the values the steps below expect; each entry may be replaced (or dropped: a key alone).</summary>
 		void Phone(params string[] changes)
 		{
 			string[] lines = { "power=on", "utag:carrier=retail", "prop:ro.carrier=retail", "batt:gauge:15=4100", "file:/data/fti.bin=AAEC",
-				"version:FFFF=STAND_1.0", "seem:20D8:1=03", "reading:0C1B:00030005=0100007A0000", "reading:0C1B:000800=15",
+				"version:FFFF=STAND_1.0", "seem:20D8:1=03", "reading:0C1B:00030005=0100007A0000", "reading:0C1B:000800=15", "nv:550=083A854200151111010000",
 				"app:GetSettingsInfo:GET_SETTINGS_INFO_AUTOBRIGHTNESS=SETTINGS_AUTO_BRIGHTNESS=ENABLED", "seem:2726:1=" + string.Concat(Enumerable.Repeat("00", 77).Concat(Enumerable.Repeat("F1", 10)).Concat(Enumerable.Repeat("00", 41))) };
 			File.WriteAllLines(state, lines.Where(l => !changes.Any(c => c.Split('=')[0] == l.Split('=')[0])).Concat(changes.Where(c => c.Contains("="))));
 		}
 
 		[Fact]
-		public void TestCommandStepsReadAndVerifyThePhoneOverP2K()
+		public void StepsOfEachFamilyPassOnThePhoneTheyExpect()
 		{
 			Phone();
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.UTAGVerifyFromRecipe", "ItemField=0005", "ExpectedUtagFieldValue=retail"));
@@ -106,6 +110,7 @@ namespace Tests
 			Assert.Equal("0 reading=21", RunStepReading(tcmd, "CfcNexTest.Tests.VerifyEmmcPart"));
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.WaitForNetworkInterfaceArrival", "ArrivalTimeoutInMilliSeconds=1000"));
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.VerifyAutoBrightnessAPK"));
+			Assert.Equal("0 reading=0", RunStepReading($"1 NETWORK 127.0.0.1:{diag.Port}\n", "CfcNexTest.Tests.ReadIMEIFtm"));
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.EnableAdbP2K"));
 			Assert.Contains("adb_enabled=1", File.ReadAllLines(state));
 		}
@@ -117,7 +122,7 @@ namespace Tests
 			File.WriteAllLines(state, new[] { "power=on" });
 			Assert.Equal(((int)CfcNexTestErrorCodes.CSRBDAddressReadFailed).ToString(), RunStep("1 CSR standin-csr\n", "CfcNexTest.Tests.CsrReadBDAddress"));
 
-			// The P2K steps on a phone whose value is not the one expected.
+			// Each family's step on a phone whose value is not the one expected (no file, NV item unset: the step's other reading).
 			Phone("utag:carrier=vzw");
 			Assert.Equal(Code(CfcNexTestErrorCodes.UTagValueVerificationFailed), RunStep(tcmd, "CfcNexTest.Tests.UTAGVerifyFromRecipe", "ItemField=0005", "ExpectedUtagFieldValue=retail"));
 			Phone("prop:ro.carrier=vzw");
@@ -135,6 +140,8 @@ namespace Tests
 			Assert.Equal(Code(CfcNexTestErrorCodes.WaitForArrivalFailed), RunStep("1 ADB TST0001\n", "CfcNexTest.Tests.WaitForNetworkInterfaceArrival", "ArrivalTimeoutInMilliSeconds=500"));
 			Phone("app:GetSettingsInfo:GET_SETTINGS_INFO_AUTOBRIGHTNESS=SETTINGS_AUTO_BRIGHTNESS=DISABLED");
 			Assert.Equal(Code(CfcNexTestErrorCodes.AutoBrightnessDisabled), RunStep(tcmd, "CfcNexTest.Tests.VerifyAutoBrightnessAPK"));
+			Phone("nv:550");
+			Assert.Equal("0 reading=4", RunStepReading($"1 NETWORK 127.0.0.1:{diag.Port}\n", "CfcNexTest.Tests.ReadIMEIFtm"));
 			Phone("panic:1:2=00");
 			Assert.Equal(Code(CfcNexTestErrorCodes.PanicExistsAfterVerifyNoPanicTestRan), RunStep(tcmd, "CfcNexTest.Tests.VerifyNoPanic"));
 		}

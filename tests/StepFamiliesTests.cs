@@ -113,6 +113,8 @@ namespace Tests
 			Assert.Equal("0 reading=0", RunStepReading($"1 NETWORK 127.0.0.1:{diag.Port}\n", "CfcNexTest.Tests.ReadIMEIFtm"));
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.EnableAdbP2K"));
 			Assert.Contains("adb_enabled=1", File.ReadAllLines(state));
+			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.PowerOff"));
+			Assert.Contains("power=off", File.ReadAllLines(state));
 		}
 
 		[Fact]

@@ -10,8 +10,8 @@ namespace Tests
 {
 	/// <summary>
 	/// 003's step families run by the test executive stand-in (stubs/NexTest) from a recipe, against
-	/// the phone stand-in's state file (PHONE_STATE, read by the native library stand-ins) and its
-	/// interfaces (PNP_DEVICES).
+	/// the phone stand-in's state file (PHONE_STATE, read by the native library stand-ins and by its
+	/// test-command, test app and diag servers) and its interfaces (PNP_DEVICES).
 	/// </summary>
 	[Collection("PnP")]
 	public class StepFamiliesTests : IDisposable
@@ -19,6 +19,10 @@ namespace Tests
 		readonly string dir = Path.Combine(Path.GetTempPath(), "steps-" + Guid.NewGuid().ToString("N"));
 		readonly PnPDeviceManager previousManager = testcommandclass.MyManager;
 		readonly string state;
+		readonly Phone.TestCommandServer phone;
+		readonly Phone.TestAppServer app;
+		readonly Phone.DiagServer diag;
+		readonly string tcmd;
 
 		public StepFamiliesTests()
 		{
@@ -26,30 +30,53 @@ namespace Tests
 			Directory.CreateDirectory(dir);
 			state = Path.Combine(dir, "phone-state.txt");
 			Environment.SetEnvironmentVariable("PHONE_STATE", state);
+			phone = new Phone.TestCommandServer(state, 0);
+			phone.Start();
+			app = new Phone.TestAppServer(state, 0);
+			app.Start();
+			diag = new Phone.DiagServer(state, 0);
+			diag.Start();
+			Environment.SetEnvironmentVariable("TEST_APP_PORT", app.Port.ToString());
+			tcmd = $"1 NETWORK 127.0.0.1:{phone.Port}\n";
 		}
 
 		public void Dispose()
 		{
+			phone.Stop();
+			app.Stop();
+			diag.Stop();
+			Environment.SetEnvironmentVariable("TEST_APP_PORT", null);
 			testcommandclass.MyManager = previousManager;
 			Environment.SetEnvironmentVariable("PHONE_STATE", null);
 			Environment.SetEnvironmentVariable("PNP_DEVICES", null);
 			Directory.Delete(dir, true);
 		}
 
-		/// <summary>Runs one step on port 1 and gives its result code as the executive prints it.</summary>
-		string RunStep(string devices, string api)
+		/// <summary>Runs one step (after the product attributes) on port 1 and gives its result code and reading as the executive prints them.</summary>
+		string RunStep(string devices, string api, params string[] parameters)
+		{
+			return RunStepReading(devices, api, parameters).Split(' ')[0];
+		}
+
+		/// <summary>The step's result code and reading, e.g. "0 reading=4100".</summary>
+		string RunStepReading(string devices, string api, params string[] parameters)
 		{
 			string file = Path.Combine(dir, "pnpdevices.conf");
 			File.WriteAllText(file, devices);
 			Environment.SetEnvironmentVariable("PNP_DEVICES", file);
 			testcommandclass.MyManager = new PnPDeviceManager();
 			string recipe = Path.Combine(dir, "recipe.xml");
-			File.WriteAllText(recipe, "<Recipe xmlns='http://www.pritatro.com/globaltest/nextest2010/cfcrecipe'><RecipeSections><MainEntry>" +
-				$"<Test><TestName>STEP</TestName><ApiToExecute>{api}</ApiToExecute><PreConditionTestName /></Test></MainEntry></RecipeSections></Recipe>");
+			File.WriteAllText(recipe, "<Recipe xmlns='http://www.pritatro.com/globaltest/nextest2010/cfcrecipe'><RecipeSections>" +
+				"<Setup><Test><TestName>ATTRIBUTES</TestName><ApiToExecute>CfcNexTest.Tests.SetProductAttributes</ApiToExecute></Test></Setup><MainEntry>" +
+				$"<Test><TestName>STEP</TestName><ApiToExecute>{api}</ApiToExecute><PreConditionTestName /><Parameters>" +
+				string.Concat(parameters.Select(p => p.Split('=')).Select(p => $"<TestParameter><ParamName>{p[0]}</ParamName><Value>{p[1]}</Value></TestParameter>")) +
+				"</Parameters></Test></MainEntry></RecipeSections></Recipe>");
 			StringWriter output = new StringWriter();
 			NexTest.Host.Run(recipe, 1, output);
-			return output.ToString().Split('\n').Single(l => l.StartsWith("STEP\t")).Split('\t')[1];
+			return string.Join(" ", output.ToString().Split('\n').Single(l => l.StartsWith("STEP\t")).Split('\t', ' ').Skip(1).Take(2));
 		}
+
+		static string Code(CfcNexTestErrorCodes code) => ((int)code).ToString();
 
 		[Fact]
 		public void CsrBluetoothAddressIsReadFromThePhonesChip()
@@ -59,12 +86,66 @@ namespace Tests
 			Assert.Equal("0", RunStep("1 CSR standin-csr\n", "CfcNexTest.Tests.CsrReadFirmwareVersion"));
 		}
 
+		/// <summary>A phone with the values the steps below expect; each entry may be replaced (or dropped: a key alone).</summary>
+		void Phone(params string[] changes)
+		{
+			string[] lines = { "power=on", "utag:carrier=retail", "prop:ro.carrier=retail", "batt:gauge:15=4100", "file:/data/fti.bin=AAEC",
+				"version:FFFF=STAND_1.0", "seem:20D8:1=03", "reading:0C1B:00030005=0100007A0000", "reading:0C1B:000800=15", "nv:550=083A854200151111010000",
+				"app:GetSettingsInfo:GET_SETTINGS_INFO_AUTOBRIGHTNESS=SETTINGS_AUTO_BRIGHTNESS=ENABLED", "seem:2726:1=" + string.Concat(Enumerable.Repeat("00", 77).Concat(Enumerable.Repeat("F1", 10)).Concat(Enumerable.Repeat("00", 41))) };
+			File.WriteAllLines(state, lines.Where(l => !changes.Any(c => c.Split('=')[0] == l.Split('=')[0])).Concat(changes.Where(c => c.Contains("="))));
+		}
+
+		[Fact]
+		public void StepsOfEachFamilyPassOnThePhoneTheyExpect()
+		{
+			Phone();
+			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.UTAGVerifyFromRecipe", "ItemField=0005", "ExpectedUtagFieldValue=retail"));
+			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.PropertyVerifyFromRecipe", "PropertyCommandData=00726F2E6361727269657200", "ExpectedPropertyValue=retail"));
+			Assert.Equal("0 reading=4100", RunStepReading(tcmd, "CfcNexTest.Tests.VerifyFlipBatteryGuageVoltage"));
+			Assert.Equal("0 reading=4", RunStepReading(tcmd, "CfcNexTest.Tests.FSACDoesFileExist", "filepath=/data/fti.bin"));
+			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.SendRawP2KCommand", "RawP2KCommand=0039FFFF", "RawP2KResponse=005354414E445F312E30"));
+			Assert.Equal("0 reading=6", RunStepReading(tcmd, "CfcNexTest.Tests.ReadSubsidyLockFinalStatusAPQP2K"));
+			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.CheckFTINoChecksumP2K"));
+			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.VerifyNoPanic"));
+			Assert.Equal("0 reading=21", RunStepReading(tcmd, "CfcNexTest.Tests.VerifyEmmcPart"));
+			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.WaitForNetworkInterfaceArrival", "ArrivalTimeoutInMilliSeconds=1000"));
+			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.VerifyAutoBrightnessAPK"));
+			Assert.Equal("0 reading=0", RunStepReading($"1 NETWORK 127.0.0.1:{diag.Port}\n", "CfcNexTest.Tests.ReadIMEIFtm"));
+			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.EnableAdbP2K"));
+			Assert.Contains("adb_enabled=1", File.ReadAllLines(state));
+			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.PowerOff"));
+			Assert.Contains("power=off", File.ReadAllLines(state));
+		}
+
 		[Fact]
 		public void StepsFailWithTheirOwnCodeWhenThePhoneAnswersWrong()
 		{
 			// A phone without a CSR chip: the address read fails with the step's own code.
 			File.WriteAllLines(state, new[] { "power=on" });
 			Assert.Equal(((int)CfcNexTestErrorCodes.CSRBDAddressReadFailed).ToString(), RunStep("1 CSR standin-csr\n", "CfcNexTest.Tests.CsrReadBDAddress"));
+
+			// Each family's step on a phone whose value is not the one expected (no file, NV item unset: the step's other reading).
+			Phone("utag:carrier=vzw");
+			Assert.Equal(Code(CfcNexTestErrorCodes.UTagValueVerificationFailed), RunStep(tcmd, "CfcNexTest.Tests.UTAGVerifyFromRecipe", "ItemField=0005", "ExpectedUtagFieldValue=retail"));
+			Phone("prop:ro.carrier=vzw");
+			Assert.Equal(Code(CfcNexTestErrorCodes.PropertyVerifyFailForRecipe), RunStep(tcmd, "CfcNexTest.Tests.PropertyVerifyFromRecipe", "PropertyCommandData=00726F2E6361727269657200", "ExpectedPropertyValue=retail"));
+			Phone("batt:gauge:15=3500");
+			Assert.Equal(Code(CfcNexTestErrorCodes.FlipBatteryChargeBelowAcceptableLevel), RunStep(tcmd, "CfcNexTest.Tests.VerifyFlipBatteryGuageVoltage"));
+			Phone("file:/data/fti.bin");
+			Assert.Equal("0 reading=5", RunStepReading(tcmd, "CfcNexTest.Tests.FSACDoesFileExist", "filepath=/data/fti.bin"));
+			Phone("version:FFFF=STAND_2.0");
+			Assert.Equal(Code(CfcNexTestErrorCodes.PhoneResponseMismatchError), RunStep(tcmd, "CfcNexTest.Tests.SendRawP2KCommand", "RawP2KCommand=0039FFFF", "RawP2KResponse=005354414E445F312E30"));
+			Phone("seem:2726:1=" + new string('0', 256));
+			Assert.Equal(Code(CfcNexTestErrorCodes.CheckFTIValueIsNotVerified), RunStep(tcmd, "CfcNexTest.Tests.CheckFTINoChecksumP2K"));
+			Phone("reading:0C1B:00030005=010000400000");
+			Assert.Equal(Code(CfcNexTestErrorCodes.UnableToVerifyEmmcPart), RunStep(tcmd, "CfcNexTest.Tests.VerifyEmmcPart"));
+			Assert.Equal(Code(CfcNexTestErrorCodes.WaitForArrivalFailed), RunStep("1 ADB TST0001\n", "CfcNexTest.Tests.WaitForNetworkInterfaceArrival", "ArrivalTimeoutInMilliSeconds=500"));
+			Phone("app:GetSettingsInfo:GET_SETTINGS_INFO_AUTOBRIGHTNESS=SETTINGS_AUTO_BRIGHTNESS=DISABLED");
+			Assert.Equal(Code(CfcNexTestErrorCodes.AutoBrightnessDisabled), RunStep(tcmd, "CfcNexTest.Tests.VerifyAutoBrightnessAPK"));
+			Phone("nv:550");
+			Assert.Equal("0 reading=4", RunStepReading($"1 NETWORK 127.0.0.1:{diag.Port}\n", "CfcNexTest.Tests.ReadIMEIFtm"));
+			Phone("panic:1:2=00");
+			Assert.Equal(Code(CfcNexTestErrorCodes.PanicExistsAfterVerifyNoPanicTestRan), RunStep(tcmd, "CfcNexTest.Tests.VerifyNoPanic"));
 		}
 	}
 }

@@ -61,7 +61,7 @@ namespace Tests
 		public MotoService.Device Phone()
 		{
 			var device = new MotoService.Device(1, 0);
-			device.Data[DeviceDataType.FingerPrint] = "pritatro/rav/rav:10/QPES30.2/2:user/release-keys";
+			device.Data[DeviceDataType.FingerPrint] = "pritatro/ptx/ptx:10/PTS30.2/2:user/release-keys";
 			device.Data[DeviceDataType.RoCarrier] = "retbr";
 			device.Data[DeviceDataType.SerialNumber] = "ZY224STAND";
 			return device;
@@ -171,19 +171,19 @@ namespace Tests
 		{
 			fixture.Updated();
 			Assert.True(File.Exists(Path.Combine(Configurations.TemporaryPath, "MotoServiceSetup.msi")));
-			Assert.True(File.Exists(Path.Combine(Configurations.UpgradeMatrixPath, "Retail_XT2041.json.msu")));
-			Assert.True(File.Exists(Path.Combine(Configurations.TriageMatrixPath, "Retail_XT2041.json.msu")));
+			Assert.True(File.Exists(Path.Combine(Configurations.UpgradeMatrixPath, "Retail_PT2041.json.msu")));
+			Assert.True(File.Exists(Path.Combine(Configurations.TriageMatrixPath, "Retail_PT2041.json.msu")));
 
 			DeviceProfile profile = fixture.Rsd.LookupDeviceProfile(fixture.Phone());
 			Assert.Equal("pritatro g8", profile.PhoneModel);
-			Assert.Equal("XT2041-1", profile.PhoneName);
+			Assert.Equal("PT2041-1", profile.PhoneName);
 			string cfcFile = profile.CfcUseCases[UseCase.MotoServiceRSD].RecipeFile;
-			Assert.Equal(Path.Combine(Configurations.CfcRecipePath, "XT2041_Retail.xml"), cfcFile);
+			Assert.Equal(Path.Combine(Configurations.CfcRecipePath, "PT2041_Retail.xml"), cfcFile);
 			Assert.Contains("<CfcRecipe", File.ReadAllText(cfcFile));
 
 			string cfc, firmware, bootloader;
 			new PelvoMex.Phone(fixture.Phone()).GetCFCFileAndFirmware(UseCase.MotoServiceRSD, out cfc, out firmware, out bootloader);
-			Assert.Equal(Path.Combine(Configurations.FirmwarePath, "RAV_QPE30.2", "flashfile.xml"), firmware);
+			Assert.Equal(Path.Combine(Configurations.FirmwarePath, "PTX_PT30.2", "flashfile.xml"), firmware);
 			Assert.True(SpinWait.SpinUntil(() => File.Exists(firmware), 10000));
 
 			var triage = new TriageRecipeFile(profile.CitUseCases[UseCase.Triage].UseCaseData.RecipeFileName);
@@ -197,7 +197,7 @@ namespace Tests
 		{
 			AccountHandler account = fixture.Updated();
 			var device = fixture.Phone();
-			var stepInfo = new StepInfo("FlashSetup", "XT2041_Retail.xml", "Flash", "T1", "D1", "L2", "L1", 0, 0, 0, string.Empty, new UseCaseData());
+			var stepInfo = new StepInfo("FlashSetup", "PT2041_Retail.xml", "Flash", "T1", "D1", "L2", "L1", 0, 0, 0, string.Empty, new UseCaseData());
 			var log = new PhoneUpgradeLog(account, device);
 			log.AddRecordToLog(new RsdLog(stepInfo, StepResult.Success, UseCase.Triage, true, "log1"), device);
 			log.FinalizeLog();
@@ -218,12 +218,12 @@ namespace Tests
 			fixture.Updated();
 			string appData = SharingClient.Instance.AppDataPath;
 			Directory.CreateDirectory(Path.Combine(appData, "Matrices"));
-			File.Copy(Path.Combine(Configurations.UpgradeMatrixPath, "Retail_XT2041.json.msu"), Path.Combine(appData, "Matrices", "Retail_XT2041.json.msu"), true);
+			File.Copy(Path.Combine(Configurations.UpgradeMatrixPath, "Retail_PT2041.json.msu"), Path.Combine(appData, "Matrices", "Retail_PT2041.json.msu"), true);
 			File.WriteAllText(Path.Combine(appData, "options.json"), "{\"UseCases\":\"" + fixture.Loader.LoadInterface<ISecurity>().EncryptString("MotoServiceRSD") + "\",\"RsdServerType\":\"Development\"}");
 
 			Assert.Equal("Development", SharingClient.Instance.RsdServerType);
-			Assert.True(SharingClient.Instance.IsFirmWareNeeded("RAV_QPE30.2"));
-			Assert.False(SharingClient.Instance.IsFirmWareNeeded("XT2041_Retail.xml"));
+			Assert.True(SharingClient.Instance.IsFirmWareNeeded("PTX_PT30.2"));
+			Assert.False(SharingClient.Instance.IsFirmWareNeeded("PT2041_Retail.xml"));
 		}
 
 		[Fact]

@@ -69,7 +69,7 @@ namespace Tests
 		static NexTestCfcDataToolkit Order(string trackId)
 		{
 			NexTestCfcDataToolkit data = new NexTestCfcDataToolkit();
-			foreach (string tag in new[] { "XCVR_MODEL=XT2041-1", "TOPTION=T1", "ASSEMBLY_VERSION=A1", "BOARD_VERSION=B2", "PCB_VERSION=P3", "BOARD_ASSEMBLY_PART=84C0001", "RADIO_DESCRIPTION=LTE NA" })
+			foreach (string tag in new[] { "XCVR_MODEL=PT2041-1", "TOPTION=T1", "ASSEMBLY_VERSION=A1", "BOARD_VERSION=B2", "PCB_VERSION=P3", "BOARD_ASSEMBLY_PART=84C0001", "RADIO_DESCRIPTION=LTE NA" })
 			{
 				data.OrderInfo.KeyValueList[tag.Split('=')[0]] = tag.Split('=')[1];
 			}

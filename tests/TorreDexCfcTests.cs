@@ -36,13 +36,13 @@ namespace Tests
 		[Fact]
 		public void OrderInfoCarriesBothImeisTheSkuAndPcbProgramming()
 		{
-			cache.Store("useCaseData", new UseCaseData { UseCaseName = UseCase.Pcb_Program, MSMarketName = "moto g" });
-			device.Model = "XT2041-4-DS";
+			cache.Store("useCaseData", new UseCaseData { UseCaseName = UseCase.Pcb_Program, MSMarketName = "pritatro g" });
+			device.Model = "PT2041-4-DS";
 			cache.Store("serialNumber", Active);
 			cache.Store("dualSerialNumber", Dual);
 			Assert.Equal(StepResult.Passed, SetupTest.CreateTest("SetOrderInfoSetup", null).Run(device, cache));
 			Dictionary<string, string> unit = cache.Read<NexTestCfcDataToolkit>("orderInfo").UnitDataSet.GetRows().Single();
-			Assert.Equal(new[] { Active, Dual, Active, "0000000000", "XT2041-4", "yes" }, new[] { "IMEI", "IMEI2", "MEID", "MSN", "SKU", "PCB_PROGRAMMING" }.Select(k => unit[k]));
+			Assert.Equal(new[] { Active, Dual, Active, "0000000000", "PT2041-4", "yes" }, new[] { "IMEI", "IMEI2", "MEID", "MSN", "SKU", "PCB_PROGRAMMING" }.Select(k => unit[k]));
 			Assert.True(cache.Contains("phoneId"));
 		}
 

@@ -67,7 +67,7 @@ namespace Tests
 
 		StepResult Run(string step) => SetupTest.CreateTest(step, new DeviceManager()).Run(device, cache);
 
-		void UseCaseIs(UseCase useCase) => cache.Store("useCaseData", new UseCaseData { UseCaseName = useCase, MSMarketName = "moto g" });
+		void UseCaseIs(UseCase useCase) => cache.Store("useCaseData", new UseCaseData { UseCaseName = useCase, MSMarketName = "pritatro g" });
 
 		[Fact]
 		public void ScannedSerialNumberGetsItsCheckDigit()
@@ -122,13 +122,13 @@ namespace Tests
 		[Fact]
 		public void SerialPoolHandsOutEachNumberOnceAndMarksItUsed()
 		{
-			string folder = Path.Combine(Moto.File.CommonStorageDir, "SerialNumbers", "XT2041");
+			string folder = Path.Combine(Moto.File.CommonStorageDir, "SerialNumbers", "PT2041");
 			Directory.CreateDirectory(folder);
 			File.WriteAllLines(Path.Combine(folder, "a.txt"), new[] { Active, Dual }.Select(Encrypted));
 			loader.LoadInterface<ITempTest>().Testing(null);
 			SerialNumberStorex pool = new SerialNumberStorex(Moto.File.PathJoin(Moto.File.CommonStorageDir, "SerialNumbers"));
-			Assert.Equal(new[] { Active, Dual }, new[] { pool.FindNextSerialNumber("xt2041"), pool.FindNextSerialNumber("XT2041") });
-			Assert.False(pool.SerialNumbersAvailable("XT2041"));
+			Assert.Equal(new[] { Active, Dual }, new[] { pool.FindNextSerialNumber("pt2041"), pool.FindNextSerialNumber("PT2041") });
+			Assert.False(pool.SerialNumbersAvailable("PT2041"));
 			Assert.Contains(Dual, Moto.File.ReadText(Path.Combine(Moto.File.CommonStorageDir, "SerialNumbers", "used.json")));
 		}
 	}

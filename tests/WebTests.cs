@@ -74,7 +74,7 @@ namespace Tests
 		public void WarrantyUnlockWhisperAndBoardSwapComeFromTheServersRecords()
 		{
 			IWeb web = NewWeb();
-			Assert.Equal("XT2041-4", web.WarrantyRequest(Sn)["model"]);
+			Assert.Equal("PT2041-4", web.WarrantyRequest(Sn)["model"]);
 			var unlock = web.UnlockRequest(Sn);
 			Assert.Equal("73910248", unlock[UnlockCode.CodeType.APC].Code);
 			Assert.Equal("5512 9087 3311 4420", unlock[UnlockCode.CodeType.AKey1].Code);
@@ -148,8 +148,8 @@ namespace Tests
 		public void WeChatRsuGpsAndDualConnectionReachTheirServices()
 		{
 			IWeb web = NewWeb();
-			web.WeChat(Sn, "IMEI", "", "", "XT2041", new string('4', 64), "1", "PUB", "brand", "T1");
-			web.Rsu(Sn, "SM8250", "SUID", "RECEIPT", "SIP", "XT2041", "OP", "T1");
+			web.WeChat(Sn, "IMEI", "", "", "PT2041", new string('4', 64), "1", "PUB", "brand", "T1");
+			web.Rsu(Sn, "SM8250", "SUID", "RECEIPT", "SIP", "PT2041", "OP", "T1");
 			Assert.Equal("3C7E91A0B24D", web.GpsRsu(Sn, "T1"));
 			web.DualConnection(Sn, "351234567890131", "T1");
 			string updates = File.ReadAllText(Updates);

@@ -117,6 +117,54 @@ namespace Tests
 			Assert.Contains("power=off", File.ReadAllLines(state));
 		}
 
+		/// <summary>
+		/// Unit IDs, SW version and WLAN address over P2K checked against the CIM unit and order: NexTest.exe runs as its own
+		/// process and collects them from the CIM stand-in (its config's data links moved to the server's port).
+		/// </summary>
+		[Fact]
+		public void StepsCheckThePhoneAgainstTheCimUnitAndOrder()
+		{
+			string bin = AppDomain.CurrentDomain.BaseDirectory, data = Path.Combine(dir, "cim"), s = "\u0002\r\n";
+			Directory.CreateDirectory(Path.Combine(data, "orders"));
+			Directory.CreateDirectory(Path.Combine(data, "units"));
+			File.WriteAllText(Path.Combine(data, "orders", "ORD1.dc"), $"SEPARATOR{s}ORDER_NUMBER\u0002ORD1{s}SWVERSION\u0002STAND_1.0{s}");
+			File.WriteAllText(Path.Combine(data, "units", "TRK1.dc"), $"SEPARATOR{s}Unit_Data_Set\u00021\u00023{s}TRACK_ID\u0002IMEI\u0002WLAN{s}TRK1\u0002358240051111110\u0002001122AABBCC{s}");
+			var cim = new CimStandIn.CimServer(data, 0);
+			cim.Start();
+			string exe = Path.Combine(dir, "NexTest.exe"), devices = Path.Combine(dir, "pnpdevices.conf"), recipe = Path.Combine(dir, "ids.recipe");
+			string[] steps = { "VerifyIMEIP2K", "VerifySwVersionWithoutProductNameP2K", "VerifyWLANAddressP2K" };
+			File.Copy(Path.Combine(bin, "NexTest.exe"), exe);
+			File.WriteAllText(exe + ".config", File.ReadAllText(Path.Combine(bin, "NexTest.exe.config")).Replace("port=\"5100\"", $"port=\"{cim.Port}\""));
+			File.WriteAllText(devices, tcmd);
+			File.WriteAllText(recipe, "<Recipe xmlns='http://www.pritatro.com/globaltest/nextest2010/cfcrecipe'><RecipeSections><Setup><Test><TestName>ATTRIBUTES</TestName><ApiToExecute>CfcNexTest.Tests.SetProductAttributes</ApiToExecute></Test></Setup><MainEntry>" +
+				string.Concat(steps.Select(t => $"<Test><TestName>{t}</TestName><ApiToExecute>CfcNexTest.Tests.{t}</ApiToExecute><StopOnFail>false</StopOnFail></Test>")) + "</MainEntry></RecipeSections></Recipe>");
+			Func<string[]> run = () =>
+			{
+				var start = new System.Diagnostics.ProcessStartInfo("mono", $"\"{exe}\" run \"{recipe}\" 1") { UseShellExecute = false, RedirectStandardOutput = true };
+				start.EnvironmentVariables["MONO_PATH"] = bin;
+				start.EnvironmentVariables["PNP_DEVICES"] = devices;
+				start.EnvironmentVariables["ORDER_NUMBER"] = "ORD1";
+				start.EnvironmentVariables["TRACK_ID"] = "TRK1";
+				using (var process = System.Diagnostics.Process.Start(start))
+				{
+					string[] output = process.StandardOutput.ReadToEnd().Split('\n');
+					process.WaitForExit();
+					return steps.Select(t => output.FirstOrDefault(l => l.StartsWith(t + "\t"))?.Split('\t')[1] ?? string.Join("\n", output)).ToArray();
+				}
+			};
+			try
+			{
+				Phone("seem:0226:1=083A85420015111101", "prop:ro.product.name=STAND", "reading:0C1F:0003=001122AABBCC");
+				Assert.Equal(new[] { "0", "0", "0" }, run());
+				Phone("seem:0226:1=083A85420015111201", "prop:ro.product.name=STAND", "version:FFFF=STAND_2.0", "reading:0C1F:0003=001122AABBCD");
+				Assert.Equal(new[] { Code(CfcNexTestErrorCodes.ImeiMismatch), Code(CfcNexTestErrorCodes.BusinessSystemFirmwareValueDoesNotMatchPhoneValue), Code(CfcNexTestErrorCodes.WLANMismatch) }, run());
+			}
+			finally
+			{
+				cim.Stop();
+			}
+		}
+
 		[Fact]
 		public void StepsFailWithTheirOwnCodeWhenThePhoneAnswersWrong()
 		{

@@ -24,8 +24,12 @@ namespace Tests
 
 		public PkiDataBlockTests()
 		{
-			new EllaNo.Moto().SetStatic(new MotoService.Loader(AppDomain.CurrentDomain.BaseDirectory));
 			Directory.CreateDirectory(dir);
+			// The program's pki proxy is made once, by its first pki step, with the token in place; its transport follows that token.
+			LinkWebWithToken();
+			CfcNexTest.PkiAccess.PkiServiceProxy.CreatePkiServiceProxy();
+			Environment.SetEnvironmentVariable("HW_TOKEN", null);
+			new EllaNo.Moto().SetStatic(new MotoService.Loader(AppDomain.CurrentDomain.BaseDirectory));
 			state = Path.Combine(dir, "phone-state.txt");
 			File.WriteAllLines(state, new[] { "power=on", "imei=358240051111110", "meid=A0000031234567", "batt:gauge:5=4012" });
 			phone = new Phone.TestCommandServer(state, 0);
@@ -211,6 +215,29 @@ namespace Tests
 			{
 				Environment.SetEnvironmentVariable("HW_TOKEN", null);
 				Environment.SetEnvironmentVariable("PHONE_STATE", null);
+			}
+		}
+
+		[Fact]
+		public void PkiDataFromThePkiServiceIsProgrammedAndVerified()
+		{
+			LinkWebWithToken();
+			try
+			{
+				NexTestCfcDataToolkit data = new NexTestCfcDataToolkit { UnitDataSet = new CfcDataSet("Unit_Data_Set", new[] { "MEID", "IMEI", "MSN", "RSD_LOG_ID" }) };
+				data.UnitDataSet.AddRow(new Dictionary<string, string> { { "MEID", "" }, { "IMEI", "358240051111110" }, { "MSN", "" }, { "RSD_LOG_ID", "LOG7" } });
+				ProgramPKI program = Step<ProgramPKI>(data);
+				VerifyPKI verify = Step<VerifyPKI>();
+				program.PkiKeyType = verify.PkiKeyType = "0A01";
+				ParametricDataStruct p = new ParametricDataStruct();
+				Assert.Equal("0 0 0", Run(Step<ConnectToPkiServer>()) + " " + program.Execute("t", 1, null, ref p) + p.ErrorMessage + " " + Run(verify));
+
+				// The phone keeps the service's PKI data (status 0000) for the key type.
+				Assert.StartsWith("pki:0A01" + new string('0', 60) + "=", File.ReadAllLines(state).Single(l => l.StartsWith("pki:0A01")));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("HW_TOKEN", null);
 			}
 		}
 

@@ -197,6 +197,8 @@ namespace Phone
                     return new Reply { CloseAfter = true };
                 case "0079":
                     return Msl(state, hex);
+                case "006A":
+                    return Pki(state, hex);
                 case "0036":   // SUSPEND
                     state["suspend_mode"] = hex.Length >= 2 ? hex.Substring(0, 2) : "00";
                     return Ok(state["suspend_mode"]);
@@ -309,6 +311,47 @@ namespace Phone
                 return Ok("00");
             }
             return Fail(UnsupportedParameter, "unknown MSL function");
+        }
+
+        /// <summary>
+        /// PKI provisioning: 05 + unit type + key type gives 02 when that key type is programmed, else 00 and the
+        /// phone's PKI request after its length (2 bytes): the key type (32 bytes), protocol version, serial length,
+        /// serial (64 bytes) and a fresh device key (128 bytes); 01 01 + the server's PKI data (status 0000 and
+        /// the pending device key) is kept as "pki:&lt;key type&gt;" (answered 01 00, else 01 01); 02 + unit type
+        /// + key type answers 00 when it is programmed, else 01.
+        /// </summary>
+        private static Reply Pki(PhoneState state, string hex)
+        {
+            string keyType = hex.Length > 4 ? hex.Substring(4).PadRight(64, '0') : null;
+            if (hex.StartsWith("05") && keyType != null)
+            {
+                if (state["pki:" + keyType] != null)
+                {
+                    return Ok("02");
+                }
+                string serial = Ascii(state["imei"] ?? string.Empty);
+                string key = string.Concat(Enumerable.Range(0, 8).Select(i => ToHex(Guid.NewGuid().ToByteArray())));
+                state["pki:requested"] = keyType;
+                state["pki:device_key"] = key;
+                string request = keyType + "01" + (serial.Length / 2).ToString("X2") + serial.PadRight(128, '0') + key;
+                return Ok((request.Length / 2).ToString("X4") + request);
+            }
+            if (hex.StartsWith("0101") && state["pki:requested"] != null)
+            {
+                string response = hex.Substring(4);
+                if (response.Length < 12 || response.Substring(8, 4) != "0000" || !response.Contains(state["pki:device_key"]))
+                {
+                    return Ok("0101");
+                }
+                state["pki:" + state["pki:requested"]] = response;
+                state["pki:requested"] = null;
+                return Ok("0100");
+            }
+            if (hex.StartsWith("02") && keyType != null)
+            {
+                return Ok(state["pki:" + keyType] != null ? "00" : "01");
+            }
+            return Fail(UnsupportedParameter, "unknown PKI function");
         }
 
         private static Reply Battery(PhoneState state, byte[] data)

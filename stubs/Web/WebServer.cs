@@ -5,7 +5,8 @@
 // vectors, PCBA serial pools and serials, GPS RSU keys, known devices, token keys) and records
 // each update (signing, process logs, dispatches, WeChat/RSU keys, syncs, swaps, dual
 // connections, repair data) as one line in its updates file. Signing checks the hardware token's
-// signature with the token's key and signs the data block with the server's own key.
+// signature with the token's key and signs the data block with the server's own key; a device's
+// PKI request (type 0x05) is answered with the PKI data the server derives for it, signed the same way.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -268,8 +269,39 @@ namespace Web
             Record("signDataBlock", f);
             var result = Reply("statusCode", "8049", "statusData", "Data block signing successfully completed");
             result["transactionId"] = transaction;
-            result["pkiResponse"] = Convert.ToBase64String(payload.Concat(Hmac((string)data.Element("signer").Attribute("key"), payload)).ToArray());
+            string signer = (string)data.Element("signer").Attribute("key");
+            byte[] response = Get(f, "requestType") == "0x05" && IsPkiRequest(payload) ? PkiResponse(signer, payload, transaction) : payload;
+            result["pkiResponse"] = Convert.ToBase64String(response.Concat(Hmac(signer, response)).ToArray());
             return result;
+        }
+
+        /// <summary>
+        /// A device's PKI request: length (2 bytes), version, message type 01, 00 01, key type (32 bytes), serial
+        /// length, serial (64 bytes), the device's key and the startup retries.
+        /// </summary>
+        static bool IsPkiRequest(byte[] request)
+        {
+            return request.Length > 39 && (request[0] << 8) + request[1] == request.Length && request[3] == 0x01;
+        }
+
+        /// <summary>
+        /// The PKI response: length (2 bytes), version, message type 02, status 0000, message (64 bytes), key type
+        /// (32 bytes), transaction (37 bytes), uid length and the uid the server derives from key type and serial,
+        /// then the device's serial and key as requested; the caller appends the server's signature.
+        /// </summary>
+        static byte[] PkiResponse(string signer, byte[] request, string transaction)
+        {
+            byte[] keyType = request.Skip(6).Take(32).ToArray();
+            byte[] uid = Hmac(signer, keyType.Concat(request.Skip(38).Take(65)).ToArray()).Take(16).ToArray();
+            byte[] response = new byte[] { 0, 0, request[2], 0x02, 0, 0 }
+                .Concat(Encoding.ASCII.GetBytes("PKI data generated".PadRight(64, '\0')))
+                .Concat(keyType)
+                .Concat(Encoding.ASCII.GetBytes(transaction.PadRight(37, '\0')))
+                .Concat(new[] { (byte)uid.Length }).Concat(uid)
+                .Concat(request.Skip(38)).ToArray();
+            response[0] = (byte)(response.Length >> 8);
+            response[1] = (byte)response.Length;
+            return response;
         }
 
         static byte[] Hmac(string hexKey, byte[] data)

@@ -90,7 +90,7 @@ namespace Tests
 		void Phone(params string[] changes)
 		{
 			string[] lines = { "power=on", "utag:carrier=retail", "prop:ro.carrier=retail", "batt:gauge:15=4100", "file:/data/fti.bin=AAEC",
-				"version:FFFF=STAND_1.0", "seem:20D8:1=03", "reading:0C1B:00030005=0100007A0000", "reading:0C1B:000800=15", "nv:550=083A854200151111010000",
+				"version:FFFF=STAND_1.0", "seem:20D8:1=03", "at:AT+MOTSMLDB:4=+MOTSMLDB:1", "reading:0C1B:00030005=0100007A0000", "reading:0C1B:000800=15", "nv:550=083A854200151111010000",
 				"app:GetSettingsInfo:GET_SETTINGS_INFO_AUTOBRIGHTNESS=SETTINGS_AUTO_BRIGHTNESS=ENABLED", "seem:2726:1=" + string.Concat(Enumerable.Repeat("00", 77).Concat(Enumerable.Repeat("F1", 10)).Concat(Enumerable.Repeat("00", 41))) };
 			File.WriteAllLines(state, lines.Where(l => !changes.Any(c => c.Split('=')[0] == l.Split('=')[0])).Concat(changes.Where(c => c.Contains("="))));
 		}
@@ -105,6 +105,7 @@ namespace Tests
 			Assert.Equal("0 reading=4", RunStepReading(tcmd, "CfcNexTest.Tests.FSACDoesFileExist", "filepath=/data/fti.bin"));
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.SendRawP2KCommand", "RawP2KCommand=0039FFFF", "RawP2KResponse=005354414E445F312E30"));
 			Assert.Equal("0 reading=6", RunStepReading(tcmd, "CfcNexTest.Tests.ReadSubsidyLockFinalStatusAPQP2K"));
+			Assert.Equal("0 reading=7", RunStepReading(tcmd, "CfcNexTest.Tests.ReadSubsidyLockFinalStatusMTK"));
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.CheckFTINoChecksumP2K"));
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.VerifyNoPanic"));
 			Assert.Equal("0 reading=21", RunStepReading(tcmd, "CfcNexTest.Tests.VerifyEmmcPart"));
@@ -183,6 +184,8 @@ namespace Tests
 			Assert.Equal("0 reading=5", RunStepReading(tcmd, "CfcNexTest.Tests.FSACDoesFileExist", "filepath=/data/fti.bin"));
 			Phone("version:FFFF=STAND_2.0");
 			Assert.Equal(Code(CfcNexTestErrorCodes.PhoneResponseMismatchError), RunStep(tcmd, "CfcNexTest.Tests.SendRawP2KCommand", "RawP2KCommand=0039FFFF", "RawP2KResponse=005354414E445F312E30"));
+			Phone("at:AT+MOTSMLDB:4=ERROR");
+			Assert.Equal(Code(CfcNexTestErrorCodes.ReadSubsidyLockFinalStatusResponseBad), RunStep(tcmd, "CfcNexTest.Tests.ReadSubsidyLockFinalStatusMTK"));
 			Phone("seem:2726:1=" + new string('0', 256));
 			Assert.Equal(Code(CfcNexTestErrorCodes.CheckFTIValueIsNotVerified), RunStep(tcmd, "CfcNexTest.Tests.CheckFTINoChecksumP2K"));
 			Phone("reading:0C1B:00030005=010000400000");

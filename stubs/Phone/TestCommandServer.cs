@@ -214,6 +214,11 @@ namespace Phone
                     return Ok(state["adb_enabled"] == null ? "FF" : state["adb_enabled"] == "1" ? "01" : "00");
                 case "0C2F":
                     return Batch(state, data);
+                case "0F01":   // AT command: the command name's length, the command, 00
+                    return data.Length < 2 ? Fail(UnsupportedParameter) : At(state, Encoding.ASCII.GetString(data, 1, data.Length - 2));
+                case "0FF0" when data.Length > 1 && data[0] == 0x07:   // routed to the modem's AT engine: TCATSEND,<channel>,<command>[#<reply prefix>]
+                    string routed = Encoding.ASCII.GetString(data, 1, data.Length - 1).Split('#')[0];
+                    return At(state, routed.StartsWith("TCATSEND,") ? routed.Substring(routed.IndexOf(',', 9) + 1) : routed);
                 case "0102":   // property read: 00, the name, 00; answered with the value's length (2 bytes) and the value
                     string property = data.Length < 2 ? null : state["prop:" + Encoding.ASCII.GetString(data, 1, data.Length - 2)];
                     return property == null ? Fail(UnsupportedParameter, "unknown property") : Ok(property.Length.ToString("X4") + Ascii(property));
@@ -222,6 +227,22 @@ namespace Phone
                     string reading = state["reading:" + opcode + ":" + hex];
                     return reading == null ? Fail(UnsupportedOpcode, "unsupported opcode " + opcode) : Ok(reading);
             }
+        }
+
+        /// <summary>
+        /// AT commands, answered from "at:&lt;command&gt;" (a command NAME=ARGS as "at:NAME:ARGS"). A command with
+        /// arguments that has no entry of its own is a write: its arguments become "at:NAME", the answer to NAME.
+        /// </summary>
+        private static Reply At(PhoneState state, string command)
+        {
+            int equals = command.IndexOf('=');
+            string reply = state["at:" + (equals > 0 ? command.Substring(0, equals) + ":" + command.Substring(equals + 1) : command)];
+            if (reply == null && equals > 0)
+            {
+                state["at:" + command.Substring(0, equals)] = command.Substring(equals + 1);
+                reply = "OK";
+            }
+            return reply == null ? Fail(UnsupportedParameter, "unknown AT command " + command) : Ok(Ascii(reply));
         }
 
         private static Reply Utag(PhoneState state, byte[] data)

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using CfcNexTest.DataAccess;
 using CfcNexTest.Tests;
 using PnPDeviceManagement;
 using testcommandsharp;
@@ -23,6 +24,7 @@ namespace Tests
 		readonly Phone.TestAppServer app;
 		readonly Phone.DiagServer diag;
 		readonly string tcmd;
+		NexTestCfcDataToolkit order;
 
 		public StepFamiliesTests()
 		{
@@ -72,7 +74,7 @@ namespace Tests
 				string.Concat(parameters.Select(p => p.Split('=')).Select(p => $"<TestParameter><ParamName>{p[0]}</ParamName><Value>{p[1]}</Value></TestParameter>")) +
 				"</Parameters></Test></MainEntry></RecipeSections></Recipe>");
 			StringWriter output = new StringWriter();
-			NexTest.Host.Run(recipe, 1, output);
+			NexTest.Host.Run(recipe, 1, output, order);
 			return string.Join(" ", output.ToString().Split('\n').Single(l => l.StartsWith("STEP\t")).Split('\t', ' ').Skip(1).Take(2));
 		}
 
@@ -163,6 +165,22 @@ namespace Tests
 			{
 				cim.Stop();
 			}
+		}
+
+		/// <summary>The Qualcomm blank flash of the order's download set (programmer and image) over the phone's emergency download port.</summary>
+		[Fact]
+		public void BlankFlashFlashesThePhoneInEmergencyDownloadOnly()
+		{
+			string s = "\u0002", programmer = Path.Combine(dir, "prog.xml"), image = Path.Combine(dir, "blank.mbn");
+			File.WriteAllText(programmer, "<data/>");
+			File.WriteAllText(image, "image");
+			order = NexTestCfcDataToolkit.FromItemListString($"SEPARATOR{s}\r\nDownload_Set{s}2{s}3{s}\r\nCATEGORY{s}FILE_PATH{s}FILE_NAME{s}\r\n" +
+				$"QCOM_RAMLOADER{s}{s}{programmer}{s}\r\nQCOM_MBN_FILE{s}{s}{image}{s}\r\n");
+			File.WriteAllLines(state, new[] { "power=on", "bootmode=edl" });
+			Assert.Equal("0", RunStep("1 BLANKFLASH /dev/ttyUSB0\n", "CfcNexTest.Tests.QComBlankFlash"));
+			Assert.Equal(new[] { "power=on", "bootmode=bootloader", "blankflash:programmer=prog.xml", "blankflash:image=blank.mbn" }, File.ReadAllLines(state));
+			File.WriteAllLines(state, new[] { "power=on", "bootmode=normal" });
+			Assert.Equal(Code(CfcNexTestErrorCodes.QComBFFlashError), RunStep("1 BLANKFLASH /dev/ttyUSB0\n", "CfcNexTest.Tests.QComBlankFlash"));
 		}
 
 		[Fact]

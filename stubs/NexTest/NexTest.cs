@@ -81,8 +81,9 @@ namespace NexTest
         /// <summary>
         /// Runs the recipe's sections in order on the port; true when no step failed. A step that
         /// cannot be created is reported and the run goes on; a failing step with StopOnFail ends it.
+        /// The order data is the one handed in, else the one collected.
         /// </summary>
-        public static bool Run(string recipeFile, int port, TextWriter output)
+        public static bool Run(string recipeFile, int port, TextWriter output, NexTestCfcDataToolkit order = null)
         {
             XmlDocument document = new XmlDocument();
             document.Load(recipeFile);
@@ -107,7 +108,7 @@ namespace NexTest
             {
                 output.WriteLine("data manager: not available: " + ex.Message);
             }
-            NexTestCfcDataToolkit orderData = Collect(dataManager, "ORDER_NUMBER", output) ?? new NexTestCfcDataToolkit();
+            NexTestCfcDataToolkit orderData = order ?? Collect(dataManager, "ORDER_NUMBER", output) ?? new NexTestCfcDataToolkit();
             NexTestCfcDataToolkit unitData = Collect(dataManager, "TRACK_ID", output) ?? orderData;
             PhoneIdentifiers phoneIdentifiers = new PhoneIdentifiers();
             StationSetupSection stationSetup = ConfigurationManager.GetSection(dataManager == null ? "stationsetupsection" : dataManager.StationSectionName) as StationSetupSection;

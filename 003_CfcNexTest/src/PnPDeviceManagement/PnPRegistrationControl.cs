@@ -23,7 +23,7 @@ namespace PnPDeviceManagement
         internal PnPEventMonitor monitor = PnPEventMonitor.Instance;
 
         /// <summary>
-        /// Driver service and description that make InterfaceDescriptorTypeHelper give the kind.
+        /// Driver service and description (and USB id, where the kind needs one) that make InterfaceDescriptorTypeHelper give the kind.
         /// </summary>
         private static readonly Dictionary<string, string[]> serviceForKind = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase)
         {
@@ -33,6 +33,7 @@ namespace PnPDeviceManagement
             { "MODEM", new[] { "usbser", "Phone USB Modem" } },
             { "SERIAL", new[] { "usbser", "Phone USB Serial Port" } },
             { "CSR", new[] { "csrbc", "Phone CSR Bluetooth Device" } },
+            { "BLANKFLASH", new[] { "qcusbser", "Phone USB QDLoader 9008", "vid_05c6&pid_9008" } },
         };
 
         public PnPRegistrationControl()
@@ -82,7 +83,7 @@ namespace PnPDeviceManagement
 
         /// <summary>
         /// Arrivals for the interfaces of the device settings file. One interface a line:
-        /// port number, interface kind (NETWORK, ADB, DIAGNOSTIC, MODEM, SERIAL, CSR) and where it is:
+        /// port number, interface kind (NETWORK, ADB, DIAGNOSTIC, MODEM, SERIAL, CSR, BLANKFLASH) and where it is:
         /// "ip:tcpport" for NETWORK, the adb serial number for ADB, the device path otherwise.
         /// Text after '#' is a comment. A missing file gives no arrivals.
         /// </summary>
@@ -105,7 +106,7 @@ namespace PnPDeviceManagement
                     continue;
                 }
                 string kind = fields[1].ToUpper();
-                string dbccName = string.Format("standin#pathprefix{0}#{1}#{2}", port, kind, lineNumber).ToLower();
+                string dbccName = string.Format("standin#pathprefix{0}#{1}#{2}", port, service.Length > 2 ? service[2] : kind, lineNumber).ToLower();
                 string deviceId = string.Format(@"STANDIN\PATHPREFIX{0}\{1}{2}", port, kind, lineNumber);
                 PnPDeviceInterface deviceInterface = new PnPDeviceInterface(dbccName);
                 deviceInterface.UsbConfiguration = new PnPDeviceUsbConfiguration(dbccName, new Dictionary<string, string>

@@ -239,6 +239,23 @@ namespace Tests
             Assert.Equal((int)CfcNexTestErrorCodes.General_Failure, Run("ElvoVio.Tests.QMSLSendGeneralCommand", "ORDER_NUMBER", "ORD0001", set: t => Diag(t, request, reply.Replace(Imei, "083A854200152222020000"))));
         }
 
+        [Fact]
+        public void ObdmKeyIsProgrammedThenVerifiedFromThePhone()
+        {
+            // FTM commands go to the NETWORK interface (the parameter's default), here the diag port.
+            SetProductAttributes.FtmInterfaceType = InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK;
+            File.WriteAllText(Environment.GetEnvironmentVariable("PNP_DEVICES"), $"1 NETWORK 127.0.0.1:{diag.Port}\n");
+            testcommandclass.MyManager = new PnPDeviceManager();
+            testcommandclass.InitializePNPManager(1, null);
+            Assert.Equal(0, Run("ElvoVio.Tests.ProgramOBDMKey8953FTM", "ORDER_NUMBER", "ORD0001"));
+            Assert.Equal(0, Run("ElvoVio.Tests.VerifyOBDMKeyFTM", "ORDER_NUMBER", "ORD0001"));
+
+            // A stored key cut short: its length word no longer counts the bytes after it.
+            string state = Path.Combine(dir, "phone-state.txt");
+            File.WriteAllLines(state, System.Linq.Enumerable.Select(File.ReadAllLines(state), l => l.StartsWith("obdm:key=") ? l.Substring(0, l.Length - 2) : l));
+            Assert.Equal((int)CfcNexTestErrorCodes.ReadNVFailure, Run("ElvoVio.Tests.VerifyOBDMKeyFTM", "ORDER_NUMBER", "ORD0001"));
+        }
+
         static void Diag(BaseTest test, string request, string reply)
         {
             ElvoVio.Tests.QMSLSendGeneralCommand step = (ElvoVio.Tests.QMSLSendGeneralCommand)test;

@@ -6,7 +6,8 @@
 // diag:event_report, diag:event_mask and diag:log_mask:<equipment> (hex), uim:client (next client
 // id), ftm:rf_mode, ftm:channel, ftm:tx, ftm:rx_agc, ftm:hdet, ftm:lpm_hdet and ftm:adc:<channel> (numbers),
 // ftm:sweep_results (hex, the results of the last cal sweep), ftm:log:<id> (hex), wcdma:events
-// (confirmed WCDMA non-signalling events, e.g. "0,1"). Enabled FTM logs are sent as they come.
+// (confirmed WCDMA non-signalling events, e.g. "0,1"), obdm:key (hex, the programmed OBDM key).
+// Enabled FTM logs are sent as they come.
 //   new DiagServer(stateFile, port).Start()   (port 0 takes a free one; Port tells which)
 using System;
 using System.Collections.Generic;
@@ -472,7 +473,45 @@ namespace Phone
                 }
                 return reply.ToArray();
             }
+            if (request.Length >= 4 && request[1] == 0x56)
+            {
+                return Obdm(state, request);
+            }
             return BadCommandReply(request);
+        }
+
+        /// <summary>
+        /// OBDM key (subsystem 0x56, 16-byte header, status at 12): program (6) stores the key (the
+        /// bytes after the header), read (7) returns it, provision (5) sets the provisioned flag
+        /// (NV 8401 = 01). Read and provision have status 2 unless the stored key is whole: its
+        /// length word (at 16) counts the bytes after it.
+        /// </summary>
+        private static byte[] Obdm(PhoneState state, byte[] request)
+        {
+            ushort code = BitConverter.ToUInt16(request, 2);
+            if (code < 5 || code > 7)
+            {
+                return BadCommandReply(request);
+            }
+            if (code == 6)
+            {
+                state["obdm:key"] = Hex(request.Skip(16));
+            }
+            string text = state["obdm:key"] ?? string.Empty;
+            byte[] key = Hex(text, text.Length / 2);
+            bool whole = key.Length >= 18 && BitConverter.ToUInt16(key, 16) == key.Length - 18;
+            if (code == 5 && whole)
+            {
+                state["nv:8401"] = "01";
+            }
+            List<byte> reply = new List<byte>(request.Take(12));
+            reply.AddRange(new byte[12 - reply.Count]);
+            reply.AddRange(BitConverter.GetBytes(code == 6 || whole ? 0u : 2u));
+            if (code == 7 && whole)
+            {
+                reply.AddRange(key);
+            }
+            return reply.ToArray();
         }
 
         /// <summary>

@@ -184,6 +184,22 @@ namespace Tests
 			Assert.Equal(Code(CfcNexTestErrorCodes.QComBFFlashError), RunStep("1 BLANKFLASH /dev/ttyUSB0\n", "CfcNexTest.Tests.QComBlankFlash"));
 		}
 
+		/// <summary>The Medfield firmware download (xfstk) of the order's download set to the phone in its download-and-execute mode.</summary>
+		[Fact]
+		public void MedfieldFirmwareIsDownloadedInDnxModeOnly()
+		{
+			string s = "\u0002", dnx = Path.Combine(dir, "fw.dnx"), image = Path.Combine(dir, "fw.img");
+			File.WriteAllText(dnx, "dnx");
+			File.WriteAllText(image, "image");
+			order = NexTestCfcDataToolkit.FromItemListString($"SEPARATOR{s}\r\nDownload_Set{s}2{s}3{s}\r\nCATEGORY{s}FILE_PATH{s}FILE_NAME{s}\r\n" +
+				$"1ST_FW_DNX{s}{s}{dnx}{s}\r\n1ST_FW_IMG{s}{s}{image}{s}\r\n");
+			File.WriteAllLines(state, new[] { "serial=TST0001", "bootmode=dnx" });
+			Assert.Equal("0", RunStep("1 DNX TST0001\n", "CfcNexTest.Tests.MedfieldFirmwareOnlyFlash"));
+			Assert.Contains("medfield:firmware=fw.img", File.ReadAllLines(state));
+			File.WriteAllLines(state, new[] { "serial=TST0001", "bootmode=normal" });
+			Assert.Equal("2", RunStep("1 DNX TST0001\n", "CfcNexTest.Tests.MedfieldFirmwareOnlyFlash"));
+		}
+
 		[Fact]
 		public void StepsFailWithTheirOwnCodeWhenThePhoneAnswersWrong()
 		{

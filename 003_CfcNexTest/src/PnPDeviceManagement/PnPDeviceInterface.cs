@@ -53,7 +53,7 @@ namespace PnPDeviceManagement
         private string productDescriptor = null;
         private string configurationDescriptor = null;
         private string interfaceDescriptor = null;
-        private string serialNumber = null;
+        internal string serialNumber = null;
         private string deviceSpeed = null;
 
         public enum USB_PROTOCOL { unknown = -1, usb11 = 0, usb20 = 1, usb30 = 2 };

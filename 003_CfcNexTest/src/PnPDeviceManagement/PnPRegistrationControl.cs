@@ -34,6 +34,7 @@ namespace PnPDeviceManagement
             { "SERIAL", new[] { "usbser", "Phone USB Serial Port" } },
             { "CSR", new[] { "csrbc", "Phone CSR Bluetooth Device" } },
             { "BLANKFLASH", new[] { "qcusbser", "Phone USB QDLoader 9008", "vid_05c6&pid_9008" } },
+            { "DNX", new[] { "libusb0", "Phone Intel DnX Device", "vid_8086&pid_e004" } },
         };
 
         public PnPRegistrationControl()
@@ -83,8 +84,8 @@ namespace PnPDeviceManagement
 
         /// <summary>
         /// Arrivals for the interfaces of the device settings file. One interface a line:
-        /// port number, interface kind (NETWORK, ADB, DIAGNOSTIC, MODEM, SERIAL, CSR, BLANKFLASH) and where it is:
-        /// "ip:tcpport" for NETWORK, the adb serial number for ADB, the device path otherwise.
+        /// port number, interface kind (NETWORK, ADB, DIAGNOSTIC, MODEM, SERIAL, CSR, BLANKFLASH, DNX) and where it is:
+        /// "ip:tcpport" for NETWORK, the adb serial number for ADB, the USB serial number for DNX, the device path otherwise.
         /// Text after '#' is a comment. A missing file gives no arrivals.
         /// </summary>
         internal static List<PnPEventArgs> ReadDeviceSettings(string file)
@@ -132,6 +133,9 @@ namespace PnPDeviceManagement
                         break;
                     case "ADB":
                         deviceInterface.AdbConfiguration = new PnPDeviceAdbConfiguration(fields[2]);
+                        break;
+                    case "DNX":
+                        deviceInterface.serialNumber = fields[2];
                         break;
                     default:
                         // The serial configuration reads the port name where the port driver

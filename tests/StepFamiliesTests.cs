@@ -32,6 +32,7 @@ namespace Tests
 			Directory.CreateDirectory(dir);
 			state = Path.Combine(dir, "phone-state.txt");
 			Environment.SetEnvironmentVariable("PHONE_STATE", state);
+			Environment.SetEnvironmentVariable("SAMSUNGIO_COM3", state);
 			phone = new Phone.TestCommandServer(state, 0);
 			phone.Start();
 			app = new Phone.TestAppServer(state, 0);
@@ -50,6 +51,7 @@ namespace Tests
 			Environment.SetEnvironmentVariable("TEST_APP_PORT", null);
 			testcommandclass.MyManager = previousManager;
 			Environment.SetEnvironmentVariable("PHONE_STATE", null);
+			Environment.SetEnvironmentVariable("SAMSUNGIO_COM3", null);
 			Environment.SetEnvironmentVariable("PNP_DEVICES", null);
 			Directory.Delete(dir, true);
 		}
@@ -88,11 +90,12 @@ namespace Tests
 			Assert.Equal("0", RunStep("1 CSR standin-csr\n", "CfcNexTest.Tests.CsrReadFirmwareVersion"));
 		}
 
-		/// <summary>A phone with the values the steps below expect; each entry may be replaced (or dropped: a key alone).</summary>
+		/// <summary>A phone (and unit TRK1) with the values the steps below expect; each entry may be replaced (or dropped: a key alone).</summary>
 		void Phone(params string[] changes)
 		{
+			order = NexTestCfcDataToolkit.FromItemListString("SEPARATOR\u0002\r\nUnit_Data_Set\u00021\u00021\u0002\r\nTRACK_ID\u0002\r\nTRK1\u0002\r\n");
 			string[] lines = { "power=on", "utag:carrier=retail", "prop:ro.carrier=retail", "batt:gauge:15=4100", "file:/data/fti.bin=AAEC",
-				"version:FFFF=STAND_1.0", "seem:20D8:1=03", "at:AT+MOTSMLDB:4=+MOTSMLDB:1", "reading:0C1B:00030005=0100007A0000", "reading:0C1B:000800=15", "nv:550=083A854200151111010000",
+				"version:FFFF=STAND_1.0", "seem:20D8:1=03", "at:AT+MOTSMLDB:4=+MOTSMLDB:1", "at:SAT+RDMEID=+RDMEID:00000001123456,XT", "reading:0C1B:00030005=0100007A0000", "reading:0C1B:000800=15", "nv:550=083A854200151111010000",
 				"app:GetSettingsInfo:GET_SETTINGS_INFO_AUTOBRIGHTNESS=SETTINGS_AUTO_BRIGHTNESS=ENABLED", "seem:2726:1=" + string.Concat(Enumerable.Repeat("00", 77).Concat(Enumerable.Repeat("F1", 10)).Concat(Enumerable.Repeat("00", 41))) };
 			File.WriteAllLines(state, lines.Where(l => !changes.Any(c => c.Split('=')[0] == l.Split('=')[0])).Concat(changes.Where(c => c.Contains("="))));
 		}
@@ -108,6 +111,7 @@ namespace Tests
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.SendRawP2KCommand", "RawP2KCommand=0039FFFF", "RawP2KResponse=005354414E445F312E30"));
 			Assert.Equal("0 reading=6", RunStepReading(tcmd, "CfcNexTest.Tests.ReadSubsidyLockFinalStatusAPQP2K"));
 			Assert.Equal("0 reading=7", RunStepReading(tcmd, "CfcNexTest.Tests.ReadSubsidyLockFinalStatusMTK"));
+			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.SamVerifyMeidIsDefaultAt"));
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.CheckFTINoChecksumP2K"));
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.VerifyNoPanic"));
 			Assert.Equal("0 reading=21", RunStepReading(tcmd, "CfcNexTest.Tests.VerifyEmmcPart"));
@@ -204,6 +208,8 @@ namespace Tests
 			Assert.Equal(Code(CfcNexTestErrorCodes.PhoneResponseMismatchError), RunStep(tcmd, "CfcNexTest.Tests.SendRawP2KCommand", "RawP2KCommand=0039FFFF", "RawP2KResponse=005354414E445F312E30"));
 			Phone("at:AT+MOTSMLDB:4=ERROR");
 			Assert.Equal(Code(CfcNexTestErrorCodes.ReadSubsidyLockFinalStatusResponseBad), RunStep(tcmd, "CfcNexTest.Tests.ReadSubsidyLockFinalStatusMTK"));
+			Phone("at:SAT+RDMEID=+RDMEID:35824005111111,XT");
+			Assert.Equal(Code(CfcNexTestErrorCodes.MeidIsNotDefault), RunStep(tcmd, "CfcNexTest.Tests.SamVerifyMeidIsDefaultAt"));
 			Phone("seem:2726:1=" + new string('0', 256));
 			Assert.Equal(Code(CfcNexTestErrorCodes.CheckFTIValueIsNotVerified), RunStep(tcmd, "CfcNexTest.Tests.CheckFTINoChecksumP2K"));
 			Phone("reading:0C1B:00030005=010000400000");

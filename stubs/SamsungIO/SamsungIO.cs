@@ -1,6 +1,7 @@
 // Stand-in for the vendor's Samsung IO wrapper library (SamsungIOApi.SamsungIO): opens the phone's
 // modem (AT) serial port, sends AT commands and reads their replies, and builds SIM lock info from
-// a subsidy NVM file and a lock code. Compiled into CfcNexTest (see CfcNexTest.csproj).
+// a subsidy NVM file and a lock code. Compiled into CfcNexTest (see CfcNexTest.csproj). A port whose
+// setting SAMSUNGIO_<COM name> names the phone stand-in's state file is answered from its "at:" entries.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,6 +18,7 @@ namespace SamsungIOApi
         {
             public IONotification Notification;
             public SerialPort Port;
+            public string PhoneState;
             public Dictionary<int, string> ExtInfo = new Dictionary<int, string>();
         }
 
@@ -58,6 +60,7 @@ namespace SamsungIOApi
         public void setCOM(int port, string comName, int baudRate, int dataBits, int parity, int stopBits, int flowControl)
         {
             PortState state = Get(port);
+            state.PhoneState = Environment.GetEnvironmentVariable("SAMSUNGIO_" + comName);
             state.Port = new SerialPort(comName, baudRate, (Parity)parity, dataBits, stopBits == 0 ? StopBits.One : (StopBits)stopBits);
             state.Port.Handshake = (Handshake)flowControl;
         }
@@ -68,6 +71,10 @@ namespace SamsungIOApi
         public int openCOM(int port)
         {
             PortState state = Get(port);
+            if (state.PhoneState != null)
+            {
+                return File.Exists(state.PhoneState) ? 0 : -1;
+            }
             try
             {
                 state.Port.Open();
@@ -102,6 +109,12 @@ namespace SamsungIOApi
             int result = -1;
             for (int attempt = 0; attempt < Math.Max(1, retries) && result != 0; attempt++)
             {
+                if (state.PhoneState != null)
+                {
+                    reply = Encoding.ASCII.GetBytes(Answer(state.PhoneState, command.Substring(0, Math.Min(length, command.Length)).Trim()));
+                    result = 0;
+                    break;
+                }
                 state.Port.DiscardInBuffer();
                 state.Port.Write(command.Substring(0, Math.Min(length, command.Length)));
                 List<byte> read = new List<byte>();
@@ -136,6 +149,42 @@ namespace SamsungIOApi
             }
             responseLength = count;
             return result;
+        }
+
+        /// <summary>
+        /// The phone stand-in's modem reply to an AT command, from its state file: "at:&lt;command&gt;" (NAME=ARGS as
+        /// "at:NAME:ARGS") and OK, else ERROR. A command with arguments and no entry of its own is a write that sets "at:NAME".
+        /// </summary>
+        private static string Answer(string file, string command)
+        {
+            int equals = command.IndexOf('=');
+            string name = equals > 0 ? command.Substring(0, equals) : command;
+            string key = "at:" + (equals > 0 ? name + ":" + command.Substring(equals + 1) : command) + "=";
+            FileStream phoneLock = null;
+            while (phoneLock == null)
+            {
+                try
+                {
+                    phoneLock = new FileStream(file + ".lock", FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+                }
+                catch (IOException)
+                {
+                    Thread.Sleep(10);
+                }
+            }
+            using (phoneLock)
+            {
+                List<string> lines = new List<string>(File.ReadAllLines(file));
+                string line = lines.Find(l => l.StartsWith(key));
+                if (line == null && equals > 0)
+                {
+                    lines.RemoveAll(l => l.StartsWith("at:" + name + "="));
+                    lines.Add("at:" + name + "=" + command.Substring(equals + 1));
+                    File.WriteAllLines(file, lines);
+                    return "\r\nOK\r\n";
+                }
+                return line == null || line == key + "ERROR" ? "\r\nERROR\r\n" : "\r\n" + line.Substring(key.Length) + "\r\n\r\nOK\r\n";
+            }
         }
 
         /// <summary>

@@ -28,6 +28,7 @@ namespace Tests
             Directory.CreateDirectory(dir);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root(), "stubs", "Audio"));
             File.WriteAllBytes(Loop, new byte[0]);
+            File.WriteAllText("/tmp/audio-standin-usb.volume", "volume 1.0\n");
         }
 
         /// <summary>What the stand-in's USB Sound Blaster plays and hears (stubs/Audio/alsa/asoundrc).</summary>
@@ -88,7 +89,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AnalyzerMeasuresTheToneTheGeneratorPlays()
+        public void AnalyzerMeasuresTheToneTheGeneratorPlaysAtItsVolume()
         {
             PortAudioAudioTestSet set = new TestSetAt(Path.Combine(dir, "audiocal.cfg"));
             try
@@ -102,6 +103,8 @@ namespace Tests
                 // 1500 Hz is bin 64 of a 2048-sample frame: whole periods in every frame and buffer.
                 const double amplitude = 0.5;
                 generator.SetChirpParameters(amplitude, 1500, 1500, 1024);
+                const double volume = 0.5;
+                generator.SetPlayingVolume(volume);
                 generator.StartChirpOutput();
                 while (new FileInfo(Loop).Length == 0)
                     System.Threading.Thread.Sleep(1);
@@ -116,7 +119,7 @@ namespace Tests
                 analyzer.StopAnalyzer();
 
                 // Hann window, single-sided magnitude: A / (2 * sqrt 2) at unit bench factors, re 20 uPa.
-                double expected = 20 * Math.Log10(amplitude / (2 * Math.Sqrt(2)) / 0.00002);
+                double expected = 20 * Math.Log10(amplitude * volume / (2 * Math.Sqrt(2)) / 0.00002);
                 Assert.InRange(level[0], expected - 0.5, expected + 0.5);
                 Assert.InRange(thd[0], 0.0, 1.0);
             }

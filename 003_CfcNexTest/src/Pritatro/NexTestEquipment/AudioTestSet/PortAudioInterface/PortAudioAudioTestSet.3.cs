@@ -115,6 +115,11 @@ namespace Pritatro.NexTestEquipment.AudioTestSet.PortAudioInterface
                 uint volumeAllChannels = usVolume | (usVolume << 16);
                 int result = WaveOutSetVolume(IntPtr.Zero, volumeAllChannels);
             }
+            else if (OperatingSystem == OS.NotWindows)
+            {
+                // Off Windows the output device's volume control is a level file beside its sound (stubs/Audio).
+                System.IO.File.WriteAllText("/tmp/audio-standin-usb.volume", "volume " + volume.ToString("0.0####", System.Globalization.CultureInfo.InvariantCulture) + "\n");
+            }
             else
             {
                 Log("SetPlayingVolume", "Finding device that controls volume.", TraceEventType.Information);                              

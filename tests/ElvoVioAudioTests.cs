@@ -29,6 +29,7 @@ namespace Tests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root(), "stubs", "Audio"));
             File.WriteAllBytes(Loop, new byte[0]);
             File.WriteAllText("/tmp/audio-standin-usb.volume", "volume 1.0\n");
+            Environment.SetEnvironmentVariable("AUDIO_VOLUME_FILE", "/tmp/audio-standin-usb.volume");
         }
 
         /// <summary>What the stand-in's USB Sound Blaster plays and hears (stubs/Audio/alsa/asoundrc).</summary>

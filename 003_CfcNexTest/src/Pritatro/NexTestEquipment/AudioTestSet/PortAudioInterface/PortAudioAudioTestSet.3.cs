@@ -115,10 +115,10 @@ namespace Pritatro.NexTestEquipment.AudioTestSet.PortAudioInterface
                 uint volumeAllChannels = usVolume | (usVolume << 16);
                 int result = WaveOutSetVolume(IntPtr.Zero, volumeAllChannels);
             }
-            else if (OperatingSystem == OS.NotWindows)
+            else if (OperatingSystem == OS.NotWindows && Environment.GetEnvironmentVariable("AUDIO_VOLUME_FILE") != null)
             {
-                // Off Windows the output device's volume control is a level file beside its sound (stubs/Audio).
-                System.IO.File.WriteAllText("/tmp/audio-standin-usb.volume", "volume " + volume.ToString("0.0####", System.Globalization.CultureInfo.InvariantCulture) + "\n");
+                // Off Windows the output device's volume control is the level file the setting AUDIO_VOLUME_FILE names.
+                System.IO.File.WriteAllText(Environment.GetEnvironmentVariable("AUDIO_VOLUME_FILE"), "volume " + volume.ToString("0.0####", System.Globalization.CultureInfo.InvariantCulture) + "\n");
             }
             else
             {

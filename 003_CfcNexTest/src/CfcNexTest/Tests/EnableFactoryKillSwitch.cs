@@ -1,8 +1,3 @@
-using System;
-using System.Diagnostics;
-using System.Reflection;
-using CfcNexTest.DataAccess;
-using PnPDeviceManagement;
 using testcommandsharp;
 
 namespace CfcNexTest.Tests
@@ -10,45 +5,21 @@ namespace CfcNexTest.Tests
     /// <summary>
     /// Enables the factory kill switch: the battery FET is opened, so that on the factory cable the battery is cut off again (BATT, BATT FET).
     /// </summary>
-    public class EnableFactoryKillSwitch : BaseTest
+    public class EnableFactoryKillSwitch : TestCommandHelperStep
     {
-        private static string loggroup = MethodBase.GetCurrentMethod().DeclaringType.Name;
-        private static string LogGroup
+        protected override testcommandclass NewCommand()
         {
-            get { return loggroup; }
+            return new BATT { BattAction = BATT.Action.EnableDisable_BATT_FET, BattFETAction = BATT.BATT_FET_ACTION.Disable };
         }
 
-        public override int Execute(string testname, int portNumber, testcommandclass testcommandsharp, ref ParametricDataStruct parametricdata)
+        protected override int FailureCode
         {
-            string methodName = MethodBase.GetCurrentMethod().Name;
-            Logger.LogMessage(LogGroup, methodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
-            int status = (int)CfcNexTestErrorCodes.EnableFactoryKillSwitchFailed;
-            try
-            {
-                BATT command = new BATT { BattAction = BATT.Action.EnableDisable_BATT_FET, BattFETAction = BATT.BATT_FET_ACTION.Disable };
-                command.Build();
-                status = command.Execute(portNumber, InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
-                if (status != 0)
-                {
-                    Logger.LogMessage(LogGroup, methodName, string.Format("enabling the factory kill switch failed with test command return code {0}", status), TraceEventType.Error, AddTimeToLogMessage);
-                    status = (int)CfcNexTestErrorCodes.EnableFactoryKillSwitchFailed;
-                    parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), status);
-                }
-            }
-            catch (TestCommandException tce)
-            {
-                parametricdata.ErrorMessage = tce.Message;
-                status = (int)CfcNexTestErrorCodes.EnableFactoryKillSwitchFailed;
-                Logger.LogMessage(LogGroup, methodName, string.Format("TestCommandException ErrorCode {0}, Message {1}", tce.ErrorCode, tce.Message), TraceEventType.Error, AddTimeToLogMessage);
-            }
-            catch (Exception ex)
-            {
-                parametricdata.ErrorMessage = ex.Message;
-                status = (int)CfcNexTestErrorCodes.EnableFactoryKillSwitchFailed;
-                Logger.LogMessage(LogGroup, methodName, string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace), TraceEventType.Error, AddTimeToLogMessage);
-            }
-            Logger.LogMessage(LogGroup, methodName, "exit...", TraceEventType.Information, AddTimeToLogMessage);
-            return status;
+            get { return (int)CfcNexTestErrorCodes.EnableFactoryKillSwitchFailed; }
+        }
+
+        protected override string Action
+        {
+            get { return "enabling the factory kill switch"; }
         }
     }
 }

@@ -1,8 +1,3 @@
-using System;
-using System.Diagnostics;
-using System.Reflection;
-using CfcNexTest.DataAccess;
-using PnPDeviceManagement;
 using testcommandsharp;
 
 namespace CfcNexTest.Tests
@@ -10,45 +5,21 @@ namespace CfcNexTest.Tests
     /// <summary>
     /// Selects the factory cable (accessory) as the phone's power source again (BATT, select power source).
     /// </summary>
-    public class SwitchSourceToAccessory : BaseTest
+    public class SwitchSourceToAccessory : TestCommandHelperStep
     {
-        private static string loggroup = MethodBase.GetCurrentMethod().DeclaringType.Name;
-        private static string LogGroup
+        protected override testcommandclass NewCommand()
         {
-            get { return loggroup; }
+            return new BATT { BattAction = BATT.Action.SelectPowerSource, BattPowerSource = BATT.PowerSource.FactoryCable };
         }
 
-        public override int Execute(string testname, int portNumber, testcommandclass testcommandsharp, ref ParametricDataStruct parametricdata)
+        protected override int FailureCode
         {
-            string methodName = MethodBase.GetCurrentMethod().Name;
-            Logger.LogMessage(LogGroup, methodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
-            int status = (int)CfcNexTestErrorCodes.TestCommnandException;
-            try
-            {
-                BATT command = new BATT { BattAction = BATT.Action.SelectPowerSource, BattPowerSource = BATT.PowerSource.FactoryCable };
-                command.Build();
-                status = command.Execute(portNumber, InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
-                if (status != 0)
-                {
-                    Logger.LogMessage(LogGroup, methodName, string.Format("selecting the factory cable as power source failed with test command return code {0}", status), TraceEventType.Error, AddTimeToLogMessage);
-                    status = (int)CfcNexTestErrorCodes.TestCommnandException;
-                    parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), status);
-                }
-            }
-            catch (TestCommandException tce)
-            {
-                parametricdata.ErrorMessage = tce.Message;
-                status = (int)CfcNexTestErrorCodes.TestCommnandException;
-                Logger.LogMessage(LogGroup, methodName, string.Format("TestCommandException ErrorCode {0}, Message {1}", tce.ErrorCode, tce.Message), TraceEventType.Error, AddTimeToLogMessage);
-            }
-            catch (Exception ex)
-            {
-                parametricdata.ErrorMessage = ex.Message;
-                status = (int)CfcNexTestErrorCodes.TestCommnandException;
-                Logger.LogMessage(LogGroup, methodName, string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace), TraceEventType.Error, AddTimeToLogMessage);
-            }
-            Logger.LogMessage(LogGroup, methodName, "exit...", TraceEventType.Information, AddTimeToLogMessage);
-            return status;
+            get { return (int)CfcNexTestErrorCodes.TestCommnandException; }
+        }
+
+        protected override string Action
+        {
+            get { return "selecting the factory cable as power source"; }
         }
     }
 }

@@ -93,10 +93,12 @@ namespace Tests
 		/// <summary>A phone (and unit TRK1) with the values the steps below expect; each entry may be replaced (or dropped: a key alone).</summary>
 		void Phone(params string[] changes)
 		{
-			order = NexTestCfcDataToolkit.FromItemListString("SEPARATOR\u0002\r\nUnit_Data_Set\u00021\u00021\u0002\r\nTRACK_ID\u0002\r\nTRK1\u0002\r\n");
+			order = NexTestCfcDataToolkit.FromItemListString("SEPARATOR\u0002\r\nUnit_Data_Set\u00021\u00023\u0002\r\nTRACK_ID\u0002SUBSIDY_LOCK_CDMA_PASSWORD\u0002SIM\u0002\r\nTRK1\u0002123456\u0002\u0002\r\n" +
+				"Download_Set\u00021\u00023\u0002\r\nCATEGORY\u0002VERSION\u0002COMMENT\u0002\r\nNUMBER_OF_USIM_CARDS\u00021\u0002stand\u0002\r\n");
 			string[] lines = { "power=on", "utag:carrier=retail", "prop:ro.carrier=retail", "batt:gauge:15=4100", "file:/data/fti.bin=AAEC",
 				"version:FFFF=STAND_1.0", "seem:20D8:1=03", "at:AT+MOTSMLDB:4=+MOTSMLDB:1", "at:SAT+RDMEID=+RDMEID:00000001123456,XT", "reading:0C1B:00030005=0100007A0000", "reading:0C1B:000800=15", "nv:550=083A854200151111010000",
-				"app:GetSettingsInfo:GET_SETTINGS_INFO_AUTOBRIGHTNESS=SETTINGS_AUTO_BRIGHTNESS=ENABLED", "seem:2726:1=" + string.Concat(Enumerable.Repeat("00", 77).Concat(Enumerable.Repeat("F1", 10)).Concat(Enumerable.Repeat("00", 41))) };
+				"app:GetSettingsInfo:GET_SETTINGS_INFO_AUTOBRIGHTNESS=SETTINGS_AUTO_BRIGHTNESS=ENABLED", "uim:cards=1,0", "perso:1:02=01",
+				"app:SIM_Card:GET_SIM_CARD_STATUS=SIM_STATE=READY;SIM_OPERATOR=310260;SIM_OPERATOR_NAME=stand;SIM_COUNTRY=us;SIM_SERIAL_NUMBER=89012600000000000001", "seem:2726:1=" + string.Concat(Enumerable.Repeat("00", 77).Concat(Enumerable.Repeat("F1", 10)).Concat(Enumerable.Repeat("00", 41))) };
 			File.WriteAllLines(state, lines.Where(l => !changes.Any(c => c.Split('=')[0] == l.Split('=')[0])).Concat(changes.Where(c => c.Contains("="))));
 		}
 
@@ -118,6 +120,12 @@ namespace Tests
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.WaitForNetworkInterfaceArrival", "ArrivalTimeoutInMilliSeconds=1000"));
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.VerifyAutoBrightnessAPK"));
 			Assert.Equal("0 reading=0", RunStepReading($"1 NETWORK 127.0.0.1:{diag.Port}\n", "CfcNexTest.Tests.ReadIMEIFtm"));
+			Assert.Equal("0 reading=5", RunStepReading($"1 NETWORK 127.0.0.1:{diag.Port}\n", "CfcNexTest.Tests.IsSubsidyLockFtm"));
+			Assert.Equal("0 reading=8", RunStepReading($"1 NETWORK 127.0.0.1:{diag.Port}\n", "CfcNexTest.Tests.CheckSubsidyLockState8992FTM"));
+			Assert.Equal("0", RunStep($"1 NETWORK 127.0.0.1:{diag.Port}\n", "CfcNexTest.Tests.FtmProgramMasterSubsidyLock"));
+			Assert.Contains("nv:85=313233343536" + new string('0', 244), File.ReadAllLines(state));
+			Assert.Equal("0", RunStep($"1 NETWORK 127.0.0.1:{diag.Port}\n", "CfcNexTest.Tests.FTMUSIMCardDetection"));
+			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.APKUSIMCardDetection"));
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.EnableAdbP2K"));
 			Assert.Contains("adb_enabled=1", File.ReadAllLines(state));
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.PowerOff"));
@@ -235,6 +243,8 @@ namespace Tests
 			Assert.Equal(Code(CfcNexTestErrorCodes.AutoBrightnessDisabled), RunStep(tcmd, "CfcNexTest.Tests.VerifyAutoBrightnessAPK"));
 			Phone("nv:550");
 			Assert.Equal("0 reading=4", RunStepReading($"1 NETWORK 127.0.0.1:{diag.Port}\n", "CfcNexTest.Tests.ReadIMEIFtm"));
+			Phone("perso:1:02=02");
+			Assert.Equal(Code(CfcNexTestErrorCodes.UnknownValueForLockLock), RunStep($"1 NETWORK 127.0.0.1:{diag.Port}\n", "CfcNexTest.Tests.CheckSubsidyLockState8992FTM"));
 			Phone("panic:1:2=00");
 			Assert.Equal(Code(CfcNexTestErrorCodes.PanicExistsAfterVerifyNoPanicTestRan), RunStep(tcmd, "CfcNexTest.Tests.VerifyNoPanic"));
 		}

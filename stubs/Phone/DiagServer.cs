@@ -6,7 +6,9 @@
 // diag:event_report, diag:event_mask and diag:log_mask:<equipment> (hex), uim:client (next client
 // id), ftm:rf_mode, ftm:channel, ftm:tx, ftm:rx_agc, ftm:hdet, ftm:lpm_hdet and ftm:adc:<channel> (numbers),
 // ftm:sweep_results (hex, the results of the last cal sweep), ftm:log:<id> (hex), wcdma:events
-// (confirmed WCDMA non-signalling events, e.g. "0,1"), obdm:key (hex, the programmed OBDM key).
+// (confirmed WCDMA non-signalling events, e.g. "0,1"), obdm:key (hex, the programmed OBDM key),
+// uim:transaction (last UIM transaction id), uim:cards (card inserted per SIM slot, e.g. "1,0") and
+// perso:<slot>:<lock type> (hex state byte of a subsidy (perso) lock of SIM slot 1-4: 01 active, 00 off).
 // Enabled FTM logs are sent as they come.
 //   new DiagServer(stateFile, port).Start()   (port 0 takes a free one; Port tells which)
 using System;
@@ -92,7 +94,8 @@ namespace Phone
                             {
                                 continue;
                             }
-                            byte[] reply = PhoneState.Update(this.stateFile, state => state["power"] == "off" ? null : this.Handle(state, request));
+                            List<byte[]> later = new List<byte[]>();
+                            byte[] reply = PhoneState.Update(this.stateFile, state => state["power"] == "off" ? null : this.Handle(state, request, later));
                             if (reply == null)
                             {
                                 return;
@@ -103,6 +106,7 @@ namespace Phone
                                 stream.Write(framed, 0, framed.Length);
                             }
                             this.StartOrStopFtmLog(stream, request, logging);
+                            SendLater(stream, later);
                         }
                     }
                 }
@@ -121,6 +125,37 @@ namespace Phone
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Sends the delayed replies and events of a command a moment after its reply, as the
+        /// phone does once the command is processed.
+        /// </summary>
+        private static void SendLater(NetworkStream stream, List<byte[]> later)
+        {
+            if (later.Count == 0)
+            {
+                return;
+            }
+            new Thread(() =>
+            {
+                Thread.Sleep(100);
+                try
+                {
+                    foreach (byte[] payload in later)
+                    {
+                        byte[] framed = Frame(payload);
+                        lock (stream)
+                        {
+                            stream.Write(framed, 0, framed.Length);
+                        }
+                    }
+                }
+                catch (Exception)
+                {
+                    // The host closed the connection.
+                }
+            }) { IsBackground = true }.Start();
         }
 
         /// <summary>
@@ -245,7 +280,7 @@ namespace Phone
             return (ushort)~crc;
         }
 
-        private byte[] Handle(PhoneState state, byte[] request)
+        private byte[] Handle(PhoneState state, byte[] request, List<byte[]> later)
         {
             switch (request[0])
             {
@@ -254,10 +289,10 @@ namespace Phone
                 case 0x26: return NvRead(state, request);
                 case 0x27: return NvWrite(state, request);
                 case 0x29: return ChangeMode(state, request);
-                case 0x4B: return SubsystemDispatch(state, request);
+                case 0x4B: return SubsystemDispatch(state, request, later);
                 case 0x60: return EventReportControl(state, request);
                 case 0x73: return LoggingConfiguration(state, request);
-                case 0x80: return SubsystemDispatchV2(state, request);
+                case 0x80: return SubsystemDispatchV2(state, request, later);
                 case 0x81: return EventMask(state, request, false);
                 case 0x82: return EventMask(state, request, true);
                 case 0xB6: return NvExt(state, request, false);
@@ -371,7 +406,7 @@ namespace Phone
 
         /// <summary>
         /// Event mask get (0x81) and set (0x82): error byte 0, the bit count at 4 and the mask at 6.
-        /// The phone has 1024 events.
+        /// The phone has 4096 events (12-bit event ids).
         /// </summary>
         private static byte[] EventMask(PhoneState state, byte[] request, bool set)
         {
@@ -380,7 +415,7 @@ namespace Phone
                 int bits = BitConverter.ToUInt16(request, 4);
                 state["diag:event_mask"] = Hex(request.Skip(6).Take(bits / 8));
             }
-            byte[] mask = state["diag:event_mask"] == null ? new byte[128] : Hex(state["diag:event_mask"], state["diag:event_mask"].Length / 2);
+            byte[] mask = state["diag:event_mask"] == null ? new byte[512] : Hex(state["diag:event_mask"], state["diag:event_mask"].Length / 2);
             List<byte> reply = new List<byte> { request[0], 0, 0, 0 };
             reply.AddRange(BitConverter.GetBytes((ushort)(mask.Length * 8)));
             reply.AddRange(mask);
@@ -434,7 +469,7 @@ namespace Phone
             return reply.ToArray();
         }
 
-        private byte[] SubsystemDispatch(PhoneState state, byte[] request)
+        private byte[] SubsystemDispatch(PhoneState state, byte[] request, List<byte[]> later)
         {
             if (request.Length < 4)
             {
@@ -444,12 +479,17 @@ namespace Phone
             {
                 case 11: return request.Length >= 6 ? Ftm(state, request) : BadCommandReply(request);
                 case 19: return Efs(state, request);
+                case 33: return Uim(state, request, later);
             }
             return BadCommandReply(request);
         }
 
-        private byte[] SubsystemDispatchV2(PhoneState state, byte[] request)
+        private byte[] SubsystemDispatchV2(PhoneState state, byte[] request, List<byte[]> later)
         {
+            if (request.Length >= 4 && request[1] == 33 && BitConverter.ToUInt16(request, 2) == PersoStatusCode)
+            {
+                return PersoStatus(state, request, later);
+            }
             // UIM diag (subsystem 33): client id registration and deregistration, answered at once
             // (command status 1, delayed count 1, MMGSDI status 0, client id high and low).
             if (request.Length >= 8 && request[1] == 33)
@@ -478,6 +518,98 @@ namespace Phone
                 return Obdm(state, request);
             }
             return BadCommandReply(request);
+        }
+
+        private const ushort PersoStatusCode = 0xEA64;
+        private const int PersoLockTypes = 11;
+        private const ushort LockStateEvent = 1039;
+
+        /// <summary>
+        /// The subsidy (perso) lock state of a SIM slot: 01 when one of its locks is active.
+        /// </summary>
+        private static byte SlotLocked(PhoneState state, int slot)
+        {
+            return (byte)(Enumerable.Range(0, PersoLockTypes).Any(type => state["perso:" + slot + ":" + type.ToString("X2")] == "01") ? 1 : 0);
+        }
+
+        /// <summary>
+        /// UIM (subsystem 33): the FTM card detection (23) answers at once with status 0, no
+        /// transaction, operation slot 0, the slot count and per slot card inserted and apps
+        /// available (uim:cards). The is-locked request (0x42, slot byte at 4) answers with status 0
+        /// and a new transaction id; then, when event reporting is on and event 1039 enabled, the
+        /// result comes as event 1039: status 0, the transaction id and the slot's lock state.
+        /// </summary>
+        private static byte[] Uim(PhoneState state, byte[] request, List<byte[]> later)
+        {
+            ushort code = BitConverter.ToUInt16(request, 2);
+            List<byte> reply = new List<byte>(request.Take(4));
+            reply.AddRange(BitConverter.GetBytes(0u));
+            if (code == 23)
+            {
+                string[] cards = (state["uim:cards"] ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                reply.AddRange(new byte[] { 0, 0, 0, (byte)cards.Length });
+                foreach (string card in cards)
+                {
+                    reply.Add(card.Trim() == "1" ? (byte)1 : (byte)0);
+                    reply.Add(card.Trim() == "1" ? (byte)1 : (byte)0);
+                }
+                return reply.ToArray();
+            }
+            if (code != 0x42 || request.Length < 5)
+            {
+                return BadCommandReply(request);
+            }
+            ushort transaction = (ushort)(Number(state, "uim:transaction") % ushort.MaxValue + 1);
+            state["uim:transaction"] = transaction.ToString();
+            reply.AddRange(BitConverter.GetBytes(transaction));
+            byte[] mask = Hex(state["diag:event_mask"], LockStateEvent / 8 + 1);
+            if (state["diag:event_report"] == "on" && (mask[LockStateEvent / 8] & (1 << (LockStateEvent % 8))) != 0)
+            {
+                // Event id word: id in bits 0-11, payload length field (3) in bits 13-14; full time stamp.
+                List<byte> payload = new List<byte>(BitConverter.GetBytes(0u));
+                payload.AddRange(BitConverter.GetBytes(transaction));
+                payload.Add(SlotLocked(state, request[4]));
+                List<byte> events = new List<byte>(BitConverter.GetBytes((ushort)(LockStateEvent | (3 << 13))));
+                events.AddRange(BitConverter.GetBytes((ulong)DateTime.UtcNow.Ticks));
+                events.Add((byte)payload.Count);
+                events.AddRange(payload);
+                List<byte> report = new List<byte> { 0x60 };
+                report.AddRange(BitConverter.GetBytes((ushort)events.Count));
+                report.AddRange(events);
+                later.Add(report.ToArray());
+            }
+            return reply.ToArray();
+        }
+
+        /// <summary>
+        /// Perso (subsidy lock) status of the four SIM slots: the immediate reply (status 0, the
+        /// delayed response id, response count 0), then the delayed one (response count 1, status
+        /// 0, the slot count, then per slot 11 entries of 11 bytes: lock type, its state byte from
+        /// perso:&lt;slot&gt;:&lt;type&gt; (00 when unset) and 9 bytes of lock data).
+        /// </summary>
+        private static byte[] PersoStatus(PhoneState state, byte[] request, List<byte[]> later)
+        {
+            ushort id = (ushort)(Number(state, "uim:transaction") % ushort.MaxValue + 1);
+            state["uim:transaction"] = id.ToString();
+            List<byte> reply = new List<byte>(request.Take(4));
+            reply.AddRange(BitConverter.GetBytes(0u));
+            reply.AddRange(BitConverter.GetBytes(id));
+            List<byte> delayed = new List<byte>(reply);
+            reply.AddRange(BitConverter.GetBytes((ushort)0));
+            delayed.AddRange(BitConverter.GetBytes((ushort)1));
+            delayed.AddRange(BitConverter.GetBytes(0u));
+            delayed.AddRange(BitConverter.GetBytes((ushort)4));
+            for (int slot = 1; slot <= 4; slot++)
+            {
+                for (int type = 0; type < PersoLockTypes; type++)
+                {
+                    delayed.Add((byte)type);
+                    delayed.AddRange(Hex(state["perso:" + slot + ":" + type.ToString("X2")], 1));
+                    delayed.AddRange(new byte[9]);
+                }
+            }
+            later.Add(delayed.ToArray());
+            return reply.ToArray();
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using PnPDeviceManagement;
@@ -40,8 +41,10 @@ namespace Tests
 			return output.ToString().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Where(l => l.Contains("\t") || l.StartsWith("equipment")).ToArray();
 		}
 
-		[Fact]
-		public void ExampleRecipeRunsItsStepsAgainstThePhoneInOrder()
+		/// <summary>
+		/// Starts the phone stand-in; the pnpdevices.conf that names it on port 1.
+		/// </summary>
+		string StartPhone()
 		{
 			string state = Path.Combine(dir, "phone-state.txt");
 			File.WriteAllLines(state, new[] { "serial=TST0001", "power=on", "seem:0226:1=083A85420015111101" });
@@ -49,7 +52,13 @@ namespace Tests
 			phone.Start();
 			string devices = Path.Combine(dir, "pnpdevices.conf");
 			File.WriteAllText(devices, $"1 NETWORK 127.0.0.1:{phone.Port}\n");
-			Environment.SetEnvironmentVariable("PNP_DEVICES", devices);
+			return devices;
+		}
+
+		[Fact]
+		public void ExampleRecipeRunsItsStepsAgainstThePhoneInOrder()
+		{
+			Environment.SetEnvironmentVariable("PNP_DEVICES", StartPhone());
 			testcommandclass.MyManager = new PnPDeviceManager();
 			Environment.SetEnvironmentVariable("VIRTUAL_MODE", "YES");
 
@@ -58,6 +67,40 @@ namespace Tests
 			Assert.Equal(new[] { "SET_PRODUCT_ATTRIBUTES\t0", "IS_DEVICE_CONNECTED\t0", "READ_IMEI\t0", "SETTLE\t0", "WAIT_FOR_UNPROGRAMMED_IMEI\tSKIP" },
 				lines.Skip(2).Select(l => string.Join("\t", l.Split('\t').Take(2))));
 			Assert.Equal(new[] { "equipment TCMD: OnLine", "equipment AUDIO: OnLine" }, lines.Take(2));
+		}
+
+		/// <summary>
+		/// NexTest.exe as its own process lights port 1's board green after a passing run, on the LED
+		/// controller stand-in's pseudo-terminal (with the modem lines it lacks preloaded).
+		/// </summary>
+		[Fact]
+		public void APassingRunLightsThePortsBoardGreenOnTheLedController()
+		{
+			string bin = AppDomain.CurrentDomain.BaseDirectory, leds = Path.Combine(bin, "..", "..", "..", "..", "stubs", "LedController");
+			string link = Path.Combine(dir, "led-port"), ledState = Path.Combine(dir, "led-state.txt");
+			ProcessStartInfo start = new ProcessStartInfo("mono", $"\"{Path.Combine(bin, "NexTest.exe")}\" run \"{Path.Combine(bin, "example.recipe")}\" 1") { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = dir };
+			start.EnvironmentVariables["PNP_DEVICES"] = StartPhone();
+			start.EnvironmentVariables["VIRTUAL_MODE"] = "YES";
+			start.EnvironmentVariables["LD_PRELOAD"] = Path.GetFullPath(Path.Combine(leds, "libptymodemlines.so"));
+			start.EnvironmentVariables["LED_CONTROLLER_PORT"] = link;
+			using (Process device = Process.Start(new ProcessStartInfo(Path.Combine(leds, "ledcontroller"), $"\"{link}\" \"{ledState}\"") { UseShellExecute = false, RedirectStandardOutput = true }))
+			{
+				try
+				{
+					device.StandardOutput.ReadLine();
+					using (Process run = Process.Start(start))
+					{
+						string output = run.StandardOutput.ReadToEnd();
+						run.WaitForExit();
+						Assert.True(run.ExitCode == 0 && output.Contains("led GREEN 0"), output);
+					}
+					Assert.Equal(new[] { "board01=GREEN ON" }, File.ReadAllLines(ledState));
+				}
+				finally
+				{
+					device.Kill();
+				}
+			}
 		}
 	}
 }

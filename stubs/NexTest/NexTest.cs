@@ -3,7 +3,8 @@
 // recipe file (CfcNexTest.Data format) on a port: it activates the equipment the recipe names
 // (PreActivationInit/PostActivationInit with a GENDEVPROXY), then creates each step by name, sets
 // its [TestParameter] properties, hands it the order/unit data and the data manager, executes it,
-// applies the preconditions and prints each step's result and parametric data.
+// applies the preconditions and prints each step's result and parametric data. When the setting
+// LED_CONTROLLER_PORT names the fixture's LED controller, the port's board is lit after the run.
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -15,6 +16,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using CfcNexTest.Data;
 using CfcNexTest.DataAccess;
+using CfcNexTest.Hardware;
 using CfcNexTest.Tests;
 using CfcNexTest.TesterHost;
 using NexTestEquipmentProxy;
@@ -42,10 +44,29 @@ namespace NexTest
             }
             if (args.Length >= 2 && args[0] == "run")
             {
-                return Run(args[1], args.Length > 2 ? int.Parse(args[2]) : 1, Console.Out) ? 0 : 1;
+                int port = args.Length > 2 ? int.Parse(args[2]) : 1;
+                bool passed = Run(args[1], port, Console.Out);
+                if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("LED_CONTROLLER_PORT")))
+                {
+                    Light(port, passed, Console.Out);
+                }
+                return passed ? 0 : 1;
             }
             Console.Error.WriteLine("usage: NexTest.exe list | run <recipe file> [port]");
             return 2;
+        }
+
+        /// <summary>
+        /// Lights the port's board on the LED controller: green when the run passed, red when it failed;
+        /// prints the colour and the controller's result code (0: set).
+        /// </summary>
+        static void Light(int port, bool passed, TextWriter output)
+        {
+            CfcLedController.LedColor color = passed ? CfcLedController.LedColor.GREEN : CfcLedController.LedColor.RED;
+            CfcLedController controller = CfcLedController.CreateLedController();
+            string err = "not online";
+            int status = controller == null ? -1 : controller.SetColor(port, color, CfcLedController.LedState.ON, out err);
+            output.WriteLine("led {0} {1} {2}", color, status, err);
         }
 
         /// <summary>

@@ -1,8 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using CfcNexTest.DataAccess;
+using CfcNexTest.PkiAccess;
 using CfcNexTest.Tests;
 using PnPDeviceManagement;
 using testcommandsharp;
@@ -218,10 +222,15 @@ namespace Tests
 			}
 		}
 
-		[Fact]
-		public void PkiDataFromThePkiServiceIsProgrammedAndVerified()
+		[Theory]
+		[InlineData("TESTSERVER", typeof(PkiWebServiceTransport))]
+		[InlineData("RA", typeof(PkiTlsServiceTransport))]
+		public void PkiDataFromThePkiServiceIsProgrammedAndVerified(string sourceType, Type transport)
 		{
-			LinkWebWithToken();
+			LinkWebWithToken(sourceType);
+			// The proxy is made once per process with the transport of the token then in place: dropped, the first pki step makes it for this token.
+			ProxyField.SetValue(null, null);
+			global::Web.PkiTlsServer tls = StartPkiTlsServer();
 			try
 			{
 				NexTestCfcDataToolkit data = new NexTestCfcDataToolkit { UnitDataSet = new CfcDataSet("Unit_Data_Set", new[] { "MEID", "IMEI", "MSN", "RSD_LOG_ID" }) };
@@ -232,22 +241,45 @@ namespace Tests
 				ParametricDataStruct p = new ParametricDataStruct();
 				Assert.Equal("0 0 0", Run(Step<ConnectToPkiServer>()) + " " + program.Execute("t", 1, null, ref p) + p.ErrorMessage + " " + Run(verify));
 
-				// The phone keeps the service's PKI data (status 0000) for the key type.
+				// The phone keeps the service's PKI data (status 0000) for the key type, served through the token's transport.
 				Assert.StartsWith("pki:0A01" + new string('0', 60) + "=", File.ReadAllLines(state).Single(l => l.StartsWith("pki:0A01")));
+				Assert.IsType(transport, typeof(PkiServiceProxy).GetField("pkiTransport", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(PkiServiceProxy.CreatePkiServiceProxy()));
 			}
 			finally
 			{
+				tls.Stop();
+				ProxyField.SetValue(null, null);
 				Environment.SetEnvironmentVariable("HW_TOKEN", null);
 			}
+		}
+
+		static readonly FieldInfo ProxyField = typeof(PkiServiceProxy).GetField("pkiserviceproxy", BindingFlags.NonPublic | BindingFlags.Static);
+
+		/// <summary>
+		/// The PKI/DBS TLS stand-in on the ports of the pki service section; the station trusts its certificate as its
+		/// PKI server's CA, in Mono's user trust store (SslStream without a callback checks the chain against it).
+		/// </summary>
+		static global::Web.PkiTlsServer StartPkiTlsServer()
+		{
+			string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "pki-standin");
+			global::Web.PkiTlsServer.Certificate(folder);
+			using (Process sync = Process.Start(new ProcessStartInfo("cert-sync", "--user pki.pem") { WorkingDirectory = folder, UseShellExecute = false }))
+			{
+				sync.WaitForExit();
+			}
+			TlsPkiServiceElement ports = ((PkiServiceSection)ConfigurationManager.GetSection(PkiServiceProxy.WebPkiServiceSectionName)).TlsPkiService;
+			global::Web.PkiTlsServer server = new global::Web.PkiTlsServer(WebTests.Server, folder, int.Parse(ports.PkiPort), int.Parse(ports.DbsPort));
+			server.Start();
+			return server;
 		}
 
 		/// <summary>
 		/// 001's IWeb against the web stand-in, linked to the program's loader as the web tests do, handed to 003.
 		/// </summary>
-		void LinkWebWithToken()
+		void LinkWebWithToken(string sourceType = "TESTSERVER")
 		{
 			string token = Path.Combine(dir, "token.txt");
-			File.WriteAllLines(token, new[] { "id=TOKEN-0001", "key=245f8c1126b98e95012b3176a69e35ab0ff97ea8418827795ae26079c3aae3bb", "ip=127.0.0.1", "location=XWRH", "source_type=TESTSERVER", "bench_id=XWRHRA-0001" });
+			File.WriteAllLines(token, new[] { "id=TOKEN-0001", "key=245f8c1126b98e95012b3176a69e35ab0ff97ea8418827795ae26079c3aae3bb", "ip=127.0.0.1", "location=XWRH", "source_type=" + sourceType, "bench_id=XWRHRA-0001" });
 			Environment.SetEnvironmentVariable("HW_TOKEN", token);
 			LinkWeb();
 		}

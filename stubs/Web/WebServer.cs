@@ -249,20 +249,13 @@ namespace Web
         /// </summary>
         SortedDictionary<string, string> SignDataBlock(Dictionary<string, string> f)
         {
-            byte[] block = Convert.FromBase64String(Get(f, "dataBlock"));
-            int zero = Array.IndexOf(block, (byte)0);
-            string[] header = zero > 0 ? Encoding.ASCII.GetString(block, 0, zero).Split(';') : new string[0];
-            XElement token = header.Length > 1 ? Find("token", "id", header[1]) : null;
-            if (token == null || block.Length < zero + 33)
+            XElement token;
+            byte[] payload;
+            SortedDictionary<string, string> refused = CheckToken(Convert.FromBase64String(Get(f, "dataBlock")), out token, out payload);
+            if (refused != null)
             {
-                return Reply("statusCode", "8051", "statusData", "Unknown token or malformed data block");
+                return refused;
             }
-            byte[] signed = block.Take(block.Length - 32).ToArray();
-            if (!Hmac((string)token.Attribute("key"), signed).SequenceEqual(block.Skip(block.Length - 32)))
-            {
-                return Reply("statusCode", "8050", "statusData", "Data block signature not valid");
-            }
-            byte[] payload = signed.Skip(zero + 1).ToArray();
             string transaction = string.Format("TXN{0:D6}", ++lastTransaction);
             transactions.Add(transaction);
             f["transactionId"] = transaction;
@@ -273,6 +266,84 @@ namespace Web
             byte[] response = Get(f, "requestType") == "0x05" && IsPkiRequest(payload) ? PkiResponse(signer, payload, transaction) : payload;
             result["pkiResponse"] = Convert.ToBase64String(response.Concat(Hmac(signer, response)).ToArray());
             return result;
+        }
+
+        /// <summary>
+        /// The token that signed the block and the data it carries; else the refusal (8051, 8050).
+        /// </summary>
+        SortedDictionary<string, string> CheckToken(byte[] block, out XElement token, out byte[] payload)
+        {
+            payload = null;
+            int zero = Array.IndexOf(block, (byte)0);
+            string[] header = zero > 0 ? Encoding.ASCII.GetString(block, 0, zero).Split(';') : new string[0];
+            token = header.Length > 1 ? Find("token", "id", header[1]) : null;
+            if (token == null || block.Length < zero + 33)
+            {
+                return Reply("statusCode", "8051", "statusData", "Unknown token or malformed data block");
+            }
+            byte[] signed = block.Take(block.Length - 32).ToArray();
+            if (!Hmac((string)token.Attribute("key"), signed).SequenceEqual(block.Skip(block.Length - 32)))
+            {
+                return Reply("statusCode", "8050", "statusData", "Data block signature not valid");
+            }
+            payload = signed.Skip(zero + 1).ToArray();
+            return null;
+        }
+
+        /// <summary>
+        /// The signing service for the PKI/DBS TLS front (PkiTlsServer), under the same lock as the web's requests.
+        /// </summary>
+        public SortedDictionary<string, string> SignRequest(Dictionary<string, string> fields)
+        {
+            lock (gate)
+            {
+                return SignDataBlock(fields);
+            }
+        }
+
+        /// <summary>
+        /// The unlock device service of the PKI/DBS TLS front: the request signed by the token carries the IMEI; the
+        /// reply (statusCode 8049, the server's signature appended) holds at 330 the 128-byte block encrypted for
+        /// that token (AES-256-CBC, the IV first): unlock code, lock code, APC, bluetooth address and service
+        /// passcode of the IMEI's unlock record (a_key1, a_key2, apc, wlan_mac_address, evolution_data), each NUL-ended.
+        /// </summary>
+        public SortedDictionary<string, string> UnlockDevice(string serialNumber, byte[] signedMessage)
+        {
+            lock (gate)
+            {
+                XElement token;
+                byte[] payload;
+                SortedDictionary<string, string> refused = CheckToken(signedMessage, out token, out payload);
+                if (refused != null)
+                {
+                    return refused;
+                }
+                XElement record = Find("unlock", "sn", serialNumber);
+                if (record == null || Encoding.ASCII.GetString(payload) != serialNumber)
+                {
+                    return Reply("statusCode", "8011", "statusData", "No unlock codes for " + serialNumber);
+                }
+                string codes = string.Concat(new[] { "a_key1", "a_key2", "apc", "wlan_mac_address", "evolution_data" }.Select(a => (string)record.Attribute(a) + "\0"));
+                byte[] response = new byte[458];
+                Encoding.ASCII.GetBytes(serialNumber).CopyTo(response, 0);
+                using (Aes aes = Aes.Create())
+                {
+                    aes.Key = Enumerable.Range(0, 32).Select(i => Convert.ToByte(((string)token.Attribute("key")).Substring(i * 2, 2), 16)).ToArray();
+                    aes.IV.CopyTo(response, 330);
+                    using (ICryptoTransform encryptor = aes.CreateEncryptor())
+                    {
+                        byte[] clear = Encoding.ASCII.GetBytes(codes.PadRight(111, '\0').Substring(0, 111));
+                        encryptor.TransformFinalBlock(clear, 0, clear.Length).CopyTo(response, 346);
+                    }
+                }
+                var f = new Dictionary<string, string> { { "serialNumber", serialNumber } };
+                Record("unlockDevice", f);
+                var result = Reply("statusCode", "8049", "statusData", "Unlock codes retrieved");
+                string signer = (string)data.Element("signer").Attribute("key");
+                result["transactionId"] = string.Format("TXN{0:D6}", ++lastTransaction);
+                result["pkiResponse"] = Convert.ToBase64String(response.Concat(Hmac(signer, response)).ToArray());
+                return result;
+            }
         }
 
         /// <summary>

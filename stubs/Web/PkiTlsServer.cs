@@ -46,7 +46,9 @@ namespace Web
             if (!File.Exists(pfx))
             {
                 Directory.CreateDirectory(folder);
-                OpenSsl(folder, "req -x509 -newkey rsa:2048 -nodes -keyout pki.key -out pki.pem -days 3650 -subj /CN=127.0.0.1 -addext subjectAltName=IP:127.0.0.1");
+                // A subject of its own: Mono's trust store files a certificate under its subject's hash, so another
+                // stand-in certificate for 127.0.0.1 does not replace this one there.
+                OpenSsl(folder, "req -x509 -newkey rsa:2048 -nodes -keyout pki.key -out pki.pem -days 3650 -subj /O=PKI-standin-" + Guid.NewGuid().ToString("N") + "/CN=127.0.0.1 -addext subjectAltName=IP:127.0.0.1");
                 OpenSsl(folder, "pkcs12 -export -in pki.pem -inkey pki.key -out pki.pfx -passout pass: -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
             }
             return new X509Certificate2(pfx, "");

@@ -230,7 +230,7 @@ namespace Tests
 			LinkWebWithToken(sourceType);
 			// The proxy is made once per process with the transport of the token then in place: dropped, the first pki step makes it for this token.
 			ProxyField.SetValue(null, null);
-			global::Web.PkiTlsServer tls = StartPkiTlsServer();
+			global::Web.PkiTlsServer tls = transport == typeof(PkiTlsServiceTransport) ? StartPkiTlsServer() : null;
 			try
 			{
 				NexTestCfcDataToolkit data = new NexTestCfcDataToolkit { UnitDataSet = new CfcDataSet("Unit_Data_Set", new[] { "MEID", "IMEI", "MSN", "RSD_LOG_ID" }) };
@@ -247,7 +247,7 @@ namespace Tests
 			}
 			finally
 			{
-				tls.Stop();
+				tls?.Stop();
 				ProxyField.SetValue(null, null);
 				Environment.SetEnvironmentVariable("HW_TOKEN", null);
 			}

@@ -525,6 +525,16 @@ namespace Phone
         private const ushort LockStateEvent = 1039;
 
         /// <summary>
+        /// The next UIM transaction id (1 to 65535, then round again), kept in uim:transaction.
+        /// </summary>
+        private static ushort NextTransaction(PhoneState state)
+        {
+            ushort transaction = (ushort)(Number(state, "uim:transaction") % ushort.MaxValue + 1);
+            state["uim:transaction"] = transaction.ToString();
+            return transaction;
+        }
+
+        /// <summary>
         /// The subsidy (perso) lock state of a SIM slot: 01 when one of its locks is active.
         /// </summary>
         private static byte SlotLocked(PhoneState state, int slot)
@@ -550,8 +560,9 @@ namespace Phone
                 reply.AddRange(new byte[] { 0, 0, 0, (byte)cards.Length });
                 foreach (string card in cards)
                 {
-                    reply.Add(card.Trim() == "1" ? (byte)1 : (byte)0);
-                    reply.Add(card.Trim() == "1" ? (byte)1 : (byte)0);
+                    byte inserted = card.Trim() == "1" ? (byte)1 : (byte)0;
+                    reply.Add(inserted);
+                    reply.Add(inserted);
                 }
                 return reply.ToArray();
             }
@@ -559,8 +570,7 @@ namespace Phone
             {
                 return BadCommandReply(request);
             }
-            ushort transaction = (ushort)(Number(state, "uim:transaction") % ushort.MaxValue + 1);
-            state["uim:transaction"] = transaction.ToString();
+            ushort transaction = NextTransaction(state);
             reply.AddRange(BitConverter.GetBytes(transaction));
             byte[] mask = Hex(state["diag:event_mask"], LockStateEvent / 8 + 1);
             if (state["diag:event_report"] == "on" && (mask[LockStateEvent / 8] & (1 << (LockStateEvent % 8))) != 0)
@@ -589,8 +599,7 @@ namespace Phone
         /// </summary>
         private static byte[] PersoStatus(PhoneState state, byte[] request, List<byte[]> later)
         {
-            ushort id = (ushort)(Number(state, "uim:transaction") % ushort.MaxValue + 1);
-            state["uim:transaction"] = id.ToString();
+            ushort id = NextTransaction(state);
             List<byte> reply = new List<byte>(request.Take(4));
             reply.AddRange(BitConverter.GetBytes(0u));
             reply.AddRange(BitConverter.GetBytes(id));

@@ -264,7 +264,7 @@ namespace Web
             result["transactionId"] = transaction;
             string signer = (string)data.Element("signer").Attribute("key");
             byte[] response = Get(f, "requestType") == "0x05" && IsPkiRequest(payload) ? PkiResponse(signer, payload, transaction) : payload;
-            result["pkiResponse"] = Convert.ToBase64String(response.Concat(Hmac(signer, response)).ToArray());
+            result["pkiResponse"] = Sealed(response);
             return result;
         }
 
@@ -328,7 +328,7 @@ namespace Web
                 Encoding.ASCII.GetBytes(serialNumber).CopyTo(response, 0);
                 using (Aes aes = Aes.Create())
                 {
-                    aes.Key = Enumerable.Range(0, 32).Select(i => Convert.ToByte(((string)token.Attribute("key")).Substring(i * 2, 2), 16)).ToArray();
+                    aes.Key = FromHex((string)token.Attribute("key"));
                     aes.IV.CopyTo(response, 330);
                     using (ICryptoTransform encryptor = aes.CreateEncryptor())
                     {
@@ -339,9 +339,8 @@ namespace Web
                 var f = new Dictionary<string, string> { { "serialNumber", serialNumber } };
                 Record("unlockDevice", f);
                 var result = Reply("statusCode", "8049", "statusData", "Unlock codes retrieved");
-                string signer = (string)data.Element("signer").Attribute("key");
                 result["transactionId"] = string.Format("TXN{0:D6}", ++lastTransaction);
-                result["pkiResponse"] = Convert.ToBase64String(response.Concat(Hmac(signer, response)).ToArray());
+                result["pkiResponse"] = Sealed(response);
                 return result;
             }
         }
@@ -375,10 +374,22 @@ namespace Web
             return response;
         }
 
+        /// <summary>
+        /// The response followed by the server's signature over it (HMAC-SHA256 with the signer's key), in base64.
+        /// </summary>
+        string Sealed(byte[] response)
+        {
+            return Convert.ToBase64String(response.Concat(Hmac((string)data.Element("signer").Attribute("key"), response)).ToArray());
+        }
+
+        static byte[] FromHex(string hex)
+        {
+            return Enumerable.Range(0, hex.Length / 2).Select(i => Convert.ToByte(hex.Substring(i * 2, 2), 16)).ToArray();
+        }
+
         static byte[] Hmac(string hexKey, byte[] data)
         {
-            byte[] key = Enumerable.Range(0, hexKey.Length / 2).Select(i => Convert.ToByte(hexKey.Substring(i * 2, 2), 16)).ToArray();
-            using (var hmac = new HMACSHA256(key))
+            using (var hmac = new HMACSHA256(FromHex(hexKey)))
             {
                 return hmac.ComputeHash(data);
             }

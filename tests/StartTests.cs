@@ -72,13 +72,30 @@ namespace Tests
 		public void StartLinksThePartsAndRunsTheSerialNumberProgrammingUseCase()
 		{
 			string log;
-			Assert.Equal(new[] { "ScanSerialNumberSetup Success", "FindActiveSerialNumberSetup Success", "SetOrderInfoSetup Success", "FullPowerOnCheck Success", "SetFactoryFlagsSetup Success" }, Run("Program_DirectID", 0, out log));
+			Assert.Equal(new[] { "ScanSerialNumberSetup Success", "FindActiveSerialNumberSetup Success", "SetOrderInfoSetup Success", "FullPowerOnCheck Success", "ReReadDeviceSetup Success", "SetFactoryFlagsSetup Success", "DisplayBarcodeSetup Success" }, Run("Program_DirectID", 0, out log));
 			string startLog = File.ReadAllText(Path.Combine(dir, "start.log"));
 			Assert.All(new[] { "CfcNexTest (EllaNo.Moto)", "PelvoMex (PelvoMex.Moto)", "torredex (TorreDex.Link.Moto)", "CyvaTec (CyvaTec.Torlalio)" }, link => Assert.Contains("Linked " + link, startLog));
 			// The factory flags the run set are in the phone's factory element; the run is on the SRP server.
 			Assert.Matches("seem:2726:1=0*[1-9A-F]", File.ReadAllText(state));
 			Assert.Contains("\"UseCase\": \"Program_DirectID\"", log);
 			Assert.Contains("\"Result\": \"PASS\"", log);
+			Assert.True(File.Exists(Path.Combine(dir, "storage", "Images", "Device 1 Serial Number 358240051111110.png")));
+		}
+
+		/// <summary>
+		/// Same-SN programming of a new board: the old board's serial number, fetched for the scanned one,
+		/// names the station's customization data; a scanned number without an old board stops the run.
+		/// </summary>
+		[Theory]
+		[InlineData("490154203237518", 0, "ScanSerialNumberSetup Success,FindActiveSerialNumberSetup Success,SerialNumberFetchSetup Success,SetOrderInfoSetup Success,FullPowerOnCheck Success,ReReadDeviceSetup Success,SetFactoryFlagsSetup Success,DisplayBarcodeSetup Success")]
+		[InlineData("358240051111110", 1, "ScanSerialNumberSetup Success,FindActiveSerialNumberSetup Success,SerialNumberFetchSetup ErrorStop")]
+		public void SameSerialNumberProgrammingFetchesTheOldBoardsCustomization(string scanned, int exitCode, string steps)
+		{
+			Directory.CreateDirectory(Path.Combine(dir, "storage", "Customizations", "ZY22467890"));
+			File.WriteAllText(Path.Combine(dir, "storage", "Customizations", "ZY22467890", "customization.xml"), "<customization />");
+			File.AppendAllText(Path.Combine(dir, "answers.txt"), "Enter Serial Number for Device 0=" + scanned + "\n");
+			string log;
+			Assert.Equal(steps.Split(','), Run("Program_PCB_Self_Transfer", exitCode, out log));
 		}
 
 		[Fact]

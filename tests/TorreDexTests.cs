@@ -17,7 +17,7 @@ namespace Tests
 	/// </summary>
 	public class TorreDexTests : IDisposable
 	{
-		const string Scrapped = "351234567890124", Active = "351234567890132", Dual = "351234567890140";
+		const string Scrapped = "351234567890124", Active = "351234567890132", Dual = "351234567890140", NewBoard = "351234567890157";
 		static readonly string WebData = Path.Combine(Path.GetTempPath(), "torredex-web-" + Guid.NewGuid().ToString("N") + ".xml");
 		static readonly global::Web.WebServer Server = StartWeb();
 		readonly Loader loader = new Loader(AppDomain.CurrentDomain.BaseDirectory);
@@ -32,7 +32,7 @@ namespace Tests
 			File.WriteAllText(WebData, "<web>" +
 				$"<warranty sn='{Scrapped}' status_code='SCR' swap_reference_number='{Active}' />" +
 				$"<warranty sn='{Active}' status_code='ACT' dual_mode_serial_no='{Dual}' upd_date_processed='1/4/2010 8:26:35 AM' />" +
-				$"<warranty sn='{Dual}' status_code='ACT' /></web>");
+				$"<warranty sn='{Dual}' status_code='ACT' /><warranty sn='{NewBoard}' status_code='ACT' /></web>");
 			var server = new global::Web.WebServer(WebData, Path.GetTempFileName(), 0);
 			server.Start();
 			return server;
@@ -94,6 +94,25 @@ namespace Tests
 
 			cache.Store("serialNumber", "359999999999999");
 			Assert.ThrowsAny<Exception>(() => Run("FindActiveSerialNumberSetup"));
+		}
+
+		/// <summary>
+		/// A board swap's new serial number: the same number as the incoming one stops; a new one is looked
+		/// up, and where the old unit had a dual serial number and the new one has none, a second is asked for.
+		/// </summary>
+		[Fact]
+		public void BoardSwapsNewSerialNumberDiffersFromTheOldAndGetsASecondWhereTheOldHadOne()
+		{
+			string answers = Path.Combine(dir, "answers.txt");
+			File.WriteAllText(answers, "Please scan or type the incoming serial number=35123456789012\nPlease scan or type the new outgoing device serial number=" + Scrapped + "\n");
+			Assert.Equal(StepResult.ErrorStop, Run("ScanNewSerialNumberSetup"));
+
+			File.WriteAllText(answers, "Please scan or type the incoming serial number=35123456789012\nPlease scan or type the new outgoing device serial number=35123456789015\n" +
+				"Please scan or type the new outgoing secondary device serial number=35123456789016\n");
+			Assert.Equal(StepResult.Success, Run("ScanNewSerialNumberSetup"));
+			cache.Store("dualSerialNumber", Dual);
+			Assert.Equal(StepResult.Passed, Run("FindActiveNewSerialNumberSetup"));
+			Assert.Equal(new[] { Scrapped, NewBoard, "351234567890165" }, new[] { "serialNumber", "transferSerialNumber", "transferDualMode" }.Select(k => cache.Read<string>(k)));
 		}
 
 		[Fact]

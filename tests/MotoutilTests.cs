@@ -52,34 +52,23 @@ namespace Tests
 			Assert.False(file.Exists(path));
 		}
 
-		[Theory]
-		[InlineData(typeof(ILog))]
-		[InlineData(typeof(IFile))]
-		[InlineData(typeof(IThread))]
-		[InlineData(typeof(ISecurity))]
-		[InlineData(typeof(IUser))]
-		[InlineData(typeof(ILocale))]
-		[InlineData(typeof(IGraphics))]
-		[InlineData(typeof(INet))]
-		[InlineData(typeof(IHealthCheck))]
-		[InlineData(typeof(IMessages))]
-		[InlineData(typeof(ICsvFile))]
-		[InlineData(typeof(ITimedCache))]
-		[InlineData(typeof(IDownloadRequest))]
-		[InlineData(typeof(ITestSet))]
-		[InlineData(typeof(ITestSetAgilent8960))]
-		[InlineData(typeof(ITestSetCMW500))]
-		[InlineData(typeof(IPowerSupply))]
-		[InlineData(typeof(IPowerSupply_Agilent))]
-		[InlineData(typeof(IPowerSupply_Keithley))]
-		[InlineData(typeof(IDMM))]
-		[InlineData(typeof(IDMM_34972A_34901A))]
-		[InlineData(typeof(IPowerMeterV3500))]
-		public void EveryWrapperFindsItsClass(Type service)
+		[Fact]
+		public void EveryWrapperFindsItsClass()
 		{
-			object loaded = typeof(Loader).GetMethod("LoadInterface", Type.EmptyTypes).MakeGenericMethod(service).Invoke(loader, null);
-			Assert.IsAssignableFrom<IWrapper>(loaded);
-			Assert.NotNull(((IWrapper)loaded).UnWrap());
+			Type[] services =
+			{
+				typeof(ILog), typeof(IFile), typeof(IThread), typeof(ISecurity), typeof(IUser), typeof(ILocale),
+				typeof(IGraphics), typeof(INet), typeof(IHealthCheck), typeof(IMessages), typeof(ICsvFile),
+				typeof(ITimedCache), typeof(IDownloadRequest), typeof(ITestSet), typeof(ITestSetAgilent8960),
+				typeof(ITestSetCMW500), typeof(IPowerSupply), typeof(IPowerSupply_Agilent), typeof(IPowerSupply_Keithley),
+				typeof(IDMM), typeof(IDMM_34972A_34901A), typeof(IPowerMeterV3500)
+			};
+			Assert.All(services, service =>
+			{
+				object loaded = typeof(Loader).GetMethod("LoadInterface", Type.EmptyTypes).MakeGenericMethod(service).Invoke(loader, null);
+				Assert.IsAssignableFrom<IWrapper>(loaded);
+				Assert.NotNull(((IWrapper)loaded).UnWrap());
+			});
 		}
 
 		[Fact]

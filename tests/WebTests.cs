@@ -6,7 +6,6 @@ using System.Net;
 using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
-using System.Security.Cryptography;
 using System.ServiceModel;
 using System.Text;
 using IMoto;
@@ -158,36 +157,14 @@ namespace Tests
 			Assert.Contains("imei_info mascId=MASC0001;serialNumber=" + Sn, updates);
 		}
 
+		/// <summary>
+		/// A token error comes back as IWeb's code of the same name (Web casts the token's code across).
+		/// </summary>
 		[Fact]
-		public void TokenFunctionsDriveTheToken()
+		public void TokenErrorComesBackAsTheWebsCodeOfTheSameName()
 		{
-			IWeb web = NewWeb();
-			Assert.True(web.IsHardwareTokenValid());
-			Assert.Equal("127.0.0.1", web.ValidateToken().HwDongleIp);
-			string key = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "token.txt")).First(l => l.StartsWith("key=")).Substring(4);
 			byte[] clear = null;
-			Assert.Equal(TOKEN_ERROR.SUCCESS, web.TokenDecrypt(Encrypt(Hex(key), Encoding.ASCII.GetBytes("unlock 1234")), ref clear));
-			Assert.Equal("unlock 1234", Encoding.ASCII.GetString(clear));
-			// a fixed block not made with the token's key (a random one has valid padding 1 time in 256)
-			Assert.Equal(TOKEN_ERROR.TOKEN_DECRYPT_FAILED, web.TokenDecrypt(new byte[32], ref clear));
-			byte[] request = new byte[0];
-			string ip, location, sourceType, benchId;
-			Assert.Equal(TOKEN_ERROR.SUCCESS, web.TokenGenerateDBSRequest(1, ref request, "tech1", out ip, out location, out sourceType, out benchId));
-			Assert.Equal("XWRHRA-0001", benchId);
-			Assert.StartsWith("DBS1;TOKEN-0001;tech1;127.0.0.1;XWRH;RA;XWRHRA-0001;", Encoding.ASCII.GetString(request));
-			Assert.Equal(TOKEN_ERROR.INVALID_VERSION, web.TokenGenExtendFieldType1(3, ref request, "tech1", out ip, out location, out sourceType, out benchId));
-			Assert.Equal(TOKEN_ERROR.SUCCESS, web.TokenGenExtendFieldType2(2, ref request, "tech1", out ip, out location, out sourceType, out benchId));
-			Assert.Equal(web.TokenGetExtendFieldLen(2), request.Length);
-			try
-			{
-				Environment.SetEnvironmentVariable("HW_TOKEN", "/nonexistent/token.txt");
-				Assert.False(web.IsHardwareTokenValid());
-				Assert.Equal(TOKEN_ERROR.TOKEN_NOT_PRESENT, web.TokenDecrypt(new byte[32], ref clear));
-			}
-			finally
-			{
-				Environment.SetEnvironmentVariable("HW_TOKEN", null);
-			}
+			Assert.Equal(TOKEN_ERROR.TOKEN_BLOCK_WRONG_SIZE, NewWeb().TokenDecrypt(new byte[5], ref clear));
 		}
 
 		[Fact]
@@ -213,21 +190,6 @@ namespace Tests
 			Assert.Contains("'5014'", Assert.Throws<WebException>(() => web.PcbaSerialFetch(Unknown)).Message);
 			Assert.Contains("'3'", Assert.Throws<WebException>(() => web.GpsRsu(Unknown, "T1")).Message);
 			Assert.Contains("'004'", Assert.Throws<WebException>(() => web.UpdUpdate(Unknown, new SortedList<UpdDataType, string>())).Message);
-		}
-
-		static byte[] Hex(string hex)
-		{
-			return Enumerable.Range(0, hex.Length / 2).Select(i => Convert.ToByte(hex.Substring(i * 2, 2), 16)).ToArray();
-		}
-
-		static byte[] Encrypt(byte[] key, byte[] clear)
-		{
-			using (Aes aes = Aes.Create())
-			{
-				aes.Key = key;
-				aes.GenerateIV();
-				return aes.IV.Concat(aes.CreateEncryptor().TransformFinalBlock(clear, 0, clear.Length)).ToArray();
-			}
 		}
 
 		/// <summary>

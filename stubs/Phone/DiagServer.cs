@@ -15,60 +15,27 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 
 namespace Phone
 {
-    public class DiagServer
+    public class DiagServer : Listener
     {
         private const byte BadCommand = 0x13;
         private const ushort WcdmaBerMode = 13;
         private const ushort WcdmaBerResponseId = 0x1002;
 
         private readonly string stateFile;
-        private readonly TcpListener listener;
         private readonly Dictionary<uint, string> openFiles = new Dictionary<uint, string>();
 
-        public DiagServer(string stateFile, int port)
+        public DiagServer(string stateFile, int port) : base(port, "Diag")
         {
             this.stateFile = stateFile;
-            this.listener = new TcpListener(IPAddress.Loopback, port);
         }
 
-        public int Port
-        {
-            get { return ((IPEndPoint)this.listener.LocalEndpoint).Port; }
-        }
-
-        public void Start()
-        {
-            this.listener.Start();
-            new Thread(() =>
-            {
-                try
-                {
-                    while (true)
-                    {
-                        TcpClient client = this.listener.AcceptTcpClient();
-                        new Thread(() => this.Serve(client)) { IsBackground = true }.Start();
-                    }
-                }
-                catch (SocketException)
-                {
-                    // Stop() closed the listener.
-                }
-            }) { IsBackground = true, Name = "Diag accept" }.Start();
-        }
-
-        public void Stop()
-        {
-            this.listener.Stop();
-        }
-
-        private void Serve(TcpClient client)
+        protected override void Serve(TcpClient client)
         {
             using (client)
             {

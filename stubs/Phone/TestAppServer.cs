@@ -7,55 +7,21 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 
 namespace Phone
 {
-    public class TestAppServer
+    public class TestAppServer : Listener
     {
         private readonly string stateFile;
-        private readonly TcpListener listener;
 
-        public TestAppServer(string stateFile, int port)
+        public TestAppServer(string stateFile, int port) : base(port, "test app")
         {
             this.stateFile = stateFile;
-            this.listener = new TcpListener(IPAddress.Loopback, port);
         }
 
-        public int Port
-        {
-            get { return ((IPEndPoint)this.listener.LocalEndpoint).Port; }
-        }
-
-        public void Start()
-        {
-            this.listener.Start();
-            new Thread(() =>
-            {
-                try
-                {
-                    while (true)
-                    {
-                        TcpClient client = this.listener.AcceptTcpClient();
-                        new Thread(() => this.Serve(client)) { IsBackground = true }.Start();
-                    }
-                }
-                catch (SocketException)
-                {
-                    // Stop() closed the listener.
-                }
-            }) { IsBackground = true, Name = "test app accept" }.Start();
-        }
-
-        public void Stop()
-        {
-            this.listener.Stop();
-        }
-
-        private void Serve(TcpClient client)
+        protected override void Serve(TcpClient client)
         {
             using (client)
             {

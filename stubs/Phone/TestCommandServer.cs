@@ -8,14 +8,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 
 namespace Phone
 {
-    public class TestCommandServer
+    public class TestCommandServer : Listener
     {
         public const byte Success = 0x00;
         public const byte UnsupportedOpcode = 0x04;
@@ -34,49 +32,17 @@ namespace Phone
         };
 
         private readonly string stateFile;
-        private readonly TcpListener listener;
 
-        public TestCommandServer(string stateFile, int port)
+        public TestCommandServer(string stateFile, int port) : base(port, "TCMD")
         {
             this.stateFile = stateFile;
-            this.listener = new TcpListener(IPAddress.Loopback, port);
-        }
-
-        public int Port
-        {
-            get { return ((IPEndPoint)this.listener.LocalEndpoint).Port; }
-        }
-
-        public void Start()
-        {
-            this.listener.Start();
-            new Thread(() =>
-            {
-                try
-                {
-                    while (true)
-                    {
-                        TcpClient client = this.listener.AcceptTcpClient();
-                        new Thread(() => this.Serve(client)) { IsBackground = true }.Start();
-                    }
-                }
-                catch (SocketException)
-                {
-                    // Stop() closed the listener.
-                }
-            }) { IsBackground = true, Name = "TCMD accept" }.Start();
-        }
-
-        public void Stop()
-        {
-            this.listener.Stop();
         }
 
         /// <summary>
         /// One connection: requests are answered in order until the host closes it or the phone
         /// powers off.
         /// </summary>
-        private void Serve(TcpClient client)
+        protected override void Serve(TcpClient client)
         {
             Session session = new Session();
             using (client)

@@ -14,6 +14,7 @@ using System.IO;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Text;
+using QualcommCommands;
 
 namespace QMSL_Interfacing
 {
@@ -501,24 +502,10 @@ namespace QMSL_Interfacing
             }
         }
 
-        private static ushort Crc(IList<byte> data, int count)
-        {
-            ushort crc = 0xFFFF;
-            for (int i = 0; i < count; i++)
-            {
-                crc ^= data[i];
-                for (int bit = 0; bit < 8; bit++)
-                {
-                    crc = (ushort)((crc & 1) != 0 ? (crc >> 1) ^ 0x8408 : crc >> 1);
-                }
-            }
-            return (ushort)~crc;
-        }
-
         private static byte[] Frame(byte[] payload)
         {
             List<byte> data = new List<byte>(payload);
-            ushort crc = Crc(data, data.Count);
+            ushort crc = QualcommCRC.CalculateCRC(data, data.Count);
             data.Add((byte)crc);
             data.Add((byte)(crc >> 8));
             List<byte> frame = new List<byte>(data.Count + 8);
@@ -545,7 +532,7 @@ namespace QMSL_Interfacing
             {
                 data.Add(frame[i] == 0x7D && i + 1 < frame.Length - 1 ? (byte)(frame[++i] ^ 0x20) : frame[i]);
             }
-            if (data.Count < 3 || Crc(data, data.Count - 2) != (ushort)(data[data.Count - 2] | (data[data.Count - 1] << 8)))
+            if (data.Count < 3 || QualcommCRC.CalculateCRC(data, data.Count - 2) != (ushort)(data[data.Count - 2] | (data[data.Count - 1] << 8)))
             {
                 return null;
             }

@@ -173,6 +173,9 @@ namespace Tests
 				Assert.Equal(new[] { "0", "0", "0" }, run());
 				Phone("seem:0226:1=083A85420015111201", "prop:ro.product.name=STAND", "version:FFFF=STAND_2.0", "reading:0C1F:0003=001122AABBCD");
 				Assert.Equal(new[] { Code(CfcNexTestErrorCodes.ImeiMismatch), Code(CfcNexTestErrorCodes.BusinessSystemFirmwareValueDoesNotMatchPhoneValue), Code(CfcNexTestErrorCodes.WLANMismatch) }, run());
+				// The SW version matches the order but lacks the phone's product name.
+				Phone("seem:0226:1=083A85420015111101", "prop:ro.product.name=OTHER", "reading:0C1F:0003=001122AABBCC");
+				Assert.Equal(new[] { "0", Code(CfcNexTestErrorCodes.BusinessSystemFirmwareValueDoesNotMatchPhoneValue), "0" }, run());
 			}
 			finally
 			{

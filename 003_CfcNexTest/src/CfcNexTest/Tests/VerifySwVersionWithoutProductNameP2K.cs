@@ -90,8 +90,7 @@ namespace CfcNexTest.Tests
                 /*check if product name was removed*/
                 swVersionBuildDateStrippedFromPhone = readSwVersion.Version.Replace(productFromPhone, "");
                 // If removing the product name changed nothing, the name was not in the version
-                // string. This only sets the error; the order check below still runs and can
-                // overwrite retVal.
+                // string. The order check below still runs.
                 if (readSwVersion.Version.Equals(swVersionBuildDateStrippedFromPhone, StringComparison.OrdinalIgnoreCase))
                 {
                     string message = string.Format("product name <{0}> was not found within the sw version string <{1}>", productFromPhone, readSwVersion.Version);
@@ -129,9 +128,6 @@ namespace CfcNexTest.Tests
                     Crc32 crc = new Crc32();
                     crc.ComputeHash(strarr);
                     parametricdata.ResultReading = crc.CrcValue;
-                    // Overrides the product-name error set above, so that failure alone does not
-                    // fail the test.
-                    retVal = 0;
                     #endregion
 
                 }

@@ -67,6 +67,11 @@ namespace Tests
 			Assert.Equal(new[] { "SET_PRODUCT_ATTRIBUTES\t0", "IS_DEVICE_CONNECTED\t0", "READ_IMEI\t0", "SETTLE\t0", "WAIT_FOR_UNPROGRAMMED_IMEI\tSKIP" },
 				lines.Skip(2).Select(l => string.Join("\t", l.Split('\t').Take(2))));
 			Assert.Equal(new[] { "equipment TCMD: OnLine", "equipment AUDIO: OnLine" }, lines.Take(2));
+
+			// A phone whose IMEI element was never programmed: the waiting test runs.
+			File.WriteAllLines(Path.Combine(dir, "phone-state.txt"), new[] { "serial=TST0001", "power=on" });
+			lines = Run(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "example.recipe"), out passed);
+			Assert.Contains("WAIT_FOR_UNPROGRAMMED_IMEI\t0", lines.Select(l => string.Join("\t", l.Split('\t').Take(2))));
 		}
 
 		/// <summary>

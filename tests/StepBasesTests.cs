@@ -34,7 +34,7 @@ namespace Tests
 				"prop:ro.serialno=TST0001", "getvar:cid=0x0032", "utag:carrier=retail", "nv:550=083A854200151111010000" });
 			diag = new Phone.DiagServer(state, 0);
 			diag.Start();
-			File.WriteAllText(Path.Combine(dir, "pnpdevices.conf"), "1 ADB TST0001\n1 DIAGNOSTIC COM9\n");
+			File.WriteAllText(Path.Combine(dir, "pnpdevices.conf"), "1 ADB TST0001\n1 DIAGNOSTIC COM9\n1 BLANKFLASH COM9\n");
 			Environment.SetEnvironmentVariable("PNP_DEVICES", Path.Combine(dir, "pnpdevices.conf"));
 			Environment.SetEnvironmentVariable("PHONE_STATE", state);
 			Environment.SetEnvironmentVariable("QMSL_COM9", "127.0.0.1:" + diag.Port);
@@ -109,7 +109,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void QmslStepsReadTheImeiAndWriteAndVerifyTheTrackId()
+		public void QmslStepsReadTheImeiWriteTheTrackIdSyncAndCopyTheEfsAndResetOverFirehose()
 		{
 			QMSLReadIMEI read = new QMSLReadIMEI();
 			Assert.Equal(0, Run(read));
@@ -120,6 +120,15 @@ namespace Tests
 			Assert.Equal(0, Run(new QMSLVerifyScannedTrackid()));
 			ids.ScannedTrackId = "TRK0000002";
 			Assert.Equal((int)CfcNexTestErrorCodes.TrackIDMissMatch, Run(new QMSLVerifyScannedTrackid()));
+
+			File.AppendAllLines(state, new[] { "file:/nv/item_files/stand=AAEC" });
+			Assert.Equal(0, Run(new QMSLEFS2Sync()));
+			Assert.Equal(0, Run(new QMSLEFS2MakeGoldenCopy()));
+			Assert.Equal("AAEC", Phone("efs:golden:/nv/item_files/stand"));
+			// In emergency download the firehose reset starts the phone.
+			File.WriteAllText(state, File.ReadAllText(state).Replace("bootmode=fastboot", "bootmode=edl"));
+			Assert.Equal(0, Run(new QMSLFireHoseReset()));
+			Assert.Equal("normal", Phone("bootmode"));
 		}
 	}
 }

@@ -26,8 +26,9 @@ namespace Tests
 			new Moto.Link().SetStatic(loader);
 			Directory.CreateDirectory(dir);
 			string state = Path.Combine(dir, "phone-state.txt");
-			// The IMEI 351234567890124 as the phone's NV item holds it (length, type nibble, swapped digit pairs).
-			File.WriteAllLines(state, new[] { "power=on", "version:FFFF=R1.2.3", "prop:ro.build.version.full=Blur_Version.30.11", "reading:0FF0:0226=022600083A15325476981042", "seem:2726:1=" + new string('0', 256) });
+			// The IMEI 351234567890124 as the phone's NV item holds it (length, type nibble, swapped digit pairs), the MEID A0000031234567 (bytes reversed).
+			File.WriteAllLines(state, new[] { "power=on", "version:FFFF=R1.2.3", "prop:ro.build.version.full=Blur_Version.30.11", "reading:0FF0:0226=022600083A15325476981042",
+				"reading:0FF0:0797=079700674523310000A0", "seem:2726:1=" + new string('0', 256) });
 			phone = new Phone.TestCommandServer(state, 0);
 			phone.Start();
 			File.WriteAllText(Path.Combine(dir, "pnpdevices.conf"), $"1 NETWORK 127.0.0.1:{phone.Port}\n");
@@ -43,11 +44,12 @@ namespace Tests
 		}
 
 		[Fact]
-		public void TestCommandReadsImeiVersionAndPropertyAndKeepsTheFactoryFlag()
+		public void TestCommandReadsImeiMeidVersionAndPropertyAndKeepsTheFactoryFlag()
 		{
 			TestCommand phoneCommands = new TestCommand();
 			phoneCommands.Connect(device, testcommandclass.MyManager);
 			Assert.Equal("351234567890124", phoneCommands.Imei("0226"));
+			Assert.Equal("A0000031234567", phoneCommands.Meid("0797"));
 			Assert.Equal("R1.2.3", phoneCommands.Version("FFFF"));
 			Assert.Equal("Blur_Version.30.11", phoneCommands.Property("ro.build.version.full"));
 			phoneCommands.WriteFlags(DeviceFlags.FilePhoneHalt);

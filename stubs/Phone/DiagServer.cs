@@ -8,8 +8,10 @@
 // ftm:sweep_results (hex, the results of the last cal sweep), ftm:log:<id> (hex), wcdma:events
 // (confirmed WCDMA non-signalling events, e.g. "0,1"), obdm:key (hex, the programmed OBDM key),
 // uim:transaction (last UIM transaction id), uim:cards (card inserted per SIM slot, e.g. "1,0") and
-// perso:<slot>:<lock type> (hex state byte of a subsidy (perso) lock of SIM slot 1-4: 01 active, 00 off).
-// Enabled FTM logs are sent as they come.
+// perso:<slot>:<lock type> (hex state byte of a subsidy (perso) lock of SIM slot 1-4: 01 active, 00 off),
+// efs:sync (the last EFS2 sync token) and efs:golden:<path> (the EFS2 golden copy of file:<path>).
+// Enabled FTM logs are sent as they come. While the phone is in emergency download (bootmode=edl) the
+// port answers firehose power requests instead of diag.
 //   new DiagServer(stateFile, port).Start()   (port 0 takes a free one; Port tells which)
 using System;
 using System.Collections.Generic;
@@ -17,6 +19,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 
 namespace Phone
@@ -53,6 +56,10 @@ namespace Phone
                             if (buffer[i] != 0x7E)
                             {
                                 frame.Add(buffer[i]);
+                                if (frame[0] == '<' && buffer[i] == '>' && this.Firehose(stream, frame))
+                                {
+                                    frame.Clear();
+                                }
                                 continue;
                             }
                             byte[] request = Unframe(frame);
@@ -61,8 +68,9 @@ namespace Phone
                             {
                                 continue;
                             }
+                            // In emergency download the port speaks firehose, not diag.
                             List<byte[]> later = new List<byte[]>();
-                            byte[] reply = PhoneState.Update(this.stateFile, state => state["power"] == "off" ? null : this.Handle(state, request, later));
+                            byte[] reply = PhoneState.Update(this.stateFile, state => state["power"] == "off" || state["bootmode"] == "edl" ? null : this.Handle(state, request, later));
                             if (reply == null)
                             {
                                 return;
@@ -92,6 +100,48 @@ namespace Phone
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// A firehose document (the XML of the emergency download protocol, ended by &lt;/data&gt;) is
+        /// carried out while the phone is in emergency download (bootmode=edl), as the phone's
+        /// programmer does: power "reset" starts the phone (bootmode=normal), "off" powers it off;
+        /// answered ACK, or NAK for another request. In another mode it gets no answer. False while
+        /// the document is not complete.
+        /// </summary>
+        private bool Firehose(NetworkStream stream, List<byte> document)
+        {
+            string text = Encoding.ASCII.GetString(document.ToArray());
+            if (!text.EndsWith("</data>"))
+            {
+                return false;
+            }
+            string power = Regex.Match(text, "<power\\s+value=\"([^\"]*)\"").Groups[1].Value;
+            string reply = PhoneState.Update(this.stateFile, state =>
+            {
+                if (state["power"] == "off" || state["bootmode"] != "edl")
+                {
+                    return null;
+                }
+                if (power == "reset")
+                {
+                    state["bootmode"] = "normal";
+                }
+                else if (power == "off")
+                {
+                    state["power"] = "off";
+                }
+                return power == "reset" || power == "off" ? "ACK" : "NAK";
+            });
+            if (reply != null)
+            {
+                byte[] response = Encoding.ASCII.GetBytes("<?xml version=\"1.0\" encoding=\"UTF-8\" ?><data><response value=\"" + reply + "\" /></data>");
+                lock (stream)
+                {
+                    stream.Write(response, 0, response.Length);
+                }
+            }
+            return true;
         }
 
         /// <summary>
@@ -813,8 +863,9 @@ namespace Phone
         }
 
         /// <summary>
-        /// EFS2: hello (echoed), open, read, close and unlink on the phone's files. Descriptors are
-        /// the lowest free numbers from 0; errno 2 is "no such file", 9 "bad descriptor".
+        /// EFS2: hello (echoed), open, read, close and unlink on the phone's files, sync (its token
+        /// counted in efs:sync; the files are always written through) and golden copy (efs:golden:&lt;path&gt;).
+        /// Descriptors are the lowest free numbers from 0; errno 2 is "no such file", 9 "bad descriptor".
         /// </summary>
         private byte[] Efs(PhoneState state, byte[] request)
         {
@@ -889,6 +940,35 @@ namespace Phone
                         state["file:" + path] = null;
                     }
                     reply.AddRange(BitConverter.GetBytes(exists ? 0u : 2u));
+                    break;
+                }
+                case 48:   // sync (no wait): sequence number, path; answered with the sync's token and errno
+                {
+                    long token = Number(state, "efs:sync") + 1;
+                    state["efs:sync"] = token.ToString();
+                    reply.AddRange(request.Skip(4).Take(2));
+                    reply.AddRange(BitConverter.GetBytes((uint)token));
+                    reply.AddRange(BitConverter.GetBytes(0u));
+                    break;
+                }
+                case 49:   // sync status: sequence number, token, path; answered with 1 once that sync is done, and errno
+                    reply.AddRange(request.Skip(4).Take(2));
+                    reply.Add((byte)(BitConverter.ToUInt32(request, 6) <= Number(state, "efs:sync") ? 1 : 0));
+                    reply.AddRange(BitConverter.GetBytes(0u));
+                    break;
+                case 53:   // make golden copy: sequence number, path; the files under the path become the golden copy
+                {
+                    string path = CString(request, 6);
+                    foreach (string key in state.Keys.Where(k => k.StartsWith("efs:golden:", StringComparison.Ordinal)).ToList())
+                    {
+                        state[key] = null;
+                    }
+                    foreach (string key in state.Keys.Where(k => k.StartsWith("file:" + path, StringComparison.Ordinal)).ToList())
+                    {
+                        state["efs:golden:" + key.Substring(5)] = state[key];
+                    }
+                    reply.AddRange(request.Skip(4).Take(2));
+                    reply.AddRange(BitConverter.GetBytes(0u));
                     break;
                 }
                 default:

@@ -182,7 +182,7 @@ namespace Phone
                     return Batch(state, data);
                 case "0F01":   // AT command: the command name's length, the command, 00
                     return data.Length < 2 ? Fail(UnsupportedParameter) : At(state, Encoding.ASCII.GetString(data, 1, data.Length - 2));
-                case "0FF0" when data.Length > 1 && data[0] == 0x07:   // routed to the modem's AT engine: TCATSEND,<channel>,<command>[#<reply prefix>]
+                case "0FF0" when data.Length > 1 && data[0] == 0x07 && data.Skip(1).All(b => b >= 0x20 && b < 0x7F):   // routed to the modem's AT engine: 07, then the text TCATSEND,<channel>,<command>[#<reply prefix>]
                     string routed = Encoding.ASCII.GetString(data, 1, data.Length - 1).Split('#')[0];
                     return At(state, routed.StartsWith("TCATSEND,") ? routed.Substring(routed.IndexOf(',', 9) + 1) : routed);
                 case "0102":   // property read: 00, the name, 00; answered with the value's length (2 bytes) and the value
@@ -239,8 +239,8 @@ namespace Phone
 
         /// <summary>
         /// SEEM element read/write: element, record, offset and length (2 bytes each) and the data
-        /// to write. The reply starts with the status byte (00 success, 05 element unavailable,
-        /// 08/09 access out of bounds).
+        /// to write. The reply starts with the status byte (00 success, 09 access out of bounds); an
+        /// element never written fails with "Item never programmed".
         /// </summary>
         private static Reply Seem(PhoneState state, bool write, string hex)
         {
@@ -265,7 +265,7 @@ namespace Phone
             }
             if (element == null)
             {
-                return Ok("05");
+                return Fail(GenericFailure, "Item never programmed");
             }
             if (offset > element.Length || (length > 0 && offset + length > element.Length))
             {

@@ -4,9 +4,10 @@
 // phone's diag port (TCP, named per COM port by the setting QMSL_COM<n>=host:port) or over the
 // caller's own send/receive callbacks, diag framing (CRC-16, 0x7D escapes, 0x7E flag) both ways,
 // FTM mode, mode control, NV items with a context and ADC reads as diag requests, traffic logging
-// and structure-size checks against the layouts it knows (the QMSL_Interfacing structs). GSM Tx
-// calibration NV generation, EFS2 sync/golden copy and the firehose protocol are not available
-// here: those calls report failure (0).
+// and structure-size checks against the layouts it knows (the QMSL_Interfacing structs), EFS2 sync
+// and golden copy as diag requests, and the firehose power request to a phone in emergency download
+// (its XML sent as it is). GSM Tx calibration NV generation is not available here: those calls report
+// failure (0).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -14,6 +15,7 @@ using System.IO;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Threading;
 using QualcommCommands;
 
 namespace QMSL_Interfacing
@@ -23,6 +25,9 @@ namespace QMSL_Interfacing
         private const string Version = "6.0.0";
         private const int MaxFrameSize = 8192;
         private const ushort NvFtmModeItem = 453;
+        private const ushort Efs2SyncNoWait = 48;
+        private const ushort Efs2SyncGetStatus = 49;
+        private const ushort Efs2MakeGoldenCopy = 53;
 
         private class Connection
         {
@@ -43,6 +48,8 @@ namespace QMSL_Interfacing
         private static readonly Dictionary<IntPtr, Connection> connections = new Dictionary<IntPtr, Connection>();
         private static int nextHandle = 1;
         private static byte libraryMode;
+        private static int efs2Sequence;
+        private static readonly Encoding Latin1 = Encoding.GetEncoding(28591);
 
         private static IntPtr Add(Connection connection)
         {
@@ -299,24 +306,64 @@ namespace QMSL_Interfacing
         }
 
         /// <summary>
-        /// EFS2 sync and golden copy are not available here: the calls fail (0).
+        /// EFS2 sync: asks the phone to sync its file system (EFS2 sync without wait, diag subsystem 19)
+        /// and asks for the sync's status until it is done or the timeout passes. 1 when it is done
+        /// (syncStatus 0); 0 when the phone refuses or does not answer, or the sync is still running at
+        /// the timeout (syncStatus 1).
         /// </summary>
         public static ushort _QLIB_EFS2_SyncWithWait(IntPtr handle, ref byte status, uint timeout, ref byte syncStatus)
         {
-            return 0;
-        }
-
-        public static ushort _QLIB_EFS2_DIAG_MAKE_GOLDEN_COPY(IntPtr handle, ref byte status, ref uint efs2Status)
-        {
+            byte[] reply = Request(handle, Efs2Request(Efs2SyncNoWait), 2000);
+            if (reply == null || reply.Length < 14 || reply[0] != 0x4B || BitConverter.ToInt32(reply, 10) != 0)
+            {
+                return 0;
+            }
+            byte[] token = new byte[4];
+            Array.Copy(reply, 6, token, 0, 4);
+            Stopwatch watch = Stopwatch.StartNew();
+            do
+            {
+                reply = Request(handle, Efs2Request(Efs2SyncGetStatus, token), 2000);
+                if (reply == null || reply.Length < 11 || reply[0] != 0x4B || BitConverter.ToInt32(reply, 7) != 0)
+                {
+                    return 0;
+                }
+                if (reply[6] == 1)
+                {
+                    syncStatus = 0;
+                    return 1;
+                }
+                Thread.Sleep(50);
+            }
+            while (watch.ElapsedMilliseconds < timeout);
+            syncStatus = 1;
             return 0;
         }
 
         /// <summary>
-        /// The firehose (emergency download) protocol is not available here: the call fails (0).
+        /// EFS2 golden copy of the phone's file system: 1 when the phone answered, with its error
+        /// number in efs2Status (0 when the copy is made).
+        /// </summary>
+        public static ushort _QLIB_EFS2_DIAG_MAKE_GOLDEN_COPY(IntPtr handle, ref byte status, ref uint efs2Status)
+        {
+            byte[] reply = Request(handle, Efs2Request(Efs2MakeGoldenCopy), 2000);
+            if (reply == null || reply.Length < 10 || reply[0] != 0x4B)
+            {
+                return 0;
+            }
+            efs2Status = BitConverter.ToUInt32(reply, 6);
+            return 1;
+        }
+
+        /// <summary>
+        /// Firehose power request ("reset", "off") to a phone in emergency download: the firehose XML
+        /// document, sent as it is (no diag framing); 1 when the phone acknowledges it.
         /// </summary>
         public static byte _QLIB_QPHONEMS_FireHosePower(IntPtr handle, string mode)
         {
-            return 0;
+            byte[] request = Encoding.ASCII.GetBytes("<?xml version=\"1.0\" ?><data><power value=\"" + mode + "\" /></data>");
+            byte[] reply = Exchange(Get(handle), request, "</data>", 1000);
+            return (byte)(reply != null && Encoding.ASCII.GetString(reply).Contains("value=\"ACK\"") ? 1 : 0);
         }
 
         /// <summary>
@@ -398,34 +445,58 @@ namespace QMSL_Interfacing
         }
 
         /// <summary>
+        /// An EFS2 request of the command (diag subsystem 19): a sequence number, the arguments and
+        /// the root path.
+        /// </summary>
+        private static byte[] Efs2Request(ushort command, params byte[] arguments)
+        {
+            List<byte> request = new List<byte> { 0x4B, 19 };
+            request.AddRange(BitConverter.GetBytes(command));
+            request.AddRange(BitConverter.GetBytes((ushort)Interlocked.Increment(ref efs2Sequence)));
+            request.AddRange(arguments);
+            request.AddRange(Encoding.ASCII.GetBytes("/\0"));
+            return request.ToArray();
+        }
+
+        /// <summary>
         /// One request/reply exchange; null when there is no connection, no reply in time or the
         /// reply's CRC is wrong.
         /// </summary>
         private static byte[] Request(IntPtr handle, byte[] request, int timeout)
         {
             Connection connection = Get(handle);
+            byte[] frame = connection != null && connection.FrameRequests && (request.Length == 0 || request[request.Length - 1] != 0x7E) ? Frame(request) : request;
+            byte[] received = Exchange(connection, frame, "\x7E", timeout);
+            return received != null && connection.UnframeReplies ? Unframe(received) : received;
+        }
+
+        /// <summary>
+        /// Sends the bytes and returns what comes back up to the end mark (included); null when there
+        /// is no connection or nothing ends in time.
+        /// </summary>
+        private static byte[] Exchange(Connection connection, byte[] sent, string end, int timeout)
+        {
             if (connection == null || connection.Paused)
             {
                 return null;
             }
             lock (connection)
             {
-                byte[] frame = connection.FrameRequests && (request.Length == 0 || request[request.Length - 1] != 0x7E) ? Frame(request) : request;
-                Log(connection, "Send", frame);
-                if (!Write(connection, frame))
+                Log(connection, "Send", sent);
+                if (!Write(connection, sent))
                 {
                     return null;
                 }
                 Stopwatch watch = Stopwatch.StartNew();
                 while (watch.ElapsedMilliseconds < timeout)
                 {
-                    int end = connection.Pending.IndexOf(0x7E);
-                    if (end >= 0)
+                    int found = Latin1.GetString(connection.Pending.ToArray()).IndexOf(end, StringComparison.Ordinal);
+                    if (found >= 0)
                     {
-                        byte[] received = connection.Pending.GetRange(0, end + 1).ToArray();
-                        connection.Pending.RemoveRange(0, end + 1);
+                        byte[] received = connection.Pending.GetRange(0, found + end.Length).ToArray();
+                        connection.Pending.RemoveRange(0, found + end.Length);
                         Log(connection, "Receive", received);
-                        return connection.UnframeReplies ? Unframe(received) : received;
+                        return received;
                     }
                     if (!Read(connection, timeout - (int)watch.ElapsedMilliseconds))
                     {

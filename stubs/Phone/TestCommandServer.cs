@@ -8,14 +8,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 
 namespace Phone
 {
-    public class TestCommandServer
+    public class TestCommandServer : Listener
     {
         public const byte Success = 0x00;
         public const byte UnsupportedOpcode = 0x04;
@@ -34,49 +32,17 @@ namespace Phone
         };
 
         private readonly string stateFile;
-        private readonly TcpListener listener;
 
-        public TestCommandServer(string stateFile, int port)
+        public TestCommandServer(string stateFile, int port) : base(port, "TCMD")
         {
             this.stateFile = stateFile;
-            this.listener = new TcpListener(IPAddress.Loopback, port);
-        }
-
-        public int Port
-        {
-            get { return ((IPEndPoint)this.listener.LocalEndpoint).Port; }
-        }
-
-        public void Start()
-        {
-            this.listener.Start();
-            new Thread(() =>
-            {
-                try
-                {
-                    while (true)
-                    {
-                        TcpClient client = this.listener.AcceptTcpClient();
-                        new Thread(() => this.Serve(client)) { IsBackground = true }.Start();
-                    }
-                }
-                catch (SocketException)
-                {
-                    // Stop() closed the listener.
-                }
-            }) { IsBackground = true, Name = "TCMD accept" }.Start();
-        }
-
-        public void Stop()
-        {
-            this.listener.Stop();
         }
 
         /// <summary>
         /// One connection: requests are answered in order until the host closes it or the phone
         /// powers off.
         /// </summary>
-        private void Serve(TcpClient client)
+        protected override void Serve(TcpClient client)
         {
             Session session = new Session();
             using (client)
@@ -216,7 +182,7 @@ namespace Phone
                     return Batch(state, data);
                 case "0F01":   // AT command: the command name's length, the command, 00
                     return data.Length < 2 ? Fail(UnsupportedParameter) : At(state, Encoding.ASCII.GetString(data, 1, data.Length - 2));
-                case "0FF0" when data.Length > 1 && data[0] == 0x07:   // routed to the modem's AT engine: TCATSEND,<channel>,<command>[#<reply prefix>]
+                case "0FF0" when data.Length > 1 && data[0] == 0x07 && data.Skip(1).All(b => b >= 0x20 && b < 0x7F):   // routed to the modem's AT engine: 07, then the text TCATSEND,<channel>,<command>[#<reply prefix>]
                     string routed = Encoding.ASCII.GetString(data, 1, data.Length - 1).Split('#')[0];
                     return At(state, routed.StartsWith("TCATSEND,") ? routed.Substring(routed.IndexOf(',', 9) + 1) : routed);
                 case "0102":   // property read: 00, the name, 00; answered with the value's length (2 bytes) and the value
@@ -273,8 +239,8 @@ namespace Phone
 
         /// <summary>
         /// SEEM element read/write: element, record, offset and length (2 bytes each) and the data
-        /// to write. The reply starts with the status byte (00 success, 05 element unavailable,
-        /// 08/09 access out of bounds).
+        /// to write. The reply starts with the status byte (00 success, 09 access out of bounds); an
+        /// element never written fails with "Item never programmed".
         /// </summary>
         private static Reply Seem(PhoneState state, bool write, string hex)
         {
@@ -299,7 +265,7 @@ namespace Phone
             }
             if (element == null)
             {
-                return Ok("05");
+                return Fail(GenericFailure, "Item never programmed");
             }
             if (offset > element.Length || (length > 0 && offset + length > element.Length))
             {

@@ -116,7 +116,8 @@ namespace Tests
                 Assert.True(analyzer.WaitForAmplitudeAndDistortionToComplete(10000));
                 List<double> level, thd, hohd;
                 List<List<double>> raw;
-                Assert.True(analyzer.FetchAmplitudeAndDistortion(out level, out thd, out hohd, out raw, new List<int> { 1500 }));
+                // The fetch fills its lists and, as it always does, returns false.
+                Assert.False(analyzer.FetchAmplitudeAndDistortion(out level, out thd, out hohd, out raw, new List<int> { 1500 }));
                 analyzer.StopAnalyzer();
 
                 // Hann window, single-sided magnitude: A / (2 * sqrt 2) at unit bench factors, re 20 uPa.

@@ -159,7 +159,6 @@ namespace CyvaTec
             values["SemuVector"] = SemuVector;
             values["CameraKey"] = CameraKey;
             values["CalibrationFilename"] = CalibrationFilename;
-            values["FileSize"] = FileSize;
             values["Md5Checksum"] = Md5Checksum;
             return Torlalio.Convert.ToString(GetType().Name, values.ToList());
         }

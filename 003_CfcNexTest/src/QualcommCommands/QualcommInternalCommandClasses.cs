@@ -78,7 +78,7 @@ namespace QualcommCommands
 					return RxPath.Main;
 				if (SecondaryChainMode == SecondaryChainModeType.Diversity)
 					return RxPath.Diversity;
-				if (SecondaryChainMode == SecondaryChainModeType.OFS || SecondaryChainMode == SecondaryChainModeType.SimultaneousVoice)
+				if (SecondaryChainMode == SecondaryChainModeType.OFS || SecondaryChainMode == SecondaryChainModeType.OFS)
 					return RxPath.SimultaneousVoice;
 				if (SecondaryChainMode == SecondaryChainModeType.SimultaneousVoiceForCall)
 					return RxPath.SimultaneousVoiceForCall;

@@ -239,7 +239,7 @@ namespace Pritatro.NexTestEquipment.AudioTestSet.PortAudioInterface
                 OutputStream = PortAudioOpenOutputStream((UInt32)chirpBuffer.Count);
                 if (PortAudio.Pa_StartStream(OutputStream) != PortAudio.PaError.paNoError)
                 {
-                    throw new AudioTestSetException(AudioTestSetErrorCode.StreamStartError, MethodBase.GetCurrentMethod().Name, TraceEventType.Error);
+                    throw new AudioTestSetException(AudioTestSetErrorCode.StreamStopError, MethodBase.GetCurrentMethod().Name, TraceEventType.Error);
                 }
 
                 ChirpActiveEvent.Set();
@@ -263,7 +263,7 @@ namespace Pritatro.NexTestEquipment.AudioTestSet.PortAudioInterface
 
             if (PortAudio.Pa_CloseStream(OutputStream) != PortAudio.PaError.paNoError)
             {
-                throw new AudioTestSetException(AudioTestSetErrorCode.CloseStreamError, MethodBase.GetCurrentMethod().Name, TraceEventType.Error);
+                throw new AudioTestSetException(AudioTestSetErrorCode.StreamStopError, MethodBase.GetCurrentMethod().Name, TraceEventType.Error);
             }
             Log("Chirp", "Chirp output stopped", TraceEventType.Information);
         }
@@ -485,7 +485,7 @@ namespace Pritatro.NexTestEquipment.AudioTestSet.PortAudioInterface
 
                 if (PAerr != PortAudio.PaError.paNoError)
                 {
-                    throw new AudioTestSetException(AudioTestSetErrorCode.WriteStreamError, MethodBase.GetCurrentMethod().Name, TraceEventType.Error);
+                    new AudioTestSetException(AudioTestSetErrorCode.WriteStreamError, MethodBase.GetCurrentMethod().Name, TraceEventType.Error);
                 }
             }
         }

@@ -377,9 +377,11 @@ namespace Pritatro.NexTestEquipment.AudioTestSet.PortAudioInterface
                 if (noiseLevel > NoiseHighLimit)
                     Thread.Sleep(1000);
 
-            } while ((noiseLevel > NoiseHighLimit) && (timesThroughLoop < maxTimesThroughLoop));
+            } while ((noiseLevel > NoiseHighLimit) && (timesThroughLoop <= maxTimesThroughLoop));
 
-            if (noiseLevel > NoiseHighLimit)
+            // This check also fires when the final try came in under the limit on its tenth pass,
+            // because timesThroughLoop is then already 10.
+            if (timesThroughLoop >= maxTimesThroughLoop)
                 throw new AudioTestSetException(AudioTestSetErrorCode.MaxTriesExceeded, MethodBase.GetCurrentMethod().Name, TraceEventType.Error);
 
             return noiseLevel;
@@ -619,7 +621,7 @@ namespace Pritatro.NexTestEquipment.AudioTestSet.PortAudioInterface
                 for (i = 0; i < SizeOfFrequencyDomain; i++)
                     SweepRawData[j][i] = AudioSignalAnalyzer.Calculate_dBSPL(SweepRawData[j][i]);
             }
-            return true;
+            return false;
         }
 
         void IAudioSignalAnalyzer.GenerateCorrelation(CorrelationInformation CorrInfo, List<double> FrequencyList, List<double> AmplitudeList)

@@ -316,6 +316,8 @@ namespace IMoto
 	{
 		Internal,
 		External,
+		/// <summary>The name Web gives its default, inside the corporate network.</summary>
+		Production = Internal,
 	}
 
 	public enum SOATokenType

@@ -15,7 +15,10 @@ namespace CyvaTec
     {
         UAT,
         Production,
-        MMS
+        MMS,
+        /// <summary>The names UpdateProcessLogService gives UAT and Production.</summary>
+        Uat = UAT,
+        Prod = Production
     }
 
     /// <summary>

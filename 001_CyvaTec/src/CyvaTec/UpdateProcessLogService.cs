@@ -137,14 +137,14 @@ namespace CyvaTec
             // Application environment
             if (accessType == ServiceAccessType.Internal)
             {
-                // A server type other than Production or UAT falls through both switches to the
+                // A server type other than Prod or Uat falls through both switches to the
                 // exception below.
                 switch (serverType)
                 {
-                    case ServiceServerType.Production:
+                    case ServiceServerType.Prod:
                         return $"https://wsgw.internal.example:8080/SAS_4.5-updateProcessLog_V1.0-Prod";
 
-                    case ServiceServerType.UAT:
+                    case ServiceServerType.Uat:
                         return $"https://wsgw-uat.internal.example:8080/SAS_4.5-updateProcessLog_V1.0-Test";
                 }
             }
@@ -154,12 +154,12 @@ namespace CyvaTec
             {
                 switch (serverType)
                 {
-                    case ServiceServerType.Production:
+                    case ServiceServerType.Prod:
                         // External production uses a different host from the other three
                         // endpoints.
                         return $"https://dbsign.external.example:443/SAS_4.5-updateProcessLog_V1.0-Prod";
 
-                    case ServiceServerType.UAT:
+                    case ServiceServerType.Uat:
                         return $"https://wsgw-uat.external.example:443/SAS_4.5-updateProcessLog_V1.0-Test";
                 }
             }

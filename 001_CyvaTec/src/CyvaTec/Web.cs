@@ -28,7 +28,7 @@ namespace CyvaTec
 
         ITimedCache oauth = Torlalio.NewTimedCache();
 
-        private ServiceAccessType accessType = ServiceAccessType.Internal;
+        private ServiceAccessType accessType = ServiceAccessType.Production;
 
         private WarrantyCheckService warranty = new WarrantyCheckService();
         private SignDataBlockService dbs = new SignDataBlockService();
@@ -593,7 +593,7 @@ namespace CyvaTec
             GpsRsuInput input = new GpsRsuInput(serialNumber, trackID);
             GpsRsuOutput output = gpsRsu.GpsRsu(input, Login);
             // Only "0" is accepted as success.
-            if (output.ErrorCode != "0")
+            if (output.ErrorCode != "0" && output.ErrorCode != "0")
             {
                 string message = string.Format("Invalid response code '{0}' from GPS RSU Service: {1}", output.ErrorCode, output.ErrorMessage);
                 HealthCheck.ReportStatus(new HealthStatus("GPSRSU", StatusLevel.Error, "Failed", message));

@@ -179,31 +179,21 @@ namespace PnPDeviceManagement
         {
             PnPEventHandler.ProcessPnPEvent eventHandler;
 
-            try
-            {
-                this.form = new PnPRegistrationControl();
-                eventHandler = new PnPEventHandler.ProcessPnPEvent(ProcessPnPEvent);
-                this.form.monitor.handler.PnPEvent += eventHandler;
+            this.form = new PnPRegistrationControl();
+            eventHandler = new PnPEventHandler.ProcessPnPEvent(ProcessPnPEvent);
+            this.form.monitor.handler.PnPEvent += eventHandler;
 
-                // Without Windows device notifications the interfaces of the device settings file
-                // arrive here, before the constructor returns, one at a time on this thread.
-                if (!PnPRegistrationControl.IsWindows)
+            // Without Windows device notifications the interfaces of the device settings file
+            // arrive here, before the constructor returns, one at a time on this thread.
+            if (!PnPRegistrationControl.IsWindows)
+            {
+                foreach (PnPEventArgs arrival in PnPRegistrationControl.ReadDeviceSettings(PnPRegistrationControl.DeviceSettingsFile))
                 {
-                    foreach (PnPEventArgs arrival in PnPRegistrationControl.ReadDeviceSettings(PnPRegistrationControl.DeviceSettingsFile))
-                    {
-                        ProcessPnPEvent(this, arrival);
-                    }
+                    ProcessPnPEvent(this, arrival);
                 }
             }
-            catch (Exception ex)
-            {
-                Logger.LogMessage(LogGroup, MethodBase.GetCurrentMethod().Name, string.Format("PnP event registration failed: {0}", ex), TraceEventType.Error);
-            }
-            finally
-            {
-                // Set on every path, so the constructor's wait ends even when this thread failed.
-                this.uithreadstarted = true;
-            }
+
+            this.uithreadstarted = true;
 
             // Only Windows delivers device notifications through this thread's message loop.
             if (PnPRegistrationControl.IsWindows)

@@ -1093,10 +1093,9 @@ namespace testcommandsharp
                 if (!string.IsNullOrEmpty(pNexTestParameterProxy.value))
                 {
                     // Replaces any manager made by InitializePNPManager with the shared equipment
-                    // instance, when the bank has one, and points it at the current static port.
-                    MyManager = (PnPDeviceManager)NexTestEquipmentBank.GetEquipment(pNexTestParameterProxy.value) ?? MyManager;
-                    if (MyManager != null)
-                        MyManager.PortNumberToMonitor = portNumber;
+                    // instance and points it at the current static port.
+                    MyManager = (PnPDeviceManager)NexTestEquipmentBank.GetEquipment(pNexTestParameterProxy.value);
+                    MyManager.PortNumberToMonitor = portNumber;
                 }
             }
 

@@ -19,7 +19,7 @@ namespace Pritatro.NexTestEquipment.AudioTestSet.PortAudioInterface
     {
         #region IMixer Structures
         /// <summary>
-        /// PaName is the PortAudio device name. VolumeName drops the last 15 characters of a longer one.
+        /// PaName is the PortAudio device name. VolumeName drops the last 15 characters of it.
         /// IsStereo means samples arrive or leave interleaved as two channels.
         /// </summary>
         private class AudioDevice
@@ -427,7 +427,8 @@ namespace Pritatro.NexTestEquipment.AudioTestSet.PortAudioInterface
                     PortAudio.PaDeviceInfo pinfo = PortAudio.Pa_GetDeviceInfo(devicenamecounter);
                     device.PaName = pinfo.name;
                     device.DeviceIndex = devicenamecounter;
-                    device.VolumeName = pinfo.name.Length > 15 ? pinfo.name.Remove(pinfo.name.Length - 15) : pinfo.name;
+                    // Names shorter than 15 characters make Remove throw.
+                    device.VolumeName = pinfo.name.Remove(pinfo.name.Length - 15);
 
                     if ((pinfo.name.Contains("USB Sound Blaster") && OperatingSystem == OS.WindowsXP) || (pinfo.name.Contains("USB Sound Blaster") && pinfo.name.Contains("Line")) || (pinfo.name.Contains("USB Sound Blaster") && pinfo.name.Contains("Speaker")))
                     {

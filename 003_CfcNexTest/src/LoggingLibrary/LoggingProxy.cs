@@ -34,7 +34,7 @@ namespace LoggingLibrary
         /// The category is "Cfc.&lt;equipment&gt;.&lt;group&gt;". For example, equipment "PS1" with
         /// group "Header" gives "Cfc.PS1.Header", and an empty group gives "Cfc.PS1.".
         /// </summary>
-        public void LogMessage(String equipmentName, String logGroup, String message, System.Diagnostics.TraceEventType eventType, bool addRealTimeTimestamp)
+        public void LogMessage(String equipmentName, String logGroup, String message, System.Diagnostics.TraceEventType eventType, bool addtimetologmessage)
         {
             string category = "Cfc." + equipmentName + "." + logGroup;
             IMoto.LogLevel level = IMoto.LogLevel.DEBUG;

@@ -1,19 +1,11 @@
 namespace CfcNexTest.Tests
 {
-    public static class CfcNexTestConstants
+    /// <summary>
+    /// The constants the first commit did not hold; the length constants are in
+    /// CompanionTestsBlueTooth.cs.
+    /// </summary>
+    public static partial class CfcNexTestConstants
     {
-        public static readonly int MEID_CHECK_LENGTH = 14;
-        public static readonly int MEID_COMPARE_LENGTH = 14;
-        public static readonly int MEID_LENGTH = 15;
-        public static readonly int IMEI_CHECK_LENGTH = 14;
-        public static readonly int IMEI_COMPARE_LENGTH = 14;
-        public static readonly int IMEI_LENGTH = 15;
-        public static readonly int MSN_LENGTH = 10;
-        public static readonly int MSN_CHECK_LENGTH = 10;
-        public static readonly int MSN_COMPARE_LENGTH = 10;
-        public static readonly int PESN_LENGTH = 8;
-        public static readonly int SERVICEPASSCODE_LENGTH = 8;
-        public static readonly int GSN_LENGTH = 8;
         public const int UI_1_BYTE = 1;
         public const string MEID_DEFAULT = "000000000000000";
         public const string MEID_DEFAULT_ALT = "FFFFFFFFFFFFFF";

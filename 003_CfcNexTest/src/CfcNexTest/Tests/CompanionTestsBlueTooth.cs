@@ -396,4 +396,20 @@ namespace CfcNexTest.Tests
         private string loggroup = MethodBase.GetCurrentMethod().DeclaringType.Name;
 
     }
+
+    public static partial class CfcNexTestConstants
+    {
+        public static readonly int MEID_CHECK_LENGTH = 14;
+        public static readonly int MEID_COMPARE_LENGTH = 14;
+        public static readonly int MEID_LENGTH = 15;
+        public static readonly int IMEI_CHECK_LENGTH = 14;
+        public static readonly int IMEI_COMPARE_LENGTH = 14;
+        public static readonly int IMEI_LENGTH = 15;
+        public static readonly int MSN_LENGTH = 10;
+        public static readonly int MSN_CHECK_LENGTH = 10;
+        public static readonly int MSN_COMPARE_LENGTH = 10;
+        public static readonly int PESN_LENGTH = 8;
+        public static readonly int SERVICEPASSCODE_LENGTH = 8;
+        public static readonly int GSN_LENGTH = 8;
+    }
 }

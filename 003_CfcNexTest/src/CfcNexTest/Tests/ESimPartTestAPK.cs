@@ -41,6 +41,14 @@ namespace CfcNexTest.Tests
         private string loggroup = System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name;
         private string LogGroup { get { return loggroup; } }
 
+        /// <summary>
+        /// The name this step's log calls give BaseTest.AddTimeToLogMessage.
+        /// </summary>
+        private static class Test
+        {
+            internal static bool AddTimeToLogMessage { get { return BaseTest.AddTimeToLogMessage; } }
+        }
+
         string ActivityName = "ESIM";
         /// <summary>
         /// This default is used only while ESIM_PROFILE_ENABLED COMMENT is 0. With COMMENT 1 it is
@@ -104,7 +112,7 @@ namespace CfcNexTest.Tests
         internal int GetConfiguredEnabledProfileFromDownloadSet(ref ParametricDataStruct parametricdata)
         {
             string MethodName = System.Reflection.MethodBase.GetCurrentMethod().Name;
-            Logger.LogMessage(LogGroup, MethodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
+            Logger.LogMessage(LogGroup, MethodName, "enter...", TraceEventType.Information, Test.AddTimeToLogMessage);
             int Status = (int)CfcNexTestErrorCodes.UnexpectedError;
             int NumberOfEnabledProfile =0;
             string EnabledProfileComment = string.Empty;
@@ -128,16 +136,16 @@ namespace CfcNexTest.Tests
             {
                 Logger.LogMessage(LogGroup, MethodName,
                     string.Format("Looking for Category ESIM_PROFILE_ENABLED failed, status = {0}", Status)
-                    , TraceEventType.Error, AddTimeToLogMessage);
+                    , TraceEventType.Error, Test.AddTimeToLogMessage);
                 return Status;
             }
             Logger.LogMessage(LogGroup, MethodName, string.Format("ESIM_PROFILE_ENABLED has COMMENT field = {0}", EnabledProfileComment)
-                , TraceEventType.Information, AddTimeToLogMessage);
+                , TraceEventType.Information, Test.AddTimeToLogMessage);
 
             if (string.IsNullOrEmpty(EnabledProfileComment))
             {
                 parametricdata.ErrorMessage = string.Format("ESIM_PROFILE_ENABLED COMMENT field is mandatory: 0 or 1");
-                Logger.LogMessage(LogGroup, MethodName, parametricdata.ErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, MethodName, parametricdata.ErrorMessage, TraceEventType.Error, Test.AddTimeToLogMessage);
                 Status = (int)CfcNexTestErrorCodes.DownloadSetIsMissingCategoryColumn;
                 return Status;
             }
@@ -147,7 +155,7 @@ namespace CfcNexTest.Tests
                 Status = (int)CfcNexTestErrorCodes.DownloadSetInvalidDataFormat;
                 parametricdata.ErrorMessage = string.Format("VERSION field value of ESIM_PROFILE_ENABLED is not a number, 0 or 1, status= {0}",
                                                         Status);
-                Logger.LogMessage(LogGroup, MethodName, parametricdata.ErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, MethodName, parametricdata.ErrorMessage, TraceEventType.Error, Test.AddTimeToLogMessage);
                 return Status;
             }
 
@@ -155,7 +163,7 @@ namespace CfcNexTest.Tests
             {
                 Status = (int)CfcNexTestErrorCodes.DownloadSetInvalidDataFormat;
                 parametricdata.ErrorMessage = string.Format("ESIM_PROFILE_ENABLED COMMENT field value is invalid, must be either 0 or 1");
-                Logger.LogMessage(LogGroup, MethodName, parametricdata.ErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, MethodName, parametricdata.ErrorMessage, TraceEventType.Error, Test.AddTimeToLogMessage);
                 return Status;
             }
 
@@ -163,7 +171,7 @@ namespace CfcNexTest.Tests
             {
                 Status = (int)CfcNexTestErrorCodes.Passed;
                 Logger.LogMessage(LogGroup, MethodName, string.Format("ESIM_PROFILE_ENABLED has COMMENT field = 0, No Profile Enable is required. Simply read out eSIM information!"),
-                                        TraceEventType.Information, AddTimeToLogMessage);
+                                        TraceEventType.Information, Test.AddTimeToLogMessage);
                 return Status;
             }
 
@@ -182,7 +190,7 @@ namespace CfcNexTest.Tests
             {
                 Logger.LogMessage(LogGroup, MethodName,
                     string.Format("Looking for Category ESIM_PROFILE_ENABLED VERSION failed, status = {0}", Status)
-                    , TraceEventType.Error, AddTimeToLogMessage);
+                    , TraceEventType.Error, Test.AddTimeToLogMessage);
                 return Status;
             }
 
@@ -194,29 +202,29 @@ namespace CfcNexTest.Tests
                     parametricdata.ErrorMessage = string.Format("ESIM_PROFILE_ENABLED VERSION field is mandatory if COMMENT field value is 1, status= {0}"
                         , Status);
                     Logger.LogMessage(LogGroup, MethodName, parametricdata.ErrorMessage
-                        , TraceEventType.Error, AddTimeToLogMessage);
+                        , TraceEventType.Error, Test.AddTimeToLogMessage);
                     return Status;
                 }
 
                 Logger.LogMessage(LogGroup, MethodName, string.Format("ESIM_PROFILE_ENABLED has VERSION field = {0}", NameOfEnabledProfile)
-                    , TraceEventType.Information, AddTimeToLogMessage);
+                    , TraceEventType.Information, Test.AddTimeToLogMessage);
                 if (string.IsNullOrEmpty(NameOfEnabledProfile))
                 {
                     Status = (int)CfcNexTestErrorCodes.DownloadSetInvalidDataFormat;
                     parametricdata.ErrorMessage = string.Format("ESIM_PROFILE_ENABLED COMMENT field config is not right, status= {0}"
                         , Status);
-                    Logger.LogMessage(LogGroup, MethodName, parametricdata.ErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
+                    Logger.LogMessage(LogGroup, MethodName, parametricdata.ErrorMessage, TraceEventType.Error, Test.AddTimeToLogMessage);
                     return Status;
                 }
 
                 Logger.LogMessage(LogGroup, MethodName, string.Format("ESIM_PROFILE_ENABLED name is {0}", NameOfEnabledProfile),
-                                        TraceEventType.Information, AddTimeToLogMessage);
+                                        TraceEventType.Information, Test.AddTimeToLogMessage);
 
                 this.ExpectEnabledProfile = NameOfEnabledProfile;
             }
 
 
-            Logger.LogMessage(LogGroup, MethodName, "exit...", TraceEventType.Information, AddTimeToLogMessage);
+            Logger.LogMessage(LogGroup, MethodName, "exit...", TraceEventType.Information, Test.AddTimeToLogMessage);
             return Status;
         }
 
@@ -228,7 +236,7 @@ namespace CfcNexTest.Tests
         internal int GetConfiguredDeletedProfileListFromDownloadSet(ref ParametricDataStruct parametricdata)
         {
             string MethodName = System.Reflection.MethodBase.GetCurrentMethod().Name;
-            Logger.LogMessage(LogGroup, MethodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
+            Logger.LogMessage(LogGroup, MethodName, "enter...", TraceEventType.Information, Test.AddTimeToLogMessage);
             int Status = (int)CfcNexTestErrorCodes.Passed;
             int NumberOfDeletedProfiles=0;
             string message = string.Empty;
@@ -246,7 +254,7 @@ namespace CfcNexTest.Tests
             {
                 Logger.LogMessage(LogGroup, MethodName,
                     string.Format("Looking for Category ESIM_DELETED_PROF_LIST failed, status = {0}", Status)
-                    , TraceEventType.Error, AddTimeToLogMessage);
+                    , TraceEventType.Error, Test.AddTimeToLogMessage);
                 return Status;
             }
 
@@ -255,19 +263,19 @@ namespace CfcNexTest.Tests
                 Status = (int)CfcNexTestErrorCodes.DownloadSetIsMissingCategoryColumn;
                 parametricdata.ErrorMessage = string.Format("ESIM_DELETED_PROF_LIST COMMENT field is mandatory, must be a number, status= {0}",
                                                         Status);
-                Logger.LogMessage(LogGroup, MethodName, parametricdata.ErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, MethodName, parametricdata.ErrorMessage, TraceEventType.Error, Test.AddTimeToLogMessage);
                 return Status;
             }
 
             Logger.LogMessage(LogGroup, MethodName, string.Format("ESIM_DELETED_PROF_LIST has COMMENT field = {0}", DeleteProfileNames)
-                    , TraceEventType.Information, AddTimeToLogMessage);
+                    , TraceEventType.Information, Test.AddTimeToLogMessage);
 
             if (! int.TryParse(DeleteProfileNames, out NumberOfDeletedProfiles))
             {
                 Status = (int)CfcNexTestErrorCodes.DownloadSetInvalidDataFormat;
                 parametricdata.ErrorMessage = string.Format("COMMENT field value of ESIM_DELETED_PROF_LIST is not a number, status= {0}",
                                                         Status);
-                Logger.LogMessage(LogGroup, MethodName, parametricdata.ErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, MethodName, parametricdata.ErrorMessage, TraceEventType.Error, Test.AddTimeToLogMessage);
                 return Status;
             }
 
@@ -276,7 +284,7 @@ namespace CfcNexTest.Tests
                 Status = (int)CfcNexTestErrorCodes.Passed;
                 message = string.Format("ESIM_DELETED_PROF_LIST COMMENT field has value 0, No need to delete any profile");
                 
-                Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Information, AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Information, Test.AddTimeToLogMessage);
                 return Status;
             }
 
@@ -290,7 +298,7 @@ namespace CfcNexTest.Tests
                 Status = (int)CfcNexTestErrorCodes.ESimConfigureErrorProfileDeleteLpaTestMode;
                 parametricdata.ErrorMessage = string.Format("ESIM_DELETED_PROF_LIST has profiles to delete, configure recipe to have SetLpaTestMode as true, nstaus={0}",Status);
                 Logger.LogMessage(LogGroup, MethodName, parametricdata.ErrorMessage
-                    , TraceEventType.Error, AddTimeToLogMessage);
+                    , TraceEventType.Error, Test.AddTimeToLogMessage);
                 return Status;
             }
 
@@ -312,12 +320,12 @@ namespace CfcNexTest.Tests
                 message = string.Format("ESIM_DELETED_PROF_LIST VERSION field is mandatory if COMMENT field value is not 0, status= {0}",
                     Status);
                 parametricdata.ErrorMessage = message;
-                Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, Test.AddTimeToLogMessage);
                 return Status;
             }
 
             Logger.LogMessage(LogGroup, MethodName, string.Format("ESIM_DELETED_PROF_LIST has VERSION field = {0}", DeleteProfileNames)
-                , TraceEventType.Information, AddTimeToLogMessage);
+                , TraceEventType.Information, Test.AddTimeToLogMessage);
 
             // The names are lower-cased and split on ',' with no trimming. "a, b" keeps a leading
             // space in " b", and "a,,b" fails on the empty entry.
@@ -327,12 +335,12 @@ namespace CfcNexTest.Tests
             {
                 message = string.Format("ESIM_DELETED_PROF_LIST: the number of eSIM cards does not match the number of profile names!");
                 parametricdata.ErrorMessage = message;
-                Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, Test.AddTimeToLogMessage);
                 Status = (int)CfcNexTestErrorCodes.DownloadSetInvalidDataFormat;
                 return Status;
             }
             Logger.LogMessage(LogGroup, MethodName, string.Format("Expected Profile Name is {0}", DeleteProfileNames)
-                , TraceEventType.Information, AddTimeToLogMessage);
+                , TraceEventType.Information, Test.AddTimeToLogMessage);
 
             foreach (string one in ProfileNames)
             {
@@ -341,7 +349,7 @@ namespace CfcNexTest.Tests
                     Status = (int)CfcNexTestErrorCodes.DownloadSetInvalidDataFormat;
                     parametricdata.ErrorMessage = string.Format("ESIM_DELETED_PROF_LIST: a profile name in the eSIM profile list is empty!");
                     Logger.LogMessage(LogGroup, MethodName, parametricdata.ErrorMessage, 
-                        TraceEventType.Error, AddTimeToLogMessage);
+                        TraceEventType.Error, Test.AddTimeToLogMessage);
                     return Status;
                 }
 
@@ -352,16 +360,16 @@ namespace CfcNexTest.Tests
                 if (one.Length < ExpectedSimLength)
                 {
                     Logger.LogMessage(LogGroup, MethodName, string.Format("Deleted Profile Name is {0}", one)
-                        , TraceEventType.Information, AddTimeToLogMessage);
+                        , TraceEventType.Information, Test.AddTimeToLogMessage);
                 }
                 else
                 {
                     Logger.LogMessage(LogGroup, MethodName, string.Format("Deleted Profile ICCID is {0}", one)
-                        , TraceEventType.Information, AddTimeToLogMessage);
+                        , TraceEventType.Information, Test.AddTimeToLogMessage);
                 }
             }
 
-            Logger.LogMessage(LogGroup, MethodName, "exit...", TraceEventType.Information, AddTimeToLogMessage);
+            Logger.LogMessage(LogGroup, MethodName, "exit...", TraceEventType.Information, Test.AddTimeToLogMessage);
             return Status;
         }
 
@@ -374,7 +382,7 @@ namespace CfcNexTest.Tests
         internal int ReadESimEidIccid(ref string esimeid, ref string esimiccid, ref ParametricDataStruct parametricdata)
         {
             string MethodName = System.Reflection.MethodBase.GetCurrentMethod().Name;
-            Logger.LogMessage(LogGroup, MethodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
+            Logger.LogMessage(LogGroup, MethodName, "enter...", TraceEventType.Information, Test.AddTimeToLogMessage);
             int ApkResult = (int)CfcNexTestErrorCodes.UnexpectedError;
             int RetryCount = 0;
             int RetryLimit = 3;
@@ -408,7 +416,7 @@ namespace CfcNexTest.Tests
                 {
                     ApkResult = Command1.Execute();
                     Logger.LogMessage(LogGroup, MethodName, string.Format("TELL ESIM ESIM_EID, apkstatus={0}", ApkResult)
-                        , TraceEventType.Information, AddTimeToLogMessage);
+                        , TraceEventType.Information, Test.AddTimeToLogMessage);
 
                     string apkResult = Command1.GetResponseParameterValue("RESULT");
                     if (ApkResult == 0 && apkResult.Equals("PASS", StringComparison.InvariantCultureIgnoreCase))
@@ -419,7 +427,7 @@ namespace CfcNexTest.Tests
                             esimeid = result;
                             FlagEidRead = true;
                             Logger.LogMessage(LogGroup, MethodName, string.Format("eSIM EID is {0}", result)
-                                , TraceEventType.Information, AddTimeToLogMessage);
+                                , TraceEventType.Information, Test.AddTimeToLogMessage);
                         }
                     }
                 }
@@ -428,26 +436,26 @@ namespace CfcNexTest.Tests
                     Thread.Sleep(WaitForTellCmdExecute_ms);
                     ApkResult = Command2.Execute();
                     Logger.LogMessage(LogGroup, MethodName, string.Format("TELL ESIM ESIM_ICCID, apkstatus={0}", ApkResult)
-                        , TraceEventType.Information, AddTimeToLogMessage);
+                        , TraceEventType.Information, Test.AddTimeToLogMessage);
 
                     string apkResult = Command2.GetResponseParameterValue("RESULT");
                     if (ApkResult == 0 && apkResult.Equals("PASS",StringComparison.InvariantCultureIgnoreCase))
                     {
                         string result = Command2.GetResponseParameterValue("ENABLED_PROFILE_ICCID");
                         Logger.LogMessage(LogGroup, MethodName, string.Format("GET_ENABLED_PROFILE_ICCID returned <{0}>", string.IsNullOrEmpty(result)?"null":result)
-                                , TraceEventType.Information, AddTimeToLogMessage);
+                                , TraceEventType.Information, Test.AddTimeToLogMessage);
                         if (!string.IsNullOrEmpty(result) && result.Length == ExpectedSimLength)
                         {
                             esimiccid = result;
                             FlagIccidRead = true;
                             Logger.LogMessage(LogGroup, MethodName, string.Format("eSIM Default Enabled ICCID is {0}", result)
-                                , TraceEventType.Information, AddTimeToLogMessage);
+                                , TraceEventType.Information, Test.AddTimeToLogMessage);
                         }
                         else if ( ExpectEnabledProfile.ToLower().Equals("none") )
                         {
                             FlagIccidRead = true;
                             Logger.LogMessage(LogGroup, MethodName, string.Format("eSIM has no Enabled ICCID, this is fine on re-run units for profile <{0}>", ExpectEnabledProfile)
-                                , TraceEventType.Information, AddTimeToLogMessage);
+                                , TraceEventType.Information, Test.AddTimeToLogMessage);
                         }
                     }
                 }
@@ -467,7 +475,7 @@ namespace CfcNexTest.Tests
                 {
                     StatusEid = (int)CfcNexTestErrorCodes.Passed;
                     Logger.LogMessage(LogGroup, MethodName, string.Format("eSIM No Default Enabled ICCID is available. Check it in Profile List."),
-                                   TraceEventType.Information, AddTimeToLogMessage);
+                                   TraceEventType.Information, Test.AddTimeToLogMessage);
 
                 }
                 else
@@ -476,11 +484,11 @@ namespace CfcNexTest.Tests
                     parametricdata.ErrorMessage = string.Format("Failed to read ESIM EID or ENABLED_PROFILE_ICCID from phone, nstatus = {0}", StatusEid);
                 
                     Logger.LogMessage(LogGroup, MethodName, parametricdata.ErrorMessage
-                        , TraceEventType.Error, AddTimeToLogMessage);
+                        , TraceEventType.Error, Test.AddTimeToLogMessage);
                 }
             }
 
-            Logger.LogMessage(LogGroup, MethodName, "exit...", TraceEventType.Information, AddTimeToLogMessage);
+            Logger.LogMessage(LogGroup, MethodName, "exit...", TraceEventType.Information, Test.AddTimeToLogMessage);
             return StatusEid;
         }
 
@@ -489,7 +497,7 @@ namespace CfcNexTest.Tests
         {
             string MethodName = System.Reflection.MethodBase.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, MethodName, "enter...", TraceEventType.Information
-                        , AddTimeToLogMessage);
+                        , Test.AddTimeToLogMessage);
             int Status = (int)CfcNexTestErrorCodes.UnexpectedError;
             int ApkResult = (int)CfcNexTestErrorCodes.UnexpectedError;
             int LoopCount = 0;
@@ -518,7 +526,7 @@ namespace CfcNexTest.Tests
                 ApkResult = SetLpaTestMode.Execute();
                 string rsp = SetLpaTestMode.GetResponseParameterValue("RESULT");
                 Logger.LogMessage(LogGroup, MethodName, string.Format("TELL ESIM SET_LPA_TEST_MODE for Enable, apkstatus={0}, result is {1}", ApkResult, rsp)
-                    , TraceEventType.Information, AddTimeToLogMessage);
+                    , TraceEventType.Information, Test.AddTimeToLogMessage);
 
                 // The device gets 2 s to apply the mode change before it is polled.
                 Thread.Sleep(2000); 
@@ -530,20 +538,20 @@ namespace CfcNexTest.Tests
                 ApkResult = GetLpaTestMode.Execute();
                 string apkResult = GetLpaTestMode.GetResponseParameterValue("RESULT");
                 Logger.LogMessage(LogGroup, MethodName, string.Format("TELL ESIM GET_LPA_TEST_MODE, apkstatus={0}, result is {1}", ApkResult, apkResult)
-                    , TraceEventType.Information, AddTimeToLogMessage);
+                    , TraceEventType.Information, Test.AddTimeToLogMessage);
                 if (ApkResult == 0 && apkResult.Equals("PASS", StringComparison.InvariantCultureIgnoreCase))
                 {
                     string testmode = GetLpaTestMode.GetResponseParameterValue("TEST_MODE_STATUS");
                     if (!string.IsNullOrEmpty(testmode))
                     {
                         Logger.LogMessage(LogGroup, MethodName, string.Format("Get TEST_MODE_STATUS status={0}", testmode),
-                            TraceEventType.Information,AddTimeToLogMessage);
+                            TraceEventType.Information,Test.AddTimeToLogMessage);
 
                         if (this.SetLpaTestMode && testmode.Equals("1"))
                         {
                             FlagLpaTestModeSet = true;
                             Logger.LogMessage(LogGroup, MethodName, string.Format("LPA Test Mode is enabled"), 
-                                TraceEventType.Information,AddTimeToLogMessage);
+                                TraceEventType.Information,Test.AddTimeToLogMessage);
 
                             Status = (int)CfcNexTestErrorCodes.Passed;
                             break;
@@ -553,7 +561,7 @@ namespace CfcNexTest.Tests
                             FlagLpaTestModeSet = false;
 
                             Logger.LogMessage(LogGroup, MethodName, string.Format("LPA Test Mode is disabled"),
-                                TraceEventType.Information, AddTimeToLogMessage);
+                                TraceEventType.Information, Test.AddTimeToLogMessage);
 
                             Status = (int)CfcNexTestErrorCodes.Passed;
                             break;
@@ -564,7 +572,7 @@ namespace CfcNexTest.Tests
                             ApkResult = SetLpaTestMode.Execute();
                             apkResult = SetLpaTestMode.GetResponseParameterValue("RESULT");
                             Logger.LogMessage(LogGroup, MethodName, string.Format("TELL ESIM SET_LPA_TEST_MODE for Enable, apkstatus={0}, result is {1}", ApkResult, apkResult)
-                                , TraceEventType.Information, AddTimeToLogMessage);
+                                , TraceEventType.Information, Test.AddTimeToLogMessage);
 
                             Thread.Sleep(2000);
                         }
@@ -572,13 +580,13 @@ namespace CfcNexTest.Tests
                     else
                     {
                         Logger.LogMessage(LogGroup, MethodName, string.Format("Failed to get TEST_MODE_STATUS data"), 
-                            TraceEventType.Information,AddTimeToLogMessage);
+                            TraceEventType.Information,Test.AddTimeToLogMessage);
                     }
                 }
                 else
                 {
                     Logger.LogMessage(LogGroup, MethodName, string.Format("GET_LPA_TEST_MODE command failed"),
-                        TraceEventType.Information,AddTimeToLogMessage);
+                        TraceEventType.Information,Test.AddTimeToLogMessage);
                 }
 
                 Thread.Sleep(1000);
@@ -590,11 +598,11 @@ namespace CfcNexTest.Tests
             {
                 Status = (int)CfcNexTestErrorCodes.ESimConfigureErrorSetLpaTestMode;
                 parametricdata.ErrorMessage = string.Format("Timeout to set proper LPA Test Mode with  nstatus={0}", Status);
-                Logger.LogMessage(LogGroup, MethodName, parametricdata.ErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, MethodName, parametricdata.ErrorMessage, TraceEventType.Error, Test.AddTimeToLogMessage);
             }
 
             Logger.LogMessage(LogGroup, MethodName, "exit...", TraceEventType.Information
-                        , AddTimeToLogMessage);
+                        , Test.AddTimeToLogMessage);
 
             return Status;
         }
@@ -605,7 +613,7 @@ namespace CfcNexTest.Tests
         {
             string MethodName = System.Reflection.MethodBase.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, MethodName, "enter...", TraceEventType.Information
-                        , AddTimeToLogMessage);
+                        , Test.AddTimeToLogMessage);
             int Status = (int)CfcNexTestErrorCodes.UnexpectedError;
             int ApkResult = (int)CfcNexTestErrorCodes.UnexpectedError;
             int LoopCount = 0;
@@ -634,7 +642,7 @@ namespace CfcNexTest.Tests
                 ApkResult = SetLpaTestMode.Execute();
                 string rsp = SetLpaTestMode.GetResponseParameterValue("RESULT");
                 Logger.LogMessage(LogGroup, MethodName, string.Format("TELL ESIM SET_LPA_TEST_MODE for Enable, apkstatus={0}, result is {1}", ApkResult, rsp)
-                    , TraceEventType.Information, AddTimeToLogMessage);
+                    , TraceEventType.Information, Test.AddTimeToLogMessage);
 
                 Thread.Sleep(2000);
             }
@@ -645,21 +653,21 @@ namespace CfcNexTest.Tests
                 ApkResult = GetLpaTestMode.Execute();
                 string apkResult = GetLpaTestMode.GetResponseParameterValue("RESULT");
                 Logger.LogMessage(LogGroup, MethodName, string.Format("TELL ESIM GET_LPA_TEST_MODE, apkstatus={0}, result is {1}", ApkResult, apkResult)
-                    , TraceEventType.Information, AddTimeToLogMessage);
+                    , TraceEventType.Information, Test.AddTimeToLogMessage);
                 if (ApkResult == 0 && apkResult.Equals("PASS", StringComparison.InvariantCultureIgnoreCase))
                 {
                     string testmode = GetLpaTestMode.GetResponseParameterValue("TEST_MODE_STATUS");
                     if (!string.IsNullOrEmpty(testmode))
                     {
                         Logger.LogMessage(LogGroup, MethodName, string.Format("Get TEST_MODE_STATUS data = {0}", testmode), 
-                            TraceEventType.Information,AddTimeToLogMessage);
+                            TraceEventType.Information,Test.AddTimeToLogMessage);
 
                         if (testmode.Equals("0"))
                         {
                             FlagLpaTestModeSet = false;
 
                             Logger.LogMessage(LogGroup, MethodName, string.Format("LPA Test Mode is disabled"),
-                                TraceEventType.Information,AddTimeToLogMessage);
+                                TraceEventType.Information,Test.AddTimeToLogMessage);
 
                             Status = (int)CfcNexTestErrorCodes.Passed;
                             break;
@@ -670,7 +678,7 @@ namespace CfcNexTest.Tests
                             ApkResult = SetLpaTestMode.Execute();
                             apkResult = SetLpaTestMode.GetResponseParameterValue("RESULT");
                             Logger.LogMessage(LogGroup, MethodName, string.Format("TELL ESIM SET_LPA_TEST_MODE for Disable, apkstatus={0}, result is {1}", ApkResult, apkResult)
-                                , TraceEventType.Information, AddTimeToLogMessage);
+                                , TraceEventType.Information, Test.AddTimeToLogMessage);
 
                             Thread.Sleep(2000);
                         }
@@ -678,13 +686,13 @@ namespace CfcNexTest.Tests
                     else
                     {
                         Logger.LogMessage(LogGroup, MethodName, string.Format("Failed to get TEST_MODE_STATUS data"), 
-                            TraceEventType.Information,AddTimeToLogMessage);
+                            TraceEventType.Information,Test.AddTimeToLogMessage);
                     }
                 }
                 else
                 {
                     Logger.LogMessage(LogGroup, MethodName, string.Format("GET_LPA_TEST_MODE command failed"), 
-                        TraceEventType.Information,AddTimeToLogMessage);
+                        TraceEventType.Information,Test.AddTimeToLogMessage);
                 }
 
                 Thread.Sleep(1000);
@@ -696,11 +704,11 @@ namespace CfcNexTest.Tests
             {
                 Status = (int)CfcNexTestErrorCodes.ESimConfigureErrorSetLpaTestMode;
                 parametricdata.ErrorMessage = string.Format("Timeout to disable LPA Test Mode with  nstatus={0}", Status);
-                Logger.LogMessage(LogGroup, MethodName, parametricdata.ErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, MethodName, parametricdata.ErrorMessage, TraceEventType.Error, Test.AddTimeToLogMessage);
             }
 
             Logger.LogMessage(LogGroup, MethodName, "exit...", TraceEventType.Information
-                        , AddTimeToLogMessage);
+                        , Test.AddTimeToLogMessage);
 
             return Status;
         }
@@ -713,7 +721,7 @@ namespace CfcNexTest.Tests
         internal int ReadESimProfileList(ref ProfileData enabledprofile, ref List<ProfileData> profilelist, ref ParametricDataStruct parametricdata)
         {
             string MethodName = System.Reflection.MethodBase.GetCurrentMethod().Name;
-            Logger.LogMessage(LogGroup, MethodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
+            Logger.LogMessage(LogGroup, MethodName, "enter...", TraceEventType.Information, Test.AddTimeToLogMessage);
             bool FlagEnabled = false;
             bool FlagExpectedEnabled = false;
             int LoopCount = 0;
@@ -747,7 +755,7 @@ namespace CfcNexTest.Tests
                 Thread.Sleep(WaitForTellCmdExecute_ms);
                 string apkResult = GetProfileList.GetResponseParameterValue("RESULT");
                 Logger.LogMessage(LogGroup, MethodName, string.Format("TELL ESIM GET_ESIM_PROFILE_LIST, apkstatus={0}, result is {1}", ApkResult, apkResult)
-                    , TraceEventType.Information, AddTimeToLogMessage);
+                    , TraceEventType.Information, Test.AddTimeToLogMessage);
                 if (ApkResult == 0 && apkResult.Equals("PASS", StringComparison.InvariantCultureIgnoreCase))
                 {
                     int ProfileNumber = 0;
@@ -758,7 +766,7 @@ namespace CfcNexTest.Tests
                         // not caught here and reaches Execute's handler.
                         ProfileNumber = Convert.ToInt32(ProfileListLen);
                         Logger.LogMessage(LogGroup, MethodName, string.Format("eSIM Profile List Length is {0}", ProfileListLen)
-                            , TraceEventType.Information, AddTimeToLogMessage);
+                            , TraceEventType.Information, Test.AddTimeToLogMessage);
 
                         for (int i = 1; i <= ProfileNumber; i++)
                         {
@@ -771,7 +779,7 @@ namespace CfcNexTest.Tests
 
                             Logger.LogMessage(LogGroup, MethodName, string.Format("eSIM Profile {0}: ID={1}, Status={2}, Name={3}, Iccid={4}",
                                 i, profile.ProfileID, profile.ProfileStatus, profile.ProfileName, profile.ProfileIccid)
-                                , TraceEventType.Information, AddTimeToLogMessage);
+                                , TraceEventType.Information, Test.AddTimeToLogMessage);
 
                             profilelist.Add(profile);
 
@@ -810,34 +818,34 @@ namespace CfcNexTest.Tests
                         //profile List must be with at leat more than 1 profiles left.
                         Status = (int)CfcNexTestErrorCodes.Passed;
                         Logger.LogMessage(LogGroup, MethodName, string.Format("No Enabled profile found, this is fine on re-run for targeted profile {0}",ExpectEnabledProfile), 
-                            TraceEventType.Information,AddTimeToLogMessage);
+                            TraceEventType.Information,Test.AddTimeToLogMessage);
                     }
                     else if (profilelist.Count >= NumberOfMinimumProfiles && NumberOfEnabledProfile == 0 || LoopCount >= LoopLimit)
                     {
                         Status = (int)CfcNexTestErrorCodes.Passed;
                         Logger.LogMessage(LogGroup, MethodName, string.Format("retry {0} times to pass reading profile list", LoopCount), 
-                            TraceEventType.Information,AddTimeToLogMessage);
+                            TraceEventType.Information,Test.AddTimeToLogMessage);
                     }
                     else
                     {
                         ApkResult = Rfrsh.Execute();
                         apkResult = Rfrsh.GetResponseParameterValue("RESULT");
                         Logger.LogMessage(LogGroup, MethodName, string.Format("TELL ESIM REFRESH, apkstatus={0}, result is {1}", ApkResult, apkResult)
-                            , TraceEventType.Information, AddTimeToLogMessage);
+                            , TraceEventType.Information, Test.AddTimeToLogMessage);
 
                         if ( ApkResult == 0 && apkResult.Equals("PASS", StringComparison.InvariantCultureIgnoreCase))
                         {
                             Logger.LogMessage(LogGroup, MethodName, string.Format("TELL ESIM REFRESH passed")
-                                , TraceEventType.Information, AddTimeToLogMessage);
+                                , TraceEventType.Information, Test.AddTimeToLogMessage);
                         }
                         else
                         {
                             Logger.LogMessage(LogGroup, MethodName, string.Format("TELL ESIM REFRESH failed and send again")
-                                , TraceEventType.Information, AddTimeToLogMessage);
+                                , TraceEventType.Information, Test.AddTimeToLogMessage);
                             ApkResult = Rfrsh.Execute();
                             apkResult = Rfrsh.GetResponseParameterValue("RESULT");
                             Logger.LogMessage(LogGroup, MethodName, string.Format("TELL ESIM REFRESH, apkstatus={0}, result is {1}", ApkResult, apkResult)
-                                , TraceEventType.Information, AddTimeToLogMessage);
+                                , TraceEventType.Information, Test.AddTimeToLogMessage);
                         }
                         Thread.Sleep(2000);
                     }
@@ -848,7 +856,7 @@ namespace CfcNexTest.Tests
             {
                 Logger.LogMessage(LogGroup, MethodName, string.Format("eSIM current Enabled Profile: ID={0}, Status={1}, Name={2}, Iccid={3}",
                 enabledprofile.ProfileID, enabledprofile.ProfileStatus, enabledprofile.ProfileName, enabledprofile.ProfileIccid)
-                , TraceEventType.Information, AddTimeToLogMessage);
+                , TraceEventType.Information, Test.AddTimeToLogMessage);
             }
             else
             {
@@ -864,11 +872,11 @@ namespace CfcNexTest.Tests
             {
                 Status = (int)CfcNexTestErrorCodes.ESimProfileFailedReadProfileList;
                 parametricdata.ErrorMessage = string.Format("ESim Profile List failed to retrieve, nstatus = {0}", Status);
-                Logger.LogMessage(LogGroup, MethodName, parametricdata.ErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, MethodName, parametricdata.ErrorMessage, TraceEventType.Error, Test.AddTimeToLogMessage);
             }
 
             Logger.LogMessage(LogGroup, MethodName, "exit..." , TraceEventType.Information
-                        , AddTimeToLogMessage);
+                        , Test.AddTimeToLogMessage);
             return Status;
         }
 
@@ -876,7 +884,7 @@ namespace CfcNexTest.Tests
         internal int SwitchToTargetedProfile(ProfileData switchedprofile, ref string simserialnumber, ref ParametricDataStruct parametricdata)
         {
             string MethodName = System.Reflection.MethodBase.GetCurrentMethod().Name;
-            Logger.LogMessage(LogGroup, MethodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
+            Logger.LogMessage(LogGroup, MethodName, "enter...", TraceEventType.Information, Test.AddTimeToLogMessage);
             int RetryLimit = 4;
             int Status = (int)CfcNexTestErrorCodes.UnexpectedError;
             int ApkResult = (int)CfcNexTestErrorCodes.UnexpectedError;
@@ -889,7 +897,7 @@ namespace CfcNexTest.Tests
                         string.Compare(switchedprofile.ProfileIccid, "00000000000000000000") == 0))
             {
                 string message = string.Format("Expected Profile ICCID is not valid: {0}", switchedprofile.ProfileIccid);
-                Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, Test.AddTimeToLogMessage);
                 parametricdata.ErrorMessage = message;
                 Status = (int)CfcNexTestErrorCodes.ESimProfileNotFoundForSwitch;
             }
@@ -898,7 +906,7 @@ namespace CfcNexTest.Tests
 
                 string message = string.Format("Profile name {0} ICCID {1}, should be null and -1 to disable profile", 
                     switchedprofile.ProfileName, switchedprofile.ProfileID);
-                Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, Test.AddTimeToLogMessage);
                 parametricdata.ErrorMessage = message;
                 Status = (int)CfcNexTestErrorCodes.ESimProfileListRecipeConfigError;
             }
@@ -907,7 +915,7 @@ namespace CfcNexTest.Tests
 
                 string message = string.Format("Expected Profile ICCID length is {0} and expected to be {1}",
                     switchedprofile.ProfileIccid.Length, ExpectedSimLength);
-                Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, Test.AddTimeToLogMessage);
                 parametricdata.ErrorMessage = message;
                 Status = (int)CfcNexTestErrorCodes.ESimProfileListRecipeConfigError;
             }
@@ -926,14 +934,14 @@ namespace CfcNexTest.Tests
                 Status = (int)CfcNexTestErrorCodes.UnexpectedError;
                 Logger.LogMessage(LogGroup, MethodName, string.Format("Switch to targeted Profile: ID={0}, Status={1}, Name={2}, Iccid=<{3}> ...",
                     switchedprofile.ProfileID, switchedprofile.ProfileStatus, switchedprofile.ProfileName, switchedprofile.ProfileIccid)
-                    , TraceEventType.Information, AddTimeToLogMessage);
+                    , TraceEventType.Information, Test.AddTimeToLogMessage);
                 try
                 {
                     do
                     {
                         Logger.LogMessage(LogGroup, MethodName, string.Format("Sending TELL ESIM {0} for profile <{1}>", AcitytyName, 
                             switchedprofile.ProfileName)
-                            , TraceEventType.Information, AddTimeToLogMessage);
+                            , TraceEventType.Information, Test.AddTimeToLogMessage);
                         Thread.Sleep(500);
                         ApkResult = SwitchProfile.Execute();
                         Thread.Sleep(500);
@@ -945,20 +953,20 @@ namespace CfcNexTest.Tests
                             Status = (int)CfcNexTestErrorCodes.Passed;
                             Logger.LogMessage(LogGroup, MethodName,
                                 string.Format("SWITCH command will be timeout for invalid <ID=-1> to disable an enabled profile"),
-                                TraceEventType.Information, AddTimeToLogMessage);
+                                TraceEventType.Information, Test.AddTimeToLogMessage);
                             Thread.Sleep(2000);
                         }
                         string apkResult = SwitchProfile.GetResponseParameterValue("RESULT");
                         Logger.LogMessage(LogGroup, MethodName, string.Format("TELL ESIM {0} switch profile {1}, apkstatus={2}, result={3}",
                             AcitytyName, switchedprofile.ProfileName, ApkResult, apkResult),
-                            TraceEventType.Information, AddTimeToLogMessage);
+                            TraceEventType.Information, Test.AddTimeToLogMessage);
                         if (ApkResult == 0 && apkResult.Equals("PASS", StringComparison.InvariantCultureIgnoreCase))
                         {
                             string switchresult = SwitchProfile.GetResponseParameterValue("SWITCH_RESULT");
                             if (!string.IsNullOrEmpty(switchresult))
                             {
                                 Logger.LogMessage(LogGroup, MethodName, string.Format("SWITCH_RESULT = {0}", switchresult), 
-                                    TraceEventType.Information, AddTimeToLogMessage);
+                                    TraceEventType.Information, Test.AddTimeToLogMessage);
                                 // Precedence makes this "0", or "2" only after the first try, or
                                 // any SWITCH_RESULT on the last allowed try. With RetryLimit 4,
                                 // the last try is LoopCount 3, so that try is always taken as
@@ -969,25 +977,25 @@ namespace CfcNexTest.Tests
                                     Status = (int)CfcNexTestErrorCodes.Passed;
                                     Logger.LogMessage(LogGroup, MethodName,string.Format("eSIM Profile Switched for <ID={0}, Name={1}, Iccid={2}>", 
                                         switchedprofile.ProfileID, switchedprofile.ProfileName, switchedprofile.ProfileIccid),
-                                        TraceEventType.Information, AddTimeToLogMessage);
+                                        TraceEventType.Information, Test.AddTimeToLogMessage);
                                     break;
                                 }
                                 else
                                 {
                                     Logger.LogMessage(LogGroup, MethodName, string.Format("Switch is not successful, wait for retry ..."),
-                                        TraceEventType.Warning, AddTimeToLogMessage);
+                                        TraceEventType.Warning, Test.AddTimeToLogMessage);
                                 }
                             }
                             else
                             {
                                 Logger.LogMessage(LogGroup, MethodName, string.Format("Failed to get SWITCH_RESULT data, wait for retry ..."),
-                                    TraceEventType.Warning, AddTimeToLogMessage);
+                                    TraceEventType.Warning, Test.AddTimeToLogMessage);
                             }
                         }
                         else
                         {
                             Logger.LogMessage(LogGroup, MethodName, string.Format("Failed to get RESULT data, wait for retry ..."),
-                                TraceEventType.Warning, AddTimeToLogMessage);
+                                TraceEventType.Warning, Test.AddTimeToLogMessage);
                         }
 
                         // The "none" case is marked passed again after the response checks, so a
@@ -998,7 +1006,7 @@ namespace CfcNexTest.Tests
                             Status = (int)CfcNexTestErrorCodes.Passed;
                             Logger.LogMessage(LogGroup, MethodName, 
                                 string.Format("This is for disable profile case, which will ignor error"),
-                                TraceEventType.Information, AddTimeToLogMessage);
+                                TraceEventType.Information, Test.AddTimeToLogMessage);
                         }
                         LoopCount++;
                     } while (Status != (int)CfcNexTestErrorCodes.Passed && LoopCount < RetryLimit);
@@ -1007,21 +1015,21 @@ namespace CfcNexTest.Tests
                     {
                         Status = (int)CfcNexTestErrorCodes.ESimProfileSwitchFailed;
                         parametricdata.ErrorMessage = string.Format("Timeout to SWITCH to configured profile with nstatus={0}", Status);
-                        Logger.LogMessage(LogGroup, MethodName, parametricdata.ErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
+                        Logger.LogMessage(LogGroup, MethodName, parametricdata.ErrorMessage, TraceEventType.Error, Test.AddTimeToLogMessage);
                     }
                     else
                     {
                         Logger.LogMessage(LogGroup, MethodName,
-                            string.Format("eSIM Profile Switche completed with loop count {0}", LoopCount), TraceEventType.Information, AddTimeToLogMessage);
+                            string.Format("eSIM Profile Switche completed with loop count {0}", LoopCount), TraceEventType.Information, Test.AddTimeToLogMessage);
                         Thread.Sleep(2000);
                     }
                 }
                 catch (Exception ex)
                 {
-                    Logger.LogMessage(LogGroup, MethodName, string.Format("Exception raised in executing SWITCH command"), TraceEventType.Error, AddTimeToLogMessage);
+                    Logger.LogMessage(LogGroup, MethodName, string.Format("Exception raised in executing SWITCH command"), TraceEventType.Error, Test.AddTimeToLogMessage);
                     string message = string.Format("Exception Message {0}, Stack Trace {1}",
                         ex.Message, ex.StackTrace);
-                    Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, AddTimeToLogMessage);
+                    Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, Test.AddTimeToLogMessage);
                 }
             }
             else if (!(switchedprofile.ProfileIccid.Equals(simserialnumber)))
@@ -1029,7 +1037,7 @@ namespace CfcNexTest.Tests
                 Status = (int)CfcNexTestErrorCodes.ESimProfileNotFoundForSwitch;
                 string message = string.Format("Expected Switched ICCID <{0}> mis-match the Enabled in profile list <{1}>, nstatus = {2}",
                     simserialnumber, switchedprofile.ProfileIccid, Status);
-                Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, Test.AddTimeToLogMessage);
                 parametricdata.ErrorMessage = message;
             }
             else
@@ -1037,17 +1045,17 @@ namespace CfcNexTest.Tests
                 Status = (int)CfcNexTestErrorCodes.Passed;
                 simserialnumber = switchedprofile.ProfileIccid;
                 Logger.LogMessage(LogGroup, MethodName, string.Format("targeted profile {0} is already enabled", switchedprofile.ProfileName),
-                TraceEventType.Information, AddTimeToLogMessage);
+                TraceEventType.Information, Test.AddTimeToLogMessage);
             }
 
-            Logger.LogMessage(LogGroup, MethodName, "exit...", TraceEventType.Information, AddTimeToLogMessage);
+            Logger.LogMessage(LogGroup, MethodName, "exit...", TraceEventType.Information, Test.AddTimeToLogMessage);
             return Status;
         }
 
         internal int DeleteTargetedProfileList(List<ProfileData> deletedprofilelist, ref ParametricDataStruct parametricdata)
         {
             string MethodName = System.Reflection.MethodBase.GetCurrentMethod().Name;
-            Logger.LogMessage(LogGroup, MethodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
+            Logger.LogMessage(LogGroup, MethodName, "enter...", TraceEventType.Information, Test.AddTimeToLogMessage);
             int RetryLimit = 3;
             int Status = (int)CfcNexTestErrorCodes.UnexpectedError;
             int ApkResult = (int)CfcNexTestErrorCodes.UnexpectedError;
@@ -1061,7 +1069,7 @@ namespace CfcNexTest.Tests
                     Thread.Sleep(500);
                     Logger.LogMessage(LogGroup, MethodName, string.Format("Delete Profile: ID={0}, Status={1}, Name={2}, Iccid={3}",
                         deleteprofile.ProfileID, deleteprofile.ProfileStatus, deleteprofile.ProfileName, deleteprofile.ProfileIccid)
-                        , TraceEventType.Information, AddTimeToLogMessage);
+                        , TraceEventType.Information, Test.AddTimeToLogMessage);
 
                     // An enabled profile is refused only when it is also the switch target. Other
                     // enabled profiles are sent the delete command.
@@ -1069,7 +1077,7 @@ namespace CfcNexTest.Tests
                     {
                         Status = (int)CfcNexTestErrorCodes.ESimProfileDeleteEnabledProfile;
                         string message = string.Format("ESim Profile Deleted included the enabled one, nstatus = {0}", Status);
-                        Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, AddTimeToLogMessage);
+                        Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, Test.AddTimeToLogMessage);
                         parametricdata.ErrorMessage = message;
                         break;
                     }
@@ -1097,14 +1105,14 @@ namespace CfcNexTest.Tests
                             Logger.LogMessage(LogGroup, MethodName,
                                 string.Format("TELL {0} delete profile {1}, apkstatus={2}, result={3}",
                                 DeleteCommand, deleteprofile.ProfileName, ApkResult, apkResult),
-                                TraceEventType.Information, AddTimeToLogMessage);
+                                TraceEventType.Information, Test.AddTimeToLogMessage);
                             if (ApkResult == 0 && apkResult.Equals("PASS", StringComparison.InvariantCultureIgnoreCase))
                             {
                                 string deleteresult = DeleteProfile.GetResponseParameterValue("DELETE_RESULT");
                                 if (!string.IsNullOrEmpty(deleteresult))
                                 {
                                     Logger.LogMessage(LogGroup, MethodName, string.Format("DELETE_RESULT = {0}", deleteresult), 
-                                            TraceEventType.Information, AddTimeToLogMessage);
+                                            TraceEventType.Information, Test.AddTimeToLogMessage);
                                     // DELETE_RESULT "0" and "2" both count as done. "2" is
                                     // accepted so a retried delete of a profile that is already
                                     // gone still passes.
@@ -1122,7 +1130,7 @@ namespace CfcNexTest.Tests
                                     Logger.LogMessage(LogGroup, MethodName,
                                         string.Format("TELL {0} delete profile {1}, apkstatus={2}, result={3}",
                                         DeleteCommand, deleteprofile.ProfileName, ApkResult, apkResult),
-                                        TraceEventType.Information, AddTimeToLogMessage);
+                                        TraceEventType.Information, Test.AddTimeToLogMessage);
                                     deleteresult = DeleteProfile.GetResponseParameterValue("DELETE_RESULT");
                                     Status = (int)CfcNexTestErrorCodes.Passed;
                                 }
@@ -1135,7 +1143,7 @@ namespace CfcNexTest.Tests
                         {
                             Status = (int)CfcNexTestErrorCodes.ESimProfileDeletedFailed;
                             string message = string.Format("Timeout to DETLET profile failed, nstatus = {0}", Status);
-                            Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, AddTimeToLogMessage);
+                            Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, Test.AddTimeToLogMessage);
                             parametricdata.ErrorMessage = message;
                             break;
                         }
@@ -1144,7 +1152,7 @@ namespace CfcNexTest.Tests
 
                 if (Status == (int)CfcNexTestErrorCodes.Passed)
                 {
-                    Logger.LogMessage(LogGroup, MethodName, string.Format("Deleting profiles are completed!"), TraceEventType.Information, AddTimeToLogMessage);
+                    Logger.LogMessage(LogGroup, MethodName, string.Format("Deleting profiles are completed!"), TraceEventType.Information, Test.AddTimeToLogMessage);
                     Thread.Sleep(1000);
                 }
             }
@@ -1152,16 +1160,16 @@ namespace CfcNexTest.Tests
             {
                 Status = (int)CfcNexTestErrorCodes.Passed;
                 Logger.LogMessage(LogGroup, MethodName, string.Format("No Deleted profiles are found so that no Delete executed")
-                    , TraceEventType.Information, AddTimeToLogMessage);
+                    , TraceEventType.Information, Test.AddTimeToLogMessage);
             }
 
-            Logger.LogMessage(LogGroup, MethodName, "exit...", TraceEventType.Information, AddTimeToLogMessage);
+            Logger.LogMessage(LogGroup, MethodName, "exit...", TraceEventType.Information, Test.AddTimeToLogMessage);
             return Status;
         }
         public override int Execute(string testname, int portNumber, testcommandsharp.testcommandclass testcommandsharp, ref ParametricDataStruct parametricdata)
         {
             String MethodName = System.Reflection.MethodBase.GetCurrentMethod().Name;
-            Logger.LogMessage(LogGroup, MethodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
+            Logger.LogMessage(LogGroup, MethodName, "enter...", TraceEventType.Information, Test.AddTimeToLogMessage);
 
             int Status = (int)CfcNexTestErrorCodes.Passed;
             int ApkResult = 0;
@@ -1185,7 +1193,7 @@ namespace CfcNexTest.Tests
             {
                 NumberOfMinimumProfiles = MinNumberOfRequiredProfle;
                 Logger.LogMessage(LogGroup, MethodName, string.Format("Recipe configured MinNumberOfRequiredProfle = {0} so profile list length >= {1}", MinNumberOfRequiredProfle, NumberOfMinimumProfiles)
-                    , TraceEventType.Information, AddTimeToLogMessage);
+                    , TraceEventType.Information, Test.AddTimeToLogMessage);
 
                 // A required minimum of two or more profiles is accepted only with LPA test mode
                 // on.
@@ -1193,7 +1201,7 @@ namespace CfcNexTest.Tests
                 {
                     Status = (int)CfcNexTestErrorCodes.ESimConfigureErrorProfileDeleteLpaTestMode;
                     Logger.LogMessage(LogGroup, MethodName, string.Format("Recipe must configure SetLpaTestMode=true for profile list length >= 2")
-                        , TraceEventType.Error, AddTimeToLogMessage);
+                        , TraceEventType.Error, Test.AddTimeToLogMessage);
                     return Status;
                 }
 
@@ -1202,7 +1210,7 @@ namespace CfcNexTest.Tests
                 {
                     Logger.LogMessage(LogGroup, MethodName,
                         string.Format("Failed to get ESIM_PROFILE_ENABLED information from Download Set Data, nstatus = {0}", Status),
-                        TraceEventType.Error, AddTimeToLogMessage);
+                        TraceEventType.Error, Test.AddTimeToLogMessage);
                     return Status;
                 }
 
@@ -1211,7 +1219,7 @@ namespace CfcNexTest.Tests
                 {
                     Logger.LogMessage(LogGroup, MethodName,
                         string.Format("Failed to get ESIM_DELETED_PROF_LIST information from Download Set Data, nstatus = {0}", Status),
-                        TraceEventType.Error, AddTimeToLogMessage);
+                        TraceEventType.Error, Test.AddTimeToLogMessage);
                     return Status;
                 }
 
@@ -1227,7 +1235,7 @@ namespace CfcNexTest.Tests
                     {
                         parametricdata.ErrorMessage = string.Format("Network Configuration not found for port {0}", portNumber);
                     }
-                    Logger.LogMessage(LogGroup, MethodName, parametricdata.ErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
+                    Logger.LogMessage(LogGroup, MethodName, parametricdata.ErrorMessage, TraceEventType.Error, Test.AddTimeToLogMessage);
                     return Status;
                 }
 
@@ -1236,8 +1244,8 @@ namespace CfcNexTest.Tests
                 {
                     UpdateTestProgress(portNumber, "waiting for APK lock");
                 }
-                Logger.LogMessage(LogGroup, MethodName, "waiting for APK execute lock...", TraceEventType.Information, AddTimeToLogMessage);
-                Logger.LogMessage(LogGroup, MethodName, string.Format("using IP Address {0} to connect APK", ipaddress), TraceEventType.Information, AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, MethodName, "waiting for APK execute lock...", TraceEventType.Information, Test.AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, MethodName, string.Format("using IP Address {0} to connect APK", ipaddress), TraceEventType.Information, Test.AddTimeToLogMessage);
                 if (UpdateTestProgress != null)
                 {
                     UpdateTestProgress(portNumber, "executing APK test");
@@ -1251,11 +1259,11 @@ namespace CfcNexTest.Tests
                 Thread.Sleep(500); //wait for APK execution
                 FlagConnected = true;
                 Logger.LogMessage(LogGroup, MethodName, string.Format("START ESIM, apkstatus={0}", ApkResult)
-                    , TraceEventType.Information, AddTimeToLogMessage);
+                    , TraceEventType.Information, Test.AddTimeToLogMessage);
 
                 Thread.Sleep(WaitForTellCmdExecute_ms);//wait for APK execution
                 Logger.LogMessage(LogGroup, MethodName, string.Format("set LPA Test Mode as recipe configured {0}",this.SetLpaTestMode?"true":"false")
-                    , TraceEventType.Information, AddTimeToLogMessage);
+                    , TraceEventType.Information, Test.AddTimeToLogMessage);
 
                 // EnableEsimLpaTestMode also runs when SetLpaTestMode is false. In that case it
                 // only waits until the device reports mode 0.
@@ -1263,7 +1271,7 @@ namespace CfcNexTest.Tests
                 if (Status == (int)CfcNexTestErrorCodes.Passed)
                 {
                     Logger.LogMessage(LogGroup, MethodName, string.Format("read eSIM EID and ICCID")
-                        , TraceEventType.Information, AddTimeToLogMessage);
+                        , TraceEventType.Information, Test.AddTimeToLogMessage);
                     // Each later step runs only if every earlier step passed, and Status carries
                     // the first failure through to cleanup.
                     Status = ReadESimEidIccid(ref EsimId, ref SimSerialNumber, ref parametricdata);
@@ -1272,7 +1280,7 @@ namespace CfcNexTest.Tests
                 if (Status == (int)CfcNexTestErrorCodes.Passed)
                 {
                     Logger.LogMessage(LogGroup, MethodName, string.Format("read profile list")
-                        , TraceEventType.Information, AddTimeToLogMessage);
+                        , TraceEventType.Information, Test.AddTimeToLogMessage);
                     Status = ReadESimProfileList(ref CurrentEnabledProfile, ref EnabledProfileList, ref parametricdata);
                 }
 
@@ -1281,7 +1289,7 @@ namespace CfcNexTest.Tests
                     if (NumberOfDeletedProfiles > 0 || NumberOfEnabledProfile > 0)
                     {
                         Logger.LogMessage(LogGroup, MethodName, 
-                            string.Format("identify Deleted profiles or Switch profile if needed ..."), TraceEventType.Information, AddTimeToLogMessage);
+                            string.Format("identify Deleted profiles or Switch profile if needed ..."), TraceEventType.Information, Test.AddTimeToLogMessage);
                         foreach (ProfileData one in EnabledProfileList)
                         {
                             if (one.ProfileStatus.ToLower().Equals("enabled"))
@@ -1289,7 +1297,7 @@ namespace CfcNexTest.Tests
                                 EnabledCheckList.Add(one);
                                 Logger.LogMessage(LogGroup, MethodName, string.Format("eSIM Default Enabled Profile: ID={0}, Status={1}, Name={2}, Iccid={3}",
                                     one.ProfileID, one.ProfileStatus, one.ProfileName, one.ProfileIccid)
-                                    , TraceEventType.Information, AddTimeToLogMessage);
+                                    , TraceEventType.Information, Test.AddTimeToLogMessage);
                             }
 
                             // Only the first profile whose name matches ExpectEnabledProfile
@@ -1303,14 +1311,14 @@ namespace CfcNexTest.Tests
                                 FlagExpectedEnabledFound = true;
                                 Logger.LogMessage(LogGroup, MethodName, string.Format("Switch Profile is found: ID={0}, Status={1}, Name={2}, Iccid={3}",
                                     one.ProfileID, one.ProfileStatus, one.ProfileName, one.ProfileIccid)
-                                    , TraceEventType.Information, AddTimeToLogMessage);
+                                    , TraceEventType.Information, Test.AddTimeToLogMessage);
                                 // A target that is already enabled needs no switch. It is then
                                 // only verified in SwitchToTargetedProfile's sense by later steps.
                                 if (!SwitchedProfile.ProfileStatus.ToLower().Equals("enabled"))
                                 {
                                     FlagSwitch = true;
                                     Logger.LogMessage(LogGroup, MethodName, 
-                                        string.Format("Enabled profile is not the Switched one, SWITCH execution is needed."), TraceEventType.Information, AddTimeToLogMessage);
+                                        string.Format("Enabled profile is not the Switched one, SWITCH execution is needed."), TraceEventType.Information, Test.AddTimeToLogMessage);
                                 }
                             }
 
@@ -1327,7 +1335,7 @@ namespace CfcNexTest.Tests
                                         Logger.LogMessage(LogGroup, MethodName,
                                             string.Format("This is a deleted profile: ID={0}, Status={1}, Name={2}, Iccid={3}",
                                             one.ProfileID, one.ProfileStatus, one.ProfileName, one.ProfileIccid)
-                                            , TraceEventType.Information, AddTimeToLogMessage);
+                                            , TraceEventType.Information, Test.AddTimeToLogMessage);
                                         // This test uses SwitchedProfile only after it is found. A
                                         // delete entry naming the target is caught only when the
                                         // target comes earlier in the list than, or is, this
@@ -1336,7 +1344,7 @@ namespace CfcNexTest.Tests
                                         {
                                             FlagDelete = true;
                                             Logger.LogMessage(LogGroup, MethodName, string.Format("Target to delete an switched profile: ID={0}, Status={1}, Name={2}, Iccid={3}",
-                                            one.ProfileID, one.ProfileStatus, one.ProfileName, one.ProfileIccid), TraceEventType.Error, AddTimeToLogMessage);
+                                            one.ProfileID, one.ProfileStatus, one.ProfileName, one.ProfileIccid), TraceEventType.Error, Test.AddTimeToLogMessage);
                                         }
 
                                         DeletedProfileList.Add(one);
@@ -1357,12 +1365,12 @@ namespace CfcNexTest.Tests
                                 SwitchedProfile.ProfileStatus = "disabled";
                                 FlagExpectedEnabledFound = true;
                                 Logger.LogMessage(LogGroup, MethodName, string.Format("Enabled configured to <{0}>: NO enabled profile allowed", ExpectEnabledProfile)
-                                    , TraceEventType.Information, AddTimeToLogMessage);
+                                    , TraceEventType.Information, Test.AddTimeToLogMessage);
                                 if (EnabledCheckList.Count > 0)
                                 {
                                     FlagSwitch = true;
                                     Logger.LogMessage(LogGroup, MethodName, string.Format("Need to disable the current enabled profile")
-                                        , TraceEventType.Information, AddTimeToLogMessage);
+                                        , TraceEventType.Information, Test.AddTimeToLogMessage);
                                 }
                             }
                             else
@@ -1370,7 +1378,7 @@ namespace CfcNexTest.Tests
                                 Status = (int)CfcNexTestErrorCodes.ESimProfileNotFoundForSwitch;
                                 Logger.LogMessage(LogGroup, MethodName, 
                                     string.Format("Failed to find configured enabled profile = {0}, nstatus = {1}", ExpectEnabledProfile, Status)
-                                    , TraceEventType.Error, AddTimeToLogMessage);
+                                    , TraceEventType.Error, Test.AddTimeToLogMessage);
                             }
                         }
 
@@ -1380,7 +1388,7 @@ namespace CfcNexTest.Tests
                         {
                             Status = (int)CfcNexTestErrorCodes.ESimProfileDeletedFailed;
                             Logger.LogMessage(LogGroup, MethodName, string.Format("Deleted profiles target an enabled one, nstatus = {0}", Status)
-                                , TraceEventType.Error, AddTimeToLogMessage);
+                                , TraceEventType.Error, Test.AddTimeToLogMessage);
                         }
 
                     }
@@ -1389,12 +1397,12 @@ namespace CfcNexTest.Tests
                 if ( Status == (int)CfcNexTestErrorCodes.Passed && NumberOfDeletedProfiles >0 )
                 {
                     Logger.LogMessage(LogGroup, MethodName,
-                       string.Format("doing Delete profiles if needed ..."), TraceEventType.Information, AddTimeToLogMessage);
+                       string.Format("doing Delete profiles if needed ..."), TraceEventType.Information, Test.AddTimeToLogMessage);
                     if ( FlagDelete)
                     {
                         Status = (int)CfcNexTestErrorCodes.ESimProfileDeleteEnabledProfile;
                         string message = string.Format("ESim Profile Deleted included an enabled one, status = {0}", Status);
-                        Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, AddTimeToLogMessage);
+                        Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, Test.AddTimeToLogMessage);
                         parametricdata.ErrorMessage = message;
                     }
                     else if (DeletedProfileList.Count > NumberOfDeletedProfiles )
@@ -1402,7 +1410,7 @@ namespace CfcNexTest.Tests
                         Status = (int)CfcNexTestErrorCodes.ESimProfileDeletedFailed;
                         string message = string.Format("found deleted profile count {0} more than configured number {1}", 
                             DeletedProfileList.Count, NumberOfDeletedProfiles);
-                        Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, AddTimeToLogMessage);
+                        Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, Test.AddTimeToLogMessage);
                         parametricdata.ErrorMessage = message;
                     }
 
@@ -1417,27 +1425,27 @@ namespace CfcNexTest.Tests
                     else
                     {
                         Logger.LogMessage(LogGroup, MethodName,
-                            string.Format("no Delete is needed!"), TraceEventType.Information, AddTimeToLogMessage);
+                            string.Format("no Delete is needed!"), TraceEventType.Information, Test.AddTimeToLogMessage);
                     }
                 }
 
                 if ( Status == (int)CfcNexTestErrorCodes.Passed && NumberOfEnabledProfile > 0 )
                 {
                     Logger.LogMessage(LogGroup, MethodName,
-                       string.Format("doing Enable profile if needed ..."), TraceEventType.Information, AddTimeToLogMessage);
+                       string.Format("doing Enable profile if needed ..."), TraceEventType.Information, Test.AddTimeToLogMessage);
 
                     if (!FlagExpectedEnabledFound)
                     {
                         Status = (int)CfcNexTestErrorCodes.ESimProfileNotFoundForSwitch;
                         string message = string.Format("ESim Profile Enabled <{0}> is not found in Profile List, nstatus = {1}",ExpectEnabledProfile, Status);
-                        Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, AddTimeToLogMessage);
+                        Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, Test.AddTimeToLogMessage);
                         parametricdata.ErrorMessage = message;
                     }
                     else if (EnabledCheckList.Count>1)
                     {
                         Status = (int)CfcNexTestErrorCodes.ESimProfileNotFoundForSwitch;
                         string message = string.Format("ESim more than one enabled files are found in Profile List, nstatus = {1}", ExpectEnabledProfile, Status);
-                        Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, AddTimeToLogMessage);
+                        Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, Test.AddTimeToLogMessage);
                         parametricdata.ErrorMessage = message;
                     }
                     else if (FlagSwitch)
@@ -1447,7 +1455,7 @@ namespace CfcNexTest.Tests
                     else
                     {
                         Logger.LogMessage(LogGroup, MethodName, string.Format("current Enabled Profile state is expected, no Switch execution is needed!"), 
-                            TraceEventType.Information, AddTimeToLogMessage);
+                            TraceEventType.Information, Test.AddTimeToLogMessage);
                     }
                 }
 
@@ -1456,7 +1464,7 @@ namespace CfcNexTest.Tests
                     if (NumberOfEnabledProfile > 0 || NumberOfDeletedProfiles > 0)
                     {
                         Logger.LogMessage(LogGroup, MethodName,
-                            string.Format("Verification reads Profile List if SWITCH or DELETE executed"), TraceEventType.Information, AddTimeToLogMessage);
+                            string.Format("Verification reads Profile List if SWITCH or DELETE executed"), TraceEventType.Information, Test.AddTimeToLogMessage);
 
                         if (FlagSwitch || FlagProfile)
                         {
@@ -1495,7 +1503,7 @@ namespace CfcNexTest.Tests
                                         {
                                             Logger.LogMessage(LogGroup, MethodName, string.Format("eSIM Profile Enabled: ID={0}, Status={1}, Name={2}, Iccid={3}"
                                             , one.ProfileID, one.ProfileStatus, one.ProfileName, one.ProfileIccid)
-                                            , TraceEventType.Information, AddTimeToLogMessage);
+                                            , TraceEventType.Information, Test.AddTimeToLogMessage);
                                             // With target "none", any enabled profile leaves
                                             // FlagEnableFound false, so the loop keeps reading
                                             // until the profile is gone or the tries run out.
@@ -1503,7 +1511,7 @@ namespace CfcNexTest.Tests
                                             {
                                                 Logger.LogMessage(LogGroup, MethodName, 
                                                     string.Format("current enabled profile is not the targeted one, check again ...")
-                                                    , TraceEventType.Error, AddTimeToLogMessage);
+                                                    , TraceEventType.Error, Test.AddTimeToLogMessage);
                                             }
                                             else 
                                             {
@@ -1516,7 +1524,7 @@ namespace CfcNexTest.Tests
                                                         SimSerialNumber = SwitchedProfile.ProfileIccid;
                                                         Logger.LogMessage(LogGroup, MethodName,
                                                             string.Format("Verified Eabled is Switched: ID={0}, Name={1}, Iccid={2}",
-                                                            SwitchedProfile.ProfileID, SwitchedProfile.ProfileName, SwitchedProfile.ProfileIccid), TraceEventType.Information, AddTimeToLogMessage);
+                                                            SwitchedProfile.ProfileID, SwitchedProfile.ProfileName, SwitchedProfile.ProfileIccid), TraceEventType.Information, Test.AddTimeToLogMessage);
                                                     }
                                                 }                                                       
                                                 else
@@ -1536,7 +1544,7 @@ namespace CfcNexTest.Tests
                                                     Logger.LogMessage(LogGroup, MethodName,
                                                         string.Format("This deleted one is not gone: ID={0}, Status={1}, Name={2}, Iccid={3}",
                                                         one.ProfileID, one.ProfileStatus, one.ProfileName, one.ProfileIccid)
-                                                        , TraceEventType.Error, AddTimeToLogMessage);
+                                                        , TraceEventType.Error, Test.AddTimeToLogMessage);
                                                     if (one.ProfileStatus.ToLower().Equals("enabled"))
                                                     {
                                                         // When a listed profile is still present and
@@ -1548,7 +1556,7 @@ namespace CfcNexTest.Tests
                                                         Logger.LogMessage(LogGroup, MethodName,
                                                             string.Format("Target to delelte an enabled profile: ID={0}, Status={1}, Name={2}, Iccid={3}",
                                                             one.ProfileID, one.ProfileStatus, one.ProfileName, one.ProfileIccid)
-                                                            , TraceEventType.Error, AddTimeToLogMessage);
+                                                            , TraceEventType.Error, Test.AddTimeToLogMessage);
                                                     }
                                                     break;
                                                 }
@@ -1563,7 +1571,7 @@ namespace CfcNexTest.Tests
                                     {
                                         Logger.LogMessage(LogGroup, MethodName,
                                                             string.Format("eSIM configured profile enabled to none, no enabled profile found is good"),
-                                                            TraceEventType.Information, AddTimeToLogMessage);
+                                                            TraceEventType.Information, Test.AddTimeToLogMessage);
                                         FlagEnableFound = true;
                                         SimSerialNumber = SwitchedProfile.ProfileIccid;
                                     }
@@ -1572,7 +1580,7 @@ namespace CfcNexTest.Tests
                                     {
                                         Logger.LogMessage(LogGroup, MethodName,
                                             string.Format("enablecompleted=true and deletednotcompleted=false, successful done"),
-                                            TraceEventType.Information, AddTimeToLogMessage);
+                                            TraceEventType.Information, Test.AddTimeToLogMessage);
                                         Status = (int)CfcNexTestErrorCodes.Passed;
                                     }
                                     else
@@ -1586,14 +1594,14 @@ namespace CfcNexTest.Tests
                             {
                                 Status = (int)CfcNexTestErrorCodes.ESimProfileVerificationFailed;
                                 parametricdata.ErrorMessage = string.Format("Failed to verify Enabled or Deleted in eSIM part testing, status = {0}", Status);
-                                Logger.LogMessage(LogGroup, MethodName, parametricdata.ErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
+                                Logger.LogMessage(LogGroup, MethodName, parametricdata.ErrorMessage, TraceEventType.Error, Test.AddTimeToLogMessage);
                             }
                         }
                         else
                         {
                             Status = (int)CfcNexTestErrorCodes.Passed;
                             string message = string.Format("No ESim Profile Switch and Deleted were executed, status = {0}", Status);
-                            Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Information, AddTimeToLogMessage);
+                            Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Information, Test.AddTimeToLogMessage);
                         }
                     }       
                 }
@@ -1610,12 +1618,12 @@ namespace CfcNexTest.Tests
                             out OldEsimIccidInSystem);
 
                     Logger.LogMessage(LogGroup, MethodName, string.Format("old eSIM EID in system is <{0}>", OldEsimIccidInSystem)
-                        , TraceEventType.Information, AddTimeToLogMessage);
+                        , TraceEventType.Information, Test.AddTimeToLogMessage);
 
                     if (Status == (int)CfcNexTestErrorCodes.Passed)
                     {
                         Logger.LogMessage(LogGroup, MethodName, string.Format("set eSIM EID is <{0}>", EsimId)
-                            , TraceEventType.Information, AddTimeToLogMessage);
+                            , TraceEventType.Information, Test.AddTimeToLogMessage);
 
                         Status = (int)CfcTestUtilities.SetUnitDataSetData(base.CurrentPhoneUnitData,
                             "ESIM_EID",
@@ -1637,7 +1645,7 @@ namespace CfcNexTest.Tests
                             out OldEsimSimserialInSystem);
 
                     Logger.LogMessage(LogGroup, MethodName, string.Format("old SIM ICCID in system is <{0}>", OldEsimSimserialInSystem)
-                        , TraceEventType.Information, AddTimeToLogMessage);
+                        , TraceEventType.Information, Test.AddTimeToLogMessage);
 
                     // SIM is written only when a switch target was configured. For target "none",
                     // SIM is written as an empty string.
@@ -1649,7 +1657,7 @@ namespace CfcNexTest.Tests
                         }
 
                         Logger.LogMessage(LogGroup, MethodName, string.Format("set eSIM Profiile ICCID is <{0}>", SwitchedProfile.ProfileIccid)
-                            , TraceEventType.Information, AddTimeToLogMessage);
+                            , TraceEventType.Information, Test.AddTimeToLogMessage);
 
                         Status = (int)CfcTestUtilities.SetUnitDataSetData(base.CurrentPhoneUnitData,
                             "SIM",
@@ -1663,7 +1671,7 @@ namespace CfcNexTest.Tests
 
                 Logger.LogMessage(LogGroup, MethodName,
                            string.Format("disable LPA test mode if needed and stop ESIM")
-                           , TraceEventType.Information, AddTimeToLogMessage);
+                           , TraceEventType.Information, Test.AddTimeToLogMessage);
                              
                 if (FlagConnected)
                 {
@@ -1673,7 +1681,7 @@ namespace CfcNexTest.Tests
                     {
                         Logger.LogMessage(LogGroup, MethodName,
                            string.Format("Disable LPA test mode as recipe configured: StayInLpaTestMode=false or test failed, status = {0}",Status)
-                           , TraceEventType.Information, AddTimeToLogMessage);
+                           , TraceEventType.Information, Test.AddTimeToLogMessage);
 
                         DisableEsimLpaTestMode(ref parametricdata);
                     }
@@ -1681,7 +1689,7 @@ namespace CfcNexTest.Tests
                     {
                         Logger.LogMessage(LogGroup, MethodName,
                            string.Format("Stay in LPA test mode as recipe configured: StayInLpaTestMode=true")
-                           , TraceEventType.Information, AddTimeToLogMessage);
+                           , TraceEventType.Information, Test.AddTimeToLogMessage);
                     }
 
 
@@ -1690,7 +1698,7 @@ namespace CfcNexTest.Tests
                         STOP act = new STOP(ActivityName);
                         ApkResult = act.Execute();
                         Logger.LogMessage(LogGroup, MethodName, string.Format("STOP ESIM, apkstatus={0}", ApkResult)
-                            , TraceEventType.Information, AddTimeToLogMessage);
+                            , TraceEventType.Information, Test.AddTimeToLogMessage);
                     }
                     catch (Exception ex)
                     {
@@ -1700,7 +1708,7 @@ namespace CfcNexTest.Tests
                         {
                             string message = string.Format("StopActivity Exception Message {0}, Stack Trace {1}",
                                ex.Message, ex.StackTrace);
-                            Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, AddTimeToLogMessage);
+                            Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, Test.AddTimeToLogMessage);
                             parametricdata.ErrorMessage = ex.Message;
                             Status = (int)CfcNexTestErrorCodes.ApkError;
                         }
@@ -1717,14 +1725,14 @@ namespace CfcNexTest.Tests
                         parametricdata.ResultReading = (double)PreConditionEnum.ESimProfilesEnabledAndDeleted;
                         Logger.LogMessage(LogGroup, MethodName, 
                             string.Format("ESIM testing has Switch and Delete executed.")
-                            , TraceEventType.Information, AddTimeToLogMessage);
+                            , TraceEventType.Information, Test.AddTimeToLogMessage);
                     }
                     else if (NumberOfEnabledProfile > 0)
                     {
                         parametricdata.ResultReading = (double)PreConditionEnum.ESimProfileEnabled;
                         Logger.LogMessage(LogGroup, MethodName,
                             string.Format("ESIM testing has Switch but no Delete executed.")
-                            , TraceEventType.Information, AddTimeToLogMessage);
+                            , TraceEventType.Information, Test.AddTimeToLogMessage);
 
                     }
                     else if (NumberOfDeletedProfiles >0 )
@@ -1732,31 +1740,31 @@ namespace CfcNexTest.Tests
                         parametricdata.ResultReading = (double)PreConditionEnum.ESimProfileDeleted;
                         Logger.LogMessage(LogGroup, MethodName,
                             string.Format("ESIM has Delete but no Switch executed.")
-                            , TraceEventType.Information, AddTimeToLogMessage);
+                            , TraceEventType.Information, Test.AddTimeToLogMessage);
                     }
                     else
                     {
                         parametricdata.ResultReading = (double)PreConditionEnum.ESimProfilesNotEnabledDeleted;
                         Logger.LogMessage(LogGroup, MethodName,
                             string.Format("ESIM has no Switch and no Delete executed.")
-                            , TraceEventType.Information, AddTimeToLogMessage);
+                            , TraceEventType.Information, Test.AddTimeToLogMessage);
                     }
                 }
  
             }
             catch (Exception ex)
             {
-                Logger.LogMessage(LogGroup, MethodName, string.Format("Exception raised"), TraceEventType.Error, AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, MethodName, string.Format("Exception raised"), TraceEventType.Error, Test.AddTimeToLogMessage);
                 string message = string.Format("Exception Message {0}, Stack Trace {1}",
                     ex.Message, ex.StackTrace);
-                Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, Test.AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
                 Status = (int)CfcNexTestErrorCodes.UnhandledException;
                 return Status;
             }
             finally
             {
-                Logger.LogMessage(LogGroup, MethodName, "exit...", TraceEventType.Information, AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, MethodName, "exit...", TraceEventType.Information, Test.AddTimeToLogMessage);
             }
             return Status;
         }

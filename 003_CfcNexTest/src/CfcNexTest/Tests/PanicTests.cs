@@ -26,7 +26,7 @@ namespace CfcNexTest.Tests
                                         ref DataAccess.ParametricDataStruct parametricdata)
         {
             string method = System.Reflection.MethodBase.GetCurrentMethod().Name;
-            Logger.LogMessage(LogGroup, method, "enter...", System.Diagnostics.TraceEventType.Information, addRealTimeTimestamp: AddTimeToLogMessage);
+            Logger.LogMessage(LogGroup, method, "enter...", System.Diagnostics.TraceEventType.Information, addtimetologmessage: AddTimeToLogMessage);
             // TestPassed is returned only when the command succeeds, because every failure path
             // overwrites this value.
             int rVal = (int)CfcNexTestErrorCodes.TestPassed;
@@ -41,7 +41,7 @@ namespace CfcNexTest.Tests
                 // replaced by ClearPanicTestCommandFailure. The raw code appears only in the log.
                 if (rVal != 0)
                 {
-                    Logger.LogMessage(LogGroup, method, string.Format("clear panic failed with test command return code {0}", rVal), System.Diagnostics.TraceEventType.Error, addRealTimeTimestamp: AddTimeToLogMessage);
+                    Logger.LogMessage(LogGroup, method, string.Format("clear panic failed with test command return code {0}", rVal), System.Diagnostics.TraceEventType.Error, addtimetologmessage: AddTimeToLogMessage);
                     rVal = (int)CfcNexTestErrorCodes.ClearPanicTestCommandFailure;
                     // The error message is the enum member name of the failure code, so it stays
                     // the same for every raw return value.
@@ -56,14 +56,14 @@ namespace CfcNexTest.Tests
                 parametricdata.ErrorMessage = tcex.Message;
                 rVal = (int)CfcNexTestErrorCodes.ClearPanicTestCommandFailure;
                 string logmessage = string.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", tcex.ErrorCode, tcex.Message, tcex.StackTrace);
-                Logger.LogMessage(LogGroup, method, logmessage, System.Diagnostics.TraceEventType.Error, addRealTimeTimestamp: AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, method, logmessage, System.Diagnostics.TraceEventType.Error, addtimetologmessage: AddTimeToLogMessage);
             }
             catch (Exception ex)
             {
                 // display exception in the log
-                Logger.LogMessage(LogGroup, method, string.Format("Exception raised"), System.Diagnostics.TraceEventType.Error, addRealTimeTimestamp: AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, method, string.Format("Exception raised"), System.Diagnostics.TraceEventType.Error, addtimetologmessage: AddTimeToLogMessage);
                 string logstr = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
-                Logger.LogMessage(LogGroup, method, logstr, System.Diagnostics.TraceEventType.Error, addRealTimeTimestamp: AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, method, logstr, System.Diagnostics.TraceEventType.Error, addtimetologmessage: AddTimeToLogMessage);
 
                 parametricdata.ErrorMessage = ex.Message;
                 // Other exceptions, such as a port or interface error outside the command library,
@@ -72,7 +72,7 @@ namespace CfcNexTest.Tests
             }
             finally
             {
-                Logger.LogMessage(LogGroup, method, "exit...", System.Diagnostics.TraceEventType.Information, addRealTimeTimestamp: AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, method, "exit...", System.Diagnostics.TraceEventType.Information, addtimetologmessage: AddTimeToLogMessage);
             }
             return rVal;
         }
@@ -114,7 +114,7 @@ namespace CfcNexTest.Tests
                                         ref DataAccess.ParametricDataStruct parametricdata)
         {
             string method = System.Reflection.MethodBase.GetCurrentMethod().Name;
-            Logger.LogMessage(LogGroup, method, "enter...", System.Diagnostics.TraceEventType.Information, addRealTimeTimestamp: AddTimeToLogMessage);
+            Logger.LogMessage(LogGroup, method, "enter...", System.Diagnostics.TraceEventType.Information, addtimetologmessage: AddTimeToLogMessage);
             int rVal = (int)CfcNexTestErrorCodes.TestPassed;
             // A fresh command object is built here too, so the response read below belongs only to
             // this command.
@@ -129,7 +129,7 @@ namespace CfcNexTest.Tests
                 // response is examined, because the response data may not be valid.
                 if (rVal != 0)
                 {
-                    Logger.LogMessage(LogGroup, method, string.Format("verify no panic failed with test command return code {0}", rVal), System.Diagnostics.TraceEventType.Error, addRealTimeTimestamp: AddTimeToLogMessage);
+                    Logger.LogMessage(LogGroup, method, string.Format("verify no panic failed with test command return code {0}", rVal), System.Diagnostics.TraceEventType.Error, addtimetologmessage: AddTimeToLogMessage);
                     rVal = (int)CfcNexTestErrorCodes.VerifyNoPanicTestCommandFailure;
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), rVal);
                     return rVal;
@@ -139,7 +139,7 @@ namespace CfcNexTest.Tests
                 // remaining panic.
                 if (!localTestCommandSharp.TestCommandDataStringHex.Equals("0000"))
                 {
-                    Logger.LogMessage(LogGroup, method, string.Format("VerifyNoPanic failed with response {0}", localTestCommandSharp.TestCommandDataStringHex), System.Diagnostics.TraceEventType.Error, addRealTimeTimestamp: AddTimeToLogMessage);
+                    Logger.LogMessage(LogGroup, method, string.Format("VerifyNoPanic failed with response {0}", localTestCommandSharp.TestCommandDataStringHex), System.Diagnostics.TraceEventType.Error, addtimetologmessage: AddTimeToLogMessage);
                     // This failure path sets only the return code and logs the response. The error
                     // message on the record is left as it was.
                     rVal = (int)CfcNexTestErrorCodes.PanicExistsAfterVerifyNoPanicTestRan;
@@ -153,21 +153,21 @@ namespace CfcNexTest.Tests
                 // from a confirmed remaining panic.
                 rVal = (int)CfcNexTestErrorCodes.VerifyNoPanicTestCommandFailure;
                 string logmessage = string.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", tcex.ErrorCode, tcex.Message, tcex.StackTrace);
-                Logger.LogMessage(LogGroup, method, logmessage, System.Diagnostics.TraceEventType.Error, addRealTimeTimestamp: AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, method, logmessage, System.Diagnostics.TraceEventType.Error, addtimetologmessage: AddTimeToLogMessage);
             }
             catch (Exception ex)
             {
                 // display exception in the log
-                Logger.LogMessage(LogGroup, method, string.Format("Exception raised"), System.Diagnostics.TraceEventType.Error, addRealTimeTimestamp: AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, method, string.Format("Exception raised"), System.Diagnostics.TraceEventType.Error, addtimetologmessage: AddTimeToLogMessage);
                 string logstr = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
-                Logger.LogMessage(LogGroup, method, logstr, System.Diagnostics.TraceEventType.Error, addRealTimeTimestamp: AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, method, logstr, System.Diagnostics.TraceEventType.Error, addtimetologmessage: AddTimeToLogMessage);
 
                 parametricdata.ErrorMessage = ex.Message;
                 rVal = (int)CfcNexTestErrorCodes.ExceptionRaisedInTest;
             }
             finally
             {
-                Logger.LogMessage(LogGroup, method, "exit...", System.Diagnostics.TraceEventType.Information, addRealTimeTimestamp: AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, method, "exit...", System.Diagnostics.TraceEventType.Information, addtimetologmessage: AddTimeToLogMessage);
             }
             return rVal;
         }

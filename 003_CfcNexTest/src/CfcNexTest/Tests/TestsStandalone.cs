@@ -39,7 +39,7 @@ namespace CfcNexTest.Tests
             // carry the name of this method, even if it is renamed.
             string method = System.Reflection.MethodBase.GetCurrentMethod().Name;
 
-            Logger.LogMessage(LogGroup, method, "enter...", System.Diagnostics.TraceEventType.Information, addRealTimeTimestamp: true);
+            Logger.LogMessage(LogGroup, method, "enter...", System.Diagnostics.TraceEventType.Information, addtimetologmessage: true);
             // This nonzero negative value is what the normal path returns, so this step always
             // reports a failed unit when it runs without an exception; under the <0 failure rule
             // that is its whole purpose.
@@ -52,16 +52,16 @@ namespace CfcNexTest.Tests
                 // and the UI show the reason given in the test parameter. An empty FailMessage
                 // leaves an empty error message but still fails the unit.
                 parametricdata.ErrorMessage = FailMessage;
-                Logger.LogMessage(LogGroup, method, string.Format("Fail Message: {0}", FailMessage), System.Diagnostics.TraceEventType.Error, addRealTimeTimestamp: true);
+                Logger.LogMessage(LogGroup, method, string.Format("Fail Message: {0}", FailMessage), System.Diagnostics.TraceEventType.Error, addtimetologmessage: true);
             }
             catch (Exception ex)
             {
                 // display exception in the log
-                Logger.LogMessage(LogGroup, method, string.Format("{0}, Exception raised", method), System.Diagnostics.TraceEventType.Error, addRealTimeTimestamp: AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, method, string.Format("{0}, Exception raised", method), System.Diagnostics.TraceEventType.Error, addtimetologmessage: AddTimeToLogMessage);
                 // An exception changes the result to ExceptionRaisedInTest, so the unit still
                 // fails, but the record shows the exception text instead of FailMessage.
                 string logstr = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
-                Logger.LogMessage(LogGroup, method, logstr, System.Diagnostics.TraceEventType.Error, addRealTimeTimestamp: AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, method, logstr, System.Diagnostics.TraceEventType.Error, addtimetologmessage: AddTimeToLogMessage);
 
                 parametricdata.ErrorMessage = ex.Message;
                 rVal = (int)CfcNexTestErrorCodes.ExceptionRaisedInTest;//-7739999;
@@ -70,7 +70,7 @@ namespace CfcNexTest.Tests
             {
                 // The finally block writes the exit line on every path, including the exception
                 // path.
-                Logger.LogMessage(LogGroup, method, "exit...", System.Diagnostics.TraceEventType.Information, addRealTimeTimestamp: true);
+                Logger.LogMessage(LogGroup, method, "exit...", System.Diagnostics.TraceEventType.Information, addtimetologmessage: true);
             }
             return rVal;
         }
@@ -159,7 +159,7 @@ namespace CfcNexTest.Tests
             PortNumber = portNumber;
 
             string method = System.Reflection.MethodBase.GetCurrentMethod().Name;
-            Logger.LogMessage(LogGroup, method, "enter...", System.Diagnostics.TraceEventType.Information, addRealTimeTimestamp: AddTimeToLogMessage);
+            Logger.LogMessage(LogGroup, method, "enter...", System.Diagnostics.TraceEventType.Information, addtimetologmessage: AddTimeToLogMessage);
             // This starting value only survives if no category is processed. Each lookup below
             // overwrites it.
             int rVal = (int)CfcNexTestErrorCodes.StopTestingCurrentDevice;//-7739998;
@@ -174,7 +174,7 @@ namespace CfcNexTest.Tests
                 string[] downloadsetvalues = DownloadSetTag.Split(',');
                 foreach (var downloadSetValue in downloadsetvalues)
                 {
-                    Logger.LogMessage(LogGroup, method, string.Format("looking for file in category {0}", downloadSetValue), System.Diagnostics.TraceEventType.Information, addRealTimeTimestamp: AddTimeToLogMessage);
+                    Logger.LogMessage(LogGroup, method, string.Format("looking for file in category {0}", downloadSetValue), System.Diagnostics.TraceEventType.Information, addtimetologmessage: AddTimeToLogMessage);
 
                     // FILE_PATH is read for the category. Any result other than TestPassed ends
                     // the whole step at once with that code, so later categories are not tried.
@@ -227,7 +227,7 @@ namespace CfcNexTest.Tests
                     {
 
                         string logmname = string.Format("file {0} does not exist, checking default filename {1}", expectedfilepath, "flashfile.xml");
-                        Logger.LogMessage(LogGroup, method, logmname, System.Diagnostics.TraceEventType.Error, addRealTimeTimestamp: AddTimeToLogMessage);
+                        Logger.LogMessage(LogGroup, method, logmname, System.Diagnostics.TraceEventType.Error, addtimetologmessage: AddTimeToLogMessage);
 
                         // The fallback looks for flashfile.xml in the same folder as the expected
                         // target. If the helper reported an empty path, FileInfo throws, and the
@@ -240,7 +240,7 @@ namespace CfcNexTest.Tests
                             // lookup result.
                             rVal = (int)CfcNexTestErrorCodes.FileDoesNotExistOnPc;
                             logmname = string.Format("file {0} does not exist", expectedfilepath);
-                            Logger.LogMessage(LogGroup, method, logmname, System.Diagnostics.TraceEventType.Error, addRealTimeTimestamp: AddTimeToLogMessage);
+                            Logger.LogMessage(LogGroup, method, logmname, System.Diagnostics.TraceEventType.Error, addtimetologmessage: AddTimeToLogMessage);
                             // The helper's own error text is preferred because it is more
                             // specific. The "does not exist" log text is used only when the helper
                             // gave none.
@@ -279,7 +279,7 @@ namespace CfcNexTest.Tests
             {
                 // display exception in the log
                 string logstr = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
-                Logger.LogMessage(LogGroup, method, logstr, System.Diagnostics.TraceEventType.Error, addRealTimeTimestamp: AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, method, logstr, System.Diagnostics.TraceEventType.Error, addtimetologmessage: AddTimeToLogMessage);
 
                 // Any exception, including a null DownloadSetTag, is recorded as
                 // ExceptionRaisedInTest with the exception text as the error message.
@@ -288,7 +288,7 @@ namespace CfcNexTest.Tests
             }
             finally
             {
-                Logger.LogMessage(LogGroup, method, "exit...", System.Diagnostics.TraceEventType.Information, addRealTimeTimestamp: AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, method, "exit...", System.Diagnostics.TraceEventType.Information, addtimetologmessage: AddTimeToLogMessage);
             }
             return rVal;
         }
@@ -343,7 +343,7 @@ namespace CfcNexTest.Tests
         {
             string method = System.Reflection.MethodBase.GetCurrentMethod().Name;
 
-            Logger.LogMessage(LogGroup, method, "enter...", System.Diagnostics.TraceEventType.Information, addRealTimeTimestamp: AddTimeToLogMessage);
+            Logger.LogMessage(LogGroup, method, "enter...", System.Diagnostics.TraceEventType.Information, addtimetologmessage: AddTimeToLogMessage);
             // The step passes even when the flag is false or invalid. The flag is passed on only
             // through ResultReading, for later steps' preconditions.
             int rVal = (int)CfcNexTestErrorCodes.TestPassed;//0;
@@ -369,7 +369,7 @@ namespace CfcNexTest.Tests
                     return rVal;
                 }
 
-                Logger.LogMessage(LogGroup, method, string.Format("Download set flag for {0} is set to {1}", Downloadset_Element, flag_string), System.Diagnostics.TraceEventType.Information, addRealTimeTimestamp: AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, method, string.Format("Download set flag for {0} is set to {1}", Downloadset_Element, flag_string), System.Diagnostics.TraceEventType.Information, addtimetologmessage: AddTimeToLogMessage);
 
                 // The comparison is case-insensitive but otherwise exact. "TRUE" gives flag_true,
                 // while " true" or "yes" gives flag_invalid.
@@ -393,16 +393,16 @@ namespace CfcNexTest.Tests
             catch (Exception ex)
             {
                 // display exception in the log
-                Logger.LogMessage(LogGroup, method, string.Format("Exception raised"), System.Diagnostics.TraceEventType.Error, addRealTimeTimestamp: AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, method, string.Format("Exception raised"), System.Diagnostics.TraceEventType.Error, addtimetologmessage: AddTimeToLogMessage);
                 string logstr = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
-                Logger.LogMessage(LogGroup, method, logstr, System.Diagnostics.TraceEventType.Error, addRealTimeTimestamp: AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, method, logstr, System.Diagnostics.TraceEventType.Error, addtimetologmessage: AddTimeToLogMessage);
 
                 parametricdata.ErrorMessage = ex.Message;
                 rVal = (int)CfcNexTestErrorCodes.ExceptionRaisedInTest;//-7739999;
             }
             finally
             {
-                Logger.LogMessage(LogGroup, method, "exit...", System.Diagnostics.TraceEventType.Information, addRealTimeTimestamp: AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, method, "exit...", System.Diagnostics.TraceEventType.Information, addtimetologmessage: AddTimeToLogMessage);
             }
             return rVal;
         }
@@ -469,7 +469,7 @@ namespace CfcNexTest.Tests
             // the step.
             string method = System.Reflection.MethodBase.GetCurrentMethod().Name;
 
-            Logger.LogMessage(LogGroup, method, "enter...", System.Diagnostics.TraceEventType.Information, addRealTimeTimestamp: AddTimeToLogMessage);
+            Logger.LogMessage(LogGroup, method, "enter...", System.Diagnostics.TraceEventType.Information, addtimetologmessage: AddTimeToLogMessage);
             int rVal = (int)CfcNexTestErrorCodes.TestPassed;//0;
             string logstr = string.Empty;
 
@@ -502,7 +502,7 @@ namespace CfcNexTest.Tests
                             catch (Exception ex)
                             {
                                 logstr = string.Format("Exception Message {0}. Trying to parse '{1}' as an int", ex.Message, port);
-                                Logger.LogMessage(LogGroup, method, logstr, System.Diagnostics.TraceEventType.Information, addRealTimeTimestamp: AddTimeToLogMessage);
+                                Logger.LogMessage(LogGroup, method, logstr, System.Diagnostics.TraceEventType.Information, addtimetologmessage: AddTimeToLogMessage);
                                 continue;
                             }
                             if (portNumber == portint)
@@ -518,9 +518,9 @@ namespace CfcNexTest.Tests
             catch (Exception ex)
             {
                 // display exception in the log
-                Logger.LogMessage(LogGroup, method, string.Format("Exception raised"), System.Diagnostics.TraceEventType.Error, addRealTimeTimestamp: AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, method, string.Format("Exception raised"), System.Diagnostics.TraceEventType.Error, addtimetologmessage: AddTimeToLogMessage);
                 logstr = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
-                Logger.LogMessage(LogGroup, method, logstr, System.Diagnostics.TraceEventType.Error, addRealTimeTimestamp: AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, method, logstr, System.Diagnostics.TraceEventType.Error, addtimetologmessage: AddTimeToLogMessage);
 
                 parametricdata.ErrorMessage = ex.Message;
                 // A read failure, such as the file being locked, turns the step into
@@ -529,7 +529,7 @@ namespace CfcNexTest.Tests
             }
             finally
             {
-                Logger.LogMessage(LogGroup, method, "exit...", System.Diagnostics.TraceEventType.Information, addRealTimeTimestamp: AddTimeToLogMessage);
+                Logger.LogMessage(LogGroup, method, "exit...", System.Diagnostics.TraceEventType.Information, addtimetologmessage: AddTimeToLogMessage);
             }
             return rVal;
         }

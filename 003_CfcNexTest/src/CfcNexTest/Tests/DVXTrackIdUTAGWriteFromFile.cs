@@ -6,6 +6,7 @@ using System.Collections;
 using System.Reflection;
 using Pritatro.DraleBex.Conversions;
 using System.IO;
+using PortAudioSharp;
 using System.Linq;
 using CfcNexTest.DataAccess;
 using System.Xml.Serialization;

@@ -12,6 +12,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Principal;
 using System.Security.AccessControl;
 using System.Text.RegularExpressions;
+using PortAudioSharp;
 using System.Drawing.Imaging;
 using System.Management;
 using System.Windows.Forms.DataVisualization.Charting;

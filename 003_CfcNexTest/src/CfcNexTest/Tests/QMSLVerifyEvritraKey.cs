@@ -14,6 +14,7 @@ using System.Security.Principal;
 using System.Security.AccessControl;
 using System.Text.RegularExpressions;
 using System.Globalization;
+using PortAudioSharp;
 using System.Drawing.Imaging;
 using System.Management;
 using System.Windows.Forms.DataVisualization.Charting;

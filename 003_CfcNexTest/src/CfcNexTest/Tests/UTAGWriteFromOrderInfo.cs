@@ -5,6 +5,7 @@ using testcommandsharp;
 using System.Collections;
 using System.Reflection;
 using Pritatro.DraleBex.Conversions;
+using PortAudioSharp;
 using CfcNexTest.DataAccess;
 using System.Xml.Serialization;
 

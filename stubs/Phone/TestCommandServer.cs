@@ -21,6 +21,7 @@ namespace Phone
         public const byte UnsupportedOpcode = 0x04;
         public const byte UnsupportedParameter = 0x05;
         public const byte GenericFailure = 0x07;
+        public const byte LengthGreaterThanReceived = 0x0E;
 
         /// <summary>
         /// UTAG field numbers of the phone's tag table.
@@ -87,14 +88,27 @@ namespace Phone
                     byte[] header;
                     while ((header = ReadExactly(stream, 12)) != null)
                     {
-                        int length = (header[8] << 24) | (header[9] << 16) | (header[10] << 8) | header[11];
-                        byte[] data = ReadExactly(stream, length);
-                        if (data == null)
+                        uint length = (uint)((header[8] << 24) | (header[9] << 16) | (header[10] << 8) | header[11]);
+                        // A frame that is no test command (a diag frame, say) has no length in bytes
+                        // 8-11, and its data stop short of it: what arrives until the host falls quiet
+                        // is dropped, and the phone answers as the test-command task does that the
+                        // header's length is greater than the transport received.
+                        MemoryStream received = new MemoryStream();
+                        byte[] chunk = new byte[4096];
+                        int count = 1;
+                        while (received.Length < length && count > 0 && client.Client.Poll(1000000, SelectMode.SelectRead))
+                        {
+                            count = stream.Read(chunk, 0, (int)Math.Min(chunk.Length, length - received.Length));
+                            received.Write(chunk, 0, count);
+                        }
+                        if (count <= 0)
                         {
                             return;
                         }
+                        byte[] data = received.ToArray();
                         string opcode = header[2].ToString("X2") + header[3].ToString("X2");
-                        Reply reply = PhoneState.Update(this.stateFile, state => state["power"] == "off" ? null : this.Handle(state, session, opcode, data));
+                        Reply reply = PhoneState.Update(this.stateFile, state => state["power"] == "off" ? null :
+                            data.Length < length ? Fail(LengthGreaterThanReceived) : this.Handle(state, session, opcode, data));
                         if (reply == null)
                         {
                             return;

@@ -62,7 +62,10 @@ namespace Tests
 			return RunStepReading(devices, api, parameters).Split(' ')[0];
 		}
 
-		/// <summary>The step's result code and reading, e.g. "0 reading=4100".</summary>
+		/// <summary>
+		/// The step's result code and reading, e.g. "0 reading=4100". On a phone with a DIAGNOSTIC line the FTM
+		/// commands go there (FtmInterfaceType), over the serial port ConnectToDiagnosticSerialPort opens before the step.
+		/// </summary>
 		string RunStepReading(string devices, string api, params string[] parameters)
 		{
 			string file = Path.Combine(dir, "pnpdevices.conf");
@@ -70,8 +73,11 @@ namespace Tests
 			Environment.SetEnvironmentVariable("PNP_DEVICES", file);
 			testcommandclass.MyManager = new PnPDeviceManager();
 			string recipe = Path.Combine(dir, "recipe.xml");
+			bool serialDiag = devices.Contains(" DIAGNOSTIC ");
 			File.WriteAllText(recipe, "<Recipe xmlns='http://www.pritatro.com/globaltest/nextest2010/cfcrecipe'><RecipeSections>" +
-				"<Setup><Test><TestName>ATTRIBUTES</TestName><ApiToExecute>CfcNexTest.Tests.SetProductAttributes</ApiToExecute></Test></Setup><MainEntry>" +
+				"<Setup><Test><TestName>ATTRIBUTES</TestName><ApiToExecute>CfcNexTest.Tests.SetProductAttributes</ApiToExecute>" +
+				(serialDiag ? "<Parameters><TestParameter><ParamName>FtmInterfaceType</ParamName><Value>DIAGNOSTIC</Value></TestParameter></Parameters>" : "") + "</Test></Setup><MainEntry>" +
+				(serialDiag && api != typeof(ConnectToDiagnosticSerialPort).FullName ? "<Test><TestName>CONNECT</TestName><ApiToExecute>CfcNexTest.Tests.ConnectToDiagnosticSerialPort</ApiToExecute></Test>" : "") +
 				$"<Test><TestName>STEP</TestName><ApiToExecute>{api}</ApiToExecute><PreConditionTestName /><Parameters>" +
 				string.Concat(parameters.Select(p => p.Split('=')).Select(p => $"<TestParameter><ParamName>{p[0]}</ParamName><Value>{p[1]}</Value></TestParameter>")) +
 				"</Parameters></Test></MainEntry></RecipeSections></Recipe>");
@@ -81,6 +87,14 @@ namespace Tests
 		}
 
 		static string Code(CfcNexTestErrorCodes code) => ((int)code).ToString();
+
+		/// <summary>The phone's interfaces with its diag port as a serial port too (a pseudo-terminal): test commands and diag at once.</summary>
+		string SerialDiag()
+		{
+			string link = Path.Combine(dir, "phone-diag");
+			new Phone.DiagPty(diag, link).Start();
+			return tcmd + $"1 DIAGNOSTIC {link}\n";
+		}
 
 		[Fact]
 		public void CsrBluetoothAddressIsReadFromThePhonesChip()
@@ -120,11 +134,12 @@ namespace Tests
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.WaitForNetworkInterfaceArrival", "ArrivalTimeoutInMilliSeconds=1000"));
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.VerifyAutoBrightnessAPK"));
 			Assert.Equal("0 reading=0", RunStepReading($"1 NETWORK 127.0.0.1:{diag.Port}\n", "CfcNexTest.Tests.ReadIMEIFtm"));
-			Assert.Equal("0 reading=5", RunStepReading($"1 NETWORK 127.0.0.1:{diag.Port}\n", "CfcNexTest.Tests.IsSubsidyLockFtm"));
+			string both = SerialDiag();
+			Assert.Equal("0 reading=5", RunStepReading(both, "CfcNexTest.Tests.IsSubsidyLockFtm"));
 			Assert.Equal("0 reading=8", RunStepReading($"1 NETWORK 127.0.0.1:{diag.Port}\n", "CfcNexTest.Tests.CheckSubsidyLockState8992FTM"));
 			Assert.Equal("0", RunStep($"1 NETWORK 127.0.0.1:{diag.Port}\n", "CfcNexTest.Tests.FtmProgramMasterSubsidyLock"));
 			Assert.Contains("nv:85=313233343536" + new string('0', 244), File.ReadAllLines(state));
-			Assert.Equal("0", RunStep($"1 NETWORK 127.0.0.1:{diag.Port}\n", "CfcNexTest.Tests.FTMUSIMCardDetection"));
+			Assert.Equal("0", RunStep(both, "CfcNexTest.Tests.FTMUSIMCardDetection"));
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.APKUSIMCardDetection"));
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.EnableAdbP2K"));
 			Assert.Contains("adb_enabled=1", File.ReadAllLines(state));
@@ -247,6 +262,23 @@ namespace Tests
 			Assert.Equal(Code(CfcNexTestErrorCodes.UnknownValueForLockLock), RunStep($"1 NETWORK 127.0.0.1:{diag.Port}\n", "CfcNexTest.Tests.CheckSubsidyLockState8992FTM"));
 			Phone("panic:1:2=00");
 			Assert.Equal(Code(CfcNexTestErrorCodes.PanicExistsAfterVerifyNoPanicTestRan), RunStep(tcmd, "CfcNexTest.Tests.VerifyNoPanic"));
+
+			// No phone on the DIAGNOSTIC path: the port does not open. A phone that is off leaves its port open and
+			// answers nothing, and serves again once on.
+			Assert.Equal(Code(CfcNexTestErrorCodes.SerialPortConnectionFailed), RunStep(tcmd + $"1 DIAGNOSTIC {Path.Combine(dir, "none")}\n", "CfcNexTest.Tests.ConnectToDiagnosticSerialPort", "TimeoutInMilliseconds=100"));
+			string both = SerialDiag();
+			BaseTest.ReadTimeOutInMilliseconds = BaseTest.WriteTimeOutInMilliseconds = 2000;
+			try
+			{
+				Phone("power=off");
+				Assert.Equal(Code(CfcNexTestErrorCodes.ReadFail), RunStep(both, "CfcNexTest.Tests.ReadIMEIFtm"));
+				Phone();
+				Assert.Equal("0 reading=0", RunStepReading(both, "CfcNexTest.Tests.ReadIMEIFtm"));
+			}
+			finally
+			{
+				BaseTest.ReadTimeOutInMilliseconds = BaseTest.WriteTimeOutInMilliseconds = 30000;
+			}
 		}
 	}
 }

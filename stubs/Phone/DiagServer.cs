@@ -53,7 +53,7 @@ namespace Phone
                     while (true)
                     {
                         TcpClient client = this.listener.AcceptTcpClient();
-                        new Thread(() => this.Serve(client)) { IsBackground = true }.Start();
+                        new Thread(() => this.Serve(client.GetStream())) { IsBackground = true }.Start();
                     }
                 }
                 catch (SocketException)
@@ -68,11 +68,14 @@ namespace Phone
             this.listener.Stop();
         }
 
-        private void Serve(TcpClient client)
+        /// <summary>
+        /// Answers the diag frames arriving on a stream (a connection, or the serial diag port of
+        /// DiagPty) until it ends or the phone powers off.
+        /// </summary>
+        public void Serve(Stream stream)
         {
-            using (client)
+            using (stream)
             {
-                NetworkStream stream = client.GetStream();
                 Dictionary<ushort, Timer> logging = new Dictionary<ushort, Timer>();
                 List<byte> frame = new List<byte>();
                 byte[] buffer = new byte[4096];
@@ -131,7 +134,7 @@ namespace Phone
         /// Sends the delayed replies and events of a command a moment after its reply, as the
         /// phone does once the command is processed.
         /// </summary>
-        private static void SendLater(NetworkStream stream, List<byte[]> later)
+        private static void SendLater(Stream stream, List<byte[]> later)
         {
             if (later.Count == 0)
             {
@@ -163,7 +166,7 @@ namespace Phone
         /// requested log id every interval, until FTM log disable (id 1) stops it. The log data is
         /// ftm:log:&lt;id&gt; (hex), or else the Rx AGC (ftm:rx_agc) followed by zeros.
         /// </summary>
-        private void StartOrStopFtmLog(NetworkStream stream, byte[] request, Dictionary<ushort, Timer> logging)
+        private void StartOrStopFtmLog(Stream stream, byte[] request, Dictionary<ushort, Timer> logging)
         {
             if (request.Length < 12 || request[0] != 0x4B || request[1] != 11 || BitConverter.ToUInt16(request, 2) != 9)
             {

@@ -40,9 +40,17 @@ namespace Phone
 
         protected override void Serve(TcpClient client)
         {
-            using (client)
+            this.Serve(client.GetStream());
+        }
+
+        /// <summary>
+        /// Answers the diag frames arriving on a stream (a connection, or the serial diag port of
+        /// DiagPty) until it ends or the phone powers off.
+        /// </summary>
+        public void Serve(Stream stream)
+        {
+            using (stream)
             {
-                NetworkStream stream = client.GetStream();
                 Dictionary<ushort, Timer> logging = new Dictionary<ushort, Timer>();
                 List<byte> frame = new List<byte>();
                 byte[] buffer = new byte[4096];
@@ -109,7 +117,7 @@ namespace Phone
         /// answered ACK, or NAK for another request. In another mode it gets no answer. False while
         /// the document is not complete.
         /// </summary>
-        private bool Firehose(NetworkStream stream, List<byte> document)
+        private bool Firehose(Stream stream, List<byte> document)
         {
             string text = Encoding.ASCII.GetString(document.ToArray());
             if (!text.EndsWith("</data>"))
@@ -148,7 +156,7 @@ namespace Phone
         /// Sends the delayed replies and events of a command a moment after its reply, as the
         /// phone does once the command is processed.
         /// </summary>
-        private static void SendLater(NetworkStream stream, List<byte[]> later)
+        private static void SendLater(Stream stream, List<byte[]> later)
         {
             if (later.Count == 0)
             {
@@ -180,7 +188,7 @@ namespace Phone
         /// requested log id every interval, until FTM log disable (id 1) stops it. The log data is
         /// ftm:log:&lt;id&gt; (hex), or else the Rx AGC (ftm:rx_agc) followed by zeros.
         /// </summary>
-        private void StartOrStopFtmLog(NetworkStream stream, byte[] request, Dictionary<ushort, Timer> logging)
+        private void StartOrStopFtmLog(Stream stream, byte[] request, Dictionary<ushort, Timer> logging)
         {
             if (request.Length < 12 || request[0] != 0x4B || request[1] != 11 || BitConverter.ToUInt16(request, 2) != 9)
             {

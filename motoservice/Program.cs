@@ -15,7 +15,7 @@ namespace MotoService
 	/// looks up its profile and the use case's CFC recipe, runs the recipe step by step and files
 	/// the run's logs. Without a use case it lists the use cases the recipe creators support.
 	/// </summary>
-	internal static class Program
+	public static class Program
 	{
 		private static string TAG { get { return "MotoService.Program"; } }
 
@@ -61,9 +61,10 @@ namespace MotoService
 
 		/// <summary>
 		/// Hands the loader to each part's link: EllaNo.Moto (003), PelvoMex.Moto (005), 001's
-		/// facade, a link of 004 if it has one, and motoutil's.
+		/// facade, a link of 004 if it has one, and motoutil's. The test executive links the parts
+		/// it hosts with it too.
 		/// </summary>
-		private static void LinkParts(Loader loader, ILog log)
+		public static void LinkParts(Loader loader, ILog log)
 		{
 			new Moto.Link().SetStatic(loader);
 			foreach (string part in new[] { "CfcNexTest", "PelvoMex", "torredex" })

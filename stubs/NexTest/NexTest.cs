@@ -36,7 +36,7 @@ namespace NexTest
 
         public static int Main(string[] args)
         {
-            new EllaNo.Moto().SetStatic(new ConsoleLog());
+            Link();
             if (args.Length == 1 && args[0] == "list")
             {
                 List(Console.Out);
@@ -54,6 +54,17 @@ namespace NexTest
             }
             Console.Error.WriteLine("usage: NexTest.exe list | run <recipe file> [port]");
             return 2;
+        }
+
+        /// <summary>
+        /// Links the parts the steps reach (003's EllaNo.Moto with the web, Rsd and test app client
+        /// it serves, 001, 004, 005, motoutil) to the program's loader by the program's own linking.
+        /// </summary>
+        public static MotoService.Loader Link()
+        {
+            MotoService.Loader loader = new MotoService.Loader(AppDomain.CurrentDomain.BaseDirectory);
+            MotoService.Program.LinkParts(loader, loader.LoadInterface<IMoto.ILog>());
+            return loader;
         }
 
         /// <summary>
@@ -278,28 +289,5 @@ namespace NexTest
             }
             output.WriteLine("equipment {0}: {1}", equipment.EquipmentName, status);
         }
-    }
-
-    /// <summary>
-    /// The loader the steps' facade (EllaNo.Moto) asks for its services: only the log, written to
-    /// the error stream from Warning up.
-    /// </summary>
-    class ConsoleLog : IMoto.ILoader, IMoto.ILog
-    {
-        public T LoadInterface<T>() { return this is T ? (T)(object)this : default(T); }
-        public T LoadInterface<T>(string assemblyName) { return LoadInterface<T>(); }
-        public List<T> LoadInterfaces<T>(List<string> assemblyNames) { return new List<T>(); }
-        public object UnWrap(object wrapper) { return wrapper; }
-        public void Assert(string tag, bool value, string message) { if (!value) Error(tag, message); }
-        public void Critical(string tag, string message) { Console.Error.WriteLine("CRITICAL " + tag + ": " + message); }
-        public void Error(string tag, string message) { Console.Error.WriteLine("ERROR " + tag + ": " + message); }
-        public void Warning(string tag, string message) { Console.Error.WriteLine("WARNING " + tag + ": " + message); }
-        public void Info(string tag, string message) { }
-        public void Debug(string tag, string message) { }
-        public void Verbose(string tag, string message) { }
-        public void Log(IMoto.LogLevel level, string tag, string message) { }
-        public string GenerateErrorReport(string folder, string tag) { return string.Empty; }
-        public string OutputMemoryLog() { return string.Empty; }
-        public void ShowLogViewer() { }
     }
 }

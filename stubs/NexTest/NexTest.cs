@@ -140,9 +140,11 @@ namespace NexTest
             {
                 output.WriteLine("data manager: not available: " + ex.Message);
             }
-            NexTestCfcDataToolkit orderData = order ?? Collect(dataManager, "ORDER_NUMBER", output) ?? new NexTestCfcDataToolkit();
-            NexTestCfcDataToolkit unitData = Collect(dataManager, "TRACK_ID", output) ?? orderData;
-            PhoneIdentifiers phoneIdentifiers = new PhoneIdentifiers();
+            NexTestCfcDataToolkit orderData = order ?? Collect(dataManager, "ORDER_NUMBER", output);
+            NexTestCfcDataToolkit collectedUnit = Collect(dataManager, "TRACK_ID", output);
+            NexTestCfcDataToolkit unitData = collectedUnit ?? orderData ?? new NexTestCfcDataToolkit();
+            orderData = orderData ?? unitData;
+            PhoneIdentifiers phoneIdentifiers = Scanned(collectedUnit);
             StationSetupSection stationSetup = ConfigurationManager.GetSection(dataManager == null ? "stationsetupsection" : dataManager.StationSectionName) as StationSetupSection;
 
             Dictionary<string, ParametricDataStruct> results = new Dictionary<string, ParametricDataStruct>();
@@ -249,10 +251,32 @@ namespace NexTest
             }
             CfcKeyValueList input = new CfcKeyValueList();
             input.KeyValueList.Add(key, value);
+            // Without an order collected first, the unit comes with the order sections the server gives it.
+            dataManager.ForceCollect = dataManager.OrderDataToolkit == null;
             string error;
             NexTestCfcDataToolkit data = key == "ORDER_NUMBER" ? dataManager.CollectOrderData(input, out error) : dataManager.CollectUnitData(input, out error);
             output.WriteLine(data == null ? "{0} {1}: not collected: {2}" : "{0} {1}: collected", key, value, error);
             return data;
+        }
+
+        /// <summary>
+        /// What the operator scans, as the steps read it: each identifier from the setting SCANNED_<column>
+        /// (SCANNED_TRACK_ID, SCANNED_IMEI, SCANNED_MEID, SCANNED_MSN, SCANNED_PSN, SCANNED_ULMA1), else from
+        /// that column of the unit collected by TRACK_ID.
+        /// </summary>
+        static PhoneIdentifiers Scanned(NexTestCfcDataToolkit unit)
+        {
+            Dictionary<string, string> row = unit == null ? new Dictionary<string, string>() : unit.UnitDataSet.GetRows()[0];
+            Func<string, string> scanned = column =>
+            {
+                string value = Environment.GetEnvironmentVariable("SCANNED_" + column);
+                if (string.IsNullOrEmpty(value))
+                {
+                    row.TryGetValue(column, out value);
+                }
+                return string.IsNullOrEmpty(value) ? null : value;
+            };
+            return new PhoneIdentifiers { ScannedTrackId = scanned("TRACK_ID"), ScannedImei = scanned("IMEI"), ScannedMeid = scanned("MEID"), ScannedMsn = scanned("MSN"), ScannedPSN = scanned("PSN"), ScannedULMA1 = scanned("ULMA1") };
         }
 
         /// <summary>

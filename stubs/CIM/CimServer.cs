@@ -2,7 +2,8 @@
 // SocketDataConnector and the native csocketdataconnector stand-in in native/) talks to.
 // It holds orders (data/orders/*.dc) and units (data/units/*.dc) as item-list files, answers the
 // order and unit collect transactions from them, and stores each distributed result under
-// data/results/ while updating the unit's Unit_Data_Set row with the values it carries.
+// data/results/ while updating the unit's Unit_Data_Set row with the values it carries; the lock
+// code and ATTK/IFAA validation collects answer with the unit's row as it then stands.
 // Wire framing (one request per connection): 1 byte operation ('C' collect, 'D' distribute),
 // 4 bytes big-endian length, item-list text; the reply has a status byte (0 done, 1 refused),
 // a length and the text.
@@ -145,6 +146,19 @@ namespace CimStandIn
                     reply = file != null ? ItemList.Parse(File.ReadAllText(file)).ToString() : ErrorReply(string.Format("unit {0} not found", key));
                     return true;
                 }
+                // The validation collects of the steps that distribute a lock code or a key and read it back
+                // answer with what the unit found by the request's identifiers now holds.
+                if (transaction.EndsWith(".RetrieveNWSCPPasscode") || transaction.EndsWith(".RetrieveAttkIfaaData"))
+                {
+                    string key;
+                    string file = FindUnitFile(input, out key);
+                    if (file == null)
+                    {
+                        return Refuse(string.Format("unit {0} not found", key), out reply);
+                    }
+                    reply = ItemList.OfValues(ItemList.Parse(File.ReadAllText(file)).UnitRow()).ToString();
+                    return true;
+                }
             }
             reply = ErrorReply(string.Format("transaction {0} is not served", transaction));
             return true;
@@ -270,6 +284,16 @@ namespace CimStandIn
                         list.values.Add(new KeyValuePair<string, string>(parts[0], parts[1]));
                     }
                 }
+                return list;
+            }
+
+            /// <summary>
+            /// A list of the values alone, e.g. a unit row's.
+            /// </summary>
+            public static ItemList OfValues(Dictionary<string, string> row)
+            {
+                ItemList list = new ItemList();
+                list.values.AddRange(row);
                 return list;
             }
 

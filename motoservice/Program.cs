@@ -90,12 +90,18 @@ namespace MotoService
 		}
 
 		/// <summary>
-		/// Logs in with the user's login (the dialog, or the answers file's "Login=user:password")
-		/// and brings the client, matrices and data files up to date; null when refused.
+		/// Logs in with the user's login (the dialog, or the answers file's "Login=user:password"),
+		/// hands it to the web services and brings the client, matrices and data files up to date;
+		/// null when none is given or it is refused. The test executive logs in with it too.
 		/// </summary>
-		private static AccountHandler LogIn(ILoader loader, ILog log)
+		public static AccountHandler LogIn(ILoader loader, ILog log)
 		{
 			Login login = loader.LoadInterface<IUser>().ShowLogin();
+			if (login == null)
+			{
+				log.Error(TAG, "No login given");
+				return null;
+			}
 			AccountHandler account = new AccountHandler(login.UserName, login.Password, false);
 			string error;
 			if (!account.UserLogin(out error))
@@ -103,6 +109,7 @@ namespace MotoService
 				log.Error(TAG, string.Format("Login of '{0}' refused: {1}", login.UserName, error));
 				return null;
 			}
+			loader.LoadInterface<IWeb>().Login = login;
 			log.Info(TAG, string.Format("Logged in as {0} at station {1}", login.UserName, Configurations.StationDescriptor.StationId));
 			account.CheckForUpdate(true);
 			return account;

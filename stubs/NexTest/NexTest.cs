@@ -36,7 +36,7 @@ namespace NexTest
 
         public static int Main(string[] args)
         {
-            Link();
+            MotoService.Loader loader = Link();
             if (args.Length == 1 && args[0] == "list")
             {
                 List(Console.Out);
@@ -44,6 +44,8 @@ namespace NexTest
             }
             if (args.Length >= 2 && args[0] == "run")
             {
+                // The operator logs in as at the program's start: the back end's tokens and downloads need it.
+                MotoService.Program.LogIn(loader, loader.LoadInterface<IMoto.ILog>());
                 int port = args.Length > 2 ? int.Parse(args[2]) : 1;
                 bool passed = Run(args[1], port, Console.Out);
                 if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("LED_CONTROLLER_PORT")))
@@ -58,14 +60,20 @@ namespace NexTest
 
         /// <summary>
         /// Links the parts the steps reach (003's EllaNo.Moto with the web, Rsd and test app client
-        /// it serves, 001, 004, 005, motoutil) to the program's loader by the program's own linking.
+        /// it serves, 001, 004, 005, motoutil) to the program's loader by the program's own linking,
+        /// once a process as the program's start does; the parts are those of the program's folder.
         /// </summary>
         public static MotoService.Loader Link()
         {
-            MotoService.Loader loader = new MotoService.Loader(AppDomain.CurrentDomain.BaseDirectory);
-            MotoService.Program.LinkParts(loader, loader.LoadInterface<IMoto.ILog>());
-            return loader;
+            if (linked == null)
+            {
+                linked = new MotoService.Loader(Path.GetDirectoryName(typeof(MotoService.Loader).Assembly.Location));
+                MotoService.Program.LinkParts(linked, linked.LoadInterface<IMoto.ILog>());
+            }
+            return linked;
         }
+
+        static MotoService.Loader linked;
 
         /// <summary>
         /// Lights the port's board on the LED controller: green when the run passed, red when it failed;

@@ -19,11 +19,9 @@ namespace Tests
 	[Collection("PnP")]
 	public class Core003Tests
 	{
-		readonly RecordingLoader loader = new RecordingLoader();
-
 		public Core003Tests()
 		{
-			new EllaNo.Moto().SetStatic(loader);
+			NexTest.Host.Link();
 		}
 
 		[Fact]
@@ -53,8 +51,9 @@ namespace Tests
 			logger.LogMessage("PS1", "Setup", "voltage out of range", TraceEventType.Error);
 			logger.LogFooter("PS1", "Charge", "PASS");
 
-			Assert.Contains(Tuple.Create(IMoto.LogLevel.ERROR, "Cfc.PS1.Setup", "voltage out of range"), loader.Entries);
-			Assert.Contains(loader.Entries, e => e.Item1 == IMoto.LogLevel.INFO && e.Item2 == "Cfc.PS1.Footer" && e.Item3.StartsWith("Test = Charge  |  Overall Result = PASS"));
+			string[] log = Moto.Logger.OutputMemoryLog().Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+			Assert.Contains(log, l => l.EndsWith(" ERROR [Cfc.PS1.Setup] voltage out of range"));
+			Assert.Contains(log, l => l.Contains(" INFO  [Cfc.PS1.Footer] Test = Charge  |  Overall Result = PASS"));
 		}
 
 		[Fact]
@@ -116,29 +115,6 @@ namespace Tests
 				ParseResponse(replyHex, out Response);
 				return ValidateResponse(Response, false);
 			}
-		}
-
-		/// <summary>
-		/// The host's loader as far as 003's logging needs it: an ILog that keeps every message.
-		/// </summary>
-		class RecordingLoader : IMoto.ILoader, IMoto.ILog
-		{
-			public readonly List<Tuple<IMoto.LogLevel, string, string>> Entries = new List<Tuple<IMoto.LogLevel, string, string>>();
-			public T LoadInterface<T>() { return this is T ? (T)(object)this : default(T); }
-			public T LoadInterface<T>(string assemblyName) { return LoadInterface<T>(); }
-			public List<T> LoadInterfaces<T>(List<string> assemblyNames) { return new List<T>(); }
-			public object UnWrap(object wrapper) { return wrapper; }
-			public void Log(IMoto.LogLevel level, string tag, string message) { lock (Entries) Entries.Add(Tuple.Create(level, tag, message)); }
-			public void Assert(string tag, bool value, string message) { }
-			public void Critical(string tag, string message) { }
-			public void Error(string tag, string message) { }
-			public void Warning(string tag, string message) { }
-			public void Info(string tag, string message) { }
-			public void Debug(string tag, string message) { }
-			public void Verbose(string tag, string message) { }
-			public string GenerateErrorReport(string folder, string tag) { return string.Empty; }
-			public string OutputMemoryLog() { return string.Empty; }
-			public void ShowLogViewer() { }
 		}
 	}
 }

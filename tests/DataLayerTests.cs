@@ -17,7 +17,7 @@ namespace Tests
 
         static DataLayerTests()
         {
-            DataLayerRunner.LinkCfcNexTest();
+            NexTest.Host.Link();
         }
 
         [Fact]
@@ -202,18 +202,8 @@ namespace Tests
 
         public DataLayerRunner()
         {
-            LinkCfcNexTest();
+            NexTest.Host.Link();
             manager = new CfcDataManager();
-        }
-
-        /// <summary>
-        /// Hands CfcNexTest (EllaNo.Moto, through which its log goes) the program's loader, as the start does.
-        /// </summary>
-        public static void LinkCfcNexTest()
-        {
-            var link = new TorneTo.MotoWrapper();
-            link.LoadFrom(typeof(CfcDataManager).Assembly);
-            link.SetStatic(new MotoService.Loader(AppDomain.CurrentDomain.BaseDirectory));
         }
 
         public string CollectOrder(string order)

@@ -167,7 +167,7 @@ namespace Tests
 
         public ElvoVioStepTests()
         {
-            new EllaNo.Moto().SetStatic(new MotoService.Loader(AppDomain.CurrentDomain.BaseDirectory));
+            NexTest.Host.Link();
             Directory.CreateDirectory(dir);
             string state = Path.Combine(dir, "phone-state.txt");
             File.WriteAllLines(state, new[] { "serial=TST0001", "power=on", "reading:0C2E:01=01", "reading:0035:00=0100",

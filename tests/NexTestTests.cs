@@ -20,7 +20,7 @@ namespace Tests
 
 		public NexTestTests()
 		{
-			new EllaNo.Moto().SetStatic(new MotoService.Loader(AppDomain.CurrentDomain.BaseDirectory));
+			NexTest.Host.Link();
 			Directory.CreateDirectory(dir);
 		}
 
@@ -70,8 +70,8 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// NexTest.exe as its own process lights port 1's board green after a passing run, on the LED
-		/// controller stand-in's pseudo-terminal (with the modem lines it lacks preloaded).
+		/// NexTest.exe as its own process (unattended, no login answered) lights port 1's board green after a
+		/// passing run, on the LED controller stand-in's pseudo-terminal (with the modem lines it lacks preloaded).
 		/// </summary>
 		[Fact]
 		public void APassingRunLightsThePortsBoardGreenOnTheLedController()
@@ -81,6 +81,7 @@ namespace Tests
 			ProcessStartInfo start = new ProcessStartInfo("mono", $"\"{Path.Combine(bin, "NexTest.exe")}\" run \"{Path.Combine(bin, "example.recipe")}\" 1") { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = dir };
 			start.EnvironmentVariables["PNP_DEVICES"] = StartPhone();
 			start.EnvironmentVariables["VIRTUAL_MODE"] = "YES";
+			start.EnvironmentVariables["MOTO_ANSWERS"] = Path.Combine(dir, "answers.txt");
 			start.EnvironmentVariables["LD_PRELOAD"] = Path.GetFullPath(Path.Combine(leds, "libptymodemlines.so"));
 			start.EnvironmentVariables["LED_CONTROLLER_PORT"] = link;
 			using (Process device = Process.Start(new ProcessStartInfo(Path.Combine(leds, "ledcontroller"), $"\"{link}\" \"{ledState}\"") { UseShellExecute = false, RedirectStandardOutput = true }))

@@ -33,7 +33,6 @@ namespace Tests
 			LinkWebWithToken();
 			CfcNexTest.PkiAccess.PkiServiceProxy.CreatePkiServiceProxy();
 			Environment.SetEnvironmentVariable("HW_TOKEN", null);
-			new EllaNo.Moto().SetStatic(new MotoService.Loader(AppDomain.CurrentDomain.BaseDirectory));
 			state = Path.Combine(dir, "phone-state.txt");
 			File.WriteAllLines(state, new[] { "power=on", "imei=358240051111110", "meid=A0000031234567", "batt:gauge:5=4012" });
 			phone = new Phone.TestCommandServer(state, 0);
@@ -274,7 +273,7 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// 001's IWeb against the web stand-in, linked to the program's loader as the web tests do, handed to 003.
+		/// The parts linked by the executive against the web stand-in, with the token given.
 		/// </summary>
 		void LinkWebWithToken(string sourceType = "TESTSERVER")
 		{
@@ -287,25 +286,7 @@ namespace Tests
 		static void LinkWeb()
 		{
 			Environment.SetEnvironmentVariable("CYVATEC_WEB_HOST", "http://127.0.0.1:" + WebTests.Server.Port);
-			WebTests.TorlalioWrapper link = new WebTests.TorlalioWrapper();
-			link.LoadFrom(typeof(CyvaTec.Web).Assembly);
-			link.SetStatic(WebTests.Loader);
-			new EllaNo.Moto().SetStatic(new WebLoader(new CyvaTec.Web { Login = new IMoto.Login("tech1", "secret") }));
-		}
-
-		/// <summary>
-		/// The program's loader, with 001's IWeb (the token path) handed in.
-		/// </summary>
-		class WebLoader : IMoto.ILoader
-		{
-			readonly IMoto.IWeb web;
-			readonly IMoto.ILoader log = new MotoService.Loader(AppDomain.CurrentDomain.BaseDirectory);
-
-			public WebLoader(IMoto.IWeb web) { this.web = web; }
-			public T LoadInterface<T>() => typeof(T) == typeof(IMoto.IWeb) ? (T)web : log.LoadInterface<T>();
-			public T LoadInterface<T>(string assemblyName) => LoadInterface<T>();
-			public List<T> LoadInterfaces<T>(List<string> assemblyNames) => new List<T>();
-			public object UnWrap(object wrapper) => wrapper;
+			NexTest.Host.Link();
 		}
 	}
 }

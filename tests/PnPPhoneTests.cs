@@ -27,7 +27,7 @@ namespace Tests
 
         public PnPPhoneTests()
         {
-            new EllaNo.Moto().SetStatic(new MotoService.Loader(AppDomain.CurrentDomain.BaseDirectory));
+            NexTest.Host.Link();
             Directory.CreateDirectory(dir);
             state = Path.Combine(dir, "phone-state.txt");
             File.WriteAllLines(state, new[] { "serial=TST0001", "power=on", "utag:sku=XT0001", "prop:ro.product.model=Stand-in Phone" });

@@ -27,31 +27,9 @@ namespace Tests
 		readonly string state;
 		Phone.DiagServer phone;
 
-		/// <summary>
-		/// The host program's part the commands need: a loader whose log keeps nothing.
-		/// </summary>
-		class Host : IMoto.ILoader, IMoto.ILog
-		{
-			public T LoadInterface<T>() { return this is T ? (T)(object)this : default(T); }
-			public T LoadInterface<T>(string assemblyName) { return LoadInterface<T>(); }
-			public List<T> LoadInterfaces<T>(List<string> assemblyNames) { return new List<T>(); }
-			public object UnWrap(object wrapper) { return wrapper; }
-			public void Assert(string tag, bool value, string message) { }
-			public void Critical(string tag, string message) { }
-			public void Error(string tag, string message) { }
-			public void Warning(string tag, string message) { }
-			public void Info(string tag, string message) { }
-			public void Debug(string tag, string message) { }
-			public void Verbose(string tag, string message) { }
-			public void Log(IMoto.LogLevel level, string tag, string message) { }
-			public string GenerateErrorReport(string folder, string tag) { return null; }
-			public string OutputMemoryLog() { return null; }
-			public void ShowLogViewer() { }
-		}
-
 		public QualcommTests()
 		{
-			new EllaNo.Moto().SetStatic(new Host());
+			NexTest.Host.Link();
 			Directory.CreateDirectory(dir);
 			state = Path.Combine(dir, "phone-state.txt");
 			File.WriteAllLines(state, new[] { "power=on", "esn=8012ABCD", "ftm:rx_agc=-512",

@@ -27,7 +27,7 @@ namespace Tests
 
 		public StepBasesTests()
 		{
-			new EllaNo.Moto().SetStatic(new MotoService.Loader(AppDomain.CurrentDomain.BaseDirectory));
+			NexTest.Host.Link();
 			Directory.CreateDirectory(dir);
 			state = Path.Combine(dir, "phone-state.txt");
 			File.WriteAllLines(state, new[] { "serial=TST0001", "power=on", "bootmode=fastboot", "prop:ro.product.sw.internal.version=STAND_1.0",

@@ -28,7 +28,7 @@ namespace Tests
 
 		public StepFamiliesTests()
 		{
-			new EllaNo.Moto().SetStatic(new MotoService.Loader(AppDomain.CurrentDomain.BaseDirectory));
+			NexTest.Host.Link();
 			Directory.CreateDirectory(dir);
 			state = Path.Combine(dir, "phone-state.txt");
 			Environment.SetEnvironmentVariable("PHONE_STATE", state);
@@ -53,6 +53,8 @@ namespace Tests
 			Environment.SetEnvironmentVariable("PHONE_STATE", null);
 			Environment.SetEnvironmentVariable("SAMSUNGIO_COM3", null);
 			Environment.SetEnvironmentVariable("PNP_DEVICES", null);
+			Environment.SetEnvironmentVariable("QMSL_COM9", null);
+			Environment.SetEnvironmentVariable("SCANNED_PSN", null);
 			Directory.Delete(dir, true);
 		}
 
@@ -126,6 +128,11 @@ namespace Tests
 			Assert.Contains("nv:85=313233343536" + new string('0', 244), File.ReadAllLines(state));
 			Assert.Equal("0", RunStep($"1 NETWORK 127.0.0.1:{diag.Port}\n", "CfcNexTest.Tests.FTMUSIMCardDetection"));
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.APKUSIMCardDetection"));
+			// The PSN the operator scanned (handed in by the executive from its setting), written with the GSN to NV 2497 over QMSL.
+			Environment.SetEnvironmentVariable("QMSL_COM9", "127.0.0.1:" + diag.Port);
+			Environment.SetEnvironmentVariable("SCANNED_PSN", "PSN0000001");
+			Assert.Equal("0", RunStep("1 DIAGNOSTIC COM9\n", "CfcNexTest.Tests.QMSLProgramPSN"));
+			Assert.Contains(File.ReadAllLines(state), l => l.StartsWith("nv:2497=50534E3030303030303120"));
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.EnableAdbP2K"));
 			Assert.Contains("adb_enabled=1", File.ReadAllLines(state));
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.PowerOff"));
@@ -133,8 +140,10 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// Unit IDs, SW version and WLAN address over P2K checked against the CIM unit and order: NexTest.exe runs as its own
-		/// process and collects them from the CIM stand-in (its config's data links moved to the server's port).
+		/// Unit IDs, SW version and WLAN address over P2K checked against the CIM unit and order, also with the unit alone
+		/// (TRACK_ID without ORDER_NUMBER), and the lock code read over diag distributed to the unit and checked against the
+		/// CIM's validation data: NexTest.exe runs as its own process (unattended, no login answered) and collects them from
+		/// the CIM stand-in (its config's data links moved to the server's port).
 		/// </summary>
 		[Fact]
 		public void StepsCheckThePhoneAgainstTheCimUnitAndOrder()
@@ -142,24 +151,30 @@ namespace Tests
 			string bin = AppDomain.CurrentDomain.BaseDirectory, data = Path.Combine(dir, "cim"), s = "\u0002\r\n";
 			Directory.CreateDirectory(Path.Combine(data, "orders"));
 			Directory.CreateDirectory(Path.Combine(data, "units"));
-			File.WriteAllText(Path.Combine(data, "orders", "ORD1.dc"), $"SEPARATOR{s}ORDER_NUMBER\u0002ORD1{s}SWVERSION\u0002STAND_1.0{s}");
-			File.WriteAllText(Path.Combine(data, "units", "TRK1.dc"), $"SEPARATOR{s}Unit_Data_Set\u00021\u00023{s}TRACK_ID\u0002IMEI\u0002WLAN{s}TRK1\u0002358240051111110\u0002001122AABBCC{s}");
+			File.WriteAllText(Path.Combine(data, "orders", "ORD1.dc"), $"SEPARATOR{s}ORDER_NUMBER\u0002ORD1{s}PROTOCOL\u0002CFC{s}SWVERSION\u0002STAND_1.0{s}");
+			File.WriteAllText(Path.Combine(data, "units", "TRK1.dc"), $"SEPARATOR{s}Unit_Data_Set\u00021\u00025{s}TRACK_ID\u0002IMEI\u0002WLAN\u0002SUBSIDY_LOCK_GSM_NWSCP\u0002PASS_FAIL{s}TRK1\u0002358240051111110\u0002001122AABBCC\u0002\u0002{s}");
 			var cim = new CimStandIn.CimServer(data, 0);
 			cim.Start();
-			string exe = Path.Combine(dir, "NexTest.exe"), devices = Path.Combine(dir, "pnpdevices.conf"), recipe = Path.Combine(dir, "ids.recipe");
-			string[] steps = { "VerifyIMEIP2K", "VerifySwVersionWithoutProductNameP2K", "VerifyWLANAddressP2K" };
+			string exe = Path.Combine(dir, "NexTest.exe"), devices = Path.Combine(dir, "pnpdevices.conf"), diagDevices = Path.Combine(dir, "diag.conf");
+			string[] ids = { "VerifyIMEIP2K", "VerifySwVersionWithoutProductNameP2K", "VerifyWLANAddressP2K" }, lockcode = { "OpenLockcodeFile", "ReadLockcodeFile" };
 			File.Copy(Path.Combine(bin, "NexTest.exe"), exe);
 			File.WriteAllText(exe + ".config", File.ReadAllText(Path.Combine(bin, "NexTest.exe.config")).Replace("port=\"5100\"", $"port=\"{cim.Port}\""));
 			File.WriteAllText(devices, tcmd);
-			File.WriteAllText(recipe, "<Recipe xmlns='http://www.pritatro.com/globaltest/nextest2010/cfcrecipe'><RecipeSections><Setup><Test><TestName>ATTRIBUTES</TestName><ApiToExecute>CfcNexTest.Tests.SetProductAttributes</ApiToExecute></Test></Setup><MainEntry>" +
-				string.Concat(steps.Select(t => $"<Test><TestName>{t}</TestName><ApiToExecute>CfcNexTest.Tests.{t}</ApiToExecute><StopOnFail>false</StopOnFail></Test>")) + "</MainEntry></RecipeSections></Recipe>");
-			Func<string[]> run = () =>
+			File.WriteAllText(diagDevices, $"1 NETWORK 127.0.0.1:{diag.Port}\n");
+			Func<string[], string, bool, string[]> run = (steps, interfaces, withOrder) =>
 			{
+				string recipe = Path.Combine(dir, steps[0] + ".recipe");
+				File.WriteAllText(recipe, "<Recipe xmlns='http://www.pritatro.com/globaltest/nextest2010/cfcrecipe'><RecipeSections><Setup><Test><TestName>ATTRIBUTES</TestName><ApiToExecute>CfcNexTest.Tests.SetProductAttributes</ApiToExecute></Test></Setup><MainEntry>" +
+					string.Concat(steps.Select(t => $"<Test><TestName>{t}</TestName><ApiToExecute>CfcNexTest.Tests.{t}</ApiToExecute><StopOnFail>false</StopOnFail></Test>")) + "</MainEntry></RecipeSections></Recipe>");
 				var start = new System.Diagnostics.ProcessStartInfo("mono", $"\"{exe}\" run \"{recipe}\" 1") { UseShellExecute = false, RedirectStandardOutput = true };
 				start.EnvironmentVariables["MONO_PATH"] = bin;
-				start.EnvironmentVariables["PNP_DEVICES"] = devices;
-				start.EnvironmentVariables["ORDER_NUMBER"] = "ORD1";
+				start.EnvironmentVariables["PNP_DEVICES"] = interfaces;
+				if (withOrder)
+				{
+					start.EnvironmentVariables["ORDER_NUMBER"] = "ORD1";
+				}
 				start.EnvironmentVariables["TRACK_ID"] = "TRK1";
+				start.EnvironmentVariables["MOTO_ANSWERS"] = Path.Combine(dir, "answers.txt");
 				using (var process = System.Diagnostics.Process.Start(start))
 				{
 					string[] output = process.StandardOutput.ReadToEnd().Split('\n');
@@ -170,9 +185,15 @@ namespace Tests
 			try
 			{
 				Phone("seem:0226:1=083A85420015111101", "prop:ro.product.name=STAND", "reading:0C1F:0003=001122AABBCC");
-				Assert.Equal(new[] { "0", "0", "0" }, run());
+				Assert.Equal(new[] { "0", "0", "0" }, run(ids, devices, true));
+				Assert.Equal(new[] { "0", Code(CfcNexTestErrorCodes.OrderInfoSwVersionFieldMissing), "0" }, run(ids, devices, false));
 				Phone("seem:0226:1=083A85420015111201", "prop:ro.product.name=STAND", "version:FFFF=STAND_2.0", "reading:0C1F:0003=001122AABBCD");
-				Assert.Equal(new[] { Code(CfcNexTestErrorCodes.ImeiMismatch), Code(CfcNexTestErrorCodes.BusinessSystemFirmwareValueDoesNotMatchPhoneValue), Code(CfcNexTestErrorCodes.WLANMismatch) }, run());
+				Assert.Equal(new[] { Code(CfcNexTestErrorCodes.ImeiMismatch), Code(CfcNexTestErrorCodes.BusinessSystemFirmwareValueDoesNotMatchPhoneValue), Code(CfcNexTestErrorCodes.WLANMismatch) }, run(ids, devices, true));
+
+				// The lock code file holds the code at byte 16.
+				Phone("file:/NwscpPasscode=" + Convert.ToBase64String(new byte[16].Concat(System.Text.Encoding.ASCII.GetBytes("12345678")).ToArray()));
+				Assert.Equal(new[] { "0", "0" }, run(lockcode, diagDevices, true));
+				Assert.Contains("\u000212345678\u0002", File.ReadAllText(Path.Combine(data, "results", "TRK1_1.dc")));
 			}
 			finally
 			{

@@ -15,7 +15,7 @@ namespace Tests
 	/// </summary>
 	public class TorreDexCfcTests : IDisposable
 	{
-		readonly Loader loader = new Loader(AppDomain.CurrentDomain.BaseDirectory);
+		readonly Loader loader = NexTest.Host.Link();
 		readonly string dir = Path.Combine(Path.GetTempPath(), "torredex-cfc-" + Guid.NewGuid().ToString("N"));
 		readonly Cache cache = new Cache();
 		readonly Device device = new Device(1, 0);
@@ -24,8 +24,6 @@ namespace Tests
 		public TorreDexCfcTests()
 		{
 			Directory.CreateDirectory(dir);
-			new Moto.Link().SetStatic(loader);
-			new EllaNo.Moto().SetStatic(loader);
 		}
 
 		public void Dispose()

@@ -21,9 +21,7 @@ namespace Tests
 
 		public TorreDexPhoneTests()
 		{
-			Loader loader = new Loader(AppDomain.CurrentDomain.BaseDirectory);
-			new EllaNo.Moto().SetStatic(loader);
-			new Moto.Link().SetStatic(loader);
+			NexTest.Host.Link();
 			Directory.CreateDirectory(dir);
 			string state = Path.Combine(dir, "phone-state.txt");
 			// The IMEI 351234567890124 as the phone's NV item holds it (length, type nibble, swapped digit pairs).

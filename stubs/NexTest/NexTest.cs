@@ -268,7 +268,7 @@ namespace NexTest
         }
 
         /// <summary>
-        /// What the operator scans, as the steps read it: each identifier from the setting SCANNED_<column>
+        /// What the operator scans, as the steps read it: each identifier from the setting SCANNED_ and its column
         /// (SCANNED_TRACK_ID, SCANNED_IMEI, SCANNED_MEID, SCANNED_MSN, SCANNED_PSN, SCANNED_ULMA1), else from
         /// that column of the unit collected by TRACK_ID.
         /// </summary>

@@ -15,7 +15,7 @@ namespace MotoService
 	/// looks up its profile and the use case's CFC recipe, runs the recipe step by step and files
 	/// the run's logs. Without a use case it lists the use cases the recipe creators support.
 	/// </summary>
-	internal static class Program
+	public static class Program
 	{
 		private static string TAG { get { return "MotoService.Program"; } }
 
@@ -61,9 +61,10 @@ namespace MotoService
 
 		/// <summary>
 		/// Hands the loader to each part's link: EllaNo.Moto (003), PelvoMex.Moto (005), 001's
-		/// facade, a link of 004 if it has one, and motoutil's.
+		/// facade, a link of 004 if it has one, and motoutil's. The test executive links the parts
+		/// it hosts with it too.
 		/// </summary>
-		private static void LinkParts(Loader loader, ILog log)
+		public static void LinkParts(Loader loader, ILog log)
 		{
 			new Moto.Link().SetStatic(loader);
 			foreach (string part in new[] { "CfcNexTest", "PelvoMex", "torredex" })
@@ -89,12 +90,18 @@ namespace MotoService
 		}
 
 		/// <summary>
-		/// Logs in with the user's login (the dialog, or the answers file's "Login=user:password")
-		/// and brings the client, matrices and data files up to date; null when refused.
+		/// Logs in with the user's login (the dialog, or the answers file's "Login=user:password"),
+		/// hands it to the web services and brings the client, matrices and data files up to date;
+		/// null when none is given or it is refused. The test executive logs in with it too.
 		/// </summary>
-		private static AccountHandler LogIn(ILoader loader, ILog log)
+		public static AccountHandler LogIn(ILoader loader, ILog log)
 		{
 			Login login = loader.LoadInterface<IUser>().ShowLogin();
+			if (login == null)
+			{
+				log.Error(TAG, "No login given");
+				return null;
+			}
 			AccountHandler account = new AccountHandler(login.UserName, login.Password, false);
 			string error;
 			if (!account.UserLogin(out error))
@@ -102,6 +109,7 @@ namespace MotoService
 				log.Error(TAG, string.Format("Login of '{0}' refused: {1}", login.UserName, error));
 				return null;
 			}
+			loader.LoadInterface<IWeb>().Login = login;
 			log.Info(TAG, string.Format("Logged in as {0} at station {1}", login.UserName, Configurations.StationDescriptor.StationId));
 			account.CheckForUpdate(true);
 			return account;

@@ -36,7 +36,7 @@ namespace NexTest
 
         public static int Main(string[] args)
         {
-            new EllaNo.Moto().SetStatic(new ConsoleLog());
+            MotoService.Loader loader = Link();
             if (args.Length == 1 && args[0] == "list")
             {
                 List(Console.Out);
@@ -44,6 +44,8 @@ namespace NexTest
             }
             if (args.Length >= 2 && args[0] == "run")
             {
+                // The operator logs in as at the program's start: the back end's tokens and downloads need it.
+                MotoService.Program.LogIn(loader, loader.LoadInterface<IMoto.ILog>());
                 int port = args.Length > 2 ? int.Parse(args[2]) : 1;
                 bool passed = Run(args[1], port, Console.Out);
                 if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("LED_CONTROLLER_PORT")))
@@ -55,6 +57,23 @@ namespace NexTest
             Console.Error.WriteLine("usage: NexTest.exe list | run <recipe file> [port]");
             return 2;
         }
+
+        /// <summary>
+        /// Links the parts the steps reach (003's EllaNo.Moto with the web, Rsd and test app client
+        /// it serves, 001, 004, 005, motoutil) to the program's loader by the program's own linking,
+        /// once a process as the program's start does; the parts are those of the program's folder.
+        /// </summary>
+        public static MotoService.Loader Link()
+        {
+            if (linked == null)
+            {
+                linked = new MotoService.Loader(Path.GetDirectoryName(typeof(MotoService.Loader).Assembly.Location));
+                MotoService.Program.LinkParts(linked, linked.LoadInterface<IMoto.ILog>());
+            }
+            return linked;
+        }
+
+        static MotoService.Loader linked;
 
         /// <summary>
         /// Lights the port's board on the LED controller: green when the run passed, red when it failed;
@@ -129,9 +148,11 @@ namespace NexTest
             {
                 output.WriteLine("data manager: not available: " + ex.Message);
             }
-            NexTestCfcDataToolkit orderData = order ?? Collect(dataManager, "ORDER_NUMBER", output) ?? new NexTestCfcDataToolkit();
-            NexTestCfcDataToolkit unitData = Collect(dataManager, "TRACK_ID", output) ?? orderData;
-            PhoneIdentifiers phoneIdentifiers = new PhoneIdentifiers();
+            NexTestCfcDataToolkit orderData = order ?? Collect(dataManager, "ORDER_NUMBER", output);
+            NexTestCfcDataToolkit collectedUnit = Collect(dataManager, "TRACK_ID", output);
+            NexTestCfcDataToolkit unitData = collectedUnit ?? orderData ?? new NexTestCfcDataToolkit();
+            orderData = orderData ?? unitData;
+            PhoneIdentifiers phoneIdentifiers = Scanned(collectedUnit);
             StationSetupSection stationSetup = ConfigurationManager.GetSection(dataManager == null ? "stationsetupsection" : dataManager.StationSectionName) as StationSetupSection;
 
             Dictionary<string, ParametricDataStruct> results = new Dictionary<string, ParametricDataStruct>();
@@ -238,10 +259,32 @@ namespace NexTest
             }
             CfcKeyValueList input = new CfcKeyValueList();
             input.KeyValueList.Add(key, value);
+            // Without an order collected first, the unit comes with the order sections the server gives it.
+            dataManager.ForceCollect = dataManager.OrderDataToolkit == null;
             string error;
             NexTestCfcDataToolkit data = key == "ORDER_NUMBER" ? dataManager.CollectOrderData(input, out error) : dataManager.CollectUnitData(input, out error);
             output.WriteLine(data == null ? "{0} {1}: not collected: {2}" : "{0} {1}: collected", key, value, error);
             return data;
+        }
+
+        /// <summary>
+        /// What the operator scans, as the steps read it: each identifier from the setting SCANNED_ and its column
+        /// (SCANNED_TRACK_ID, SCANNED_IMEI, SCANNED_MEID, SCANNED_MSN, SCANNED_PSN, SCANNED_ULMA1), else from
+        /// that column of the unit collected by TRACK_ID.
+        /// </summary>
+        static PhoneIdentifiers Scanned(NexTestCfcDataToolkit unit)
+        {
+            Dictionary<string, string> row = unit == null ? new Dictionary<string, string>() : unit.UnitDataSet.GetRows()[0];
+            Func<string, string> scanned = column =>
+            {
+                string value = Environment.GetEnvironmentVariable("SCANNED_" + column);
+                if (string.IsNullOrEmpty(value))
+                {
+                    row.TryGetValue(column, out value);
+                }
+                return string.IsNullOrEmpty(value) ? null : value;
+            };
+            return new PhoneIdentifiers { ScannedTrackId = scanned("TRACK_ID"), ScannedImei = scanned("IMEI"), ScannedMeid = scanned("MEID"), ScannedMsn = scanned("MSN"), ScannedPSN = scanned("PSN"), ScannedULMA1 = scanned("ULMA1") };
         }
 
         /// <summary>
@@ -278,28 +321,5 @@ namespace NexTest
             }
             output.WriteLine("equipment {0}: {1}", equipment.EquipmentName, status);
         }
-    }
-
-    /// <summary>
-    /// The loader the steps' facade (EllaNo.Moto) asks for its services: only the log, written to
-    /// the error stream from Warning up.
-    /// </summary>
-    class ConsoleLog : IMoto.ILoader, IMoto.ILog
-    {
-        public T LoadInterface<T>() { return this is T ? (T)(object)this : default(T); }
-        public T LoadInterface<T>(string assemblyName) { return LoadInterface<T>(); }
-        public List<T> LoadInterfaces<T>(List<string> assemblyNames) { return new List<T>(); }
-        public object UnWrap(object wrapper) { return wrapper; }
-        public void Assert(string tag, bool value, string message) { if (!value) Error(tag, message); }
-        public void Critical(string tag, string message) { Console.Error.WriteLine("CRITICAL " + tag + ": " + message); }
-        public void Error(string tag, string message) { Console.Error.WriteLine("ERROR " + tag + ": " + message); }
-        public void Warning(string tag, string message) { Console.Error.WriteLine("WARNING " + tag + ": " + message); }
-        public void Info(string tag, string message) { }
-        public void Debug(string tag, string message) { }
-        public void Verbose(string tag, string message) { }
-        public void Log(IMoto.LogLevel level, string tag, string message) { }
-        public string GenerateErrorReport(string folder, string tag) { return string.Empty; }
-        public string OutputMemoryLog() { return string.Empty; }
-        public void ShowLogViewer() { }
     }
 }

@@ -10,7 +10,8 @@
 //   flash           partition:<name>=<file name>:<size>; erase removes it; an XML package flashes
 //                   and erases its steps; boot sets bootmode=normal; reboots set bootmode
 //   lock state      fastboot:lock (locked/unlocked)
-// Return codes: 0 done, 1 no device of the caller, 2 the phone refused (FAIL), 3 bad argument or file.
+// Return codes: see fastbootapi.h.
+#include "fastbootapi.h"
 #include <sys/file.h>
 #include <sys/stat.h>
 #include <fcntl.h>
@@ -24,13 +25,8 @@
 #include <string>
 #include <vector>
 
-typedef int (*IsMyDevice)(const char* deviceId);
-
 namespace
 {
-const int DONE = 0, NO_DEVICE = 1, REFUSED = 2, BAD_ARGUMENT = 3;
-const size_t RESPONSE_SIZE = 256;
-
 typedef std::map<std::string, std::string> State;
 
 std::string StateFile()

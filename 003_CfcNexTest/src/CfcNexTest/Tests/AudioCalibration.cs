@@ -267,6 +267,11 @@ namespace CfcNexTest.Tests
                 result = false;
                 Logger.LogMessage(LogGroup, methodName, string.Format("'{0} {1}' is timed out", adbProcess.StartInfo.FileName, adbProcess.StartInfo.Arguments), logLevel);
             }
+            else
+            {
+                // Once adb has exited, this waits for the rest of its output.
+                adbProcess.WaitForExit();
+            }
             resp = string.Join("\r\n", output.ToArray()) + string.Join("\r\n", error.ToArray());
             Logger.LogMessage(LogGroup, methodName, "ADB Response: " + resp, logLevel);
             

@@ -1,11 +1,15 @@
 // Stand-in for the Android Debug Bridge (adb/adb.exe) talking to the phone stand-in: answers
-// version, devices, get-serialno, wait-for-device, root/remount, push, pull, logcat, reboot and
-// "shell" (getprop, setprop, cat, ls, rm, echo [> file], reboot, id) from the phone state file
-// named by the environment variable PHONE_STATE (default: phone-state.txt beside this program).
+// version, devices, kill-server, start-server, get-serialno, wait-for-device, root/remount, push,
+// pull, logcat, reboot and "shell" (getprop, setprop, cat, ls, rm, mkdir, echo [-n] [> file],
+// reboot, id, dumpsys, input, am) from the phone state file named by the environment variable
+// PHONE_STATE (default: phone-state.txt beside this program). The steps that start adbTorlalio.exe
+// start this program under that name.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Numerics;
+using System.Security.Cryptography;
 using System.Text;
 
 namespace Phone
@@ -57,6 +61,15 @@ namespace Phone
                     output.AppendLine(phoneSerial + "\tdevice");
                 }
                 output.AppendLine();
+                return 0;
+            }
+            if (command == "kill-server")
+            {
+                return 0;
+            }
+            if (command == "start-server")
+            {
+                MakeKeyPair();
                 return 0;
             }
             if (!online || (serial != null && serial != phoneSerial))
@@ -199,14 +212,42 @@ namespace Phone
                         state.WriteFile(path, null);
                     }
                     break;
+                case "mkdir":
+                    foreach (string path in words.Skip(1).Where(w => !w.StartsWith("-")).Select(w => w.TrimEnd('/')))
+                    {
+                        string parent = path.Substring(0, Math.Max(path.LastIndexOf('/'), 0));
+                        string problem = Exists(state, path) ? "File exists" : parent.Length > 0 && !Exists(state, parent) ? "No such file or directory" : null;
+                        if (problem != null)
+                        {
+                            result.AppendLine(string.Format("mkdir: '{0}': {1}", path, problem));
+                            exitCode = 1;
+                        }
+                        else
+                        {
+                            // A folder is the entry of its path with a closing slash.
+                            state.WriteFile(path + "/", new byte[0]);
+                        }
+                    }
+                    break;
                 case "echo":
-                    result.AppendLine(string.Join(" ", words.Skip(1)));
+                    bool noLineBreak = words.Length > 1 && words[1] == "-n";
+                    result.Append(string.Join(" ", words.Skip(noLineBreak ? 2 : 1)) + (noLineBreak ? string.Empty : Environment.NewLine));
                     break;
                 case "reboot":
                     state["bootmode"] = words.Length > 1 ? words[1] : "normal";
                     break;
                 case "id":
                     result.AppendLine("uid=0(root) gid=0(root)");
+                    break;
+                case "dumpsys":
+                    // A service's report is the entry dumpsys:<service> (${key} names another entry).
+                    string report = words.Length > 1 ? state.Expand(state["dumpsys:" + words[1]]) : null;
+                    result.AppendLine(report ?? string.Format("Can't find service: {0}", words.Length > 1 ? words[1] : string.Empty));
+                    break;
+                case "input":
+                case "am":
+                    // Input events and activity manager commands are kept, one a line, in the entry of their name.
+                    state[words[0]] = state[words[0]] + string.Join(" ", words.Skip(1)) + "\n";
                     break;
                 default:
                     result.AppendLine(string.Format("/system/bin/sh: {0}: not found", words[0]));
@@ -222,6 +263,78 @@ namespace Phone
                 output.Append(result.ToString());
             }
             return exitCode;
+        }
+
+        /// <summary>
+        /// Whether the phone has this file or folder (an entry below it).
+        /// </summary>
+        private static bool Exists(PhoneState state, string path)
+        {
+            return state.ReadFile(path) != null || state.Keys.Any(k => k.StartsWith("file:" + path + "/", StringComparison.Ordinal));
+        }
+
+        /// <summary>
+        /// Makes the host's adb key pair in the user's .android folder when it has none: adbkey, a new
+        /// RSA private key (PEM), and adbkey.pub, its public key in adb's layout (base64) and the user.
+        /// </summary>
+        private static void MakeKeyPair()
+        {
+            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".android");
+            if (File.Exists(Path.Combine(folder, "adbkey")))
+            {
+                return;
+            }
+            Directory.CreateDirectory(folder);
+            RSAParameters key;
+            using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(2048))
+            {
+                key = rsa.ExportParameters(true);
+            }
+            byte[][] numbers = { new byte[1], key.Modulus, key.Exponent, key.D, key.P, key.Q, key.DP, key.DQ, key.InverseQ };
+            byte[] der = Der(0x30, numbers.SelectMany(DerInteger).ToArray());
+            File.WriteAllText(Path.Combine(folder, "adbkey"), "-----BEGIN RSA PRIVATE KEY-----\n" +
+                Convert.ToBase64String(der, Base64FormattingOptions.InsertLineBreaks).Replace("\r", string.Empty) + "\n-----END RSA PRIVATE KEY-----\n");
+
+            // adb's layout: modulus size in words, -1/n mod 2^32, the modulus and R^2 mod n (R = 2^2048)
+            // little endian, the exponent.
+            BigInteger modulus = new BigInteger(key.Modulus.Reverse().Concat(new byte[1]).ToArray());
+            BigInteger word = BigInteger.One << 32;
+            BigInteger inverse = BigInteger.ModPow(modulus % word, (word >> 1) - 1, word);
+            List<byte> publicKey = new List<byte>(BitConverter.GetBytes(key.Modulus.Length / 4));
+            publicKey.AddRange(BitConverter.GetBytes((uint)((word - inverse) % word)));
+            publicKey.AddRange(key.Modulus.Reverse());
+            publicKey.AddRange(BigInteger.ModPow(2, key.Modulus.Length * 16, modulus).ToByteArray().Concat(new byte[key.Modulus.Length]).Take(key.Modulus.Length));
+            publicKey.AddRange(BitConverter.GetBytes((int)new BigInteger(key.Exponent.Reverse().Concat(new byte[1]).ToArray())));
+            File.WriteAllText(Path.Combine(folder, "adbkey.pub"), string.Format("{0} {1}@{2}\n", Convert.ToBase64String(publicKey.ToArray()), Environment.UserName, Environment.MachineName));
+        }
+
+        /// <summary>
+        /// A DER integer of a big-endian unsigned number.
+        /// </summary>
+        private static byte[] DerInteger(byte[] number)
+        {
+            byte[] digits = number.SkipWhile(b => b == 0).ToArray();
+            return Der(0x02, digits.Length == 0 || digits[0] >= 0x80 ? new byte[1].Concat(digits).ToArray() : digits);
+        }
+
+        /// <summary>
+        /// One DER element: its tag, its length and its content.
+        /// </summary>
+        private static byte[] Der(byte tag, byte[] content)
+        {
+            List<byte> element = new List<byte> { tag };
+            if (content.Length >= 0x80)
+            {
+                byte[] length = BitConverter.GetBytes(content.Length).Reverse().SkipWhile(b => b == 0).ToArray();
+                element.Add((byte)(0x80 | length.Length));
+                element.AddRange(length);
+            }
+            else
+            {
+                element.Add((byte)content.Length);
+            }
+            element.AddRange(content);
+            return element.ToArray();
         }
     }
 }

@@ -106,7 +106,7 @@ namespace CfcNexTest.Tests
 
                     // Checked after the server restarts because that restart can create the folder
                     // and both key files.
-                    string androiddir = homedir + @"\.android";
+                    string androiddir = Path.Combine(homedir, ".android");
                     if (!Directory.Exists(androiddir))
                     {
                         result = (int)CfcNexTestErrorCodes.AndroidFolderIsMissing;
@@ -115,7 +115,7 @@ namespace CfcNexTest.Tests
                         return result;
                     }
 
-                    string adbpublickeyfile = androiddir + @"\adbkey.pub";
+                    string adbpublickeyfile = Path.Combine(androiddir, "adbkey.pub");
                     if (!File.Exists(adbpublickeyfile))
                     {
                         result = (int)CfcNexTestErrorCodes.AdbPublicKeyIsMissing;
@@ -124,7 +124,7 @@ namespace CfcNexTest.Tests
                         return result;
                     }
 
-                    string adbprivatekeyfile = androiddir + @"\adbkey";
+                    string adbprivatekeyfile = Path.Combine(androiddir, "adbkey");
                     if (!File.Exists(adbprivatekeyfile))
                     {
                         result = (int)CfcNexTestErrorCodes.AdbPrivateKeyIsMissing;

@@ -1670,11 +1670,12 @@ namespace PnPDeviceManagement
                     // For ADB, the device's USB serial number is passed to the transport through
                     // the connection properties.
                     string sno = this.GetSerialNumber(portNumber, InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.ADB);
+                    if (parameterDictionary == null)
+                    {
+                        connectionPropertiesObject = parameterDictionary = new Dictionary<string, string>();
+                    }
                     if (!string.IsNullOrEmpty(sno))
                     {
-                        // This requires connectionPropertiesObject to be a Dictionary<string,
-                        // string>; otherwise the null dictionary throws, and the catch below
-                        // returns false.
                         parameterDictionary.Add("UsbSerialNumber", sno);
                     }
                 }

@@ -85,7 +85,7 @@ namespace PnPDeviceManagement
         /// <summary>
         /// Arrivals for the interfaces of the device settings file. One interface a line:
         /// port number, interface kind (NETWORK, ADB, DIAGNOSTIC, MODEM, SERIAL, CSR, BLANKFLASH, DNX) and where it is:
-        /// "ip:tcpport" for NETWORK, the adb serial number for ADB, the USB serial number for DNX, the device path otherwise.
+        /// "ip:tcpport" for NETWORK, the adb serial number for ADB (also its USB serial number), the USB serial number for DNX, the device path otherwise.
         /// Text after '#' is a comment. A missing file gives no arrivals.
         /// </summary>
         internal static List<PnPEventArgs> ReadDeviceSettings(string file)
@@ -133,6 +133,7 @@ namespace PnPDeviceManagement
                         break;
                     case "ADB":
                         deviceInterface.AdbConfiguration = new PnPDeviceAdbConfiguration(fields[2]);
+                        deviceInterface.serialNumber = fields[2];
                         break;
                     case "DNX":
                         deviceInterface.serialNumber = fields[2];

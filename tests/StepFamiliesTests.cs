@@ -71,7 +71,8 @@ namespace Tests
 			testcommandclass.MyManager = new PnPDeviceManager();
 			string recipe = Path.Combine(dir, "recipe.xml");
 			File.WriteAllText(recipe, "<Recipe xmlns='http://www.pritatro.com/globaltest/nextest2010/cfcrecipe'><RecipeSections>" +
-				"<Setup><Test><TestName>ATTRIBUTES</TestName><ApiToExecute>CfcNexTest.Tests.SetProductAttributes</ApiToExecute></Test></Setup><MainEntry>" +
+				"<Setup><Test><TestName>ATTRIBUTES</TestName><ApiToExecute>CfcNexTest.Tests.SetProductAttributes</ApiToExecute><Parameters><TestParameter><ParamName>AdbExePath</ParamName>" +
+				$"<Value>{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "adb.exe")}</Value></TestParameter></Parameters></Test></Setup><MainEntry>" +
 				$"<Test><TestName>STEP</TestName><ApiToExecute>{api}</ApiToExecute><PreConditionTestName /><Parameters>" +
 				string.Concat(parameters.Select(p => p.Split('=')).Select(p => $"<TestParameter><ParamName>{p[0]}</ParamName><Value>{p[1]}</Value></TestParameter>")) +
 				"</Parameters></Test></MainEntry></RecipeSections></Recipe>");
@@ -130,6 +131,30 @@ namespace Tests
 			Assert.Contains("adb_enabled=1", File.ReadAllLines(state));
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.PowerOff"));
 			Assert.Contains("power=off", File.ReadAllLines(state));
+
+			// The programs steps start from the executive's current folder (fastboot.exe, adbTorlalio.exe), and adb's commands.
+			Phone("serial=TRK1", "bootmode=fastboot", "getvar:partition-type:userdata=ext4", "getvar:partition-size:userdata=0x1000", "file:/sdcard/=", "dumpsys:power=Display Power: state=OFF");
+			string adb = "1 ADB TRK1\n", home = Environment.GetEnvironmentVariable("HOME"), folder = Environment.CurrentDirectory;
+			Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+			Environment.SetEnvironmentVariable("HOME", dir);
+			try
+			{
+				Assert.Equal("0", RunStep(adb, "CfcNexTest.Tests.FastbootFormatPartition"));
+				Assert.Equal("0", RunStep(adb, "CfcNexTest.Tests.FastbootShell", "FastbootCommand=oem config carrier vzw"));
+				Assert.Equal("0", RunStep(tcmd + adb, "CfcNexTest.Tests.AudioCalibration", "AudioCnt=17"));
+				Assert.Equal("0", RunStep(adb, "CfcNexTest.Tests.ConnectToAdbPort"));
+				Assert.Equal("0", RunStep(adb, "CfcNexTest.Tests.AdbSetupSecureKeys"));
+				Assert.Equal("0", RunStep(adb, "CfcNexTest.Tests.ADBSDCardAbsence", "sdcPath=/sdcard"));
+				Assert.Equal("0", RunStep(adb, "CfcNexTest.Tests.KolFactReset"));
+			}
+			finally
+			{
+				Environment.CurrentDirectory = folder;
+				Environment.SetEnvironmentVariable("HOME", home);
+			}
+			Assert.Subset(File.ReadAllLines(state).ToHashSet(), new[] { "partition:userdata=userdata.ext4:4096", "utag:carrier=vzw", "file:/persist/factory/audio/cnt=MTc=", "file:/sdcard/DummyFolder/=",
+				"input=keyevent 26\\nkeyevent 26\\nkeyevent 3\\nswipe 200 850 200 50\\nswipe 200 850 200 50\\nkeyevent 3\\ntap 400 300\\nkeyevent KEYCODE_POUND KEYCODE_POUND KEYCODE_POUND KEYCODE_POUND 14 14 14 14 KEYCODE_POUND\\ntap 720 1300\\n" }.ToHashSet());
+			Assert.True(File.Exists(Path.Combine(dir, ".android", "adbkey.pub")));
 		}
 
 		/// <summary>
@@ -247,6 +272,14 @@ namespace Tests
 			Assert.Equal(Code(CfcNexTestErrorCodes.UnknownValueForLockLock), RunStep($"1 NETWORK 127.0.0.1:{diag.Port}\n", "CfcNexTest.Tests.CheckSubsidyLockState8992FTM"));
 			Phone("panic:1:2=00");
 			Assert.Equal(Code(CfcNexTestErrorCodes.PanicExistsAfterVerifyNoPanicTestRan), RunStep(tcmd, "CfcNexTest.Tests.VerifyNoPanic"));
+
+			// adb's mkdir answers that the folder is there; the phone is off for adb; without a track id of the unit the fastboot steps ask the phone, which is not in fastboot.
+			Phone("serial=TRK1", "file:/sdcard/DummyFolder/=");
+			Assert.Equal(Code(CfcNexTestErrorCodes.SdCardPRESENT), RunStep("1 ADB TRK1\n", "CfcNexTest.Tests.ADBSDCardAbsence", "sdcPath=/sdcard"));
+			Phone("serial=TRK1", "power=off");
+			Assert.Equal("-7739824", RunStep("1 ADB TRK1\n", "CfcNexTest.Tests.ConnectToAdbPort", "TimeoutInMilliseconds=500"));
+			order = null;
+			Assert.Equal(Code(CfcNexTestErrorCodes.FastBootFailExecFBDevCmd), RunStep("1 ADB TRK1\n", "CfcNexTest.Tests.FastbootFormatPartition"));
 		}
 	}
 }

@@ -102,6 +102,11 @@ namespace MotoService
 				log.Error(TAG, "No login given");
 				return null;
 			}
+			// The station's shared firmware folder is a setting of the program; a new station takes the default one.
+			if (Configurations.SharedFirmwarePath == string.Empty)
+			{
+				Configurations.SharedFirmwarePath = Configurations.SharedFirmwarePath0;
+			}
 			AccountHandler account = new AccountHandler(login.UserName, login.Password, false);
 			string error;
 			if (!account.UserLogin(out error))

@@ -189,8 +189,6 @@ namespace PelvoMex
             {
                 if (mFirmwarePath == string.Empty)
                 {
-                    if (SharedFirmwarePath == string.Empty)
-                        SharedFirmwarePath = SharedFirmwarePath0;
                     mFirmwarePath = SharedFirmwarePath;
                     if (!IO.Directory.Exists(mFirmwarePath))
                         IO.Directory.CreateDirectory(mFirmwarePath);

@@ -34,6 +34,8 @@ namespace Tests
 			Loader = new TestLoader(new MotoService.Loader(AppDomain.CurrentDomain.BaseDirectory), User);
 			((IMoto.IMoto)Activator.CreateInstance(typeof(Rsd).Assembly.GetType("PelvoMex.Moto"), true)).SetStatic(Loader);
 			Rsd = (Rsd)Loader.LoadInterface<IRsd>();
+			// The station's shared firmware folder, a setting the program's login gives a new station.
+			Configurations.SharedFirmwarePath = Path.Combine(Storage, "..", "SharedFirmwares");
 		}
 
 		/// <summary>

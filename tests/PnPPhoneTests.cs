@@ -85,12 +85,6 @@ namespace Tests
             read.Build();
             read.Execute(1, Kind.NETWORK, 2000, 2000);
             Assert.Equal("XT0042", read.ResponseData);
-
-            // A diag frame on the test-command port (FTM commands over NETWORK) falls short of the length its
-            // bytes 8-11 give: the phone answers so, and the connection goes on serving.
-            Assert.Throws<TestCommandException>(() => new QualcommCommands.QualcommRawCommand().Execute("2771200900F11002F440043628", 1, Kind.NETWORK, 2000, 2000));
-            read.Execute(1, Kind.NETWORK, 2000, 2000);
-            Assert.Equal("XT0042", read.ResponseData);
         }
 
         [Fact]

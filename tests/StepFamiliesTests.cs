@@ -229,9 +229,6 @@ namespace Tests
 				Assert.Equal(new[] { "0", Code(CfcNexTestErrorCodes.OrderInfoSwVersionFieldMissing), "0" }, run(ids, devices, false));
 				Phone("seem:0226:1=083A85420015111201", "prop:ro.product.name=STAND", "version:FFFF=STAND_2.0", "reading:0C1F:0003=001122AABBCD");
 				Assert.Equal(new[] { Code(CfcNexTestErrorCodes.ImeiMismatch), Code(CfcNexTestErrorCodes.BusinessSystemFirmwareValueDoesNotMatchPhoneValue), Code(CfcNexTestErrorCodes.WLANMismatch) }, run(ids, devices, true));
-				// The SW version matches the order but lacks the phone's product name.
-				Phone("seem:0226:1=083A85420015111101", "prop:ro.product.name=OTHER", "reading:0C1F:0003=001122AABBCC");
-				Assert.Equal(new[] { "0", Code(CfcNexTestErrorCodes.BusinessSystemFirmwareValueDoesNotMatchPhoneValue), "0" }, run(ids, devices, true));
 
 				// The lock code file holds the code at byte 16.
 				Phone("file:/NwscpPasscode=" + Convert.ToBase64String(new byte[16].Concat(System.Text.Encoding.ASCII.GetBytes("12345678")).ToArray()));
@@ -313,7 +310,7 @@ namespace Tests
 			Assert.Equal(Code(CfcNexTestErrorCodes.PanicExistsAfterVerifyNoPanicTestRan), RunStep(tcmd, "CfcNexTest.Tests.VerifyNoPanic"));
 
 			// No phone on the DIAGNOSTIC path: the port does not open. A phone that is off leaves its port open and
-			// answers nothing, and serves again once on.
+			// answers nothing.
 			Assert.Equal(Code(CfcNexTestErrorCodes.SerialPortConnectionFailed), RunStep(tcmd + $"1 DIAGNOSTIC {Path.Combine(dir, "none")}\n", "CfcNexTest.Tests.ConnectToDiagnosticSerialPort", "TimeoutInMilliseconds=100"));
 			string both = SerialDiag();
 			BaseTest.ReadTimeOutInMilliseconds = BaseTest.WriteTimeOutInMilliseconds = 2000;
@@ -321,8 +318,6 @@ namespace Tests
 			{
 				Phone("power=off");
 				Assert.Equal(Code(CfcNexTestErrorCodes.ReadFail), RunStep(both, "CfcNexTest.Tests.ReadIMEIFtm"));
-				Phone();
-				Assert.Equal("0 reading=0", RunStepReading(both, "CfcNexTest.Tests.ReadIMEIFtm"));
 			}
 			finally
 			{

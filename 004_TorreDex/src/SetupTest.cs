@@ -160,7 +160,7 @@ namespace TorreDex
 		{
 			get
 			{
-				// Update if valid IMoto.Limits
+				// Update if valid ITorlalio.Limits
 				return 0;
 			}
 		}
@@ -169,7 +169,7 @@ namespace TorreDex
 		{
 			get
 			{
-				// Update if valid IMoto.Limits
+				// Update if valid ITorlalio.Limits
 				return 0;
 			}
 		}
@@ -178,7 +178,7 @@ namespace TorreDex
 		{
 			get
 			{
-				// Update if valid IMoto.Limits
+				// Update if valid ITorlalio.Limits
 				return 0;
 			}
 		}

@@ -56,7 +56,7 @@ namespace TorreDex
 
             // Connect fails if the interface does not appear within the wait. Fields are already
             // assigned at that point, so a later Send will not hit the null-device check.
-            if (!pnp.WaitForArrival(this.portNumber, this.interfaceType, 30000))
+            if (!pnp.WaitForArrival(this.portNumber, this.interfaceType, 30))
             {
                 throw new IOException(String.Format("Could not connect to interface {0} on port {1}", this.interfaceType, this.portNumber));
             }
@@ -168,7 +168,7 @@ namespace TorreDex
         /// </summary>
         public bool CheckConnection()
         {
-            if (!this.pnp.WaitForArrival(this.portNumber, this.interfaceType, 30000))
+            if (!this.pnp.WaitForArrival(this.portNumber, this.interfaceType, 30))
             {
                 return false;
             }

@@ -317,7 +317,7 @@ namespace PelvoMex
             get
             {
                 if (mFirmwareDriveName.Length == 0)
-                    mFirmwareDriveName = FirmwarePath;
+                    mFirmwareDriveName = FirmwarePath.Substring(0, 3);
 
                 return mFirmwareDriveName;
             }

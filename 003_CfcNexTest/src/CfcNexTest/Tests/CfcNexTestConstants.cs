@@ -1,8 +1,8 @@
 namespace CfcNexTest.Tests
 {
     /// <summary>
-    /// The constants the first commit did not hold; the length constants are in
-    /// CompanionTestsBlueTooth.cs.
+    /// The steps' shared constants: default MEIDs, status and result codes; the length constants
+    /// are in CompanionTestsBlueTooth.cs.
     /// </summary>
     public static partial class CfcNexTestConstants
     {

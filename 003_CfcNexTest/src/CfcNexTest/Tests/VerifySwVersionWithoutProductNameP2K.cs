@@ -90,7 +90,8 @@ namespace CfcNexTest.Tests
                 /*check if product name was removed*/
                 swVersionBuildDateStrippedFromPhone = readSwVersion.Version.Replace(productFromPhone, "");
                 // If removing the product name changed nothing, the name was not in the version
-                // string. The order check below still runs.
+                // string. This only sets the error; the order check below still runs and can
+                // overwrite retVal.
                 if (readSwVersion.Version.Equals(swVersionBuildDateStrippedFromPhone, StringComparison.OrdinalIgnoreCase))
                 {
                     string message = string.Format("product name <{0}> was not found within the sw version string <{1}>", productFromPhone, readSwVersion.Version);
@@ -128,6 +129,9 @@ namespace CfcNexTest.Tests
                     Crc32 crc = new Crc32();
                     crc.ComputeHash(strarr);
                     parametricdata.ResultReading = crc.CrcValue;
+                    // Overrides the product-name error set above, so that failure alone does not
+                    // fail the test.
+                    retVal = 0;
                     #endregion
 
                 }

@@ -75,6 +75,28 @@ namespace Tests
 		}
 
 		/// <summary>
+		/// A step that throws out of Execute fails with the exception's text and the run goes on; the port's USB
+		/// serial number (its ADB line) is that of every interface, the test-command one listed first too.
+		/// </summary>
+		[Fact]
+		public void AThrowingStepFailsAndTheRunReadsThePortsUsbSerialNumberNext()
+		{
+			string devices = StartPhone(), recipe = Path.Combine(dir, "throw.recipe");
+			File.AppendAllText(devices, "1 ADB TST0001\n");
+			Environment.SetEnvironmentVariable("PNP_DEVICES", devices);
+			testcommandclass.MyManager = new PnPDeviceManager();
+			File.WriteAllText(recipe, "<Recipe xmlns='http://www.pritatro.com/globaltest/nextest2010/cfcrecipe'><RecipeSections><MainEntry>" +
+				"<Test><TestName>BLOW</TestName><ApiToExecute>CfcNexTest.Tests.BlowQcomCacheFusesViaFastboot</ApiToExecute><StopOnFail>false</StopOnFail></Test>" +
+				"<Test><TestName>USB_TRACK_ID</TestName><ApiToExecute>CfcNexTest.Tests.ReadTrackIdFromUsbDescriptor</ApiToExecute></Test></MainEntry></RecipeSections></Recipe>");
+
+			string[] lines = Run(recipe, out bool passed);
+			Assert.False(passed);
+			Assert.StartsWith("BLOW\t-7738810\t", lines[0]);
+			Assert.Contains("error=ArgumentException: ", lines[0]);
+			Assert.StartsWith("USB_TRACK_ID\t0\t", lines[1]);
+		}
+
+		/// <summary>
 		/// NexTest.exe as its own process (unattended, no login answered) lights port 1's board green after a
 		/// passing run, on the LED controller stand-in's pseudo-terminal (with the modem lines it lacks preloaded).
 		/// </summary>

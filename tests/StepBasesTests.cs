@@ -125,6 +125,9 @@ namespace Tests
 			Assert.Equal(0, Run(new QMSLEFS2Sync()));
 			Assert.Equal(0, Run(new QMSLEFS2MakeGoldenCopy()));
 			Assert.Equal("AAEC", Phone("efs:golden:/nv/item_files/stand"));
+			// The default dual IMEI is 14 zero digits: the last nibble is the filler.
+			Assert.Equal(0, Run(new QMSLProgramDefaultDualIMEI()));
+			Assert.StartsWith("080A000000000000F000", Phone("nv:550:1"));
 			// In emergency download the firehose reset starts the phone.
 			File.WriteAllText(state, File.ReadAllText(state).Replace("bootmode=fastboot", "bootmode=edl"));
 			Assert.Equal(0, Run(new QMSLFireHoseReset()));

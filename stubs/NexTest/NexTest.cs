@@ -120,7 +120,7 @@ namespace NexTest
 
         /// <summary>
         /// Runs the recipe's sections in order on the port; true when no step failed. A step that
-        /// cannot be created is reported and the run goes on; a failing step with StopOnFail ends it.
+        /// cannot be created is reported and the run goes on, one that throws fails; a failing step with StopOnFail ends it.
         /// The order data is the one handed in, else the one collected.
         /// </summary>
         public static bool Run(string recipeFile, int port, TextWriter output, NexTestCfcDataToolkit order = null)
@@ -189,7 +189,16 @@ namespace NexTest
                     do
                     {
                         data.UserDefined2 = null;
-                        status = test.Execute(step.TestName, port, testCommand, ref data);
+                        try
+                        {
+                            status = test.Execute(step.TestName, port, testCommand, ref data);
+                        }
+                        catch (Exception ex)
+                        {
+                            // A step that throws out of Execute fails with the exception's text; the run goes on.
+                            status = (int)CfcNexTestErrorCodes.GeneralException;
+                            data.ErrorMessage = ex.GetType().Name + ": " + ex.Message;
+                        }
                         data.Attempts = ++attempts;
                         data.UserDefined2 = BaseTest.GetPreconditionName(step.ApiToExecute, (int)data.ResultReading);
                     } while (status != 0 && attempts < step.MaxAttempts);

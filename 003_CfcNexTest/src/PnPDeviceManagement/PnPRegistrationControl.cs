@@ -96,6 +96,7 @@ namespace PnPDeviceManagement
                 return arrivals;
             }
             int lineNumber = 0;
+            Dictionary<string, string> serialNumberOfPort = new Dictionary<string, string>();
             foreach (string line in File.ReadAllLines(file))
             {
                 lineNumber++;
@@ -133,10 +134,10 @@ namespace PnPDeviceManagement
                         break;
                     case "ADB":
                         deviceInterface.AdbConfiguration = new PnPDeviceAdbConfiguration(fields[2]);
-                        deviceInterface.serialNumber = fields[2];
+                        serialNumberOfPort["PathPrefix" + port] = fields[2];
                         break;
                     case "DNX":
-                        deviceInterface.serialNumber = fields[2];
+                        serialNumberOfPort["PathPrefix" + port] = fields[2];
                         break;
                     default:
                         // The serial configuration reads the port name where the port driver
@@ -155,6 +156,11 @@ namespace PnPDeviceManagement
                     networkTransport.PortNumber = tcpPort;
                 }
                 arrivals.Add(new PnPEventArgs(PnPEventArgs.PnPEventType.USB_ARRIVAL, deviceInterface, "PathPrefix" + port));
+            }
+            // The interfaces of one port are one USB device with one serial number, the one its ADB or DNX line gives.
+            foreach (PnPEventArgs arrival in arrivals)
+            {
+                serialNumberOfPort.TryGetValue(arrival.NexTestRegistryPrefix, out arrival.PnPDeviceInterface.serialNumber);
             }
             return arrivals;
         }

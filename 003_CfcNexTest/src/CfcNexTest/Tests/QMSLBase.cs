@@ -178,20 +178,22 @@ namespace CfcNexTest.Tests
 
         /// <summary>
         /// Writes the IMEI of a subscription (0 first SIM, 1 second) into NV_UE_IMEI_I: length 8,
-        /// then the digits as BCD behind the identity type 0xA, low nibble first.
+        /// then the digits as BCD behind the identity type 0xA, low nibble first; a nibble past the
+        /// last digit given (a 14-digit value) is the filler 0xF.
         /// </summary>
         public int WriteIMEI_DualSIM(uint handle, string imei, int subscription)
         {
-            if (string.IsNullOrEmpty(imei) || imei.Length != 15)
+            if (string.IsNullOrEmpty(imei) || imei.Length > 15)
             {
                 return (int)Definitions.ReturnValue.FATALERROR;
             }
+            Func<int, int> digit = n => n < imei.Length ? imei[n] - '0' : 0x0F;
             byte[] data = new byte[128];
             data[0] = 8;
-            data[1] = (byte)(((imei[0] - '0') << 4) | 0x0A);
+            data[1] = (byte)((digit(0) << 4) | 0x0A);
             for (int i = 2; i <= 8; i++)
             {
-                data[i] = (byte)(((imei[2 * i - 2] - '0') << 4) | (imei[2 * i - 3] - '0'));
+                data[i] = (byte)((digit(2 * i - 2) << 4) | digit(2 * i - 3));
             }
             ushort status = 0;
             if (QLIB_DIAG_NV_WRITE_EXT_F(handle, NV_UE_IMEI_I, data, (ushort)subscription, data.Length, ref status) == 0)

@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
+using System.Security.Cryptography;
 using System.Text;
 
 namespace Phone
@@ -175,6 +176,8 @@ namespace Phone
                     return Ok();
                 case "0022":   // RESTART: answered, then the phone restarts in the boot mode its UTAG names
                     return new Reply { CloseAfter = true };
+                case "0079" when hex.StartsWith("0006"):
+                    return AudioCalibration(state, hex);
                 case "0079":
                     return Msl(state, hex);
                 case "006A":
@@ -182,16 +185,10 @@ namespace Phone
                 case "0036":   // SUSPEND
                     state["suspend_mode"] = hex.Length >= 2 ? hex.Substring(0, 2) : "00";
                     return Ok(state["suspend_mode"]);
-                case "0097":   // CRTL_ADB: set (00 + state) or query (01)
-                    if (data.Length >= 2 && data[0] == 0)
-                    {
-                        state["adb_enabled"] = data[1] == 1 ? "1" : "0";
-                    }
-                    else if (data.Length < 1 || data[0] != 1)
-                    {
-                        return Fail(UnsupportedParameter);
-                    }
-                    return Ok(state["adb_enabled"] == null ? "FF" : state["adb_enabled"] == "1" ? "01" : "00");
+                case "0097":
+                    return Adb(state, data);
+                case "0029":
+                    return Clock(state, data);
                 case "0C2F":
                     return Batch(state, data);
                 case "0F01":   // AT command: the command name's length, the command, 00
@@ -201,7 +198,7 @@ namespace Phone
                     return At(state, routed.StartsWith("TCATSEND,") ? routed.Substring(routed.IndexOf(',', 9) + 1) : routed);
                 case "0102":   // property read: 00, the name, 00; answered with the value's length (2 bytes) and the value
                     string property = data.Length < 2 ? null : state["prop:" + Encoding.ASCII.GetString(data, 1, data.Length - 2)];
-                    return property == null ? Fail(UnsupportedParameter, "unknown property") : Ok(property.Length.ToString("X4") + Ascii(property));
+                    return property == null ? Fail(UnsupportedParameter, "unknown property") : Ok(Counted(property));
                 default:
                     // Readings of the phone's sensors and other units, by request.
                     string reading = state["reading:" + opcode + ":" + hex];
@@ -247,8 +244,63 @@ namespace Phone
                 state[key] = Encoding.ASCII.GetString(data, 5, length);
                 return Ok();
             }
-            string value = state[key] ?? string.Empty;
-            return Ok(value.Length.ToString("X4") + Ascii(value));
+            return Ok(Counted(state[key] ?? string.Empty));
+        }
+
+        /// <summary>
+        /// CRTL_ADB: set (00 + state) or query (01) adb; the host's adb key (02 + length (2 bytes) + the key
+        /// text) is added to the phone's adb keys, the file adbd authorizes hosts by, which 03 deletes and
+        /// 04 looks for (00 present, 01 absent).
+        /// </summary>
+        private static Reply Adb(PhoneState state, byte[] data)
+        {
+            const string keys = "/data/misc/adb/adb_keys";
+            switch (data.Length < 1 ? -1 : data[0])
+            {
+                case 0x00 when data.Length >= 2:
+                    state["adb_enabled"] = data[1] == 1 ? "1" : "0";
+                    break;
+                case 0x01:
+                    break;
+                case 0x02:
+                    int length = data.Length >= 3 ? (data[1] << 8) | data[2] : -1;
+                    if (length <= 0 || data.Length < 3 + length)
+                    {
+                        return Fail(UnsupportedParameter, "adb key shorter than its length");
+                    }
+                    string key = Encoding.ASCII.GetString(data, 3, length).Trim() + "\n";
+                    string present = Encoding.ASCII.GetString(state.ReadFile(keys) ?? new byte[0]);
+                    state.WriteFile(keys, Encoding.ASCII.GetBytes(present.Split('\n').Contains(key.TrimEnd('\n')) ? present : present + key));
+                    return Ok();
+                case 0x03:
+                    state.WriteFile(keys, null);
+                    return Ok();
+                case 0x04:
+                    return Ok(state.ReadFile(keys) == null ? "01" : "00");
+                default:
+                    return Fail(UnsupportedParameter);
+            }
+            return Ok(state["adb_enabled"] == null ? "FF" : state["adb_enabled"] == "1" ? "01" : "00");
+        }
+
+        /// <summary>
+        /// RTCC: 02 + days since 2000-01-01 (2 bytes) + seconds since midnight (4 bytes) sets the phone's system
+        /// time; its clock runs on from there, kept as "time:offset", the seconds it is ahead of the host's (UTC).
+        /// </summary>
+        private static Reply Clock(PhoneState state, byte[] data)
+        {
+            if (data.Length != 7 || data[0] != 0x02)
+            {
+                return Fail(UnsupportedParameter, "unknown RTCC request");
+            }
+            long seconds = (uint)((data[3] << 24) | (data[4] << 16) | (data[5] << 8) | data[6]);
+            if (seconds >= 24 * 60 * 60)
+            {
+                return Fail(UnsupportedParameter, "time of day out of range");
+            }
+            DateTime time = new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddDays((data[1] << 8) | data[2]).AddSeconds(seconds);
+            state["time:offset"] = Math.Round((time - DateTime.UtcNow).TotalSeconds).ToString();
+            return Ok();
         }
 
         /// <summary>
@@ -300,7 +352,7 @@ namespace Phone
                 string type = hex.Substring(2, 4);
                 string imei = (state["imei"] ?? string.Empty).PadRight(16, 'F');
                 string bcd = string.Concat(Enumerable.Range(0, 8).Select(i => imei.Substring(i * 2 + 1, 1) + imei.Substring(i * 2, 1)));
-                string nonce = ToHex(Guid.NewGuid().ToByteArray());
+                string nonce = FreshHex(16);
                 state["datablock:requested"] = type;
                 string serial = Ascii(state["imei"] ?? string.Empty).PadRight(128, '0');
                 string block = type + "0001" + "00" + "00" + bcd + "000000000000" + "0000" + "0000";
@@ -318,11 +370,16 @@ namespace Phone
         /// PKI provisioning: 05 + unit type + key type gives 02 when that key type is programmed, else 00 and the
         /// phone's PKI request after its length (2 bytes): the key type (32 bytes), protocol version, serial length,
         /// serial (64 bytes) and a fresh device key (128 bytes); 01 01 + the server's PKI data (status 0000 and
-        /// the pending device key) is kept as "pki:&lt;key type&gt;" (answered 01 00, else 01 01); 02 + unit type
-        /// + key type answers 00 when it is programmed, else 01.
+        /// the pending device key) is kept as "pki:&lt;key type&gt;" (answered 01 00, else 01 01); 02 (or 09, the
+        /// key type not padded) + unit type + key type answers 00 when it is programmed, else 01; 07 are the IFAA
+        /// key's functions.
         /// </summary>
         private static Reply Pki(PhoneState state, string hex)
         {
+            if (hex.StartsWith("07"))
+            {
+                return Ifaa(state, hex);
+            }
             string keyType = hex.Length > 4 ? hex.Substring(4).PadRight(64, '0') : null;
             if (hex.StartsWith("05") && keyType != null)
             {
@@ -331,7 +388,7 @@ namespace Phone
                     return Ok("02");
                 }
                 string serial = Ascii(state["imei"] ?? string.Empty);
-                string key = string.Concat(Enumerable.Range(0, 8).Select(i => ToHex(Guid.NewGuid().ToByteArray())));
+                string key = FreshHex(128);
                 state["pki:requested"] = keyType;
                 state["pki:device_key"] = key;
                 string request = keyType + "01" + (serial.Length / 2).ToString("X2") + serial.PadRight(128, '0') + key;
@@ -348,11 +405,62 @@ namespace Phone
                 state["pki:requested"] = null;
                 return Ok("0100");
             }
-            if (hex.StartsWith("02") && keyType != null)
+            if ((hex.StartsWith("02") || hex.StartsWith("09")) && keyType != null)
             {
                 return Ok(state["pki:" + keyType] != null ? "00" : "01");
             }
             return Fail(UnsupportedParameter, "unknown PKI function");
+        }
+
+        /// <summary>
+        /// IFAA key: 0700 generates a fresh key pair, its public key and uid kept as "ifaa:pub_key" and
+        /// "ifaa:uid"; 0701 answers 00 when they are there; 0702, 0703 and 0704 give the public key, the uid and
+        /// the product model ("ifaa:product_model", written by 0705 + its length (2 bytes) + the model + 00) after
+        /// status 00 and their length (2 bytes). Status 01 and the reason tell what the phone does not hold.
+        /// </summary>
+        private static Reply Ifaa(PhoneState state, string hex)
+        {
+            string[] values = { "ifaa:pub_key", "ifaa:uid", "ifaa:product_model" };
+            int function = hex.Length >= 4 ? Convert.ToInt32(hex.Substring(2, 2), 16) : -1;
+            switch (function)
+            {
+                case 0:
+                    state[values[0]] = FreshHex(64);
+                    state[values[1]] = FreshHex(16);
+                    return Ok("00");
+                case 1:
+                    return Ok(state[values[0]] != null ? "00" : "01" + Ascii("IFAA key not generated"));
+                case 2:
+                case 3:
+                case 4:
+                    string value = state[values[function - 2]];
+                    return Ok(value != null ? "00" + Counted(value) : "01" + Ascii(values[function - 2] + " not programmed"));
+                case 5:
+                    int length = hex.Length >= 8 ? Convert.ToInt32(hex.Substring(4, 4), 16) : 0;
+                    if (length == 0 || hex.Length < 8 + length * 2)
+                    {
+                        return Ok("01" + Ascii("product model shorter than its length"));
+                    }
+                    state[values[2]] = Encoding.ASCII.GetString(FromHex(hex.Substring(8, length * 2)));
+                    return Ok("00");
+                default:
+                    return Fail(UnsupportedParameter, "unknown IFAA function");
+            }
+        }
+
+        /// <summary>
+        /// Audio calibration (action 0006, then 00: calibrate unless calibrated): the speaker amplifier's
+        /// temperature and DC resistance (a byte each, per amplifier) measured on the phone's speakers
+        /// ("audio:speaker", hex) become its calibration ("audio:calibration"), which is the answer.
+        /// </summary>
+        private static Reply AudioCalibration(PhoneState state, string hex)
+        {
+            if (hex != "000600")
+            {
+                return Fail(UnsupportedParameter, "unknown audio calibration");
+            }
+            state["audio:calibration"] = state["audio:calibration"] ?? state["audio:speaker"];
+            return state["audio:calibration"] == null ? Fail(GenericFailure, "no speaker amplifier") : Ok(state["audio:calibration"]);
         }
 
         private static Reply Battery(PhoneState state, byte[] data)
@@ -418,7 +526,9 @@ namespace Phone
         /// <summary>
         /// FSAC: open (processor, action, attributes, NUL-terminated name), read, write, close,
         /// delete and search of the phone's files. Attributes 0 open an existing file for reading; others
-        /// create or truncate it for writing.
+        /// create or truncate it for writing. Search and delete (0x0D: options, path in UTF-16 big endian)
+        /// deletes the file at the path or the files (and folders) below it and answers how many files (2 bytes); sync (0x1C)
+        /// counts in "efs:sync", the file system's syncs (files are always written through).
         /// </summary>
         private static Reply Fsac(PhoneState state, Session session, byte[] data)
         {
@@ -478,6 +588,20 @@ namespace Phone
                         return Fail(GenericFailure, "no such file " + deleted);
                     }
                     state.WriteFile(deleted, null);
+                    return Ok();
+                case 0x0D:
+                    string path = data.Length > 6 ? Encoding.BigEndianUnicode.GetString(data, 6, data.Length - 6).TrimEnd('\0').TrimEnd('/') : string.Empty;
+                    if (path.Length == 0)
+                    {
+                        return Fail(UnsupportedParameter, "no path to search");
+                    }
+                    List<string> found = state.Keys.Where(k => k == "file:" + path || k.StartsWith("file:" + path + "/", StringComparison.Ordinal)).ToList();
+                    found.ForEach(k => state[k] = null);
+                    return Ok(found.Count(k => !k.EndsWith("/")).ToString("X4"));
+                case 0x1C:
+                    long syncs;
+                    long.TryParse(state["efs:sync"], out syncs);
+                    state["efs:sync"] = (syncs + 1).ToString();
                     return Ok();
                 default:
                     return Fail(UnsupportedParameter);
@@ -583,6 +707,24 @@ namespace Phone
                 name.Append(c);
             }
             return name.ToString();
+        }
+
+        /// <summary>
+        /// The text after its length (2 bytes), as the phone gives a value.
+        /// </summary>
+        private static string Counted(string text)
+        {
+            return text.Length.ToString("X4") + Ascii(text);
+        }
+
+        private static string FreshHex(int count)
+        {
+            byte[] bytes = new byte[count];
+            using (RandomNumberGenerator random = RandomNumberGenerator.Create())
+            {
+                random.GetBytes(bytes);
+            }
+            return ToHex(bytes);
         }
 
         private static string Ascii(string text)

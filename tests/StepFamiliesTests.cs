@@ -181,9 +181,9 @@ namespace Tests
 
 		/// <summary>
 		/// Unit IDs, SW version and WLAN address over P2K checked against the CIM unit and order, also with the unit alone
-		/// (TRACK_ID without ORDER_NUMBER), and the lock code read over diag distributed to the unit and checked against the
-		/// CIM's validation data: NexTest.exe runs as its own process (unattended, no login answered) and collects them from
-		/// the CIM stand-in (its config's data links moved to the server's port).
+		/// (TRACK_ID without ORDER_NUMBER), and the lock code read over diag and the IFAA key made on the phone distributed
+		/// to the unit and checked against the CIM's validation data: NexTest.exe runs as its own process (unattended, no
+		/// login answered) and collects them from the CIM stand-in (its config's data links moved to the server's port).
 		/// </summary>
 		[Fact]
 		public void StepsCheckThePhoneAgainstTheCimUnitAndOrder()
@@ -191,8 +191,8 @@ namespace Tests
 			string bin = AppDomain.CurrentDomain.BaseDirectory, data = Path.Combine(dir, "cim"), s = "\u0002\r\n";
 			Directory.CreateDirectory(Path.Combine(data, "orders"));
 			Directory.CreateDirectory(Path.Combine(data, "units"));
-			File.WriteAllText(Path.Combine(data, "orders", "ORD1.dc"), $"SEPARATOR{s}ORDER_NUMBER\u0002ORD1{s}PROTOCOL\u0002CFC{s}SWVERSION\u0002STAND_1.0{s}");
-			File.WriteAllText(Path.Combine(data, "units", "TRK1.dc"), $"SEPARATOR{s}Unit_Data_Set\u00021\u00025{s}TRACK_ID\u0002IMEI\u0002WLAN\u0002SUBSIDY_LOCK_GSM_NWSCP\u0002PASS_FAIL{s}TRK1\u0002358240051111110\u0002001122AABBCC\u0002\u0002{s}");
+			File.WriteAllText(Path.Combine(data, "orders", "ORD1.dc"), $"SEPARATOR{s}ORDER_NUMBER\u0002ORD1{s}PROTOCOL\u0002CFC{s}SWVERSION\u0002STAND_1.0{s}Download_Set\u00021\u00022{s}CATEGORY\u0002VERSION{s}IFAA_PRODUCT_MODEL\u0002XT0001{s}");
+			File.WriteAllText(Path.Combine(data, "units", "TRK1.dc"), $"SEPARATOR{s}Unit_Data_Set\u00021\u00028{s}TRACK_ID\u0002IMEI\u0002WLAN\u0002SUBSIDY_LOCK_GSM_NWSCP\u0002PASS_FAIL\u0002ALIPAY_PUB_KEY\u0002ALIPAY_PUB_KEY_UID\u0002ALIPAY_PRODUCT_MODEL{s}TRK1\u0002358240051111110\u0002001122AABBCC\u0002\u0002\u0002\u0002\u0002{s}");
 			var cim = new CimStandIn.CimServer(data, 0);
 			cim.Start();
 			string exe = Path.Combine(dir, "NexTest.exe"), devices = Path.Combine(dir, "pnpdevices.conf"), diagDevices = Path.Combine(dir, "diag.conf");
@@ -237,11 +237,67 @@ namespace Tests
 				Phone("file:/NwscpPasscode=" + Convert.ToBase64String(new byte[16].Concat(System.Text.Encoding.ASCII.GetBytes("12345678")).ToArray()));
 				Assert.Equal(new[] { "0", "0" }, run(lockcode, diagDevices, true));
 				Assert.Contains("\u000212345678\u0002", File.ReadAllText(Path.Combine(data, "results", "TRK1_1.dc")));
+				Assert.Equal(new[] { "0", "0" }, run(new[] { "ProgramIFAAPubKey", "VerifyIFAAPubKey" }, devices, true));
 			}
 			finally
 			{
 				cim.Stop();
 			}
+		}
+
+		/// <summary>Whether the phone holds an IFAA key, and a PKI key type by its four-byte query.</summary>
+		[Fact]
+		public void IfaaKeyAndPkiKeyTypesAreQueried()
+		{
+			File.WriteAllLines(state, new[] { "power=on", "pki:0A01" + new string('0', 60) + "=00" });
+			Assert.Equal("0 reading=5", RunStepReading(tcmd, "CfcNexTest.Tests.CheckIfIFAAPubKeyGenerated"));
+			File.AppendAllLines(state, new[] { "ifaa:pub_key=0123" });
+			Assert.Equal("0 reading=4", RunStepReading(tcmd, "CfcNexTest.Tests.CheckIfIFAAPubKeyGenerated"));
+			Assert.Equal("0 reading=1", RunStepReading(tcmd, "CfcNexTest.Tests.QueryPKIFourByteType", "PkiKeyType=0A01"));
+			Assert.Equal("0 reading=2", RunStepReading(tcmd, "CfcNexTest.Tests.QueryPKIFourByteType", "PkiKeyType=0A02"));
+		}
+
+		/// <summary>The host's adb key (where the step reads it: the user's folder in Windows' form) written to the phone, found, and deleted.</summary>
+		[Fact]
+		public void AdbKeyIsWrittenFoundAndDeleted()
+		{
+			string home = Environment.GetEnvironmentVariable("HOME");
+			Environment.SetEnvironmentVariable("HOME", Path.Combine(dir, "home"));
+			File.WriteAllText(Path.Combine(dir, @"home\.android\home\.android\adbkey.pub"), "QAAAAKEY user@host\n");
+			File.WriteAllLines(state, new[] { "power=on" });
+			try
+			{
+				Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.AdbWriteKey"));
+				Assert.Equal("0 reading=4", RunStepReading(tcmd, "CfcNexTest.Tests.AdbCheckKeyPresence"));
+				Assert.Equal(Code(CfcNexTestErrorCodes.AdbKeyVerifyKeyDoesNotExistFailed), RunStep(tcmd, "CfcNexTest.Tests.AdbVerifyKeyDoesNotExist"));
+				Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.AdbDeleteKey"));
+				Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.AdbVerifyKeyDoesNotExist"));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("HOME", home);
+			}
+		}
+
+		/// <summary>FSAC's search and delete of a folder's files and its sync; a search without a path fails.</summary>
+		[Fact]
+		public void FsacDeletesTheFilesFoundAndSyncs()
+		{
+			Phone();
+			Assert.Equal("0 reading=4", RunStepReading(tcmd, "CfcNexTest.Tests.FSACSearchAndDeleteFile", "filepath=/data"));
+			Assert.Equal("0 reading=5", RunStepReading(tcmd, "CfcNexTest.Tests.FSACSearchAndDeleteFile", "filepath=/data/fti.bin"));
+			Assert.Equal(Code(CfcNexTestErrorCodes.FSACFailedToSearchAndDeleteFile), RunStep(tcmd, "CfcNexTest.Tests.FSACSearchAndDeleteFileTemp"));
+			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.FSACSync"));
+			Assert.Contains("efs:sync=1", File.ReadAllLines(state));
+		}
+
+		/// <summary>The phone's clock set two days ahead of the host's runs on from there.</summary>
+		[Fact]
+		public void PhoneTimeIsSetTwoDaysAhead()
+		{
+			File.WriteAllLines(state, new[] { "power=on" });
+			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.SetPhoneSystemTimeAdd2Days"));
+			Assert.InRange(long.Parse(File.ReadAllLines(state).Single(l => l.StartsWith("time:offset=")).Substring(12)), 2 * 86400 - 5, 2 * 86400);
 		}
 
 		/// <summary>The Qualcomm blank flash of the order's download set (programmer and image) over the phone's emergency download port.</summary>

@@ -188,59 +188,118 @@ namespace Tests
 		[Fact]
 		public void StepsCheckThePhoneAgainstTheCimUnitAndOrder()
 		{
-			string bin = AppDomain.CurrentDomain.BaseDirectory, data = Path.Combine(dir, "cim"), s = "\u0002\r\n";
-			Directory.CreateDirectory(Path.Combine(data, "orders"));
-			Directory.CreateDirectory(Path.Combine(data, "units"));
-			File.WriteAllText(Path.Combine(data, "orders", "ORD1.dc"), $"SEPARATOR{s}ORDER_NUMBER\u0002ORD1{s}PROTOCOL\u0002CFC{s}SWVERSION\u0002STAND_1.0{s}");
-			File.WriteAllText(Path.Combine(data, "units", "TRK1.dc"), $"SEPARATOR{s}Unit_Data_Set\u00021\u00025{s}TRACK_ID\u0002IMEI\u0002WLAN\u0002SUBSIDY_LOCK_GSM_NWSCP\u0002PASS_FAIL{s}TRK1\u0002358240051111110\u0002001122AABBCC\u0002\u0002{s}");
-			var cim = new CimStandIn.CimServer(data, 0);
-			cim.Start();
-			string exe = Path.Combine(dir, "NexTest.exe"), devices = Path.Combine(dir, "pnpdevices.conf"), diagDevices = Path.Combine(dir, "diag.conf");
+			string devices = Path.Combine(dir, "pnpdevices.conf"), diagDevices = Path.Combine(dir, "diag.conf");
 			string[] ids = { "VerifyIMEIP2K", "VerifySwVersionWithoutProductNameP2K", "VerifyWLANAddressP2K" }, lockcode = { "OpenLockcodeFile", "ReadLockcodeFile" };
-			File.Copy(Path.Combine(bin, "NexTest.exe"), exe);
-			File.WriteAllText(exe + ".config", File.ReadAllText(Path.Combine(bin, "NexTest.exe.config")).Replace("port=\"5100\"", $"port=\"{cim.Port}\""));
 			File.WriteAllText(devices, tcmd);
 			File.WriteAllText(diagDevices, $"1 NETWORK 127.0.0.1:{diag.Port}\n");
-			Func<string[], string, bool, string[]> run = (steps, interfaces, withOrder) =>
-			{
-				string recipe = Path.Combine(dir, steps[0] + ".recipe");
-				File.WriteAllText(recipe, "<Recipe xmlns='http://www.pritatro.com/globaltest/nextest2010/cfcrecipe'><RecipeSections><Setup><Test><TestName>ATTRIBUTES</TestName><ApiToExecute>CfcNexTest.Tests.SetProductAttributes</ApiToExecute></Test></Setup><MainEntry>" +
-					string.Concat(steps.Select(t => $"<Test><TestName>{t}</TestName><ApiToExecute>CfcNexTest.Tests.{t}</ApiToExecute><StopOnFail>false</StopOnFail></Test>")) + "</MainEntry></RecipeSections></Recipe>");
-				var start = new System.Diagnostics.ProcessStartInfo("mono", $"\"{exe}\" run \"{recipe}\" 1") { UseShellExecute = false, RedirectStandardOutput = true };
-				start.EnvironmentVariables["MONO_PATH"] = bin;
-				start.EnvironmentVariables["PNP_DEVICES"] = interfaces;
-				if (withOrder)
-				{
-					start.EnvironmentVariables["ORDER_NUMBER"] = "ORD1";
-				}
-				start.EnvironmentVariables["TRACK_ID"] = "TRK1";
-				start.EnvironmentVariables["MOTO_ANSWERS"] = Path.Combine(dir, "answers.txt");
-				using (var process = System.Diagnostics.Process.Start(start))
-				{
-					string[] output = process.StandardOutput.ReadToEnd().Split('\n');
-					process.WaitForExit();
-					return steps.Select(t => output.FirstOrDefault(l => l.StartsWith(t + "\t"))?.Split('\t')[1] ?? string.Join("\n", output)).ToArray();
-				}
-			};
+			CimStandIn.CimServer cim = Cim();
 			try
 			{
 				Phone("seem:0226:1=083A85420015111101", "prop:ro.product.name=STAND", "reading:0C1F:0003=001122AABBCC");
-				Assert.Equal(new[] { "0", "0", "0" }, run(ids, devices, true));
-				Assert.Equal(new[] { "0", Code(CfcNexTestErrorCodes.OrderInfoSwVersionFieldMissing), "0" }, run(ids, devices, false));
+				Assert.Equal(new[] { "0", "0", "0" }, RunExecutive(cim, ids, devices, true));
+				Assert.Equal(new[] { "0", Code(CfcNexTestErrorCodes.OrderInfoSwVersionFieldMissing), "0" }, RunExecutive(cim, ids, devices, false));
 				Phone("seem:0226:1=083A85420015111201", "prop:ro.product.name=STAND", "version:FFFF=STAND_2.0", "reading:0C1F:0003=001122AABBCD");
-				Assert.Equal(new[] { Code(CfcNexTestErrorCodes.ImeiMismatch), Code(CfcNexTestErrorCodes.BusinessSystemFirmwareValueDoesNotMatchPhoneValue), Code(CfcNexTestErrorCodes.WLANMismatch) }, run(ids, devices, true));
+				Assert.Equal(new[] { Code(CfcNexTestErrorCodes.ImeiMismatch), Code(CfcNexTestErrorCodes.BusinessSystemFirmwareValueDoesNotMatchPhoneValue), Code(CfcNexTestErrorCodes.WLANMismatch) }, RunExecutive(cim, ids, devices, true));
 				// The SW version matches the order but lacks the phone's product name.
 				Phone("seem:0226:1=083A85420015111101", "prop:ro.product.name=OTHER", "reading:0C1F:0003=001122AABBCC");
-				Assert.Equal(new[] { "0", Code(CfcNexTestErrorCodes.BusinessSystemFirmwareValueDoesNotMatchPhoneValue), "0" }, run(ids, devices, true));
+				Assert.Equal(new[] { "0", Code(CfcNexTestErrorCodes.BusinessSystemFirmwareValueDoesNotMatchPhoneValue), "0" }, RunExecutive(cim, ids, devices, true));
 
 				// The lock code file holds the code at byte 16.
 				Phone("file:/NwscpPasscode=" + Convert.ToBase64String(new byte[16].Concat(System.Text.Encoding.ASCII.GetBytes("12345678")).ToArray()));
-				Assert.Equal(new[] { "0", "0" }, run(lockcode, diagDevices, true));
-				Assert.Contains("\u000212345678\u0002", File.ReadAllText(Path.Combine(data, "results", "TRK1_1.dc")));
+				Assert.Equal(new[] { "0", "0" }, RunExecutive(cim, lockcode, diagDevices, true));
+				Assert.Contains("\u000212345678\u0002", File.ReadAllText(Path.Combine(dir, "cim", "results", "TRK1_1.dc")));
 			}
 			finally
 			{
 				cim.Stop();
+			}
+		}
+
+		/// <summary>The modem mode steps: online as the phone powers up, FTM after the change to it, from which only a reset goes back online.</summary>
+		[Fact]
+		public void ModemModeStepsPassInTheirModeOnly()
+		{
+			File.WriteAllLines(state, new[] { "power=on" });
+			string net = $"1 NETWORK 127.0.0.1:{diag.Port}\n";
+			Assert.Equal("0", RunStep(net, "CfcNexTest.Tests.CheckOnlineModeFtm"));
+			Assert.Equal(Code(CfcNexTestErrorCodes.CheckFTMModeFailed), RunStep(net, "CfcNexTest.Tests.CheckFTMModeFtm", "TimeoutInMilliSeconds=100"));
+			Assert.Equal("0", RunStep(net, "CfcNexTest.Tests.ChangeToFactoryTestFtm"));
+			Assert.Equal("0", RunStep(net, "CfcNexTest.Tests.CheckFTMModeFtm"));
+			Assert.Equal(Code(CfcNexTestErrorCodes.ModemIsInOfflineState), RunStep(net, "CfcNexTest.Tests.CheckOnlineModeFtm", "TimeoutInMilliSeconds=100"));
+		}
+
+		/// <summary>
+		/// The subsidy-lock steps over the phone's MMGSDI client (registered with 0xFA00) and over UimRegisterClientId on one phone:
+		/// its network lock programmed once the proto preparation has written the carrier codes (short NV writes), with the key the
+		/// phone makes, kept by the CIM unit; programmed again with that key, and on a phone locked with another key.
+		/// </summary>
+		[Fact]
+		public void SubsidyLockIsProgrammedOverMmgsdiOnThePhoneTheLockStepsSee()
+		{
+			Phone();
+			string devices = Path.Combine(dir, "diag.conf");
+			File.WriteAllText(devices, $"1 NETWORK 127.0.0.1:{diag.Port}\n");
+			CimStandIn.CimServer cim = Cim();
+			try
+			{
+				Assert.Equal(new[] { Code(CfcNexTestErrorCodes.SubsidyLockedIsNotActive), "0", "0", "0", Code(CfcNexTestErrorCodes.SubsidyLockedIsActive), "0" }, RunExecutive(cim, new[] { "VerifySubsidyLockIsActiveAndLocked8960Pro",
+					"ProtoOnlyPrepSubsidyLock", "ProgramSubsidyLockOptionalCarrierCodesTest8960Pro", "IsSubsidyLock8960ProFtm", "VerifySubsidyIsNotActiveAndLocked8960Pro", "FTMUimSimCardDetection" }, devices));
+				string key = File.ReadAllLines(state).Single(l => l.StartsWith("perso:1:00:key=")).Substring(15);
+				Assert.Contains($"\u0002{key}\u0002", File.ReadAllText(Path.Combine(dir, "cim", "units", "TRK1.dc")));
+				Assert.Equal(new[] { "0" }, RunExecutive(cim, new[] { "ProgramSubsidyLockTest8960Pro" }, devices));
+				File.AppendAllText(state, "perso:1:00:key=00000000\n");
+				Assert.Equal(new[] { Code(CfcNexTestErrorCodes.DeactivateSubLockReceivedFailed) }, RunExecutive(cim, new[] { "ProgramSubsidyLockTest8960Pro" }, devices));
+			}
+			finally
+			{
+				cim.Stop();
+			}
+		}
+
+		/// <summary>The CIM stand-in on its own data: the order ORD1 (with one USIM card) and its unit TRK1 (the phone's IMEI, WLAN address and lock fields).</summary>
+		CimStandIn.CimServer Cim()
+		{
+			string data = Path.Combine(dir, "cim"), s = "\u0002\r\n";
+			Directory.CreateDirectory(Path.Combine(data, "orders"));
+			Directory.CreateDirectory(Path.Combine(data, "units"));
+			File.WriteAllText(Path.Combine(data, "orders", "ORD1.dc"), $"SEPARATOR{s}ORDER_NUMBER\u0002ORD1{s}PROTOCOL\u0002CFC{s}SWVERSION\u0002STAND_1.0{s}" +
+				$"Download_Set\u00021\u00023{s}CATEGORY\u0002VERSION\u0002COMMENT{s}NUMBER_OF_USIM_CARDS\u00021\u0002stand{s}");
+			File.WriteAllText(Path.Combine(data, "units", "TRK1.dc"), $"SEPARATOR{s}Unit_Data_Set\u00021\u00027{s}TRACK_ID\u0002IMEI\u0002WLAN\u0002SUBSIDY_LOCK_GSM_NWSCP\u0002PASS_FAIL\u0002STATION_ID\u0002HOST{s}" +
+				$"TRK1\u0002358240051111110\u0002001122AABBCC\u0002\u0002\u0002\u0002{s}");
+			var cim = new CimStandIn.CimServer(data, 0);
+			cim.Start();
+			return cim;
+		}
+
+		/// <summary>
+		/// Runs the steps (after the product attributes) with NexTest.exe as its own process (unattended, no login answered) on the
+		/// interfaces file given, collecting unit TRK1 (and order ORD1) from the CIM stand-in (its config's data links moved to the
+		/// server's port); gives each step's result code (or the output when it did not run).
+		/// </summary>
+		string[] RunExecutive(CimStandIn.CimServer cim, string[] steps, string interfaces, bool withOrder = true)
+		{
+			string bin = AppDomain.CurrentDomain.BaseDirectory, exe = Path.Combine(dir, "NexTest.exe"), recipe = Path.Combine(dir, steps[0] + ".recipe");
+			if (!File.Exists(exe))
+			{
+				File.Copy(Path.Combine(bin, "NexTest.exe"), exe);
+				File.WriteAllText(exe + ".config", File.ReadAllText(Path.Combine(bin, "NexTest.exe.config")).Replace("port=\"5100\"", $"port=\"{cim.Port}\""));
+			}
+			File.WriteAllText(recipe, "<Recipe xmlns='http://www.pritatro.com/globaltest/nextest2010/cfcrecipe'><RecipeSections><Setup><Test><TestName>ATTRIBUTES</TestName><ApiToExecute>CfcNexTest.Tests.SetProductAttributes</ApiToExecute></Test></Setup><MainEntry>" +
+				string.Concat(steps.Select(t => $"<Test><TestName>{t}</TestName><ApiToExecute>CfcNexTest.Tests.{t}</ApiToExecute><StopOnFail>false</StopOnFail></Test>")) + "</MainEntry></RecipeSections></Recipe>");
+			var start = new System.Diagnostics.ProcessStartInfo("mono", $"\"{exe}\" run \"{recipe}\" 1") { UseShellExecute = false, RedirectStandardOutput = true };
+			start.EnvironmentVariables["MONO_PATH"] = bin;
+			start.EnvironmentVariables["PNP_DEVICES"] = interfaces;
+			if (withOrder)
+			{
+				start.EnvironmentVariables["ORDER_NUMBER"] = "ORD1";
+			}
+			start.EnvironmentVariables["TRACK_ID"] = "TRK1";
+			start.EnvironmentVariables["MOTO_ANSWERS"] = Path.Combine(dir, "answers.txt");
+			using (var process = System.Diagnostics.Process.Start(start))
+			{
+				string[] output = process.StandardOutput.ReadToEnd().Split('\n');
+				process.WaitForExit();
+				return steps.Select(t => output.FirstOrDefault(l => l.StartsWith(t + "\t"))?.Split('\t')[1] ?? string.Join("\n", output)).ToArray();
 			}
 		}
 

@@ -3,12 +3,14 @@
 // phone state file shared with the other sides. Requests whose CRC is wrong, and commands it does
 // not know, get the diag "bad command" reply (0x13 and the request). State keys: nv:<item> (hex of
 // the 128 data bytes; nv:<item>:<context> for another subscription), file:<path> (EFS files, as for the other sides), esn (hex), diag:mode,
-// diag:event_report, diag:event_mask and diag:log_mask:<equipment> (hex), uim:client (next client
-// id), ftm:rf_mode, ftm:channel, ftm:tx, ftm:rx_agc, ftm:hdet, ftm:lpm_hdet and ftm:adc:<channel> (numbers),
+// cm:mode (the call manager's operating mode; unset, the power-up mode of nv:453),
+// diag:event_report, diag:event_mask and diag:log_mask:<equipment> (hex), uim:client (the last
+// client or session id), ftm:rf_mode, ftm:channel, ftm:tx, ftm:rx_agc, ftm:hdet, ftm:lpm_hdet and ftm:adc:<channel> (numbers),
 // ftm:sweep_results (hex, the results of the last cal sweep), ftm:log:<id> (hex), wcdma:events
 // (confirmed WCDMA non-signalling events, e.g. "0,1"), obdm:key (hex, the programmed OBDM key),
 // uim:transaction (last UIM transaction id), uim:cards (card inserted per SIM slot, e.g. "1,0") and
 // perso:<slot>:<lock type> (hex state byte of a subsidy (perso) lock of SIM slot 1-4: 01 active, 00 off),
+// perso:<slot>:<lock type>:key (its control key), perso:<slot>:lockdown (the slot's perso data locked down),
 // efs:sync (the last EFS2 sync token) and efs:golden:<path> (the EFS2 golden copy of file:<path>).
 // Enabled FTM logs are sent as they come. While the phone is in emergency download (bootmode=edl) the
 // port answers firehose power requests instead of diag.
@@ -83,7 +85,10 @@ namespace Phone
                             {
                                 return;
                             }
-                            byte[] framed = Frame(reply);
+                            // A command's delayed replies (its command code) go right after its reply, as
+                            // the phone sends them once it has done the command; events come later.
+                            byte[] framed = new[] { reply }.Concat(later.Where(payload => payload[0] == request[0])).SelectMany(Frame).ToArray();
+                            later.RemoveAll(payload => payload[0] == request[0]);
                             lock (stream)
                             {
                                 stream.Write(framed, 0, framed.Length);
@@ -153,8 +158,8 @@ namespace Phone
         }
 
         /// <summary>
-        /// Sends the delayed replies and events of a command a moment after its reply, as the
-        /// phone does once the command is processed.
+        /// Sends the events of a command a moment after its reply, as the phone does once the
+        /// command is processed.
         /// </summary>
         private static void SendLater(Stream stream, List<byte[]> later)
         {
@@ -362,15 +367,16 @@ namespace Phone
 
         /// <summary>
         /// NV read: the item's 128 data bytes and status 0, or status 5 (not active) when the item
-        /// was never written.
+        /// was never written. A request shorter than the 133-byte packet is the item with the rest
+        /// zero, as for a write.
         /// </summary>
         private static byte[] NvRead(PhoneState state, byte[] request)
         {
-            if (request.Length < 133)
+            if (request.Length < 3)
             {
                 return BadCommandReply(request);
             }
-            byte[] reply = (byte[])request.Clone();
+            byte[] reply = Padded(request, 133);
             string data = state["nv:" + BitConverter.ToUInt16(request, 1)];
             Array.Copy(Hex(data, 128), 0, reply, 3, 128);
             reply[131] = (byte)(data == null ? 5 : 0);
@@ -380,15 +386,26 @@ namespace Phone
 
         private static byte[] NvWrite(PhoneState state, byte[] request)
         {
-            if (request.Length < 133)
+            if (request.Length < 3)
             {
                 return BadCommandReply(request);
             }
-            state["nv:" + BitConverter.ToUInt16(request, 1)] = Hex(request.Skip(3).Take(128));
-            byte[] reply = (byte[])request.Clone();
+            byte[] reply = Padded(request, 133);
+            state["nv:" + BitConverter.ToUInt16(request, 1)] = Hex(reply.Skip(3).Take(128));
             reply[131] = 0;
             reply[132] = 0;
             return reply;
+        }
+
+        /// <summary>
+        /// A request at least as long as its packet (e.g. NV: command, item, 128 data bytes,
+        /// status; 133 bytes): what a shorter request leaves out is zero.
+        /// </summary>
+        private static byte[] Padded(byte[] request, int length)
+        {
+            byte[] packet = new byte[Math.Max(length, request.Length)];
+            Array.Copy(request, packet, request.Length);
+            return packet;
         }
 
         /// <summary>
@@ -417,10 +434,59 @@ namespace Phone
             return reply;
         }
 
+        /// <summary>
+        /// The call manager's operating mode (1 FTM, 5 online, 6 LPM, 4 offline) that each mode
+        /// change (offline analog, offline digital, reset, FTM, online, LPM, power off) asks for;
+        /// reset (-1) goes back to the power-up mode.
+        /// </summary>
+        private static readonly int[] OperatingModeOfChange = { 3, 4, -1, 1, 5, 6, 0 };
+        private const int OnlineMode = 5;
+        private const int LowPowerMode = 6;
+
+        /// <summary>
+        /// Mode change: kept in diag:mode and echoed; the call manager follows (cm:mode), but goes
+        /// online only from LPM: a phone in FTM or offline needs a reset first.
+        /// </summary>
         private static byte[] ChangeMode(PhoneState state, byte[] request)
         {
-            state["diag:mode"] = BitConverter.ToUInt16(request, 1).ToString();
+            ushort mode = BitConverter.ToUInt16(request, 1);
+            state["diag:mode"] = mode.ToString();
+            if (mode < OperatingModeOfChange.Length && (OperatingModeOfChange[mode] != OnlineMode || OperatingMode(state) == LowPowerMode))
+            {
+                state["cm:mode"] = OperatingModeOfChange[mode] < 0 ? null : OperatingModeOfChange[mode].ToString();
+            }
             return request;
+        }
+
+        /// <summary>
+        /// The call manager's operating mode: cm:mode, else the power-up mode that NV_FTM_MODE
+        /// (nv:453) sets: 01 FTM, 06 LPM, otherwise online.
+        /// </summary>
+        private static int OperatingMode(PhoneState state)
+        {
+            if (state["cm:mode"] != null)
+            {
+                return (int)Number(state, "cm:mode");
+            }
+            byte powerUp = Hex(state["nv:453"], 1)[0];
+            return powerUp == 1 || powerUp == LowPowerMode ? powerUp : OnlineMode;
+        }
+
+        /// <summary>
+        /// Call manager (subsystem 15) state info (command 0): call state 0 (idle), the operating
+        /// mode, then system mode, preferences and service status, all 0 (no service).
+        /// </summary>
+        private static byte[] CallManager(PhoneState state, byte[] request)
+        {
+            if (BitConverter.ToUInt16(request, 2) != 0)
+            {
+                return BadCommandReply(request);
+            }
+            List<byte> reply = new List<byte>(request.Take(4));
+            reply.AddRange(BitConverter.GetBytes(0u));
+            reply.AddRange(BitConverter.GetBytes((uint)OperatingMode(state)));
+            reply.AddRange(new byte[36]);
+            return reply.ToArray();
         }
 
         private static byte[] EventReportControl(PhoneState state, byte[] request)
@@ -503,6 +569,7 @@ namespace Phone
             switch (request[1])
             {
                 case 11: return request.Length >= 6 ? Ftm(state, request) : BadCommandReply(request);
+                case 15: return CallManager(state, request);
                 case 19: return Efs(state, request);
                 case 33: return Uim(state, request, later);
             }
@@ -515,28 +582,9 @@ namespace Phone
             {
                 return PersoStatus(state, request, later);
             }
-            // UIM diag (subsystem 33): client id registration and deregistration, answered at once
-            // (command status 1, delayed count 1, MMGSDI status 0, client id high and low).
             if (request.Length >= 8 && request[1] == 33)
             {
-                ushort code = BitConverter.ToUInt16(request, 2);
-                List<byte> reply = new List<byte>(request.Take(4));
-                reply.AddRange(BitConverter.GetBytes(1u));
-                reply.AddRange(BitConverter.GetBytes((ushort)0));
-                reply.AddRange(BitConverter.GetBytes((ushort)1));
-                reply.AddRange(BitConverter.GetBytes(0u));
-                if (code == 1)
-                {
-                    long client = Number(state, "uim:client") + 1;
-                    state["uim:client"] = client.ToString();
-                    reply.AddRange(BitConverter.GetBytes(0u));
-                    reply.AddRange(BitConverter.GetBytes((uint)client));
-                }
-                else
-                {
-                    reply.AddRange(new byte[8]);
-                }
-                return reply.ToArray();
+                return Mmgsdi(state, Padded(request, 20), later);
             }
             if (request.Length >= 4 && request[1] == 0x56)
             {
@@ -548,6 +596,136 @@ namespace Phone
         private const ushort PersoStatusCode = 0xEA64;
         private const int PersoLockTypes = 11;
         private const ushort LockStateEvent = 1039;
+        private const ushort RegisterClient = 1;
+        private const ushort MmgsdiRegisterClient = 0xFA00;
+        private const ushort OpenSession = 0xFA02;
+        private const ushort ActivateLock = 0xFA15;
+        private const ushort DeactivateLock = 0xFA16;
+        private const ushort LockIndicators = 0xFA17;
+        private const ushort SetUpCarrierCodes = 0xFA18;
+        private const ushort ReadLockKey = 0xFA21;
+        private const ushort LockDown = 0xFA27;
+        private const uint AccessDenied = 4;
+        private const uint IncorrectCode = 7;
+        private static readonly Random KeyDigits = new Random();
+
+        /// <summary>
+        /// UIM diag (subsystem 33) MMGSDI commands, each answered as the phone does: at once, then
+        /// with its delayed reply (see Delayed). Client registration (1, 0xFA00) gives the client id
+        /// (high 0, low a new id from uim:client); opening a session (0xFA02, session type at 12)
+        /// the session id: high its SIM slot (primary provisioning 1, secondary 2), low a new id.
+        /// On the session's slot (session id high at 4; lock type byte at 12, perso:slot:type): the
+        /// lock indicators (0xFA17, each lock type's state byte as 4 bytes); activating and
+        /// deactivating a lock with a key (0xFA15, 0xFA16; key length at 16, key at 20), which
+        /// gives the perso action (0, 1) and 8 zero bytes: activation keeps the key as the lock's
+        /// control key (perso:slot:type:key), deactivation needs that key (else status 7, incorrect
+        /// code); setting up carrier codes (0xFA18) gives the session id; reading the key (0xFA21)
+        /// gives status 0, the IMEI's and key's lengths, the IMEI (32 bytes) and the control key
+        /// (eight digits the phone makes when it has none), or only status 4 (access denied) once
+        /// the slot's perso data is locked down (0xFA27, perso:slot:lockdown; the action echoed).
+        /// Deregistration and other commands give 8 zero bytes.
+        /// </summary>
+        private static byte[] Mmgsdi(PhoneState state, byte[] request, List<byte[]> later)
+        {
+            ushort code = BitConverter.ToUInt16(request, 2);
+            string slot = "perso:" + BitConverter.ToUInt32(request, 4) + ":";
+            string lockType = slot + request[12].ToString("X2");
+            uint status = 0;
+            List<byte> data = new List<byte>();
+            switch (code)
+            {
+                case RegisterClient:
+                case MmgsdiRegisterClient:
+                case OpenSession:
+                    uint session = BitConverter.ToUInt32(request, 12);
+                    data.AddRange(BitConverter.GetBytes(code != OpenSession ? 0u : 1 + (session < 4 ? session / 2 : session % 2)));
+                    long id = Number(state, "uim:client") + 1;
+                    state["uim:client"] = id.ToString();
+                    data.AddRange(BitConverter.GetBytes((uint)id));
+                    break;
+                case LockIndicators:
+                    for (int type = 0; type < PersoLockTypes; type++)
+                    {
+                        data.AddRange(BitConverter.GetBytes((uint)Hex(state[slot + type.ToString("X2")], 1)[0]));
+                    }
+                    break;
+                case ActivateLock:
+                case DeactivateLock:
+                    string key = Encoding.ASCII.GetString(request, 20, Math.Max(0, Math.Min(BitConverter.ToInt32(request, 16), request.Length - 20)));
+                    if (code == DeactivateLock && key != ControlKey(state, lockType))
+                    {
+                        status = IncorrectCode;
+                    }
+                    else
+                    {
+                        state[lockType] = code == ActivateLock ? "01" : "00";
+                        state[lockType + ":key"] = key;
+                    }
+                    data.AddRange(BitConverter.GetBytes(code == ActivateLock ? 0u : 1u));
+                    data.AddRange(new byte[8]);
+                    break;
+                case SetUpCarrierCodes:
+                    data.AddRange(request.Skip(4).Take(8));
+                    break;
+                case ReadLockKey:
+                    if (state[slot + "lockdown"] != null)
+                    {
+                        status = AccessDenied;
+                        break;
+                    }
+                    byte[] imei = Encoding.ASCII.GetBytes(state["imei"] ?? string.Empty);
+                    byte[] controlKey = Encoding.ASCII.GetBytes(ControlKey(state, lockType));
+                    data.AddRange(BitConverter.GetBytes(0u));
+                    data.AddRange(BitConverter.GetBytes((uint)imei.Length));
+                    data.AddRange(BitConverter.GetBytes((uint)controlKey.Length));
+                    data.AddRange(imei.Concat(new byte[32]).Take(32));
+                    data.AddRange(controlKey);
+                    break;
+                case LockDown:
+                    state[slot + "lockdown"] = "01";
+                    data.AddRange(request.Skip(12).Take(4));
+                    break;
+                default:
+                    data.AddRange(new byte[8]);
+                    break;
+            }
+            return Delayed(state, request, status, data, later);
+        }
+
+        /// <summary>
+        /// The control key of a perso lock (perso:slot:type:key), eight digits the phone makes and
+        /// keeps when the lock has none.
+        /// </summary>
+        private static string ControlKey(PhoneState state, string lockType)
+        {
+            if (state[lockType + ":key"] == null)
+            {
+                lock (KeyDigits)
+                {
+                    state[lockType + ":key"] = KeyDigits.Next(100000000).ToString("D8");
+                }
+            }
+            return state[lockType + ":key"];
+        }
+
+        /// <summary>
+        /// A UIM diag command answered at once (command status 0, a new delayed response id,
+        /// response count 0, then zeros as long as the rest of the delayed reply) and then with its
+        /// delayed reply (the same id, response count 1, the MMGSDI status and the data).
+        /// </summary>
+        private static byte[] Delayed(PhoneState state, byte[] request, uint status, List<byte> data, List<byte[]> later)
+        {
+            List<byte> reply = new List<byte>(request.Take(4));
+            reply.AddRange(BitConverter.GetBytes(0u));
+            reply.AddRange(BitConverter.GetBytes(NextTransaction(state)));
+            List<byte> delayed = new List<byte>(reply);
+            reply.AddRange(new byte[6 + data.Count]);
+            delayed.AddRange(BitConverter.GetBytes((ushort)1));
+            delayed.AddRange(BitConverter.GetBytes(status));
+            delayed.AddRange(data);
+            later.Add(delayed.ToArray());
+            return reply.ToArray();
+        }
 
         /// <summary>
         /// The next UIM transaction id (1 to 65535, then round again), kept in uim:transaction.
@@ -617,33 +795,23 @@ namespace Phone
         }
 
         /// <summary>
-        /// Perso (subsidy lock) status of the four SIM slots: the immediate reply (status 0, the
-        /// delayed response id, response count 0), then the delayed one (response count 1, status
-        /// 0, the slot count, then per slot 11 entries of 11 bytes: lock type, its state byte from
-        /// perso:&lt;slot&gt;:&lt;type&gt; (00 when unset) and 9 bytes of lock data).
+        /// Perso (subsidy lock) status of the four SIM slots, answered at once and then delayed (see
+        /// Delayed): the slot count, then per slot 11 entries of 11 bytes: lock type, its state byte
+        /// from perso:&lt;slot&gt;:&lt;type&gt; (00 when unset) and 9 bytes of lock data.
         /// </summary>
         private static byte[] PersoStatus(PhoneState state, byte[] request, List<byte[]> later)
         {
-            ushort id = NextTransaction(state);
-            List<byte> reply = new List<byte>(request.Take(4));
-            reply.AddRange(BitConverter.GetBytes(0u));
-            reply.AddRange(BitConverter.GetBytes(id));
-            List<byte> delayed = new List<byte>(reply);
-            reply.AddRange(BitConverter.GetBytes((ushort)0));
-            delayed.AddRange(BitConverter.GetBytes((ushort)1));
-            delayed.AddRange(BitConverter.GetBytes(0u));
-            delayed.AddRange(BitConverter.GetBytes((ushort)4));
+            List<byte> data = new List<byte>(BitConverter.GetBytes((ushort)4));
             for (int slot = 1; slot <= 4; slot++)
             {
                 for (int type = 0; type < PersoLockTypes; type++)
                 {
-                    delayed.Add((byte)type);
-                    delayed.AddRange(Hex(state["perso:" + slot + ":" + type.ToString("X2")], 1));
-                    delayed.AddRange(new byte[9]);
+                    data.Add((byte)type);
+                    data.AddRange(Hex(state["perso:" + slot + ":" + type.ToString("X2")], 1));
+                    data.AddRange(new byte[9]);
                 }
             }
-            later.Add(delayed.ToArray());
-            return reply.ToArray();
+            return Delayed(state, request, 0, data, later);
         }
 
         /// <summary>

@@ -256,13 +256,41 @@ namespace Tests
 			}
 		}
 
-		/// <summary>The CIM stand-in on its own data: the order ORD1 (with one USIM card) and its unit TRK1 (the phone's IMEI, WLAN address and lock fields).</summary>
+		/// <summary>
+		/// The NWSCP lock programmed over the GSDI perso commands and the phone's EFS: on a phone whose perso data is locked down
+		/// the unit's lock code is needed, which it lacks at first; then programmed with the key the phone writes to its lock code
+		/// file (distributed to the unit), which locks the perso data down, and again on that phone with the unit's code.
+		/// </summary>
+		[Fact]
+		public void NwscpLockIsProgrammedThroughThePhonesLockCodeFile()
+		{
+			string devices = Path.Combine(dir, "diag.conf");
+			File.WriteAllText(devices, $"1 NETWORK 127.0.0.1:{diag.Port}\n");
+			CimStandIn.CimServer cim = Cim();
+			try
+			{
+				Phone("nv:8306=01", "perso:lockdown=01");
+				Assert.Equal(new[] { Code(CfcNexTestErrorCodes.LockCodeMismatchError) }, RunExecutive(cim, new[] { "ProgramNWSCPFTM" }, devices));
+				Phone("nv:8306=01");
+				Assert.Equal(new[] { "0" }, RunExecutive(cim, new[] { "ProgramNWSCPFTM" }, devices));
+				Assert.Contains("perso:lockdown=01", File.ReadAllLines(state));
+				Assert.Equal(new[] { "0" }, RunExecutive(cim, new[] { "ProgramNWSCPFTM" }, devices));
+				string key = File.ReadAllLines(state).Single(l => l.StartsWith("perso:1:00:key=")).Substring(15);
+				Assert.Contains($"\u0002{key}\u0002", File.ReadAllText(Path.Combine(dir, "cim", "units", "TRK1.dc")));
+			}
+			finally
+			{
+				cim.Stop();
+			}
+		}
+
+		/// <summary>The CIM stand-in on its own data: the order ORD1 (with one USIM card, e-fuses programmed) and its unit TRK1 (the phone's IMEI, WLAN address and lock fields).</summary>
 		CimStandIn.CimServer Cim()
 		{
 			string data = Path.Combine(dir, "cim"), s = "\u0002\r\n";
 			Directory.CreateDirectory(Path.Combine(data, "orders"));
 			Directory.CreateDirectory(Path.Combine(data, "units"));
-			File.WriteAllText(Path.Combine(data, "orders", "ORD1.dc"), $"SEPARATOR{s}ORDER_NUMBER\u0002ORD1{s}PROTOCOL\u0002CFC{s}SWVERSION\u0002STAND_1.0{s}" +
+			File.WriteAllText(Path.Combine(data, "orders", "ORD1.dc"), $"SEPARATOR{s}ORDER_NUMBER\u0002ORD1{s}PROTOCOL\u0002CFC{s}SWVERSION\u0002STAND_1.0{s}PROGRAM_EFUSE\u0002YES{s}" +
 				$"Download_Set\u00021\u00023{s}CATEGORY\u0002VERSION\u0002COMMENT{s}NUMBER_OF_USIM_CARDS\u00021\u0002stand{s}");
 			File.WriteAllText(Path.Combine(data, "units", "TRK1.dc"), $"SEPARATOR{s}Unit_Data_Set\u00021\u00027{s}TRACK_ID\u0002IMEI\u0002WLAN\u0002SUBSIDY_LOCK_GSM_NWSCP\u0002PASS_FAIL\u0002STATION_ID\u0002HOST{s}" +
 				$"TRK1\u0002358240051111110\u0002001122AABBCC\u0002\u0002\u0002\u0002{s}");

@@ -10,7 +10,8 @@
 // (confirmed WCDMA non-signalling events, e.g. "0,1"), obdm:key (hex, the programmed OBDM key),
 // uim:transaction (last UIM transaction id), uim:cards (card inserted per SIM slot, e.g. "1,0") and
 // perso:<slot>:<lock type> (hex state byte of a subsidy (perso) lock of SIM slot 1-4: 01 active, 00 off),
-// perso:<slot>:<lock type>:key (its control key), perso:<slot>:lockdown (the slot's perso data locked down),
+// perso:<slot>:<lock type>:key (its control key), perso:lockdown (the perso data locked down: its keys are not read out and
+// EFS opens no file),
 // efs:sync (the last EFS2 sync token) and efs:golden:<path> (the EFS2 golden copy of file:<path>).
 // Enabled FTM logs are sent as they come. While the phone is in emergency download (bootmode=edl) the
 // port answers firehose power requests instead of diag.
@@ -605,6 +606,7 @@ namespace Phone
         private const ushort SetUpCarrierCodes = 0xFA18;
         private const ushort ReadLockKey = 0xFA21;
         private const ushort LockDown = 0xFA27;
+        private const ushort FileSystemLockDown = 0x48;
         private const uint AccessDenied = 4;
         private const uint IncorrectCode = 7;
         private static readonly Random KeyDigits = new Random();
@@ -622,14 +624,15 @@ namespace Phone
         /// code); setting up carrier codes (0xFA18) gives the session id; reading the key (0xFA21)
         /// gives status 0, the IMEI's and key's lengths, the IMEI (32 bytes) and the control key
         /// (eight digits the phone makes when it has none), or only status 4 (access denied) once
-        /// the slot's perso data is locked down (0xFA27, perso:slot:lockdown; the action echoed).
+        /// the perso data is locked down (0xFA27, and the file system lock down 0x48: perso:lockdown;
+        /// the action echoed, then status 0).
         /// Deregistration and other commands give 8 zero bytes.
         /// </summary>
         private static byte[] Mmgsdi(PhoneState state, byte[] request, List<byte[]> later)
         {
             ushort code = BitConverter.ToUInt16(request, 2);
-            string slot = "perso:" + BitConverter.ToUInt32(request, 4) + ":";
-            string lockType = slot + request[12].ToString("X2");
+            string perso = "perso:" + BitConverter.ToUInt32(request, 4) + ":";
+            string lockType = perso + request[12].ToString("X2");
             uint status = 0;
             List<byte> data = new List<byte>();
             switch (code)
@@ -646,7 +649,7 @@ namespace Phone
                 case LockIndicators:
                     for (int type = 0; type < PersoLockTypes; type++)
                     {
-                        data.AddRange(BitConverter.GetBytes((uint)Hex(state[slot + type.ToString("X2")], 1)[0]));
+                        data.AddRange(BitConverter.GetBytes((uint)Hex(state[perso + type.ToString("X2")], 1)[0]));
                     }
                     break;
                 case ActivateLock:
@@ -658,8 +661,7 @@ namespace Phone
                     }
                     else
                     {
-                        state[lockType] = code == ActivateLock ? "01" : "00";
-                        state[lockType + ":key"] = key;
+                        SetLock(state, lockType, code == ActivateLock, key);
                     }
                     data.AddRange(BitConverter.GetBytes(code == ActivateLock ? 0u : 1u));
                     data.AddRange(new byte[8]);
@@ -668,7 +670,7 @@ namespace Phone
                     data.AddRange(request.Skip(4).Take(8));
                     break;
                 case ReadLockKey:
-                    if (state[slot + "lockdown"] != null)
+                    if (state["perso:lockdown"] != null)
                     {
                         status = AccessDenied;
                         break;
@@ -682,14 +684,25 @@ namespace Phone
                     data.AddRange(controlKey);
                     break;
                 case LockDown:
-                    state[slot + "lockdown"] = "01";
+                case FileSystemLockDown:
+                    state["perso:lockdown"] = "01";
                     data.AddRange(request.Skip(12).Take(4));
+                    data.AddRange(new byte[4]);
                     break;
                 default:
                     data.AddRange(new byte[8]);
                     break;
             }
             return Delayed(state, request, status, data, later);
+        }
+
+        /// <summary>
+        /// Activates or deactivates a perso lock (perso:slot:type) with its control key.
+        /// </summary>
+        private static void SetLock(PhoneState state, string lockType, bool active, string key)
+        {
+            state[lockType] = active ? "01" : "00";
+            state[lockType + ":key"] = key;
         }
 
         /// <summary>
@@ -746,11 +759,22 @@ namespace Phone
         }
 
         /// <summary>
+        /// The event each GSDI perso command (subsystem 33) reports its result with: activation,
+        /// is-locked, carrier code set-up, key to file.
+        /// </summary>
+        private static readonly Dictionary<ushort, ushort> PersoEvents = new Dictionary<ushort, ushort> { { 0x40, 1037 }, { LockStateCommand, LockStateEvent }, { 0x43, 0x1C0 }, { 0x44, 1038 } };
+        private const ushort LockStateCommand = 0x42;
+
+        /// <summary>
         /// UIM (subsystem 33): the FTM card detection (23) answers at once with status 0, no
         /// transaction, operation slot 0, the slot count and per slot card inserted and apps
-        /// available (uim:cards). The is-locked request (0x42, slot byte at 4) answers with status 0
-        /// and a new transaction id; then, when event reporting is on and event 1039 enabled, the
-        /// result comes as event 1039: status 0, the transaction id and the slot's lock state.
+        /// available (uim:cards). The GSDI perso commands (SIM slot byte at 4, lock type at 5)
+        /// answer with status 0 and a new transaction id; then, when event reporting is on and
+        /// their event (PersoEvents) enabled, the result comes as that event: status 0, the
+        /// transaction id and, for the is-locked request (0x42), the slot's lock state. Activation
+        /// (0x40) activates the lock with the key that follows (ASCII, 0-ended) as its control key;
+        /// carrier code set-up (0x43) keeps nothing; key to file (0x44) writes the file named (a
+        /// relative name under /): 16 zero bytes, then the lock's control key.
         /// </summary>
         private static byte[] Uim(PhoneState state, byte[] request, List<byte[]> later)
         {
@@ -769,20 +793,35 @@ namespace Phone
                 }
                 return reply.ToArray();
             }
-            if (code != 0x42 || request.Length < 5)
+            ushort eventId;
+            if (!PersoEvents.TryGetValue(code, out eventId) || request.Length < 5)
             {
                 return BadCommandReply(request);
             }
+            request = Padded(request, 6);
+            string lockType = "perso:" + request[4] + ":" + request[5].ToString("X2");
             ushort transaction = NextTransaction(state);
             reply.AddRange(BitConverter.GetBytes(transaction));
-            byte[] mask = Hex(state["diag:event_mask"], LockStateEvent / 8 + 1);
-            if (state["diag:event_report"] == "on" && (mask[LockStateEvent / 8] & (1 << (LockStateEvent % 8))) != 0)
+            List<byte> payload = new List<byte>(BitConverter.GetBytes(0u));
+            payload.AddRange(BitConverter.GetBytes(transaction));
+            if (code == 0x40)
+            {
+                SetLock(state, lockType, true, CString(request, 6));
+            }
+            else if (code == LockStateCommand)
+            {
+                payload.Add(SlotLocked(state, request[4]));
+            }
+            else if (code == 0x44)
+            {
+                string name = CString(request, 6);
+                state.WriteFile(name.StartsWith("/") ? name : "/" + name, new byte[16].Concat(Encoding.ASCII.GetBytes(ControlKey(state, lockType))).ToArray());
+            }
+            byte[] mask = Hex(state["diag:event_mask"], eventId / 8 + 1);
+            if (state["diag:event_report"] == "on" && (mask[eventId / 8] & (1 << (eventId % 8))) != 0)
             {
                 // Event id word: id in bits 0-11, payload length field (3) in bits 13-14; full time stamp.
-                List<byte> payload = new List<byte>(BitConverter.GetBytes(0u));
-                payload.AddRange(BitConverter.GetBytes(transaction));
-                payload.Add(SlotLocked(state, request[4]));
-                List<byte> events = new List<byte>(BitConverter.GetBytes((ushort)(LockStateEvent | (3 << 13))));
+                List<byte> events = new List<byte>(BitConverter.GetBytes((ushort)(eventId | (3 << 13))));
                 events.AddRange(BitConverter.GetBytes((ulong)DateTime.UtcNow.Ticks));
                 events.Add((byte)payload.Count);
                 events.AddRange(payload);
@@ -1041,7 +1080,8 @@ namespace Phone
         /// <summary>
         /// EFS2: hello (echoed), open, read, close and unlink on the phone's files, sync (its token
         /// counted in efs:sync; the files are always written through) and golden copy (efs:golden:&lt;path&gt;).
-        /// Descriptors are the lowest free numbers from 0; errno 2 is "no such file", 9 "bad descriptor".
+        /// Descriptors are the lowest free numbers from 0; errno 2 is "no such file", 9 "bad descriptor",
+        /// 13 "access denied" (no file is opened once the perso data is locked down).
         /// </summary>
         private byte[] Efs(PhoneState state, byte[] request)
         {
@@ -1055,10 +1095,10 @@ namespace Phone
                 {
                     uint flags = BitConverter.ToUInt32(request, 4);
                     string path = CString(request, 12);
-                    if (state.ReadFile(path) == null && (flags & 4) == 0)
+                    if (state["perso:lockdown"] != null || (state.ReadFile(path) == null && (flags & 4) == 0))
                     {
                         reply.AddRange(BitConverter.GetBytes(uint.MaxValue));
-                        reply.AddRange(BitConverter.GetBytes(2u));
+                        reply.AddRange(BitConverter.GetBytes(state["perso:lockdown"] != null ? 13u : 2u));
                         break;
                     }
                     if (state.ReadFile(path) == null || (flags & 8) != 0)

@@ -176,8 +176,6 @@ namespace Phone
                     return Ok();
                 case "0022":   // RESTART: answered, then the phone restarts in the boot mode its UTAG names
                     return new Reply { CloseAfter = true };
-                case "0079" when hex.StartsWith("0006"):
-                    return AudioCalibration(state, hex);
                 case "0079":
                     return Msl(state, hex);
                 case "006A":
@@ -343,10 +341,14 @@ namespace Phone
         /// <summary>
         /// MSL data blocks: 01 + type gives the phone's data block request (function id, sector size, request type,
         /// a fresh nonce, the serial number area with size and type, one data block of that type with the IMEI in
-        /// swapped-nibble BCD); 02 + signed block keeps the signed block as "datablock:&lt;type&gt;".
+        /// swapped-nibble BCD); 02 + signed block keeps the signed block as "datablock:&lt;type&gt;"; 0006 is the audio calibration.
         /// </summary>
         private static Reply Msl(PhoneState state, string hex)
         {
+            if (hex.StartsWith("0006"))
+            {
+                return AudioCalibration(state, hex);
+            }
             if (hex.StartsWith("01") && hex.Length >= 6)
             {
                 string type = hex.Substring(2, 4);

@@ -259,6 +259,23 @@ namespace Tests
 			Assert.Contains("efs:sync=1", File.ReadAllLines(state));
 		}
 
+		/// <summary>
+		/// Keys over the phone's own diag subsystem (0xFA 21 00, by QMSL): the IFAA key not there (the phone's status, read
+		/// byte-reversed), programmed and verified; the ATTK key and uid the phone holds read back against the unit's.
+		/// </summary>
+		[Fact]
+		public void KeysAreProgrammedAndReadOverThePhonesOwnDiagSubsystem()
+		{
+			File.WriteAllLines(state, new[] { "power=on", "attk:pub_key=0123ABCD", "attk:uid=A1B2C3" });
+			order = NexTestCfcDataToolkit.FromItemListString("SEPARATOR\u0002\r\nUnit_Data_Set\u00021\u00022\u0002\r\nATTK_PUB_KEY\u0002ATTK_PUB_KEY_UID\u0002\r\n0123ABCD\u0002a1b2c3\u0002\r\n");
+			Environment.SetEnvironmentVariable("QMSL_COM9", "127.0.0.1:" + diag.Port);
+			string qmsl = "1 DIAGNOSTIC COM9\n";
+			Assert.Equal(unchecked((int)0xFDFFFF8F).ToString(), RunStep(qmsl, "CfcNexTest.Tests.QMSLVerifyIFAAKey"));
+			Assert.Equal("0", RunStep(qmsl, "CfcNexTest.Tests.QMSLProgramIFAAKey"));
+			Assert.Equal("0", RunStep(qmsl, "CfcNexTest.Tests.QMSLVerifyIFAAKey"));
+			Assert.Equal("0", RunStep(qmsl, "CfcNexTest.Tests.QMSLVerifyWechatKey"));
+		}
+
 		/// <summary>The phone's clock set two days ahead of the host's runs on from there.</summary>
 		[Fact]
 		public void PhoneTimeIsSetTwoDaysAhead()

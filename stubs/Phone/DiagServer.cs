@@ -569,6 +569,7 @@ namespace Phone
             }
             switch (request[1])
             {
+                case 0xFA: return Oem(state, request);
                 case 11: return request.Length >= 6 ? Ftm(state, request) : BadCommandReply(request);
                 case 15: return CallManager(state, request);
                 case 19: return Efs(state, request);
@@ -592,6 +593,138 @@ namespace Phone
                 return Obdm(state, request);
             }
             return BadCommandReply(request);
+        }
+
+        /// <summary>
+        /// The phone maker's own subsystem (0xFA), the command at 2 and 3, answered with the request's 4 bytes and
+        /// an ASCII answer: SIM detect (05 00: 1 when a slot of uim:cards holds a card, else 0), secure boot (10 00:
+        /// "yes" when its e-fuse is blown, prop:ro.boot.secure_hardware 1, else "no"), factory reset (10 01: the user
+        /// data, files under /data and /sdcard and the persistent properties prop:persist.*, erased, then a
+        /// reboot; 1), reboot (10 02: bootmode normal, as adb reboot, and the modem in its power-up mode; 1),
+        /// encryption (10 08: "yes" when prop:ro.crypto.state is encrypted, else "no"), battery capacity (F2 00:
+        /// batt:gauge:0, the charge in percent) and key provisioning (21 00, ProvisionKey).
+        /// </summary>
+        private static byte[] Oem(PhoneState state, byte[] request)
+        {
+            string answer;
+            switch ((request[2] << 8) | request[3])
+            {
+                case 0x0500:
+                    answer = (state["uim:cards"] ?? string.Empty).Split(',').Any(card => card.Trim() == "1") ? "1" : "0";
+                    break;
+                case 0x1000:
+                    answer = state["prop:ro.boot.secure_hardware"] == "1" ? "yes" : "no";
+                    break;
+                case 0x1001:
+                    foreach (string key in state.Keys.Where(entry => entry.StartsWith("file:/data/") || entry.StartsWith("file:/sdcard/") || entry.StartsWith("prop:persist.")).ToList())
+                    {
+                        state[key] = null;
+                    }
+                    goto case 0x1002;
+                case 0x1002:
+                    state["bootmode"] = "normal";
+                    state["cm:mode"] = null;
+                    answer = "1";
+                    break;
+                case 0x1008:
+                    answer = state["prop:ro.crypto.state"] == "encrypted" ? "yes" : "no";
+                    break;
+                case 0xF200:
+                    answer = Number(state, "batt:gauge:0").ToString();
+                    break;
+                case 0x2100:
+                    return request.Length >= 6 && request[4] < ProvisionedKeys.Length ? ProvisionKey(state, request, ProvisionedKeys[request[4]]) : BadCommandReply(request);
+                default:
+                    return BadCommandReply(request);
+            }
+            return request.Take(4).Concat(Encoding.ASCII.GetBytes(answer)).ToArray();
+        }
+
+        private static readonly string[] ProvisionedKeys = { "attk", "ifaa", "keybox", "evritra" };
+        private const uint KeyNotGenerated = 0x8FFFFFFD;
+
+        /// <summary>
+        /// Key provisioning (0xFA 21 00), the key at 4 (00 ATTK, 01 IFAA, 02 keybox, 03 Evritra) and its function
+        /// at 5, answered with the request's 6 bytes, a status (4 bytes: 0, or KeyNotGenerated when the phone
+        /// holds no such key), ASCII 0 when it is 0 (else 1) and, for a read, the length (2 bytes) and bytes read.
+        /// The ATTK's public key (09) and the Evritra's (11), and IFAA programming (0A), make the key pair when the
+        /// phone has none (&lt;key&gt;:pub_key and &lt;key&gt;:uid, hex, the ATTK and IFAA keys of test command 006A);
+        /// 00 and 10 read the uid; verify (01, 06, 0D) and the Evritra key's status (12) tell whether it is there.
+        /// The keybox comes in two halves (06 50 and 06 52, then 50, the length + 4 (2 bytes) and the data), kept
+        /// in keybox:written, and is installed (07, its file name after its length) as keybox:data (hex) and
+        /// keybox:name; 08 verifies it.
+        /// </summary>
+        private static byte[] ProvisionKey(PhoneState state, byte[] request, string name)
+        {
+            string publicKey = name + ":pub_key", uid = name + ":uid";
+            bool held = state[name == "keybox" ? "keybox:data" : publicKey] != null;
+            byte[] read = null;
+            switch ((request[4] << 8) | request[5])
+            {
+                case 0x0009:
+                case 0x010A:
+                case 0x0311:
+                    if (!held)
+                    {
+                        state[publicKey] = FreshKey(64);
+                        state[uid] = FreshKey(16);
+                        held = true;
+                    }
+                    read = request[5] == 0x0A ? null : Encoding.ASCII.GetBytes(state[publicKey]);
+                    break;
+                case 0x0000:
+                case 0x0310:
+                    read = held ? Hex(state[uid], state[uid].Length / 2) : null;
+                    break;
+                case 0x0001:
+                case 0x0106:
+                case 0x030D:
+                case 0x0312:
+                case 0x0208:
+                    break;
+                case 0x0206:
+                    if (request.Length < 10 || BitConverter.ToUInt16(request, 8) != request.Length - 6)
+                    {
+                        return BadCommandReply(request);
+                    }
+                    string written = request[6] == 0x52 ? state["keybox:written"] : string.Empty;
+                    held = written != null;
+                    state["keybox:written"] = held ? written + Hex(request.Skip(10)) : null;
+                    break;
+                case 0x0207:
+                    held = state["keybox:written"] != null;
+                    if (held)
+                    {
+                        state["keybox:data"] = state["keybox:written"];
+                        state["keybox:name"] = Encoding.ASCII.GetString(request.Skip(9).ToArray());
+                        state["keybox:written"] = null;
+                    }
+                    break;
+                default:
+                    return BadCommandReply(request);
+            }
+            List<byte> reply = new List<byte>(request.Take(6));
+            reply.AddRange(BitConverter.GetBytes(held ? 0 : KeyNotGenerated));
+            reply.Add((byte)(held ? '0' : '1'));
+            if (read != null)
+            {
+                reply.AddRange(BitConverter.GetBytes((ushort)read.Length));
+                reply.AddRange(read);
+            }
+            return reply.ToArray();
+        }
+
+        /// <summary>
+        /// Random bytes, in hex, for a key the phone makes.
+        /// </summary>
+        private static string FreshKey(int count)
+        {
+            byte[] bytes = new byte[count];
+            lock (KeyDigits)
+            {
+                KeyDigits.NextBytes(bytes);
+            }
+            return Hex(bytes);
         }
 
         private const ushort PersoStatusCode = 0xEA64;

@@ -8,13 +8,15 @@
 // client or session id), ftm:rf_mode, ftm:channel, ftm:tx, ftm:rx_agc, ftm:hdet, ftm:lpm_hdet and ftm:adc:<channel> (numbers),
 // ftm:sweep_results (hex, the results of the last cal sweep), ftm:log:<id> (hex), wcdma:events
 // (confirmed WCDMA non-signalling events, e.g. "0,1"), obdm:key (hex, the programmed OBDM key),
-// uim:transaction (last UIM transaction id), uim:cards (card inserted per SIM slot, e.g. "1,0") and
+// uim:transaction (last UIM transaction id), uim:cards (card inserted per SIM slot, e.g. "1,0"),
+// uim:card:<slot>:iccid (the card's ICCID, digits) and uim:card:<slot>:eid (its EID, hex),
 // perso:<slot>:<lock type> (hex state byte of a subsidy (perso) lock of SIM slot 1-4: 01 active, 00 off),
 // perso:<slot>:<lock type>:key (its control key), perso:lockdown (the perso data locked down: its keys are not read out and
 // EFS opens no file),
-// efs:sync (the last EFS2 sync token) and efs:golden:<path> (the EFS2 golden copy of file:<path>).
-// Enabled FTM logs are sent as they come. While the phone is in emergency download (bootmode=edl) the
-// port answers firehose power requests instead of diag.
+// efs:sync (the last EFS2 sync token), efs:golden:<path> (the EFS2 golden copy of file:<path>) and
+// time:offset (the phone's clock: seconds ahead of the host's UTC, as the test commands keep it).
+// Enabled FTM logs are sent as they come. The switch to emergency download puts the phone in it
+// (bootmode=edl); there the port answers firehose power requests instead of diag.
 //   new DiagServer(stateFile, port).Start()   (port 0 takes a free one; Port tells which)
 using System;
 using System.Collections.Generic;
@@ -31,6 +33,9 @@ namespace Phone
     {
         private const byte BadCommand = 0x13;
         private const ushort WcdmaBerMode = 13;
+        private const ushort RtcMode = 11;
+        private const ushort FtmReadyMode = 0x8000;
+        private const ushort AuxEngineAddress = 0x8041;
         private const ushort WcdmaBerResponseId = 0x1002;
 
         private readonly string stateFile;
@@ -490,6 +495,20 @@ namespace Phone
             return reply.ToArray();
         }
 
+        /// <summary>
+        /// Switch to emergency download (subsystem 0x65, command 1): echoed, then the phone restarts
+        /// in emergency download (bootmode=edl), as adb reboot edl does.
+        /// </summary>
+        private static byte[] EmergencyDownload(PhoneState state, byte[] request)
+        {
+            if (BitConverter.ToUInt16(request, 2) != 1)
+            {
+                return BadCommandReply(request);
+            }
+            state["bootmode"] = "edl";
+            return request;
+        }
+
         private static byte[] EventReportControl(PhoneState state, byte[] request)
         {
             state["diag:event_report"] = request.Length > 1 && request[1] != 0 ? "on" : "off";
@@ -573,6 +592,7 @@ namespace Phone
                 case 15: return CallManager(state, request);
                 case 19: return Efs(state, request);
                 case 33: return Uim(state, request, later);
+                case 0x65: return EmergencyDownload(state, request);
             }
             return BadCommandReply(request);
         }
@@ -607,8 +627,17 @@ namespace Phone
         private const ushort ReadLockKey = 0xFA21;
         private const ushort LockDown = 0xFA27;
         private const ushort FileSystemLockDown = 0x48;
+        private const ushort GetAllApps = 3;
+        private const ushort ReadCardFile = 0xFA0D;
+        private const ushort SendApdu = 0xFA46;
         private const uint AccessDenied = 4;
+        private const uint NotFound = 5;
         private const uint IncorrectCode = 7;
+        private const byte GsdiNotFound = 3;
+        private const byte GsdiIncorrectCode = 5;
+        private const int AppRecordSize = 200;
+        private const int ReadAccessSize = 70;
+        private static readonly byte[] ReadEid = { 0xB2, 0x76 };
         private static readonly Random KeyDigits = new Random();
 
         /// <summary>
@@ -626,6 +655,11 @@ namespace Phone
         /// (eight digits the phone makes when it has none), or only status 4 (access denied) once
         /// the perso data is locked down (0xFA27, and the file system lock down 0x48: perso:lockdown;
         /// the action echoed, then status 0).
+        /// The cards in the SIM slots (uim:cards): all available applications (3, see AvailableApps);
+        /// reading the ICCID file of the card in the session's slot (0xFA0D; the request's read
+        /// parameters in a 70-byte access field, the data length and the file, see Iccid) and
+        /// sending an APDU to the card in a slot (0xFA46; the client id and slot, the length and the
+        /// card's answer, see Apdu), with status 5 (not found) when the slot holds no card.
         /// Deregistration and other commands give 8 zero bytes.
         /// </summary>
         private static byte[] Mmgsdi(PhoneState state, byte[] request, List<byte[]> later)
@@ -655,14 +689,7 @@ namespace Phone
                 case ActivateLock:
                 case DeactivateLock:
                     string key = Encoding.ASCII.GetString(request, 20, Math.Max(0, Math.Min(BitConverter.ToInt32(request, 16), request.Length - 20)));
-                    if (code == DeactivateLock && key != ControlKey(state, lockType))
-                    {
-                        status = IncorrectCode;
-                    }
-                    else
-                    {
-                        SetLock(state, lockType, code == ActivateLock, key);
-                    }
+                    status = SetLock(state, lockType, code == ActivateLock, key) ? 0 : IncorrectCode;
                     data.AddRange(BitConverter.GetBytes(code == ActivateLock ? 0u : 1u));
                     data.AddRange(new byte[8]);
                     break;
@@ -689,6 +716,21 @@ namespace Phone
                     data.AddRange(request.Skip(12).Take(4));
                     data.AddRange(new byte[4]);
                     break;
+                case GetAllApps:
+                    data.AddRange(AvailableApps(state));
+                    break;
+                case ReadCardFile:
+                case SendApdu:
+                    byte[] content = code == ReadCardFile ? Iccid(state, BitConverter.ToUInt32(request, 4)) : Apdu(state, request);
+                    if (content == null)
+                    {
+                        status = NotFound;
+                        break;
+                    }
+                    data.AddRange(code == ReadCardFile ? Padded(request.Skip(12).Take(ReadAccessSize).ToArray(), ReadAccessSize) : request.Skip(4).Take(12));
+                    data.AddRange(BitConverter.GetBytes((uint)content.Length));
+                    data.AddRange(content);
+                    break;
                 default:
                     data.AddRange(new byte[8]);
                     break;
@@ -697,12 +739,88 @@ namespace Phone
         }
 
         /// <summary>
-        /// Activates or deactivates a perso lock (perso:slot:type) with its control key.
+        /// The cards in the SIM slots (uim:cards, per slot 1 when it holds a card, e.g. "1,0").
         /// </summary>
-        private static void SetLock(PhoneState state, string lockType, bool active, string key)
+        private static string[] Cards(PhoneState state)
         {
+            return (state["uim:cards"] ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+        }
+
+        private static bool CardIn(PhoneState state, long slot)
+        {
+            string[] cards = Cards(state);
+            return slot >= 1 && slot <= cards.Length && cards[slot - 1].Trim() == "1";
+        }
+
+        /// <summary>
+        /// All available applications: their count, then per card in a SIM slot its application's
+        /// 200-byte record: cached (1) and the slot, the rest zero.
+        /// </summary>
+        private static List<byte> AvailableApps(PhoneState state)
+        {
+            List<int> slots = Enumerable.Range(1, Cards(state).Length).Where(slot => CardIn(state, slot)).ToList();
+            List<byte> data = new List<byte>(BitConverter.GetBytes((uint)slots.Count));
+            foreach (int slot in slots)
+            {
+                byte[] app = new byte[AppRecordSize];
+                app[0] = 1;
+                app[4] = (byte)slot;
+                data.AddRange(app);
+            }
+            return data;
+        }
+
+        /// <summary>
+        /// The ICCID file of the card in a SIM slot: the ICCID's digits (uim:card:slot:iccid) two a
+        /// byte, the first in the low nibble, F filling; null when the slot holds no card or the card
+        /// no ICCID.
+        /// </summary>
+        private static byte[] Iccid(PhoneState state, long slot)
+        {
+            string digits = CardIn(state, slot) ? state["uim:card:" + slot + ":iccid"] : null;
+            if (digits == null)
+            {
+                return null;
+            }
+            digits += digits.Length % 2 == 0 ? string.Empty : "F";
+            byte[] file = new byte[digits.Length / 2];
+            for (int i = 0; i < file.Length; i++)
+            {
+                file[i] = Convert.ToByte(digits.Substring(2 * i + 1, 1) + digits[2 * i], 16);
+            }
+            return file;
+        }
+
+        /// <summary>
+        /// The answer of the card in the SIM slot a send-APDU request names (slot at 12, APDU length
+        /// at 16, APDU at 20): status words 90 00, after the card's EID (uim:card:slot:eid, hex) for
+        /// its EID read (the APDU B2 76 …); null when the slot holds no card.
+        /// </summary>
+        private static byte[] Apdu(PhoneState state, byte[] request)
+        {
+            uint slot = BitConverter.ToUInt32(request, 12);
+            if (!CardIn(state, slot))
+            {
+                return null;
+            }
+            byte[] apdu = request.Skip(20).Take(BitConverter.ToInt32(request, 16)).ToArray();
+            string eid = apdu.Take(2).SequenceEqual(ReadEid) ? state["uim:card:" + slot + ":eid"] ?? string.Empty : string.Empty;
+            return Hex(eid, eid.Length / 2).Concat(new byte[] { 0x90, 0x00 }).ToArray();
+        }
+
+        /// <summary>
+        /// Activates a perso lock (perso:slot:type) with a key, which becomes its control key, or
+        /// deactivates it with its control key; false for another key, which leaves the lock as it is.
+        /// </summary>
+        private static bool SetLock(PhoneState state, string lockType, bool active, string key)
+        {
+            if (!active && key != ControlKey(state, lockType))
+            {
+                return false;
+            }
             state[lockType] = active ? "01" : "00";
             state[lockType + ":key"] = key;
+            return true;
         }
 
         /// <summary>
@@ -760,9 +878,9 @@ namespace Phone
 
         /// <summary>
         /// The event each GSDI perso command (subsystem 33) reports its result with: activation,
-        /// is-locked, carrier code set-up, key to file.
+        /// unlock, is-locked, carrier code set-up, key to file.
         /// </summary>
-        private static readonly Dictionary<ushort, ushort> PersoEvents = new Dictionary<ushort, ushort> { { 0x40, 1037 }, { LockStateCommand, LockStateEvent }, { 0x43, 0x1C0 }, { 0x44, 1038 } };
+        private static readonly Dictionary<ushort, ushort> PersoEvents = new Dictionary<ushort, ushort> { { 0x40, 1037 }, { 0x41, 0x1C1 }, { LockStateCommand, LockStateEvent }, { 0x43, 0x1C0 }, { 0x44, 1038 } };
         private const ushort LockStateCommand = 0x42;
 
         /// <summary>
@@ -774,16 +892,22 @@ namespace Phone
         /// transaction id and, for the is-locked request (0x42), the slot's lock state. Activation
         /// (0x40) activates the lock with the key that follows (ASCII, 0-ended) as its control key;
         /// carrier code set-up (0x43) keeps nothing; key to file (0x44) writes the file named (a
-        /// relative name under /): 16 zero bytes, then the lock's control key.
+        /// relative name under /): 16 zero bytes, then the lock's control key. Unlock (0x41) needs
+        /// the lock's control key, else its event has status 5 (incorrect code) and the lock stays.
+        /// The SIM read (0) is done at once (see SimRead).
         /// </summary>
         private static byte[] Uim(PhoneState state, byte[] request, List<byte[]> later)
         {
             ushort code = BitConverter.ToUInt16(request, 2);
+            if (code == 0)
+            {
+                return SimRead(state, request);
+            }
             List<byte> reply = new List<byte>(request.Take(4));
             reply.AddRange(BitConverter.GetBytes(0u));
             if (code == 23)
             {
-                string[] cards = (state["uim:cards"] ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] cards = Cards(state);
                 reply.AddRange(new byte[] { 0, 0, 0, (byte)cards.Length });
                 foreach (string card in cards)
                 {
@@ -804,9 +928,9 @@ namespace Phone
             reply.AddRange(BitConverter.GetBytes(transaction));
             List<byte> payload = new List<byte>(BitConverter.GetBytes(0u));
             payload.AddRange(BitConverter.GetBytes(transaction));
-            if (code == 0x40)
+            if ((code == 0x40 || code == 0x41) && !SetLock(state, lockType, code == 0x40, CString(request, 6)))
             {
-                SetLock(state, lockType, true, CString(request, 6));
+                payload[0] = GsdiIncorrectCode;
             }
             else if (code == LockStateCommand)
             {
@@ -814,8 +938,7 @@ namespace Phone
             }
             else if (code == 0x44)
             {
-                string name = CString(request, 6);
-                state.WriteFile(name.StartsWith("/") ? name : "/" + name, new byte[16].Concat(Encoding.ASCII.GetBytes(ControlKey(state, lockType))).ToArray());
+                state.WriteFile(EfsPath(CString(request, 6)), new byte[16].Concat(Encoding.ASCII.GetBytes(ControlKey(state, lockType))).ToArray());
             }
             byte[] mask = Hex(state["diag:event_mask"], eventId / 8 + 1);
             if (state["diag:event_report"] == "on" && (mask[eventId / 8] & (1 << (eventId % 8))) != 0)
@@ -830,6 +953,26 @@ namespace Phone
                 report.AddRange(events);
                 later.Add(report.ToArray());
             }
+            return reply.ToArray();
+        }
+
+        /// <summary>
+        /// GSDI SIM read (SIM slot at 4, offset at 28, length at 32, then the EFS file to write, 0-ended,
+        /// at 34): the ICCID file of the card in the slot (see Iccid), from the offset for the length,
+        /// written to the EFS file at once: status 0 and no transaction (no event follows), or status
+        /// 3 (not found) and no file when the slot holds no card.
+        /// </summary>
+        private static byte[] SimRead(PhoneState state, byte[] request)
+        {
+            request = Padded(request, 35);
+            byte[] iccid = Iccid(state, request[4]);
+            if (iccid != null)
+            {
+                state.WriteFile(EfsPath(CString(request, 34)), iccid.Skip(BitConverter.ToUInt16(request, 28)).Take(BitConverter.ToUInt16(request, 32)).ToArray());
+            }
+            List<byte> reply = new List<byte>(request.Take(4));
+            reply.AddRange(BitConverter.GetBytes(iccid == null ? GsdiNotFound : 0u));
+            reply.AddRange(new byte[2]);
             return reply.ToArray();
         }
 
@@ -888,8 +1031,10 @@ namespace Phone
         }
 
         /// <summary>
-        /// FTM: WCDMA non-signalling (mode 13) or an RF command, which is answered with the request
-        /// itself after recording what it sets and filling in what it reads.
+        /// FTM: WCDMA non-signalling (mode 13), the real-time clock (mode 11) or an RF command, which
+        /// is answered with the request itself after recording what it sets and filling in what it
+        /// reads. The ready check of the aux engine (mode 0x8000, address 0x8041) has the ready flag
+        /// FF at 6.
         /// </summary>
         private static byte[] Ftm(PhoneState state, byte[] request)
         {
@@ -897,6 +1042,10 @@ namespace Phone
             if (mode == WcdmaBerMode)
             {
                 return WcdmaNonSignaling(state, request);
+            }
+            if (mode == RtcMode)
+            {
+                return Rtc(state, request);
             }
             byte[] reply = (byte[])request.Clone();
             ushort command = BitConverter.ToUInt16(request, 4);
@@ -935,8 +1084,47 @@ namespace Phone
                         Array.Copy(BitConverter.GetBytes((ushort)Number(state, "ftm:adc:" + BitConverter.ToUInt16(request, 6))), 0, reply, 8, 2);
                     }
                     break;
+                case AuxEngineAddress:
+                    if (mode == FtmReadyMode && reply.Length >= 7)
+                    {
+                        reply[6] = 0xFF;
+                    }
+                    break;
             }
             return reply;
+        }
+
+        /// <summary>
+        /// The real-time clock (FTM mode 11, a 13-byte header; byte 11: 0 set, 1 read), the phone's
+        /// one clock, kept as time:offset (seconds ahead of the host's UTC, as test command 0029 sets
+        /// it): set takes month, day, year (2 bytes), hour, minute and second after the header and
+        /// is echoed; read answers the header and the clock's time in that form. A date that is no
+        /// date gets the bad command reply.
+        /// </summary>
+        private static byte[] Rtc(PhoneState state, byte[] request)
+        {
+            if (request.Length < 13 || request[11] > 1 || (request[11] == 0 && request.Length < 20))
+            {
+                return BadCommandReply(request);
+            }
+            if (request[11] == 0)
+            {
+                try
+                {
+                    DateTime time = new DateTime(BitConverter.ToUInt16(request, 15), request[13], request[14], request[17], request[18], request[19], DateTimeKind.Utc);
+                    state["time:offset"] = Math.Round((time - DateTime.UtcNow).TotalSeconds).ToString();
+                    return request;
+                }
+                catch (ArgumentOutOfRangeException)
+                {
+                    return BadCommandReply(request);
+                }
+            }
+            DateTime clock = DateTime.UtcNow.AddSeconds(Number(state, "time:offset"));
+            List<byte> reply = new List<byte>(request.Take(13)) { (byte)clock.Month, (byte)clock.Day };
+            reply.AddRange(BitConverter.GetBytes((ushort)clock.Year));
+            reply.AddRange(new[] { (byte)clock.Hour, (byte)clock.Minute, (byte)clock.Second });
+            return reply.ToArray();
         }
 
         /// <summary>
@@ -1080,7 +1268,7 @@ namespace Phone
         /// <summary>
         /// EFS2: hello (echoed), open, read, close and unlink on the phone's files, sync (its token
         /// counted in efs:sync; the files are always written through) and golden copy (efs:golden:&lt;path&gt;).
-        /// Descriptors are the lowest free numbers from 0; errno 2 is "no such file", 9 "bad descriptor",
+        /// A relative path is under /. Descriptors are the lowest free numbers from 0; errno 2 is "no such file", 9 "bad descriptor",
         /// 13 "access denied" (no file is opened once the perso data is locked down).
         /// </summary>
         private byte[] Efs(PhoneState state, byte[] request)
@@ -1094,7 +1282,7 @@ namespace Phone
                 case 2:
                 {
                     uint flags = BitConverter.ToUInt32(request, 4);
-                    string path = CString(request, 12);
+                    string path = EfsPath(CString(request, 12));
                     if (state["perso:lockdown"] != null || (state.ReadFile(path) == null && (flags & 4) == 0))
                     {
                         reply.AddRange(BitConverter.GetBytes(uint.MaxValue));
@@ -1149,7 +1337,7 @@ namespace Phone
                 }
                 case 8:
                 {
-                    string path = CString(request, 4);
+                    string path = EfsPath(CString(request, 4));
                     bool exists = state.ReadFile(path) != null;
                     if (exists)
                     {
@@ -1191,6 +1379,14 @@ namespace Phone
                     return BadCommandReply(request);
             }
             return reply.ToArray();
+        }
+
+        /// <summary>
+        /// An EFS path: a relative name is under /.
+        /// </summary>
+        private static string EfsPath(string name)
+        {
+            return name.StartsWith("/") ? name : "/" + name;
         }
 
         private static string CString(byte[] data, int start)

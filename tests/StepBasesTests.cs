@@ -128,8 +128,8 @@ namespace Tests
 			// The default dual IMEI is 14 zero digits: the last nibble is the filler.
 			Assert.Equal(0, Run(new QMSLProgramDefaultDualIMEI()));
 			Assert.StartsWith("080A000000000000F000", Phone("nv:550:1"));
-			// In emergency download the firehose reset starts the phone.
-			File.WriteAllText(state, File.ReadAllText(state).Replace("bootmode=fastboot", "bootmode=edl"));
+			// Switched to emergency download, where the firehose reset starts the phone.
+			Assert.Equal(0, Run(new QMSLSwitchTo9008()));
 			Assert.Equal(0, Run(new QMSLFireHoseReset()));
 			Assert.Equal("normal", Phone("bootmode"));
 		}

@@ -259,13 +259,36 @@ namespace Tests
 			Assert.Contains("efs:sync=1", File.ReadAllLines(state));
 		}
 
-		/// <summary>The phone's clock set two days ahead of the host's runs on from there.</summary>
+		/// <summary>
+		/// The phone's one clock, set two days ahead of the host's by test command 0029, runs on from there: the FTM clock check,
+		/// which wants the step's shifted date, fails on it and passes once the FTM clock set has set that date. The aux engine is ready.
+		/// </summary>
 		[Fact]
-		public void PhoneTimeIsSetTwoDaysAhead()
+		public void PhoneTimeIsSetTwoDaysAheadAndOverFtm()
 		{
 			File.WriteAllLines(state, new[] { "power=on" });
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.SetPhoneSystemTimeAdd2Days"));
 			Assert.InRange(long.Parse(File.ReadAllLines(state).Single(l => l.StartsWith("time:offset=")).Substring(12)), 2 * 86400 - 5, 2 * 86400);
+			string net = $"1 NETWORK 127.0.0.1:{diag.Port}\n";
+			Assert.Equal(Code(CfcNexTestErrorCodes.CFCNEX_ERROR_QCOM_SET_BP_TIME_FAILED_EXPECTED_RESPONSE), RunStep(net, "CfcNexTest.Tests.VerifyBpRtcFtm"));
+			Assert.Equal("0", RunStep(net, "CfcNexTest.Tests.SetBpRtcFtm"));
+			Assert.Equal("0", RunStep(net, "CfcNexTest.Tests.VerifyBpRtcFtm"));
+			Assert.Equal("0", RunStep(net, "CfcNexTest.Tests.AuxEngineReadyFTM", "TimeoutTimeInMilliseconds=1000"));
+		}
+
+		/// <summary>The card in SIM slot 1: its ICCID read over GSDI (through the phone's EFS) and MMGSDI, its EID over an APDU, each kept as the unit's SIM; without the card the read fails.</summary>
+		[Fact]
+		public void SimCardIdsAreReadFromTheCardInTheSlot()
+		{
+			Phone("uim:card:1:iccid=8901260000000000001", "uim:card:1:eid=89049032004008882600000000001234");
+			string net = $"1 NETWORK 127.0.0.1:{diag.Port}\n";
+			Assert.Equal("0", RunStep(net, "CfcNexTest.Tests.FTMGetUSIMCardIDtoStoreToBPEFSBlock"));
+			Assert.Contains("\u00028901260000000000001F\u0002", order.ToItemListString());
+			Assert.Equal("0", RunStep(net, "ElvoVio.Tests.ReadUSIMICCIDFTM8960Pro"));
+			Assert.Equal("0", RunStep(net, "CfcNexTest.Tests.ReadUSIMEIDFTM8960Pro"));
+			Assert.Contains("\u000289049032004008882600000000001234\u0002", order.ToItemListString());
+			Phone("uim:cards=0,0");
+			Assert.Equal(Code(CfcNexTestErrorCodes.ActivateSubsidyLockReceivedFailed), RunStep(net, "ElvoVio.Tests.ReadUSIMICCIDFTM8960Pro"));
 		}
 
 		/// <summary>The modem mode steps: online as the phone powers up, FTM after the change to it, from which only a reset goes back online.</summary>
@@ -312,7 +335,8 @@ namespace Tests
 		/// <summary>
 		/// The NWSCP lock programmed over the GSDI perso commands and the phone's EFS: on a phone whose perso data is locked down
 		/// the unit's lock code is needed, which it lacks at first; then programmed with the key the phone writes to its lock code
-		/// file (distributed to the unit), which locks the perso data down, and again on that phone with the unit's code.
+		/// file (distributed to the unit), which locks the perso data down, and again on that phone with the unit's code, which
+		/// then unlocks it.
 		/// </summary>
 		[Fact]
 		public void NwscpLockIsProgrammedThroughThePhonesLockCodeFile()
@@ -330,6 +354,8 @@ namespace Tests
 				Assert.Equal(new[] { "0" }, RunExecutive(cim, new[] { "ProgramNWSCPFTM" }, devices));
 				string key = File.ReadAllLines(state).Single(l => l.StartsWith("perso:1:00:key=")).Substring(15);
 				Assert.Contains($"\u0002{key}\u0002", File.ReadAllText(Path.Combine(dir, "cim", "units", "TRK1.dc")));
+				Assert.Equal(new[] { "0", "0" }, RunExecutive(cim, new[] { "IsSubsidyLockFtm", "UnlockNWSCPLockFtm" }, devices));
+				Assert.Contains("perso:1:00=00", File.ReadAllLines(state));
 			}
 			finally
 			{

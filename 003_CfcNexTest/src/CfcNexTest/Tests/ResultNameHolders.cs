@@ -269,11 +269,11 @@ namespace CfcNexTest.Tests
     }
 
     /// <summary>
-    /// Cached activation status of a UIM application slot.
+    /// Cached activation status of a UIM application slot (VerifySIMCardNotInserted checks it is 1).
     /// </summary>
     public enum Rsp_FTM_UIM_SLOT_ACTIVATION_STATUS : byte
     {
-        RSP_FTM_UIM_SLOT_NOT_ACTIVATED = 0
+        RSP_FTM_UIM_SLOT_NOT_ACTIVATED = 1
     }
 
     /// <summary>

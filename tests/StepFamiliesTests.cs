@@ -124,6 +124,7 @@ namespace Tests
 		{
 			Phone();
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.UTAGVerifyFromRecipe", "ItemField=0005", "ExpectedUtagFieldValue=retail"));
+			Assert.Equal("0 reading=5", RunStepReading(tcmd, "CfcNexTest.Tests.UTAGCheckNFCStatus"));
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.PropertyVerifyFromRecipe", "PropertyCommandData=00726F2E6361727269657200", "ExpectedPropertyValue=retail"));
 			Assert.Equal("0 reading=4100", RunStepReading(tcmd, "CfcNexTest.Tests.VerifyFlipBatteryGuageVoltage"));
 			Assert.Equal("0 reading=4", RunStepReading(tcmd, "CfcNexTest.Tests.FSACDoesFileExist", "filepath=/data/fti.bin"));

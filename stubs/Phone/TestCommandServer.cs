@@ -20,6 +20,7 @@ namespace Phone
         public const byte UnsupportedOpcode = 0x04;
         public const byte UnsupportedParameter = 0x05;
         public const byte GenericFailure = 0x07;
+        public const byte GenericFailureAsciiFollows = 0x80 | GenericFailure;
         public const byte LengthGreaterThanReceived = 0x0E;
 
         /// <summary>
@@ -242,7 +243,8 @@ namespace Phone
                 state[key] = Encoding.ASCII.GetString(data, 5, length);
                 return Ok();
             }
-            return Ok(Counted(state[key] ?? string.Empty));
+            // A tag the phone does not hold is a generic failure, its reason in ASCII.
+            return string.IsNullOrEmpty(state[key]) ? Fail(GenericFailureAsciiFollows, "utag " + utagNames[field] + " not set") : Ok(Counted(state[key]));
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using CfcNexTest.DataAccess;
@@ -82,14 +83,16 @@ namespace Tests
 				(serialDiag ? "<TestParameter><ParamName>FtmInterfaceType</ParamName><Value>DIAGNOSTIC</Value></TestParameter>" : "") + "</Parameters></Test></Setup><MainEntry>" +
 				(serialDiag && api != typeof(ConnectToDiagnosticSerialPort).FullName ? "<Test><TestName>CONNECT</TestName><ApiToExecute>CfcNexTest.Tests.ConnectToDiagnosticSerialPort</ApiToExecute></Test>" : "") +
 				$"<Test><TestName>STEP</TestName><ApiToExecute>{api}</ApiToExecute><PreConditionTestName /><Parameters>" +
-				string.Concat(parameters.Select(p => p.Split('=')).Select(p => $"<TestParameter><ParamName>{p[0]}</ParamName><Value>{p[1]}</Value></TestParameter>")) +
-				"</Parameters></Test></MainEntry></RecipeSections></Recipe>");
+				Parameters(parameters) + "</Parameters></Test></MainEntry></RecipeSections></Recipe>");
 			StringWriter output = new StringWriter();
 			NexTest.Host.Run(recipe, 1, output, order);
 			return string.Join(" ", output.ToString().Split('\n').Single(l => l.StartsWith("STEP\t")).Split('\t', ' ').Skip(1).Take(2));
 		}
 
 		static string Code(CfcNexTestErrorCodes code) => ((int)code).ToString();
+
+		static string Parameters(IEnumerable<string> parameters) =>
+			string.Concat(parameters.Select(p => p.Split('=')).Select(p => $"<TestParameter><ParamName>{p[0]}</ParamName><Value>{p[1]}</Value></TestParameter>"));
 
 		/// <summary>The phone's interfaces with its diag port as a serial port too (a pseudo-terminal): test commands and diag at once.</summary>
 		string SerialDiag()
@@ -182,7 +185,7 @@ namespace Tests
 
 		/// <summary>
 		/// Unit IDs, SW version and WLAN address over P2K checked against the CIM unit and order, also with the unit alone
-		/// (TRACK_ID without ORDER_NUMBER), and the lock code read over diag and the IFAA key made on the phone distributed
+		/// (TRACK_ID without ORDER_NUMBER), and the lock code read over diag and the IFAA and ATTK keys made on the phone distributed
 		/// to the unit and checked against the CIM's validation data: NexTest.exe runs as its own process (unattended, no
 		/// login answered) and collects them from the CIM stand-in (its config's data links moved to the server's port).
 		/// </summary>
@@ -207,6 +210,7 @@ namespace Tests
 				Assert.Equal(new[] { "0", "0" }, RunExecutive(cim, lockcode, diagDevices, true));
 				Assert.Contains("\u000212345678\u0002", File.ReadAllText(Path.Combine(dir, "cim", "results", "TRK1_1.dc")));
 				Assert.Equal(new[] { "0", "0" }, RunExecutive(cim, new[] { "ProgramIFAAPubKey", "VerifyIFAAPubKey" }, devices, true));
+				Assert.Equal(new[] { "0", "0" }, RunExecutive(cim, new[] { "ProgramATTKPubKey AttkSecurityLevel=TEE", "VerifyATTKPubKey" }, devices, true));
 			}
 			finally
 			{
@@ -338,16 +342,17 @@ namespace Tests
 			}
 		}
 
-		/// <summary>The CIM stand-in on its own data: the order ORD1 (with one USIM card, e-fuses programmed, the IFAA product model) and its unit TRK1 (the phone's IMEI, WLAN address, lock and IFAA key fields).</summary>
+		/// <summary>The CIM stand-in on its own data: the order ORD1 (with one USIM card, e-fuses programmed, the IFAA and ATTK product models) and its unit TRK1 (the phone's IMEI, WLAN address, lock, IFAA and ATTK key fields).</summary>
 		CimStandIn.CimServer Cim()
 		{
 			string data = Path.Combine(dir, "cim"), s = "\u0002\r\n";
 			Directory.CreateDirectory(Path.Combine(data, "orders"));
 			Directory.CreateDirectory(Path.Combine(data, "units"));
 			File.WriteAllText(Path.Combine(data, "orders", "ORD1.dc"), $"SEPARATOR{s}ORDER_NUMBER\u0002ORD1{s}PROTOCOL\u0002CFC{s}SWVERSION\u0002STAND_1.0{s}PROGRAM_EFUSE\u0002YES{s}" +
-				$"Download_Set\u00022\u00023{s}CATEGORY\u0002VERSION\u0002COMMENT{s}NUMBER_OF_USIM_CARDS\u00021\u0002stand{s}IFAA_PRODUCT_MODEL\u0002XT0001\u0002{s}");
-			File.WriteAllText(Path.Combine(data, "units", "TRK1.dc"), $"SEPARATOR{s}Unit_Data_Set\u00021\u000210{s}TRACK_ID\u0002IMEI\u0002WLAN\u0002SUBSIDY_LOCK_GSM_NWSCP\u0002PASS_FAIL\u0002STATION_ID\u0002HOST\u0002" +
-				$"ALIPAY_PUB_KEY\u0002ALIPAY_PUB_KEY_UID\u0002ALIPAY_PRODUCT_MODEL{s}TRK1\u0002358240051111110\u0002001122AABBCC\u0002\u0002\u0002\u0002\u0002\u0002\u0002{s}");
+				$"Download_Set\u00023\u00023{s}CATEGORY\u0002VERSION\u0002COMMENT{s}NUMBER_OF_USIM_CARDS\u00021\u0002stand{s}IFAA_PRODUCT_MODEL\u0002XT0001\u0002{s}ATTK_PRODUCT_MODEL\u0002XT0001\u0002{s}");
+			File.WriteAllText(Path.Combine(data, "units", "TRK1.dc"), $"SEPARATOR{s}Unit_Data_Set\u00021\u000215{s}TRACK_ID\u0002IMEI\u0002WLAN\u0002SUBSIDY_LOCK_GSM_NWSCP\u0002PASS_FAIL\u0002STATION_ID\u0002HOST\u0002" +
+				$"ALIPAY_PUB_KEY\u0002ALIPAY_PUB_KEY_UID\u0002ALIPAY_PRODUCT_MODEL\u0002ATTK_PUB_KEY\u0002ATTK_PUB_KEY_UID\u0002ATTK_PRODUCT_MODEL\u0002ATTK_BRAND_NAME\u0002ATTK_SECURITY_LEVEL{s}" +
+				$"TRK1\u0002358240051111110\u0002001122AABBCC\u0002\u0002\u0002\u0002\u0002\u0002\u0002\u0002\u0002\u0002\u0002\u0002{s}");
 			var cim = new CimStandIn.CimServer(data, 0);
 			cim.Start();
 			return cim;
@@ -355,8 +360,9 @@ namespace Tests
 
 		/// <summary>
 		/// Runs the steps (after the product attributes) with NexTest.exe as its own process (unattended, no login answered) on the
-		/// interfaces file given, collecting unit TRK1 (and order ORD1) from the CIM stand-in (its config's data links moved to the
-		/// server's port); gives each step's result code (or the output when it did not run).
+		/// interfaces file given (a step's parameters, "Name=value", after its name and a space), collecting unit TRK1 (and order
+		/// ORD1) from the CIM stand-in (its config's data links moved to the server's port); gives each step's result code (or the
+		/// output when it did not run).
 		/// </summary>
 		string[] RunExecutive(CimStandIn.CimServer cim, string[] steps, string interfaces, bool withOrder = true)
 		{
@@ -367,7 +373,7 @@ namespace Tests
 				File.WriteAllText(exe + ".config", File.ReadAllText(Path.Combine(bin, "NexTest.exe.config")).Replace("port=\"5100\"", $"port=\"{cim.Port}\""));
 			}
 			File.WriteAllText(recipe, "<Recipe xmlns='http://www.pritatro.com/globaltest/nextest2010/cfcrecipe'><RecipeSections><Setup><Test><TestName>ATTRIBUTES</TestName><ApiToExecute>CfcNexTest.Tests.SetProductAttributes</ApiToExecute></Test></Setup><MainEntry>" +
-				string.Concat(steps.Select(t => $"<Test><TestName>{t}</TestName><ApiToExecute>CfcNexTest.Tests.{t}</ApiToExecute><StopOnFail>false</StopOnFail></Test>")) + "</MainEntry></RecipeSections></Recipe>");
+				string.Concat(steps.Select(t => t.Split(' ')).Select(t => $"<Test><TestName>{t[0]}</TestName><ApiToExecute>CfcNexTest.Tests.{t[0]}</ApiToExecute><StopOnFail>false</StopOnFail><Parameters>{Parameters(t.Skip(1))}</Parameters></Test>")) + "</MainEntry></RecipeSections></Recipe>");
 			var start = new System.Diagnostics.ProcessStartInfo("mono", $"\"{exe}\" run \"{recipe}\" 1") { UseShellExecute = false, RedirectStandardOutput = true };
 			start.EnvironmentVariables["MONO_PATH"] = bin;
 			start.EnvironmentVariables["PNP_DEVICES"] = interfaces;
@@ -381,7 +387,7 @@ namespace Tests
 			{
 				string[] output = process.StandardOutput.ReadToEnd().Split('\n');
 				process.WaitForExit();
-				return steps.Select(t => output.FirstOrDefault(l => l.StartsWith(t + "\t"))?.Split('\t')[1] ?? string.Join("\n", output)).ToArray();
+				return steps.Select(t => output.FirstOrDefault(l => l.StartsWith(t.Split(' ')[0] + "\t"))?.Split('\t')[1] ?? string.Join("\n", output)).ToArray();
 			}
 		}
 

@@ -375,14 +375,14 @@ namespace Phone
         /// phone's PKI request after its length (2 bytes): the key type (32 bytes), protocol version, serial length,
         /// serial (64 bytes) and a fresh device key (128 bytes); 01 01 + the server's PKI data (status 0000 and
         /// the pending device key) is kept as "pki:&lt;key type&gt;" (answered 01 00, else 01 01); 02 (or 09, the
-        /// key type not padded) + unit type + key type answers 00 when it is programmed, else 01; 07 are the IFAA
-        /// key's functions.
+        /// key type not padded) + unit type + key type answers 00 when it is programmed, else 01; 06 and 07 are the
+        /// ATTK and IFAA keys' functions.
         /// </summary>
         private static Reply Pki(PhoneState state, string hex)
         {
-            if (hex.StartsWith("07"))
+            if (hex.StartsWith("06") || hex.StartsWith("07"))
             {
-                return Ifaa(state, hex);
+                return DeviceKey(state, hex, hex.StartsWith("06") ? "attk" : "ifaa");
             }
             string keyType = hex.Length > 4 ? hex.Substring(4).PadRight(64, '0') : null;
             if (hex.StartsWith("05") && keyType != null)
@@ -417,14 +417,15 @@ namespace Phone
         }
 
         /// <summary>
-        /// IFAA key: 0700 generates a fresh key pair, its public key and uid kept as "ifaa:pub_key" and
-        /// "ifaa:uid"; 0701 answers 00 when they are there; 0702, 0703 and 0704 give the public key, the uid and
-        /// the product model ("ifaa:product_model", written by 0705 + its length (2 bytes) + the model + 00) after
-        /// status 00 and their length (2 bytes). Status 01 and the reason tell what the phone does not hold.
+        /// ATTK (06) or IFAA (07) key, kept under its name ("attk" or "ifaa"): xx00 generates a fresh key pair, its
+        /// public key and uid kept as "&lt;name&gt;:pub_key" and "&lt;name&gt;:uid"; xx01 answers 00 when they are there;
+        /// xx02, xx03 and xx04 give the public key, the uid and the product model ("&lt;name&gt;:product_model", written
+        /// by xx05 + its length (2 bytes) + the model + 00) after status 00 and their length (2 bytes). Status 01 and
+        /// the reason tell what the phone does not hold.
         /// </summary>
-        private static Reply Ifaa(PhoneState state, string hex)
+        private static Reply DeviceKey(PhoneState state, string hex, string name)
         {
-            string[] values = { "ifaa:pub_key", "ifaa:uid", "ifaa:product_model" };
+            string[] values = { name + ":pub_key", name + ":uid", name + ":product_model" };
             int function = hex.Length >= 4 ? Convert.ToInt32(hex.Substring(2, 2), 16) : -1;
             switch (function)
             {
@@ -433,7 +434,7 @@ namespace Phone
                     state[values[1]] = FreshHex(16);
                     return Ok("00");
                 case 1:
-                    return Ok(state[values[0]] != null ? "00" : "01" + Ascii("IFAA key not generated"));
+                    return Ok(state[values[0]] != null ? "00" : "01" + Ascii(name.ToUpperInvariant() + " key not generated"));
                 case 2:
                 case 3:
                 case 4:
@@ -448,7 +449,7 @@ namespace Phone
                     state[values[2]] = Encoding.ASCII.GetString(FromHex(hex.Substring(8, length * 2)));
                     return Ok("00");
                 default:
-                    return Fail(UnsupportedParameter, "unknown IFAA function");
+                    return Fail(UnsupportedParameter, "unknown " + name.ToUpperInvariant() + " function");
             }
         }
 

@@ -630,7 +630,7 @@ namespace Phone
             switch ((request[2] << 8) | request[3])
             {
                 case 0x0500:
-                    answer = (state["uim:cards"] ?? string.Empty).Split(',').Any(card => card.Trim() == "1") ? "1" : "0";
+                    answer = Cards(state).Any(card => card.Trim() == "1") ? "1" : "0";
                     break;
                 case 0x1000:
                     answer = state["prop:ro.boot.secure_hardware"] == "1" ? "yes" : "no";
@@ -668,8 +668,9 @@ namespace Phone
         /// at 5, answered with the request's 6 bytes, a status (4 bytes: 0, or KeyNotGenerated when the phone
         /// holds no such key), ASCII 0 when it is 0 (else 1) and, for a read, the length (2 bytes) and bytes read.
         /// The ATTK's public key (09) and the Evritra's (11), and IFAA programming (0A), make the key pair when the
-        /// phone has none (&lt;key&gt;:pub_key and &lt;key&gt;:uid, hex, the ATTK and IFAA keys of test command 006A);
-        /// 00 and 10 read the uid; verify (01, 06, 0D) and the Evritra key's status (12) tell whether it is there.
+        /// phone has none (&lt;key&gt;:pub_key and &lt;key&gt;:uid, hex, the ATTK and IFAA keys of test command 006A) and give
+        /// the public key (the ASCII of its text, as test command 006A gives it); 00 and 10 read the uid's bytes; verify
+        /// (01, 06, 0D) and the Evritra key's status (12) tell whether it is there.
         /// The keybox comes in two halves (06 50 and 06 52, then 50, the length + 4 (2 bytes) and the data), kept
         /// in keybox:written, and is installed (07, its file name after its length) as keybox:data (hex) and
         /// keybox:name; 08 verifies it.

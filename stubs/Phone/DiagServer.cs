@@ -687,8 +687,8 @@ namespace Phone
                 case 0x0311:
                     if (!held)
                     {
-                        state[publicKey] = FreshKey(64);
-                        state[uid] = FreshKey(16);
+                        state[publicKey] = TestCommandServer.FreshHex(64);
+                        state[uid] = TestCommandServer.FreshHex(16);
                         held = true;
                     }
                     read = request[5] == 0x0A ? null : Encoding.ASCII.GetBytes(state[publicKey]);
@@ -733,19 +733,6 @@ namespace Phone
                 reply.AddRange(read);
             }
             return reply.ToArray();
-        }
-
-        /// <summary>
-        /// Random bytes, in hex, for a key the phone makes.
-        /// </summary>
-        private static string FreshKey(int count)
-        {
-            byte[] bytes = new byte[count];
-            lock (KeyDigits)
-            {
-                KeyDigits.NextBytes(bytes);
-            }
-            return Hex(bytes);
         }
 
         private const ushort PersoStatusCode = 0xEA64;
@@ -1230,8 +1217,7 @@ namespace Phone
 
         /// <summary>
         /// The real-time clock (FTM mode 11, a 13-byte header; byte 11: 0 set, 1 read), the phone's
-        /// one clock, kept as time:offset (seconds ahead of the host's UTC, as test command 0029 sets
-        /// it): set takes month, day, year (2 bytes), hour, minute and second after the header and
+        /// one clock (PhoneState.Clock, which test command 0029 sets too): set takes month, day, year (2 bytes), hour, minute and second after the header and
         /// is echoed; read answers the header and the clock's time in that form. A date that is no
         /// date gets the bad command reply.
         /// </summary>
@@ -1245,8 +1231,7 @@ namespace Phone
             {
                 try
                 {
-                    DateTime time = new DateTime(BitConverter.ToUInt16(request, 15), request[13], request[14], request[17], request[18], request[19], DateTimeKind.Utc);
-                    state["time:offset"] = Math.Round((time - DateTime.UtcNow).TotalSeconds).ToString();
+                    state.Clock = new DateTime(BitConverter.ToUInt16(request, 15), request[13], request[14], request[17], request[18], request[19], DateTimeKind.Utc);
                     return request;
                 }
                 catch (ArgumentOutOfRangeException)
@@ -1254,7 +1239,7 @@ namespace Phone
                     return BadCommandReply(request);
                 }
             }
-            DateTime clock = DateTime.UtcNow.AddSeconds(Number(state, "time:offset"));
+            DateTime clock = state.Clock;
             List<byte> reply = new List<byte>(request.Take(13)) { (byte)clock.Month, (byte)clock.Day };
             reply.AddRange(BitConverter.GetBytes((ushort)clock.Year));
             reply.AddRange(new[] { (byte)clock.Hour, (byte)clock.Minute, (byte)clock.Second });

@@ -146,6 +146,24 @@ namespace Phone
         }
 
         /// <summary>
+        /// The phone's one clock, which runs on from the time it was set to: kept as "time:offset", the seconds
+        /// it is ahead of the host's (UTC).
+        /// </summary>
+        public DateTime Clock
+        {
+            get
+            {
+                long offset;
+                long.TryParse(this["time:offset"], out offset);
+                return DateTime.UtcNow.AddSeconds(offset);
+            }
+            set
+            {
+                this["time:offset"] = Math.Round((value - DateTime.UtcNow).TotalSeconds).ToString();
+            }
+        }
+
+        /// <summary>
         /// Replaces each ${key} in the text with that key's value.
         /// </summary>
         public string Expand(string text)

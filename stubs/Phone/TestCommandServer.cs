@@ -285,7 +285,7 @@ namespace Phone
 
         /// <summary>
         /// RTCC: 02 + days since 2000-01-01 (2 bytes) + seconds since midnight (4 bytes) sets the phone's system
-        /// time; its clock runs on from there, kept as "time:offset", the seconds it is ahead of the host's (UTC).
+        /// time, its clock (PhoneState.Clock).
         /// </summary>
         private static Reply Clock(PhoneState state, byte[] data)
         {
@@ -298,8 +298,7 @@ namespace Phone
             {
                 return Fail(UnsupportedParameter, "time of day out of range");
             }
-            DateTime time = new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddDays((data[1] << 8) | data[2]).AddSeconds(seconds);
-            state["time:offset"] = Math.Round((time - DateTime.UtcNow).TotalSeconds).ToString();
+            state.Clock = new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddDays((data[1] << 8) | data[2]).AddSeconds(seconds);
             return Ok();
         }
 
@@ -722,7 +721,10 @@ namespace Phone
             return text.Length.ToString("X4") + Ascii(text);
         }
 
-        private static string FreshHex(int count)
+        /// <summary>
+        /// Random bytes, in hex, for a key or nonce the phone makes (also the diag port's keys).
+        /// </summary>
+        internal static string FreshHex(int count)
         {
             byte[] bytes = new byte[count];
             using (RandomNumberGenerator random = RandomNumberGenerator.Create())

@@ -100,30 +100,39 @@ namespace CyvaTec
             // A new client is made for every request from the binding and endpoint the base class
             // holds. SetupWebService must give it the login before the first call.
             var service = new SAS_CameraWhisper_V10PortClient(binding, endpoint);
-            SetupWebService(service, login);
+            try
+            {
+                SetupWebService(service, login);
 
-            Torlalio.Log.Info(TAG, string.Format(
-                "Contacting CameraWhisperService ({0} {1})",
-                ServerType, AccessType));
-            // Verbose level carries every input field, including the camera key and checksum.
-            Torlalio.Log.Verbose(TAG, input.ToString());
+                Torlalio.Log.Info(TAG, string.Format(
+                    "Contacting CameraWhisperService ({0} {1})",
+                    ServerType, AccessType));
+                // Verbose level carries every input field, including the camera key and checksum.
+                Torlalio.Log.Verbose(TAG, input.ToString());
 
-            // The operation takes seven positional strings. Their order must match the service
-            // contract, not the struct's property order.
-            var result = CameraWhisperOutput.FromServiceOutput(
-                service.service(
-                    input.RequestType,
-                    input.MascId,
-                    input.ClientIpAddress,
-                    input.CameraKey,
-                    input.CalibrationFilename,
-                    input.FileSize,
-                    input.Md5Checksum));
+                // The operation takes seven positional strings. Their order must match the service
+                // contract, not the struct's property order.
+                var result = CameraWhisperOutput.FromServiceOutput(
+                    service.service(
+                        input.RequestType,
+                        input.MascId,
+                        input.ClientIpAddress,
+                        input.CameraKey,
+                        input.CalibrationFilename,
+                        input.FileSize,
+                        input.Md5Checksum));
 
-            Torlalio.Log.Info(TAG, "CameraWhisperService request completed");
-            // The full result, including the camera key, goes to the verbose log.
-            Torlalio.Log.Verbose(TAG, result.ToString());
-            return result;
+                Torlalio.Log.Info(TAG, "CameraWhisperService request completed");
+                // The full result, including the camera key, goes to the verbose log.
+                Torlalio.Log.Verbose(TAG, result.ToString());
+                service.Close();
+                return result;
+            }
+            catch
+            {
+                service.Abort();
+                throw;
+            }
         }
     }
 }

@@ -36,8 +36,8 @@ abstract class TorlalioLink : IMoto.IMoto
     public IMoto.IDMM_34972A_34901A dmm_34972A_34901A { get { return CachedInterface<IMoto.IDMM_34972A_34901A>(); } }
 
     /// <summary>
-    /// The cache key is the interface name only, not appName. After the first call, any appName
-    /// returns the instance loaded for that first name.
+    /// The cache key is the interface name together with appName, so each appName gets its own
+    /// instance.
     /// </summary>
     public IMoto.IAppOptions appOptions(string appName) { return CachedInterface<IMoto.IAppOptions>(appName); }
 
@@ -67,7 +67,8 @@ abstract class TorlalioLink : IMoto.IMoto
     // Cached interface code
     object cacheLock = new Object();
     /// <summary>
-    /// Guarded by cacheLock. One cache per instance, keyed by the short type name.
+    /// Guarded by cacheLock. One cache per instance, keyed by the short type name, plus the assembly
+    /// name where one is given.
     /// </summary>
     Dictionary<string, object> cache = new Dictionary<string, object>();
 
@@ -80,7 +81,7 @@ abstract class TorlalioLink : IMoto.IMoto
 
     protected InterfaceType CachedInterface<InterfaceType>(string assemblyName)
     {
-        return LoadCached<InterfaceType>(typeof(InterfaceType).Name, LoadMethod<InterfaceType>(assemblyName));
+        return LoadCached<InterfaceType>(typeof(InterfaceType).Name + "/" + assemblyName, LoadMethod<InterfaceType>(assemblyName));
     }
 
     protected delegate ObjectType LoadObject<ObjectType>();

@@ -355,9 +355,10 @@ namespace TorneTo
 
 		public override bool Equals(object obj)
 		{
-			// obj is passed unchanged, so comparing two wrappers compares the wrapped object with
-			// the other wrapper, not with its wrapped object.
-			return (bool)Invoke("Equals", obj);
+			// A wrapper argument is unwrapped first, so comparing two wrappers compares their
+			// wrapped objects.
+			Wrapper other = obj as Wrapper;
+			return (bool)Invoke("Equals", other != null ? other.UnWrap() : obj);
 		}
 
 		private static void PreserveStackTrace(Exception e)

@@ -357,12 +357,13 @@ namespace CfcNexTest.DataAccess
                     }
                     else
                     {
+                        error = string.Empty;
                         // Unless ForceCollect is set, the order sections of the unit result are
                         // replaced with copies of the cached order data, so every unit query
-                        // returns the same order information. This needs a successful
-                        // CollectOrderData first; with OrderDataToolkit null, the Clone calls
-                        // throw.
-                        if (!this.ForceCollect)
+                        // returns the same order information. This happens only after a successful
+                        // CollectOrderData; with OrderDataToolkit null, the unit result is kept
+                        // as collected.
+                        if (!this.ForceCollect && this.OrderDataToolkit != null)
                         {
                             // NexTest expects order information to be the same every time you query for unit
                             // information.

@@ -214,17 +214,17 @@ namespace CfcNexTest.DataAccess
         /// <returns></returns>
         public static CfcDataSet FromItemListString(string name, string separator, string itemliststring)
         {
-            // Both checks are plain substring tests, so a name that occurs earlier than the real
-            // header, even as part of another key, moves the start point there.
+            // Both checks are plain substring tests; the table header itself is located below.
             if (string.IsNullOrEmpty(itemliststring) || string.IsNullOrEmpty(separator)) return null;
             if (!itemliststring.Contains(separator) || !itemliststring.Contains(name)) return null;
 
             string setName = name;
             if (!setName.EndsWith("_Set")) setName += "_Set";
 
-            // Parsing starts at the first occurrence of the set name, so text before the table is
-            // ignored.
-            int startLen = itemliststring.IndexOf(setName);
+            // Parsing starts at the first line that begins with the set name and a separator, so
+            // text before the table is ignored.
+            int startLen = ("\r\n" + itemliststring).IndexOf("\r\n" + setName + separator, StringComparison.Ordinal);
+            if (startLen < 0) return null;
 
             // Lines are split on "\r\n" only, the line ending the item list is written with.
             string[] dataSourceParse = itemliststring.Substring(startLen).Split(new string[] { "\r\n" }, StringSplitOptions.None);

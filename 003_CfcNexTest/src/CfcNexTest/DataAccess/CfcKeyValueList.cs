@@ -251,7 +251,9 @@ namespace CfcNexTest.DataAccess
                             if (keyValuePair[0].IndexOf("_Set") != -1)
                             {
                                 // found CfcDataSet in line where row length is NOT 3
-                                skip = CfcDataSet.FromItemListString(keyValuePair[0], separator, itemliststring).RowCount + 1;
+                                CfcDataSet dataSet = CfcDataSet.FromItemListString(keyValuePair[0], separator, itemliststring);
+                                kvl.VersionSet = dataSet;
+                                skip = dataSet.RowCount + 1;
                             }
                         }
                     }

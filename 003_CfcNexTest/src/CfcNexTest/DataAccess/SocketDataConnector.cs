@@ -121,9 +121,12 @@ namespace CfcNexTest.DataAccess
 			// A fixed service name is used, so every station on the same host registers under the
 			// same instance name.
 			string instancename = Dns.GetHostName () + "_noservicename";
-			// The returned service handle is not checked for zero; IsConnected becomes true as
-			// soon as initialization succeeds.
+			// A zero service handle means the connection failed; IsConnected stays false then.
 			SocketServicePtr = EstablishConnectionSocketDataConnector (SocketConnectorPtr, connectiontype, instancename, "noservicename");
+			if (SocketServicePtr == IntPtr.Zero)
+			{
+				return false;
+			}
 
 			IsConnected = true;
 			return IsConnected;

@@ -335,12 +335,14 @@ namespace CfcNexTest.Hardware
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    error = -7339998;
+                    err = ex.Message;
                 }
             } while (++numofatteptedtries <= numOfTries);
             // Returns 0 on success, otherwise the code from the last failed Write or Read. An
-            // exception outside Write or Read leaves 0 from the reset at the top of the loop.
+            // exception outside Write or Read gives -7339998 with its message.
             return error;
         }
         private bool Write(string sBuffer, int millisecondsTimeout, out string errMsg, out int errCode)

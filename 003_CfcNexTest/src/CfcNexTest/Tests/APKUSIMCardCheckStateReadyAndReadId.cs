@@ -224,6 +224,7 @@ namespace CfcNexTest.Tests
                 {
                     Pritatro.AndroidInterface.STOP stop = new Pritatro.AndroidInterface.STOP(apkClientTag);
                     stop.Execute();
+                    startApk = false;
                 }
 
                 if (simCardAttached == numberOfCardsExpected && returnValue == (int)CfcNexTestErrorCodes.Passed)
@@ -266,6 +267,19 @@ namespace CfcNexTest.Tests
             }
             finally
             {
+                if (startApk == true)
+                {
+                    try
+                    {
+                        Pritatro.AndroidInterface.STOP stop = new Pritatro.AndroidInterface.STOP(apkClientTag);
+                        stop.Execute();
+                    }
+                    catch (Exception stopEx)
+                    {
+                        Logger.LogMessage(LogGroup, LogMethod, string.Format("STOP of APK client failed, Message {0}", stopEx.Message), TraceEventType.Error, AddTimeToLogMessage);
+                    }
+                }
+
                 Logger.LogMessage(LogGroup, LogMethod, "exit...", TraceEventType.Information, AddTimeToLogMessage);
             }
 

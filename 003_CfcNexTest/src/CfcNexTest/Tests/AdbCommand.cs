@@ -102,7 +102,11 @@ namespace CfcNexTest.Tests
                     myproc.Start();
                     myproc.BeginOutputReadLine();
                     // Wait for the process to exit for 10 seconds before exiting.
-                    myproc.WaitForExit(10000);
+                    if (myproc.WaitForExit(10000))
+                    {
+                        // Let the asynchronous output reads finish once the process has exited.
+                        myproc.WaitForExit();
+                    }
                     int myreturncode = myproc.ExitCode;
                     if (myreturncode != (uint)CfcNexTestErrorCodes.ReturnNoError)
                     {

@@ -68,7 +68,11 @@ namespace CfcNexTest.Tests
                     myproc.Start();
                     myproc.BeginOutputReadLine();
                     // Wait for the process to exit for 10 seconds before exiting.
-                    myproc.WaitForExit(10000);
+                    if (myproc.WaitForExit(10000))
+                    {
+                        // The parameterless wait also lets the asynchronous output handler finish.
+                        myproc.WaitForExit();
+                    }
                     int myreturncode = myproc.ExitCode;
                     if (myreturncode != (uint)CfcNexTestErrorCodes.ReturnNoError)
                     {

@@ -73,9 +73,8 @@ namespace CfcNexTest.Tests
                 else //response of 0x01 NOTOK should be returned otherwise
                 {
                     Logger.LogMessage(LogGroup, methodname, string.Format("aux engine ready test command response is {0}", rtc.GetTestCommandDataStringHex()), TraceEventType.Error, AddTimeToLogMessage);
-                    // The whole reply is parsed as hex. A reply longer than 8 hex digits overflows
-                    // Int32 and lands in the generic exception handler.
-                    parametricdata.ResultReading = Int32.Parse(rtc.GetTestCommandDataStringHex(), System.Globalization.NumberStyles.AllowHexSpecifier, System.Globalization.CultureInfo.InvariantCulture);
+                    // The leading status byte of the reply is parsed as hex.
+                    parametricdata.ResultReading = Int32.Parse(rtc.GetTestCommandDataStringHex().Substring(0, 2), System.Globalization.NumberStyles.AllowHexSpecifier, System.Globalization.CultureInfo.InvariantCulture);
                     // Substring needs at least 2 characters. A shorter reply throws here.
                     if (rtc.GetTestCommandDataStringHex().Substring(0,2).Equals("01")) // caller expects 0x01 NOTOK if aux engine is not ready
                     {
@@ -87,18 +86,17 @@ namespace CfcNexTest.Tests
                         idx = (((errorData.Length - 6) % 4) != 0) ? 0 : idx;
 
                         string errcnt = errorData.Substring(2, 4);
-                        // Only the last 6 characters are kept, so a reply shorter than 6
+                        // The first 6 characters are dropped, so a reply shorter than 6
                         // characters throws. Example: "01000200010002" gives count "0002" and data
-                        // "010002".
-                        errorData = errorData.Substring(errorData.Length - 6);
+                        // "00010002".
+                        errorData = errorData.Substring(6);
                         do
                         {
                             // Commas are inserted from the back every 4 characters while the index
-                            // stays above 0. If the index starts at 0, the first decrement makes
-                            // it -1. Insert then gets a negative position and throws.
-                            if (--idx != 0)
+                            // stays above 0. If the index starts at 0, no comma is inserted.
+                            if (--idx > 0)
                                 errorData = errorData.Insert(4 * idx, ",");
-                        } while (idx != 0);
+                        } while (idx > 0);
                         string errmessage = string.Format("{0} Aux Engines failed to come online. Engine #s are {1}", errcnt, errorData);
                         Logger.LogMessage(LogGroup, methodname, errmessage, TraceEventType.Error, AddTimeToLogMessage);
                         parametricdata.ErrorMessage = errmessage;

@@ -255,6 +255,12 @@ namespace CfcNexTest.Tests
 
                             cfc_errorcode = fbflasher.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
 
+                            if (cfc_errorcode != 0)
+                            {
+                                Logger.LogMessage(LogGroup, methodname, $"fastboot flash of cache_fuse failed with return code {cfc_errorcode}", TraceEventType.Error, BaseTest.AddTimeToLogMessage);
+                                return cfc_errorcode;
+                            }
+
                             //final step now is to send the logs to the device
                             oemresponse = string.Empty;
                             // The same helper is reused, so the settings copied earlier still
@@ -263,8 +269,8 @@ namespace CfcNexTest.Tests
 
                             cfc_errorcode = oemcache.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
 
-                            // This checks the log command's result. The flash result from the line
-                            // above is overwritten by it.
+                            // This checks the log command's result. The flash result was checked
+                            // above.
                             if (cfc_errorcode != 0)
                             {
                                 Logger.LogMessage(LogGroup, methodname, $"fastboot oem request failed with return code {cfc_errorcode}", TraceEventType.Error, BaseTest.AddTimeToLogMessage);

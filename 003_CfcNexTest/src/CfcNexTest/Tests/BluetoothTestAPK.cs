@@ -134,13 +134,28 @@ namespace CfcNexTest.Tests
                 // actually started.
                 bStartActivity = true;
 
-                TELL tell = new TELL(CategoryName, tellCmd);
-                tell.Execute();
+                try
+                {
+                    TELL tell = new TELL(CategoryName, tellCmd);
+                    tell.Execute();
 
-                // Stays as returned by the app, which may be empty when the key is absent; no
-                // check is made here.
-                BTTestResultValue =
-                    tell.GetResponseParameterValue(BTTestResultKey);
+                    // Stays as returned by the app, which may be empty when the key is absent; no
+                    // check is made here.
+                    BTTestResultValue =
+                        tell.GetResponseParameterValue(BTTestResultKey);
+                }
+                catch
+                {
+                    try
+                    {
+                        STOP failStop = new STOP(CategoryName);
+                        failStop.Execute();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                    throw;
+                }
 
                 if (bStartActivity)
                 {

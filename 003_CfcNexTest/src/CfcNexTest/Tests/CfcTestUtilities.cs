@@ -395,8 +395,7 @@ namespace CfcNexTest.Tests
                 string logfile = string.Empty;
 
                 // This path must match the one built by StoreTemplateDataGnpo. Without l:,
-                // defaultLogDrive stays c:\prod\log and lacks the TEMPLATE subfolder that the
-                // store method adds, so the two paths differ.
+                // defaultLogDrive becomes c:\prod\log\<TEMPLATE>, as in the store method.
                 if (Directory.Exists(@"l:"))
                 {
                     defaultLogDrive = string.Format(@"l:\{0}\{1}", CurrentPhoneIdentifiers.PhoneTrackId.Substring(0, 3), TemplateName.ToUpper());
@@ -404,6 +403,10 @@ namespace CfcNexTest.Tests
                     {
                         return false;
                     }
+                }
+                else
+                {
+                    defaultLogDrive = string.Format(@"{0}\{1}", defaultLogDrive, TemplateName.ToUpper());
                 }
                 if (TemplateName.ToUpper().Equals("LOCK"))
                 {

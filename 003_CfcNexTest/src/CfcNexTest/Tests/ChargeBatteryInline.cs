@@ -249,7 +249,7 @@ namespace CfcNexTest.Tests
                             else
                             {
                             //estimate the charge time for battery gauge based on GaugeChargeRate. This is the first iteration.
-                            estimatedGaugeChargeTime = GaugeChargeRate * 60000.0 * (MinimumBatteryGuageLevel - batteryGuageReading);
+                            estimatedGaugeChargeTime = 60000.0 / GaugeChargeRate * (MinimumBatteryGuageLevel - batteryGuageReading);
                             }
                         }
 
@@ -289,7 +289,7 @@ namespace CfcNexTest.Tests
                         //adjust charging time so that there is enough time left to poll for the last time and even a bit over (60 secs chosen arbitrarily)
                         if (OverallTestTimeInMilliSeconds - 60000 - clock.ElapsedMilliseconds < chargeTime)
                         {
-                            chargeTime = (int)(OverallTestTimeInMilliSeconds - 60000 - clock.ElapsedMilliseconds);
+                            chargeTime = (int)Math.Max(0L, OverallTestTimeInMilliSeconds - 60000 - clock.ElapsedMilliseconds);
                         }
 
                         Logger.LogMessage(LogGroup, methodName, string.Format("Estimated charge time needed to reach minimum voltage is: {0}s, for minimum gauge % is: {1}s", (double)(estimatedVoltageChargeTime / 1000.0), (double)(estimatedGaugeChargeTime / 1000.0)), TraceEventType.Information, AddTimeToLogMessage);

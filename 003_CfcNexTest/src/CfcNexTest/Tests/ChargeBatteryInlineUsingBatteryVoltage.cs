@@ -226,7 +226,7 @@ namespace CfcNexTest.Tests
 					// Avoid frivolous charge timing
 					if (((OverallTestTimeInMilliSeconds-CABLE_PLUG_MIN_VALUE_IN_MILLISEC) - testDuration.ElapsedMilliseconds) < overallChargeTimeInMilliSeconds)
 					{
-						overallChargeTimeInMilliSeconds = (int)(OverallTestTimeInMilliSeconds-CABLE_PLUG_MIN_VALUE_IN_MILLISEC - testDuration.ElapsedMilliseconds);
+						overallChargeTimeInMilliSeconds = Math.Max(0, (int)(OverallTestTimeInMilliSeconds-CABLE_PLUG_MIN_VALUE_IN_MILLISEC - testDuration.ElapsedMilliseconds));
 					}
 								
                     Logger.LogMessage(LogGroup, MethodName, String.Format("Estimated charge time needed to reach minimum voltage is: {0}s", overallChargeTimeInMilliSeconds/1000), TraceEventType.Information, AddTimeToLogMessage);	

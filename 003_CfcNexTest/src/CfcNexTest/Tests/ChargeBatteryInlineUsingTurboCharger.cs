@@ -220,7 +220,7 @@ namespace CfcNexTest.Tests
                     // if the ETA to charge is predicted to take longer than the overall allowable test time, then just wait the remaining test time
                     if ((OverallTestTimeInMilliSeconds - 60000 - timer.ElapsedMilliseconds) < estSleepTimeToReachMinVoltmV)
                     {
-                        estSleepTimeToReachMinVoltmV = (int)(OverallTestTimeInMilliSeconds - 60000 - timer.ElapsedMilliseconds);
+                        estSleepTimeToReachMinVoltmV = (int)Math.Max(0, OverallTestTimeInMilliSeconds - 60000 - timer.ElapsedMilliseconds);
                     }
 
                     Logger.LogMessage(LogGroup, methodName, String.Format("Estimated charge time needed to reach minimum voltage is: {0}s", estSleepTimeToReachMinVoltmV / 1000), TraceEventType.Information, AddTimeToLogMessage);
@@ -350,10 +350,13 @@ namespace CfcNexTest.Tests
                     determineEnummode.UpdateFrom(this);
                     status = determineEnummode.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
                     // The switch to fastboot below needs the mass-storage enumeration. Any other
-                    // mode ends the step with the status from the mode check, which can be 0.
+                    // mode ends the step with the status from the mode check, or a failure code
+                    // when that check returned 0.
                     if (status != 0 || CurrentPhoneIdentifiers.DidPhonePowerUpAsMSD != true)
                     {
                         Logger.LogMessage(LogGroup, methodName, String.Format("determineenummode test failed, {0} or device did not enumerate as MSD", status), TraceEventType.Error, AddTimeToLogMessage);
+                        if (status == 0)
+                            status = (int)CfcNexTestErrorCodes.TEST_COMMAND_FAIL;
                         return status;
                     }
 

@@ -64,10 +64,9 @@ namespace CfcNexTest.Tests
                 // any other value counts as stock.
                 if (!string.IsNullOrEmpty(personalizedOrder) && personalizedOrder.ToLower().Equals("yes"))
                 {   //this is a personalized phone determined by the order info
-                    // This returns the PERSONALIZED_ORDER lookup code, not the file lookup code,
-                    // so a missing file field can end the test with a success code while the
-                    // result reading stays OrderTypeUnknown.
-                    if (returncodeFile != (int)CfcNexTestErrorCodes.Success) return returncode;
+                    // This returns the PERSONALIZED_FILE lookup code when that lookup fails,
+                    // while the result reading stays OrderTypeUnknown.
+                    if (returncodeFile != (int)CfcNexTestErrorCodes.Success) return returncodeFile;
                     // A personalised order must name a file; a blank file name is a mismatch.
                     if (string.IsNullOrEmpty(pfile))
                     {   //mismatch

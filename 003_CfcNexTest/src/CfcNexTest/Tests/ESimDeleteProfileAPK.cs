@@ -145,6 +145,7 @@ namespace CfcNexTest.Tests
             int ExpectedNumOfDeletedProfFromList = 0;
             int apkStatus = 0;
             bool StartSucessed = false;
+            bool doneSwitchingTestMode = false;
 
             // Strings for commands
             string Group = "ESIM";
@@ -346,7 +347,7 @@ namespace CfcNexTest.Tests
                     int matchedProfileCount = 0;
                     bool eIdFound = false;
                     bool defaultEnabledIccidFound = false;
-                    bool doneSwitchingTestMode = false;
+                    doneSwitchingTestMode = false;
                     bool listFound = false;
                     bool needDeleteActiveProfile = false;
 
@@ -391,7 +392,7 @@ namespace CfcNexTest.Tests
                             Thread.Sleep(WaitForTellCmdExecute_ms);
                             CurrentEnabledIccid = TellProfileIccid.GetResponseParameterValue(rsp_esim_enabled_iccid_str);
 
-                            if (string.IsNullOrEmpty(CurrentEnabledIccid) == false || CurrentEnabledIccid.Length == ExpectedSimLength)
+                            if (string.IsNullOrEmpty(CurrentEnabledIccid) == false && CurrentEnabledIccid.Length == ExpectedSimLength)
                             {
                                 defaultEnabledIccidFound = true;
                                 Logger.LogMessage(LogGroup, MethodName, $"eSIM Default Enabled ICCID is {CurrentEnabledIccid}", TraceEventType.Information, AddTimeToLogMessage);
@@ -631,6 +632,31 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = e.Message;
                 status = (int)CfcNexTestErrorCodes.TestInternalError;
+
+                // Leave the device as it was found: send the test-mode command again and stop the APK activity.
+                if (doneSwitchingTestMode == true)
+                {
+                    try
+                    {
+                        apkStatus = new TELL(Group, TellCommandSwitchTestMode).Execute();
+                        Logger.LogMessage(LogGroup, MethodName, $"TELL ESIM SET_LPA_TEST_MODE for Disable, apkstatus={apkStatus}", TraceEventType.Information, AddTimeToLogMessage);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+
+                if (StartSucessed == true)
+                {
+                    try
+                    {
+                        apkStatus = new STOP(Group).Execute();
+                        Logger.LogMessage(LogGroup, MethodName, $"STOP ESIM, apkstatus={apkStatus}", TraceEventType.Information, AddTimeToLogMessage);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
             }
             finally
             {

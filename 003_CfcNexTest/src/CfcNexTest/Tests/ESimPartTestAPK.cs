@@ -471,7 +471,7 @@ namespace CfcNexTest.Tests
             {
                 // A missing ICCID after all rounds is allowed, because the profile list is checked
                 // next. A missing EID with a read ICCID still fails.
-                if ( !FlagIccidRead && RetryCount >= RetryLimit )
+                if ( FlagEidRead && !FlagIccidRead && RetryCount >= RetryLimit )
                 {
                     StatusEid = (int)CfcNexTestErrorCodes.Passed;
                     Logger.LogMessage(LogGroup, MethodName, string.Format("eSIM No Default Enabled ICCID is available. Check it in Profile List."),
@@ -800,8 +800,8 @@ namespace CfcNexTest.Tests
                             }
                         }
                     }
-                    // LoopCount rises only on a PASS response. A device that keeps failing this
-                    // command would keep the loop running with no limit.
+                    // LoopCount rises on every try. A failed response is counted in the else
+                    // branch below, so the loop ends at LoopLimit.
                     LoopCount++;
                     // With nothing to switch or delete, any non-empty list passes.
                     if (NumberOfEnabledProfile == 0 && NumberOfDeletedProfiles == 0 && profilelist.Count > 0)
@@ -849,6 +849,10 @@ namespace CfcNexTest.Tests
                         }
                         Thread.Sleep(2000);
                     }
+                }
+                else
+                {
+                    LoopCount++;
                 }
             } while (Status != (int)CfcNexTestErrorCodes.Passed && LoopCount < LoopLimit) ;
            
@@ -1507,7 +1511,7 @@ namespace CfcNexTest.Tests
                                             // With target "none", any enabled profile leaves
                                             // FlagEnableFound false, so the loop keeps reading
                                             // until the profile is gone or the tries run out.
-                                            if (SwitchedProfile.ProfileName.ToLower().Equals("none"))
+                                            if (string.Equals(SwitchedProfile.ProfileName, "none", StringComparison.OrdinalIgnoreCase))
                                             {
                                                 Logger.LogMessage(LogGroup, MethodName, 
                                                     string.Format("current enabled profile is not the targeted one, check again ...")
@@ -1567,7 +1571,7 @@ namespace CfcNexTest.Tests
                                     // When the target is "none", no enabled profile is the success
                                     // state. FinalEnabledProfile.ProfileName is "none" only when
                                     // ReadESimProfileList found no enabled entry.
-                                    if ( !FlagEnableFound && SwitchedProfile.ProfileName.ToLower().Equals("none") && FinalEnabledProfile.ProfileName.ToLower().Equals("none"))
+                                    if ( !FlagEnableFound && string.Equals(SwitchedProfile.ProfileName, "none", StringComparison.OrdinalIgnoreCase) && FinalEnabledProfile.ProfileName.ToLower().Equals("none"))
                                     {
                                         Logger.LogMessage(LogGroup, MethodName,
                                                             string.Format("eSIM configured profile enabled to none, no enabled profile found is good"),
@@ -1760,6 +1764,28 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, Test.AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
                 Status = (int)CfcNexTestErrorCodes.UnhandledException;
+                if (FlagConnected)
+                {
+                    try
+                    {
+                        DisableEsimLpaTestMode(ref parametricdata);
+                    }
+                    catch (Exception disableex)
+                    {
+                        Logger.LogMessage(LogGroup, MethodName, string.Format("Disable LPA test mode Exception Message {0}", disableex.Message), TraceEventType.Error, Test.AddTimeToLogMessage);
+                    }
+                    try
+                    {
+                        ApkResult = new STOP(ActivityName).Execute();
+                        Logger.LogMessage(LogGroup, MethodName, string.Format("STOP ESIM, apkstatus={0}", ApkResult)
+                            , TraceEventType.Information, Test.AddTimeToLogMessage);
+                    }
+                    catch (Exception stopex)
+                    {
+                        Logger.LogMessage(LogGroup, MethodName, string.Format("StopActivity Exception Message {0}", stopex.Message), TraceEventType.Error, Test.AddTimeToLogMessage);
+                    }
+                    parametricdata.ErrorMessage = ex.Message;
+                }
                 return Status;
             }
             finally

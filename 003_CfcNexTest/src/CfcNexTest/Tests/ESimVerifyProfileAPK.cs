@@ -250,10 +250,10 @@ namespace CfcNexTest.Tests
 				// still 0. The first mismatch sets the reported error.
 				if (status == 0)
 				{
-					if (enabledProfiles.Count > 1)
+					if (enabledProfiles.Count != 1)
 					{
 						status = -7739222;
-						string message = (parametricdata.ErrorMessage = $"More than one profile enabled: {enabledProfiles.Count}");
+						string message = (parametricdata.ErrorMessage = $"Expected exactly one profile enabled, found: {enabledProfiles.Count}");
 						BaseTest.Logger.LogMessage(LogGroup, name, message, System.Diagnostics.TraceEventType.Error, BaseTest.AddTimeToLogMessage);
 					}
 					else if (!enabledProfiles[0].ProfileIccid.Equals(phoneIccid, StringComparison.OrdinalIgnoreCase))

@@ -75,9 +75,9 @@ namespace CfcNexTest.Tests
                     ErrorCode = adbpush.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
                     if (ErrorCode == 0)
                     {
-                        // A shell push is sent after the push has already succeeded. Its result
+                        // A second push is sent after the push has already succeeded. Its result
                         // also has to be zero before the handset is rebooted.
-                        adbcommand.Command = "shell push " + this.AtvcFilePath + "\\atvc_" + this.CurrentPhoneIdentifiers.PhoneTrackId + ".db /pds/public/atvc/atvc.db";
+                        adbcommand.Command = "push " + this.AtvcFilePath + "\\atvc_" + this.CurrentPhoneIdentifiers.PhoneTrackId + ".db /pds/public/atvc/atvc.db";
                         ErrorCode = adbcommand.Execute(portNumber, INTERFACE_DESCRIPTOR_TYPE.ADB, Timeout, Timeout);
                     }
 

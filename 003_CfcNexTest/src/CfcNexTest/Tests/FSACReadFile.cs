@@ -102,7 +102,7 @@ namespace CfcNexTest.Tests
                         this.filecontent = this.filecontent + intermediatefilecontents; 
                     }
                 
-                }while((intermediatefilecontents.Length)%packetsize!=0 && rc==0);
+                }while(intermediatefilecontents.Length!=0 && (intermediatefilecontents.Length)%packetsize==0 && rc==0);
 
                 // A failed read returns before the close command, so the file stays open on the
                 // phone. The log text here says write, but the error code reports a read failure.

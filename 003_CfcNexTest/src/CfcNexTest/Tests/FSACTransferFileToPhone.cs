@@ -80,10 +80,13 @@ namespace CfcNexTest.Tests
         /// <returns>MD5 hash of the file as a hex string</returns>
         public static string ComputeMd5Hash(string filename)
         {
-            // Looked up without the lock. The lock only covers the add.
-            if (computedmd5hash.ContainsKey(filename))
+            // Looked up under the same lock that covers the add.
+            lock (_genericlock)
             {
-                return computedmd5hash[filename];
+                if (computedmd5hash.ContainsKey(filename))
+                {
+                    return computedmd5hash[filename];
+                }
             }
 
             // Reads the whole file into memory before hashing, so very large files need that much

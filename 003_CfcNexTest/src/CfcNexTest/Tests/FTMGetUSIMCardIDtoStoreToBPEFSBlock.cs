@@ -193,14 +193,13 @@ namespace CfcNexTest.Tests
                     return status;
                 }
 
-                // A bad command status sets an error code but does not return. The following steps
-                // still run, and the status from the event-report-off command then replaces this
-                // error code.
+                // A bad command status sets an error code and returns it at once.
                 if (MyFtmSimReadCmd.CmdStatus != 0)
                 {
                     Logger.LogMessage(LogGroup, MethodName, string.Format("ftm test command return Command Status of {0}", MyFtmSimReadCmd.CmdStatus), TraceEventType.Error, AddTimeToLogMessage);
                     status = (int)CfcNexTestErrorCodes.FTMSimReadCmdFailed;
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), status);
+                    return status;
                 }
 
                 MyEventReportControl.OperationSwitch = EventReportControl.Scheduling.OFF;

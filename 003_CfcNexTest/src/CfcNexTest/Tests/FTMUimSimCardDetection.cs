@@ -141,7 +141,6 @@ namespace CfcNexTest.Tests
                     return returnValue;
                 }
 
-                returnValue = (int)CfcNexTestErrorCodes.Passed;
                 return returnValue;
             }
             catch (TestCommandException tcex)

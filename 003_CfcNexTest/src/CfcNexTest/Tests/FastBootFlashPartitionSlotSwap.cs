@@ -144,14 +144,14 @@ namespace CfcNexTest.Tests
                 string tempFile = string.Empty;
                 if (invert)
                 {
-                    tempFile = Path.Combine(tempDirectory, "FlashFilePartitionSlotSwap.xml");
+                    tempFile = Path.Combine(tempDirectory, Path.GetFileNameWithoutExtension(xmlFilePath) + "_FlashFilePartitionSlotSwap.xml");
                     // The rewritten file sits in a shared folder, so stations on other ports write
                     // it only once under this lock and reuse it afterwards.
                     lock (sharedLock)
                     {
-                        // An existing swap file is reused as it is, so it goes stale if the source
-                        // XML changes.
-                        if (!File.Exists(tempFile))
+                        // An existing swap file is reused only while it is newer than its source
+                        // XML.
+                        if (!File.Exists(tempFile) || File.GetLastWriteTimeUtc(tempFile) < File.GetLastWriteTimeUtc(xmlFilePath))
                         {
                             string[] content = File.ReadAllLines(xmlFilePath);
                             StringBuilder newContent = new StringBuilder();

@@ -105,7 +105,7 @@ namespace CfcNexTest.Tests
             {
                 // The finally block runs even after a failure, so phone identifiers are always
                 // set, and ResultReading changes only on success.
-                if (string.IsNullOrEmpty(Imei) || (Imei.Substring(0, CfcNexTestConstants.IMEI_COMPARE_LENGTH).Equals("00000000000000")))
+                if (string.IsNullOrEmpty(Imei) || ((Imei.Length >= CfcNexTestConstants.IMEI_COMPARE_LENGTH) && Imei.Substring(0, CfcNexTestConstants.IMEI_COMPARE_LENGTH).Equals("00000000000000")))
                 {
                     CurrentPhoneIdentifiers.PhoneImei = "000000000000000";
                     CurrentPhoneIdentifiers.PhoneMeid = "000000000000000";

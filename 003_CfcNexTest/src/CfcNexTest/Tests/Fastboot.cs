@@ -352,10 +352,11 @@ namespace CfcNexTest.Tests
                 // This block runs even after an error or exception, so the phone identifiers are
                 // always set. An empty value, or one whose leading IMEI_COMPARE_LENGTH characters
                 // equal fourteen zeros, is recorded as fifteen zeros for both IMEI and MEID. A
-                // non-empty value shorter than IMEI_COMPARE_LENGTH makes Substring throw here,
-                // outside the catch.
+                // non-empty value shorter than IMEI_COMPARE_LENGTH is not compared with the zeros
+                // and is handled by the branches below.
                 if (string.IsNullOrEmpty(Imei) ||
-                    Imei.Substring(0, CfcNexTestConstants.IMEI_COMPARE_LENGTH).Equals("00000000000000"))
+                    (Imei.Length >= CfcNexTestConstants.IMEI_COMPARE_LENGTH &&
+                     Imei.Substring(0, CfcNexTestConstants.IMEI_COMPARE_LENGTH).Equals("00000000000000")))
                 {
                     CurrentPhoneIdentifiers.PhoneImei = "000000000000000";
                     CurrentPhoneIdentifiers.PhoneMeid = "000000000000000";

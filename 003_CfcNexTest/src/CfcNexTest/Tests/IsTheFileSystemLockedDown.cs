@@ -39,7 +39,7 @@ namespace CfcNexTest.Tests
                 //This the test engineer can do within the input window
                 
                 //1: Create a new file named: A.TXT
-                String requestPayload = "4B2144000100" + "41" + "2E" + "54" + "58" + "54" + "00";//All file names have this at the end
+                String requestPayload = "4B2144000100" + "2F" + "41" + "2E" + "54" + "58" + "54" + "00";//All file names have this at the end
                 // A transport failure and a non-zero create status both map to
                 // InternalWriteTimeOut, so the error code alone cannot tell them apart; the log
                 // message does.

@@ -168,8 +168,10 @@ namespace CfcNexTest.Tests
                 string sdCardPath = string.Empty;
                 // The response gives the mount point of removable storage. The mkdir below
                 // succeeds only if that path is writable, so a successful mkdir is taken to mean a
-                // card is present. A failed mkdir, including one where the variable is empty,
-                // passes the test as card absent.
+                // card is present, as is a mkdir that fails because an earlier run left the folder.
+                // Any other failed mkdir, including one where the variable is empty, passes the test
+                // as card absent; a failure with no text from the phone (adb itself failed) is
+                // returned as it is.
                 Command = "shell echo $SECONDARY_STORAGE";
                 retVal = base.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
                 Thread.Sleep(10);
@@ -181,12 +183,12 @@ namespace CfcNexTest.Tests
                 Command = "shell mkdir " + sdCardPath + "/SDCard";
                 retVal = base.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
                 Thread.Sleep(10);
-                if (retVal == 0)
+                if (retVal == 0 || CommandResponse.Contains("File exists"))
                 {
                     Logger.LogMessage(LogGroup, methodName, "SdCard PRESENT !!", TraceEventType.Error, AddTimeToLogMessage);
                     retVal = (int)CfcNexTestErrorCodes.SdCardPRESENT;
                 }
-                else
+                else if (CommandResponse != string.Empty)
                 {
                     retVal = 0;
                 }

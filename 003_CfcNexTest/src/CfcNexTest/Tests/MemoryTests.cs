@@ -138,8 +138,8 @@ namespace CfcNexTest.Tests
 
                 #region print out revision info for debugging
 
-                // The revision reads are for the log only. Their result overwrites ret, so a
-                // failed read here makes the whole step return that nonzero code.
+                // The revision reads are for the log only. Their result is cleared afterwards, so
+                // a failed read here does not change the step's result.
                 testcommandsharpTemp.Build("0C1B", "000702");
                 ret = testcommandsharpTemp.Execute(portNumber, PnPDeviceManagement.InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
                 if (ret == 0)
@@ -157,6 +157,8 @@ namespace CfcNexTest.Tests
                     Logger.LogMessage(this.LogGroup, msg, string.Format("LPDDR2 Revision ID2 Register: {0}", lpddr2Rev2InfoStr)
                         , System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                 }
+
+                ret = 0;
 
                 #endregion
             }

@@ -131,13 +131,13 @@ namespace CfcNexTest.Tests
                     MbnFile = MbnFolderPath + @"\" + MbnFileName;
                 }
 
-                // Spaces around commas are kept, so "A, B" looks for a column named " B"; the file
+                // Spaces around commas are trimmed, so "A, B" looks for a column named "B"; the file
                 // is read again for every tag.
                 string[] lockitems = Lockcodes.Split(',');
                 foreach (string item in lockitems)
                 {
-                    string udatag = item.ToUpperInvariant();
-                    string udavalue = LookupElementValue(item.ToUpperInvariant(), MbnFile);
+                    string udatag = item.Trim().ToUpperInvariant();
+                    string udavalue = LookupElementValue(udatag, MbnFile);
                     // One missing value stops the step, leaving tags before it written and tags
                     // after it untouched.
                     if (string.IsNullOrEmpty(udavalue))

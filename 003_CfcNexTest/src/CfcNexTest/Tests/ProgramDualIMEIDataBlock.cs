@@ -193,6 +193,13 @@ namespace CfcNexTest.Tests
                         // BuildRequest count from the first hex digit.
                         if (FSG_Carrier_ID.ToLower().StartsWith("0x"))
                             FSG_Carrier_ID = FSG_Carrier_ID.Substring(2);
+                        if (FSG_Carrier_ID.Length < 4)
+                        {
+                            Logger.LogMessage(LogGroup, MethodName, string.Format("FSG_CARRIER_ID {0} from the unit data set has fewer than 4 characters", FSG_Carrier_ID), TraceEventType.Error, AddTimeToLogMessage);
+                            value = (int)CfcNexTestErrorCodes.UnitDataSetFSGCarrierIDNullOrEmpty;
+                            parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), value);
+                            return value;
+                        }
                         Logger.LogMessage(LogGroup, MethodName, string.Format("ProgramFSGCarrierIDInDataBlockRequest is " +
                             "set to yes, a FSG_CARRIER_ID is {0}", FSG_Carrier_ID), TraceEventType.Information, AddTimeToLogMessage);
                     }

@@ -290,6 +290,16 @@ namespace CfcNexTest.Tests
                         {
                             FSG_Carrier_ID = FSG_Carrier_ID.Substring(2);
                         }
+                        if (FSG_Carrier_ID.Length < 4)
+                        {
+                            Logger.LogMessage(LogGroup, logMethodName,
+                                String.Format("FSG_CARRIER_ID {0} from business system has fewer than 4 characters", FSG_Carrier_ID),
+                                TraceEventType.Error, BaseTest.AddTimeToLogMessage);
+                            iReturnResult = (int)CfcNexTestErrorCodes.ExceptionNoFSGCarrirIDValueFromBusinessSystems;
+
+                            parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), iReturnResult);
+                            return iReturnResult;
+                        }
                         Logger.LogMessage(LogGroup, logMethodName,
                             String.Format("ProgramFSGCarrierIDInDataBlockRequest is set to yes, a FSG_CARRIER_ID is {0}",
                             FSG_Carrier_ID), TraceEventType.Information, BaseTest.AddTimeToLogMessage);

@@ -244,7 +244,7 @@ namespace CfcNexTest.Tests
                     // Chars 3 to 17 become the 15-char serial and chars 18 onward the uid. A
                     // serial shorter than 18 chars throws and ends in the general exception
                     // handler.
-                    if ( pkiReplySN.StartsWith( "I+U" ) )
+                    if ( pkiSNFromPhone.StartsWith( "I+U" ) )
                     {
                         uidFromPkiDB = pkiSNFromPhone.Substring( 18, pkiSNFromPhone.Length - 18 ); // rev id (2), build version (16)
                         pkiSNFromPhone = pkiSNFromPhone.Substring( 3, 15 );  // reduced to 15 chars

@@ -103,6 +103,7 @@ namespace CfcNexTest.Tests
 						// Success code.
 						retVal = CfcNexTestErrorCodes.Success.GetHashCode();
 					}
+					if (retVal != Success) return retVal;
 				}
 				else
 				{
@@ -121,7 +122,7 @@ namespace CfcNexTest.Tests
 					if (retVal != Success) return retVal;
 				}
 				// On the locked-file path retVal may still hold Success from line 88. Any other
-				// failed query leaves it non-success, and this block is then skipped.
+				// failed query has already returned its non-success code above.
 				if (retVal == Success)
 				{
 					// Lockdown is attempted only when the key file was readable. Otherwise it is

@@ -80,10 +80,13 @@ namespace CfcNexTest.Tests
         /// </summary>
         public static string ComputeMd5Hash(string filepath)
         {
-            // This read happens outside the lock.
-            if (computedmd5hash.ContainsKey(filepath))
+            // This read takes the same lock as the add.
+            lock (_genericlock)
             {
-                return computedmd5hash[filepath];
+                if (computedmd5hash.ContainsKey(filepath))
+                {
+                    return computedmd5hash[filepath];
+                }
             }
 
             MD5 md5Hash = MD5.Create();

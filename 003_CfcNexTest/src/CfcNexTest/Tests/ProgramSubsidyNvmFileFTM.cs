@@ -70,9 +70,12 @@ namespace CfcNexTest.Tests
         /// </summary>
         public static string ComputeMd5Hash(string contents)
         {
-            // The check and the read here are not locked, unlike the add below.
-            if (computedmd5hash.ContainsKey(contents))
-                return computedmd5hash[contents];
+            // The check and the read here are locked, like the add below.
+            lock (_genericlock)
+            {
+                if (computedmd5hash.ContainsKey(contents))
+                    return computedmd5hash[contents];
+            }
 
             MD5 md5 = System.Security.Cryptography.MD5.Create();
             byte[] inputBytes = System.Text.Encoding.Default.GetBytes(contents);

@@ -365,14 +365,17 @@ namespace CfcNexTest.Tests
 
         /// <summary>
         /// Results are cached by file contents, so the same file is hashed only once for the life
-        /// of the process. Lookups happen outside the lock, and only inserts are locked.
+        /// of the process. Lookups and inserts both take the lock.
         /// </summary>
         private static Dictionary<string, string> computedmd5hash = new Dictionary<string, string>();
         private static readonly object _genericlock = new object();
         public static string ComputeMd5Hash(string contents)
         {
-            if (computedmd5hash.ContainsKey(contents))
-                return computedmd5hash[contents];
+            lock (_genericlock)
+            {
+                if (computedmd5hash.ContainsKey(contents))
+                    return computedmd5hash[contents];
+            }
             var md5 = System.Security.Cryptography.MD5.Create();
             // The hash is taken over the text decoded by File.ReadAllText and then re-encoded with
             // the system code page. It only matches the package's MD5 when that round trip gives

@@ -300,9 +300,12 @@ namespace CfcNexTest.Tests
 		{
 			// The cache key is the full file text, so repeated runs with the same subsidy file
 			// skip hashing. The dictionary is static and shared by every instance and port.
-			if (computedmd5hash.ContainsKey(contents))
+			lock (_genericlock)
 			{
-				return computedmd5hash[contents];
+				if (computedmd5hash.ContainsKey(contents))
+				{
+					return computedmd5hash[contents];
+				}
 			}
 
 			MD5 md5 = MD5.Create();

@@ -89,9 +89,12 @@ namespace CfcNexTest.Tests
         {
             // The key is the whole file text, so two identical files share one entry. Entries are
             // never removed for the life of the process.
-            if (computedmd5hash.ContainsKey(contents))
+            lock (_genericlock)
             {
-                return computedmd5hash[contents];
+                if (computedmd5hash.ContainsKey(contents))
+                {
+                    return computedmd5hash[contents];
+                }
             }
 
             MD5 md5 = System.Security.Cryptography.MD5.Create();

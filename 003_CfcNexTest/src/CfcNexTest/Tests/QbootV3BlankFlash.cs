@@ -181,9 +181,12 @@ namespace CfcNexTest.Tests
         /// </summary>
         public static string ComputeMd5Hash(String filepath)
         {
-            if (computedmd5hash.ContainsKey(filepath))
+            lock (_genericlock)
             {
-                return computedmd5hash[filepath];
+                if (computedmd5hash.ContainsKey(filepath))
+                {
+                    return computedmd5hash[filepath];
+                }
             }
 
             MD5 md5 = MD5.Create();

@@ -94,11 +94,14 @@ namespace ElvoVio.Tests
 		/// </summary>
 		public static string ComputeMd5Hash(string contents)
 		{
-			// The cache is read without the lock, while writes take it; a read that overlaps an
-			// Add on another thread is not guarded.
-			if (computedmd5hash.ContainsKey(contents))
+			// The cache is read under the same lock that writes take, so a read cannot overlap
+			// an Add on another thread.
+			lock (_genericlock)
 			{
-				return computedmd5hash[contents];
+				if (computedmd5hash.ContainsKey(contents))
+				{
+					return computedmd5hash[contents];
+				}
 			}
 
 			MD5 md5Hash = MD5.Create();

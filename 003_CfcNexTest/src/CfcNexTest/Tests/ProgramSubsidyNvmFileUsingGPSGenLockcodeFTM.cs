@@ -261,10 +261,9 @@ namespace CfcNexTest.Tests
             Int32 ret = (int)CfcNexTestErrorCodes.NoError;
             string methodname = MethodBase.GetCurrentMethod().Name;
 
-            // Unlike the solicited parser, this compare is case-sensitive, so the command code
-            // must match in the same case. Execute sends upper-cased lines, so upper-case replies
-            // match.
-            if (!CMD_CODE.Equals(responseData.Substring(0, 2)))
+            // Like the solicited parser, this compare ignores case, so the command code matches
+            // whether the command file line or the reply uses upper- or lower-case hex.
+            if (!CMD_CODE.ToUpper().Equals(responseData.ToUpper().Substring(0, 2)))
             {
                 Logger.LogMessage(LogGroup, methodname, string.Format("EXPECTED CMD_CODE= {0} EXPECTED SUBSYS_ID = {1} EXPECTED SUBSYS_CMD_CODE {2} ACTUAL  CMD_CODE {3} ACTUAL SUBSYS_ID {4} ACTUAL SUBSYS_CMD_CODE {5}",
                     CMD_CODE, SUBSYS_ID, SUBSYS_CMD_CODE,

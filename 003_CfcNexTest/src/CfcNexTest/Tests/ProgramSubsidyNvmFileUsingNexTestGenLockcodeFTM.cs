@@ -344,9 +344,9 @@ namespace CfcNexTest.Tests
 			string methodName = MethodBase.GetCurrentMethod().Name;
 
 
-			// This comparison is case-sensitive, unlike the other field checks, so the command
-			// code must match the response exactly in case.
-			if (!CMD_CODE.Equals(responseData.Substring(0, 2)))
+			// Like the other field checks, this comparison ignores case, so a command file line
+			// in lower-case hex matches an upper-case reply.
+			if (!CMD_CODE.ToUpper().Equals(responseData.ToUpper().Substring(0, 2)))
 			{
 				BaseTest.Logger.LogMessage(LogGroup, methodName, string.Format("EXPECTED CMD_CODE= {0} EXPECTED SUBSYS_ID = {1} EXPECTED SUBSYS_CMD_CODE {2} ACTUAL  CMD_CODE {3} ACTUAL SUBSYS_ID {4} ACTUAL SUBSYS_CMD_CODE {5}", CMD_CODE, SUBSYS_ID, SUBSYS_CMD_CODE, responseData.Substring(0, 2), responseData.Substring(2, 2), responseData.Substring(4, 4)), System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
 				Errorcode = (int)CurrentReceiveErrorCode;

@@ -254,6 +254,7 @@ namespace CfcNexTest.Tests
             // The column used to select the download set row is fixed, so only its value is
             // configurable.
             const string downloadSetCategoryColumnName = "CATEGORY";
+            bool macColonInserted = false;
             // The stopwatch starts before the download set lookup, so lookup time counts against
             // the populate wait.
             Stopwatch sw = Stopwatch.StartNew();
@@ -303,8 +304,9 @@ namespace CfcNexTest.Tests
                             PropertyCommandResponse = string.Empty;
                         }
 
-                        if (!string.IsNullOrEmpty(businessValue) && IncludeMacAddressColon)
+                        if (!string.IsNullOrEmpty(businessValue) && IncludeMacAddressColon && !macColonInserted)
                         {
+                            macColonInserted = true;
                             businessValue = string.Join(":",
                                 Regex.Matches(businessValue, ".{2}").OfType<Match>().Select(m => m.Value).ToArray());
                             string logMessage = string.Format("value from business system with : inserted is {0}", businessValue);

@@ -111,6 +111,8 @@ namespace CfcNexTest.Tests
                 // negative.
                 do
                 {
+                    Rsp_Buf_Size = (short)receiveData1.Length;
+                    Array.Clear(receiveData1, 0, receiveData1.Length);
                     ret = QMSL.QLIB_SendSync(diagPortId, Command_Code, transmitData1, ref Rsp_Buf_Size, receiveData1, responseTimeOutInMilliSeconds);
 
                     Logger.LogMessage(LogGroup, logMethodName, string.Format("evritra key polling: {0}", pollCount), TraceEventType.Information, AddTimeToLogMessage);

@@ -48,8 +48,7 @@ namespace CfcNexTest.Tests
                     return ret;
                 }
 
-                // The pin state starts at 255, so if the call leaves it unset it does not read as
-                // 1 and the test passes.
+                // The pin state starts at 255, so if the call leaves it unset the test fails.
                 byte gpioPinState = byte.MaxValue;
                 // The return value of this call is not checked. Only the pin state decides the
                 // outcome.
@@ -60,6 +59,13 @@ namespace CfcNexTest.Tests
                 {
                     ret = (int) QMSLErrorCodes.NotInOnlineMode;
                     string message = string.Format(errMessage2);
+                    Logger.LogMessage(LogGroup, methodname, message, TraceEventType.Error, AddTimeToLogMessage);
+                    parametricdata.ErrorMessage = message;
+                }
+                else if (gpioPinState == byte.MaxValue)
+                {
+                    ret = (int) QMSLErrorCodes.PhoneNotConnected;
+                    string message = "Unit mode could not be read";
                     Logger.LogMessage(LogGroup, methodname, message, TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = message;
                 }

@@ -108,9 +108,9 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(LogGroup, methodName, string.Format("Check keybox. Recieve data: {0}", convertToHexString(dataFromPhone)), TraceEventType.Information, AddTimeToLogMessage);
                 Logger.LogMessage(LogGroup, methodName, string.Format("QLIB_SendSync return: {0}", retStatus), TraceEventType.Information, AddTimeToLogMessage);
                 
-                // Only a status of 1 counts as a sent command. Any other status becomes -1 without
-                // looking at the reply.
-                if (retStatus == 1)
+                // Only a status of 1 with a reply long enough to reach offset 10 counts as a sent
+                // command. Anything else becomes -1 without looking at the reply.
+                if (retStatus == 1 && dataPacketSizeFromPhone >= 11)
                 {
                     // A 0x30 at offset 10 means the feature is not available on the unit, and that
                     // is treated as a pass.

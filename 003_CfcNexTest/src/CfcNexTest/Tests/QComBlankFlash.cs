@@ -163,19 +163,14 @@ namespace CfcNexTest.Tests
 
                 // mbnfile receives the copied image path, while fullname still holds the ramloader
                 // or fallback XML path that is passed to the library later.
-                if (!CopyFileHelper.CopyFileFrom(ramloaderfile, Logger, DisplyMessageFromCopyFileHelper, out mbnfile, out serialNo) || !File.Exists(fullname))
+                if (!CopyFileHelper.CopyFileFrom(ramloaderfile, Logger, DisplyMessageFromCopyFileHelper, out mbnfile, out serialNo) || !File.Exists(mbnfile))
                 {
-                    string logmsg = string.Format("XML file {0} does not exist, checking default filename {1}", fullname, "flashfile.xml");
+                    string logmsg = string.Format("Image file {0} does not exist", mbnfile);
                     Logger.LogMessage(LogGroup, CurrentMethodName, logmsg, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
 
-                    //check default filename if serial number not found
-                    fullname = fullname.Substring(0, fullname.Length - (fullname.Length - fullname.LastIndexOf("\\")));  //strip away the filename
-                    fullname += "\\flashfile.xml";
-                    if (!File.Exists(fullname))
+                    if (!File.Exists(mbnfile))
                     {
                         errorCode = (int)CfcNexTestErrorCodes.QComBFMbnFileDoesNotExist;
-                        // The message names mbnfile while the existence test just above is on
-                        // fullname.
                         logmsg = string.Format("Flash file {0} does not exist", mbnfile);
                         Logger.LogMessage(LogGroup, CurrentMethodName, logmsg, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
 

@@ -151,15 +151,12 @@ namespace CfcNexTest.Tests
 
                 // mbnfile takes the copied image path, and fullname keeps the XML path passed as
                 // fname_rdl.
-                if (!CopyFileHelper.CopyFileFrom(ramloaderfile, Logger, DisplyMessageFromCopyFileHelper, out mbnfile, out serialNo) || !File.Exists(fullname))
+                if (!CopyFileHelper.CopyFileFrom(ramloaderfile, Logger, DisplyMessageFromCopyFileHelper, out mbnfile, out serialNo) || !File.Exists(mbnfile))
                 {
-                    string logmsg = string.Format("XML file {0} does not exist, checking default filename {1}", fullname, "flashfile.xml");
+                    string logmsg = string.Format("Image file {0} does not exist", mbnfile);
                     Logger.LogMessage(LogGroup, CurrentMethodName, logmsg, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
 
-                    //check default filename if serial number not found
-                    fullname = fullname.Substring(0, fullname.Length - (fullname.Length - fullname.LastIndexOf("\\")));  //strip away the filename
-                    fullname += "\\flashfile.xml";
-                    if (!File.Exists(fullname))
+                    if (!File.Exists(mbnfile))
                     {
                         errorCode = (int)CfcNexTestErrorCodes.QComBFMbnFileDoesNotExist;
                         logmsg = string.Format("Flash file {0} does not exist", mbnfile);

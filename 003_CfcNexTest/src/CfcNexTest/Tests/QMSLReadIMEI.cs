@@ -26,6 +26,7 @@ namespace CfcNexTest.Tests
             int retVal = 0;
             var responseElementStr = string.Empty;
             uint handle = 0;
+            IMEI = null;
             try
             {
                 handle = ConnectDiagPort(portNumber);
@@ -75,8 +76,8 @@ namespace CfcNexTest.Tests
                 // Runs on every path, including the early return when the connect fails, so the
                 // recorded identifiers are updated even then.
                 DisconnectDiagPort(handle);
-                // On failure this copies whatever IMEI is currently held, which may be null or a
-                // value from an earlier run.
+                // On failure this copies the IMEI cleared at the start of this run, so no value
+                // from an earlier run is published.
                 CurrentPhoneIdentifiers.PhoneImei = this.IMEI;
                 //in case sacnned IMEI is not assigned, assign it to read IMEI
                 if (string.IsNullOrEmpty(CurrentPhoneIdentifiers.ScannedImei))

@@ -63,6 +63,7 @@ namespace CfcNexTest.Tests
             bool apkReceived = false;
             string apk = "VERSION";
             string imei = null;
+            IMEI = null;
             try
             {
                 PnPDeviceManagement.PnPDeviceInterface pdi = testcommandclass.MyManager.FindInterfaceForDevice(portNumber, InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK);
@@ -137,8 +138,8 @@ namespace CfcNexTest.Tests
             }
             finally
             {
-                // IMEI is inherited state and is not cleared at the start of this Execute, so
-                // after an early failure this can publish a value left from a previous run.
+                // IMEI is inherited state and is cleared at the start of this Execute, so
+                // after an early failure no value is published from a previous run.
                 CurrentPhoneIdentifiers.PhoneImei = IMEI;
                 if (string.IsNullOrEmpty(CurrentPhoneIdentifiers.ScannedImei))
                 {

@@ -64,6 +64,7 @@ namespace CfcNexTest.Tests
             // Cleared up front so callers see an empty IMEI on every failure path except the
             // never-programmed case.
             IMEI = string.Empty;
+            IsSeemLocationUnInitialized = false;
             try
             {
                 Logger.LogMessage(LogGroup, MethodName, string.Format("using seem location {0}", this.IMEISeemLocationInHex), TraceEventType.Information, AddTimeToLogMessage);
@@ -124,8 +125,8 @@ namespace CfcNexTest.Tests
                 {
                     retValue = (int)CfcNexTestErrorCodes.NoError;
                     IMEI = "000000000000000";
-                    // Only ever set to true here and never reset by this class, so a reused
-                    // instance keeps the flag after a later successful read.
+                    // Set to true here and reset at the start of each run, so a reused
+                    // instance does not keep the flag after a later successful read.
                     IsSeemLocationUnInitialized = true;
                     Logger.LogMessage(LogGroup,MethodName,"testcommand failed because the seem element is not initialized, setting imei to default value",TraceEventType.Warning,AddTimeToLogMessage);
                 }

@@ -25,8 +25,8 @@ namespace CfcNexTest.Tests
         public string MEID { get; set; }
         public string MEIDSeemLocationInHex { get; set; }
         /// <summary>
-        /// Set only when the phone reports that the element was never programmed. It is never
-        /// cleared here, so a reused instance keeps it.
+        /// Set only when the phone reports that the element was never programmed. It is cleared
+        /// at the start of each run, so a reused instance does not keep it.
         /// </summary>
         public bool IsSeemLocationUnInitialized { get; set; }
 
@@ -52,6 +52,7 @@ namespace CfcNexTest.Tests
             // MEID is cleared first, so a failed read leaves it empty rather than holding a value
             // from an earlier run.
             MEID = string.Empty;
+            IsSeemLocationUnInitialized = false;
 
             try
             {

@@ -67,6 +67,7 @@ namespace CfcNexTest.Tests
             BaseTest.Logger.LogMessage(LogGroup, logMethodName, "enter...", TraceEventType.Information, BaseTest.AddTimeToLogMessage);
 
             int iRetVal = (int)CfcNexTestErrorCodes.UnknownError;
+            MSN = null;
             
             try
             {
@@ -107,8 +108,8 @@ namespace CfcNexTest.Tests
             }
             finally
             {
-                // MSN is not reset at entry. On a failed read it still holds whatever it held
-                // before, null on a fresh instance, and that value is published here.
+                // MSN is reset at entry. On a failed read it is null, and that value is
+                // published here.
                 CurrentPhoneIdentifiers.PhoneMsn = MSN;
                 // Only when no scanned MSN exists is it filled from the phone value, so both then
                 // hold the same string.

@@ -21,6 +21,8 @@ namespace CfcNexTest.Tests
             TestSkipped = 3
         }
 
+        private static readonly object csvFileLock = new object();
+
         private string loggroup = MethodBase.GetCurrentMethod().DeclaringType.Name;
         private string LogGroup
         {
@@ -298,7 +300,10 @@ namespace CfcNexTest.Tests
 
                 // Runs only after every required value is present, so a failed lookup never leaves
                 // a partial row.
-                WriteDataToCsv(dataToBeSavedLocally);
+                lock (csvFileLock)
+                {
+                    WriteDataToCsv(dataToBeSavedLocally);
+                }
 
                 tcErrorValue = (int)CfcNexTestErrorCodes.Success;
             }

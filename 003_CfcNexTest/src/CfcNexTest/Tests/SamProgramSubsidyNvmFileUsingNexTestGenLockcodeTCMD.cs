@@ -66,12 +66,14 @@ namespace CfcNexTest.Tests
         public static string ComputeMd5Hash(string contents)
         {
             // The cache is keyed by the whole file contents, so the same subsidy file reused
-            // across phones is hashed once per process. The unlocked read here can run while
-            // another thread adds under the lock; the static Dictionary is not made safe for that
-            // by the lock alone.
-            if (computedmd5hash.ContainsKey(contents))
+            // across phones is hashed once per process. The read is taken under the same lock as
+            // the add, so it cannot overlap a write to the static Dictionary.
+            lock (_genericlock)
             {
-                return computedmd5hash[contents];
+                if (computedmd5hash.ContainsKey(contents))
+                {
+                    return computedmd5hash[contents];
+                }
             }
             // A new MD5 instance per call, so no hasher state is shared between threads.
             MD5 md5Hasher = MD5.Create();
@@ -557,6 +559,12 @@ namespace CfcNexTest.Tests
                     int returnCode = _ttt.getSimLockInfo(portNumber, localSubsidyNvmFile, lockCode, noOfChars, ref convertedBytes[0], ref numOfConvertedBytes);
                     String convertedString = convertToASCIIString(convertedBytes, numOfConvertedBytes);
                     BaseTest.Logger.LogMessage(LogGroup, methodname, String.Format("function getSimLockInfo from Samsung tool return {0}, sim lock info:{1}", returnCode, convertedString), TraceEventType.Information, BaseTest.AddTimeToLogMessage);
+                    if (returnCode != 0)
+                    {
+                        errorCode = ((int)CfcNexTestErrorCodes.TorlalioTestSubsidyUnknownException);
+                        parametricdata.ErrorMessage = String.Format("getSimLockInfo returned {0}", returnCode);
+                        return errorCode;
+                    }
                     // The base AT command step sends this lock data to the phone; the passcode is
                     // uploaded only after that write returns 0.
                     AtCommand = String.Format("SAT+LOCKWRITE={0}", convertedString);

@@ -642,6 +642,12 @@ namespace ElvoVio.Tests
 							string lockcode_to_be_used = convertToASCIIString(sim_lock_info, sim_lock_info_size);
 
 							Logger.LogMessage(LogGroup, methodName, string.Format("function getSimLockInfo from Samsung tool return {0}, sim lock info:{1}", api_result, lockcode_to_be_used), TraceEventType.Information, AddTimeToLogMessage);
+							if (api_result != 0)
+							{
+								parametricdata.ErrorMessage = string.Format("getSimLockInfo returned {0}", api_result);
+								result = (int)ElvoVioErrorCodes.FailedToProgramFastboot;
+								return result;
+							}
 
 							RequestAtCommand = string.Format("SAT+LOCKWRITE={0}", lockcode_to_be_used);
 							string track_id_value = string.Empty;

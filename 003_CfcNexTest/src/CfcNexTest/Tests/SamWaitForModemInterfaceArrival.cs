@@ -52,7 +52,8 @@ namespace CfcNexTest.Tests
                 {
                     foreach (var hit in searcher.Get())
                     {
-                        if (hit.Properties["Name"].Value.ToString().ToUpper().Contains("SAMSUNG") &&
+                        if (hit.Properties["Name"].Value != null &&
+                          hit.Properties["Name"].Value.ToString().ToUpper().Contains("SAMSUNG") &&
                           hit.Properties["Name"].Value.ToString().ToUpper().Contains("MODEM"))
                         {
                             samsungModemDescription = hit.Properties["Name"].Value.ToString();
@@ -97,7 +98,7 @@ namespace CfcNexTest.Tests
                 {
                     Logger.LogMessage(LogGroup, methodName, "port is: " + port, TraceEventType.Error, AddTimeToLogMessage);
                     // This is a substring match against the "Name(PortName)" text built above.
-                    if (port.IndexOf(portNodeStringAt) >= 0)
+                    if (port.IndexOf("(" + portNodeStringAt + ")") >= 0)
                     {
                         return (int)CfcNexTestErrorCodes.NoErrorValue;
                     }

@@ -223,12 +223,11 @@ namespace CfcNexTest.Tests
             finally
             {
                 // An empty reading, or one whose leading compare-length digits are all zero, sets
-                // both the IMEI and the MEID to fifteen zeros. Substring throws if a nonempty
-                // reading is shorter than IMEI_COMPARE_LENGTH, and because this runs in the
-                // finally block that exception leaves the method instead of returning the result
-                // code.
+                // both the IMEI and the MEID to fifteen zeros. A nonempty reading shorter than
+                // IMEI_COMPARE_LENGTH is not compared and is stored as read.
                 if (string.IsNullOrEmpty(this.Imei) ||
-                    this.Imei.Substring(0, CfcNexTestConstants.IMEI_COMPARE_LENGTH).Equals("00000000000000"))
+                    (this.Imei.Length >= CfcNexTestConstants.IMEI_COMPARE_LENGTH &&
+                     this.Imei.Substring(0, CfcNexTestConstants.IMEI_COMPARE_LENGTH).Equals("00000000000000")))
                 {
                     CurrentPhoneIdentifiers.PhoneImei = "000000000000000";
                     CurrentPhoneIdentifiers.PhoneMeid = "000000000000000";

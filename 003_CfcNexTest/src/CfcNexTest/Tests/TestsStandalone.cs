@@ -252,6 +252,7 @@ namespace CfcNexTest.Tests
                             {
                                 parametricdata.ErrorMessage = logmname;
                             }
+                            return rVal;
                         }
                     }
                     // The description grows by one file name per category, because each pass

@@ -160,6 +160,7 @@ namespace CfcNexTest.Tests
                         {
                             //atleast one is empty
                             ItemData = string.Empty;
+                            return returnCode;
                         }
                     }
                     
@@ -185,8 +186,7 @@ namespace CfcNexTest.Tests
                         Logger.LogMessage(LogGroup, functionName, message, TraceEventType.Information, AddTimeToLogMessage);
                     }
 
-                    // With both addresses empty this is ",", so even an empty phone value fails
-                    // the check.
+                    // With both addresses empty this is ",".
                     multipleValue = wlan1 + "," + wlan2;
 
                     // An exact, case-sensitive comparison, so hex case must match what was

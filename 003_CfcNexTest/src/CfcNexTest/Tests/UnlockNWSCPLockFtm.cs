@@ -102,6 +102,7 @@ namespace CfcNexTest.Tests
                             TraceEventType.Error, AddTimeToLogMessage);
 
                         parametricdata.ErrorMessage = string.Format("ftm test command GetMaskRequest returned nstatus of {0}", getMaskRequest.ErrorCode);
+                        rtnVal = (int)CfcNexTestErrorCodes.UnLockNWSCPSubsidyLockFailed;
                         return rtnVal;
                     }
 
@@ -141,6 +142,7 @@ namespace CfcNexTest.Tests
                             TraceEventType.Error, AddTimeToLogMessage);
 
                         parametricdata.ErrorMessage = string.Format("ftm test command SetMaskRequest returned nstatus of {0}", setMaskRequest.ErrorCode);
+                        rtnVal = (int)CfcNexTestErrorCodes.UnLockNWSCPSubsidyLockFailed;
                         return rtnVal;
                     }
                 }

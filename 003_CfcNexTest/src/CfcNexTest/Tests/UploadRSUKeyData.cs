@@ -30,8 +30,8 @@ namespace CfcNexTest.Tests
         }
 
         /// <summary>
-        /// Gathers unit data and download-set versions and sends them in one RSU call; only a
-        /// missing device key or RSU UID stops the step early.
+        /// Gathers unit data and download-set versions and sends them in one RSU call; a missing
+        /// device key, RSU UID, or device model, SIP or SoC download-set entry stops the step early.
         /// </summary>
         public override int Execute(string testname, int portNumber, testcommandsharp.testcommandclass testcommandsharp, ref DataAccess.ParametricDataStruct parametricdata)
         {
@@ -81,17 +81,28 @@ namespace CfcNexTest.Tests
 
                 string deviceModelVersion = string.Empty;
                 string categoryName = "RSU_DEVICE_MODEL";
-                // Each download-set result overwrites retVal, so only the last lookup
-                // (RSU_OPERATOR) affects the returned code. A failed earlier lookup still lets the
-                // upload proceed.
+                // A failed device model, SIP or SoC lookup returns its error code at once; the
+                // RSU_OPERATOR result is kept in retVal and does not stop the upload.
                 retVal = (int)CfcTestUtilities.GetDownloadSetData(CurrentPhoneUnitData, CategoryColumnName, categoryName, VersionColumnName, CfcNexTestErrorCodes.DownloadSetIsMissingCategoryColumn, CfcNexTestErrorCodes.DownloadSetIsMissingCategoryColumnRSU_DEVICE_MODEL, ref parametricdata, out deviceModelVersion);
+                if (retVal != (int)CfcNexTestErrorCodes.Success)
+                {
+                    return retVal;
+                }
 
                 string sipVersion = string.Empty;
                 categoryName = "RSU_SIP";
                 retVal = (int)CfcTestUtilities.GetDownloadSetData(CurrentPhoneUnitData, CategoryColumnName, categoryName, VersionColumnName, CfcNexTestErrorCodes.DownloadSetIsMissingCategoryColumn, CfcNexTestErrorCodes.DownloadSetIsMissingCategoryColumnRSU_SIP, ref parametricdata, out sipVersion);
+                if (retVal != (int)CfcNexTestErrorCodes.Success)
+                {
+                    return retVal;
+                }
                 string socVersion = string.Empty;
                 categoryName = "RSU_SOC_MODEL";
                 retVal = (int)CfcTestUtilities.GetDownloadSetData(CurrentPhoneUnitData, CategoryColumnName, categoryName, VersionColumnName, CfcNexTestErrorCodes.DownloadSetIsMissingCategoryColumn, CfcNexTestErrorCodes.DownloadSetIsMissingCategoryColumnRSU_SOC_MODEL, ref parametricdata, out socVersion);
+                if (retVal != (int)CfcNexTestErrorCodes.Success)
+                {
+                    return retVal;
+                }
 
                 string operatorVersion = string.Empty;
                 categoryName = "RSU_OPERATOR";

@@ -24,8 +24,6 @@ namespace CfcNexTest.Tests
             TestSkipped = PreConditionAction.Skip
         }
 
-        private static readonly object _apklock = new object();
-
         private static string loggroup = MethodBase.GetCurrentMethod().DeclaringType.Name;
         private static string LogGroup
         {
@@ -77,6 +75,7 @@ namespace CfcNexTest.Tests
             string multipleResponseToken = null;
             string numberOfProcess = null;
             int processCount = 0;
+            bool apkLockTaken = false;
             try
             {
                 // Each mode sets three things: the command, the count key and the prefix for the
@@ -131,6 +130,7 @@ namespace CfcNexTest.Tests
                     UpdateTestProgress(portNumber, "waiting for APK lock");
                 }
                 Logger.LogMessage(LogGroup, methodname, "waiting for APK execute lock...", TraceEventType.Information, AddTimeToLogMessage);
+                System.Threading.Monitor.Enter(_apklock, ref apkLockTaken);
 
                 Logger.LogMessage(LogGroup, methodname, $"using IP Address {ipAddress} to connect APK", TraceEventType.Information, AddTimeToLogMessage);
                 if (UpdateTestProgress != null)
@@ -213,6 +213,10 @@ namespace CfcNexTest.Tests
             }
             finally
             {
+                if (apkLockTaken)
+                {
+                    System.Threading.Monitor.Exit(_apklock);
+                }
                 Logger.LogMessage(LogGroup, methodname, "exit...", TraceEventType.Information, AddTimeToLogMessage);
             }
             return nstatus;

@@ -18,10 +18,6 @@ namespace CfcNexTest.Tests
     [Test(Code = "VAPKDI", Name = "VERIFY_APK_DISABLED", Group = "APK", CqaGroup = "Cfc Verification", Description = "verifies a specific apk is disabled")]
     public class VerifyApkIsDisabled : BaseTest
     {
-        /// <summary>
-        /// Apk Connections can only have one connection at a time, so all tests must execute one at a time
-        /// </summary>
-        private static readonly object _apklock = new object();
 
         private static string loggroup = MethodBase.GetCurrentMethod().DeclaringType.Name;
         private static string LogGroup { get { return loggroup; } }
@@ -64,6 +60,7 @@ namespace CfcNexTest.Tests
 
 
             bool connected = false;
+            bool lockTaken = false;
             string SessionNumber = "Installed_apps";
             string NumberOfApplications = "0";
             try
@@ -90,12 +87,13 @@ namespace CfcNexTest.Tests
                 bool appNameFound = false;
 
 
-                // The lock object is never taken here, so runs on different ports are not kept
-                // apart by this code despite the progress text.
+                // The lock object is taken here, so runs on different ports are kept
+                // apart by this code as the progress text says.
                 if (UpdateTestProgress != null)
                     UpdateTestProgress(portNumber, "waiting for APK lock");
 
                 Logger.LogMessage(LogGroup, methodname, "waiting for APK execute lock...", TraceEventType.Information, AddTimeToLogMessage);
+                System.Threading.Monitor.Enter(_apklock, ref lockTaken);
                 Logger.LogMessage(LogGroup, methodname, string.Format("using IP Address {0} to connect APK", ipaddress), TraceEventType.Information, AddTimeToLogMessage);
 
                 if (UpdateTestProgress != null)
@@ -206,6 +204,8 @@ namespace CfcNexTest.Tests
             }
             finally
             {
+                if (lockTaken)
+                    System.Threading.Monitor.Exit(_apklock);
                 Logger.LogMessage(LogGroup, methodname, "exit...", TraceEventType.Information, AddTimeToLogMessage);
             }
             return returncode;

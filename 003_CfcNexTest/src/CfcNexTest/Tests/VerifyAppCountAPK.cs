@@ -27,8 +27,6 @@ namespace CfcNexTest.Tests
             TestSkipped = PreConditionAction.Skip
         }
 
-        private static readonly object _apklock = new object();
-
         /// <summary>
         /// The log group is the declaring type's name, so every log line from this test is grouped
         /// as "VerifyAppCountAPK".
@@ -130,6 +128,8 @@ namespace CfcNexTest.Tests
                     UpdateTestProgress(portNumber, "waiting for APK lock");
                 }
                 Logger.LogMessage(LogGroup, methodname, "waiting for APK execute lock...", TraceEventType.Information, AddTimeToLogMessage);
+                lock (_apklock)
+                {
 
                 Logger.LogMessage(LogGroup, methodname, $"using IP Address {ipAddress} to connect APK", TraceEventType.Information, AddTimeToLogMessage);
                 if (UpdateTestProgress != null)
@@ -152,6 +152,7 @@ namespace CfcNexTest.Tests
                 if (started)
                 {
                     new STOP(serviceName).Execute();
+                }
                 }
 
                 // This is an exact, case-sensitive string comparison, so a value such as "042"

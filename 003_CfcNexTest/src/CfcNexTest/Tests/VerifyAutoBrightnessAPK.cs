@@ -25,8 +25,6 @@ namespace CfcNexTest.Tests
             TestSkipped = PreConditionAction.Skip
         }
 
-        private static readonly object _apklock = new object();
-
         private static string loggroup = MethodBase.GetCurrentMethod().DeclaringType.Name;
         private static string LogGroup
         {
@@ -54,6 +52,7 @@ namespace CfcNexTest.Tests
             string commandWithTimeOut = $"TELL_PARAM_RX_TIMEOUT_MS={Internal_TimeoutIn_ms} ";
             string serviceName = "GetSettingsInfo";
             string responseValue = null;
+            bool lockTaken = false;
 
             try
             {
@@ -89,6 +88,7 @@ namespace CfcNexTest.Tests
                     UpdateTestProgress(portNumber, "waiting for APK lock");
                 }
                 Logger.LogMessage(LogGroup, methodname, "waiting for APK execute lock...", TraceEventType.Information, AddTimeToLogMessage);
+                System.Threading.Monitor.Enter(_apklock, ref lockTaken);
 
                 Logger.LogMessage(LogGroup, methodname, $"using IP Address {ipAddress} to connect APK", TraceEventType.Information, AddTimeToLogMessage);
                 if (UpdateTestProgress != null)
@@ -156,6 +156,10 @@ namespace CfcNexTest.Tests
             }
             finally
             {
+                if (lockTaken)
+                {
+                    System.Threading.Monitor.Exit(_apklock);
+                }
                 Logger.LogMessage(LogGroup, methodname, "exit...", TraceEventType.Information, AddTimeToLogMessage);
             }
             return nstatus;

@@ -535,8 +535,7 @@ namespace CfcNexTest.Tests
                             loopCount++;
                         }
                     } while (sw.ElapsedMilliseconds < PropertiesTimeoutInMilliSeconds && nRet != (int)CfcNexTestErrorCodes.NoError);
-                    // Timing out here is not an error by itself. The code below sets NoError
-                    // unless STOP fails.
+                    // A timeout is reported after STOP has been sent.
                     if (startActivity)
                     {
                         try
@@ -557,6 +556,13 @@ namespace CfcNexTest.Tests
                                 return nRet;
                             }
                         }
+                    }
+                    if (nRet != (int)CfcNexTestErrorCodes.NoError && !isNeed_ExecuteEnableBTMacAddress)
+                    {
+                        string strTimeout = string.Format("System property parameter is BT MAC_ADDRESS with Tell CMD {0} is timeout", apkCommand);
+                        Logger.LogMessage(LogGroup, methodname, strTimeout, TraceEventType.Error, AddTimeToLogMessage);
+                        parametricdata.ErrorMessage = strTimeout;
+                        return nRet;
                     }
                     // The result is set to pass here. When the fallback is needed, the line below
                     // overwrites it with the base test's result.

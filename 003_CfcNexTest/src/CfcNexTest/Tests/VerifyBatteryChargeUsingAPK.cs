@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.Reflection;
 using CfcNexTest.DataAccess;
 using PnPDeviceManagement;
@@ -141,8 +142,8 @@ namespace CfcNexTest.Tests
 
                 status = (int)CfcNexTestErrorCodes.TEST_PASS;
                 // A missing or non-numeric response throws here and ends as a general exception
-                // failure; parsing uses the current culture.
-                double batteryLevelValue = double.Parse(responseBatteryLevel);
+                // failure; parsing uses the invariant culture, as the phone sends a dotted decimal.
+                double batteryLevelValue = double.Parse(responseBatteryLevel, CultureInfo.InvariantCulture);
                 parametricdata.ResultReading = batteryLevelValue;
                 Logger.LogMessage(LogGroup, fnname, string.Format("battery charge read from device is {0}", batteryLevelValue), TraceEventType.Error, AddTimeToLogMessage);
                 // Values equal to either limit pass; with the defaults, 40 through 100 pass.

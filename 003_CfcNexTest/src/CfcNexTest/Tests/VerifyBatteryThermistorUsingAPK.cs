@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.Reflection;
 using CfcNexTest.DataAccess;
 using PnPDeviceManagement;
@@ -152,7 +153,7 @@ namespace CfcNexTest.Tests
                     return status;
                 }
 
-                double batteryTempValue = double.Parse(responseBatteryTemp);
+                double batteryTempValue = double.Parse(responseBatteryTemp, CultureInfo.InvariantCulture);
                 parametricdata.ResultReading = batteryTempValue;
                 Logger.LogMessage(LogGroup, fnname, string.Format("battery temp read from device is {0}", batteryTempValue), TraceEventType.Error, AddTimeToLogMessage);
                 // Both directions share one code; the message records which limit was crossed.

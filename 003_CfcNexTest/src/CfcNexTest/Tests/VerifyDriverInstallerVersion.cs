@@ -76,9 +76,9 @@ namespace CfcNexTest.Tests
                     }
                 }
 
-                // The comparison is culture-sensitive and done on strings, not on version numbers.
-                // For example, "1.10.0" compares below "1.9.0".
-                if (DriverVersion.ToUpper().CompareTo(SetProductAttributes.MinimumDeviceDriverVersion.ToUpper()) < 0)
+                // The comparison is done on version numbers when both strings parse as versions,
+                // and otherwise falls back to a culture-sensitive string comparison.
+                if (CompareVersions(DriverVersion, SetProductAttributes.MinimumDeviceDriverVersion) < 0)
                 {
                     string message = string.Format("Registry Driver Version {0} does not match Expected Minimum Version {1}", 
                         DriverVersion, SetProductAttributes.MinimumDeviceDriverVersion);
@@ -100,6 +100,16 @@ namespace CfcNexTest.Tests
             }
 
             return rc;
+        }
+
+        private static int CompareVersions(string installed, string minimum)
+        {
+            System.Version installedVersion, minimumVersion;
+            if (System.Version.TryParse(installed, out installedVersion) && System.Version.TryParse(minimum, out minimumVersion))
+            {
+                return installedVersion.CompareTo(minimumVersion);
+            }
+            return installed.ToUpper().CompareTo(minimum.ToUpper());
         }
     }
 }

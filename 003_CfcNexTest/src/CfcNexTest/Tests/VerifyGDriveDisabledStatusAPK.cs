@@ -8,8 +8,8 @@ using CfcNexTest.DataAccess;
 namespace CfcNexTest.Tests
 {
 	/// <summary>
-	/// Named as the disabled check, but it passes for any non-empty value other than "0" and fails
-	/// on "0" or an empty value.
+	/// Disabled check: it passes when the value is exactly "0" and fails on any other value or an
+	/// empty value.
 	/// </summary>
 	[Test(Code = "VGDAPK", Name = "VERIFY_GDRIVE_DISABLED_APK", Description = "Verify gdrive promo not enabled using APK command",
 		Group = "APK",
@@ -79,9 +79,9 @@ namespace CfcNexTest.Tests
 				catch (Exception) {
 				};
 
-				// The pass condition is value present and not exactly "0"; "0.0" or "00" would
-				// therefore pass.
-				if (!string.IsNullOrEmpty(GDriveValue) && !GDriveValue.ToLower().Equals("0")) {
+				// The pass condition is value present and exactly "0"; "0.0" or "00" would
+				// therefore fail.
+				if (!string.IsNullOrEmpty(GDriveValue) && GDriveValue.ToLower().Equals("0")) {
 					errorCode = GeneralErrorCodes.ERR_NONE;
 				}
 				else {

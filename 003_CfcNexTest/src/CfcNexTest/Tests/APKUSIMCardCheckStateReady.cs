@@ -94,6 +94,7 @@ namespace CfcNexTest.Tests
             string simstate = null;
             string simid = null;
 
+            bool apkLockTaken = false;
             // Every early return inside this try still passes through the finally below, so the
             // exit log line is always written.
             try
@@ -176,6 +177,7 @@ namespace CfcNexTest.Tests
                     "waiting for APK execute lock...",
                     TraceEventType.Information,
                     AddTimeToLogMessage);
+                System.Threading.Monitor.Enter(_apklock, ref apkLockTaken);
 
                 Logger.LogMessage(LogGroup, methodname,
                     String.Format("using IP Address {0} to connect APK", address),
@@ -364,6 +366,10 @@ namespace CfcNexTest.Tests
             }
             finally
             {
+                if (apkLockTaken)
+                {
+                    System.Threading.Monitor.Exit(_apklock);
+                }
                 Logger.LogMessage(LogGroup, methodname, "exit...", TraceEventType.Information, AddTimeToLogMessage);
             }
 

@@ -77,6 +77,7 @@ namespace CfcNexTest.Tests
             string simState = null;
             string simId = null;
 
+            bool apkLockTaken = false;
             try
             {
                 returnValue = (int)CfcTestUtilities.GetDownloadSetData(CurrentPhoneUnitData, "CATEGORY", "NUMBER_OF_USIM_CARDS", "VERSION",
@@ -124,6 +125,7 @@ namespace CfcNexTest.Tests
                     UpdateTestProgress(portNumber, @"waiting for APK lock");
 
                 Logger.LogMessage(LogGroup, LogMethod, "waiting for APK execute lock...", TraceEventType.Information, AddTimeToLogMessage);
+                System.Threading.Monitor.Enter(_apklock, ref apkLockTaken);
                 Logger.LogMessage(LogGroup, LogMethod, string.Format("using IP Address {0} to connect APK", ipAddress), TraceEventType.Information, AddTimeToLogMessage);
                 // Change the display to notify that we're actively doing something !!
 
@@ -278,6 +280,10 @@ namespace CfcNexTest.Tests
                     {
                         Logger.LogMessage(LogGroup, LogMethod, string.Format("STOP of APK client failed, Message {0}", stopEx.Message), TraceEventType.Error, AddTimeToLogMessage);
                     }
+                }
+                if (apkLockTaken)
+                {
+                    System.Threading.Monitor.Exit(_apklock);
                 }
 
                 Logger.LogMessage(LogGroup, LogMethod, "exit...", TraceEventType.Information, AddTimeToLogMessage);

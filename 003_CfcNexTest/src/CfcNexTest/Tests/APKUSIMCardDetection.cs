@@ -134,6 +134,7 @@ namespace CfcNexTest.Tests
             string[] ExpectOperator = null;
             string Exppponentid = string.Empty;
 
+            bool apkLockTaken = false;
             try
             {
                 //get sim cards present count from download set
@@ -235,6 +236,7 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(LogGroup, methodname,
                     "waiting for APK execute lock...",
                     TraceEventType.Information, AddTimeToLogMessage);
+                System.Threading.Monitor.Enter(_apklock, ref apkLockTaken);
 
                 //perpae the variables for operator checks
                 if (!string.IsNullOrEmpty(ExpectedSimOperatorName))
@@ -606,6 +608,10 @@ namespace CfcNexTest.Tests
             }
             finally
             {
+                if (apkLockTaken)
+                {
+                    System.Threading.Monitor.Exit(_apklock);
+                }
                 Logger.LogMessage(LogGroup, methodname, "exit...", TraceEventType.Information, AddTimeToLogMessage);
             }
 

@@ -135,6 +135,7 @@ namespace CfcNexTest.Tests
             string NfcActivityName = "NFC_TEST";
             string strRetrievedNfcSecureId = string.Empty;
 
+            bool apkLockTaken = false;
             try
             {
                 // -----------------------------------------------
@@ -204,6 +205,7 @@ namespace CfcNexTest.Tests
                 }
 
                 Logger.LogMessage(LogGroup, methodname, "waiting for APK execute lock...", TraceEventType.Information, AddTimeToLogMessage);
+                System.Threading.Monitor.Enter(_apklock, ref apkLockTaken);
                 Logger.LogMessage(LogGroup, methodname, String.Format("using IP Address {0} to connect APK", strIpAddress), TraceEventType.Information, AddTimeToLogMessage);
 
                 // -----------------------------------------------
@@ -422,6 +424,10 @@ namespace CfcNexTest.Tests
             }
             finally
             {
+                if (apkLockTaken)
+                {
+                    System.Threading.Monitor.Exit(_apklock);
+                }
                 Logger.LogMessage(LogGroup, methodname, "exit...", System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
             }
             return (status);

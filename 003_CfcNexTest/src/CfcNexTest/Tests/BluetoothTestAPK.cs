@@ -76,6 +76,7 @@ namespace CfcNexTest.Tests
 
             string msg = string.Empty;
 
+            bool apkLockTaken = false;
             try
             {
                 PnPDeviceInterface networkInterface =
@@ -117,6 +118,7 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(LogGroup, currentmethod,
                     "waiting for APK execute lock...",
                     TraceEventType.Information, AddTimeToLogMessage);
+                System.Threading.Monitor.Enter(_apklock, ref apkLockTaken);
                 Logger.LogMessage(LogGroup, currentmethod,
                     String.Format("using IP Address {0} to connect APK",
                         ipAddress),
@@ -236,6 +238,10 @@ namespace CfcNexTest.Tests
             }
             finally
             {
+                if (apkLockTaken)
+                {
+                    System.Threading.Monitor.Exit(_apklock);
+                }
                 Logger.LogMessage(LogGroup, currentmethod,
                     "exit...",
                     TraceEventType.Information, AddTimeToLogMessage);

@@ -142,6 +142,7 @@ namespace CfcNexTest.Tests
             String strPhoneReadValue = String.Empty;
             String strBizSystemData = String.Empty;
 
+            bool apkLockTaken = false;
             try
             {
                 // The handset is reached over the network interface bound to this port, and its IP
@@ -169,6 +170,7 @@ namespace CfcNexTest.Tests
                     UpdateTestProgress(portNumber, "waiting for APK lock");
 
                 Logger.LogMessage(LogGroup, methodName, "waiting for APK execute lock...", TraceEventType.Information, AddTimeToLogMessage);
+                System.Threading.Monitor.Enter(_apklock, ref apkLockTaken);
 
                 Logger.LogMessage(LogGroup, methodName, String.Format("using IP Address {0} to connect APK", IPAddress), TraceEventType.Information, AddTimeToLogMessage);
 
@@ -435,6 +437,10 @@ namespace CfcNexTest.Tests
             }
             finally
             {
+                if (apkLockTaken)
+                {
+                    System.Threading.Monitor.Exit(_apklock);
+                }
                 Logger.LogMessage(LogGroup, methodName, "exit...", TraceEventType.Information, AddTimeToLogMessage);
             }
 
@@ -636,6 +642,7 @@ namespace CfcNexTest.Tests
                 commandToSend = timeoutApkCommand + commandToSend;
             }
          
+            bool apkLockTaken = false;
             try
             {
                 PnPDeviceManagement.PnPDeviceInterface netInterface = global::testcommandsharp.testcommandclass.MyManager.FindInterfaceForDevice(portNumber, PnPDeviceManagement.InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK);
@@ -659,6 +666,7 @@ namespace CfcNexTest.Tests
                     UpdateTestProgress(portNumber, "waiting for APK lock");
 
                 Logger.LogMessage(LogGroup, methodName, "waiting for APK execute lock...", TraceEventType.Information, AddTimeToLogMessage);
+                System.Threading.Monitor.Enter(_apklock, ref apkLockTaken);
 
                 Logger.LogMessage(LogGroup, methodName, String.Format("using IP Address {0} to connect APK", IPAddress), TraceEventType.Information, AddTimeToLogMessage);
 
@@ -691,6 +699,10 @@ namespace CfcNexTest.Tests
             }
             finally
             {
+                if (apkLockTaken)
+                {
+                    System.Threading.Monitor.Exit(_apklock);
+                }
                 Logger.LogMessage(LogGroup, methodName, "exit...", TraceEventType.Information, AddTimeToLogMessage);
             }
 
@@ -782,6 +794,7 @@ namespace CfcNexTest.Tests
                 commandToSend = timeoutApkCommand + commandToSend;
             }
 
+            bool apkLockTaken = false;
             try
             {
                 PnPDeviceManagement.PnPDeviceInterface netInterface = global::testcommandsharp.testcommandclass.MyManager.FindInterfaceForDevice(portNumber, PnPDeviceManagement.InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK);
@@ -805,6 +818,7 @@ namespace CfcNexTest.Tests
                     UpdateTestProgress(portNumber, "waiting for APK lock");
 
                 Logger.LogMessage(LogGroup, methodName, "waiting for APK execute lock...", TraceEventType.Information, AddTimeToLogMessage);
+                System.Threading.Monitor.Enter(_apklock, ref apkLockTaken);
 
                 Logger.LogMessage(LogGroup, methodName, String.Format("using IP Address {0} to connect APK", IPAddress), TraceEventType.Information, AddTimeToLogMessage);
 
@@ -836,6 +850,10 @@ namespace CfcNexTest.Tests
             }
             finally
             {
+                if (apkLockTaken)
+                {
+                    System.Threading.Monitor.Exit(_apklock);
+                }
                 Logger.LogMessage(LogGroup, methodName, "exit...", TraceEventType.Information, AddTimeToLogMessage);
             }
 
@@ -943,6 +961,7 @@ namespace CfcNexTest.Tests
             // Initialised to null so the value is defined even when the method returns before the
             // TELL runs.
             String returnValue = null;
+            bool apkLockTaken = false;
             try
             {
                 PnPDeviceManagement.PnPDeviceInterface netInterface = global::testcommandsharp.testcommandclass.MyManager.FindInterfaceForDevice(portNumber, PnPDeviceManagement.InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK);
@@ -966,6 +985,7 @@ namespace CfcNexTest.Tests
                     UpdateTestProgress(portNumber, "waiting for APK lock");
 
                 Logger.LogMessage(LogGroup, methodName, "waiting for APK execute lock...", TraceEventType.Information, AddTimeToLogMessage);
+                System.Threading.Monitor.Enter(_apklock, ref apkLockTaken);
 
                 Logger.LogMessage(LogGroup, methodName,
                             String.Format("using IP Address {0} to connect APK", IPAddress),
@@ -1018,6 +1038,10 @@ namespace CfcNexTest.Tests
             }
             finally
             {
+                if (apkLockTaken)
+                {
+                    System.Threading.Monitor.Exit(_apklock);
+                }
                 Logger.LogMessage(LogGroup, methodName, "exit...", TraceEventType.Information, AddTimeToLogMessage);
             }
 

@@ -188,6 +188,7 @@ namespace CfcNexTest.Tests
             List<ProfileData> ProfileDataEnabledList = new List<ProfileData> { };
             List<ProfileData> profileDeletedList = new List<ProfileData> { };
   
+            bool apkLockTaken = false;
             try
             {
                 // Query version of profile delete list
@@ -309,6 +310,7 @@ namespace CfcNexTest.Tests
                     }
 
                     Logger.LogMessage(LogGroup, MethodName, "waiting for APK execute lock...", TraceEventType.Information, AddTimeToLogMessage);
+                    System.Threading.Monitor.Enter(_apklock, ref apkLockTaken);
 
                     Logger.LogMessage(LogGroup, MethodName, $"using IP Address {remoteDeviceIpAddr} to connect APK", TraceEventType.Information, AddTimeToLogMessage);
 
@@ -660,6 +662,10 @@ namespace CfcNexTest.Tests
             }
             finally
             {
+                if (apkLockTaken)
+                {
+                    System.Threading.Monitor.Exit(_apklock);
+                }
                 Logger.LogMessage(LogGroup, MethodName, "exit...", TraceEventType.Information, AddTimeToLogMessage);
             }
 

@@ -131,6 +131,7 @@ namespace CfcNexTest.Tests
             ProfileData profiledata = new ProfileData();
             List<ProfileData> profilelist = new List<ProfileData>();
 
+            bool apkLockTaken = false;
             try
             {
                 result = (int)CfcTestUtilities.GetDownloadSetData(
@@ -238,6 +239,7 @@ namespace CfcNexTest.Tests
 
                 Logger.LogMessage(LogGroup, MethodName, "waiting for APK execute lock...",
                     System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
+                System.Threading.Monitor.Enter(_apklock, ref apkLockTaken);
 
                 Logger.LogMessage(LogGroup, MethodName, string.Format("using IP Address {0} to connect APK", ipaddr),
                    System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
@@ -582,6 +584,10 @@ namespace CfcNexTest.Tests
             }
             finally
             {
+                if (apkLockTaken)
+                {
+                    System.Threading.Monitor.Exit(_apklock);
+                }
                 Logger.LogMessage(LogGroup, MethodName, "exit...", System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
             }
 

@@ -1193,6 +1193,7 @@ namespace CfcNexTest.Tests
             List<ProfileData> VerifiedProfileList = new List<ProfileData>();
 
 
+            bool apkLockTaken = false;
             try
             {
                 NumberOfMinimumProfiles = MinNumberOfRequiredProfle;
@@ -1249,6 +1250,7 @@ namespace CfcNexTest.Tests
                     UpdateTestProgress(portNumber, "waiting for APK lock");
                 }
                 Logger.LogMessage(LogGroup, MethodName, "waiting for APK execute lock...", TraceEventType.Information, Test.AddTimeToLogMessage);
+                System.Threading.Monitor.Enter(_apklock, ref apkLockTaken);
                 Logger.LogMessage(LogGroup, MethodName, string.Format("using IP Address {0} to connect APK", ipaddress), TraceEventType.Information, Test.AddTimeToLogMessage);
                 if (UpdateTestProgress != null)
                 {
@@ -1790,6 +1792,10 @@ namespace CfcNexTest.Tests
             }
             finally
             {
+                if (apkLockTaken)
+                {
+                    System.Threading.Monitor.Exit(_apklock);
+                }
                 Logger.LogMessage(LogGroup, MethodName, "exit...", TraceEventType.Information, Test.AddTimeToLogMessage);
             }
             return Status;

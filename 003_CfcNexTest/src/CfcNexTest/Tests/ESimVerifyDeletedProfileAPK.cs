@@ -748,6 +748,7 @@ namespace CfcNexTest.Tests
             ProfileData data1 = new ProfileData();
             List<ProfileData> profiles = new List<ProfileData>();
             List<ProfileData> deletedprofilelist = new List<ProfileData>();
+            bool apkLockTaken = false;
             try
             {
                 // The recipe minimum is copied into the field that ReadESimProfileList compares
@@ -782,6 +783,7 @@ namespace CfcNexTest.Tests
                 if (UpdateTestProgress != null) UpdateTestProgress(portNumber, "waiting for APK lock");
 
                 Logger.LogMessage(LogGroup, CurrentMethodName, "waiting for APK execute lock...", TraceEventType.Information, AddTimeToLogMessage);
+                System.Threading.Monitor.Enter(_apklock, ref apkLockTaken);
 
                 Logger.LogMessage(LogGroup, CurrentMethodName, string.Format("using IP Address {0} to connect APK", strHostIP), TraceEventType.Information, AddTimeToLogMessage);
 
@@ -894,6 +896,10 @@ namespace CfcNexTest.Tests
             }
             finally
             {
+                if (apkLockTaken)
+                {
+                    System.Threading.Monitor.Exit(_apklock);
+                }
                 Logger.LogMessage(LogGroup, CurrentMethodName, "exit...", TraceEventType.Information, AddTimeToLogMessage);
             }
         }

@@ -78,6 +78,7 @@ namespace CfcNexTest.Tests
 			string expectedProfileName = string.Empty;
 			List<ProfileData> enabledProfiles = new List<ProfileData>();
 			List<ProfileData> allProfiles = new List<ProfileData>();
+			bool apkLockTaken = false;
 			try
 			{
 				// Each lookup below returns early with its own nonzero status. Nothing has been
@@ -123,6 +124,7 @@ namespace CfcNexTest.Tests
 					UpdateTestProgress(portNumber, "waiting for APK lock");
 				}
 				BaseTest.Logger.LogMessage(LogGroup, name, "waiting for APK execute lock...", System.Diagnostics.TraceEventType.Information, BaseTest.AddTimeToLogMessage);
+				System.Threading.Monitor.Enter(_apklock, ref apkLockTaken);
 				BaseTest.Logger.LogMessage(LogGroup, name, $"using IP Address {ipAddress} to connect APK", System.Diagnostics.TraceEventType.Information, BaseTest.AddTimeToLogMessage);
 				if (UpdateTestProgress != null)
 				{
@@ -317,6 +319,10 @@ namespace CfcNexTest.Tests
 			}
 			finally
 			{
+				if (apkLockTaken)
+				{
+					System.Threading.Monitor.Exit(_apklock);
+				}
 				BaseTest.Logger.LogMessage(LogGroup, name, "exit...", System.Diagnostics.TraceEventType.Information, BaseTest.AddTimeToLogMessage);
 			}
 			return status;

@@ -80,6 +80,7 @@ namespace CfcNexTest.Tests
 
             bool HasDeviceResource = false;
             string response = null;
+            bool apkLockTaken = false;
             try
             {
                 //
@@ -104,6 +105,7 @@ namespace CfcNexTest.Tests
                 string IPAddress = found.NetworkConfiguration.IPAddress;
                 if (UpdateTestProgress != null) UpdateTestProgress((int)(portNumber), "waiting for APK lock");
                 Logger.LogMessage(LogGroup, methodName, "waiting for APK execute lock...", TraceEventType.Information, AddTimeToLogMessage);
+                System.Threading.Monitor.Enter(_apklock, ref apkLockTaken);
                 Logger.LogMessage(LogGroup, methodName, string.Format("using IP Address {0} to connect APK", IPAddress), TraceEventType.Information, CfcNexTest.Tests.BaseTest.AddTimeToLogMessage);
                 if (UpdateTestProgress != null) UpdateTestProgress((int)(portNumber), "executing APK test");
                 Pritatro.AndroidInterface.AndroidAPI.SetConnectTimeout(Connect_TimeoutIn_ms);
@@ -179,6 +181,10 @@ namespace CfcNexTest.Tests
             }
             finally
             {
+                if (apkLockTaken)
+                {
+                    System.Threading.Monitor.Exit(_apklock);
+                }
                 Logger.LogMessage(LogGroup, methodName, "exit...", TraceEventType.Information, CfcNexTest.Tests.BaseTest.AddTimeToLogMessage);
             }
 

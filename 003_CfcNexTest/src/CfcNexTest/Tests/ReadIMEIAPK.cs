@@ -64,6 +64,7 @@ namespace CfcNexTest.Tests
             string apk = "VERSION";
             string imei = null;
             IMEI = null;
+            bool apkLockTaken = false;
             try
             {
                 PnPDeviceManagement.PnPDeviceInterface pdi = testcommandclass.MyManager.FindInterfaceForDevice(portNumber, InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK);
@@ -94,6 +95,7 @@ namespace CfcNexTest.Tests
                     UpdateTestProgress(portNumber, "waiting for APK lock");
                 }
                 Logger.LogMessage(LogGroup, MethodName, "waiting for APK execute lock...", TraceEventType.Information, AddTimeToLogMessage);
+                System.Threading.Monitor.Enter(_apklock, ref apkLockTaken);
                 Logger.LogMessage(LogGroup, MethodName, string.Format("using IP Address {0} to connect APK", ipAddress), TraceEventType.Information, AddTimeToLogMessage);
                 if (UpdateTestProgress != null)
                 {
@@ -138,6 +140,10 @@ namespace CfcNexTest.Tests
             }
             finally
             {
+                if (apkLockTaken)
+                {
+                    System.Threading.Monitor.Exit(_apklock);
+                }
                 // IMEI is inherited state and is cleared at the start of this Execute, so
                 // after an early failure no value is published from a previous run.
                 CurrentPhoneIdentifiers.PhoneImei = IMEI;

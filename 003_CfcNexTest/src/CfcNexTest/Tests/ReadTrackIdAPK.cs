@@ -75,6 +75,7 @@ namespace CfcNexTest.Tests
             // identifiers, even on failure.
             TrackId = string.Empty;
 
+            bool apkLockTaken = false;
             try
             {
                 const InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE networkInterfaceType =
@@ -116,6 +117,7 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(LogGroup, currentmethod,
                     "waiting for APK execute lock...",
                     TraceEventType.Information, AddTimeToLogMessage);
+                System.Threading.Monitor.Enter(_apklock, ref apkLockTaken);
                 Logger.LogMessage(LogGroup, currentmethod,
                     string.Format("using IP Address {0} to connect APK",
                         ipAddress),
@@ -226,6 +228,10 @@ namespace CfcNexTest.Tests
             }
             finally
             {
+                if (apkLockTaken)
+                {
+                    System.Threading.Monitor.Exit(_apklock);
+                }
                 // Runs on every exit path. The scanned id is filled from the phone only when
                 // nothing was scanned, and an existing scan is never overwritten.
                 CurrentPhoneIdentifiers.PhoneTrackId = TrackId;

@@ -59,6 +59,7 @@ namespace CfcNexTest.Tests
             Logger.LogMessage(LogGroup, MethodName, "enter...", System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
 
             int result = (int)CfcNexTestErrorCodes.Passed;
+            bool apkLockTaken = false;
             try
             {
 
@@ -84,6 +85,7 @@ namespace CfcNexTest.Tests
 
                 Logger.LogMessage(LogGroup, MethodName, "waiting for APK execute lock...",
                     System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
+                System.Threading.Monitor.Enter(_apklock, ref apkLockTaken);
 
                 Logger.LogMessage(LogGroup, MethodName, string.Format("using IP Address {0} to connect APK", ipaddr),
                    System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
@@ -131,6 +133,10 @@ namespace CfcNexTest.Tests
             }
             finally
             {
+                if (apkLockTaken)
+                {
+                    System.Threading.Monitor.Exit(_apklock);
+                }
                 Logger.LogMessage(LogGroup, MethodName, "exit...", System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
             }
 

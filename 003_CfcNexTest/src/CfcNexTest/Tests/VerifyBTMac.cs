@@ -159,6 +159,7 @@ namespace CfcNexTest.Tests
                     UpdateTestProgress(portNumber, "waiting for APK lock");
                 }
 
+                lock (_apklock)
                   {
                     Logger.LogMessage(LogGroup, methodname, "waiting for APK execute lock...", TraceEventType.Information,
                         AddTimeToLogMessage);
@@ -459,6 +460,7 @@ namespace CfcNexTest.Tests
                     UpdateTestProgress(portNumber, "waiting for APK lock");
                 }
 
+                lock (_apklock)
                   {
                     Logger.LogMessage(LogGroup, methodname, "waiting for APK execute lock...", TraceEventType.Information,
                         AddTimeToLogMessage);
@@ -745,6 +747,7 @@ namespace CfcNexTest.Tests
                     UpdateTestProgress(portNumber, "waiting for APK lock");
                 }
 
+                lock (_apklock)
                   {
                     Logger.LogMessage(LogGroup, methodname, "waiting for APK execute lock...", TraceEventType.Information,
                         AddTimeToLogMessage);

@@ -87,6 +87,7 @@ namespace CfcNexTest.Tests
                 data = timeout_command + data;
             }
             bool startCommandCalled = false;
+            bool apkLockTaken = false;
             try
             {
                 // get connection
@@ -115,6 +116,7 @@ namespace CfcNexTest.Tests
                     UpdateTestProgress(portNumber, "waiting for APK lock");
                 }
                 Logger.LogMessage(LogGroup, fnname, "waiting for APK execute lock...", TraceEventType.Information, AddTimeToLogMessage);
+                System.Threading.Monitor.Enter(_apklock, ref apkLockTaken);
                 Logger.LogMessage(LogGroup, fnname, string.Format("using IP Address {0} to connect APK", connectIPAddress), TraceEventType.Information, AddTimeToLogMessage);
                 if (UpdateTestProgress != null)
                 {
@@ -166,6 +168,10 @@ namespace CfcNexTest.Tests
             }
             finally
             {
+                if (apkLockTaken)
+                {
+                    System.Threading.Monitor.Exit(_apklock);
+                }
                 Logger.LogMessage(LogGroup, fnname, "exit...", TraceEventType.Information, AddTimeToLogMessage);
             }
 

@@ -88,6 +88,7 @@ namespace CfcNexTest.Tests
             }
             bool startCommandCalled = false;
             string responseBatteryTemp = null;
+            bool apkLockTaken = false;
             try
             {
                 // get connection
@@ -116,6 +117,7 @@ namespace CfcNexTest.Tests
                     UpdateTestProgress(portNumber, "waiting for APK lock");
                 }
                 Logger.LogMessage(LogGroup, fnname, "waiting for APK execute lock...", TraceEventType.Information, AddTimeToLogMessage);
+                System.Threading.Monitor.Enter(_apklock, ref apkLockTaken);
                 Logger.LogMessage(LogGroup, fnname, string.Format("using IP Address {0} to connect APK", connectIPAddress), TraceEventType.Information, AddTimeToLogMessage);
                 if (UpdateTestProgress != null)
                 {
@@ -185,6 +187,10 @@ namespace CfcNexTest.Tests
             }
             finally
             {
+                if (apkLockTaken)
+                {
+                    System.Threading.Monitor.Exit(_apklock);
+                }
                 Logger.LogMessage(LogGroup, fnname, "exit...", TraceEventType.Information, AddTimeToLogMessage);
             }
 

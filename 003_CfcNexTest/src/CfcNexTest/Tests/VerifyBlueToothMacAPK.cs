@@ -93,6 +93,7 @@ namespace CfcNexTest.Tests
 
             string utagName = "ULMA1";
 
+            bool apkLockTaken = false;
             try
             {
                 //
@@ -117,6 +118,7 @@ namespace CfcNexTest.Tests
                 string IPAddress = found.NetworkConfiguration.IPAddress;
                 if (UpdateTestProgress != null) UpdateTestProgress((int)(portNumber), "waiting for APK lock");
                 Logger.LogMessage(LogGroup, methodName, "waiting for APK execute lock...", TraceEventType.Information, AddTimeToLogMessage);
+                System.Threading.Monitor.Enter(_apklock, ref apkLockTaken);
                 Logger.LogMessage(LogGroup, methodName, string.Format("using IP Address {0} to connect APK", IPAddress), TraceEventType.Information, AddTimeToLogMessage);
                 if (UpdateTestProgress != null) UpdateTestProgress((int)(portNumber), "executing APK test");
                 Pritatro.AndroidInterface.AndroidAPI.SetConnectTimeout(Connect_TimeoutIn_ms);
@@ -210,6 +212,10 @@ namespace CfcNexTest.Tests
             }
             finally
             {
+                if (apkLockTaken)
+                {
+                    System.Threading.Monitor.Exit(_apklock);
+                }
                 Logger.LogMessage(LogGroup, methodName, "exit...", TraceEventType.Information, AddTimeToLogMessage);
             }
 

@@ -85,6 +85,7 @@ namespace CfcNexTest.Tests
 
 				Logger.LogMessage(LogGroup, methodname, "waiting for APK execute lock...", System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
 				Logger.LogMessage(LogGroup, methodname, string.Format("using IP Address {0} to connect APK", ipaddress), System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
+				lock (_apklock) {
 
 					if (UpdateTestProgress != null) {
 						UpdateTestProgress(portNumber, "executing APK test");
@@ -117,6 +118,7 @@ namespace CfcNexTest.Tests
 					}
 					catch (Exception) {
 					}  // never mind
+				}
 				}
 
 				errorCode = GeneralErrorCodes.ERR_NONE;

@@ -89,6 +89,7 @@ namespace CfcNexTest.Tests
 
             string tempDataResult = String.Empty;
 
+            bool apkLockTaken = false;
             try
             {
                 // get ip address only for connection to APK
@@ -121,6 +122,7 @@ namespace CfcNexTest.Tests
 
                 Logger.LogMessage(LogGroup, methodName, "waiting for APK execute lock...",
                                       TraceEventType.Information, AddTimeToLogMessage);
+                System.Threading.Monitor.Enter(_apklock, ref apkLockTaken);
                 Logger.LogMessage(LogGroup, methodName, "using IP Address " + ipAddress + " to connect APK",
                                       TraceEventType.Information, AddTimeToLogMessage);
 
@@ -198,6 +200,10 @@ namespace CfcNexTest.Tests
             }
             finally
             {
+                if (apkLockTaken)
+                {
+                    System.Threading.Monitor.Exit(_apklock);
+                }
                 Logger.LogMessage(LogGroup, methodName, "exit...", TraceEventType.Information, AddTimeToLogMessage);
             }
 

@@ -83,6 +83,7 @@ namespace CfcNexTest.Tests
             string BusinessMacAddress = string.Empty;
             string message;
          
+            bool apkLockTaken = false;
             try
             {
                 //
@@ -107,6 +108,7 @@ namespace CfcNexTest.Tests
                 string IPAddress = found.NetworkConfiguration.IPAddress;
                 if (UpdateTestProgress != null) UpdateTestProgress((int)(portNumber), "waiting for APK lock");
                 Logger.LogMessage(LogGroup, methodName, "waiting for APK execute lock...", TraceEventType.Information, AddTimeToLogMessage);
+                System.Threading.Monitor.Enter(_apklock, ref apkLockTaken);
                 Logger.LogMessage(LogGroup, methodName, string.Format("using IP Address {0} to connect APK", IPAddress), TraceEventType.Information, AddTimeToLogMessage);
                 if (UpdateTestProgress != null) UpdateTestProgress((int)(portNumber), "executing APK test");
                 Pritatro.AndroidInterface.AndroidAPI.SetConnectTimeout(Connect_TimeoutIn_ms);
@@ -215,6 +217,10 @@ namespace CfcNexTest.Tests
             }
             finally
             {
+                if (apkLockTaken)
+                {
+                    System.Threading.Monitor.Exit(_apklock);
+                }
                 Logger.LogMessage(LogGroup, methodName, "exit...", TraceEventType.Information, AddTimeToLogMessage);
             }
 

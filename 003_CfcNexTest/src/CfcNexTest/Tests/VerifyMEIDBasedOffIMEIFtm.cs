@@ -82,11 +82,18 @@ namespace CfcNexTest.Tests
                 {
                     retValue = (int)CfcNexTestErrorCodes.Pass;
                 }
-                else
+                else if (CfcTestUtilities.IsDefaultImei(IMEI))
                 {
                     formattedErrorString = string.Format("phone value {0} is default value(00000001123456,00000000000000)", IMEI);
                     Logger.LogMessage(LogGroup, MethodName, formattedErrorString, TraceEventType.Error, AddTimeToLogMessage);
                     retValue = (int)CfcNexTestErrorCodes.MeidIsNotDefault;
+                    parametricdata.ErrorMessage = formattedErrorString;
+                }
+                else
+                {
+                    formattedErrorString = string.Format("phone value {0} does not match value from business system for {1} {2}", IMEI, FIELDNAME, businessMeidValue);
+                    Logger.LogMessage(LogGroup, MethodName, formattedErrorString, TraceEventType.Error, AddTimeToLogMessage);
+                    retValue = (int)CfcNexTestErrorCodes.GenericError;
                     parametricdata.ErrorMessage = formattedErrorString;
                 }
             }

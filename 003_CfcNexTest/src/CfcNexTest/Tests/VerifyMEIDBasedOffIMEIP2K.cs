@@ -80,11 +80,18 @@ namespace CfcNexTest.Tests
                 {
                     retValue = (int)CfcNexTestErrorCodes.NoError; ;
                 }
-                else
+                else if (CfcTestUtilities.IsDefaultImei(this.IMEI))
                 {
                     errorMessage = string.Format("phone value {0} is default value(00000001123456,00000000000000)", IMEI);
                     Logger.LogMessage(LogGroup, MethodName, errorMessage, TraceEventType.Error, AddTimeToLogMessage);
                     retValue = (int)CfcNexTestErrorCodes.DefaultImeiReturned;
+                    parametricdata.ErrorMessage = errorMessage;
+                }
+                else
+                {
+                    errorMessage = string.Format("phone value {0} does not match value from business system for {1} {2}", IMEI, unitDataSetFieldName, MEIDBasedOffIMEI);
+                    Logger.LogMessage(LogGroup, MethodName, errorMessage, TraceEventType.Error, AddTimeToLogMessage);
+                    retValue = (int)CfcNexTestErrorCodes.GenericError;
                     parametricdata.ErrorMessage = errorMessage;
                 }
             }

@@ -94,6 +94,8 @@ namespace CfcNexTest.Tests
             string resultMessage = String.Empty;
 
             testcommandclass apkNxpCommand = new testcommandclass();
+            string ipAddress = String.Empty;
+            bool apkLockTaken = false;
 
             try
             {
@@ -114,7 +116,7 @@ namespace CfcNexTest.Tests
                     Logger.LogMessage(LogGroup, methodName, parametricdata.ErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
                     return returnCode;
                 }
-                string ipAddress = apkNetworkIf.NetworkConfiguration.IPAddress;
+                ipAddress = apkNetworkIf.NetworkConfiguration.IPAddress;
 
                 int attempts = 0;  // 18jan18 new attempt to loop on failed amp
                 // Each attempt reconnects and restarts the tone. An attempt ends the loop with a
@@ -138,6 +140,10 @@ namespace CfcNexTest.Tests
 
                 Logger.LogMessage(LogGroup, methodName, "waiting for APK execute lock...",
                                       TraceEventType.Information, AddTimeToLogMessage);
+                if (!apkLockTaken)
+                {
+                    System.Threading.Monitor.Enter(_apklock, ref apkLockTaken);
+                }
                 Logger.LogMessage(LogGroup, methodName, "using IP Address " + ipAddress + " to connect APK",
                                       TraceEventType.Information, AddTimeToLogMessage);
 
@@ -223,9 +229,9 @@ namespace CfcNexTest.Tests
                         byte adcChar7 = Convert.ToByte(adc_data.Substring(4, 1), 16);
                         resultMessage = "NXP AMP substring " + adc_data.Substring(4, 4) + ": nibble for bit 11 " + adc_data.Substring(5, 1) + " nibble for bit 12 " + adc_data.Substring(4, 1);
 
-                        // The nibble is 0-15, so masking with 0x80 always gives zero and
-                        // ampBrokeOut is always set true here.
-                        if ((adcChar8 & 0x80) == 0)
+                        // Bit 11 is the high bit (0x8) of hex character 5; ampBrokeOut is set
+                        // when that bit is clear.
+                        if ((adcChar8 & 0x08) == 0)
                         {
                             ampBrokeOut = true;
                         }
@@ -395,6 +401,7 @@ namespace CfcNexTest.Tests
                     STOP mySTOP = new STOP(myFeature);
 
                     mySTOP.Execute();
+                    tone_playing = false;
                 }
                 catch (Exception)
                 {
@@ -423,6 +430,23 @@ namespace CfcNexTest.Tests
             }
             finally
             {
+                if (tone_playing)
+                {
+                    try
+                    {
+                        Pritatro.AndroidInterface.AndroidAPI.SetConnectTimeout(Connect_TimeoutIn_ms);
+                        Pritatro.AndroidInterface.AndroidAPI.ConnectToDevice(ipAddress);
+                        STOP mySTOP = new STOP(myFeature);
+                        mySTOP.Execute();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+                if (apkLockTaken)
+                {
+                    System.Threading.Monitor.Exit(_apklock);
+                }
                 Logger.LogMessage(LogGroup, methodName, "exit...", TraceEventType.Information, AddTimeToLogMessage);
             }
 

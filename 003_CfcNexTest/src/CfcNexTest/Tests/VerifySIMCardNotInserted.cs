@@ -129,9 +129,8 @@ namespace CfcNexTest.Tests
                     else
                     {
                         // A raw phone status is stored as the return code, but execution carries
-                        // on: deregistering still happens, and the cardscount check at the end
-                        // overwrites this value, so a failed detect with no apps counted returns
-                        // 0.
+                        // on: deregistering still happens, and this value is returned after it
+                        // instead of the card result.
                         returnCode = (int)usimdetectcmd.cmd_status;
                         BaseTest.Logger.LogMessage(LogGroup, methodName, String.Format("ftm test command return fail code {0}", usimdetectcmd.cmd_status.ToString()), TraceEventType.Error, AddTimeToLogMessage);
                     }
@@ -151,6 +150,11 @@ namespace CfcNexTest.Tests
                         TraceEventType.Error, AddTimeToLogMessage);
                         returnCode = (int)CfcNexTestErrorCodes.ERR_FTM_UIM_DEREGISTER_CMD_NOT_SUCCESS;
                         parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), returnCode);
+                        return returnCode;
+                    }
+
+                    if (returnCode != 0)
+                    {
                         return returnCode;
                     }
 

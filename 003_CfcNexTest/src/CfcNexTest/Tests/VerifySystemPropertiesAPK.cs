@@ -97,6 +97,7 @@ namespace CfcNexTest.Tests
             string expectedResult = String.Empty;
 
 
+            bool apkLockTaken = false;
             try
             {
                 // get ip address only for connection to APK
@@ -128,6 +129,7 @@ namespace CfcNexTest.Tests
 
                 Logger.LogMessage(LogGroup, methodName, "waiting for APK execute lock...",
                                       TraceEventType.Information, AddTimeToLogMessage);
+                System.Threading.Monitor.Enter(_apklock, ref apkLockTaken);
                 Logger.LogMessage(LogGroup, methodName, "using IP Address " + ipAddress + " to connect APK",
                                       TraceEventType.Information, AddTimeToLogMessage);
 
@@ -238,6 +240,10 @@ namespace CfcNexTest.Tests
                         }
                         counter++;
                     } while ((myStopwatch.ElapsedMilliseconds < PropertiesTimeoutInMilliSeconds) && returnCode != (int)CfcNexTestErrorCodes.Success);
+                    if (returnCode != (int)CfcNexTestErrorCodes.Success)
+                    {
+                        break;
+                    }
                 } //foreach
                 if (startStopAPK == true)
                 {
@@ -260,9 +266,8 @@ namespace CfcNexTest.Tests
                         }
                     }
                 }
-                // Success is forced here, so an unrecognised property that timed out still ends in
-                // a pass.
-                returnCode = (int)CfcNexTestErrorCodes.Success;
+                // returnCode keeps the outcome of the property checks, so an unrecognised property
+                // that timed out ends in a failure.
             }
             catch (TestCommandException testcommandExcept)
             {
@@ -280,6 +285,10 @@ namespace CfcNexTest.Tests
             }
             finally
             {
+                if (apkLockTaken)
+                {
+                    System.Threading.Monitor.Exit(_apklock);
+                }
                 Logger.LogMessage(LogGroup, methodName, "exit...", TraceEventType.Information, AddTimeToLogMessage);
             }
 

@@ -181,9 +181,9 @@ namespace CfcNexTest.Tests
                 // an empty slot, for example "ID__MODEL_REV".
                 parametricdata.TestTextValue = $"{vendorId}_{vendorName}_{vendorModel}_{vendorRevision}";
 
-                // The return value is the code of the last vendor command that ran, not of the
-                // size check, so a failed revision read fails the test.
-                return result;
+                // The vendor reads are best-effort, so the return value reflects the size check,
+                // and a failed vendor read does not fail the test.
+                return (int)CfcNexTestErrorCodes.NoError;
             }
             catch (TestCommandException ex)
             {

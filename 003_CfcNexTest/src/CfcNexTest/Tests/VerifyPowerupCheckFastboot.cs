@@ -67,9 +67,11 @@ namespace CfcNexTest.Tests
 
             try
             {
-                // The base step reads the UTAG into CommandResponse. Its return code is replaced
-                // below, so the outcome depends only on the value read.
+                // The base step reads the UTAG into CommandResponse. A nonzero return code is
+                // passed on; otherwise it is replaced below by the check of the value read.
                 iRetVal = base.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
+                if (iRetVal != 0)
+                    return iRetVal;
 
                 // Only an exactly empty response passes. Any text, even whitespace, counts as a
                 // powerup check that is still set.

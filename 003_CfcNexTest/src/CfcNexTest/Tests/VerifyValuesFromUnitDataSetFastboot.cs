@@ -94,9 +94,11 @@ namespace CfcNexTest.Tests
                 // the log alone.
                 BaseTest.Logger.LogMessage(LogGroup, logMethodName, string.Format("value from business system for {0} is {1}",fieldName, businessSystemValue), TraceEventType.Information, BaseTest.AddTimeToLogMessage);
                 
-                // The base step fills CommandResponse. Its return code is replaced by the
-                // comparison result below.
+                // The base step fills CommandResponse. A nonzero return code is passed on;
+                // otherwise it is replaced by the comparison result below.
                 iRetVal = base.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
+                if (iRetVal != 0)
+                    return iRetVal;
 
                 // This is an exact, case-sensitive comparison. For example, "ab12" against "AB12"
                 // fails.

@@ -351,6 +351,7 @@ namespace CfcNexTest.Tests
 
             // local variables
             bool startCommandIssued = false;
+            bool apkLockTaken = false;
 			string apkParameterName = "VERSION";
 			// Cleared first so that a failed run never leaves an older value for callers such as
 			// VerifyBPVersionAPK to read.
@@ -394,6 +395,7 @@ namespace CfcNexTest.Tests
 					UpdateTestProgress(portNumber, "waiting for APK lock");
 				}
 				Logger.LogMessage(LogGroup, methodName, "waiting for APK execute lock...", TraceEventType.Information, AddTimeToLogMessage);
+				System.Threading.Monitor.Enter(_apklock, ref apkLockTaken);
 				Logger.LogMessage(LogGroup, methodName, string.Format("using IP Address {0} to connect APK", device_ip_address), TraceEventType.Information, AddTimeToLogMessage);
 
 				if (UpdateTestProgress != null)
@@ -447,6 +449,10 @@ namespace CfcNexTest.Tests
             }
             finally
             {
+                if (apkLockTaken)
+                {
+                    System.Threading.Monitor.Exit(_apklock);
+                }
                 Logger.LogMessage(LogGroup, methodName, "exit...", TraceEventType.Information, AddTimeToLogMessage);
             }
 

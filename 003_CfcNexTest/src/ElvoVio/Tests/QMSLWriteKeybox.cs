@@ -342,6 +342,8 @@ namespace ElvoVio.Tests
                 }
 
                 //Send second question and parse its response
+                recvLength = 16;
+                Array.Clear(ResponseReceived, 0, ResponseReceived.Length);
                 QMSLStatus = QMSL.QLIB_SendSync(diagckt, (short)sendPhoneBytes_2.Length, sendPhoneBytes_2, ref recvLength, ResponseReceived, responseTimeOutInMilliSeconds); //Send second question to phone to write keybox
 
                 //add debug log
@@ -352,7 +354,7 @@ namespace ElvoVio.Tests
                 BaseTest.Logger.LogMessage(LogGroup, methodName, String.Format("QLIB_SendSync return: {0}", QMSLStatus),
                         System.Diagnostics.TraceEventType.Information, BaseTest.AddTimeToLogMessage);
 
-                if (QMSLStatus == 1)
+                if (QMSLStatus == 1 && recvLength > 10)
                 {
                     if (ResponseReceived[10] == 0x30) //phone is litter endian,response is 00000000...0x30 is '0'
                     {
@@ -404,6 +406,8 @@ namespace ElvoVio.Tests
                     System.Diagnostics.TraceEventType.Information, BaseTest.AddTimeToLogMessage);
                 // The pause gives the phone time between the final write and the install request.
                 Thread.Sleep(SleepTimeBetweenWriteAndInstall);
+                recvLength = 16;
+                Array.Clear(ResponseReceived, 0, ResponseReceived.Length);
                 QMSLStatus = QMSL.QLIB_SendSync(diagckt, (short)sendPhoneBytes_install.Length, sendPhoneBytes_install, ref recvLength, ResponseReceived, responseTimeOutInMilliSeconds); //Send install command to phone
 
                 //add debug log                
@@ -414,7 +418,7 @@ namespace ElvoVio.Tests
                 BaseTest.Logger.LogMessage(LogGroup, methodName, String.Format("QLIB_SendSync return: {0}", QMSLStatus),
                     System.Diagnostics.TraceEventType.Information, BaseTest.AddTimeToLogMessage);
 
-                if (QMSLStatus == 1)
+                if (QMSLStatus == 1 && recvLength > 10)
                 {
                     // Same reply rule as for the writes: '0' at byte 10 passes, otherwise bytes
                     // 6..9 hold the code.

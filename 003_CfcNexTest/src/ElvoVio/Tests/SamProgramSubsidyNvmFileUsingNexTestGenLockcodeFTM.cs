@@ -666,10 +666,10 @@ namespace ElvoVio.Tests
 								return result; // subsidy lock not done
 							}
 
-							// IndexOf returns 0 when the response starts with "OK", so only an
-							// "OK" after the first character counts as success; a reply that
-							// begins with "OK" falls into the failure branch.
-							if (ResponseAtCommand.IndexOf("OK") > 0)
+							// IndexOf returns 0 when the response starts with "OK", so an "OK"
+							// at any position, including the first character, counts as
+							// success.
+							if (ResponseAtCommand.IndexOf("OK") >= 0)
 							{
 								result = UpLoadThePassCode(lockcode2, ref parametricdata);
 								if (result != 0)

@@ -75,13 +75,13 @@ namespace CfcNexTest.Tests
                         return status;
                     }
 
-                    // A device-side error is reported with the transport status, which is OK at
-                    // this point, so the caller gets OK while the failure reason is set.
+                    // A device-side error is returned as its own code, since the transport status
+                    // is OK at this point.
                     if (localGetMaskRequest.ErrorCode != (int)CfcNexTestErrorCodes.OK)
                     {
                         Logger.LogMessage(LogGroup, step, String.Format("ftm test command GetMaskRequest returned fail code {0}", localGetMaskRequest.ErrorCode), TraceEventType.Error, AddTimeToLogMessage);
                         parametricdata.ErrorMessage = String.Format("ftm test command GetMaskRequest returned nstatus of {0}", localGetMaskRequest.ErrorCode);
-                        return status;
+                        return (int)localGetMaskRequest.ErrorCode;
                     }
 
                     localSetMaskRequest.Pad = 0;
@@ -107,9 +107,8 @@ namespace CfcNexTest.Tests
                     {
                         Logger.LogMessage(LogGroup, step, String.Format("ftm test command SetMaskRequest returned fail code {0}", localSetMaskRequest.ErrorCode), TraceEventType.Error, AddTimeToLogMessage);
                         parametricdata.ErrorMessage = String.Format("ftm test command SetMaskRequest returned nstatus of {0}", localSetMaskRequest.ErrorCode);
-                        // As above, a device-side error returns the OK status with a failure
-                        // reason set.
-                        return status;
+                        // As above, a device-side error returns its own code.
+                        return (int)localSetMaskRequest.ErrorCode;
                     }
                 }
                 Thread.Sleep(1000);

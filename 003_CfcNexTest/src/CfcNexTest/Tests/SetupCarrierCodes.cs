@@ -78,7 +78,7 @@ namespace CfcNexTest.Tests
 
                         parametricdata.ErrorMessage = string.Format("ftm test command GetMaskRequest returned nstatus of {0}", getMaskRequest.ErrorCode);
 
-                        return rtnVal;
+                        return (int)getMaskRequest.ErrorCode;
                     }
 
                     setMaskRequest.Pad = 0;
@@ -118,7 +118,7 @@ namespace CfcNexTest.Tests
 
                         parametricdata.ErrorMessage = string.Format("ftm test command SetMaskRequest returned nstatus of {0}", setMaskRequest.ErrorCode);
 
-                        return rtnVal;
+                        return (int)setMaskRequest.ErrorCode;
                     }
                 }
 

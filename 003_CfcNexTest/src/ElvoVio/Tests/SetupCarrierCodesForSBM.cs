@@ -85,7 +85,7 @@ namespace ElvoVio.Tests
                     {
                         Logger.LogMessage(LogGroup, methodname, string.Format("ftm test command GetMaskRequest returned fail code {0}", getMaskRequest.ErrorCode), TraceEventType.Error, AddTimeToLogMessage);
                         parametricdata.ErrorMessage = string.Format("ftm test command GetMaskRequest returned nstatus of {0}", getMaskRequest.ErrorCode);
-                        return nstatus;
+                        return (int)getMaskRequest.ErrorCode;
                     }
                     setMaskRequest.Pad = 0;
                     // NumBits is taken from the unit's own reply, so the mask written back has the
@@ -112,7 +112,7 @@ namespace ElvoVio.Tests
                     {
                         Logger.LogMessage(LogGroup, methodname, string.Format("ftm test command SetMaskRequest returned fail code {0}", setMaskRequest.ErrorCode), TraceEventType.Error, AddTimeToLogMessage);
                         parametricdata.ErrorMessage = string.Format("ftm test command SetMaskRequest returned nstatus of {0}", setMaskRequest.ErrorCode);
-                        return nstatus;
+                        return (int)setMaskRequest.ErrorCode;
                     }
                 }
 

@@ -77,6 +77,11 @@ namespace CfcNexTest.Tests
                     }
                 }
 
+                if (rtnVal != (int)CfcNexTestErrorCodes.Success)
+                {
+                    return rtnVal;
+                }
+
                 // Characters 8–15 of the hex reply, which are bytes 4–7, must be zero before any
                 // confirmation is awaited.
                 if (qualcommRawCommand.ResponseData.Substring(8, 8) == "00000000") //check status code

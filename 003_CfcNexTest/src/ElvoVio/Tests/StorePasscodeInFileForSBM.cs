@@ -87,6 +87,11 @@ namespace ElvoVio.Tests
                     }
                 }
 
+                if (nstatus != General.ERROR_SUCCESS)
+                {
+                    return nstatus;
+                }
+
                 // Async CNF response does not use the mask (but the reponse to the qualcommreadrequest uses it)
                 // So, if we got a event of success, then we can do the async read
 

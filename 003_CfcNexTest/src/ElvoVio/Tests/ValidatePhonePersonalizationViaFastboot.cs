@@ -249,8 +249,8 @@ namespace ElvoVio.Tests
 
                 responsestring = CommandResponse;
                 parametricdata.TestTextValue = fileInfo.Name + "+" + responsestring;
-                // When the sums differ, the status comes only from the per-file checks, so a file
-                // that matches can still turn this into a pass.
+                // When the sums differ, the per-file checks still run for the record, but the
+                // test fails whatever they return.
                 if (responsestring.Equals(sumsofall, StringComparison.OrdinalIgnoreCase) == false)
                 {
                     string message = String.Format("md5 all from sums xml file value {0} does not match phone value {1}", sumsofall, responsestring);
@@ -258,6 +258,10 @@ namespace ElvoVio.Tests
                     parametricdata.ErrorMessage = message;
                     string dummyString = String.Empty;
                     status = ExecuteIndividualChecksums(filechecksums, testname, portNumber, testcommandsharp, ref parametricdata, out dummyString);
+                    if (status == (int)ElvoVioErrorCodes.NoError)
+                    {
+                        status = (int)ElvoVioErrorCodes.Reflash_CheckSum_Fail;
+                    }
                 }
                 else
                 {

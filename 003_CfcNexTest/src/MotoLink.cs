@@ -153,8 +153,8 @@ abstract class MotoLink : IMoto.IMoto
     }
 
     /// <summary>
-    /// The cache key is the type name only, not appName. The first call decides which assembly is
-    /// loaded, and later calls with another appName get that first object back.
+    /// The cache key is the type name together with appName, so each appName gets its own
+    /// cached object.
     /// </summary>
     public IMoto.IAppOptions appOptions(string appName)
     {
@@ -223,7 +223,7 @@ abstract class MotoLink : IMoto.IMoto
 
     protected InterfaceType CachedInterface<InterfaceType>(string assemblyName)
     {
-        return LoadCached<InterfaceType>(typeof(InterfaceType).Name, LoadMethod<InterfaceType>(assemblyName));
+        return LoadCached<InterfaceType>(typeof(InterfaceType).Name + ":" + assemblyName, LoadMethod<InterfaceType>(assemblyName));
     }
 
     protected delegate ObjectType LoadObject<ObjectType>();

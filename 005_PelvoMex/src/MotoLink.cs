@@ -38,8 +38,8 @@ internal abstract class MotoLink : IMoto.IMoto
     public ITestSetCMW500 testSetCMW500 { get { return CachedInterface<ITestSetCMW500>(); } }
     public IDMM_34972A_34901A dmm_34972A_34901A { get { return CachedInterface<IDMM_34972A_34901A>(); } }
     /// <summary>
-    /// The cache key is the type name alone, so whichever appName is asked for first decides the
-    /// instance every later call returns, whatever name they pass.
+    /// The cache key is the type name together with appName, so each appName gets its own
+    /// instance.
     /// </summary>
     public IAppOptions appOptions(string appName) { return CachedInterface<IAppOptions>(appName); }
 
@@ -70,7 +70,7 @@ internal abstract class MotoLink : IMoto.IMoto
 
     protected InterfaceType CachedInterface<InterfaceType>(string assemblyName)
     {
-        return LoadCached<InterfaceType>(typeof(InterfaceType).Name, LoadMethod<InterfaceType>(assemblyName));
+        return LoadCached<InterfaceType>(typeof(InterfaceType).Name + ":" + assemblyName, LoadMethod<InterfaceType>(assemblyName));
     }
 
     protected delegate ObjectType LoadObject<ObjectType>();

@@ -61,7 +61,7 @@ namespace PnPDeviceManagement
             lock (_lock)
             {
                 //Get the nextestmappings for usb port
-                IEnumerable<string> nextestMappingsForUsb = nextestDict.Where(pair => pair.Value != null && pair.Value.ToLower().Contains(prefixId.ToLower())).Select(pair => pair.Key);
+                IEnumerable<string> nextestMappingsForUsb = nextestDict.Where(pair => pair.Value != null && pair.Value.ToLower().Split(',').Any(p => p.Trim() == prefixId.ToLower())).Select(pair => pair.Key);
 
                 //If mapping already exists in the registry, return the mapping 
                 if (nextestMappingsForUsb.Count() > 0)

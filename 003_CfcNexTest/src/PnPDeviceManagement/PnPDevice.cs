@@ -166,6 +166,8 @@ namespace PnPDeviceManagement
             }
 
             // if interface list is 0 reset the hub name and port number 
+            lock (listlock)
+            {
             if (pnpDeviceInterfaceList.Count == 0)
             {
                 expectedinterfacecount = -1;
@@ -181,6 +183,7 @@ namespace PnPDeviceManagement
                                           nextestRegistryPrefix);
                     
                 Logger.LogMessage(LogGroup, methodName, logentry, TraceEventType.Information);
+            }
             }
         }
 

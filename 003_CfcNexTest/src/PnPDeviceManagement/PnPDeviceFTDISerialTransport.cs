@@ -195,9 +195,8 @@ namespace PnPDeviceManagement
 
             try
             {
-                // Unlike the other transport, a timeout of 0 is passed to the port unchanged
-                // rather than turned into a default.
-                PhoneSerialPort.WriteTimeout = millisecondsTimeout;
+                // A timeout of 0 is turned into the 15-second default used when connecting.
+                PhoneSerialPort.WriteTimeout = millisecondsTimeout == 0 ? 15000 : millisecondsTimeout;
 
                 // Each command is terminated with a line feed.
                 PhoneSerialPort.Write(sBuffer + '\n'); //need line feed at the end.
@@ -250,7 +249,7 @@ namespace PnPDeviceManagement
                     Thread.Sleep(10);
                 }
 
-                if (receiveQueue.Count == 0)
+                if (receiveQueue.Count == 0 && sBuffer.Length == 0)
                 {
                     errCode = -9109989;
                     errMsg = "Read timeout, no received data.";

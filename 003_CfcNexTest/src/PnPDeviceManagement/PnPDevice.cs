@@ -210,8 +210,8 @@ namespace PnPDeviceManagement
                     // OS version 6.2 and later takes the port id from offset 17, and 6.0 and 6.1
                     // take it from offset 19. A USB 2.0 hub name uses offset 17 and a USB 1.1 name
                     // uses offset 15. A hub name shorter than its offset makes Substring throw.
-                    if (Environment.OSVersion.Version.Major == 6 &&  // windows 7 is 6.1
-                        Environment.OSVersion.Version.Minor > 1)
+                    if (Environment.OSVersion.Version.Major > 6 || (Environment.OSVersion.Version.Major == 6 &&  // windows 7 is 6.1
+                        Environment.OSVersion.Version.Minor > 1))
                         return PnPHubName.Substring(17); // windows 8 + is 6.2...
                     else 
                         return PnPHubName.Substring(19); // vista/windows7 is 6.0 or 6.1 for 3.0 port id
@@ -242,7 +242,7 @@ namespace PnPDeviceManagement
                             // with a different enumerator prefix on 6.0/6.1 than on later
                             // versions. Every other protocol reads the name from the hub's Device
                             // Parameters key in the registry.
-                            if (Environment.OSVersion.Version.Minor <= 1) // windows 7 is 6.1
+                            if (Environment.OSVersion.Version.Major == 6 && Environment.OSVersion.Version.Minor <= 1) // windows 7 is 6.1
                             {
                                 hubsymbolicname = @"\??\IUSB3#ROOT_HUB30#" + HubPortId + "#{f18a0e88-c30c-11d0-8815-00a0c906bed8}";
                             }

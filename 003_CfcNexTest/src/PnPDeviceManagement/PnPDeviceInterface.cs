@@ -280,13 +280,16 @@ namespace PnPDeviceManagement
                         // already returned, so callers see the result without a new reference.
                         workeritem.SetNetworkConfigurationProperties(adapterobj.Properties, configurationobj.Properties);
 
-                        if (cachednetworkconfiguration.ContainsKey(workeritem.PnPDeviceID))
+                        lock (_networksearchlock)
                         {
-                            cachednetworkconfiguration[workeritem.PnPDeviceID] = workeritem;
-                        }
-                        else
-                        {
-                            cachednetworkconfiguration.Add(workeritem.PnPDeviceID, workeritem);
+                            if (cachednetworkconfiguration.ContainsKey(workeritem.PnPDeviceID))
+                            {
+                                cachednetworkconfiguration[workeritem.PnPDeviceID] = workeritem;
+                            }
+                            else
+                            {
+                                cachednetworkconfiguration.Add(workeritem.PnPDeviceID, workeritem);
+                            }
                         }
                         break;
                     }
@@ -321,24 +324,27 @@ namespace PnPDeviceManagement
             {
                 if (enablecaching)
                 {
-                    if (cachednetworkconfiguration.ContainsKey(pnpdeviceid))//if cache contains 
+                    lock (_networksearchlock)
                     {
-                        PnPDeviceNetworkConfiguration chachednwconfig = (PnPDeviceNetworkConfiguration)cachednetworkconfiguration[pnpdeviceid];
-                        // A cached entry is reused only if it has a static address (DHCP disabled)
-                        // that does not start with "0.". Anything else gets a fresh background
-                        // search.
-                        if(!string.IsNullOrEmpty(chachednwconfig.IPAddress) && chachednwconfig.DHCPEnabled.ToLower().Equals("false") && !chachednwconfig.IPAddress.StartsWith("0."))
+                        if (cachednetworkconfiguration.ContainsKey(pnpdeviceid))//if cache contains 
                         {
-                            Logger.LogMessage(LogGroup, methodname, string.Format("Returning from cached for {0}", pnpdeviceid), TraceEventType.Information);
-                            return cachednetworkconfiguration[pnpdeviceid];
+                            PnPDeviceNetworkConfiguration chachednwconfig = (PnPDeviceNetworkConfiguration)cachednetworkconfiguration[pnpdeviceid];
+                            // A cached entry is reused only if it has a static address (DHCP disabled)
+                            // that does not start with "0.". Anything else gets a fresh background
+                            // search.
+                            if(!string.IsNullOrEmpty(chachednwconfig.IPAddress) && chachednwconfig.DHCPEnabled.ToLower().Equals("false") && !chachednwconfig.IPAddress.StartsWith("0."))
+                            {
+                                Logger.LogMessage(LogGroup, methodname, string.Format("Returning from cached for {0}", pnpdeviceid), TraceEventType.Information);
+                                return cachednetworkconfiguration[pnpdeviceid];
+                            }
                         }
+                        //no ip address in cache, get by executing a separate worker thread
+                        //so query can be skipped this time
+                        currentNetworkConfiguration = new PnPDeviceNetworkConfiguration(null, null);
+                        currentNetworkConfiguration.PnPDbccName = pnpdbccname;
+                        currentNetworkConfiguration.PnPDeviceID = pnpdeviceid;
+                        cachednetworkconfiguration[currentNetworkConfiguration.PnPDeviceID] = currentNetworkConfiguration;
                     }
-                    //no ip address in cache, get by executing a separate worker thread
-                    //so query can be skipped this time
-                    currentNetworkConfiguration = new PnPDeviceNetworkConfiguration(null, null);
-                    currentNetworkConfiguration.PnPDbccName = pnpdbccname;
-                    currentNetworkConfiguration.PnPDeviceID = pnpdeviceid;
-                    cachednetworkconfiguration[currentNetworkConfiguration.PnPDeviceID] = currentNetworkConfiguration;
                     ThreadPool.QueueUserWorkItem(new WaitCallback(GetNetworkConfigurationWorkerFunction), currentNetworkConfiguration);
                     return currentNetworkConfiguration;
                 }
@@ -956,7 +962,7 @@ namespace PnPDeviceManagement
                         // use "USB". Other hubs read SymbolicName from the hub's registry key.
                         if (DetermineUsbProtocol(PnPHubName) == PnPDeviceInterface.USB_PROTOCOL.usb30)
                         {
-                            if (Environment.OSVersion.Version.Minor <= 1)
+                            if (Environment.OSVersion.Version.Major == 6 && Environment.OSVersion.Version.Minor <= 1)
                             {
                                 hubsymbolicname = @"\??\IUSB3#ROOT_HUB30#" + HubPortId + @"#{f18a0e88-c30c-11d0-8815-00a0c906bed8}";
                             }
@@ -1007,7 +1013,7 @@ namespace PnPDeviceManagement
                 }
                 if (PnPDeviceInterface.DetermineUsbProtocol(PnPHubName) == PnPDeviceInterface.USB_PROTOCOL.usb30)
                 {
-                    if (Environment.OSVersion.Version.Major == 6 && Environment.OSVersion.Version.Minor > 1)
+                    if (Environment.OSVersion.Version.Major > 6 || (Environment.OSVersion.Version.Major == 6 && Environment.OSVersion.Version.Minor > 1))
                     {
                         // Strips the hub prefix to leave the instance part. "usb\\root_hub30\\" is
                         // 3+2+10+2 = 17 characters.
@@ -1200,34 +1206,34 @@ namespace PnPDeviceManagement
                         case Win32Api.USB_STRING_DESCRIPTOR_TYPE:
                             // The returned descriptor follows immediately after the request header
                             // in the buffer.
-                            pDescrip = new IntPtr(buf.ToInt32() + Marshal.SizeOf(g));
+                            pDescrip = new IntPtr(buf.ToInt64() + Marshal.SizeOf(g));
 
                             var strDesc = (Win32Api.USB_STRING_DESCRIPTOR)Marshal.PtrToStructure(pDescrip, typeof(Win32Api.USB_STRING_DESCRIPTOR));
                             return strDesc.bString;
 
                         case Win32Api.USB_CONFIGURATION_DESCRIPTOR_TYPE:
-                            pDescrip = new IntPtr(buf.ToInt32() + Marshal.SizeOf(Request));
+                            pDescrip = new IntPtr(buf.ToInt64() + Marshal.SizeOf(Request));
                             var cfg1 = (Win32Api.USB_CONFIGURATION_DESCRIPTOR)Marshal.PtrToStructure(pDescrip, typeof(Win32Api.USB_CONFIGURATION_DESCRIPTOR));
                             return cfg1;
 
                         case Win32Api.USB_INTERFACE_DESCRIPTOR_TYPE:
                         case Win32Api.USB_ENDPOINT_DESCRIPTOR_TYPE:
-                            pDescrip = new IntPtr(buf.ToInt32() + Marshal.SizeOf(Request));
+                            pDescrip = new IntPtr(buf.ToInt64() + Marshal.SizeOf(Request));
                             Win32Api.USB_CONFIGURATION_DESCRIPTOR configdesc = (Win32Api.USB_CONFIGURATION_DESCRIPTOR)Marshal.PtrToStructure(pDescrip, typeof(Win32Api.USB_CONFIGURATION_DESCRIPTOR));
 
                             //
                             // Locate the Interface or Endpoint Descriptor
                             //
-                            IntPtr pEnd = new IntPtr(pDescrip.ToInt32() + configdesc.wTotalLength);
+                            IntPtr pEnd = new IntPtr(pDescrip.ToInt64() + configdesc.wTotalLength);
 
-                            IntPtr pCurrent = new IntPtr(pDescrip.ToInt32());
+                            IntPtr pCurrent = new IntPtr(pDescrip.ToInt64());
 
                             var currentitem = (Win32Api.USB_COMMON_DESCRIPTOR)Marshal.PtrToStructure(pCurrent, typeof(Win32Api.USB_COMMON_DESCRIPTOR));
                             // The walk stops once a descriptor header or the current descriptor's
                             // bLength would reach past the end given by wTotalLength, so reads
                             // stay inside the returned block.
-                            while ((pCurrent.ToInt32() + Marshal.SizeOf(new Win32Api.USB_COMMON_DESCRIPTOR()) < pEnd.ToInt32()) &&
-                                   (pCurrent.ToInt32() + currentitem.bLength <= pEnd.ToInt32()))
+                            while ((pCurrent.ToInt64() + Marshal.SizeOf(new Win32Api.USB_COMMON_DESCRIPTOR()) < pEnd.ToInt64()) &&
+                                   (pCurrent.ToInt64() + currentitem.bLength <= pEnd.ToInt64()))
                             {
                                 if (currentitem.bDescriptorType == usDescriptorType)
                                 {
@@ -1238,6 +1244,8 @@ namespace PnPDeviceManagement
                                         // struct size are not taken as matches.
                                         if (currentitem.bLength != Marshal.SizeOf(intf))
                                         {
+                                            pCurrent = new IntPtr(pCurrent.ToInt64() + currentitem.bLength);
+                                            currentitem = (Win32Api.USB_COMMON_DESCRIPTOR)Marshal.PtrToStructure(pCurrent, typeof(Win32Api.USB_COMMON_DESCRIPTOR));
                                             continue;
                                         }
 
@@ -1255,6 +1263,8 @@ namespace PnPDeviceManagement
                                         var ed = (Win32Api.USB_ENDPOINT_DESCRIPTOR)Marshal.PtrToStructure(pCurrent, typeof(Win32Api.USB_ENDPOINT_DESCRIPTOR));
                                         if (currentitem.bLength != Marshal.SizeOf(ed))
                                         {
+                                            pCurrent = new IntPtr(pCurrent.ToInt64() + currentitem.bLength);
+                                            currentitem = (Win32Api.USB_COMMON_DESCRIPTOR)Marshal.PtrToStructure(pCurrent, typeof(Win32Api.USB_COMMON_DESCRIPTOR));
                                             continue;
                                         }
                                         if (DescriptorIndex == ed.bEndPointAddress)
@@ -1265,7 +1275,7 @@ namespace PnPDeviceManagement
                                 }
                                 // Advances by the current descriptor's own bLength. Descriptors
                                 // vary in size, and each one's length byte locates the next.
-                                pCurrent = new IntPtr(pCurrent.ToInt32() + currentitem.bLength);
+                                pCurrent = new IntPtr(pCurrent.ToInt64() + currentitem.bLength);
                                 currentitem = (Win32Api.USB_COMMON_DESCRIPTOR)Marshal.PtrToStructure(pCurrent, typeof(Win32Api.USB_COMMON_DESCRIPTOR));
                             }
                             // No matching interface or endpoint in the configuration gives null.

@@ -223,7 +223,7 @@ namespace PnPDeviceManagement
                             hkSubKeyRegistry = rootHKLM.OpenSubKey(regKeyPath2, true);
                         }
                     }
-                    else if (Environment.OSVersion.Version.Major == 6 && Environment.OSVersion.Version.Minor > 1)
+                    else if (Environment.OSVersion.Version.Major > 6 || (Environment.OSVersion.Version.Major == 6 && Environment.OSVersion.Version.Minor > 1))
                     {
                         hkSubKeyRegistry = rootHKLM.OpenSubKey(regKeyPath2, true);
                     }
@@ -347,7 +347,7 @@ namespace PnPDeviceManagement
                 if (!string.IsNullOrEmpty(this.PnPDbccName) && !string.IsNullOrEmpty(this.SettingID))
                 {
                     string regKeyPath = string.Format(@"SYSTEM\CurrentControlSet\Services\{0}\Parameters\Tcpip", this.SettingID);
-                    if (Environment.OSVersion.Version.Major == 6 && Environment.OSVersion.Version.Minor > 1)
+                    if (Environment.OSVersion.Version.Major > 6 || (Environment.OSVersion.Version.Major == 6 && Environment.OSVersion.Version.Minor > 1))
                     {
                         regKeyPath = string.Format(@"SYSTEM\CurrentControlSet\Services\Tcpip\Parameters\Interfaces\{0}", this.SettingID);    
                     }

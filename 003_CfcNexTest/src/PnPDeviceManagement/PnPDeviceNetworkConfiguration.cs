@@ -205,7 +205,7 @@ namespace PnPDeviceManagement
                     
                     rootHKLM = Registry.LocalMachine;
                     
-                    hkSubKeyRegistry = rootHKLM.OpenSubKey(regKeyPath, true);
+                    hkSubKeyRegistry = rootHKLM.OpenSubKey(regKeyPath, false);
 
 
                     if (hkSubKeyRegistry != null)
@@ -220,12 +220,12 @@ namespace PnPDeviceManagement
                         if (!hkSubKeyRegistry.GetValueNames().Contains(sSubKeyItemName))
                         {
                             hkSubKeyRegistry.Close();
-                            hkSubKeyRegistry = rootHKLM.OpenSubKey(regKeyPath2, true);
+                            hkSubKeyRegistry = rootHKLM.OpenSubKey(regKeyPath2, false);
                         }
                     }
                     else if (Environment.OSVersion.Version.Major > 6 || (Environment.OSVersion.Version.Major == 6 && Environment.OSVersion.Version.Minor > 1))
                     {
-                        hkSubKeyRegistry = rootHKLM.OpenSubKey(regKeyPath2, true);
+                        hkSubKeyRegistry = rootHKLM.OpenSubKey(regKeyPath2, false);
                     }
                     
                     if (hkSubKeyRegistry != null)
@@ -267,7 +267,7 @@ namespace PnPDeviceManagement
                 // if this is watched add-remove hardware we have to get values from the registry directly.
                 if (!PnPDeviceInterface.enablecaching)
                 {
-                    ip = GetPropValue("IPAddress");
+                    ip = GetPropValue("IPAddress") ?? string.Empty;
                 }
                 else
                 {
@@ -353,7 +353,7 @@ namespace PnPDeviceManagement
                     }
                     rootHKLM = Registry.LocalMachine;
                     
-                    hkSubKeyRegistry = rootHKLM.OpenSubKey(regKeyPath, true);
+                    hkSubKeyRegistry = rootHKLM.OpenSubKey(regKeyPath, false);
                     
                     if (hkSubKeyRegistry != null)
                     {

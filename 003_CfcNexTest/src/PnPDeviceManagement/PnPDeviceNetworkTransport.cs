@@ -512,7 +512,18 @@ namespace PnPDeviceManagement
                   // Receive returns 0 when the peer has closed the connection. The loop then keeps
                   // spinning until the stopwatch passes the timeout, and each Receive can itself
                   // block for up to ReceiveTimeout.
-                  byteRead = PhoneCommunicationSocket.Receive(tempbuf);
+                  try
+                  {
+                     byteRead = PhoneCommunicationSocket.Receive(tempbuf);
+                  }
+                  catch (SocketException timeoutEx)
+                  {
+                     if ((timeoutEx.SocketErrorCode != SocketError.TimedOut && timeoutEx.SocketErrorCode != SocketError.WouldBlock) || TotalBytesRead == 0)
+                     {
+                        throw;
+                     }
+                     break;
+                  }
 
                   TotalBytesRead += byteRead;
 
@@ -682,7 +693,7 @@ namespace PnPDeviceManagement
                 // A single read whose last byte is the stop byte, or any single read in length
                 // mode, is returned as one packet without splitting. For example, 10 bytes with
                 // the stop byte at index 9 gives one list.
-                if (ReadCounter == 1)
+                if (ReadCounter == 1 || stopByte == 0)
                 {
                     if (findStopByte == (TotalBytesRead - 1) || stopByte == 0)
                     {

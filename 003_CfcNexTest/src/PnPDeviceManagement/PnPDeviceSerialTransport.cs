@@ -368,7 +368,7 @@ namespace PnPDeviceManagement
 
             if (func == null)
             {
-                dataExpectedTotal = nBytesToRead;
+                dataExpectedTotal = Math.Max(nBytesToRead, 0);
             }
 
             try

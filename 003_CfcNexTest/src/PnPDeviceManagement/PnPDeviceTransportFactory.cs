@@ -16,8 +16,8 @@ namespace PnPDeviceManagement
             }
 
             // Every interface needs a USB service name, even one that ends up on a serial or
-            // network transport. A null UsbConfiguration throws here.
-            if (String.IsNullOrEmpty(deviceInterface.UsbConfiguration.Service))
+            // network transport. One without a USB configuration gets no transport.
+            if (deviceInterface.UsbConfiguration == null || String.IsNullOrEmpty(deviceInterface.UsbConfiguration.Service))
             {
                 return null;
             }

@@ -138,11 +138,12 @@ namespace PnPDeviceManagement
 			String currentMethodName = MethodBase.GetCurrentMethod().Name;
 			String retErrMsg = String.Empty;
 
-			// The raw handles are closed here and again through the SafeFileHandles below, which
-			// own the same values.
-			Win32Api.CloseHandle(writeHandle);
+			// The raw handles are closed here only when no SafeFileHandle below owns them.
+			if (null == writeTransportHandle)
+				Win32Api.CloseHandle(writeHandle);
 
-			Win32Api.CloseHandle(readHandle);
+			if (null == readTransportHandle)
+				Win32Api.CloseHandle(readHandle);
 
 			if (null != writeTransportHandle)
 			{
@@ -313,20 +314,51 @@ namespace PnPDeviceManagement
 		/// </summary>
 		public static void OperationCompleteCallback(IAsyncResult asyncResult)
 		{
-			State state = (State)asyncResult.AsyncState;
-			FileStream stream = state.fs;
-			stream.EndWrite(asyncResult);
-			List<byte> lstIntToByte = new List<byte>();
-			lstIntToByte.AddRange(state.command);
-			String[] strBytes = lstIntToByte.ConvertAll(x => x.ToString("X2")).ToArray();
-			String retErrMsg = "Successfully sent command to USB_SCU: " + String.Join(" ", strBytes);
-			Logger.LogMessage(LogGroup, "OperationCompleteCallback", retErrMsg, TraceEventType.Verbose);
+			try
+			{
+				State state = (State)asyncResult.AsyncState;
+				FileStream stream = state.fs;
+				stream.EndWrite(asyncResult);
+				List<byte> lstIntToByte = new List<byte>();
+				lstIntToByte.AddRange(state.command);
+				String[] strBytes = lstIntToByte.ConvertAll(x => x.ToString("X2")).ToArray();
+				String retErrMsg = "Successfully sent command to USB_SCU: " + String.Join(" ", strBytes);
+				Logger.LogMessage(LogGroup, "OperationCompleteCallback", retErrMsg, TraceEventType.Verbose);
 
-			// Flushes the OS buffers for the pipe before the write is marked complete.
-			Win32Api.FlushFileBuffers(stream.SafeFileHandle);
+				// Flushes the OS buffers for the pipe before the write is marked complete.
+				Win32Api.FlushFileBuffers(stream.SafeFileHandle);
 
-			//Status : Transport Write Complete
-			state.Complete();
+				//Status : Transport Write Complete
+				state.Complete();
+			}
+			catch (Exception ex)
+			{
+				String errMsg = string.Format("Send data error: Exception Message = {0}, Stack Trace = {1}", ex.Message, ex.StackTrace);
+				Logger.LogMessage(LogGroup, "OperationCompleteCallback", errMsg, TraceEventType.Error);
+			}
+		}
+
+		private int ReadWithTimeout(byte[] buffer, int count, Stopwatch stopWatch, int millisecondsTimeout)
+		{
+			IAsyncResult ar = readTransportDataStream.BeginRead(buffer, 0, count, null, null);
+			long remaining = millisecondsTimeout - stopWatch.ElapsedMilliseconds;
+			if (remaining < 0)
+				remaining = 0;
+			if (!ar.IsCompleted && !ar.AsyncWaitHandle.WaitOne((int)remaining, false))
+			{
+				// The read left pending is cancelled, so a late reply is not taken by it; one that
+				// completed meanwhile is still returned.
+				Win32Api.CancelIo(readHandle);
+				try
+				{
+					return readTransportDataStream.EndRead(ar);
+				}
+				catch (Exception)
+				{
+					return -1;
+				}
+			}
+			return readTransportDataStream.EndRead(ar);
 		}
 
 		#endregion Write Commands
@@ -383,7 +415,9 @@ namespace PnPDeviceManagement
 				do
 				{
 					buffer = new byte[readCount];
-					readBytes = readTransportDataStream.Read(buffer, 0, readCount);
+					readBytes = ReadWithTimeout(buffer, readCount, stopWatch, millisecondsTimeout);
+					if (readBytes < 0)
+						break;
 					totalBytesRead += readBytes;
 
 					hexString = Conversion.AsciiBytesToHexString(buffer, readBytes);
@@ -479,12 +513,12 @@ namespace PnPDeviceManagement
 			{
 				stopWatch.Start();
 
-				// Each Read call blocks until the stream returns data, so the timeout is only
-				// checked between reads; a device that never answers can hold this loop past
-				// millisecondsTimeout.
+				// Each read waits at most for the time left before millisecondsTimeout.
 				while (!retStatus && stopWatch.ElapsedMilliseconds < millisecondsTimeout)
 				{
-					int nbytes = readTransportDataStream.Read(localBuffer, 0, readBufferSize);
+					int nbytes = ReadWithTimeout(localBuffer, readBufferSize, stopWatch, millisecondsTimeout);
+					if (nbytes < 0)
+						break;
 					totalReadCounter++;
 					totalBytesRead += nbytes;
 

@@ -352,12 +352,14 @@ namespace PnPDeviceManagement
 			    LstData[7 + realBytesToSend + 1] = 0x03;
 
                 dataCorrect = Write(LstData, millisecondsTimeout, out errMsg, out errCode);
-			    // If a chunk fails to write or read, dataCorrect becomes false but the loop keeps
-			    // going. A failure on any chunk other than the last can be overwritten by a later
-			    // chunk that succeeds.
+			    // If a chunk fails to write or read, the download stops and reports the failure.
 			    if (dataCorrect)
                 {
                     dataCorrect = Read(millisecondsTimeout, 255, out Rxdata, out errMsg, out errCode);
+                }
+                if (!dataCorrect)
+                {
+                    return dataCorrect;
                 }
                 dwStartAddr = dwStartAddr + realBytesToSend;
 			    ulTmpLocation = ulTmpLocation + realBytesToSend;
@@ -511,6 +513,9 @@ namespace PnPDeviceManagement
                         {
                             isSuccessful = false;
                             errCode = Win32Api.GetLastError();
+                            Win32Api.CancelIo(writeHandle);
+                            UInt32 bytesCancelled;
+                            Win32Api.GetOverlappedResult(writeHandle, ref overlapped, out bytesCancelled, true);
                             errMsg = String.Format("Write had Error errCode <{0}> occured on Handle <{1}> for device <{2}>", errCode, writeHandle, this.devicePath);
                         }
                     }
@@ -601,7 +606,7 @@ namespace PnPDeviceManagement
                 else
                 {
                     // The received data stays in pOut. sBuffer is always returned empty and func
-                    // is ignored, and pInp and pOut are not freed on any path.
+                    // is ignored.
                     isSuccessful = Win32Api.DeviceIoControl(readHandle, (UInt32)ioControlCode, pInp, (UInt32)OutLen, pOut, (UInt32)readBufferSize, out numBytesRet, ref overlapped);
 
                     if (!isSuccessful)
@@ -619,6 +624,9 @@ namespace PnPDeviceManagement
                             {
                                 isSuccessful = false;
                                 errCode = Win32Api.GetLastError();
+                                Win32Api.CancelIo(readHandle);
+                                UInt32 bytesCancelled;
+                                Win32Api.GetOverlappedResult(readHandle, ref overlapped, out bytesCancelled, true);
                                 errMsg = String.Format("Read had Error errCode <{0}> occured on Handle <{1}> for device <{2}>", errCode, readHandle, this.devicePath);
                             }
                         }
@@ -650,6 +658,11 @@ namespace PnPDeviceManagement
                 errMsg = ex.Message;
 				msg = String.Format("Receive data error: Exception Message = {0}, Stack Trace = {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, methodName, msg, TraceEventType.Error);
+			}
+			finally
+			{
+				Marshal.FreeHGlobal(pInp);
+				Marshal.FreeHGlobal(pOut);
 			}
 
             return isSuccessful;

@@ -30,7 +30,7 @@ namespace PnPDeviceManagement
 
       /// <summary>
       /// The key is the lower-cased dbcc name, so names that differ only in letter case share one
-      /// lock. The table grows without limit and is itself accessed without a lock.
+      /// lock. The table grows without limit and is accessed only while holding a lock on itself.
       /// </summary>
       private Dictionary<string, object> lockTable = null;
 
@@ -76,10 +76,13 @@ namespace PnPDeviceManagement
 
          // Fetch a lock object.  One lock object is used to serialize the execution of arrival/removal 
          // events for a given target device (determined by its dbcc name)
-         if (!lockTable.TryGetValue(pnpDbccName.ToLower(), out lockobject))
+         lock (lockTable)
          {
-             lockobject = new object();
-             lockTable.Add(pnpDbccName.ToLower(), lockobject);
+            if (!lockTable.TryGetValue(pnpDbccName.ToLower(), out lockobject))
+            {
+                lockobject = new object();
+                lockTable.Add(pnpDbccName.ToLower(), lockobject);
+            }
          }
 
          // The configured path is worked out before the event type is checked, so even event types

@@ -196,14 +196,14 @@ namespace Pritatro.DraleBex.Calc
             double z = -c.DataManipulator.Statistics.InverseNormalDistribution(alpha);
 
 
-            // Example at 95%: z of about 1.96 gives xTilde = x + 1.96 and nTilde = n + 3.84. The
-            // standard error below still divides by n, not nTilde.
-            double xTilde = x + z;
+            // Example at 95%: z of about 1.96 gives xTilde = x + 1.92 and nTilde = n + 3.84. The
+            // standard error below divides by nTilde.
+            double xTilde = x + Math.Pow(z, 2) / 2.0;
             double nTilde = n + Math.Pow(z, 2);
             double pTilde = xTilde / nTilde;
 
-            lower = pTilde - (z * Math.Sqrt(pTilde * (1 - pTilde) / n));
-            upper = pTilde + (z * Math.Sqrt(pTilde * (1 - pTilde) / n));
+            lower = pTilde - (z * Math.Sqrt(pTilde * (1 - pTilde) / nTilde));
+            upper = pTilde + (z * Math.Sqrt(pTilde * (1 - pTilde) / nTilde));
 
             // Bounds checking (this should never need to be done but is being redundant.. just in case.)
             if (lower < 0.0)

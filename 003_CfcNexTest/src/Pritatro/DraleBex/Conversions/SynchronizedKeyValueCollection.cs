@@ -36,7 +36,10 @@ namespace Pritatro.DraleBex.Conversions
         {
             get
             {
-                return DataBank != null ? DataBank.Values : null;
+                lock (SyncRoot)
+                {
+                    return DataBank != null ? new Dictionary<string, object>(DataBank).Values : null;
+                }
             }
         }
 
@@ -98,11 +101,10 @@ namespace Pritatro.DraleBex.Conversions
 
                 if (success)
                 {
-                    // retrievedObject is default(T) at this point, so this test is true only for
-                    // value types that implement IConvertible; reference types such as string take
-                    // the direct cast. A failed conversion or cast throws while the entry is still
-                    // present.
-                    if (retrievedObject is IConvertible)
+                    // Convertible value types, and stored IConvertible values not already of type T,
+                    // are converted; everything else takes the direct cast. A failed conversion or
+                    // cast throws while the entry is still present.
+                    if (retrievedObject is IConvertible || (locatedObject is IConvertible && !(locatedObject is T)))
                     {
                         retrievedObject = (T)Convert.ChangeType(locatedObject, typeof(T), CultureInfo.InvariantCulture);
                     }
@@ -142,7 +144,7 @@ namespace Pritatro.DraleBex.Conversions
 
                 if (success)
                 {
-                    if (retrievedObject is IConvertible)
+                    if (retrievedObject is IConvertible || (locatedObject is IConvertible && !(locatedObject is T)))
                     {
                         retrievedObject = (T)Convert.ChangeType(locatedObject, typeof(T), CultureInfo.InvariantCulture);
                     }

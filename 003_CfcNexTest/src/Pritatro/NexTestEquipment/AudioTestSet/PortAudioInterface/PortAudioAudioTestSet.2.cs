@@ -427,8 +427,8 @@ namespace Pritatro.NexTestEquipment.AudioTestSet.PortAudioInterface
                     PortAudio.PaDeviceInfo pinfo = PortAudio.Pa_GetDeviceInfo(devicenamecounter);
                     device.PaName = pinfo.name;
                     device.DeviceIndex = devicenamecounter;
-                    // Names shorter than 15 characters make Remove throw.
-                    device.VolumeName = pinfo.name.Remove(pinfo.name.Length - 15);
+                    // Names of 15 characters or fewer give an empty VolumeName.
+                    device.VolumeName = pinfo.name.Remove(Math.Max(0, pinfo.name.Length - 15));
 
                     if ((pinfo.name.Contains("USB Sound Blaster") && OperatingSystem == OS.WindowsXP) || (pinfo.name.Contains("USB Sound Blaster") && pinfo.name.Contains("Line")) || (pinfo.name.Contains("USB Sound Blaster") && pinfo.name.Contains("Speaker")))
                     {

@@ -419,7 +419,7 @@ namespace Pritatro.NexTestEquipment.AudioTestSet.PortAudioInterface
             }
 
             //now that we have the final frequency response normalized we then save the diff values to the cal file
-            UpdateCalFileMicValues(FrequencyList, updatedNormalization);
+            AudioSignalGenerator.UpdateCalFileFrequencyOffsetValues(PhoneMic, FrequencyList, updatedNormalization);
        }
 
         void IAudioSignalGenerator.GenerateCorrelation(CorrelationInformation CorrInfo, double TotalAmplitude, List<double> FrequencyList, List<double> AmplitudeNormalized)

@@ -183,6 +183,7 @@ namespace Pritatro.NexTestEquipment.AudioTestSet.PortAudioInterface
                 // Its sensitivity factor is always forced to 1.0.
                 if (double.IsNaN(AudioBenchPathCorrectionFactor))
                     UpdatePathCorrectionInCalFile(10.0);
+                AudioBenchPathCorrectionFactor = AudioCalibrator.GetBenchPathCorrectionFactor(StationMicInUse);
 
                 AudioBenchMicSensitivityFactor = 1.0;
             }
@@ -796,6 +797,7 @@ namespace Pritatro.NexTestEquipment.AudioTestSet.PortAudioInterface
             // The version is raised to 2.0 before saving, so later version checks pass.
             AudioCalibrator.XmlVersion = 2.0;
             UpdatePathCorrectionInCalFile(pathcorrectionvalue);
+            AudioBenchPathCorrectionFactor = pathcorrectionvalue;
 
             return pathcorrectionvalue;            
         }

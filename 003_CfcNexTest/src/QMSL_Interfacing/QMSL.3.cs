@@ -154,11 +154,11 @@ namespace QMSL_Interfacing
       // As in the DA variant, int.MinValue keeps an unset native size from matching the managed
       // struct size.
       int nvStructSize = int.MinValue;
-      // The size is taken from the array type, not from one QMSL_DA_Measurement element, and that
-      // is the value compared and later used to size the buffer.
-      if (QMSL.VerifyStructureSize(nameof (QMSL_DA_Measurement), Marshal.SizeOf<QMSL_DA_Measurement[]>(gsmMeas), ref structSize) != 0)
+      // The size is taken from one QMSL_DA_Measurement element, and that is the value compared
+      // and later multiplied by the element count to size each buffer.
+      if (QMSL.VerifyStructureSize(nameof (QMSL_DA_Measurement), Marshal.SizeOf<QMSL_DA_Measurement>(), ref structSize) != 0)
         throw new TestApplicationException(TestAppErrorCode.QualcommQMSL_StructSiseMismatch, "Qualcomm QMSL dll version and QMSL_NativeInterface wrapper versions size of QMSL_DA_Measurement are MISMATCHED", TraceEventType.Critical);
-      if (QMSL.VerifyStructureSize(nameof (QMSL_DA_Measurement), Marshal.SizeOf<QMSL_DA_Measurement[]>(edgeMeas), ref structSize) != 0)
+      if (QMSL.VerifyStructureSize(nameof (QMSL_DA_Measurement), Marshal.SizeOf<QMSL_DA_Measurement>(), ref structSize) != 0)
         throw new TestApplicationException(TestAppErrorCode.QualcommQMSL_StructSiseMismatch, "Qualcomm QMSL dll version and QMSL_NativeInterface wrapper versions size of QMSL_DA_Measurement are MISMATCHED", TraceEventType.Critical);
       if (QMSL.VerifyStructureSize(nameof (QMSL_GSM_EnhLinTx_Cal_Control), Marshal.SizeOf<QMSL_GSM_EnhLinTx_Cal_Control>(aGSM_EnhLinTx_Control), ref structSize) != 0)
         throw new TestApplicationException(TestAppErrorCode.QualcommQMSL_StructSiseMismatch, "Qualcomm QMSL dll version and QMSL_NativeInterface wrapper versions size of QMSL_GSM_EnhLinTx_Cal_Control are MISMATCHED", TraceEventType.Critical);
@@ -212,15 +212,17 @@ namespace QMSL_Interfacing
         for (int index = 0; index < 5680; ++index)
           nvStruct.Payload[index] = aGSM_Tx_Cx_Cal_NV.nvRev0.aPayload[index];
         // Each buffer size is taken from the same Marshal.SizeOf expression that the size checks
-        // compared.
-        gsmMeasPtr = Marshal.AllocHGlobal(Marshal.SizeOf<QMSL_DA_Measurement[]>(gsmMeas));
-        edgeMeasPtr = Marshal.AllocHGlobal(Marshal.SizeOf<QMSL_DA_Measurement[]>(edgeMeas));
+        // compared, times the element count for the measurement arrays.
+        gsmMeasPtr = Marshal.AllocHGlobal(Marshal.SizeOf<QMSL_DA_Measurement>() * gsmMeas.Length);
+        edgeMeasPtr = Marshal.AllocHGlobal(Marshal.SizeOf<QMSL_DA_Measurement>() * edgeMeas.Length);
         controlPtr = Marshal.AllocHGlobal(Marshal.SizeOf<QMSL_GSM_EnhLinTx_Cal_Control>(aGSM_EnhLinTx_Control));
         dataPtr = Marshal.AllocHGlobal(Marshal.SizeOf<QMSL_GSM_EnhLinTx_Cal_Data>(aGSM_EnhLinTx_Data));
         txCalNvPtr = Marshal.AllocHGlobal(Marshal.SizeOf<QMSL_GSM_Tx_Calibration_NV>(aGSM_Tx_Cx_Cal_NV));
         GC.GetTotalMemory(false);
-        Marshal.StructureToPtr<QMSL_DA_Measurement[]>(gsmMeas, gsmMeasPtr, false);
-        Marshal.StructureToPtr<QMSL_DA_Measurement[]>(edgeMeas, edgeMeasPtr, false);
+        for (int index = 0; index < gsmMeas.Length; ++index)
+          Marshal.StructureToPtr<QMSL_DA_Measurement>(gsmMeas[index], gsmMeasPtr + index * Marshal.SizeOf<QMSL_DA_Measurement>(), false);
+        for (int index = 0; index < edgeMeas.Length; ++index)
+          Marshal.StructureToPtr<QMSL_DA_Measurement>(edgeMeas[index], edgeMeasPtr + index * Marshal.SizeOf<QMSL_DA_Measurement>(), false);
         Marshal.StructureToPtr<QMSL_GSM_EnhLinTx_Cal_Control>(aGSM_EnhLinTx_Control, controlPtr, false);
         Marshal.StructureToPtr<QMSL_GSM_EnhLinTx_Cal_Data>(aGSM_EnhLinTx_Data, dataPtr, false);
         Marshal.StructureToPtr<QMSL_GSM_Tx_Cx_Cal_Rev0_NV_Unmanaged_struct>(nvStruct, txCalNvPtr, false);

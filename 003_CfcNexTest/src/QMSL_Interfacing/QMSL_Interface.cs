@@ -226,8 +226,9 @@ namespace QMSL_Interfacing
 
                 // This default instance is replaced at once by the value marshalled out of ptr2.
                 QMSL_GSM_PreDist_Cal_NV_Unmanaged_struct aGSM_PreDist_Cal_NV_Unmanaged_struct_var = new QMSL_GSM_PreDist_Cal_NV_Unmanaged_struct(0);
-                // Only the second buffer is read back after the call. aGSM_PreDist_Cal keeps the
-                // managed value it had on entry.
+                // Both buffers are read back after the call. aGSM_PreDist_Cal receives the
+                // processed results the library wrote into the first buffer.
+                aGSM_PreDist_Cal = (QMSL_GSM_PreDist_Cal_Result)Marshal.PtrToStructure(ptr1, typeof(QMSL_GSM_PreDist_Cal_Result));
                 aGSM_PreDist_Cal_NV_Unmanaged_struct_var = ((QMSL_GSM_PreDist_Cal_NV_Unmanaged_struct)Marshal.PtrToStructure(ptr2, typeof(QMSL_GSM_PreDist_Cal_NV_Unmanaged_struct)));
 
                 // assign members to aGSM_PreDist_Cal_NV

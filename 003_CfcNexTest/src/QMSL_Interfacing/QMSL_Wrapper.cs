@@ -182,9 +182,11 @@ namespace QMSL_Interfacing
                 // The result is read back with the same flat layout used to send it. A change to
                 // QMSL_GSM_Tx_Cx_Cal_Rev0_NV_Unmanaged_struct therefore affects both directions.
                 unmanaged_aGSM_V4_Tx_Cal_NV = (QMSL_GSM_Tx_Cx_Cal_Rev0_NV_Unmanaged_struct) Marshal.PtrToStructure(managedPtr_aGSM_V4_Tx_Cal_NV, typeof(QMSL_GSM_Tx_Cx_Cal_Rev0_NV_Unmanaged_struct));
-                // Only the NV buffer is copied back into a ref parameter. The PCL, DPD control and
-                // DPD data buffers are freed without being read, so those ref arguments keep the
-                // values they were passed with.
+                aGSM_V4_PCL_Cal = (QMSL_GSM_V4_PCL_Cal_Result)Marshal.PtrToStructure(managedPtr_aGSM_V4_PCL_Cal, typeof(QMSL_GSM_V4_PCL_Cal_Result));
+                aGSM_V4_DPD_Data = (QMSL_GSM_EnhLinTx_Cal_Data)Marshal.PtrToStructure(managedPtr_aGSM_V4_DPD_Data, typeof(QMSL_GSM_EnhLinTx_Cal_Data));
+                // The NV, PCL and DPD data buffers are copied back into their ref parameters. The
+                // DPD control buffer is freed without being read, so that ref argument keeps the
+                // value it was passed with.
                 for (int i = 0; i < 3; i++)
                 {
                     aGSM_Tx_Cx_Cal_NV.nvRev0.aNvHeader.iChannelList[i] = unmanaged_aGSM_V4_Tx_Cal_NV.ChannelList[i];
@@ -356,8 +358,9 @@ namespace QMSL_Interfacing
                 status = QMSL_ILBridge._QLIB_RFCal_GSM_Tx_DA_Cal_Generate_NV_PCL(qmslResource, iNvModeId, iChainId, managedPtr_aGSM_V4_PCL_Cal, managedPtr_aGSM_V4_Tx_Cal_NV, iOrgPayloadSize, bCachedByNVManager);
                 QMSL_GSM_Tx_Cx_Cal_Rev0_NV_Unmanaged_struct unmanaged_aGSM_V4_Tx_Cal_NV = new QMSL_GSM_Tx_Cx_Cal_Rev0_NV_Unmanaged_struct(iVariantMarkerVersion);
                 unmanaged_aGSM_V4_Tx_Cal_NV = (QMSL_GSM_Tx_Cx_Cal_Rev0_NV_Unmanaged_struct)Marshal.PtrToStructure(managedPtr_aGSM_V4_Tx_Cal_NV, typeof(QMSL_GSM_Tx_Cx_Cal_Rev0_NV_Unmanaged_struct));
-                // The PCL buffer is freed without being read back, so the caller's aGSM_V4_PCL_Cal
-                // keeps its input values. Only the NV structure is refreshed.
+                aGSM_V4_PCL_Cal = (QMSL_GSM_V4_PCL_Cal_Result)Marshal.PtrToStructure(managedPtr_aGSM_V4_PCL_Cal, typeof(QMSL_GSM_V4_PCL_Cal_Result));
+                // The PCL buffer is read back into the caller's aGSM_V4_PCL_Cal, and the NV
+                // structure is refreshed below.
                 for (int i = 0; i < 3; i++)
                 {
                     aGSM_Tx_Cx_Cal_NV.nvRev0.aNvHeader.iChannelList[i] = unmanaged_aGSM_V4_Tx_Cal_NV.ChannelList[i];

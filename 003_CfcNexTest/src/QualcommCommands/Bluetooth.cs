@@ -75,7 +75,7 @@ namespace QualcommCommands
         {
             //  Parse the response data which is in Qualcomm byte ordering.
             ResponseCommandId = (int)ReceivedDataBytes.ToUInt16(4);
-            ResponseCommandLength = (int)ReceivedDataBytes.ToUInt16(8);
+            ResponseCommandLength = (int)ReceivedDataBytes.ToUInt16(6);
             Crc = (int)ReceivedDataBytes.ToUInt16(8);
             ResponseHciOpcode = (int)ReceivedDataBytes.ToUInt16(11);
         }

@@ -462,23 +462,23 @@ namespace QualcommCommands
         public GetCdmaFchStats()
         {
             SubCommand = FTM_CDMA2000_Cmd_Id_Enum._FTM_CDMA2000_GET_FCH_STAT;
-            CmdDataLength = 13;
+            CmdDataLength = 0;
         }
 
         protected override void ParseResponseData()
         {
             base.ParseResponseData();
 
-            // Offset 6 is the status byte. The four 32 bit counters follow it at offsets 7, 11, 15
-            // and 19, and they are only read when the status is 0.
-            Status = this.ReceivedDataBytes[6];
+            // Offset 10 is the status byte. The four 32 bit counters follow it at offsets 11, 15, 19
+            // and 23, and they are only read when the status is 0.
+            Status = this.ReceivedDataBytes[10];
             
             if (Status == 0)
             {
-                TotalFrames = this.ReceivedDataBytes.ToUInt32(7);
-                TotalFrameErrors = this.ReceivedDataBytes.ToUInt32(11);
-                TotalSymbols = this.ReceivedDataBytes.ToUInt32(15);
-                TotalSymbolErrors = this.ReceivedDataBytes.ToUInt32(19);
+                TotalFrames = this.ReceivedDataBytes.ToUInt32(11);
+                TotalFrameErrors = this.ReceivedDataBytes.ToUInt32(15);
+                TotalSymbols = this.ReceivedDataBytes.ToUInt32(19);
+                TotalSymbolErrors = this.ReceivedDataBytes.ToUInt32(23);
             }
             else
             {

@@ -537,9 +537,9 @@ namespace QualcommCommands
                 {
                     get
                     {
-                        UInt16[] myInt = new UInt16[1];
+                        int[] myInt = new int[1];
                         EptMlineResultsActionMask.CopyTo(myInt, 0);
-                        return myInt[0];
+                        return (UInt16)myInt[0];
                     }
                     private set { EptMlineResultsActionMask = new BitArray(BitConverter.GetBytes(value)); }
                 }
@@ -549,9 +549,9 @@ namespace QualcommCommands
                 {
                     get
                     {
-                        UInt16[] myInt = new UInt16[1];
+                        int[] myInt = new int[1];
                         EtMlineResultsActionMask.CopyTo(myInt, 0);
-                        return myInt[0];
+                        return (UInt16)myInt[0];
                     }
                     private set { EtMlineResultsActionMask = new BitArray(BitConverter.GetBytes(value)); }
                 }
@@ -714,9 +714,9 @@ namespace QualcommCommands
                 {
                     get
                     {
-                        UInt32[] myInt = new UInt32[1];
+                        int[] myInt = new int[1];
                         ResultMask.CopyTo(myInt, 0);
-                        return myInt[0];
+                        return (UInt32)myInt[0];
                     }
                     private set { ResultMask = new BitArray(BitConverter.GetBytes(value)); }
                 }

@@ -480,12 +480,12 @@ namespace QualcommCommands
                 protected override List<byte> getData()
                 {
                     List<byte> data = new List<byte>();
-                    uint[] temp = new uint[1];
-                    // BitArray.CopyTo into a single uint needs SubOpCode to be no longer than 32
+                    int[] temp = new int[1];
+                    // BitArray.CopyTo into a single int needs SubOpCode to be no longer than 32
                     // bits. The packed mask follows DebugMode in the payload.
                     SubOpCode.CopyTo(temp, 0);
                     data.Add(DebugMode);
-                    data.Add(temp[0]);
+                    data.Add((uint)temp[0]);
                     // Sub-payloads are appended in this fixed order: config, capture IQ, apply
                     // DPD, FB config, TX path gain. A set sub-opcode bit with no matching entry in
                     // PayloadData throws instead of sending a short payload.

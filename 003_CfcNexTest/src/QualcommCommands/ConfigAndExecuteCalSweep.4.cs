@@ -1300,12 +1300,15 @@ namespace QualcommCommands
                     this.MinLimit.Clear();
                     if (this.LimitType != 0)
                     {
-                        // The limit pairs are read for all 8 positions without checking the mask,
-                        // so this reads 32 bytes whenever LimitType is nonzero.
+                        // The limit pairs are read only for gain states enabled in the mask,
+                        // matching the layout written by getData.
                         for (int i = 0; i < 8; i++)
                         {
-                            this.MaxLimit.Add(ByteListExtension.ToInt16(data, index)); index += 2; 
-                            this.MinLimit.Add(ByteListExtension.ToInt16(data, index)); index += 2; 
+                            if (GainStateBitmask[i] == true)
+                            {
+                                this.MaxLimit.Add(ByteListExtension.ToInt16(data, index)); index += 2; 
+                                this.MinLimit.Add(ByteListExtension.ToInt16(data, index)); index += 2; 
+                            }
                         }
                     }
                     this.AgcSettingTime = ByteListExtension.ToUInt16(data, index); index += 2;

@@ -637,9 +637,9 @@ namespace QualcommCommands
         List<byte> l = new List<byte>();
         l.Add(NumberOfParam);
 
-        // The payloads list must hold at least NumberOfParam entries. Because getData is hidden
-        // with new rather than overridden, this call resolves to the base getData and writes only
-        // each payload's type id.
+        // The payloads list must hold at least NumberOfParam entries. Because getData is
+        // overridden, this call resolves to each payload's own getData and writes its type id
+        // and body.
         for(int i = 0; i < NumberOfParam; i++)
         {
           l.AddRange(payloads[i].getData());
@@ -651,6 +651,7 @@ namespace QualcommCommands
       {
         int index = 0;
         NumberOfParam = data[index++];
+        payloads.Clear();
         
         for(int i = 0; i < NumberOfParam; i++)
         {
@@ -659,9 +660,10 @@ namespace QualcommCommands
           // from the same position.
           var p = XptCalParamPayload.createNew((XptCalParamPayload.TypeIds)data[index]);
           // Each payload is parsed from a copy of the remaining bytes, so the count it returns is
-          // added to advance past it. Because setData is declared with new rather than override,
-          // this call binds to the base-class version and consumes only the two type-id bytes.
+          // added to advance past it. Because setData is overridden, this call binds to the
+          // payload's own version and consumes its type id and body.
           index += p.setData(data.GetRange(index, data.Count - index));
+          payloads.Add(p);
         }
 
         return index;
@@ -688,7 +690,7 @@ namespace QualcommCommands
       }
 
       public TypeIds TypeId {get; set;}
-      public List<byte> getData()
+      public virtual List<byte> getData()
       {
         List<byte> l = new List<byte>();
         // The type id is written as two bytes, matching the enum's UInt16 underlying type.
@@ -696,7 +698,7 @@ namespace QualcommCommands
         return l;
       }
 
-      public int setData(List<byte> data)
+      public virtual int setData(List<byte> data)
       {
         int index = 0;
         TypeId = (TypeIds)data.ToUInt16(index);
@@ -753,7 +755,7 @@ namespace QualcommCommands
         TypeId = TypeIds.DebugInfo;
       }
 
-      public new List<byte> getData()
+      public override List<byte> getData()
       {
         List<byte> l = base.getData();
         l.Add((byte)DebugStopStep);
@@ -762,7 +764,7 @@ namespace QualcommCommands
 
       }
 
-      public new int setData(List<byte> data)
+      public override int setData(List<byte> data)
       {
         int index = base.setData(data);
         DebugStopStep = (DebugStopStepTypes)data[index++];
@@ -788,7 +790,7 @@ namespace QualcommCommands
         TypeId = TypeIds.RgiDelta;
       }
 
-      public new List<byte> getData()
+      public override List<byte> getData()
       {
         List<byte> l = base.getData();
         l.Add(RgiDeltaStart);
@@ -798,7 +800,7 @@ namespace QualcommCommands
 
       }
 
-      public new int setData(List<byte> data)
+      public override int setData(List<byte> data)
       {
         int index = base.setData(data);
 
@@ -822,9 +824,12 @@ namespace QualcommCommands
       public XptFirstSweep() : base()
       {
         TypeId = TypeIds.FirstSweep;
+        Rgi = new List<ushort>();
+        Bias = new List<ushort>();
+        ExpectedPwr = new List<short>();
       }
 
-      public new List<byte> getData()
+      public override List<byte> getData()
       {
         List<byte> l = base.getData();
         l.Add(NumCaptures);

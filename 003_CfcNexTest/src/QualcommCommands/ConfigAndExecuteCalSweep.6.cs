@@ -22,7 +22,7 @@ namespace QualcommCommands
                 /// byte read. For example, if the base returns 4 and there are 3 captures, the
                 /// result is 4 + 5 + 3*6 = 27.
                 /// </summary>
-                public int setData(List<byte> data)
+                public override int setData(List<byte> data)
                 {
                     int offset = base.setData(data);
 
@@ -77,7 +77,7 @@ namespace QualcommCommands
                 /// not to the list count, so the list must hold at least that many entries or
                 /// indexing throws ArgumentOutOfRangeException.
                 /// </summary>
-                public new List<byte> getData()
+                public override List<byte> getData()
                 {
                     List<byte> data = base.getData();
                     data.Add(MLineReservedFlag);
@@ -97,7 +97,7 @@ namespace QualcommCommands
                 /// (1), VdMax (2) and the count (1), which make an 8-byte header. Then it reads
                 /// count signed 2-byte powers. With a count of 2 this reads 8 + 4 = 12 bytes.
                 /// </summary>
-                public int setData(List<byte> data)
+                public override int setData(List<byte> data)
                 {
                     int offset = base.setData(data);
                     MLineReservedFlag = data.ToUInt16(offset);
@@ -147,7 +147,7 @@ namespace QualcommCommands
                 /// Both loops run to the stored counts, so each list must hold at least as many
                 /// entries as its count.
                 /// </summary>
-                public new List<byte> getData()
+                public override List<byte> getData()
                 {
                     List<byte> data = base.getData();
                     data.Add(MLineReservedFlag);
@@ -170,7 +170,7 @@ namespace QualcommCommands
                 /// After the base payload the header is 9 bytes, because both counts come before
                 /// either power list. With counts of 2 and 3 this reads 9 + 4 + 6 = 19 bytes.
                 /// </summary>
-                public int setData(List<byte> data)
+                public override int setData(List<byte> data)
                 {
                     int offset = base.setData(data);
                     MLineReservedFlag = data.ToUInt16(offset);
@@ -231,7 +231,7 @@ namespace QualcommCommands
                 /// classes' fields to the list to serialize all of them.
                 /// </summary>
                 /// <returns>The serialized list for this class.</returns>
-                public new List<byte> getData()
+                public override List<byte> getData()
                 {
                     // The detrough table has no count on the wire and is always written as 128
                     // entries, so DetroughTable must hold at least 128 values.
@@ -251,7 +251,7 @@ namespace QualcommCommands
                 /// <summary>
                 /// De-serialize the passed in data list and store the values in the object's properties. Return the offset after processing.
                 /// </summary>
-                public new int setData(List<byte> data)
+                public override int setData(List<byte> data)
                 {
                     int offset = base.setData(data);
                     // The count comes from the payload. NumEtVMin then follows from the rebuilt

@@ -82,6 +82,7 @@ namespace QualcommCommands
                     List<byte> data = base.getData();
                     data.Add(MLineReservedFlag);
                     data.Add(CompdB);
+                    data.Add(CurveFitType);
                     data.Add(VdMax);
                     data.Add(NumTargetMeasPowers);
                     for (int i = 0; i < NumTargetMeasPowers; i++)
@@ -152,6 +153,7 @@ namespace QualcommCommands
                     List<byte> data = base.getData();
                     data.Add(MLineReservedFlag);
                     data.Add(CompdB);
+                    data.Add(CurveFitType);
                     data.Add(VdMax);
                     data.Add(NumTargetMeasPowers);
                     data.Add(NumTargetCalcPowers);
@@ -435,39 +437,49 @@ namespace QualcommCommands
                         // already.
                         TxOverrideByte.Add(data[offset++]);
                         if (TxOverrideMask[i][(int)TxOverrideTypes.PaStateBit]) PaState.Add(data[offset++]);
+                        else PaState.Add(0);
                         if (TxOverrideMask[i][(int)TxOverrideTypes.RgiBit])
                         {
                             Rgi.Add(data.ToUInt16(offset));
                             offset += 2;
                         }
+                        else Rgi.Add(0);
                         if (TxOverrideMask[i][(int)TxOverrideTypes.BiasBit])
                         {
                             Bias.Add(data.ToUInt16(offset));
                             offset += 2;
                         }
+                        else Bias.Add(0);
                         if (TxOverrideMask[i][(int)TxOverrideTypes.IqGainBit]) IqGainAction.Add(data[offset++]);
+                        else IqGainAction.Add(0);
                         if (TxOverrideMask[i][(int)TxOverrideTypes.IqGainBit])
                         {
                             IqGainValue.Add(data.ToUInt32(offset));
                             offset += 4;
                         }
+                        else IqGainValue.Add(0);
                         if (TxOverrideMask[i][(int)TxOverrideTypes.EnvScaleBit]) EnvScaleAction.Add(data[offset++]);
+                        else EnvScaleAction.Add(0);
                         if (TxOverrideMask[i][(int)TxOverrideTypes.EnvScaleBit])
                         {
                             EnvScaleValue.Add(data.ToUInt32(offset));
                             offset += 4;
                         }
+                        else EnvScaleValue.Add(0);
                         if (TxOverrideMask[i][(int)TxOverrideTypes.PaCurrentBit])
                         {
                             PaCurrent.Add(data.ToUInt16(offset));
                             offset += 2;
                         }
+                        else PaCurrent.Add(0);
                         if (TxOverrideMask[i][(int)TxOverrideTypes.DelayBit]) DelayAction.Add(data[offset++]);
+                        else DelayAction.Add(0);
                         if (TxOverrideMask[i][(int)TxOverrideTypes.DelayBit])
                         {
                             DelayValue.Add(data.ToInt32(offset));
                             offset += 4;
                         }
+                        else DelayValue.Add(0);
                     }
 
                     return offset;
@@ -521,13 +533,15 @@ namespace QualcommCommands
                 {
                     int offset = 0;
                     byte numTypes = data[offset++];
+                    DataTypes.Clear();
                     for (int i = 0; i < numTypes; i++)
                     {
                         // The first byte is read here without advancing the offset to choose the
                         // type, and the created object reads its own type byte. An unknown type
                         // throws TestCommandException.
                         var type = SeqBuildIP2Type.Create((SeqBuildIP2Type.ip2DataTypes)data[offset]);
-                        offset += type.setData(data.GetRange(offset, type.DataSize));
+                        offset += type.setData(data.GetRange(offset, data.Count - offset));
+                        DataTypes.Add(type);
                     }
                     return offset;
                 }

@@ -788,8 +788,8 @@ namespace QualcommCommands
                     // bytes toward the limit. This count includes the segment being tested.
                     escapeCharCount += 2 * SegmentList[i].segmentData.Count(x => x==EscapeCharacter || x==StopFlag);
 
-                    // In compressed mode, requestLength stays 0, so this test fires only when a
-                    // single segment's raw size plus escapes exceeds 3800. The range is then
+                    // In compressed mode, requestLength is the raw running total, so this test
+                    // fires once the raw size plus escapes exceeds 3800. The range is then
                     // compressed to get its real size.
                     if (requestLength + escapeCharCount + SegmentList[i].segmentData.Count > 3800)
                     {
@@ -819,6 +819,7 @@ namespace QualcommCommands
                                 stopSegment = i - 1;
                                 break;
                             }
+                            requestLength += SegmentList[i].segmentData.Count;
                         }
                         else
                         {
@@ -827,11 +828,11 @@ namespace QualcommCommands
                             break;
                         }
                     }
-                    else if (!EnableCompressedMode)
-                    //if not compressed add to length before next test. If compressed we need to recalc the length after creating the compressed payload
+                    else
+                    //add to length before next test. If compressed, the real length is recalculated from the compressed payload once the raw total exceeds the limit
                     {
-                        // Uncompressed segments add their raw size here, after the check, so the
-                        // next iteration tests the running total.
+                        // Segments add their raw size here, after the check, so the next
+                        // iteration tests the running total.
                         requestLength += SegmentList[i].segmentData.Count;
                     }
                 }

@@ -348,8 +348,6 @@ namespace QualcommCommands
 
         protected override void ParseResponseData()
         {
-            base.ParseResponseData();
-
         }
         #endregion Methods
     }
@@ -407,8 +405,6 @@ namespace QualcommCommands
 
         protected override void ParseResponseData()
         {
-            base.ParseResponseData();
-
             // The response carries the file descriptor at byte 4 and the errno at byte 8; errno is
             // not checked here.
             FD = ReceivedDataBytes.ToUInt32(4);
@@ -455,7 +451,6 @@ namespace QualcommCommands
             // bytes also fails even though the message says 20.
             if (ReceivedDataBytes.Count > 21)
             {
-                base.ParseResponseData();
 
                 FD = ReceivedDataBytes.ToUInt32(4);
                 OFFSET = ReceivedDataBytes.ToUInt32(8);
@@ -500,8 +495,6 @@ namespace QualcommCommands
 
         protected override void ParseResponseData()
         {
-            base.ParseResponseData();
-
             ERRNO = ReceivedDataBytes.ToUInt32(4);
         }
         #endregion Methods
@@ -532,8 +525,6 @@ namespace QualcommCommands
 
         protected override void ParseResponseData()
         {
-            base.ParseResponseData();
-
             ERRNO = ReceivedDataBytes.ToUInt32(4);
         }
         #endregion Methods

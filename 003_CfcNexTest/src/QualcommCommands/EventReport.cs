@@ -98,7 +98,7 @@ namespace QualcommCommands
                 Log("EventReport", "TestCommandErrorCode.EventIDPayloadDataIsUndefined", TraceEventType.Information);
                 throw new TestCommandException(TestCommandErrorCode.EventIDPayloadDataIsUndefined, this, "Undefined Payload", TraceEventType.Error);
             }
-            EventIDFormat.EventReportPayLoadLengthFlag = (PAYLOAD_LENGTH_FLAG)System.Enum.Parse(typeof(PAYLOAD_LENGTH_FLAG), System.Convert.ToByte(eventId[1] & 0x3).ToString());
+            EventIDFormat.EventReportPayLoadLengthFlag = (PAYLOAD_LENGTH_FLAG)System.Enum.Parse(typeof(PAYLOAD_LENGTH_FLAG), System.Convert.ToByte((eventId[0] & 0x06) >> 1).ToString());
             // Bit 0 of the first byte selects the timestamp size. Both of its values map to
             // TIME_LENGTH members.
             if (!System.Enum.IsDefined(typeof(TIME_LENGTH), (eventId[0] & 0x01)))
@@ -165,14 +165,14 @@ namespace QualcommCommands
             }
             else if (EventIDFormat.EventReportPayLoadLengthFlag == PAYLOAD_LENGTH_FLAG.PAYLOAD_LENGTH_FIELD_REQUIRED)
             {
-                if (Events.Count < 2 + eventTimeLength + (int)EventIDFormat.EventReportTimeLength)
+                if (Events.Count < 2 + eventTimeLength + 1)
                 {
-                    Log("EventReport", "TestCommandErrorCode.EventIDTimePayLoadOutOfRange" + string.Format("The Event Count = {0} The required count = {1} ", Events.Count, (2 + eventTimeLength + (int)EventIDFormat.EventReportTimeLength)), TraceEventType.Information);
+                    Log("EventReport", "TestCommandErrorCode.EventIDTimePayLoadOutOfRange" + string.Format("The Event Count = {0} The required count = {1} ", Events.Count, (2 + eventTimeLength + 1)), TraceEventType.Information);
                     throw new TestCommandException(TestCommandErrorCode.EventIDTimePayLoadOutOfRange, this, "EventIDTimePayLoadOutOfRange", TraceEventType.Error);
                 }
                 // PayloadLen is a single byte, so a length-prefixed payload holds at most 255
                 // bytes.
-                PayloadLen = Events.ElementAt(2 + eventTimeLength + (int)EventIDFormat.EventReportTimeLength);
+                PayloadLen = Events.ElementAt(2 + eventTimeLength);
                 if (Events.Count < 2 + eventTimeLength + 1 + PayloadLen)
                 {
                     Log("EventReport", "TestCommandErrorCode.EventIDTimePayLoadOutOfRange" + string.Format("The Event Count = {0} The required count = {1}", Events.Count, (2 + eventTimeLength + 1 + PayloadLen)), TraceEventType.Information);

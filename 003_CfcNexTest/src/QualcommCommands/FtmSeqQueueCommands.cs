@@ -10,8 +10,8 @@ using static PnPDeviceManagement.InterfaceDescriptorTypeHelper;
 namespace QualcommCommands
 {
     /// <summary>
-    /// Sends the queued sequencer commands to the device, split into batches so that no batch's
-    /// summed command bytes exceed 2048.
+    /// Sends the queued sequencer commands to the device, split into batches so that no batch of
+    /// more than one command has summed command bytes over 2048.
     /// </summary>
     public class FtmSeqQueueCommands : FtmSequencer
     {
@@ -101,7 +101,7 @@ namespace QualcommCommands
 
         /// <summary>
         /// Returns the last index whose running byte total stays at or below 2048. If the first
-        /// item alone is over 2048, it returns start minus 1, which gives an empty batch. With
+        /// item alone is over 2048, it returns start, so that item is sent in a batch by itself. With
         /// sizes 1000, 900 and 300, the stop index is start plus 1, because the total of 2200
         /// exceeds the limit.
         /// </summary>
@@ -117,7 +117,7 @@ namespace QualcommCommands
                 // The cast to ushort truncates counts above 65535.
                 totalNumberOfBytes += (ushort)(FtmSequencerQueuedCommands[index].SendDataBytes.Count);
 
-                if (totalNumberOfBytes > maxCommandSize)
+                if ((totalNumberOfBytes > maxCommandSize) && (index > commandQueueStartIndex))
                 {
                     commandQueueStopIndex = index - 1;
                     break;

@@ -50,7 +50,7 @@ namespace QualcommCommands
 
             if (ReceivedDataBytes.Count >= 46)
             {
-                // The fixed fields run from byte 18 to byte 47.
+                // The fixed fields run from byte 18 to byte 45.
                 offset = 18;
                 SequenceStatus = ReceivedDataBytes.ToUInt16(offset);
                 offset += 2;
@@ -70,9 +70,8 @@ namespace QualcommCommands
                 offset += 2;
                 CommandResponse = new List<byte>();
                 CommandResponse.AddRange(ReceivedDataBytes.ToArray());
-                // Drops the 48-byte header, leaving only the embedded command response. With
-                // exactly 46 or 47 bytes, RemoveRange throws.
-                CommandResponse.RemoveRange(0, 48);
+                // Drops the 46-byte header, leaving only the embedded command response.
+                CommandResponse.RemoveRange(0, offset);
 
                 // Checked again here because this overload parses bytes that never went through
                 // IsResponseValid.

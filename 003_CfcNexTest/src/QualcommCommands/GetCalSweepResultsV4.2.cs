@@ -221,7 +221,7 @@ namespace QualcommCommands
 
             public override List<byte> getData()
             {
-                List<byte> data = new List<byte>();
+                List<byte> data = base.getData();
                 data.Add(NumOfChannels);
                 foreach (uint channel in Channels)
                     data.Add(channel);
@@ -317,6 +317,11 @@ namespace QualcommCommands
             public volterraDpd(DataTypeBase.DataTypes dataType)
             {
                 DataType = dataType;
+                Memoryless_kw_i = new List<Int16>();
+                Memoryless_kw_q = new List<Int16>();
+                Memory_kw_i = new List<Int16>();
+                Memory_kw_q = new List<Int16>();
+                Detrough = new List<Int16>();
             }
 
             public List<byte> getData()
@@ -355,13 +360,16 @@ namespace QualcommCommands
                 // response.
                 int index = 0;
                 DpdIndex = data[index++];
-                KernelConfig = data[index++];
-                MemorylessScaling = data[index++];
-                MemoryScaling = data[index++];
+                KernelConfig = data.ToUInt32(index);
+                index += sizeof(UInt32);
+                MemorylessScaling = data.ToUInt16(index);
+                index += sizeof(UInt16);
+                MemoryScaling = data.ToUInt16(index);
+                index += sizeof(UInt16);
 
                 Memoryless_kw_i.Clear();
                 Memoryless_kw_q.Clear();
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < 5; i++)
                 {
                     Memoryless_kw_i.Add(data.ToInt16(index));
                     index += sizeof(Int16);
@@ -560,7 +568,7 @@ namespace QualcommCommands
                     {
                         for (int j = 0; j < NumChans; j++)
                         {
-                            data.Add(LnaOffsets[index][j]);
+                            data.Add(LnaOffsets[i][j]);
                         }
                         index++;
                     }

@@ -810,14 +810,14 @@ namespace QualcommCommands
             {
                 List<byte> data = base.getData();
 
-                // BitArray.CopyTo into a UInt32 array needs the 32-bit array made in the
+                // BitArray.CopyTo into an int array needs the 32-bit array made in the
                 // constructor. A parsed mask also has exactly 32 bits.
-                UInt32[] xptActionInt = new UInt32[1];
+                int[] xptActionInt = new int[1];
                 XptAction.CopyTo(xptActionInt, 0);
 
                 data.Add(this.ResultType);
                 data.Add(this.Version);
-                data.Add(xptActionInt[0]);
+                data.Add((UInt32)xptActionInt[0]);
                 data.Add(this.ErrorCode);
 
                 return data;
@@ -982,9 +982,9 @@ namespace QualcommCommands
             public List<byte> getData()
             {
                 List<byte> data = new List<byte>();
-                ushort[] RxMeasureAction = new ushort[1];
+                byte[] RxMeasureAction = new byte[2];
                 RxMeasAction.CopyTo(RxMeasureAction, 0);
-                data.Add(RxMeasureAction[0]);
+                data.Add(System.BitConverter.ToUInt16(RxMeasureAction, 0));
 
                 for (int i = 0; i < 16; i++)
                 {

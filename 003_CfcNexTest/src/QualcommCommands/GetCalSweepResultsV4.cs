@@ -733,14 +733,14 @@ namespace QualcommCommands
             protected override List<byte> getData()
             {
                 List<byte> ret = base.getData();
-                uint[] sub = new uint[1];
+                int[] sub = new int[1];
                 this.SubOpcode.CopyTo(sub, 0);
 
-                ulong[] err = new ulong[1];
+                byte[] err = new byte[8];
                 this.ErrorCode.CopyTo(err, 0);
 
-                ret.Add(sub[0]);
-                ret.Add(err[0]);
+                ret.Add((uint)sub[0]);
+                ret.Add(System.BitConverter.ToUInt64(err, 0));
                 foreach (XptResponsePayload sO in this.XptPayloads)
                 {
                     ret.AddRange(sO.getData());

@@ -535,10 +535,10 @@ namespace QualcommCommands
             {
                 get
                 {
-                    UInt16[] bytes = new UInt16[1];
+                    int[] bytes = new int[1];
                     TxMeasAction.CopyTo(bytes, 0);
 
-                    return bytes[0];
+                    return (UInt16)bytes[0];
                 }
                 private set
                 {
@@ -817,7 +817,6 @@ namespace QualcommCommands
                         CorrelationPeakIndex = i;
                     }
                 }
-                offset += 2;
 
                 return offset;
             }
@@ -985,7 +984,7 @@ namespace QualcommCommands
                 ErrorEstimate = data.ToInt32(offset);
                 offset += 4;
                 MaxCorrelationPeak = data.ToInt16(offset);
-                offset += 4;
+                offset += 2;
                 MaxCorrelationPeakIndex = data[offset++];
                 // The same instance can be parsed again, so leftover samples would otherwise pile
                 // up.

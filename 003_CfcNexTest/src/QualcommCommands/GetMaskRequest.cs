@@ -47,9 +47,9 @@ namespace QualcommCommands
 
             this.NumBits = ReceivedDataBytes.ToUInt16(4);
 
-            // The mask holds NumBits / 8 bytes, and integer division drops a partial last byte;
+            // The mask holds NumBits / 8 bytes, rounded up so a partial last byte is kept;
             // for example 1000 bits give 125 bytes.
-            Mask = ReceivedDataBytes.GetRange(6, this.NumBits / 8);
+            Mask = ReceivedDataBytes.GetRange(6, (this.NumBits + 7) / 8);
         }
         #endregion Methods
     }

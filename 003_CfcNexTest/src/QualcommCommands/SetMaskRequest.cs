@@ -76,8 +76,8 @@ namespace QualcommCommands
             this.NumBits = ReceivedDataBytes.ToUInt16(4);
 
             // The response echoes the mask layout of GetMaskRequest: NumBits at byte 4 and NumBits
-            // / 8 bytes from byte 6.
-            Mask = ReceivedDataBytes.GetRange(6, this.NumBits / 8);
+            // / 8 bytes, rounded up, from byte 6.
+            Mask = ReceivedDataBytes.GetRange(6, (this.NumBits + 7) / 8);
         }
         #endregion Methods
     }

@@ -76,10 +76,9 @@ namespace QualcommCommands
 
             SendDataBytes.Add((UInt16)4); //< Command Id
             SendDataBytes.Add((UInt16)0); //< individual antenna power meas
-            // The cast applies to ExpectedRxPowerDbm before the multiply, so fractions are dropped
-            // first. For example, -60.5 becomes 65476 as a UInt16 (wrapping -60), then times 16
-            // gives an int of 1047616, not a 16-bit value.
-            SendDataBytes.Add((UInt16)ExpectedRxPowerDbm * 16); //< RX power Scaled by 16
+            // ExpectedRxPowerDbm is scaled by 16 first and then rounded, so fractions are kept.
+            // For example, -60.5 becomes -968 as a signed 16-bit value, sent as a 16-bit field.
+            SendDataBytes.Add((UInt16)(Int16)Math.Round(ExpectedRxPowerDbm * 16)); //< RX power Scaled by 16
             SendDataBytes.Add(NumberOfAverages); //< Number of average iteration
             return 0;
         }

@@ -329,7 +329,7 @@ namespace QualcommCommands
 			// The command code is forced to 0x10 before the read, so only replies echoing 0x10 are
 			// accepted as valid.
 			CommandCode = 0x10;
-			return ExecuteAsynchronousRead(portNumber, cq, timeout);
+			return ExecuteAsynchronousRead(portNumber1, cq, timeout);
 		}
 
 		public int ExecuteAsynchronousRead(int timeout)
@@ -643,7 +643,7 @@ namespace QualcommCommands
 						}
 					}
 				}
-				else if (receivedDataBytes.Count >= 2)
+				else if (receivedDataBytes.Count >= 2 && receivedDataBytes[0] != 0x42)
 				{
 					// Here the first byte is an error code from 0x13 to 0x18 and the second byte
 					// echoes the command code. Such a reply counts as a match so that the header
@@ -862,6 +862,10 @@ namespace QualcommCommands
 			// The first read expects the log for the last queued ID, which is Count - 1.
 			ftmLog.ExpectedIdNumber = (uint)(FtmSequencerQueuedCommands.Count - 1);
 			ftmLog.ExecuteAsynchronousRead();
+			if (CachedResponses == null)
+			{
+				CachedResponses = new List<List<byte>>();
+			}
 			CachedResponses.Add(ftmLog.ReceivedDataBytes);
 
 			// Create array of responses in the order they were stored.

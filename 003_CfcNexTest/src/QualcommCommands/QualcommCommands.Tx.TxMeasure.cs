@@ -58,8 +58,8 @@ namespace QualcommCommands
             // delayed responses read below.
             int returnValue = base.Execute(portNumber1, type, sendTimeout, receiveTimeout);
 
-            // Sampled once from the first response header, so the loop either reads exactly one
-            // delayed response or never stops.
+            // Sampled first from the first response header, then refreshed from each delayed
+            // response header.
             bool areMoreResponsesToFollow = AreMoreResponsesToFollow;
 
             // Runs at least once, so one delayed response is always awaited even when no more are
@@ -71,6 +71,8 @@ namespace QualcommCommands
                 TxMeasure delayedResponse = new TxMeasure();
                 delayedResponse.ExecuteAsynchronousRead();
                 base.ReceivedDataBytes.AddRange(delayedResponse.ReceivedDataBytes);
+                // Top bit of the delayed response's ResponseCount flags further responses.
+                areMoreResponsesToFollow = (delayedResponse.ReceivedDataBytes.ToUInt16(14) & 0x8000) == 0x8000;
             } while (areMoreResponsesToFollow);
 
             return returnValue;

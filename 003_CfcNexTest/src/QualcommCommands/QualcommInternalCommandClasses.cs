@@ -693,6 +693,7 @@ namespace QualcommCommands
 		protected override void ParseResponseData()
 		{
 			//Hdet Values start at index 6 in the Received data list regardless of the payload length
+			HdetValues.Clear();
 			for (int i = 6; i < 38; i++)
 			{
 				HdetValues.Add(ReceivedDataBytes[i]);

@@ -330,8 +330,8 @@ namespace QualcommCommands
             }
 
             SendDataBytes.Add((ushort)(0));
-            // A zero byte is sent in the slot position, and SlotNumber is never sent.
-            SendDataBytes.Add((byte)(0));
+            // SlotNumber is sent as one byte in the slot position.
+            SendDataBytes.Add(SlotNumber);
             // The function type is sent as 16 bits, to match the underlying type of the enum.
             SendDataBytes.Add((ushort)(FunctionType));
 

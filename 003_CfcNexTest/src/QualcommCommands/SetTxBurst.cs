@@ -99,7 +99,7 @@ namespace QualcommCommands
             // The byte count is always sent as 0.
             this.SendDataBytes.Add((ushort)0); //// Normal byte count
         
-            this.SendDataBytes.Add((byte)0);   
+            this.SendDataBytes.Add(this.SlotNumber);   
 
             this.SendDataBytes.Add((ushort)this.DataSource);
 

@@ -105,9 +105,9 @@ namespace QualcommCommands
 
             this.SendDataBytes.Add((byte)this.TSCIndex);
 
-            // Zero is always sent here, whatever NumberOfBurst holds; that property is only filled
+            // NumberOfBurst is sent here; that property is also filled
             // from the response.
-            this.SendDataBytes.Add(0U); //// Number of bursts
+            this.SendDataBytes.Add(this.NumberOfBurst); //// Number of bursts
 
             this.SendDataBytes.Add((byte)this.InfiniteDuration);
 

@@ -55,9 +55,9 @@ namespace QualcommCommands
         /// </summary>
         public enum TpcStepSize : byte
         {
-            _1dB = 1
-            , _2dB = 2
-            , _3dB = 3
+            _1dB = 0
+            , _2dB = 1
+            , _3dB = 2
         }
 
         /// <summary>

@@ -92,13 +92,14 @@ namespace QualcommCommands
         {
             get
             {
-                // The total is 6 header bytes, 2 bytes per channel and 8 bytes per power-step row.
-                // For example, 3 channels and 4 steps give 6 + 6 + 32 = 44. The count comes from
+                // The total is 6 header bytes, 2 bytes per channel and 8 bytes per power-step row,
+                // including the extra normalization row.
+                // For example, 3 channels and 4 steps give 6 + 6 + 40 = 52. The count comes from
                 // fields set in Build, so it reads 0 for the counts before Build runs.
                 return (ushort)(
                     6 +
                     2 * this.numberOfChannels + // ushort 2 bytes for each channel
-                    8 * this.numberOfPowerSteps); // 8 bytes for each power step row
+                    8 * (this.numberOfPowerSteps + 1)); // 8 bytes for each power step row, plus the extra normalization row
             }
         }
 

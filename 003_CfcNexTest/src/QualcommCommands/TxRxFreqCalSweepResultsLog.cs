@@ -41,6 +41,7 @@ namespace QualcommCommands
             if (ReceivedDataBytes.Count >= 22)
             {
                 this.rxChain = ReceivedDataBytes.ToUInt16(18);
+                this.RxPath = (RxPath)this.rxChain;
                 this.NumberOfChannels = ReceivedDataBytes[20];
                 this.NumberOfPowerSteps = ReceivedDataBytes[21];
             } 

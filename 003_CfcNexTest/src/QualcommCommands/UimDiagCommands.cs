@@ -105,6 +105,8 @@ namespace QualcommCommands
                 if (QualcommCommand.CachedResponses != null && QualcommCommand.IncompleteResponse == null && QualcommCommand.CachedResponses.Count > 1)
                 {
                     bool bFoundResponse = false;
+                    var lastValidBytes = this.ReceivedDataBytes;
+                    string lastValidString = this.ReceiveString;
                     this.ReceivedStringList = new List<string>();
                     for (int i = 1; i < QualcommCommand.CachedResponses.Count; i++)
                     {
@@ -113,17 +115,24 @@ namespace QualcommCommands
                         this.ReceivedDataBytes = QualcommCommand.CachedResponses[i];
                         this.ReceiveString = rcvstring;
                         this.ReceivedStringList.Add(ReceiveString);
-                        bFoundResponse = true;
                         try
                         {
                             this.ParseResponseHeaderAndValidate();
+                            bFoundResponse = true;
+                            lastValidBytes = this.ReceivedDataBytes;
+                            lastValidString = rcvstring;
                         }
                         catch (TestCommandException)
                         {
-                            // A reply that fails validation clears the flag, but a later valid one
-                            // sets it again, so only the last cached entry decides.
-                            bFoundResponse = false;
+                            // A reply that fails validation is skipped; the last cached entry that
+                            // validated is the one kept.
                         }
+                    }
+
+                    if (bFoundResponse)
+                    {
+                        this.ReceivedDataBytes = lastValidBytes;
+                        this.ReceiveString = lastValidString;
                     }
 
                     // If more then 1 response(s), log final response in this case

@@ -46,7 +46,7 @@ namespace QualcommCommands
         {
             base.AddHeader();
             // Each added value is a ushort, so every field here takes two bytes in the header.
-            SendDataBytes.Add((ushort)0);
+            SendDataBytes.Add((ushort)TestCmdId);
             // DataLength and ResponsePacketSize are never set in this class, so they are sent as
             // their default of zero.
             SendDataBytes.Add(DataLength);

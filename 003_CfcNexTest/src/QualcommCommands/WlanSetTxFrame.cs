@@ -267,9 +267,9 @@ namespace QualcommCommands
             {
                 // The sample angle is 2π·i·tone/256, so the waveform repeats every 256/tone
                 // samples. For tone 1 and i = 64, cos is 0 and sin is 1, so Q is about Amplitude.
-                // The +0.5 rounds before truncation.
-                ushort iValue = (ushort)(Amplitude * Math.Cos(2 * Math.PI * i * OfdmToneNumber / (256)) + 0.5);
-                ushort qValue = (ushort)(Amplitude * Math.Sin(2 * Math.PI * i * OfdmToneNumber / (256)) + 0.5);
+                // The +0.5 and floor round to the nearest integer, sent as a signed 16-bit value.
+                ushort iValue = (ushort)(short)Math.Floor(Amplitude * Math.Cos(2 * Math.PI * i * OfdmToneNumber / (256)) + 0.5);
+                ushort qValue = (ushort)(short)Math.Floor(Amplitude * Math.Sin(2 * Math.PI * i * OfdmToneNumber / (256)) + 0.5);
                 SendDataBytes.Add(iValue);
                 SendDataBytes.Add(qValue);
                  

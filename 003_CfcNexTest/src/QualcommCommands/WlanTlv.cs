@@ -421,7 +421,7 @@ namespace QualcommCommands
                 // Bytes are taken as big-endian 16-bit words and XORed together. For example, 00
                 // 05 then 00 01 gives 0x0005 ^ 0x0001 = 0x0004, and the final checksum is 0x0004 ^
                 // 0xFFFF = 0xFFFB.
-                temp = (ushort)(((byteList[pointer + 0]) << 8) | byteList[pointer + 1]);
+                temp = (ushort)(((byteList[pointer + 0]) << 8) | (pointer + 1 < byteList.Count ? byteList[pointer + 1] : 0));
                 accumulator ^= temp;
                 temp = (ushort)(temp << 16);
                 byteCount -= 2;
@@ -565,7 +565,7 @@ namespace QualcommCommands
                     responseParameterIndex = responseParameterIndex + 2 + 6;
                     ResponseParameterValues.Add(parameterCode, ReceivedDataBytes.GetRange(responseParameterIndex + 2, length));          // Skip passed field type bytes to get at data
                     // Move parameter index to next parameter
-                    responseParameterIndex = responseParameterIndex + length;
+                    responseParameterIndex = responseParameterIndex + 2 + length;
                 }
             }
 

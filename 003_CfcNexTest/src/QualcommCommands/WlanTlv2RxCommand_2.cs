@@ -218,9 +218,8 @@ namespace QualcommCommands
             AddParameter(Tlv2Parameter.CodeType.PARM_SPECTRALSCAN, (int)0);
             AddParameter(Tlv2Parameter.CodeType.PARM_NOISEFLOOR, (int)0);     
             AddParameter(Tlv2Parameter.CodeType.PARM_REGDMN, REGDMN);
-            // The expected packet count is always sent as 0, so ExpectedNumberOfPacketsToReceive
-            // never reaches the device from this command.
-            AddParameter(Tlv2Parameter.CodeType.PARM_EXPECTEDPKTS, (byte)0);
+            // The expected packet count is sent from ExpectedNumberOfPacketsToReceive as a byte.
+            AddParameter(Tlv2Parameter.CodeType.PARM_EXPECTEDPKTS, (byte)ExpectedNumberOfPacketsToReceive);
             AddParameter(Tlv2Parameter.CodeType.PARM_OTPWRITEFLAG, (int)0);
             // This is a fixed flags value passed as an int literal, so its encoding follows
             // whatever AddParameter does with an int. Change it only together with the chip-side

@@ -382,17 +382,16 @@ namespace WindowsSystemProcessing
                         // each node reads like "failed b ".
                         var failedNodes = StandardOutput.ToLower().Split(new[] { "failed" }, StringSplitOptions.None);
                         // When the output ends with "failed", the last node is empty. The word is
-                        // moved onto the node before it so the empty node is skipped and the text
-                        // is not lost.
+                        // put into that node so the last occurrence is scanned like the others.
                         if (string.IsNullOrEmpty(failedNodes[failedNodes.Length - 1]) && failedNodes.Length > 1)
                         {
-                            failedNodes[failedNodes.Length - 2] = failedNodes[failedNodes.Length - 2] + "failed"; // Add back the removed string split value (which is the found phrase "failed")
+                            failedNodes[failedNodes.Length - 1] = "failed"; // Add back the removed string split value (which is the found phrase "failed")
                         }
                         // Index 0 is the text before the first "failed" and never gets the word
                         // prepended. That is why every scan over failed nodes starts at 1.
                         for (var findIndex = 1; findIndex < failedNodes.Length; findIndex++)
                         {
-                            if (!string.IsNullOrEmpty(failedNodes[findIndex]))
+                            if (!string.IsNullOrEmpty(failedNodes[findIndex]) && !failedNodes[findIndex].StartsWith("failed"))
                             {
                                 failedNodes[findIndex] = "failed" + failedNodes[findIndex]; // Add back the removed string split value (which is the found phrase "failed")
                             }
@@ -406,18 +405,25 @@ namespace WindowsSystemProcessing
                             failedNodeFirstIndex = -1;
                             // The scan stops at the first node that gives a reason to fail, and
                             // failedNodeFirstIndex stays -1 if none does. A node counts as failing
-                            // as soon as any one ignore key is missing from it, so a node passes
-                            // only when it contains every ignore key. With several unrelated keys,
-                            // most nodes will count as failures.
+                            // only when no ignore key is found in it or reaching into it from the
+                            // text before it.
                             for (var findIndex = 1; (findIndex < failedNodes.Length) && (failedNodeFirstIndex < 0); findIndex++)
                             {
+                                var isIgnoredNode = false;
                                 foreach (var errorMessageToIgnore in this.ErrorMessagesToIgnoreDictionary.Keys)
                                 {
-                                    if (!failedNodes[findIndex].Contains(errorMessageToIgnore))
+                                    // A key found wholly in the text before this node belongs to an
+                                    // earlier occurrence and does not hide this one.
+                                    var keyIndex = (failedNodes[findIndex - 1] + failedNodes[findIndex]).LastIndexOf(errorMessageToIgnore, StringComparison.Ordinal);
+                                    if (keyIndex >= 0 && keyIndex + errorMessageToIgnore.Length > failedNodes[findIndex - 1].Length)
                                     {
-                                        failedNodeFirstIndex = findIndex;
+                                        isIgnoredNode = true;
                                         break;
                                     }
+                                }
+                                if (!isIgnoredNode)
+                                {
+                                    failedNodeFirstIndex = findIndex;
                                 }
                             }
                         }

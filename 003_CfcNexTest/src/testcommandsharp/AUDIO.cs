@@ -219,8 +219,8 @@ namespace testcommandsharp
                     this.AudioCalibrationDcResistanceDeviceZeroWithMoreData = (double)(this.GetTestCommandDataByte(1, 2)) / 100;
                     if (responseData.Length > 6)
                     {
-                        this.AudioCalibrationTemperatureDeviceOne = Convert.ToByte(this.GetTestCommandDataStringHex(4, 1 * 2), 16);
-                        this.AudioCalibrationDcResistanceDeviceOneWithMoreData = (double)(this.GetTestCommandDataByte(3, 2)) / 100;
+                        this.AudioCalibrationTemperatureDeviceOne = Convert.ToByte(this.GetTestCommandDataStringHex(6, 1 * 2), 16);
+                        this.AudioCalibrationDcResistanceDeviceOneWithMoreData = (double)(this.GetTestCommandDataByte(4, 2)) / 100;
                     }
                 }
 

@@ -83,7 +83,8 @@ namespace testcommandsharp
         {
 
             // The pressure is only updated when byte 0 is 0. Otherwise the previous value is kept,
-            // and BarometerStatus is never assigned here.
+            // and BarometerStatus reports Fail.
+            BarometerStatus = (GetTestCommandDataByte(0, 1) == 0) ? Status.Success : Status.Fail;
             if ((BarometerAction == Action.ReadPressure) && (GetTestCommandDataByte(0, 1) == 0))
             {
                 // Reads 4 bytes from byte offset 1; the byte order depends on

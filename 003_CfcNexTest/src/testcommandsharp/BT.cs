@@ -157,6 +157,9 @@ namespace testcommandsharp
                 case Action.SetHciTestMode:
                     return Build(((int)BTAction).ToString("X2"));
 
+                case Action.SetL2capTestMode:
+                    return Build(((int)BTAction).ToString("X2"));
+
                 case Action.BluetoothPowerOutPro:
                     return Build(((int)BTAction).ToString("X2") + HCISendString);
 

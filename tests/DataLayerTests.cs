@@ -70,6 +70,11 @@ namespace Tests
                 Assert.Equal("XT0001 boot.img", runner.CollectOrder("ORD0001"));
                 Assert.Equal("990000862471854 * XT0001", runner.CollectUnit("TRK0000001"));
                 Assert.Null(runner.CollectOrder("ORD9999"));
+
+                // A unit collected with no order collected first keeps the order sections it comes with.
+                File.WriteAllText(Path.Combine(cim.Dir, "units", "TRK0000002.dc"), string.Join("\r\n", "SEPARATOR" + S, "MODEL" + S + "XT0002" + S, "Unit_Data_Set" + S + "1" + S + "2" + S,
+                    "TRACK_ID" + S + "IMEI" + S, "TRK0000002" + S + "990000862471862" + S) + "\r\n");
+                Assert.Equal("990000862471862 * XT0002", cim.NewRunner().CollectUnit("TRK0000002"));
             }
         }
 

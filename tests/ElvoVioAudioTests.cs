@@ -132,6 +132,28 @@ namespace Tests
         }
 
         [Fact]
+        public void JotMicOfANewCalFileMeasuresWithThePathCorrectionWrittenForIt()
+        {
+            string cal = Path.Combine(dir, "audiocal.cfg");
+            PortAudioAudioTestSet set = new TestSetAt(cal);
+            try
+            {
+                Assert.Equal(Status.OnLine, Activate(set));
+                IAudioSignalAnalyzer analyzer = set;
+                analyzer.Initialize(SampleRateType._48khz, 1024, BenchMicrophoneTypes.JOTBenchMic, true);
+
+                // The new JOT file has no path correction; 10.0 is written for it, at unit sensitivity.
+                string status;
+                Assert.Equal(10.0, AudioCalibration.FromFile(cal, out status).GetBenchPathCorrectionFactor(BenchMicrophoneTypes.JOTBenchMic));
+                Assert.Equal(20 * Math.Log10(0.001 * 10.0 / 0.00002), analyzer.Calculate_dBSPL(0.001), 6);
+            }
+            finally
+            {
+                PortAudioSharp.PortAudio.Pa_Terminate();
+            }
+        }
+
+        [Fact]
         public void CalFileThatCannotBeCreatedFailsWithItsErrorCode()
         {
             PortAudioAudioTestSet set = new TestSetAt(Path.Combine(dir, "missing", "audiocal.cfg"));

@@ -264,6 +264,18 @@ namespace Tests
 			Assert.Contains("efs:sync=1", File.ReadAllLines(state));
 		}
 
+		/// <summary>A personalised order (PERSONALIZED_ORDER YES) whose unit has no PERSONALIZED_FILE field fails with that field's code; with the file named the order is personalised.</summary>
+		[Fact]
+		public void PersonalisedOrderNeedsTheUnitsPersonalisedFile()
+		{
+			File.WriteAllLines(state, new[] { "power=on" });
+			string s = "\u0002\r\n";
+			order = NexTestCfcDataToolkit.FromItemListString($"SEPARATOR{s}PERSONALIZED_ORDER\u0002YES{s}Unit_Data_Set\u00021\u00021{s}TRACK_ID{s}TRK1{s}");
+			Assert.Equal(Code(CfcNexTestErrorCodes.UnitDataSetPERSONALIZED_FILEFieldMissing), RunStep(tcmd, "CfcNexTest.Tests.DetermineOrderType"));
+			order = NexTestCfcDataToolkit.FromItemListString($"SEPARATOR{s}PERSONALIZED_ORDER\u0002YES{s}Unit_Data_Set\u00021\u00022{s}TRACK_ID\u0002PERSONALIZED_FILE{s}TRK1\u0002p.xml{s}");
+			Assert.Equal("0 reading=4", RunStepReading(tcmd, "CfcNexTest.Tests.DetermineOrderType"));
+		}
+
 		/// <summary>
 		/// Keys over the phone's own diag subsystem (0xFA 21 00, by QMSL): the IFAA key not there (the phone's status, read
 		/// byte-reversed), programmed and verified; the ATTK key and uid the phone holds read back against the unit's.

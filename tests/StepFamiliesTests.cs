@@ -515,6 +515,9 @@ namespace Tests
 			Assert.Equal(Code(CfcNexTestErrorCodes.UnknownValueForLockLock), RunStep($"1 NETWORK 127.0.0.1:{diag.Port}\n", "CfcNexTest.Tests.CheckSubsidyLockState8992FTM"));
 			Phone("panic:1:2=00");
 			Assert.Equal(Code(CfcNexTestErrorCodes.PanicExistsAfterVerifyNoPanicTestRan), RunStep(tcmd, "CfcNexTest.Tests.VerifyNoPanic"));
+			// Two aux engines (1 and 2) not ready: the status, their count and their numbers.
+			Phone("reading:0FF0:03=01000200010002");
+			Assert.Equal(Code(CfcNexTestErrorCodes.AUX_ENGINE_READY_FAILED), RunStep(tcmd, "CfcNexTest.Tests.AuxEngineReadyP2K"));
 
 			// No phone on the DIAGNOSTIC path: the port does not open. A phone that is off leaves its port open and
 			// answers nothing.

@@ -277,6 +277,26 @@ namespace Tests
 		}
 
 		/// <summary>
+		/// The eSIM part test (no profile to enable or delete) on a phone whose test app reads neither the EID nor the enabled
+		/// ICCID fails and leaves the unit's ESIM_EID as it was; once both are read it passes and keeps the phone's EID.
+		/// </summary>
+		[Fact]
+		public void ESimPartTestNeedsThePhonesEid()
+		{
+			string s = "\u0002\r\n", eid = "89049032004008882600000000001234", list = "RESULT=PASS;PROFILE_LIST_LEN=1;PROFILE1_ID=1;PROFILE1_ICCID=89012600000000000001;PROFILE1_NAME=stand;PROFILE1_STATUS=disabled";
+			order = NexTestCfcDataToolkit.FromItemListString($"SEPARATOR{s}Unit_Data_Set\u00021\u00023{s}TRACK_ID\u0002ESIM_EID\u0002SIM{s}TRK1\u0002OLD_EID\u0002{s}" +
+				$"Download_Set\u00022\u00023{s}CATEGORY\u0002VERSION\u0002COMMENT{s}ESIM_PROFILE_ENABLED\u0002\u00020{s}ESIM_DELETED_PROF_LIST\u0002\u00020{s}");
+			File.WriteAllLines(state, new[] { "power=on", "app:ESIM:GET_LPA_TEST_MODE=RESULT=PASS;TEST_MODE_STATUS=0", "app:ESIM:GET_ESIM_EID=RESULT=FAIL",
+				"app:ESIM:GET_ENABLED_PROFILE_ICCID=RESULT=FAIL", "app:ESIM:GET_ESIM_PROFILE_LIST=" + list });
+			Assert.Equal(Code(CfcNexTestErrorCodes.ESimProfileFailedReadEidIccid), RunStep(tcmd, "CfcNexTest.Tests.ESimPartTestAPK", "SetLpaTestMode=false"));
+			Assert.Contains("\u0002OLD_EID\u0002", order.ToItemListString());
+			File.WriteAllLines(state, new[] { "power=on", "app:ESIM:GET_LPA_TEST_MODE=RESULT=PASS;TEST_MODE_STATUS=0", "app:ESIM:GET_ESIM_EID=RESULT=PASS;ESIM_EID=" + eid,
+				"app:ESIM:GET_ENABLED_PROFILE_ICCID=RESULT=PASS;ENABLED_PROFILE_ICCID=89012600000000000001", "app:ESIM:GET_ESIM_PROFILE_LIST=" + list });
+			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.ESimPartTestAPK", "SetLpaTestMode=false"));
+			Assert.Contains($"\u0002{eid}\u0002", order.ToItemListString());
+		}
+
+		/// <summary>
 		/// Keys over the phone's own diag subsystem (0xFA 21 00, by QMSL): the IFAA key not there (the phone's status, read
 		/// byte-reversed), programmed and verified; the ATTK key and uid the phone holds read back against the unit's.
 		/// </summary>

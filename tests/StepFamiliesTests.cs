@@ -330,7 +330,7 @@ namespace Tests
 			Assert.Equal("0", RunStep(net, "CfcNexTest.Tests.AuxEngineReadyFTM", "TimeoutTimeInMilliseconds=1000"));
 		}
 
-		/// <summary>The card in SIM slot 1: its ICCID read over GSDI (through the phone's EFS) and MMGSDI, its EID over an APDU, each kept as the unit's SIM, and the card found; without the card the read fails and none is found.</summary>
+		/// <summary>The card in SIM slot 1: its ICCID read over GSDI (through the phone's EFS) and MMGSDI, its EID over an APDU, each kept as the unit's SIM, and the card found; without the card the read fails and none is found, short of the one card the order wants.</summary>
 		[Fact]
 		public void SimCardIdsAreReadFromTheCardInTheSlot()
 		{
@@ -345,6 +345,8 @@ namespace Tests
 			Phone("uim:cards=0,0");
 			Assert.Equal(Code(CfcNexTestErrorCodes.ActivateSubsidyLockReceivedFailed), RunStep(net, "ElvoVio.Tests.ReadUSIMICCIDFTM8960Pro"));
 			Assert.Equal("0", RunStep(net, "CfcNexTest.Tests.VerifySIMCardNotInserted"));
+			// The order wants one card (NUMBER_OF_USIM_CARDS), which the phone no longer has.
+			Assert.Equal(Code(CfcNexTestErrorCodes.FTMUSimDetectCardCountFailed), RunStep(net, "CfcNexTest.Tests.FTMUimSimCardDetection"));
 		}
 
 		/// <summary>The modem mode steps: online as the phone powers up, FTM after the change to it, from which only a reset goes back online.</summary>

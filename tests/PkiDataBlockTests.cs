@@ -252,6 +252,35 @@ namespace Tests
 			}
 		}
 
+		/// <summary>
+		/// A phone whose PKI serial carries its uid (I+U, the 15-digit serial, the uid) is checked against the unit's serial: PKI
+		/// data is programmed on the unit's own phone and not on another's.
+		/// </summary>
+		[Fact]
+		public void PkiDataIsProgrammedOnlyOnThePhoneWhoseUidSerialIsTheUnits()
+		{
+			LinkWebWithToken();
+			try
+			{
+				foreach (string serial in new[] { "358240051111119", "358240051111110" })
+				{
+					File.WriteAllLines(state, new[] { "power=on", "imei=I+U" + serial + "01BUILD00000000001" });
+					NexTestCfcDataToolkit data = new NexTestCfcDataToolkit { UnitDataSet = new CfcDataSet("Unit_Data_Set", new[] { "MEID", "IMEI", "MSN", "RSD_LOG_ID" }) };
+					data.UnitDataSet.AddRow(new Dictionary<string, string> { { "MEID", "" }, { "IMEI", "358240051111110" }, { "MSN", "" }, { "RSD_LOG_ID", "LOG7" } });
+					ProgramPKI program = Step<ProgramPKI>(data);
+					program.PkiKeyType = "0A01";
+					ParametricDataStruct p = new ParametricDataStruct();
+					Assert.Equal(0, Run(Step<ConnectToPkiServer>()));
+					Assert.Equal(serial == "358240051111110" ? 0 : (int)CfcNexTestErrorCodes.PkiSerialNumberMismatch, program.Execute("t", 1, null, ref p));
+					Assert.Equal(serial == "358240051111110", File.ReadAllLines(state).Any(l => l.StartsWith("pki:0A01" + new string('0', 60) + "=")));
+				}
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("HW_TOKEN", null);
+			}
+		}
+
 		static readonly FieldInfo ProxyField = typeof(PkiServiceProxy).GetField("pkiserviceproxy", BindingFlags.NonPublic | BindingFlags.Static);
 
 		/// <summary>

@@ -136,5 +136,30 @@ namespace Tests
             Assert.Equal(TestCommandResponseCode.SendDataFailed, error.ResponseCode);
             Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30));
         }
+
+        [Fact]
+        public void ReadWithoutAByteTargetKeepsTheReplyWhenThePhoneFallsSilent()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                PnPDeviceManager manager = StartManager($"1 NETWORK 127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}\n");
+                Assert.True(manager.WaitForArrival(1, Kind.NETWORK, 1000));
+                Assert.True(manager.Connect(1, Kind.NETWORK, null));
+                using (Socket phoneSide = listener.AcceptSocket())
+                {
+                    phoneSide.Send(new byte[] { 0x4F, 0x4B });
+                    string reply, errMsg;
+                    int errCode;
+                    Assert.True(manager.Read(1, Kind.NETWORK, 500, -1, out reply, out errMsg, out errCode), errMsg);
+                    Assert.Equal("4F4B", reply);
+                }
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
     }
 }

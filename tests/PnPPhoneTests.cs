@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -159,6 +160,23 @@ namespace Tests
             finally
             {
                 listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void UsbPortIsNotMappedToAnotherPortWhoseIdStartsWithIt()
+        {
+            NexTestUsbMapper mapper = NexTestUsbMapper.Instance;
+            Dictionary<string, string> previous = NexTestUsbMapper.nextestDict;
+            NexTestUsbMapper.nextestDict = new Dictionary<string, string> { { "PathPrefix1", "6&1a2b3c4d&0&10" } };
+            try
+            {
+                Assert.Equal("PathPrefix2", mapper.FindNexTestMappingForUsbPort("6&1a2b3c4d&0&1"));
+                Assert.Equal("PathPrefix1", mapper.FindNexTestMappingForUsbPort("6&1a2b3c4d&0&10"));
+            }
+            finally
+            {
+                NexTestUsbMapper.nextestDict = previous;
             }
         }
     }

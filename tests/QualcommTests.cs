@@ -160,6 +160,25 @@ namespace Tests
 		}
 
 		[Fact]
+		public void SecondOpenEfsFileIsReadThroughItsOwnDescriptorAndClosingItTwiceGivesBadDescriptor()
+		{
+			File.AppendAllLines(state, new[] { "file:/nv/item_files/other=" + Convert.ToBase64String(Encoding.ASCII.GetBytes("other content")) });
+			StartPhone();
+			new Efs2DiagOpen { Path = Encoding.ASCII.GetBytes("/nv/item_files/test\0").ToList() }.Execute(1, Kind.NETWORK, 2000, 2000);
+			Efs2DiagOpen open = new Efs2DiagOpen { Path = Encoding.ASCII.GetBytes("/nv/item_files/other\0").ToList() };
+			open.Execute(1, Kind.NETWORK, 2000, 2000);
+			Assert.Equal(1u, open.FD);
+			Efs2DiagRead read = new Efs2DiagRead { FD = open.FD, NBYTE = 100 };
+			read.Execute(1, Kind.NETWORK, 2000, 2000);
+			Assert.Equal("other content", Encoding.ASCII.GetString(read.DATA.ToArray()));
+			Efs2DiagClose close = new Efs2DiagClose { FD = open.FD };
+			close.Execute(1, Kind.NETWORK, 2000, 2000);
+			Assert.Equal(0u, close.ERRNO);
+			close.Execute(1, Kind.NETWORK, 2000, 2000);
+			Assert.Equal(9u, close.ERRNO);
+		}
+
+		[Fact]
 		public void UimClientRegistrationGetsAClientId()
 		{
 			StartPhone();

@@ -106,6 +106,8 @@ namespace Tests
 			testcommandclass.MyManager = new PnPDeviceManager();
 			testcommandclass.InitializePNPManager(1, null);
 			Assert.Equal((int)CfcNexTestErrorCodes.FastBootCommunicationError, Run(new FastbootVerifyUTAG { OemCommand = "config carrier", ExpectedOemResponse = "retail", nMaxTestCounter = 0 }));
+			// A failed read of the powerup check is no empty value: the step fails with the read's code.
+			Assert.Equal((int)CfcNexTestErrorCodes.FastBootCommunicationError, Run(new VerifyPowerupCheckFastboot { OemCommand = "config powerup_check", nMaxTestCounter = 0 }));
 		}
 
 		[Fact]

@@ -531,6 +531,9 @@ namespace Tests
 			Assert.Equal(Code(CfcNexTestErrorCodes.WaitForArrivalFailed), RunStep("1 ADB TST0001\n", "CfcNexTest.Tests.WaitForNetworkInterfaceArrival", "ArrivalTimeoutInMilliSeconds=500"));
 			Phone("app:GetSettingsInfo:GET_SETTINGS_INFO_AUTOBRIGHTNESS=SETTINGS_AUTO_BRIGHTNESS=DISABLED");
 			Assert.Equal(Code(CfcNexTestErrorCodes.AutoBrightnessDisabled), RunStep(tcmd, "CfcNexTest.Tests.VerifyAutoBrightnessAPK"));
+			// A system property the step has no expected value for is not verified: it fails after its timeout.
+			Phone("app:VERSION:GET_SYSTEM_PROPERTY ro.build.id=ro.build.id=STAND");
+			Assert.Equal(Code(CfcNexTestErrorCodes.VerifySystemProp_Exception), RunStep(tcmd, "CfcNexTest.Tests.VerifySystemPropertiesAPK", "ValuestoValidate=ro.build.id", "PropertiesTimeoutInMilliSeconds=1"));
 			Phone("nv:550");
 			Assert.Equal("0 reading=4", RunStepReading($"1 NETWORK 127.0.0.1:{diag.Port}\n", "CfcNexTest.Tests.ReadIMEIFtm"));
 			Phone("perso:1:02=02");

@@ -157,6 +157,9 @@ namespace Tests
 			Assert.Contains("adb_enabled=1", File.ReadAllLines(state));
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.PowerOff"));
 			Assert.Contains("power=off", File.ReadAllLines(state));
+			// The promo's disabled check on a phone whose promo is off.
+			Phone("app:GDriveValidate:GET_GDRIVE_STATUS=GDRIVE_VALUE=0;GDRIVE_STATUS=disabled");
+			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.VerifyGDriveDisabledStatusAPK"));
 
 			// The programs steps start from the executive's current folder (fastboot.exe, adbTorlalio.exe), and adb's commands.
 			Phone("serial=TRK1", "bootmode=fastboot", "getvar:partition-type:userdata=ext4", "getvar:partition-size:userdata=0x1000", "file:/sdcard/=", "dumpsys:power=Display Power: state=OFF");
@@ -534,6 +537,8 @@ namespace Tests
 			// A system property the step has no expected value for is not verified: it fails after its timeout.
 			Phone("app:VERSION:GET_SYSTEM_PROPERTY ro.build.id=ro.build.id=STAND");
 			Assert.Equal(Code(CfcNexTestErrorCodes.VerifySystemProp_Exception), RunStep(tcmd, "CfcNexTest.Tests.VerifySystemPropertiesAPK", "ValuestoValidate=ro.build.id", "PropertiesTimeoutInMilliSeconds=1"));
+			Phone("app:GDriveValidate:GET_GDRIVE_STATUS=GDRIVE_VALUE=1;GDRIVE_STATUS=enabled");
+			Assert.Equal("-7739525", RunStep(tcmd, "CfcNexTest.Tests.VerifyGDriveDisabledStatusAPK"));
 			Phone("nv:550");
 			Assert.Equal("0 reading=4", RunStepReading($"1 NETWORK 127.0.0.1:{diag.Port}\n", "CfcNexTest.Tests.ReadIMEIFtm"));
 			Phone("perso:1:02=02");

@@ -157,9 +157,11 @@ namespace Tests
 			Assert.Contains("adb_enabled=1", File.ReadAllLines(state));
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.PowerOff"));
 			Assert.Contains("power=off", File.ReadAllLines(state));
-			// The promo's disabled check on a phone whose promo is off.
+			// The promo's disabled check on a phone whose promo is off; a unit without WLAN addresses, whose phone has no wifi_mac tag, where the tag is not mandatory.
 			Phone("app:GDriveValidate:GET_GDRIVE_STATUS=GDRIVE_VALUE=0;GDRIVE_STATUS=disabled");
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.VerifyGDriveDisabledStatusAPK"));
+			order = NexTestCfcDataToolkit.FromItemListString("SEPARATOR\u0002\r\nUnit_Data_Set\u00021\u00023\u0002\r\nTRACK_ID\u0002WLAN\u0002WLAN2\u0002\r\nTRK1\u0002\u0002\u0002\r\n");
+			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.UTAGVerifyMultipleValuesFromUnitDataSet", "ItemField=0010"));
 
 			// The programs steps start from the executive's current folder (fastboot.exe, adbTorlalio.exe), and adb's commands.
 			Phone("serial=TRK1", "bootmode=fastboot", "getvar:partition-type:userdata=ext4", "getvar:partition-size:userdata=0x1000", "file:/sdcard/=", "dumpsys:power=Display Power: state=OFF");

@@ -1242,18 +1242,11 @@ namespace PnPDeviceManagement
                                         var intf = (Win32Api.USB_INTERFACE_DESCRIPTOR)Marshal.PtrToStructure(pCurrent, typeof(Win32Api.USB_INTERFACE_DESCRIPTOR));
                                         // Interface entries whose length differs from the managed
                                         // struct size are not taken as matches.
-                                        if (currentitem.bLength != Marshal.SizeOf(intf))
-                                        {
-                                            pCurrent = new IntPtr(pCurrent.ToInt64() + currentitem.bLength);
-                                            currentitem = (Win32Api.USB_COMMON_DESCRIPTOR)Marshal.PtrToStructure(pCurrent, typeof(Win32Api.USB_COMMON_DESCRIPTOR));
-                                            continue;
-                                        }
-
                                         // 597 is the value InterfaceDescriptor passes when the
                                         // interface path holds no "mi_" number; it makes this
                                         // check take the first full-length interface descriptor
                                         // found, whatever its bInterfaceNumber.
-                                        if (DescriptorIndex == intf.bInterfaceNumber || DescriptorIndex == 597)
+                                        if (currentitem.bLength == Marshal.SizeOf(intf) && (DescriptorIndex == intf.bInterfaceNumber || DescriptorIndex == 597))
                                         {
                                             return intf;
                                         }
@@ -1261,13 +1254,7 @@ namespace PnPDeviceManagement
                                     if (usDescriptorType == Win32Api.USB_ENDPOINT_DESCRIPTOR_TYPE)
                                     {
                                         var ed = (Win32Api.USB_ENDPOINT_DESCRIPTOR)Marshal.PtrToStructure(pCurrent, typeof(Win32Api.USB_ENDPOINT_DESCRIPTOR));
-                                        if (currentitem.bLength != Marshal.SizeOf(ed))
-                                        {
-                                            pCurrent = new IntPtr(pCurrent.ToInt64() + currentitem.bLength);
-                                            currentitem = (Win32Api.USB_COMMON_DESCRIPTOR)Marshal.PtrToStructure(pCurrent, typeof(Win32Api.USB_COMMON_DESCRIPTOR));
-                                            continue;
-                                        }
-                                        if (DescriptorIndex == ed.bEndPointAddress)
+                                        if (currentitem.bLength == Marshal.SizeOf(ed) && DescriptorIndex == ed.bEndPointAddress)
                                         {
                                             return ed;
                                         }

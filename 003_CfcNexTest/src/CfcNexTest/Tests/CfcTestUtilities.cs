@@ -212,6 +212,36 @@ namespace CfcNexTest.Tests
             }
             return true;
         }
+        /// <summary>
+        /// Compares two version texts: digit runs by their numeric value, other characters ignoring
+        /// case, so "v10" sorts after "v9" and "1.10.0" after "1.9.0".
+        /// </summary>
+        public static int CompareVersionText(string a, string b)
+        {
+            int i = 0, j = 0;
+            while (i < a.Length && j < b.Length)
+            {
+                if (a[i] >= '0' && a[i] <= '9' && b[j] >= '0' && b[j] <= '9')
+                {
+                    int si = i, sj = j;
+                    while (i < a.Length && a[i] >= '0' && a[i] <= '9') i++;
+                    while (j < b.Length && b[j] >= '0' && b[j] <= '9') j++;
+                    string na = a.Substring(si, i - si).TrimStart('0');
+                    string nb = b.Substring(sj, j - sj).TrimStart('0');
+                    if (na.Length != nb.Length) return na.Length.CompareTo(nb.Length);
+                    int n = string.CompareOrdinal(na, nb);
+                    if (n != 0) return n;
+                }
+                else
+                {
+                    int c = char.ToLowerInvariant(a[i]).CompareTo(char.ToLowerInvariant(b[j]));
+                    if (c != 0) return c;
+                    i++;
+                    j++;
+                }
+            }
+            return (a.Length - i).CompareTo(b.Length - j);
+        }
         public static bool IsAlphaNumeric(string s)
         {
             // Only ASCII letters and digits pass. An empty string returns true, and null throws.

@@ -321,33 +321,6 @@ namespace CfcNexTest.Tests
             equalorless = 5
         }
 
-        private static int CompareVersionText(string a, string b)
-        {
-            int i = 0, j = 0;
-            while (i < a.Length && j < b.Length)
-            {
-                if (a[i] >= '0' && a[i] <= '9' && b[j] >= '0' && b[j] <= '9')
-                {
-                    int si = i, sj = j;
-                    while (i < a.Length && a[i] >= '0' && a[i] <= '9') i++;
-                    while (j < b.Length && b[j] >= '0' && b[j] <= '9') j++;
-                    string na = a.Substring(si, i - si).TrimStart('0');
-                    string nb = b.Substring(sj, j - sj).TrimStart('0');
-                    if (na.Length != nb.Length) return na.Length.CompareTo(nb.Length);
-                    int n = string.CompareOrdinal(na, nb);
-                    if (n != 0) return n;
-                }
-                else
-                {
-                    int c = char.ToLowerInvariant(a[i]).CompareTo(char.ToLowerInvariant(b[j]));
-                    if (c != 0) return c;
-                    i++;
-                    j++;
-                }
-            }
-            return (a.Length - i).CompareTo(b.Length - j);
-        }
-
         public override int Execute(string testname, int portNumber, testcommandsharp.testcommandclass testcommandsharp, ref ParametricDataStruct parametricdata)
         {
             var methodname = MethodBase.GetCurrentMethod().Name;
@@ -434,7 +407,7 @@ namespace CfcNexTest.Tests
                     // Despite the name, this branch reports equalorless when the phone version
                     // sorts at or below the recipe value. Digit runs are compared by numeric value
                     // and other characters ignoring case, so "v10" sorts after "v9".
-                    if (CompareVersionText(rsv.Version, this.SwVersion) <= 0)
+                    if (CfcTestUtilities.CompareVersionText(rsv.Version, this.SwVersion) <= 0)
                     {
                         var message = string.Format("Phone sw version value <{0}> less than Recipe value <{1}>", rsv.Version, this.SwVersion);
                         Logger.LogMessage(this.LogGroup, methodname, message, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
@@ -450,7 +423,7 @@ namespace CfcNexTest.Tests
                     // Ordering as above. The phone value "b2" against the recipe value "a9"
                     // compares > 0, so the reading is equalorgreater even though 2 < 9.
                     // Only when the phone value sorts lower is the reading different.
-                    if (CompareVersionText(rsv.Version, this.SwVersion) >= 0)
+                    if (CfcTestUtilities.CompareVersionText(rsv.Version, this.SwVersion) >= 0)
                     {
                         var message = string.Format("Phone sw version value <{0}> less/equal than Recipe value <{1}>", rsv.Version, this.SwVersion);
                         Logger.LogMessage(this.LogGroup, methodname, message, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);

@@ -66,7 +66,7 @@ namespace CfcNexTest.Tests
                             DriverVersion = driverversion32bit != null ? driverversion32bit : driverversion64bit;
                         }
 
-                        // A null result becomes empty so that ToUpper below cannot throw. An empty
+                        // A null result becomes empty so that the comparison below cannot throw. An empty
                         // version then sorts below any non-empty minimum, so the check fails, and
                         // the registry is read again on the next run.
                         if (String.IsNullOrEmpty(DriverVersion))
@@ -76,9 +76,8 @@ namespace CfcNexTest.Tests
                     }
                 }
 
-                // The comparison is done on version numbers when both strings parse as versions,
-                // and otherwise falls back to a culture-sensitive string comparison.
-                if (CompareVersions(DriverVersion, SetProductAttributes.MinimumDeviceDriverVersion) < 0)
+                // Digit runs are compared by numeric value, so "1.10.0" is not below "1.9.0".
+                if (CfcTestUtilities.CompareVersionText(DriverVersion, SetProductAttributes.MinimumDeviceDriverVersion) < 0)
                 {
                     string message = string.Format("Registry Driver Version {0} does not match Expected Minimum Version {1}", 
                         DriverVersion, SetProductAttributes.MinimumDeviceDriverVersion);
@@ -100,16 +99,6 @@ namespace CfcNexTest.Tests
             }
 
             return rc;
-        }
-
-        private static int CompareVersions(string installed, string minimum)
-        {
-            System.Version installedVersion, minimumVersion;
-            if (System.Version.TryParse(installed, out installedVersion) && System.Version.TryParse(minimum, out minimumVersion))
-            {
-                return installedVersion.CompareTo(minimumVersion);
-            }
-            return installed.ToUpper().CompareTo(minimum.ToUpper());
         }
     }
 }

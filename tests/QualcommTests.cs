@@ -147,35 +147,29 @@ namespace Tests
 		[Fact]
 		public void EfsFileIsOpenedReadAndClosed()
 		{
+			File.AppendAllLines(state, new[] { "file:/nv/item_files/other=" + Convert.ToBase64String(Encoding.ASCII.GetBytes("other content")) });
 			StartPhone();
 			Efs2DiagOpen open = new Efs2DiagOpen { Path = Encoding.ASCII.GetBytes("/nv/item_files/test\0").ToList() };
 			open.Execute(1, Kind.NETWORK, 2000, 2000);
 			Assert.Equal(0u, open.ERRNO);
+			// A second open file is read through its own descriptor; closing it twice gives EBADF (9).
+			Efs2DiagOpen other = new Efs2DiagOpen { Path = Encoding.ASCII.GetBytes("/nv/item_files/other\0").ToList() };
+			other.Execute(1, Kind.NETWORK, 2000, 2000);
+			Assert.Equal(1u, other.FD);
+			Efs2DiagRead readOther = new Efs2DiagRead { FD = other.FD, NBYTE = 100 };
+			readOther.Execute(1, Kind.NETWORK, 2000, 2000);
+			Assert.Equal("other content", Encoding.ASCII.GetString(readOther.DATA.ToArray()));
+			Efs2DiagClose closeOther = new Efs2DiagClose { FD = other.FD };
+			closeOther.Execute(1, Kind.NETWORK, 2000, 2000);
+			Assert.Equal(0u, closeOther.ERRNO);
+			closeOther.Execute(1, Kind.NETWORK, 2000, 2000);
+			Assert.Equal(9u, closeOther.ERRNO);
 			Efs2DiagRead read = new Efs2DiagRead { FD = open.FD, NBYTE = 100 };
 			read.Execute(1, Kind.NETWORK, 2000, 2000);
 			Assert.Equal("efs content", Encoding.ASCII.GetString(read.DATA.ToArray()));
 			Efs2DiagClose close = new Efs2DiagClose { FD = open.FD };
 			close.Execute(1, Kind.NETWORK, 2000, 2000);
 			Assert.Equal(0u, close.ERRNO);
-		}
-
-		[Fact]
-		public void SecondOpenEfsFileIsReadThroughItsOwnDescriptorAndClosingItTwiceGivesBadDescriptor()
-		{
-			File.AppendAllLines(state, new[] { "file:/nv/item_files/other=" + Convert.ToBase64String(Encoding.ASCII.GetBytes("other content")) });
-			StartPhone();
-			new Efs2DiagOpen { Path = Encoding.ASCII.GetBytes("/nv/item_files/test\0").ToList() }.Execute(1, Kind.NETWORK, 2000, 2000);
-			Efs2DiagOpen open = new Efs2DiagOpen { Path = Encoding.ASCII.GetBytes("/nv/item_files/other\0").ToList() };
-			open.Execute(1, Kind.NETWORK, 2000, 2000);
-			Assert.Equal(1u, open.FD);
-			Efs2DiagRead read = new Efs2DiagRead { FD = open.FD, NBYTE = 100 };
-			read.Execute(1, Kind.NETWORK, 2000, 2000);
-			Assert.Equal("other content", Encoding.ASCII.GetString(read.DATA.ToArray()));
-			Efs2DiagClose close = new Efs2DiagClose { FD = open.FD };
-			close.Execute(1, Kind.NETWORK, 2000, 2000);
-			Assert.Equal(0u, close.ERRNO);
-			close.Execute(1, Kind.NETWORK, 2000, 2000);
-			Assert.Equal(9u, close.ERRNO);
 		}
 
 		[Fact]

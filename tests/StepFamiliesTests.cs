@@ -540,7 +540,7 @@ namespace Tests
 			Phone("app:VERSION:GET_SYSTEM_PROPERTY ro.build.id=ro.build.id=STAND");
 			Assert.Equal(Code(CfcNexTestErrorCodes.VerifySystemProp_Exception), RunStep(tcmd, "CfcNexTest.Tests.VerifySystemPropertiesAPK", "ValuestoValidate=ro.build.id", "PropertiesTimeoutInMilliSeconds=1"));
 			Phone("app:GDriveValidate:GET_GDRIVE_STATUS=GDRIVE_VALUE=1;GDRIVE_STATUS=enabled");
-			Assert.Equal("-7739525", RunStep(tcmd, "CfcNexTest.Tests.VerifyGDriveDisabledStatusAPK"));
+			Assert.Equal(Code(CfcNexTestErrorCodes.GDriveStatusNotDisabled), RunStep(tcmd, "CfcNexTest.Tests.VerifyGDriveDisabledStatusAPK"));
 			// A phone that gives no bluetooth address until the properties timeout: the check is not passed.
 			Phone("app:Bluetooth_MacAddress:GET_MAC_ADDRESS=BLUETOOTH_MAC_ADDRESS=");
 			order = NexTestCfcDataToolkit.FromItemListString("SEPARATOR\u0002\r\nUnit_Data_Set\u00021\u00022\u0002\r\nTRACK_ID\u0002ULMA1\u0002\r\nTRK1\u00020024BA5E0F11\u0002\r\n");

@@ -164,8 +164,8 @@ namespace testcommandsharp
             }
             else if (Action == BatchAction.GetBatchFileDescriptor)
             {
-                BatchFileDescriptorDataFormat = Convert.ToUInt16(this.GetTestCommandDataStringHex(2, 4), 16);
-                BatchFileDescriptorPayloadData = this.GetTestCommandDataStringHex(4);
+                BatchFileDescriptorDataFormat = Convert.ToUInt16(this.GetTestCommandDataStringHex(4, 4), 16);
+                BatchFileDescriptorPayloadData = this.GetTestCommandDataStringHex(8);
             }
         }
 

@@ -45,8 +45,7 @@ namespace testcommandsharp
 
             if (this.TempAction == Action.InterruptLineSelfTest)
             {
-                // No base is given here, so the data text is parsed as decimal, not hex.
-                this.InterruptLineRequest = Convert.ToByte(this.GetTestCommandDataStringHex());
+                this.InterruptLineRequest = Convert.ToByte(this.GetTestCommandDataStringHex(), 16);
             }
 
             if (this.TempAction == Action.ReadThermistors)

@@ -15,7 +15,7 @@ namespace testcommandsharp
         protected override void ParseUnsolicitedResponseData()
         {
 
-            this.FirstResponseByte = Convert.ToByte(GetTestCommandDataStringHex(8, 2));
+            this.FirstResponseByte = Convert.ToByte(GetTestCommandDataStringHex(8, 2), 16);
 
         }
     }

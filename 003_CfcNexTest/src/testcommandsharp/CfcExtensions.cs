@@ -123,13 +123,13 @@ namespace testcommandsharp
             if (IgnoreStaticPortNumber || inPortNumber > 0)
                 lPort = inPortNumber;
 
-            // The lock is taken on inPortNumber rather than the resolved lPort. Cached responses
+            // The lock is taken on the resolved lPort. Cached responses
             // for that port are cleared before connecting, so replies from an earlier session are
             // not read as replies to this one.
-            lock (GetPortSyncRoot(inPortNumber))
+            lock (GetPortSyncRoot(lPort))
             {
                 List<String> cachedStringResponses = null;
-                if (CachedResponses.TryGetValue(inPortNumber, out cachedStringResponses))
+                if (CachedResponses.TryGetValue(lPort, out cachedStringResponses))
                     cachedStringResponses.Clear();
 
                 commandStatus = MyManager.Connect(lPort, interfaceType, connectionProperties);
@@ -165,10 +165,10 @@ namespace testcommandsharp
             Log("Disconnect", string.Format("Try to Disconnect from device '{0}' on port {1}.", interfaceType.ToString(), lPort), TraceEventType.Information);
             // Cached responses for the port are cleared under the same per-port lock that Connect
             // uses, before the disconnect call.
-            lock (GetPortSyncRoot(inPortNumber))
+            lock (GetPortSyncRoot(lPort))
             {
                 List<String> cachedStringResponses = null;
-                if (CachedResponses.TryGetValue(inPortNumber, out cachedStringResponses))
+                if (CachedResponses.TryGetValue(lPort, out cachedStringResponses))
                     cachedStringResponses.Clear();
 
                 commandStatus = MyManager.Disconnect(lPort, interfaceType);

@@ -46,10 +46,11 @@ namespace testcommandsharp
             BandDictionary["BAND_39"] = "27";
             BandDictionary["BAND_40"] = "28";
 
-            // TryGetValue sets BandValue to null when Band is missing or unknown, which the checks
-            // below treat the same as empty.
+            // BandValue stays empty when Band is missing and TryGetValue sets it to null when Band
+            // is unknown; the checks below treat both the same as empty.
             String BandValue = string.Empty;
-            BandDictionary.TryGetValue(Band, out BandValue);
+            if (Band != null)
+                BandDictionary.TryGetValue(Band, out BandValue);
 
             switch(this.E_CalAction)
             {

@@ -200,18 +200,17 @@ namespace testcommandsharp
         {
             if (GPSAction == Action.Read_TCXO)
             {
-                // The status is read with decimal parsing rather than hex, so a hex digit A to F
-                // in this byte throws.
-                TcxoStatus = Convert.ToByte(GetTestCommandDataStringHex(0, 2));
+                // The status is one byte read as two hex digits.
+                TcxoStatus = Convert.ToByte(GetTestCommandDataStringHex(0, 2), 16);
                 // Four hex digits are read as a signed 16-bit value, so "FFFF" gives -1.
                 TcxoReceiveData = Convert.ToInt16(GetTestCommandDataStringHex(2, 4), 16);
             }
             if (GPSAction == Action.Retrieve_CNO_Tracking_Data)
             {
-                // Result and mode bytes are parsed as decimal text, unlike the hex fields that
+                // Result and mode bytes are each parsed as two hex digits, like the fields that
                 // follow.
-                RetrieveCNOResult = Convert.ToByte(GetTestCommandDataStringHex(0,2));
-                RetrieveCNOTrackingMode = Convert.ToByte(GetTestCommandDataStringHex(2,2));
+                RetrieveCNOResult = Convert.ToByte(GetTestCommandDataStringHex(0,2), 16);
+                RetrieveCNOTrackingMode = Convert.ToByte(GetTestCommandDataStringHex(2,2), 16);
                 // From offset 4 every field is four hex digits: the count of points, the count of
                 // valid channels, then twelve channels of tracked, state and mean C/No at offsets
                 // 12 + 12n, 16 + 12n and 20 + 12n.

@@ -19,7 +19,7 @@ namespace testcommandsharp
 
         #region Inputs
         [TestCommandInput]
-        private List<byte> Keycodes { get; set; }
+        private List<byte> Keycodes { get; set; } = new List<byte>();
         #endregion
 
         #region Outputs

@@ -51,9 +51,9 @@ namespace testcommandsharp
                          + ((int)TST_DISP_Verify_Physical_Connections_Type).ToString("X2")
                          );
                 case Command.Display_Utility:
-                    // Data to write is appended only when more than one byte is requested; for one
-                    // byte the message ends at the byte count.
-                    if (Convert.ToInt16(TST_DISP_0x19_NumberOfBytesToGetOrSet) > 1)
+                    // Data to write is appended only for a Set action; for a Get the message
+                    // ends at the byte count.
+                    if (TST_DISP_0x19_Action_Value == TST_DISP_0x19_Action.Set_register_value)
                         return Build(((int)TST_DISP_Command).ToString("X2")
                              + ((int)TST_DISP_0x19_Action_Value).ToString("X2")
                              + ((int)TST_DISP_0x19_Mode_Value).ToString("X2")

@@ -162,11 +162,11 @@ namespace testcommandsharp
                 case Action.PhysicalMsdDetect:
                     return Build(((int)MsdAction).ToString("X4") + ((int)MsdDeviceId).ToString("X4"));
                 case Action.FormatMsd:
-                    // Casting to System.Enum formats the value as hex. For example, Fat32 gives
+                    // Casting to the underlying integer formats the value as hex. For example, Fat32 gives
                     // "02".
-                    return Build(((int)MsdAction).ToString("X4") + ((int)MsdDeviceId).ToString("X4") + ((System.Enum)this.MsdFileSystemType).ToString("X2") + ((System.Enum)this.MsdFormatLevel).ToString("X2"));
+                    return Build(((int)MsdAction).ToString("X4") + ((int)MsdDeviceId).ToString("X4") + ((int)this.MsdFileSystemType).ToString("X2") + ((byte)this.MsdFormatLevel).ToString("X2"));
                 case Action.MountMsd:
-                    return Build(((int)MsdAction).ToString("X4") + ((int)MsdDeviceId).ToString("X4") + ((System.Enum)this.MsdMountOption).ToString("X2"));
+                    return Build(((int)MsdAction).ToString("X4") + ((int)MsdDeviceId).ToString("X4") + ((byte)this.MsdMountOption).ToString("X2"));
                 case Action.ReadLPDDRMemory:
                     return Build(((int)MsdAction).ToString("X4") + ((int)MsdMemroy).ToString("X2"));
 

@@ -495,13 +495,13 @@ namespace testcommandsharp
             int result = 0;
             // For example, ByteLength 1 gives range 256, so 0xFF maps to 255 - 256 = -1 and 0x7F
             // stays 127.
-            int range = (int)Math.Pow(2, ByteLength * 8);
+            long range = (long)Math.Pow(2, ByteLength * 8);
             if (!string.IsNullOrEmpty(Response.Data))
             {
                 result = Convert.ToInt32(Response.Data.Substring(Byte * 2, ByteLength * 2), 16);
                 if (result >= range / 2)
                 {
-                    return result - range;
+                    return (int)(result - range);
                 }
                 return result;
             }

@@ -243,7 +243,7 @@ namespace TorreDex
         /// <summary>
         /// Builds the test by name and fills every parameter property from the matching configured
         /// value, or from the attribute default when the value is missing or empty; any exception
-        /// returns whatever was built so far, possibly with only some properties set.
+        /// returns null rather than a test with only some properties set.
         /// </summary>
         static BaseTest CreateInstance(TestType test)
         {
@@ -311,6 +311,7 @@ namespace TorreDex
             }
             catch (Exception)
             {
+                bt = null;
                 
             }
             return bt;

@@ -115,8 +115,8 @@ namespace PelvoMex
             var capabilities = new List<IMoto.UseCase>();
             foreach (var item in capability)
             {
-                var useCase = (IMoto.UseCase)Enum.Parse(typeof(IMoto.UseCase), item);
-                if (Enum.IsDefined(typeof(IMoto.UseCase), useCase))
+                IMoto.UseCase useCase;
+                if (Enum.TryParse(item, out useCase) && Enum.IsDefined(typeof(IMoto.UseCase), useCase))
                 {
                     capabilities.Add(useCase);
                 }
@@ -841,7 +841,7 @@ namespace PelvoMex
             var startInfo =
                 new ProcessStartInfo(installFileName);
             startInfo.Arguments = string.Empty;
-            startInfo.UseShellExecute = false;
+            startInfo.UseShellExecute = true;
 
             // Vista or higher check
             startInfo.Verb = (Environment.OSVersion.Version.Major > 5) ? "runas" : "open";

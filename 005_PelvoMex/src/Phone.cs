@@ -35,7 +35,7 @@ namespace PelvoMex
 
         public PhoneDescriptor GetPhoneDescriptor(MatrixType type)
         {
-            if (mStringValues[type] != null)
+            if (mStringValues != null && mStringValues[type] != null)
             {
                 PhoneDescriptor phoneInfo = mStringValues[type].GetPhoneInfo();
 
@@ -62,7 +62,7 @@ namespace PelvoMex
             firmware = string.Empty;
             bootloader = string.Empty;
 
-            StringValue stringValue = this.mStringValues[MatrixType.UPGRADE];
+            StringValue stringValue = this.mStringValues != null ? this.mStringValues[MatrixType.UPGRADE] : null;
 
             if (stringValue != null && stringValue.PhoneIdString.PhoneModel.MSMarketName.Length > 0)
             {
@@ -79,7 +79,7 @@ namespace PelvoMex
         {
             mototriageRecipe = null;
 
-            StringValue stringValue = this.mStringValues[MatrixType.TRIAGE];
+            StringValue stringValue = this.mStringValues != null ? this.mStringValues[MatrixType.TRIAGE] : null;
 
             if (stringValue != null && stringValue.PhoneIdString.PhoneModel.MSMarketName.Length > 0)
             {
@@ -140,7 +140,7 @@ namespace PelvoMex
 
         public string GetConfigId(MatrixType type)
         {
-            if (this.mStringValues[type] != null)
+            if (this.mStringValues != null && this.mStringValues[type] != null)
             {
                 return this.mStringValues[type].Config;
             }

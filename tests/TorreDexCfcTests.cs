@@ -55,17 +55,19 @@ namespace Tests
 				Test("Wait", "0") + Test("Skipped", "0", "<PreConditionTestName /><Skip>true</Skip>") +
 				Test("AfterWait", "0", "<PreConditionTestName>Wait</PreConditionTestName><PreConditionValue>TestPassed</PreConditionValue>") +
 				Test("AfterSkipped", "0", "<PreConditionTestName>Skipped</PreConditionTestName><PreConditionValue>TestPassed</PreConditionValue>") +
-				Test("Retried", "-2", "<MaxAttempts>3</MaxAttempts><StopOnFail>false</StopOnFail><PreConditionTestName />") + Test("Stopping", "-2") +
+				Test("Retried", "-2", "<MaxAttempts>3</MaxAttempts><StopOnFail>false</StopOnFail><PreConditionTestName />") + Test("Stopping", "-2") + Test("Unreadable", "soon") +
 				"</MainEntry></RecipeSections></Recipe>");
 			cache.Store("useCaseData", new UseCaseData { UseCaseName = UseCase.Program_Wifi_only, RecipeFileName = recipe });
 			IRecipeCreator creator = loader.LoadInterfaces<IRecipeCreator>(new List<string> { "torredex" }).Single();
 			List<string> steps = creator.CreateRecipe(new DeviceManager(), UseCase.Program_Wifi_only, 1, null, null, cache);
-			Assert.Equal(new[] { "SetOrderInfoSetup", "Wait", "Skipped", "AfterWait", "AfterSkipped", "Retried", "Stopping", "SetFactoryFlagsSetup" }, steps);
+			Assert.Equal(new[] { "SetOrderInfoSetup", "Wait", "Skipped", "AfterWait", "AfterSkipped", "Retried", "Stopping", "Unreadable", "SetFactoryFlagsSetup" }, steps);
 			cache.Store("orderInfo", new NexTestCfcDataToolkit());
 			cache.Store("phoneId", new PhoneIdentifiers());
 			List<StepResult> results = steps.Skip(1).Take(6).Select(s => creator.CreateStep(s, cache).Run(device, cache)).ToList();
 			Assert.Equal(new List<StepResult> { StepResult.Success, StepResult.Skip, StepResult.Success, StepResult.Skip, StepResult.Warning, StepResult.ErrorStop }, results);
 			Assert.Equal(7, cache.Read<int>("sequenceNumber"));
+			// A parameter value the step can't take refuses the step instead of running it without that value.
+			Assert.Throws<NotSupportedException>(() => creator.CreateStep("Unreadable", cache).Run(device, cache));
 		}
 	}
 }

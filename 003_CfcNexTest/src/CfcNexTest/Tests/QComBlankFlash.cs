@@ -163,20 +163,16 @@ namespace CfcNexTest.Tests
 
                 // mbnfile receives the copied image path, while fullname still holds the ramloader
                 // or fallback XML path that is passed to the library later.
-                if (!CopyFileHelper.CopyFileFrom(ramloaderfile, Logger, DisplyMessageFromCopyFileHelper, out mbnfile, out serialNo) || !File.Exists(mbnfile))
+                // A failed copy still flashes an image copied before; only a missing image stops the step.
+                CopyFileHelper.CopyFileFrom(ramloaderfile, Logger, DisplyMessageFromCopyFileHelper, out mbnfile, out serialNo);
+                if (!File.Exists(mbnfile))
                 {
-                    string logmsg = string.Format("Image file {0} does not exist", mbnfile);
+                    errorCode = (int)CfcNexTestErrorCodes.QComBFMbnFileDoesNotExist;
+                    string logmsg = string.Format("Flash file {0} does not exist", mbnfile);
                     Logger.LogMessage(LogGroup, CurrentMethodName, logmsg, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
 
-                    if (!File.Exists(mbnfile))
-                    {
-                        errorCode = (int)CfcNexTestErrorCodes.QComBFMbnFileDoesNotExist;
-                        logmsg = string.Format("Flash file {0} does not exist", mbnfile);
-                        Logger.LogMessage(LogGroup, CurrentMethodName, logmsg, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
-
-                        parametricdata.ErrorMessage = logmsg;
-                        return errorCode;
-                    }
+                    parametricdata.ErrorMessage = logmsg;
+                    return errorCode;
                 }
 
 

@@ -72,7 +72,7 @@ namespace QualcommCommands
                 delayedResponse.ExecuteAsynchronousRead();
                 base.ReceivedDataBytes.AddRange(delayedResponse.ReceivedDataBytes);
                 // Top bit of the delayed response's ResponseCount flags further responses.
-                areMoreResponsesToFollow = (delayedResponse.ReceivedDataBytes.ToUInt16(14) & 0x8000) == 0x8000;
+                areMoreResponsesToFollow = (delayedResponse.ResponseCount & 0x8000) == 0x8000;
             } while (areMoreResponsesToFollow);
 
             return returnValue;

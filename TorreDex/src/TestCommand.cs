@@ -294,16 +294,16 @@ namespace TorreDex
 
         public string ImeiMtk(String data)
         {
-            string text = this.Send("0FF0", data);
-            byte[] bytes = Moto.Convert.HexToBytes(text);
-            string text2 = Moto.Convert.BytesToAscii(bytes);
+            string responseData = this.Send("0FF0", data);
+            byte[] bytes = Moto.Convert.HexToBytes(responseData);
+            string imei = Moto.Convert.BytesToAscii(bytes);
             // An "ERROR" reply, compared case-insensitively, is reported as 15 zeros instead of
             // throwing. Callers must treat that value as not read.
-            if (string.Compare(text2, "ERROR", true) == 0)
+            if (string.Compare(imei, "ERROR", true) == 0)
             {
-                text2 = "000000000000000";
+                imei = "000000000000000";
             }
-            return text2;
+            return imei;
         }
 
         public String Meid(String data)
@@ -340,8 +340,8 @@ namespace TorreDex
 
         public String IrRc(String data)
         {
-            IrRC testion = new IrRC();
-            return Send(testion, data);
+            IrRC testCommand = new IrRC();
+            return Send(testCommand, data);
         }
 
         public String Nfc(String data)
@@ -356,22 +356,22 @@ namespace TorreDex
             // terminator after it.
             string hex = Moto.Convert.BytesToHex(Moto.Convert.AsciiToBytes(propertyName));
             string cmdData = "00" + hex + "00";
-            String text = this.Send("0102", cmdData);
+            String responseData = this.Send("0102", cmdData);
             // At least 5 hex characters are required: 4 for the length prefix plus some value
             // data.
-            if (text.Length < 5)
+            if (responseData.Length < 5)
             {
-                throw new NotSupportedException(string.Format("Cannot read {0} value: '{1}'", propertyName, text));
+                throw new NotSupportedException(string.Format("Cannot read {0} value: '{1}'", propertyName, responseData));
             }
             // The first 4 hex characters are a 16-bit length. The rest is the value in ASCII hex.
-            string s = text.Substring(0, 4);
-            text = text.Substring(4);
-            string text2 = Moto.Convert.BytesToAscii(Moto.Convert.HexToBytes(text));
-            string text3 = Moto.Convert.BytesToHex(Moto.Convert.UShortToBytes((ushort)text2.Length));
+            string lengthHex = responseData.Substring(0, 4);
+            responseData = responseData.Substring(4);
+            string value = Moto.Convert.BytesToAscii(Moto.Convert.HexToBytes(responseData));
+            string valueLengthHex = Moto.Convert.BytesToHex(Moto.Convert.UShortToBytes((ushort)value.Length));
             // The prefix is compared, ignoring case, with the decoded value's length encoded the
             // same way through UShortToBytes.
-            Moto.Log.Assert(TAG, s.ToLowerInvariant() == text3.ToLowerInvariant(), string.Format("Property value '{0}' should have length {1}", text2, s));
-            return text2;
+            Moto.Log.Assert(TAG, lengthHex.ToLowerInvariant() == valueLengthHex.ToLowerInvariant(), string.Format("Property value '{0}' should have length {1}", value, lengthHex));
+            return value;
         }
         
         public string PwrOff(String data)

@@ -69,7 +69,6 @@ namespace PelvoMex
             string swBuildDisplayId = device.GetData(DeviceDataType.SW_BUILD_DISPLAY_ID);
             string flexVersion = device.GetData(DeviceDataType.FlexVersion);
 
-            // add workaround for DISDEF-10413
             Moto.Log.Debug(TAG, string.Format("SwBuildDisplayId: {0} FlexId: {1}", swBuildDisplayId, flexVersion));
             // Only a passing ReflashLite record falls back to the device's latest flash and flex
             // ids, and only for whichever value came back empty.

@@ -64,7 +64,7 @@ namespace TorreDex
 			Data.Add(new KeyValuePair<string, string>("ScannedSerialNumber", scannedSerialNumber));
 			Log.Info(TAG, "Scanned serial number: " + scannedSerialNumber);
 
-			// CB2960, Control "Same_SN" Programming (Scan file only, no data change)
+			// Control "Same_SN" Programming (Scan file only, no data change)
 			if (useCaseData.UseCaseName == UseCase.Program_PCB_Self_Transfer)
             {
 				Log.Info(TAG, "Same_SN programming uses scanned serial number: " + scannedSerialNumber);

@@ -212,7 +212,6 @@ namespace TorreDex
 				Log.Debug(TAG, "No FSG Carrier ID associated with this model");
 			}
 
-			// CB2267: Consolidated failure design logic
 			// Ro Carrier
 			if (useCaseData.RoCarrier != String.Empty)
 			{
@@ -225,14 +224,14 @@ namespace TorreDex
 				Log.Debug(TAG, "No RoCarrier associated with this model");
 			}
 
-			// CB2917: Change Order Info Tab 'PERSONALIZED_FILE' by fetched phone info from RSD
+			// Change Order Info Tab 'PERSONALIZED_FILE' by fetched phone info from RSD
 			string fetchedSerialNumber = cache.Read("fetchedSerialNumber", string.Empty);
 			string fetchedDualSerialNumber = cache.Read("fetchedDualSerialNumber", string.Empty);
 			List<string> fetchedSnList = new List<string>();
 			fetchedSnList.Add(fetchedSerialNumber);
 			fetchedSnList.Add(fetchedDualSerialNumber);
 
-			// CB2529: Control Conditional Customization while packaging by Server
+			// Control Conditional Customization while packaging by Server
 			// RSD will do this for us.
 			if (fetchedSerialNumber != string.Empty)
 			{
@@ -513,10 +512,10 @@ namespace TorreDex
 				Log.Debug(TAG, "Using WechatAttkProductModel: " + productModel);
 			}
 
-			// CB2293: Save order info into cache
+			// Save order info into cache
 			cache.Store("orderInfo", orderInfo);
 
-			// CB2907: Control Tracker data retrieved from cache during packaging FSG
+			// Control Tracker data retrieved from cache during packaging FSG
 			PhoneIdentifiers id = new PhoneIdentifiers();
 			cache.Store("phoneId", id);
 

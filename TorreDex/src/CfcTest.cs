@@ -75,9 +75,9 @@ namespace TorreDex
                     string precondTestName = step.PreConditionTestName.ToLowerInvariant();
                     if (parametricData.ContainsKey(precondTestName))
                     {
-                        String[] reabtnRecord = parametricData[precondTestName].UserDefined2.Split(',');
+                        String[] storedPreconditions = parametricData[precondTestName].UserDefined2.Split(',');
                         bool match = false;
-                        foreach (String precond in reabtnRecord)
+                        foreach (String precond in storedPreconditions)
                         {
                             // Only the list entries are trimmed; PreConditionValue is compared
                             // exactly, so stray spaces in the configured value never match.
@@ -254,11 +254,11 @@ namespace TorreDex
                 if (bt == null)
                     return null;
 
-                using (List<PropertyInfo>.Enumerator aa = BaseTest.GetAvailableTestParameterProperties(test.ApiToExecute).GetEnumerator())
+                using (List<PropertyInfo>.Enumerator parameterProperties = BaseTest.GetAvailableTestParameterProperties(test.ApiToExecute).GetEnumerator())
                 {
-                    while (aa.MoveNext())
+                    while (parameterProperties.MoveNext())
                     {
-                        PropertyInfo prop = aa.Current;
+                        PropertyInfo prop = parameterProperties.Current;
                         // Only the first TestParameterAttribute on the property is used.
                         TestParameterAttribute testParam = prop.GetCustomAttributes(typeof(TestParameterAttribute), false)[0] as TestParameterAttribute;
                         if (test.Parameters == null)
@@ -275,21 +275,21 @@ namespace TorreDex
                         }
                         else
                         {
-                            IEnumerable<TestParam> largs = test.Parameters.Where((TestParam p) =>
+                            IEnumerable<TestParam> matchingParams = test.Parameters.Where((TestParam p) =>
                             {
                                 return p.ParamName.Equals(prop.Name);
                             });
                             // When a parameter name is duplicated, only the first match is used.
-                            if (largs.Count() > 0 && !string.IsNullOrEmpty(largs.ElementAt<TestParam>(0).Value))
+                            if (matchingParams.Count() > 0 && !string.IsNullOrEmpty(matchingParams.ElementAt<TestParam>(0).Value))
                             {
                                 if (prop.PropertyType.IsEnum)
                                 {
-                                    object value = Enum.Parse(prop.PropertyType, largs.ElementAt<TestParam>(0).Value);
+                                    object value = Enum.Parse(prop.PropertyType, matchingParams.ElementAt<TestParam>(0).Value);
                                     prop.SetValue(bt, value, null);
                                 }
                                 else
                                 {
-                                    prop.SetValue(bt, Convert.ChangeType(largs.ElementAt<TestParam>(0).Value, prop.PropertyType), null);
+                                    prop.SetValue(bt, Convert.ChangeType(matchingParams.ElementAt<TestParam>(0).Value, prop.PropertyType), null);
                                 }
                             }
                             else

@@ -126,7 +126,7 @@ namespace TorreDex
                 paramStruct.TestName = step.TestName;
 
                 paramStruct.TestRevision = "1.0";
-                paramStruct.SequenceNumber = (int)sequenceNumber;
+                paramStruct.SequenceNumber = sequenceNumber;
                 paramStruct.ClassName = step.ApiToExecute;
                 paramStruct.HighSpecification = step.HighSpec;
                 paramStruct.LowSpecification = step.LowSpec;
@@ -265,7 +265,7 @@ namespace TorreDex
                         {
                             if (prop.PropertyType.IsEnum)
                             {
-                                object value = Enum.Parse(prop.PropertyType, (string)testParam.DefaultValue);
+                                object value = Enum.Parse(prop.PropertyType, testParam.DefaultValue);
                                 prop.SetValue(bt, value, null);
                             }
                             else
@@ -296,7 +296,7 @@ namespace TorreDex
                             {
                                 if (prop.PropertyType.IsEnum)
                                 {
-                                    object value = Enum.Parse(prop.PropertyType, (string)testParam.DefaultValue);
+                                    object value = Enum.Parse(prop.PropertyType, testParam.DefaultValue);
                                     prop.SetValue(bt, value, null);
                                 }
                                 else

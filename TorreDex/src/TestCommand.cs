@@ -729,12 +729,11 @@ namespace TorreDex
             Moto.Log.Verbose(TAG, string.Format("Sending Raw FTM Command: {0}", data ?? string.Empty));
 
             QualcommRawCommand testCommand = new QualcommRawCommand();
-            string commandData = data;
             // The generic Send still applies the null-device check and the status check. The raw
             // response is then taken from ResponseData, not from the hex return value.
             Send(testCommand, (testCommandToExecute) =>
             {
-                return ExecuteRawFtm(testCommandToExecute, commandData);
+                return ExecuteRawFtm(testCommandToExecute, data);
             });
             string ftmResponse = testCommand.ResponseData;
             Moto.Log.Verbose(TAG, "FTM response: " + (ftmResponse ?? "NULL"));
@@ -773,10 +772,9 @@ namespace TorreDex
             Moto.Log.Verbose(TAG, string.Format("Sending Buffered Raw FTM Command: {0}", data ?? string.Empty));
 
             QualcommCommandBuffered testCommand = new QualcommCommandBuffered();
-            string commandData = data;
             Send(testCommand, (testCommandToExecute) =>
             {
-                return ExecuteRawFtm(testCommandToExecute, commandData);
+                return ExecuteRawFtm(testCommandToExecute, data);
             });
 
             List<string> ftmResponses = new List<string>();

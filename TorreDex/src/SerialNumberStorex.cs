@@ -183,16 +183,16 @@ namespace TorreDex
                     while ((line = reader.ReadLine()) != null)
                     {
                         var data = Moto.Convert.HexToBytes(line);
-                        var ms1 = Moto.Convert.BytesToStream(data);
+                        var encryptedStream = Moto.Convert.BytesToStream(data);
                         using (var ms = new System.IO.MemoryStream())
                         {
                             Security.Decrypt(
                                 key,
                                 IMoto.CryptoType.PLAIN,
-                                ms1,
+                                encryptedStream,
                                 ms);
-                            var bytes1 = Moto.Convert.StreamToBytes(ms);
-                            var ascii = Moto.Convert.BytesToAscii(bytes1);
+                            var decryptedBytes = Moto.Convert.StreamToBytes(ms);
+                            var ascii = Moto.Convert.BytesToAscii(decryptedBytes);
                             stringBuilder.AppendLine(ascii);
                         }
                     }

@@ -88,11 +88,11 @@ namespace TorreDex
 			//       write access for a public member extensively can make a problem in the future!!
 
 			// precondition
-			StepResult lRet = StepResult.NotTested;
+			StepResult stepResult = StepResult.NotTested;
 			try
 			{
-				lRet = RunTest(device, cache);
-				return lRet;
+				stepResult = RunTest(device, cache);
+				return stepResult;
 			}
 			catch (Exception e)
 			{
@@ -113,7 +113,7 @@ namespace TorreDex
 			}
 			finally
 			{
-				Result = lRet;
+				Result = stepResult;
 				Timestamp = DateTime.Now;
 			}
 		}

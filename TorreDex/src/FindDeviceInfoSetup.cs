@@ -95,11 +95,11 @@ namespace TorreDex
             // The reply's dual-mode serial is used only when the device supplied none.
             if (dualSerialNumber == String.Empty)
             {
-                String dummy = String.Empty;
-                result.TryGetValue("dual_mode_serial_no", out dummy);
-                if (dummy != null && dummy.Trim() != String.Empty)
+                String warrantyDualSerialNumber = String.Empty;
+                result.TryGetValue("dual_mode_serial_no", out warrantyDualSerialNumber);
+                if (warrantyDualSerialNumber != null && warrantyDualSerialNumber.Trim() != String.Empty)
                 {
-                    dualSerialNumber = dummy;
+                    dualSerialNumber = warrantyDualSerialNumber;
                     Data.Add(new KeyValuePair<string, string>("WarrantyDualModeSerialNumber", dualSerialNumber));
                 }
             }

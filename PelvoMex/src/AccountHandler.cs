@@ -632,7 +632,7 @@ namespace PelvoMex
                 //Do downloads
                 if (fileSize > 0)
                 {
-                    if (!(largeFileSkipped && fileSize >= 102400000))
+                    if (!(largeFileSkipped && fileSize >= Configurations.SMALL_FILE_SIZE))
                     {
                         if (localExtFolder == string.Empty)
                         {
@@ -665,7 +665,7 @@ namespace PelvoMex
                 string localExtFolder = downloadInfos[filename].ExtShortcut;
                 if (fileSize > 0)
                 {
-                    if (!(largeFileSkipped && fileSize >= 102400000))
+                    if (!(largeFileSkipped && fileSize >= Configurations.SMALL_FILE_SIZE))
                     {
                         if (localExtFolder != string.Empty)
                         {
@@ -929,7 +929,7 @@ namespace PelvoMex
                 {
                     calcSize = true;
                     string fileUrl = downloadInfos[filename].FileUrl;
-                    if ((Configurations.FileTypeInfos[fileType].AverageSize > 0) && (Configurations.FileTypeInfos[fileType].AverageSize < 102400000))
+                    if ((Configurations.FileTypeInfos[fileType].AverageSize > 0) && (Configurations.FileTypeInfos[fileType].AverageSize < Configurations.SMALL_FILE_SIZE))
                     {
                         string localFileExtensions = Configurations.FileTypeInfos[fileType].LocalFileExtensions;
                         if (localFileExtensions != string.Empty)
@@ -966,7 +966,7 @@ namespace PelvoMex
 
                     if (fileSize > 0)
                     {
-                        if (fileSize > 102400000)
+                        if (fileSize > Configurations.SMALL_FILE_SIZE)
                         {
                             // Ignore large file in simulation mode
                             if (downloadRequest != null && downloadRequest.Available)

@@ -700,7 +700,7 @@ namespace PelvoMex
                     else
                     {
                         // check and delete failed to unzip folder
-                        if (File.Exists(Path.Combine(folder, "UnzipFailedTag.txt")))
+                        if (File.Exists(Path.Combine(folder, Configurations.IncompleteTag)))
                         {
                             try
                             {
@@ -1115,7 +1115,7 @@ namespace PelvoMex
             {
                 try
                 {
-                    if (File.Exists(Path.Combine(folder, "UnzipFailedTag.txt")))
+                    if (File.Exists(Path.Combine(folder, Configurations.IncompleteTag)))
                     {
                         Utilities.DeleteDirectory(folder);
                         continue;
@@ -1126,7 +1126,7 @@ namespace PelvoMex
 
                     if (Directory.Exists(destFolder))
                     {
-                        if (File.Exists(Path.Combine(destFolder, "UnzipFailedTag.txt")))
+                        if (File.Exists(Path.Combine(destFolder, Configurations.IncompleteTag)))
                         {
                             Utilities.DeleteDirectory(destFolder);
                             Utilities.MoveDirectory(folder, destFolder);

@@ -208,7 +208,7 @@ namespace PelvoMex
                 // Notify current action is querying client software update information
                 if (null != mPostMessage)
                 {
-                    mPostMessage(this, new PostMessage("Update Status", STARTING));
+                    mPostMessage(this, new PostMessage(PostMessage.UPDATES_STATUS, STARTING));
                 }
 
                 if (mLoginChanged)
@@ -224,7 +224,7 @@ namespace PelvoMex
                     Moto.Log.Error(TAG, "Failed to verify the latest version of MotoService");
                     if (null != mPostMessage)
                     {
-                        mPostMessage(this, new PostMessage("Update Status", FAILED_TO_GET_LATEST_VERSION));
+                        mPostMessage(this, new PostMessage(PostMessage.UPDATES_STATUS, FAILED_TO_GET_LATEST_VERSION));
                     }
                     error += "Failed to get latest software version, ";
                 }
@@ -253,7 +253,7 @@ namespace PelvoMex
                         Moto.Log.Info(TAG, @"The installed MotoService version is not the latest. Downloading the latest MotoService.");
                         if (null != mPostMessage)
                         {
-                            mPostMessage(this, new PostMessage("Update Status", DOWNLOAD_LATEST_VERSION));
+                            mPostMessage(this, new PostMessage(PostMessage.UPDATES_STATUS, DOWNLOAD_LATEST_VERSION));
                         }
                         string tempDir = Configurations.TemporaryPath;
 
@@ -266,7 +266,7 @@ namespace PelvoMex
                             error += "Failed to download the latest version of MotoService, ";
                             if (null != mPostMessage)
                             {
-                                mPostMessage(this, new PostMessage("Update Status", FAILED_TO_DOWNLOAD_LATEST_VERSION));
+                                mPostMessage(this, new PostMessage(PostMessage.UPDATES_STATUS, FAILED_TO_DOWNLOAD_LATEST_VERSION));
                             }
                         }
                         else
@@ -275,7 +275,7 @@ namespace PelvoMex
                             Moto.Log.Info(TAG, @"The latest MotoService has been downloaded. installation starts");
                             if (null != mPostMessage)
                             {
-                                mPostMessage(this, new PostMessage("Update Status", INSTALL_LATEST_VERSION));
+                                mPostMessage(this, new PostMessage(PostMessage.UPDATES_STATUS, INSTALL_LATEST_VERSION));
                             }
                             cache.Store("SwUpdateLastSkipped", DateTime.MinValue);
                             InstallNewVersion(fileName);
@@ -313,12 +313,12 @@ namespace PelvoMex
 
                     if (null != mPostMessage)
                     {
-                        mPostMessage(this, new PostMessage("Update Status", FAILED_TO_GET_LATEST_TRIAGE_MATRIX));
+                        mPostMessage(this, new PostMessage(PostMessage.UPDATES_STATUS, FAILED_TO_GET_LATEST_TRIAGE_MATRIX));
                     }
                 }
                 if (serviceResponse == SRPOperationRest.SRPResponseStatus.MATRIX_NOT_LATEST && null != mPostMessage)
                 {
-                    mPostMessage(this, new PostMessage("Update Status", UPDATED_TRIAGE_MATRIX));
+                    mPostMessage(this, new PostMessage(PostMessage.UPDATES_STATUS, UPDATED_TRIAGE_MATRIX));
                 }
 
                 // Check if upgrade matrix is latest.
@@ -329,12 +329,12 @@ namespace PelvoMex
                     error += "Failed to get the latest Upgrade matrices, ";
                     if (null != mPostMessage)
                     {
-                        mPostMessage(this, new PostMessage("Update Status", FAILED_TO_GET_LATEST_UPGRADE_MATRIX));
+                        mPostMessage(this, new PostMessage(PostMessage.UPDATES_STATUS, FAILED_TO_GET_LATEST_UPGRADE_MATRIX));
                     }
                 }
                 if (serviceResponse == SRPOperationRest.SRPResponseStatus.MATRIX_NOT_LATEST && null != mPostMessage)
                 {
-                    mPostMessage(this, new PostMessage("Update Status", UPDATED_UPGRADE_MATRIX));
+                    mPostMessage(this, new PostMessage(PostMessage.UPDATES_STATUS, UPDATED_UPGRADE_MATRIX));
                 }
 
                 //Parse triage and upgrade matrices
@@ -349,7 +349,7 @@ namespace PelvoMex
                 // Notify current action is calculating download size
                 if (null != mPostMessage)
                 {
-                    mPostMessage(this, new PostMessage("Update Status", COMPILING_DOWNLOAD_SIZE));
+                    mPostMessage(this, new PostMessage(PostMessage.UPDATES_STATUS, COMPILING_DOWNLOAD_SIZE));
                 }
 
 
@@ -432,7 +432,7 @@ namespace PelvoMex
 
                         if (totalDownloadSize > 0 && mPostMessage != null)
                         {
-                            mPostMessage(this, new PostMessage("Update Status", DOWNLOADING_DATA_FILES));
+                            mPostMessage(this, new PostMessage(PostMessage.UPDATES_STATUS, DOWNLOADING_DATA_FILES));
                         }
 
                         Moto.Log.Debug(TAG, string.Format("Downloading new items (Total size of {0})...", totalDownloadSize));
@@ -459,7 +459,7 @@ namespace PelvoMex
 
                     if (null != mPostMessage)
                     {
-                        mPostMessage(this, new PostMessage("Update Status", error));
+                        mPostMessage(this, new PostMessage(PostMessage.UPDATES_STATUS, error));
                     }
 
                     // Reset last skipped date
@@ -484,7 +484,7 @@ namespace PelvoMex
                         MatrixHandler.Instance.ParseMatrixes(this);
                         if (null != mPostMessage)
                         {
-                            mPostMessage(this, new PostMessage("Update Status", "Data Downloading Skipped"));
+                            mPostMessage(this, new PostMessage(PostMessage.UPDATES_STATUS, "Data Downloading Skipped"));
                         }
 
                         //Update last skipped date
@@ -647,7 +647,7 @@ namespace PelvoMex
 
             if (null != mPostMessage && asyncExtractFileResults.Count > 0)
             {
-                mPostMessage(this, new PostMessage("Update Status", UNZIP_FILE));
+                mPostMessage(this, new PostMessage(PostMessage.UPDATES_STATUS, UNZIP_FILE));
             }
 
             foreach (var item in asyncExtractFileResults)

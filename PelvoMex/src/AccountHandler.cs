@@ -782,7 +782,7 @@ namespace PelvoMex
                         {
                             // Shared FF/BL firmwares are only removed when no longer needed by the sharing service
                             if ((Configurations.KeepFirmwares == "no") && (SharingClient.Instance.KeepFirmwares == "no") &&
-                            (SharingClient.Instance.RsdServerType == "Production"))
+                            (SharingClient.Instance.RsdServerType == SharingClient.RSD_PRODUCTION_SERVER))
                             {
                                 item = Path.GetFileName(folder);
                                 if (!SharingClient.Instance.IsFirmWareNeeded(item))

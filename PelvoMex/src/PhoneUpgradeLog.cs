@@ -42,9 +42,9 @@ namespace PelvoMex
             mLastTime = DateTime.Now;
 
             string fingerprintAndBlur = device.GetData(DeviceDataType.FingerprintAndBlur);
-            string[] strArray = SplitFingerPrintAndBlur(fingerprintAndBlur);
-            mOldFingerPrint = strArray[0];
-            mOldBlur = strArray[1];
+            string[] parts = SplitFingerPrintAndBlur(fingerprintAndBlur);
+            mOldFingerPrint = parts[0];
+            mOldBlur = parts[1];
 
             mDataSets = new Dictionary<string, string>();
         }
@@ -460,11 +460,11 @@ namespace PelvoMex
                 }
 
                 String fingerprintAndBlur = device.GetData(DeviceDataType.FingerprintAndBlur);
-                string[] strArray = SplitFingerPrintAndBlur(fingerprintAndBlur);
+                string[] parts = SplitFingerPrintAndBlur(fingerprintAndBlur);
                 record.OldFingerPrint = mOldFingerPrint;
-                record.NewFingerPrint = strArray[0];
+                record.NewFingerPrint = parts[0];
                 record.OldBlur = mOldBlur;
-                record.NewBlur = strArray[1];
+                record.NewBlur = parts[1];
                 record.PCBANumber = device.GetData(DeviceDataType.PCBANumber);
 
                 if (mDataSets.ContainsKey("ErrorDescription"))
@@ -733,28 +733,28 @@ namespace PelvoMex
         /// </summary>
         private string[] SplitFingerPrintAndBlur(string fingerprintAndBlur)
         {
-            string[] strArray = new string[] { string.Empty, string.Empty };
+            string[] parts = new string[] { string.Empty, string.Empty };
             if (fingerprintAndBlur != null && fingerprintAndBlur != String.Empty)
             {
                 int index = fingerprintAndBlur.IndexOf("Blur");
                 if (index > 0)
                 {
-                    strArray[0] = fingerprintAndBlur.Substring(0, index);
-                    strArray[1] = fingerprintAndBlur.Substring(index);
+                    parts[0] = fingerprintAndBlur.Substring(0, index);
+                    parts[1] = fingerprintAndBlur.Substring(index);
                 }
                 else if (index == 0)
                 {
-                    strArray[1] = fingerprintAndBlur;
+                    parts[1] = fingerprintAndBlur;
                 }
                 else
                 {
-                    strArray[0] = fingerprintAndBlur;
+                    parts[0] = fingerprintAndBlur;
                 }
 
-                strArray[0] = TrimStringToLength(strArray[0], LONG_FIELD_WIDTH);
-                strArray[1] = TrimStringToLength(strArray[1], LONG_FIELD_WIDTH);
+                parts[0] = TrimStringToLength(parts[0], LONG_FIELD_WIDTH);
+                parts[1] = TrimStringToLength(parts[1], LONG_FIELD_WIDTH);
             }
-            return strArray;
+            return parts;
         }
 
         private void UploadUpgradeLog(string logName)

@@ -71,27 +71,27 @@ namespace PelvoMex
 
 			if (fingerPrintBlurVersionRoCarrierFSGBootLoader.Length > 0)
 			{
-				Dictionary<string, StringValue> tempmap = MatrixHandler.Instance.MatrixTypeToMatrixInfoLookup [PhoneIdString.PhoneModel.RootMatrix.MxType].FingerprintLookupTable;
-				if (!tempmap.ContainsKey(fingerPrintBlurVersionRoCarrierFSGBootLoader))
+				Dictionary<string, StringValue> fingerprintLookupTable = MatrixHandler.Instance.MatrixTypeToMatrixInfoLookup [PhoneIdString.PhoneModel.RootMatrix.MxType].FingerprintLookupTable;
+				if (!fingerprintLookupTable.ContainsKey(fingerPrintBlurVersionRoCarrierFSGBootLoader))
 				{
-					tempmap.Add(fingerPrintBlurVersionRoCarrierFSGBootLoader, this);
+					fingerprintLookupTable.Add(fingerPrintBlurVersionRoCarrierFSGBootLoader, this);
 				}
 				// Shorter keys let a device that reports only one of ro carrier or FSG version
 				// still find this build. With the values above, the ro carrier key is "ABC".
 				if (RoCarrier != string.Empty)
 				{
 					fingerPrintBlurVersionRoCarrierFSGBootLoader = fingerPrintBlur+ RoCarrier.ToUpper();
-					if (!tempmap.ContainsKey(fingerPrintBlurVersionRoCarrierFSGBootLoader))
+					if (!fingerprintLookupTable.ContainsKey(fingerPrintBlurVersionRoCarrierFSGBootLoader))
 					{
-						tempmap.Add(fingerPrintBlurVersionRoCarrierFSGBootLoader, this);
+						fingerprintLookupTable.Add(fingerPrintBlurVersionRoCarrierFSGBootLoader, this);
 					}
 				}
 				if (FSGVersion != string.Empty)
 				{
 					fingerPrintBlurVersionRoCarrierFSGBootLoader = fingerPrintBlur + FSGVersion.ToUpper();
-					if (!tempmap.ContainsKey(fingerPrintBlurVersionRoCarrierFSGBootLoader))
+					if (!fingerprintLookupTable.ContainsKey(fingerPrintBlurVersionRoCarrierFSGBootLoader))
 					{
-						tempmap.Add(fingerPrintBlurVersionRoCarrierFSGBootLoader, this);
+						fingerprintLookupTable.Add(fingerPrintBlurVersionRoCarrierFSGBootLoader, this);
 					}
 				}
 			}

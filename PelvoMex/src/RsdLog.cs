@@ -227,22 +227,22 @@ namespace PelvoMex {
         }
 
         public override string ToString() {
-            string mMSerialNumber = this.MobileSerialNumber;
+            string mobileSerialNumber = this.MobileSerialNumber;
             // An empty serial is printed as fifteen zeros. The upload record keeps it empty.
-            if (mMSerialNumber == string.Empty) {
-                mMSerialNumber = "000000000000000";
+            if (mobileSerialNumber == string.Empty) {
+                mobileSerialNumber = "000000000000000";
             }
 
             // For this exact model string only the first 14 characters are kept. A 15-character
             // serial loses its last one, and the zero placeholder becomes fourteen zeros.
             if (this.PhoneModel == "XT1028/MOTXT1028PP") {
-                mMSerialNumber = mMSerialNumber.Substring(0, 14);
+                mobileSerialNumber = mobileSerialNumber.Substring(0, 14);
             }
 
             // The line has 73 values in fixed order, joined by ", " with no quoting. EtokenIP is
             // written before CycleTime, unlike the property order. Any change here shifts every
             // later column in written lines.
-            return mMSerialNumber + ", " + this.ClientTimeStampDate + ", " + this.ClientTimeStampTime + ", " +
+            return mobileSerialNumber + ", " + this.ClientTimeStampDate + ", " + this.ClientTimeStampTime + ", " +
                    this.PhoneModel + ", "
 
                    + this.Technology + ", " + this.OldFlashVersion + ", " + this.NewFlashVersion + ", " +

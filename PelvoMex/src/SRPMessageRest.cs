@@ -142,19 +142,19 @@ namespace PelvoMex
         {
             string password = null;
 
-            var requestName = new Dictionary<String, String>();
+            var requestFields = new Dictionary<String, String>();
             // With no function group, opcode is left out too, even if it was set.
             if (!String.IsNullOrEmpty(this.FunctionGroup))
             {
-                requestName[FUNCTION_GROUP] = this.FunctionGroup;
-                requestName[OP_CODE] = this.Opcode;
+                requestFields[FUNCTION_GROUP] = this.FunctionGroup;
+                requestFields[OP_CODE] = this.Opcode;
             }
 
             foreach (var par in this.mParameters)
             {
                 // Parameters are copied after fungrp and opcode, so one with either name
                 // overwrites them.
-                requestName[par.Key] = par.Value;
+                requestFields[par.Key] = par.Value;
 
                 if(par.Key == "password")
                 {
@@ -164,9 +164,9 @@ namespace PelvoMex
 
             var result = String.Empty;
             // With nothing to send the result is an empty string, not "{}".
-            if (requestName.Count > 0)
+            if (requestFields.Count > 0)
             {
-                result = Serialize.DumpString(requestName);
+                result = Serialize.DumpString(requestFields);
 
                 var log = result;
                 if (!String.IsNullOrEmpty(password))

@@ -31,8 +31,8 @@ namespace PelvoMex {
             // call changes it.
             this.Boundary = string.Format("----------{0:N}", Guid.NewGuid());
 
-            using (MemoryStream mMemoryStream = new MemoryStream()) {
-                Encoding mEncoder = Encoding.UTF8;
+            using (MemoryStream memoryStream = new MemoryStream()) {
+                Encoding encoder = Encoding.UTF8;
 
                 foreach (KeyValuePair<string, object> postParameter in this.mPostParameters) {
                     if (postParameter.Value is FileParameter) {
@@ -46,10 +46,10 @@ namespace PelvoMex {
                             fileToUpload.FileName,
                             fileToUpload.ContentType);
 
-                        mMemoryStream.Write(mEncoder.GetBytes(header), 0, mEncoder.GetByteCount(header));
+                        memoryStream.Write(encoder.GetBytes(header), 0, encoder.GetByteCount(header));
 
                         // Write the file data directly to the Stream, rather than serializing it to a string.
-                        mMemoryStream.Write(fileToUpload.FileContent, 0, fileToUpload.FileContent.Length);
+                        memoryStream.Write(fileToUpload.FileContent, 0, fileToUpload.FileContent.Length);
                     }
                     else if (postParameter.Value is FieldParameter) {
                         FieldParameter stringParameter = (FieldParameter) postParameter.Value;
@@ -59,24 +59,24 @@ namespace PelvoMex {
                             postParameter.Key,
                             stringParameter.Value
                         );
-                        mMemoryStream.Write(mEncoder.GetBytes(postData), 0, mEncoder.GetByteCount(postData));
+                        memoryStream.Write(encoder.GetBytes(postData), 0, encoder.GetByteCount(postData));
                     }
 
                     // CRLF ends each part's data so the next boundary line starts on its own line.
-                    mMemoryStream.Write(mEncoder.GetBytes("\r\n"), 0, mEncoder.GetByteCount("\r\n"));
+                    memoryStream.Write(encoder.GetBytes("\r\n"), 0, encoder.GetByteCount("\r\n"));
                 }
 
                 // The closing delimiter adds a trailing "--" after the boundary.
                 string footer = "--" + this.Boundary + "--\r\n";
-                mMemoryStream.Write(mEncoder.GetBytes(footer), 0, mEncoder.GetByteCount(footer));
+                memoryStream.Write(encoder.GetBytes(footer), 0, encoder.GetByteCount(footer));
 
-                byte[] mFormData = mMemoryStream.ToArray();
+                byte[] formData = memoryStream.ToArray();
                 // The whole body, file bytes included, is decoded as UTF-8 text only for the log.
                 // The returned bytes are unaffected.
-                string logMessage = mEncoder.GetString(mFormData);
+                string logMessage = encoder.GetString(formData);
                 Moto.Log.Info(this.TAG, "MultiformData:\n\r" + logMessage);
 
-                return mFormData;
+                return formData;
             }
         }
 

@@ -113,9 +113,9 @@ namespace PelvoMex
 
             if (content != String.Empty)
             {
-                string[] subs = content.Split('\n');
+                string[] lines = content.Split('\n');
 
-                string[] fieldList = subs[0].Trim().Split(';');
+                string[] fieldList = lines[0].Trim().Split(';');
 
                 if (fieldList.Length >= 1)
                     StationHardwareId = fieldList[0].Trim();
@@ -138,12 +138,12 @@ namespace PelvoMex
                 if (fieldList.Length >= 7)
                     Version = fieldList[6].Trim();
 
-                if (subs.Length > 1)
+                if (lines.Length > 1)
                 {
-                    string[] params2 = subs[1].Split(';');
-                    if (params2.Length >= 1)
+                    string[] secondLineFields = lines[1].Split(';');
+                    if (secondLineFields.Length >= 1)
                     {
-                        mSharedFirmwarePath = params2[0].Trim();
+                        mSharedFirmwarePath = secondLineFields[0].Trim();
                     }
 
                     Moto.Log.Debug(TAG, "ShareFirmwarePath: " + mSharedFirmwarePath);

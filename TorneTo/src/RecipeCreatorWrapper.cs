@@ -34,13 +34,13 @@ namespace TorneTo
         {
             // The loaded code returns a raw step object, which is wrapped here so that callers
             // receive an IRecipeStep.
-            var s = this.Invoke("CreateStep", testName, options);
+            var step = this.Invoke("CreateStep", testName, options);
             //create a recipe step wrapper
-            var rsw = new RecipeStepWrapper();
+            var stepWrapper = new RecipeStepWrapper();
             // LoadFrom binds the wrapper to the object that was returned, and it must run before
             // the wrapper is handed out.
-            rsw.LoadFrom(s);
-            return rsw;
+            stepWrapper.LoadFrom(step);
+            return stepWrapper;
         }
 
         public List<string> SupportedSteps => (List<string>)this.Invoke("get_SupportedSteps");

@@ -57,9 +57,9 @@ namespace TorneTo
             // The out value comes back through this array slot, so it is read from args[1] after
             // the call rather than from a local variable.
             object[] args = new object[] { key, null };
-            bool trygetvalue = (bool)this.Invoke("TryGetValue", args);
+            bool found = (bool)this.Invoke("TryGetValue", args);
             value = (string)args[1];
-            return trygetvalue;
+            return found;
         }
 
         public ICollection<string> Values

@@ -390,8 +390,6 @@ namespace CyvaTec
             // protocol error, and in that case no health status is reported.
             if (output.ResponseCode != "5000" && output.ResponseCode != "5008")
             {
-                string result = output.ResponseCode;
-                string message = output.ResponseMessage;
                 string errorMessage = string.Format("Invalid response code '{0}' from board swap request: {1}", output.ResponseCode, output.ResponseMessage);
                 HealthCheck.ReportStatus(new HealthStatus("WebServiceBoardSwap", StatusLevel.Error, "Failed", errorMessage));
                 throw new WebException(errorMessage);
@@ -601,8 +599,7 @@ namespace CyvaTec
             }
             HealthCheck.ReportStatus(new HealthStatus("GPSRSU", StatusLevel.OK, "Success", "Successfully contacted GPSRSU web service"));
             HealthCheck.ReportStatus(new HealthStatus("Internet", StatusLevel.OK, "Connected", "Internet connected"));
-            string vmnOut = output.VzwKd;
-            return vmnOut;
+            return output.VzwKd;
         }
 
         public void DualConnection(string serialNumber, string serialNumberDual, string trackId)

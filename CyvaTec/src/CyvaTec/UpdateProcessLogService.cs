@@ -52,7 +52,7 @@ namespace CyvaTec
 
         public override string ToString()
         {
-            var temp = new Dictionary<string, object>
+            var values = new Dictionary<string, object>
             {
                 {nameof(MascId), MascId},
                 {nameof(ClientIpAddress), ClientIpAddress},
@@ -62,7 +62,7 @@ namespace CyvaTec
                 {nameof(TransactionId), TransactionId}
             };
 
-            return Torlalio.Convert.ToString(GetType().Name, temp.ToList());
+            return Torlalio.Convert.ToString(GetType().Name, values.ToList());
         }
 
         public override bool Equals(object obj)
@@ -104,13 +104,13 @@ namespace CyvaTec
 
         public override string ToString()
         {
-            var temp = new Dictionary<string, object>
+            var values = new Dictionary<string, object>
             {
                 {nameof(ResponseCode), ResponseCode},
                 {nameof(ResponseMessage), ResponseMessage},
             };
 
-            return Torlalio.Convert.ToString(GetType().Name, temp.ToList());
+            return Torlalio.Convert.ToString(GetType().Name, values.ToList());
         }
 
         public override bool Equals(object obj)

@@ -143,28 +143,28 @@ namespace Web
             return json.Serialize(Rest(operation, fields));
         }
 
-        SortedDictionary<string, string> Soap(string operation, Dictionary<string, string> f)
+        SortedDictionary<string, string> Soap(string operation, Dictionary<string, string> fields)
         {
             XElement record;
             switch (operation)
             {
                 case "warrantyCheck":
-                    record = Find(Get(f, "requestType") == "Unlock" ? "unlock" : "warranty", "sn", Get(f, "serialNumber"));
-                    if (record == null) throw new Fault("Serial number " + Get(f, "serialNumber") + " not found");
+                    record = Find(Get(fields, "requestType") == "Unlock" ? "unlock" : "warranty", "sn", Get(fields, "serialNumber"));
+                    if (record == null) throw new Fault("Serial number " + Get(fields, "serialNumber") + " not found");
                     return Fields(record);
                 case "signDataBlock":
-                    return SignDataBlock(f);
+                    return SignDataBlock(fields);
                 case "boardSwapService":
-                    record = Find("boardswap", "sn", Get(f, "SerialNo"));
+                    record = Find("boardswap", "sn", Get(fields, "SerialNo"));
                     if (record == null) return Reply("ResponseCode", "5001", "ResponseMsg", "Serial number not found");
                     var swap = Fields(record);
-                    swap["OldSerialNo"] = Get(f, "SerialNo");
-                    swap["MascID"] = Get(f, "MascID");
-                    swap["RsdID"] = Get(f, "RsdID");
-                    swap["RequestType"] = Get(f, "RequestType");
+                    swap["OldSerialNo"] = Get(fields, "SerialNo");
+                    swap["MascID"] = Get(fields, "MascID");
+                    swap["RsdID"] = Get(fields, "RsdID");
+                    swap["RequestType"] = Get(fields, "RequestType");
                     swap["ResponseCode"] = "5000";
                     swap["ResponseMsg"] = "Board swap data found";
-                    if (Get(f, "RequestType") == "D")
+                    if (Get(fields, "RequestType") == "D")
                     {
                         if (record.Attribute("dispatched") != null)
                         {
@@ -172,50 +172,50 @@ namespace Web
                             swap["ResponseMsg"] = "Board swap data already dispatched";
                         }
                         record.SetAttributeValue("dispatched", DateTime.Now.ToString("s"));
-                        Record(operation, f);
+                        Record(operation, fields);
                     }
                     swap.Remove("dispatched");
                     return swap;
                 case "service":
-                    if (Get(f, "requestType") == "01")
+                    if (Get(fields, "requestType") == "01")
                     {
-                        record = Find("whisper", "masc", Get(f, "mascId"));
+                        record = Find("whisper", "masc", Get(fields, "mascId"));
                         if (record == null) return Reply("responce_code", "1", "responce_desc", "MASC ID not registered");
                         var whisper = Reply("responce_code", "0", "responce_desc", "Semu vector found");
                         whisper["semu_vector"] = (string)record.Attribute("semu_vector");
                         return whisper;
                     }
-                    Record(operation, f);
+                    Record(operation, fields);
                     return Reply("responce_code", "0", "responce_desc", "Calibration data stored");
                 case "updateProcessLog":
-                    if (!transactions.Contains(Get(f, "txnID"))) return Reply("resCode", "8028", "resMess", "Transaction ID not found");
-                    Record(operation, f);
+                    if (!transactions.Contains(Get(fields, "txnID"))) return Reply("resCode", "8028", "resMess", "Transaction ID not found");
+                    Record(operation, fields);
                     return Reply("resCode", "8027", "resMess", "Process log updated");
                 case "pcbaDispatch":
-                    record = data.Elements("pcbapool").FirstOrDefault(p => (string)p.Attribute("customer") == Get(f, "customer") && string.Equals((string)p.Attribute("sntype"), Get(f, "serialNumberType"), StringComparison.OrdinalIgnoreCase));
-                    if (record == null) return Reply("responseCode", "5002", "responseMsg", "No serial numbers for customer " + Get(f, "customer"));
+                    record = data.Elements("pcbapool").FirstOrDefault(p => (string)p.Attribute("customer") == Get(fields, "customer") && string.Equals((string)p.Attribute("sntype"), Get(fields, "serialNumberType"), StringComparison.OrdinalIgnoreCase));
+                    if (record == null) return Reply("responseCode", "5002", "responseMsg", "No serial numbers for customer " + Get(fields, "customer"));
                     string next = (string)record.Attribute("next");
                     int prefix = next.Length;
                     while (prefix > 0 && char.IsDigit(next[prefix - 1])) prefix--;
                     string number = next.Substring(prefix);
                     record.SetAttributeValue("next", next.Substring(0, prefix) + (decimal.Parse(number) + 1).ToString().PadLeft(number.Length, '0'));
-                    f["newSerialNo"] = next;
-                    Record(operation, f);
+                    fields["newSerialNo"] = next;
+                    Record(operation, fields);
                     var dispatch = Reply("responseCode", "0000", "responseMsg", "Serial number dispatched");
                     dispatch["newSerialNo"] = next;
                     return dispatch;
                 case "pcbaSerialFetch":
-                    record = Find("pcba", "sn", Get(f, "serialNumber"));
+                    record = Find("pcba", "sn", Get(fields, "serialNumber"));
                     if (record == null) return Reply("responseCode", "5014", "responseMsg", "Serial number not found");
                     var fetch = Reply("responseCode", "0000", "responseMsg", "Serial number found");
                     fetch["serialOut"] = (string)record.Attribute("serialout");
                     return fetch;
                 case "weChat":
-                    return Store(operation, f, "serialNo", "responseCode", "0000", "5101", "responseMsg", "WeChat key stored");
+                    return Store(operation, fields, "serialNo", "responseCode", "0000", "5101", "responseMsg", "WeChat key stored");
                 case "rsu":
-                    return Store(operation, f, "serialNo", "responseCode", "0000", "5201", "responseMsg", "RSU key stored");
+                    return Store(operation, fields, "serialNo", "responseCode", "0000", "5201", "responseMsg", "RSU key stored");
                 case "gpsRsu":
-                    record = Find("gpsrsu", "sn", Get(f, "serialNumber"));
+                    record = Find("gpsrsu", "sn", Get(fields, "serialNumber"));
                     if (record == null) return Reply("errorCode", "3", "errorMessage", "Serial number not found");
                     var gps = Reply("errorCode", "0", "errorMessage", "");
                     gps["vzwKd"] = (string)record.Attribute("vzwkd");
@@ -224,21 +224,21 @@ namespace Web
             throw new Fault("Unknown operation " + operation);
         }
 
-        SortedDictionary<string, string> Rest(string operation, Dictionary<string, string> f)
+        SortedDictionary<string, string> Rest(string operation, Dictionary<string, string> fields)
         {
             switch (operation)
             {
                 case "postRepairToolsData":
-                    return Store(operation, f, "serialNumber", "responseCode", "0", "1", "responseDescription", "Repair data stored");
+                    return Store(operation, fields, "serialNumber", "responseCode", "0", "1", "responseDescription", "Repair data stored");
                 case "validate":
-                    return Known(Get(f, "serialNoIn")) ? Reply("responseCode", "0000", "responseMessage", "Swap is valid")
+                    return Known(Get(fields, "serialNoIn")) ? Reply("responseCode", "0000", "responseMessage", "Swap is valid")
                         : Reply("responseCode", "4004", "responseMessage", "Serial number not found");
                 case "swap":
-                    return Store(operation, f, "serialNoIn", "statusCode", "001", "004", "statusDesc", "Swap recorded");
+                    return Store(operation, fields, "serialNoIn", "statusCode", "001", "004", "statusDesc", "Swap recorded");
                 case "sync":
-                    return Store(operation, f, "serialNo", "statusCode", "001", "004", "statusDesc", "Unit data updated");
+                    return Store(operation, fields, "serialNo", "statusCode", "001", "004", "statusDesc", "Unit data updated");
                 case "imei_info":
-                    return Store(operation, f, "serialNumber", "responseCode", "0000", "4001", "responseMessage", "Dual connection recorded");
+                    return Store(operation, fields, "serialNumber", "responseCode", "0000", "4001", "responseMessage", "Dual connection recorded");
             }
             throw new UnauthorizedAccessException("Unknown operation " + operation);
         }
@@ -247,23 +247,23 @@ namespace Web
         /// The signed request is "header\0data" and the token's HMAC-SHA256 over it; the header
         /// names the token (second ';' field). The reply carries the data signed with the server's key.
         /// </summary>
-        SortedDictionary<string, string> SignDataBlock(Dictionary<string, string> f)
+        SortedDictionary<string, string> SignDataBlock(Dictionary<string, string> fields)
         {
             XElement token;
             byte[] payload;
-            SortedDictionary<string, string> refused = CheckToken(Convert.FromBase64String(Get(f, "dataBlock")), out token, out payload);
+            SortedDictionary<string, string> refused = CheckToken(Convert.FromBase64String(Get(fields, "dataBlock")), out token, out payload);
             if (refused != null)
             {
                 return refused;
             }
             string transaction = string.Format("TXN{0:D6}", ++lastTransaction);
             transactions.Add(transaction);
-            f["transactionId"] = transaction;
-            Record("signDataBlock", f);
+            fields["transactionId"] = transaction;
+            Record("signDataBlock", fields);
             var result = Reply("statusCode", "8049", "statusData", "Data block signing successfully completed");
             result["transactionId"] = transaction;
             string signer = (string)data.Element("signer").Attribute("key");
-            byte[] response = Get(f, "requestType") == "0x05" && IsPkiRequest(payload) ? PkiResponse(signer, payload, transaction) : payload;
+            byte[] response = Get(fields, "requestType") == "0x05" && IsPkiRequest(payload) ? PkiResponse(signer, payload, transaction) : payload;
             result["pkiResponse"] = Sealed(response);
             return result;
         }
@@ -336,8 +336,8 @@ namespace Web
                         encryptor.TransformFinalBlock(clear, 0, clear.Length).CopyTo(response, 346);
                     }
                 }
-                var f = new Dictionary<string, string> { { "serialNumber", serialNumber } };
-                Record("unlockDevice", f);
+                var fields = new Dictionary<string, string> { { "serialNumber", serialNumber } };
+                Record("unlockDevice", fields);
                 var result = Reply("statusCode", "8049", "statusData", "Unlock codes retrieved");
                 result["transactionId"] = string.Format("TXN{0:D6}", ++lastTransaction);
                 result["pkiResponse"] = Sealed(response);
@@ -395,13 +395,13 @@ namespace Web
             }
         }
 
-        SortedDictionary<string, string> Store(string operation, Dictionary<string, string> f, string snField, string codeField, string ok, string unknown, string messageField, string message)
+        SortedDictionary<string, string> Store(string operation, Dictionary<string, string> fields, string snField, string codeField, string ok, string unknown, string messageField, string message)
         {
-            if (!Known(Get(f, snField)))
+            if (!Known(Get(fields, snField)))
             {
                 return Reply(codeField, unknown, messageField, "Serial number not found");
             }
-            Record(operation, f);
+            Record(operation, fields);
             return Reply(codeField, ok, messageField, message);
         }
 

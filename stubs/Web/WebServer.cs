@@ -336,8 +336,7 @@ namespace Web
                         encryptor.TransformFinalBlock(clear, 0, clear.Length).CopyTo(response, 346);
                     }
                 }
-                var fields = new Dictionary<string, string> { { "serialNumber", serialNumber } };
-                Record("unlockDevice", fields);
+                Record("unlockDevice", new Dictionary<string, string> { { "serialNumber", serialNumber } });
                 var result = Reply("statusCode", "8049", "statusData", "Unlock codes retrieved");
                 result["transactionId"] = string.Format("TXN{0:D6}", ++lastTransaction);
                 result["pkiResponse"] = Sealed(response);

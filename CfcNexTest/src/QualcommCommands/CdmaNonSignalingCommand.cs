@@ -154,8 +154,8 @@ namespace QualcommCommands
         public override int Build()
         {
             this.SendDataBytes.Add((UInt32)this.bandClass);
-            this.SendDataBytes.Add((UInt16)this.Channel);
-            this.SendDataBytes.Add((UInt32)this.AcquireMode);
+            this.SendDataBytes.Add(this.Channel);
+            this.SendDataBytes.Add(this.AcquireMode);
 
             return 0;
         }
@@ -233,7 +233,7 @@ namespace QualcommCommands
             this.SendDataBytes.Add(FrameOffset);
             this.SendDataBytes.Add(SubChannelGain);
             this.SendDataBytes.Add(FFPCEnable);
-            this.SendDataBytes.Add((UInt32)FPCMode);
+            this.SendDataBytes.Add(FPCMode);
             this.SendDataBytes.Add(InitSETPT);
             this.SendDataBytes.Add(TargetFer);
             this.SendDataBytes.Add(MinSETPT);
@@ -295,7 +295,7 @@ namespace QualcommCommands
             this.SendDataBytes.Add((UInt32)Rate);
             this.SendDataBytes.Add((byte)ReversePowerControl);
             this.SendDataBytes.Add(NumberOfPreambles);
-            this.SendDataBytes.Add((UInt32)TxPattern);
+            this.SendDataBytes.Add(TxPattern);
 
             return 0;
         }
@@ -384,7 +384,7 @@ namespace QualcommCommands
         public override int Build()
         {
             this.SendDataBytes.Add((UInt32)this.bandClass);
-            this.SendDataBytes.Add((UInt16)this.Channel);
+            this.SendDataBytes.Add(this.Channel);
             this.SendDataBytes.Add((byte)this.ReversePowerControl);
             this.SendDataBytes.Add(0x00); // FCH/DCCH rate is not used
             return 0;
@@ -552,7 +552,7 @@ namespace QualcommCommands
             Status  = this.ReceivedDataBytes[10];
             if (Status == 0)
             {
-                RxAgc                    = (UInt16)this.ReceivedDataBytes.ToUInt16(11);
+                RxAgc                    = this.ReceivedDataBytes.ToUInt16(11);
                  
                 short rxLevelDbmX10      = this.ReceivedDataBytes.ToInt16(13);
                 // The device reports tenths of a dBm, so for example a raw value of -753 becomes

@@ -26,7 +26,7 @@ namespace QualcommCommands
 
         public override int Build()
         {
-            SendDataBytes.Add((UInt16)Address);
+            SendDataBytes.Add(Address);
             SendDataBytes.Add((byte)0);
             return (int)TestCommandErrorCode.NoError;
         }

@@ -140,7 +140,7 @@ namespace QualcommCommands
             CdmaRxState = (StatusCdmaRxState)ReceivedDataBytes.ToUInt16(23);
             // Only 0 and 1 are mapped directly; any larger byte becomes UNKNOWN so the enum never
             // holds an undefined value.
-            byte cdmagoodframebyte = (byte)ReceivedDataBytes[25];
+            byte cdmagoodframebyte = ReceivedDataBytes[25];
             if (cdmagoodframebyte > 1)
             {
                 CdmaGoodFrames = StatusCdmaGoodFrames.UNKNOWN;
@@ -166,13 +166,13 @@ namespace QualcommCommands
             }
 
             CurrentChan = ReceivedDataBytes.ToUInt16(34);
-            CdmaCodeChan = (byte)ReceivedDataBytes[36];
+            CdmaCodeChan = ReceivedDataBytes[36];
             PilotBase = ReceivedDataBytes.ToUInt16(37);
             Sid = ReceivedDataBytes.ToUInt16(39);
             Nid = ReceivedDataBytes.ToUInt16(41);
             LocaID = ReceivedDataBytes.ToUInt16(43);
             Rssi = ReceivedDataBytes.ToUInt16(45);
-            Power = (byte)ReceivedDataBytes[47];
+            Power = ReceivedDataBytes[47];
         }
     }
 }

@@ -37,7 +37,7 @@ namespace QualcommCommands
         /// <returns></returns>
         public override int Build()
         {
-            SendDataBytes.Add((UInt16)NvItem);
+            SendDataBytes.Add(NvItem);
             if (ItemData.Count > 0)
             {
                 SendDataBytes.AddRange(ItemData);

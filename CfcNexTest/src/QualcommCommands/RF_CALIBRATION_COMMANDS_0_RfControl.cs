@@ -260,7 +260,7 @@ namespace QualcommCommands
         public override int Build()
         {
             // Channel goes out as 32 bits, whereas SetMultiChannel sends two 16-bit channels.
-            SendDataBytes.Add((UInt32)Channel);
+            SendDataBytes.Add(Channel);
             return 0;
         }
     }
@@ -292,8 +292,8 @@ namespace QualcommCommands
 
         public override int Build()
         {
-            SendDataBytes.Add((UInt16)Channel1);
-            SendDataBytes.Add((UInt16)Channel2);
+            SendDataBytes.Add(Channel1);
+            SendDataBytes.Add(Channel2);
             return 0;
         }
     }

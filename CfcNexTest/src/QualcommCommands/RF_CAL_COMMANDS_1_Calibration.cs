@@ -98,13 +98,13 @@ namespace QualcommCommands
             // 16-bit offsets from 11.
             this.ReqLength = ReceivedDataBytes.ToUInt16(6);
             this.RspLength = ReceivedDataBytes.ToUInt16(8);
-            this.CalibrationCount = (Byte)ReceivedDataBytes[10];
+            this.CalibrationCount = ReceivedDataBytes[10];
             // With CalibrationCount 3, offsets come from bytes 11, 13 and 15; the reply must hold
             // at least 11 + 2 * count bytes.
             this.DvgaOffsets = new Int16[(Int32)CalibrationCount];
             for (int i = 0; i < CalibrationCount; i++)
             {
-                this.DvgaOffsets[i] = ReceivedDataBytes.ToInt16((Int32)(11 + 2 * i));
+                this.DvgaOffsets[i] = ReceivedDataBytes.ToInt16(11 + 2 * i);
             }
         }
     }
@@ -163,11 +163,11 @@ namespace QualcommCommands
 
             this.ReqLength = ReceivedDataBytes.ToUInt16(6);
             this.RspLength = ReceivedDataBytes.ToUInt16(8);
-            this.CalibrationCount = (Byte)ReceivedDataBytes[10];
+            this.CalibrationCount = ReceivedDataBytes[10];
             this.DvgaOffsets = new Int16[(Int32)CalibrationCount];
             for (int i = 0; i < CalibrationCount; i++)
             {
-                this.DvgaOffsets[i] = ReceivedDataBytes.ToInt16((Int32)(11 + 2 * i));
+                this.DvgaOffsets[i] = ReceivedDataBytes.ToInt16(11 + 2 * i);
             }
         }
     }
@@ -227,11 +227,11 @@ namespace QualcommCommands
 
             this.ReqLength = ReceivedDataBytes.ToUInt16(6);
             this.RspLength = ReceivedDataBytes.ToUInt16(8);
-            this.CalibrationCount = (Byte)ReceivedDataBytes[10];
+            this.CalibrationCount = ReceivedDataBytes[10];
             this.LnaOffsets = new Int16[(Int32)CalibrationCount];
             for (int i = 0; i < CalibrationCount; i++)
             {
-                this.LnaOffsets[i] = ReceivedDataBytes.ToInt16((Int32)(11 + 2 * i));
+                this.LnaOffsets[i] = ReceivedDataBytes.ToInt16(11 + 2 * i);
             }
         }
     }
@@ -273,7 +273,7 @@ namespace QualcommCommands
             // IM2 has a 16-bit suppression field at 10, which moves the count to 12 and the
             // triplets to 13.
             this.Suppression = ReceivedDataBytes.ToInt16(10);
-            this.CalibrationCount = (Byte)ReceivedDataBytes[12];
+            this.CalibrationCount = ReceivedDataBytes[12];
             this.Im2_I = new Byte[(Int32)CalibrationCount];
             this.Im2_Q = new Byte[(Int32)CalibrationCount];
             this.Im2_Transconductor = new Byte[(Int32)CalibrationCount];
@@ -281,9 +281,9 @@ namespace QualcommCommands
             {
                 // Each calibration is 3 bytes (I, Q, transconductor); entry i starts at byte 13 +
                 // 3i.
-                this.Im2_I[i] = (Byte)ReceivedDataBytes[13 + 3 * i];
-                this.Im2_Q[i] = (Byte)ReceivedDataBytes[14 + 3 * i];
-                this.Im2_Transconductor[i] = (Byte)ReceivedDataBytes[15 + 3 * i];
+                this.Im2_I[i] = ReceivedDataBytes[13 + 3 * i];
+                this.Im2_Q[i] = ReceivedDataBytes[14 + 3 * i];
+                this.Im2_Transconductor[i] = ReceivedDataBytes[15 + 3 * i];
             }
         }
     }

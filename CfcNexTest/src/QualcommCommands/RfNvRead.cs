@@ -51,8 +51,8 @@ namespace QualcommCommands
 		public override int Build()
 		{
 			SendDataBytes.Add(((UInt16)0)); //Data Byte 0
-			SendDataBytes.Add(((UInt16)this.RspPktNvSize));
-			SendDataBytes.Add(((UInt16)this.NvItem));
+			SendDataBytes.Add(this.RspPktNvSize);
+			SendDataBytes.Add(this.NvItem);
 			return 0;
 		}
 

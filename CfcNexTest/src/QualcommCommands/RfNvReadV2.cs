@@ -67,9 +67,9 @@ namespace QualcommCommands
             SendDataBytes.Add(((UInt16)0));
             // The request has a leading zero word, the response size, the item ID, and a 32-bit
             // offset into the item.
-            SendDataBytes.Add(((UInt16)this.RspPktNvSize));
-            SendDataBytes.Add(((UInt16)this.NvItem));
-            SendDataBytes.Add(((UInt32)this.Offset));
+            SendDataBytes.Add(this.RspPktNvSize);
+            SendDataBytes.Add(this.NvItem);
+            SendDataBytes.Add(this.Offset);
             return 0;
         }
 

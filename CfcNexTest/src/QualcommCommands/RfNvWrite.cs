@@ -55,8 +55,8 @@ namespace QualcommCommands
 		public override int Build()
 		{
 			SendDataBytes.Add(((UInt16)0));
-			SendDataBytes.Add(((UInt16)this.RspPktNvSize));
-			SendDataBytes.Add(((UInt16)this.NvItem));
+			SendDataBytes.Add(this.RspPktNvSize);
+			SendDataBytes.Add(this.NvItem);
 			// The length field is 16 bits, so writing more than 65535 bytes would wrap this count.
 			SendDataBytes.Add((UInt16)this.ItemData.Count());
 			// Empty data is rejected, but only after the header words have already been added to

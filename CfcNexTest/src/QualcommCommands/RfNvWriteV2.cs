@@ -105,8 +105,8 @@ namespace QualcommCommands
         public override int Build()
         {
             SendDataBytes.Add(((UInt16)0));
-            SendDataBytes.Add(((UInt16)this.RspPktNvSize));
-            SendDataBytes.Add(((UInt16)this.NvItem));
+            SendDataBytes.Add(this.RspPktNvSize);
+            SendDataBytes.Add(this.NvItem);
             SendDataBytes.Add((UInt16)this.ItemData.Count());
             // The append flag comes after the length as a single byte, and the data follows it.
             SendDataBytes.Add((Byte)AppendFlag);

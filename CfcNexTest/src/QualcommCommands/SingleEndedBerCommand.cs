@@ -99,7 +99,7 @@ namespace QualcommCommands
             SendDataBytes.Add(CommandCode);
             SendDataBytes.Add((byte)SubsystemId); 
             SendDataBytes.Add((UInt16)RfModeId);
-            SendDataBytes.Add((UInt16)CommandId);
+            SendDataBytes.Add(CommandId);
             SendDataBytes.Add((UInt32)0);  // Null
         }
 
@@ -149,7 +149,7 @@ namespace QualcommCommands
             {
                 // The op code shown for this command is its CommandId as four hex digits, for
                 // example 6 gives "0006"; setting it has no effect.
-                return ((UInt16)CommandId).ToString("X4");
+                return CommandId.ToString("X4");
             }
             protected set
             {

@@ -119,7 +119,7 @@ namespace QualcommCommands
             if (this.Channels == null || this.TxGains == null || this.ExpectedRxAgcs == null ||
                 this.PaRanges == null || this.ReadHdets == null || this.RxActions == null || this.RxPowerModes == null)
             {
-                throw new TestCommandException(TestCommandErrorCode.TxRxFreqCalSweepCalSetupErrorBecauseOneSendListIsNull, (testcommandclass)this, "", TraceEventType.Critical);
+                throw new TestCommandException(TestCommandErrorCode.TxRxFreqCalSweepCalSetupErrorBecauseOneSendListIsNull, this, "", TraceEventType.Critical);
             }
 
             // Counts are cast to byte, so an array longer than 255 entries wraps around silently.
@@ -134,7 +134,7 @@ namespace QualcommCommands
                 this.RxActions.Length != this.numberOfPowerSteps ||
                 this.RxPowerModes.Length != this.numberOfPowerSteps)
             {
-                throw new TestCommandException(TestCommandErrorCode.TxRxFreqCalSweepCalSetupErrorBecauseMismatchInNumberOfElementsInSendLists, (testcommandclass)this, "", TraceEventType.Critical);
+                throw new TestCommandException(TestCommandErrorCode.TxRxFreqCalSweepCalSetupErrorBecauseMismatchInNumberOfElementsInSendLists, this, "", TraceEventType.Critical);
             }
 
             this.SendDataBytes.Add(this.DataLength);

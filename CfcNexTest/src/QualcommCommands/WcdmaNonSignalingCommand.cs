@@ -55,7 +55,7 @@ namespace QualcommCommands
         {
             // Header layout: command code, subsystem ID, RF mode, sub-command ID, then four zero
             // bytes; every subclass payload starts after these.
-            SendDataBytes.Add((byte)CommandCode);
+            SendDataBytes.Add(CommandCode);
             SendDataBytes.Add((byte)SubsystemId);
             SendDataBytes.Add((ushort)RfModeId);
             SendDataBytes.Add((ushort)CommandId);

@@ -328,7 +328,7 @@ namespace PnPDeviceManagement
                     {
                         if (cachednetworkconfiguration.ContainsKey(pnpdeviceid))//if cache contains 
                         {
-                            PnPDeviceNetworkConfiguration chachednwconfig = (PnPDeviceNetworkConfiguration)cachednetworkconfiguration[pnpdeviceid];
+                            PnPDeviceNetworkConfiguration chachednwconfig = cachednetworkconfiguration[pnpdeviceid];
                             // A cached entry is reused only if it has a static address (DHCP disabled)
                             // that does not start with "0.". Anything else gets a fresh background
                             // search.
@@ -498,7 +498,7 @@ namespace PnPDeviceManagement
                         var space = 4096U;
                         var nativedevice = Marshal.AllocHGlobal((int)space);
 
-                        Win32Api.CM_Get_Device_ID((uint)info.DevInst, nativedevice, (int)space, 0);
+                        Win32Api.CM_Get_Device_ID(info.DevInst, nativedevice, (int)space, 0);
                         var deviceid = Marshal.PtrToStringAuto(nativedevice);
                         Marshal.FreeHGlobal(nativedevice);
 
@@ -506,7 +506,7 @@ namespace PnPDeviceManagement
                         if (deviceid.ToLower().Equals(deviceinstanceid.ToLower()))
                         {
                             var yes = false;
-                            uint pdevInst = (uint)info.DevInst;
+                            uint pdevInst = info.DevInst;
                             uint parentdevinstid = 0;
                             // Walks up the parent chain one device at a time until an ancestor
                             // whose Service is "usbhub" is found. The loop has no other exit.

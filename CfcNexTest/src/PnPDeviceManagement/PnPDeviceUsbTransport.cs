@@ -455,7 +455,7 @@ namespace PnPDeviceManagement
                 {
                     // This branch passes pOut, which is never allocated, as input, so the payload
                     // built in writeData is not sent from this branch.
-                    isSuccessful = Win32Api.DeviceIoControl(writeHandle, (UInt32)ioControlCode, pOut, (UInt32)OutLen, IntPtr.Zero, 0, out bytesWritten, IntPtr.Zero);
+                    isSuccessful = Win32Api.DeviceIoControl(writeHandle, ioControlCode, pOut, OutLen, IntPtr.Zero, 0, out bytesWritten, IntPtr.Zero);
                     if (!isSuccessful)
                     {
                         errCode = Win32Api.GetLastError();
@@ -464,7 +464,7 @@ namespace PnPDeviceManagement
                 }
                 else
                 {
-                    isSuccessful = Win32Api.DeviceIoControl(writeHandle, (UInt32)ioControlCode, writeData, (UInt32)OutLen, IntPtr.Zero, 0, out bytesWritten, ref overlapped);
+                    isSuccessful = Win32Api.DeviceIoControl(writeHandle, ioControlCode, writeData, OutLen, IntPtr.Zero, 0, out bytesWritten, ref overlapped);
                     
                     if (!isSuccessful)
                     {
@@ -596,7 +596,7 @@ namespace PnPDeviceManagement
 
                 if (NonOverlapped == true)
                 {
-                    isSuccessful = Win32Api.DeviceIoControl(readHandle, (UInt32)ioControlCode, pInp, (UInt32)OutLen, pOut, (UInt32)readBufferSize, out numBytesRet, IntPtr.Zero);
+                    isSuccessful = Win32Api.DeviceIoControl(readHandle, ioControlCode, pInp, (UInt32)OutLen, pOut, (UInt32)readBufferSize, out numBytesRet, IntPtr.Zero);
                     if (!isSuccessful)
                     {
                         errCode = Win32Api.GetLastError();
@@ -607,7 +607,7 @@ namespace PnPDeviceManagement
                 {
                     // The received data stays in pOut. sBuffer is always returned empty and func
                     // is ignored.
-                    isSuccessful = Win32Api.DeviceIoControl(readHandle, (UInt32)ioControlCode, pInp, (UInt32)OutLen, pOut, (UInt32)readBufferSize, out numBytesRet, ref overlapped);
+                    isSuccessful = Win32Api.DeviceIoControl(readHandle, ioControlCode, pInp, (UInt32)OutLen, pOut, (UInt32)readBufferSize, out numBytesRet, ref overlapped);
 
                     if (!isSuccessful)
                     {

@@ -37,7 +37,7 @@ namespace QMSL_Interfacing
             IntPtr managedPtr_aGSM_V4_Tx_Cal_NV = IntPtr.Zero;
             int comparionValue = 0;
 
-            int aGSM_V4_PCL_Cal_unmanaged_size = (int)Int32.MinValue;
+            int aGSM_V4_PCL_Cal_unmanaged_size = Int32.MinValue;
             // Each check compares a managed Marshal.SizeOf with the size QMSL reports for the same
             // name; a nonzero return means they differ. All checks run before the try block, so a
             // throw here leaves nothing allocated.
@@ -248,7 +248,7 @@ namespace QMSL_Interfacing
             IntPtr managedPtr_aGSM_V4_Tx_Cal_NV = IntPtr.Zero;
             int comparionValue = 0;
 
-            int aGSM_V4_PCL_Cal_unmanaged_size = (int)Int32.MinValue;
+            int aGSM_V4_PCL_Cal_unmanaged_size = Int32.MinValue;
             // Same size checks as the V4 Tx generator, without the DPD structures, because this
             // call takes only the PCL result and NV data.
             if (VerifyStructureSize("QMSL_GSM_V4_PCL_Cal_Result", Marshal.SizeOf(aGSM_V4_PCL_Cal), ref comparionValue) != 0)

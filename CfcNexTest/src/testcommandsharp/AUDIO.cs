@@ -229,7 +229,7 @@ namespace testcommandsharp
                     // Each device record is 28 hex characters (14 bytes): temperature, count, raw
                     // impedance, resonance frequency and reference difference. Any partial record
                     // at the end is ignored.
-                    this.NumberOfDevices = (int)((this.GetTestCommandDataStringHex().Length) / 28);
+                    this.NumberOfDevices = (this.GetTestCommandDataStringHex().Length) / 28;
                     this.AudioCalibrationTemperatureDeviceN = new byte[this.NumberOfDevices];
                     this.AudioCalibrationCountDeviceN = new byte[this.NumberOfDevices];
                     this.AudioCalibrationResonanceFrequencyDeviceN = new uint[this.NumberOfDevices];

@@ -190,7 +190,7 @@ namespace testcommandsharp
             for (int index = 0; index < numResults; ++index)
             {
                 //  All results are returned as 32-bit signed integers.
-                Results[index] = (int)resultBytes.ToInt32(index * RESULT_BYTE_LENGTH);
+                Results[index] = resultBytes.ToInt32(index * RESULT_BYTE_LENGTH);
                 // At the default length of 32 the full word is kept; a shorter length keeps only
                 // the selected bits, starting at ResultsStartingBitIndex.
                 if (ResultsBitRangeLength < 32)
@@ -208,11 +208,11 @@ namespace testcommandsharp
                 // only HallEffectSensorOffset takes the extracted Results[0]. Each needs at least
                 // four response bytes. OffsetCalibrationWithDistance has no named output, so its
                 // value appears only in Results.
-                CrosstalkCalibrationValue = (int)resultBytes.ToInt32(0);
+                CrosstalkCalibrationValue = resultBytes.ToInt32(0);
             }
             else if (Action == ActionType.OffsetCalibration)
             {
-                OffsetCalibrationValue = (int)resultBytes.ToInt32(0);
+                OffsetCalibrationValue = resultBytes.ToInt32(0);
             }
             else if (Action == ActionType.ReadDistance)
             {
@@ -221,7 +221,7 @@ namespace testcommandsharp
             }
             else if (Action == ActionType.ReadData)
             {
-                DataValue = (int)resultBytes.ToInt32(0);
+                DataValue = resultBytes.ToInt32(0);
             }
             else if (Action == ActionType.ReadHallEffectSensorOffset)
             {

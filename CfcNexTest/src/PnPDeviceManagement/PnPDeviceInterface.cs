@@ -1017,28 +1017,24 @@ namespace PnPDeviceManagement
                     {
                         // Strips the hub prefix to leave the instance part. "usb\\root_hub30\\" is
                         // 3+2+10+2 = 17 characters.
-                        var hubportid = PnPHubName.Substring(17);
-                        return hubportid;
+                        return PnPHubName.Substring(17);
                     }
                     else
                     {
                         // "iusb3\\root_hub30\\" and "nusb3\\root_hub30\\" are 5+2+10+2 = 19
                         // characters long.
-                        var hubportid = PnPHubName.Substring(19);
-                        return hubportid;
+                        return PnPHubName.Substring(19);
                     }
                 }
                 else if (PnPDeviceInterface.DetermineUsbProtocol(PnPHubName) == PnPDeviceInterface.USB_PROTOCOL.usb20)
                 {
                     // "usb\\root_hub20\\" is 3+2+10+2 = 17 characters.
-                    var hubportid = PnPHubName.Substring(17);
-                    return hubportid;
+                    return PnPHubName.Substring(17);
                 }
                 else if (PnPDeviceInterface.DetermineUsbProtocol(PnPHubName) == PnPDeviceInterface.USB_PROTOCOL.usb11)
                 {
                     // "usb\\root_hub\\" is 3+2+8+2 = 15 characters.
-                    var hubportid = PnPHubName.Substring(15);
-                    return hubportid;
+                    return PnPHubName.Substring(15);
                 }
                 // An unrecognised hub name gives an empty id, not null.
                 return string.Empty;
@@ -1213,8 +1209,7 @@ namespace PnPDeviceManagement
 
                         case Win32Api.USB_CONFIGURATION_DESCRIPTOR_TYPE:
                             pDescrip = new IntPtr(buf.ToInt64() + Marshal.SizeOf(Request));
-                            var cfg1 = (Win32Api.USB_CONFIGURATION_DESCRIPTOR)Marshal.PtrToStructure(pDescrip, typeof(Win32Api.USB_CONFIGURATION_DESCRIPTOR));
-                            return cfg1;
+                            return (Win32Api.USB_CONFIGURATION_DESCRIPTOR)Marshal.PtrToStructure(pDescrip, typeof(Win32Api.USB_CONFIGURATION_DESCRIPTOR));
 
                         case Win32Api.USB_INTERFACE_DESCRIPTOR_TYPE:
                         case Win32Api.USB_ENDPOINT_DESCRIPTOR_TYPE:

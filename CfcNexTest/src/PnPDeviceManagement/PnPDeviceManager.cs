@@ -1435,8 +1435,7 @@ namespace PnPDeviceManagement
             if (portNumber <= 0)
             {
                 // For port 0 or below, removal means the network interface leaving PathPrefix0.
-                bool result = WaitForRemoval(portNumber, InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK, millisecondsTimeout);
-                return result;
+                return WaitForRemoval(portNumber, InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK, millisecondsTimeout);
             }
 
             lock (lockObject)

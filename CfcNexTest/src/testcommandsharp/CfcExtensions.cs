@@ -375,8 +375,7 @@ namespace testcommandsharp
                 {
                     // On success the whole data string, status byte included, is parsed as one hex
                     // number. A long response can overflow Int32, and Convert then throws.
-                    int bytesRead = Convert.ToInt32(Response.Data, 16);
-                    return bytesRead;
+                    return Convert.ToInt32(Response.Data, 16);
                 }
                 else if ("01" == Response.Data.Substring(0, 2))
                 {
@@ -765,8 +764,7 @@ namespace testcommandsharp
                 if ("00" == Response.Data)
                 {
                     //Success
-                    int bytesRead = Convert.ToInt32(Response.Data, 16);
-                    return bytesRead;
+                    return Convert.ToInt32(Response.Data, 16);
                 }
                 else if ("01" == Response.Data)
                 {

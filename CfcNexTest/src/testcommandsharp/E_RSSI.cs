@@ -14,9 +14,7 @@ namespace testcommandsharp
             cmd += ((byte)Bandwidth).ToString("X2");
             cmd += NumberOfMeasurements.ToString("X2");
 
-            int cmdResult = Build(cmd);
-                        
-            return cmdResult;
+            return Build(cmd);
         }
 
         /// <summary>

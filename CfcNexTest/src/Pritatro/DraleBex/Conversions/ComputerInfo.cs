@@ -11,9 +11,7 @@ namespace Pritatro.DraleBex.Conversions
         public static String GetInformation(string group,
                                                 string parameter)
         {
-            String ret = "UNKNOWN";
-
-            return ret;
+            return "UNKNOWN";
         }
     }
 }

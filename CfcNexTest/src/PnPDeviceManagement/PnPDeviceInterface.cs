@@ -827,10 +827,10 @@ namespace PnPDeviceManagement
             {
                 if (string.IsNullOrEmpty(configurationDescriptor))
                 {
-                    var obj = GetDescriptor(this.HubSymbolicName, this.PortNumberOnHub, Win32Api.USB_CONFIGURATION_DESCRIPTOR_TYPE, 0);
-                    if (obj != null)
+                    var boxedConfigDescriptor = GetDescriptor(this.HubSymbolicName, this.PortNumberOnHub, Win32Api.USB_CONFIGURATION_DESCRIPTOR_TYPE, 0);
+                    if (boxedConfigDescriptor != null)
                     {
-                        Win32Api.USB_CONFIGURATION_DESCRIPTOR configdescriptor = (Win32Api.USB_CONFIGURATION_DESCRIPTOR)obj;
+                        Win32Api.USB_CONFIGURATION_DESCRIPTOR configdescriptor = (Win32Api.USB_CONFIGURATION_DESCRIPTOR)boxedConfigDescriptor;
                         // The configuration's string index iConfiguration selects which string
                         // descriptor to read.
                         configurationDescriptor = (string)GetDescriptor(this.HubSymbolicName, this.PortNumberOnHub, Win32Api.USB_STRING_DESCRIPTOR_TYPE, configdescriptor.iConfiguration);
@@ -864,10 +864,10 @@ namespace PnPDeviceManagement
                         // digits.
                         interfacenumberinpath = int.Parse(pnpname.Substring(mi + 3, slash - (mi + 3)));
                     }
-                    var obj = GetDescriptor(this.HubSymbolicName, this.PortNumberOnHub, Win32Api.USB_INTERFACE_DESCRIPTOR_TYPE, interfacenumberinpath);
-                    if (obj != null)
+                    var boxedInterfaceDescriptor = GetDescriptor(this.HubSymbolicName, this.PortNumberOnHub, Win32Api.USB_INTERFACE_DESCRIPTOR_TYPE, interfacenumberinpath);
+                    if (boxedInterfaceDescriptor != null)
                     {
-                        Win32Api.USB_INTERFACE_DESCRIPTOR descriptor = (Win32Api.USB_INTERFACE_DESCRIPTOR)obj;
+                        Win32Api.USB_INTERFACE_DESCRIPTOR descriptor = (Win32Api.USB_INTERFACE_DESCRIPTOR)boxedInterfaceDescriptor;
                         interfaceDescriptor = (string)GetDescriptor(this.HubSymbolicName, this.PortNumberOnHub, Win32Api.USB_STRING_DESCRIPTOR_TYPE, descriptor.iInterface);
                     }
                 }
@@ -1412,14 +1412,14 @@ namespace PnPDeviceManagement
                     var devdecsriptor = info.DeviceDescriptor;
                     // iSerialNumber from the device descriptor selects the string descriptor
                     // holding the serial number.
-                    var obj=GetDescriptor(this.HubSymbolicName, this.PortNumberOnHub, Win32Api.USB_STRING_DESCRIPTOR_TYPE, (int)(devdecsriptor.iSerialNumber));
-                    if (obj == null)
+                    var serialNumberDescriptor=GetDescriptor(this.HubSymbolicName, this.PortNumberOnHub, Win32Api.USB_STRING_DESCRIPTOR_TYPE, (int)(devdecsriptor.iSerialNumber));
+                    if (serialNumberDescriptor == null)
                     {
                         this.serialNumber = string.Empty;
                     }
                     else
                     {
-                        this.serialNumber = obj.ToString();
+                        this.serialNumber = serialNumberDescriptor.ToString();
                     }
                 }
                 return this.serialNumber;

@@ -76,9 +76,9 @@ namespace QualcommCommands
                 throw new TestCommandException(TestCommandResponseCode.ResponseMalformed, this, "", System.Diagnostics.TraceEventType.Error);
             }
             RxAgc = ReceivedDataBytes.ToUInt16(12);
-            short temp = ReceivedDataBytes.ToInt16(14);
+            short rxLevelTenthsOfDb = ReceivedDataBytes.ToInt16(14);
             // The level arrives in tenths of a dB, so a raw value of -855 gives -85.5 dBm.
-            RxLevel = (double)temp / 10;
+            RxLevel = (double)rxLevelTenthsOfDb / 10;
         }
     }
 }

@@ -73,9 +73,9 @@ namespace QualcommCommands
             }
 
             RxAgc = ReceivedDataBytes.ToUInt16(12);
-            short temp = ReceivedDataBytes.ToInt16(14);
+            short rxLevelTenthsOfDb = ReceivedDataBytes.ToInt16(14);
             // Tenths of a dB: raw -600 gives -60.0 dBm.
-            RxLevel = (double)temp / 10;
+            RxLevel = (double)rxLevelTenthsOfDb / 10;
         }
     }
 }

@@ -77,12 +77,12 @@ namespace QualcommCommands
             }
 
             ResponseId = ReceivedDataBytes.ToUInt16(4);
-            ushort temp = ReceivedDataBytes.ToUInt16(6);
+            ushort rawResponseCommandId = ReceivedDataBytes.ToUInt16(6);
             // Unknown command IDs leave ResponseCommandId at its previous value, which then fails
             // the match with CommandId below.
-            if (Enum.IsDefined(typeof(FTM_WCDMA_BER__SubCmd_Id_Enum), temp))
+            if (Enum.IsDefined(typeof(FTM_WCDMA_BER__SubCmd_Id_Enum), rawResponseCommandId))
             {
-                ResponseCommandId = (FTM_WCDMA_BER__SubCmd_Id_Enum)temp;
+                ResponseCommandId = (FTM_WCDMA_BER__SubCmd_Id_Enum)rawResponseCommandId;
             }
             ResponseSubCommandId = ReceivedDataBytes.ToUInt16(8);
 

@@ -407,7 +407,7 @@ namespace QualcommCommands
         protected void CalculateChecksum()
         {
             ushort accumulator = 0x0000;
-            ushort temp = 0x0000;
+            ushort word = 0x0000;
             ushort pointer = 0;
 
             // Start at 'ID' and go to the end.
@@ -421,18 +421,18 @@ namespace QualcommCommands
                 // Bytes are taken as big-endian 16-bit words and XORed together. For example, 00
                 // 05 then 00 01 gives 0x0005 ^ 0x0001 = 0x0004, and the final checksum is 0x0004 ^
                 // 0xFFFF = 0xFFFB.
-                temp = (ushort)(((byteList[pointer + 0]) << 8) | (pointer + 1 < byteList.Count ? byteList[pointer + 1] : 0));
-                accumulator ^= temp;
-                temp = (ushort)(temp << 16);
+                word = (ushort)(((byteList[pointer + 0]) << 8) | (pointer + 1 < byteList.Count ? byteList[pointer + 1] : 0));
+                accumulator ^= word;
+                word = (ushort)(word << 16);
                 byteCount -= 2;
                 pointer += 2;
             }
 
             // Code to transform uint back to hex byte list.
-            List<byte> byteList2 = Conversion.HexStringToBytes((accumulator ^ 0xFFFF).ToString("X4"));
+            List<byte> checksumBytes = Conversion.HexStringToBytes((accumulator ^ 0xFFFF).ToString("X4"));
             // Formatting with "X4" always yields exactly two bytes, high byte first.
-            SendDataBytes[ChecksumByteIndex] = byteList2[0];
-            SendDataBytes[ChecksumByteIndex + 1] = byteList2[1];
+            SendDataBytes[ChecksumByteIndex] = checksumBytes[0];
+            SendDataBytes[ChecksumByteIndex + 1] = checksumBytes[1];
         }
 
 

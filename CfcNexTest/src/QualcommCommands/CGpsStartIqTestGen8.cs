@@ -68,8 +68,7 @@ namespace QualcommCommands
             successFail = (SuccessFail)ReceivedDataBytes.ToUInt16(5);
             if (successFail == SuccessFail.fail)
             {
-                TestCommandException testCommandException = new TestCommandException(TestCommandErrorCode.GPSCommandReturnedFailure, this, "GPS_CMD_CODE_GPS_SA_RF_VERIF_MODE_SWITCH command returned failure", TraceEventType.Error);
-                throw testCommandException;
+                throw new TestCommandException(TestCommandErrorCode.GPSCommandReturnedFailure, this, "GPS_CMD_CODE_GPS_SA_RF_VERIF_MODE_SWITCH command returned failure", TraceEventType.Error);
             }
         }
     }

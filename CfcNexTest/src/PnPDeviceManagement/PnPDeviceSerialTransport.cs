@@ -248,7 +248,7 @@ namespace PnPDeviceManagement
             // settings are lost on this path.
             if (PhoneSerialPort == null && !Connect(null))
             {
-                errCode = -9109988;
+                errCode = (int)PnPErrorCode.FailedConnectionToSerialCommPort;
                 strLog = "Failed to connect to serial comm port";
                 Logger.LogMessage(LogGroup, strMethodName, strLog, System.Diagnostics.TraceEventType.Error);
                 return false;
@@ -312,7 +312,7 @@ namespace PnPDeviceManagement
             }
             catch (Exception ex)
             {
-                errCode = -9109990;
+                errCode = (int)PnPErrorCode.SerialCommunicationSendDataGenericExceptionError;
                 errMsg = ex.Message;
                 strLog = String.Format("Send data error: Exception Message = {0}, Stack Trace = {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, strMethodName, strLog, System.Diagnostics.TraceEventType.Error);
@@ -321,7 +321,7 @@ namespace PnPDeviceManagement
             // This fallback code can only be reached if a failure path does not set errCode first.
             if (errCode == 0)
             {
-                errCode = -9109994;
+                errCode = (int)PnPErrorCode.UnknownSendDataError;
             }
 
             return false;
@@ -374,7 +374,7 @@ namespace PnPDeviceManagement
             try
             {
                 // SerialPort.Read blocks until at least one byte arrives or the timeout expires.
-                // On timeout it throws, which is reported as error -9109989.
+                // On timeout it throws, which is reported as error SerialCommunicationReadDataGenericExceptionError.
                 PhoneSerialPort.ReadTimeout = millisecondsTimeout;
 
                 do
@@ -401,7 +401,7 @@ namespace PnPDeviceManagement
             }
             catch (Exception ex)
             {
-                errCode = -9109989;
+                errCode = (int)PnPErrorCode.SerialCommunicationReadDataGenericExceptionError;
                 errMsg = ex.Message;
                 strLog = String.Format("Receive data error: Exception Message = {0}, Stack Trace = {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, strMethodName, strLog, System.Diagnostics.TraceEventType.Error);
@@ -532,26 +532,24 @@ namespace PnPDeviceManagement
 
                 if (!bDone)
                 {
-                    // Timeout codes: -9109997 means no data, -9109996 means the stop byte was
-                    // missing, -9109995 means too few bytes.
                     if (totalReceived == 0)
                     {
-                        errCode = -9109997;
+                        errCode = (int)PnPErrorCode.NoDataRead;
                         errMsg = "Timed out due to no data read";
                     }
                     else if (stopByte > 0)
                     {
-                        errCode = -9109996;
+                        errCode = (int)PnPErrorCode.StopFlagNotFoundInResponseData;
                         errMsg = "Timed out due to stop flag 0x" + stopByte.ToString("X") + " not found in received data";
                     }
                     else if (totalReceived < expectedTotalBytesToRead)
                     {
-                        errCode = -9109995;
+                        errCode = (int)PnPErrorCode.TimeoutReachedBeforeExpectedTotalBytesWereRead;
                         errMsg = "Time out reached before reading expected total bytes to read of " + expectedTotalBytesToRead.ToString() + "; only read " + totalReceived.ToString() + "bytes";
                     }
                     else
                     {
-                        errCode = -9109993;
+                        errCode = (int)PnPErrorCode.UnknownReadDataError;
                         errMsg = "Unknown error";
                     }
 
@@ -565,7 +563,7 @@ namespace PnPDeviceManagement
             }
             catch (Exception ex)
             {
-                errCode = -9109989;
+                errCode = (int)PnPErrorCode.SerialCommunicationReadDataGenericExceptionError;
                 errMsg = ex.Message;
                 strLog = String.Format("Receive data error: Exception Message = {0}, Stack Trace = {1}", ex.Message, ex.StackTrace);
 

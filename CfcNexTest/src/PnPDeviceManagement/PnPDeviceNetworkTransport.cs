@@ -213,7 +213,7 @@ namespace PnPDeviceManagement
                      }
                      else
                      {
-                        errCode = -9109966;
+                        errCode = (int)PnPErrorCode.FailedConnectionToSocketDueToSocketConnectionReturnedStatusFailure;
                         errMsg = String.Format("Socket connection '{0}' FAILED due to socket connection returned status failure for dbcc name '{1}'.", PhoneCommunicationSocket.RemoteEndPoint.ToString(), deviceInterface.PnPDbccName);
                         Logger.LogMessage(LogGroup, methodName, errMsg, TraceEventType.Error);
                      }
@@ -221,14 +221,14 @@ namespace PnPDeviceManagement
                   else
                   {
                      connectionSuccessful = false;
-                     errCode = -9109967;
+                     errCode = (int)PnPErrorCode.FailedConnectionToSocketDueToSocketConnectionFailedToCreate;
                      errMsg = String.Format("Socket connection FAILED due to socket failed to create for dbcc name '{0}'.", deviceInterface.PnPDbccName);
                      Logger.LogMessage(LogGroup, methodName, errMsg, TraceEventType.Error);
                   }
                }
                catch (ArgumentNullException ArgNullEx)
                {
-                  errCode = -9109975;
+                  errCode = (int)PnPErrorCode.FailedConnectionToSocketDueToArgumentNullExceptionError;
                   errMsg = String.Format("ArgumentNullException: {0}", ArgNullEx.Message);
                   message=string.Format("ArgumentNullException Message {0}, Stack Trace {1}",ArgNullEx.Message,ArgNullEx.StackTrace);
                   Logger.LogMessage(LogGroup, methodName, message, TraceEventType.Error);
@@ -245,7 +245,7 @@ namespace PnPDeviceManagement
                      errMsg = String.Format("SocketException at dbcc name {0}, ErrorCode {1} IP Address {2}, PortNumber {3}, Message {4}", deviceInterface.PnPDbccName, sktEx.ErrorCode, "UNKNOWN", PortNumber, sktEx.Message);
                   }
 
-                  errCode = -9109974;
+                  errCode = (int)PnPErrorCode.FailedConnectionToSocketDueToSocketExceptionError;
                   message = string.Format("{0}, Stack Trace {1}", errMsg, sktEx.StackTrace);
                   Logger.LogMessage(LogGroup, methodName, message, TraceEventType.Error);
                   // The socket is dropped without Shutdown or Close. The Disconnect at the start
@@ -254,7 +254,7 @@ namespace PnPDeviceManagement
                }
                catch (Exception ex)
                {
-                  errCode = -9109965;
+                  errCode = (int)PnPErrorCode.FailedConnectionToSocketDueToGenericExceptionError;
                   errMsg = ex.Message;
                   message = String.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                   Logger.LogMessage(LogGroup, methodName, message, TraceEventType.Error);
@@ -368,7 +368,7 @@ namespace PnPDeviceManagement
                {
                   if(!Connect(null))
                   {
-                     errCode = -9109981;
+                     errCode = (int)PnPErrorCode.FailedConnectionToSocket;
                      errMsg = "Send data error: failed to re-connect to socket just before sending data.";
                      Logger.LogMessage(LogGroup, methodName, errMsg, TraceEventType.Error);
                      return false;
@@ -436,7 +436,7 @@ namespace PnPDeviceManagement
             catch (Exception Ex)
             {
                 errMsg = Ex.Message;
-                errCode = -9109992;
+                errCode = (int)PnPErrorCode.NetworkSocketSendDataGenericExceptionError;
 				message = String.Format("Send data error: Exception Message = {0}, Stack Trace = {1}" ,Ex.Message, Ex.StackTrace);
                 Logger.LogMessage(LogGroup, methodName, message, TraceEventType.Error);
             }
@@ -555,13 +555,13 @@ namespace PnPDeviceManagement
 
                   if (TotalBytesRead == 0)
                   {
-                     errCode = -9109997;
+                     errCode = (int)PnPErrorCode.NoDataRead;
                      errMsg = "Timed out due to no data read";
                      Logger.LogMessage(LogGroup, methodName, errMsg, TraceEventType.Error);
                   }
                   else if (TotalBytesRead < TotalBytesToRead && TotalBytesToRead > -1)
                   {
-                     errCode = -9109995;
+                     errCode = (int)PnPErrorCode.TimeoutReachedBeforeExpectedTotalBytesWereRead;
                      errMsg = "Time out reached before reading expected total bytes to read of " + TotalBytesToRead.ToString() + "; only read " + TotalBytesRead.ToString() + "bytes";
                      Logger.LogMessage(LogGroup, methodName, errMsg, TraceEventType.Error);
                   }
@@ -587,7 +587,7 @@ namespace PnPDeviceManagement
             catch (Exception Ex)
             {
                 errMsg = Ex.Message;
-                errCode = -9109991;
+                errCode = (int)PnPErrorCode.NetworkSocketReadDataGenericExceptionError;
                 message = String.Format(
                 "Receive data error: Exception Message = {0}, Stack Trace = {1}",
                  Ex.Message, Ex.StackTrace);
@@ -646,7 +646,7 @@ namespace PnPDeviceManagement
                // reconnect, unlike write.
                if (PhoneCommunicationSocket == null)
                {
-                  errCode = -9109998;
+                  errCode = (int)PnPErrorCode.NoInterfaceFoundToReadDataFrom;
                   errMsg = "Read data error: no socket connection available.";
                   Logger.LogMessage(LogGroup, methodName, errMsg, TraceEventType.Error);
                   return readComplete;
@@ -717,22 +717,22 @@ namespace PnPDeviceManagement
                 {
                     if (TotalBytesRead == 0)
                     {
-                        errCode = -9109997;
+                        errCode = (int)PnPErrorCode.NoDataRead;
                         errMsg = "Timed out due to no data read";
                     }
                     else if (stopByte > 0)
                     {
-                        errCode = -9109996;
+                        errCode = (int)PnPErrorCode.StopFlagNotFoundInResponseData;
                         errMsg = "Timed out due to stop flag 0x" + stopByte.ToString("X") + " not found in received data";
                     }
                     else if (TotalBytesRead < expectedTotalBytesToRead)
                     {
-                        errCode = -9109995;
+                        errCode = (int)PnPErrorCode.TimeoutReachedBeforeExpectedTotalBytesWereRead;
                         errMsg = "Time out reached before reading expected total bytes to read of " + expectedTotalBytesToRead.ToString() + "; only read " + TotalBytesRead.ToString() + "bytes";
                     }
                     else
                     {
-                        errCode = -9109993;
+                        errCode = (int)PnPErrorCode.UnknownReadDataError;
                         errMsg = "Unknown error";
                     }
 
@@ -761,7 +761,7 @@ namespace PnPDeviceManagement
             catch (Exception Ex)
             {
                 errMsg = Ex.Message;
-                errCode = -9109991;
+                errCode = (int)PnPErrorCode.NetworkSocketReadDataGenericExceptionError;
                 message = String.Format(
                 "Receive data error: Exception Message = {0}, Stack Trace = {1}",
                  Ex.Message, Ex.StackTrace);

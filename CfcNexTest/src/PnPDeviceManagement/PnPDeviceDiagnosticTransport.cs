@@ -82,7 +82,7 @@ namespace PnPDeviceManagement
                 Logger.LogMessage(LogGroup, logMethodName, logMessage, TraceEventType.Error);
                 // Each validation failure records its own negative code in the connection
                 // properties so the caller can tell the cause apart.
-                PnPDeviceManager.UpdateErrorDetailsInConnectionProperties(connectionProperties, -9109978, logMessage);
+                PnPDeviceManager.UpdateErrorDetailsInConnectionProperties(connectionProperties, (int)PnPErrorCode.NoInterfaceFoundToConnectTo, logMessage);
                 return false;
             }
 
@@ -90,7 +90,7 @@ namespace PnPDeviceManagement
             {
                 logMessage = "Serial configuration is not defined for the 'Diagnostic' interface.";
                 Logger.LogMessage(LogGroup, logMethodName, logMessage, TraceEventType.Error);
-                PnPDeviceManager.UpdateErrorDetailsInConnectionProperties(connectionProperties, -9109973, logMessage);
+                PnPDeviceManager.UpdateErrorDetailsInConnectionProperties(connectionProperties, (int)PnPErrorCode.SerialConfigurationIsNotDefinedForInterface, logMessage);
                 return false;
             }
 
@@ -98,7 +98,7 @@ namespace PnPDeviceManagement
             {
                 logMessage = "Port name is not defined in the serial configuration for the device 'Diagnostic' interface.";
                 Logger.LogMessage(LogGroup, logMethodName, logMessage, TraceEventType.Error);
-                PnPDeviceManager.UpdateErrorDetailsInConnectionProperties(connectionProperties, -9109972, logMessage);
+                PnPDeviceManager.UpdateErrorDetailsInConnectionProperties(connectionProperties, (int)PnPErrorCode.PortNameIsNotDefined, logMessage);
                 return false;
             }
 
@@ -163,7 +163,7 @@ namespace PnPDeviceManagement
                 {
                     logMessage = String.Format("Failed to connect to device '{0}'.  Invalid transport handle.", devicePath);
                     Logger.LogMessage(LogGroup, logMethodName, logMessage, TraceEventType.Error);
-                    PnPDeviceManager.UpdateErrorDetailsInConnectionProperties(connectionProperties, -9109971, logMessage);
+                    PnPDeviceManager.UpdateErrorDetailsInConnectionProperties(connectionProperties, (int)PnPErrorCode.InvalidHandle, logMessage);
                     return false;
 
                 }
@@ -225,7 +225,7 @@ namespace PnPDeviceManagement
 
             if (transportHandle == null || (transportHandle != null && transportHandle.IsInvalid))
             {
-                errCode = -9109999;
+                errCode = (int)PnPErrorCode.NoInterfaceFoundToSendDataTo;
                 logMessage = "No serial diagnostic interface found to send data to.";
                 Logger.LogMessage(LogGroup, logMethodName, logMessage, TraceEventType.Error);
                 return false;
@@ -240,7 +240,7 @@ namespace PnPDeviceManagement
             catch (Exception ex)
             {
                 sendDataStatus = false;
-                errCode = -9109990;
+                errCode = (int)PnPErrorCode.SerialCommunicationSendDataGenericExceptionError;
                 errMsg = ex.Message;
                 logMessage = String.Format("Send data error: Exception Message = {0}, Stack Trace = {1}",
                     ex.Message, ex.StackTrace);
@@ -299,7 +299,7 @@ namespace PnPDeviceManagement
 
             if (transportHandle == null || (transportHandle != null && transportHandle.IsInvalid))
             {
-                errCode = -9109998;
+                errCode = (int)PnPErrorCode.NoInterfaceFoundToReadDataFrom;
                 logMessage = "No serial diagnostic interface found to read data from.";
                 Logger.LogMessage(LogGroup, logMethodName, logMessage, TraceEventType.Error);
                 return false;
@@ -344,13 +344,13 @@ namespace PnPDeviceManagement
                 // Receiving no bytes is reported as a timeout even when the target was zero.
                 if (totalBytesRead == 0)
                 {
-                    errCode = -9109997;
+                    errCode = (int)PnPErrorCode.NoDataRead;
                     errMsg = "Timed out due to no data read";
                     Logger.LogMessage(LogGroup, logMethodName, logMessage, TraceEventType.Error);
                 }
                 else if ((totalBytesRead < totalBytesExpected) && (totalBytesExpected > -1))
                 {
-                    errCode = -9109995;
+                    errCode = (int)PnPErrorCode.TimeoutReachedBeforeExpectedTotalBytesWereRead;
                     errMsg = "Time out reached before reading expected total bytes to read of " + totalBytesExpected.ToString() +
                         "; only read " + totalBytesRead.ToString() + "bytes";
                     Logger.LogMessage(LogGroup, logMethodName, logMessage, TraceEventType.Error);
@@ -362,7 +362,7 @@ namespace PnPDeviceManagement
             }
             catch (Exception ex)
             {
-                errCode = -9109989;
+                errCode = (int)PnPErrorCode.SerialCommunicationReadDataGenericExceptionError;
                 errMsg = ex.Message;
                 logMessage = String.Format("Receive data error: Exception Message = {0}, Stack Trace = {1}",
                     ex.Message, ex.StackTrace);
@@ -398,7 +398,7 @@ namespace PnPDeviceManagement
 
             if (transportHandle == null || (transportHandle != null && transportHandle.IsInvalid))
             {
-                errCode = -9109998;
+                errCode = (int)PnPErrorCode.NoInterfaceFoundToReadDataFrom;
                 logMessage = "No serial diagnostic interface found to read data from.";
                 Logger.LogMessage(LogGroup, logMethodName, logMessage, TraceEventType.Error);
                 return false;
@@ -459,23 +459,23 @@ namespace PnPDeviceManagement
                 {
                     if (totalBytesRead == 0)
                     {
-                        errCode = -9109997;
+                        errCode = (int)PnPErrorCode.NoDataRead;
                         errMsg = "Timed out due to no data read";
                     }
                     else if (stopByte > 0)
                     {
-                        errCode = -9109996;
+                        errCode = (int)PnPErrorCode.StopFlagNotFoundInResponseData;
                         errMsg = "Timed out due to stop flag 0x" + stopByte.ToString("X") + " not found in received data";
                     }
                     else if (totalBytesRead < expectedTotalBytesToRead)
                     {
-                        errCode = -9109995;
+                        errCode = (int)PnPErrorCode.TimeoutReachedBeforeExpectedTotalBytesWereRead;
                         errMsg = "Time out reached before reading expected total bytes to read of " + expectedTotalBytesToRead.ToString() +
                             "; only read " + totalBytesRead.ToString() + "bytes";
                     }
                     else
                     {
-                        errCode = -9109993;
+                        errCode = (int)PnPErrorCode.UnknownReadDataError;
                         errMsg = "Unknown error";
                     }
                     logMessage = String.Format("{0}\tReceive data error: {1}",
@@ -491,7 +491,7 @@ namespace PnPDeviceManagement
 
             catch (Exception ex)
             {
-                errCode = -9109989;
+                errCode = (int)PnPErrorCode.SerialCommunicationReadDataGenericExceptionError;
                 errMsg = ex.Message;
                 logMessage = String.Format("Receive data error: Exception Message = {0}, Stack Trace = {1}",
                                 ex.Message, ex.StackTrace);

@@ -138,35 +138,35 @@ namespace PnPDeviceManagement
                     if (StandardOutput.Contains("remount failed"))
                     {
                         bRes = false;
-                        errCode = -9109983;
+                        errCode = (int)PnPErrorCode.ADB_RemountFailed;
                         errMsg = StandardOutput;
                         this.StandardError = errMsg;
                     }
                     else if (StandardOutput.Contains("failed"))
                     {
                         bRes = false;
-                        errCode = -9109985;
+                        errCode = (int)PnPErrorCode.ADB_SendDataFailed;
                         errMsg = StandardOutput;
                         this.StandardError = errMsg;
                     }
                     else if (StandardOutput.Contains("couldn't open output file"))
                     {
                         bRes = false;
-                        errCode = -9109970;
+                        errCode = (int)PnPErrorCode.ADB_CouldNotOpenOutputFile;
                         errMsg = StandardOutput;
                         this.StandardError = errMsg;
                     }
                     else if (StandardOutput.Contains("can't create"))
                     {
                         bRes = false;
-                        errCode = -9109969;
+                        errCode = (int)PnPErrorCode.ADB_CannotCreateFileOrDirectory;
                         errMsg = StandardOutput;
                         this.StandardError = errMsg;
                     }
                     else if (StandardOutput.Contains("No such file or directory"))
                     {
                         bRes = false;
-                        errCode = -9109968;
+                        errCode = (int)PnPErrorCode.ADB_NoSuchFileOrDirectory;
                         errMsg = StandardOutput;
                         this.StandardError = errMsg;
                     }
@@ -182,12 +182,12 @@ namespace PnPDeviceManagement
                     // command.
                     if (errCode == 1 && errMsg.Contains("Android Debug Bridge"))
                     {
-                        errCode = -9109986;
+                        errCode = (int)PnPErrorCode.UnrecognizedCommand;
                         errMsg = "ADB command '" + this.adbProcess.StartInfo.Arguments + "' is an unrecognized command.";
                     }
                     else if (errCode == 1 && errMsg.Contains("more than one device"))
                     {
-                        errCode = -9109982;
+                        errCode = (int)PnPErrorCode.ADB_CannotSendCommandBecauseMoreThanOneDeviceDetectedAndNoSerialNumberSpecified;
                     }
                 }
             }
@@ -197,19 +197,19 @@ namespace PnPDeviceManagement
                 // Win32 error with code 2 (ERROR_FILE_NOT_FOUND); the message text differs between runtimes.
                 if (win32Ex.NativeErrorCode == 2)
                 {
-                    errCode = -9109979;
+                    errCode = (int)PnPErrorCode.ADB_ApplicationCannotBeFound;
                     errMsg = "Cannot find the adb.exe application in order to run ADB.";
                 }
                 else
                 {
-                    errCode = -9109985;
+                    errCode = (int)PnPErrorCode.ADB_SendDataFailed;
                     errMsg = win32Ex.Message;
                 }
 
             }
             catch (Exception ex)
             {
-                errCode = -9109985;
+                errCode = (int)PnPErrorCode.ADB_SendDataFailed;
                 errMsg = ex.Message;
             }
 
@@ -494,7 +494,7 @@ namespace PnPDeviceManagement
                                 {
                                     bRes = false;
                                     deviceOffline = true;
-                                    errorCode = -9109977;
+                                    errorCode = (int)PnPErrorCode.ADB_DeviceIsOffline;
                                     errorMessage = "ADB connect error: Device '" + this.PnPDeviceInterface.AdbConfiguration.UsbSerialNumber + "' is offline.";
                                     Logger.LogMessage(LogGroup, sMethodName, errorMessage, TraceEventType.Error);
                                     break;
@@ -516,7 +516,7 @@ namespace PnPDeviceManagement
                     if (bSerialFoundInAdbOutput == false)
                     {
                         bRes = false;
-                        errorCode = -9109976;
+                        errorCode = (int)PnPErrorCode.ADB_ExpectedDeviceSerialNumberNotAvailableInAdbDevicesList;
                         errorMessage = "ADB connect error: could not find USB serial number '" + this.PnPDeviceInterface.AdbConfiguration.UsbSerialNumber  + "' in ADB devices list.";
                         Logger.LogMessage(LogGroup, sMethodName, errorMessage, TraceEventType.Error);
                         // For informational purposes, put the 1st adb device found into the config.

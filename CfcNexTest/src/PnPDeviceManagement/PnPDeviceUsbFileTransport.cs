@@ -204,7 +204,7 @@ namespace PnPDeviceManagement
 			if ((null == writeTransportHandle) ||
 				(null != writeTransportHandle && writeTransportHandle.IsInvalid))
 			{
-				errCode = -9109999;
+				errCode = (int)PnPErrorCode.NoInterfaceFoundToSendDataTo;
 				retErrMsg = "No serial diagnostic interface found to send data to.";
 				Logger.LogMessage(LogGroup, currentMethodName, retErrMsg, TraceEventType.Error);
 				return false;
@@ -402,7 +402,7 @@ namespace PnPDeviceManagement
 			if ((null == readTransportHandle) ||
 				(null != readTransportHandle && readTransportHandle.IsInvalid))
 			{
-				errCode = -9109998;
+				errCode = (int)PnPErrorCode.NoInterfaceFoundToReadDataFrom;
 				retErrMsg = "No serial diagnostic interface found to read data from.";
 				Logger.LogMessage(LogGroup, currentMethodName, retErrMsg, TraceEventType.Error);
 
@@ -442,14 +442,14 @@ namespace PnPDeviceManagement
 
 				if (totalBytesRead == 0)
 				{
-					errCode = -9109997;
+					errCode = (int)PnPErrorCode.NoDataRead;
 					errMsg = "Timed out due to no data read";
 					Logger.LogMessage(LogGroup, currentMethodName, errMsg, TraceEventType.Error);
 
 				}
 				else if ((totalBytesRead < totalExpectBytesToRead) && (totalExpectBytesToRead > -1))
 				{
-					errCode = -9109995;
+					errCode = (int)PnPErrorCode.TimeoutReachedBeforeExpectedTotalBytesWereRead;
 					errMsg = "Time out reached before reading expected total bytes to read of " + totalExpectBytesToRead.ToString() + "; only read " + totalBytesRead.ToString() + "bytes";
 					Logger.LogMessage(LogGroup, currentMethodName, errMsg, TraceEventType.Error);
 				}
@@ -503,7 +503,7 @@ namespace PnPDeviceManagement
 			if ((null == readTransportHandle) ||
 				(null != readTransportHandle && readTransportHandle.IsInvalid))
 			{
-				errCode = -9109998;
+				errCode = (int)PnPErrorCode.NoInterfaceFoundToReadDataFrom;
 				retErrMsg = "No serial diagnostic interface found to read data from.";
 				Logger.LogMessage(LogGroup, currentMethodName, retErrMsg, TraceEventType.Error);
 				return false;
@@ -560,22 +560,22 @@ namespace PnPDeviceManagement
 				{
 					if (totalBytesRead == 0)
 					{
-						errCode = -9109997;
+						errCode = (int)PnPErrorCode.NoDataRead;
 						errMsg = "Timed out due to no data read";
 					}
 					else if (stopByte > 0)
 					{
-						errCode = -9109996;
+						errCode = (int)PnPErrorCode.StopFlagNotFoundInResponseData;
 						errMsg = "Timed out due to stop flag 0x" + stopByte.ToString("X") + " not found in received data";
 					}
 					else if (totalBytesRead < expectedTotalBytesToRead)
 					{
-						errCode = -9109995;
+						errCode = (int)PnPErrorCode.TimeoutReachedBeforeExpectedTotalBytesWereRead;
 						errMsg = "Time out reached before reading expected total bytes to read of " + expectedTotalBytesToRead.ToString() + "; only read " + totalBytesRead.ToString() + "bytes";
 					}
 					else
 					{
-						errCode = -9109993;
+						errCode = (int)PnPErrorCode.UnknownReadDataError;
 						errMsg = "Unknown error";
 					}
 

@@ -187,7 +187,7 @@ namespace PnPDeviceManagement
 
             if (PhoneSerialPort == null && !Connect(null))
             {
-                errCode = -9109988;
+                errCode = (int)PnPErrorCode.FailedConnectionToSerialCommPort;
                 strLog = "Failed to connect to serial comm port";
                 Logger.LogMessage(LogGroup, strMethodName, strLog, System.Diagnostics.TraceEventType.Error);
                 return false;
@@ -206,7 +206,7 @@ namespace PnPDeviceManagement
             }
             catch (Exception ex)
             {
-                errCode = -9109990;
+                errCode = (int)PnPErrorCode.SerialCommunicationSendDataGenericExceptionError;
                 errMsg = ex.Message;
                 strLog = String.Format("Send data error: Exception Message = {0}, Stack Trace = {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, strMethodName, strLog, System.Diagnostics.TraceEventType.Error);
@@ -214,7 +214,7 @@ namespace PnPDeviceManagement
 
             if (errCode == 0)
             {
-                errCode = -9109994;
+                errCode = (int)PnPErrorCode.UnknownSendDataError;
             }
 
             return false;

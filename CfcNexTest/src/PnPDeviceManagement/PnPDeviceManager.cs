@@ -1674,9 +1674,7 @@ namespace PnPDeviceManagement
                 {
                     logMessage = string.Format(@"Cannot find any device with '{0}' interface type to connect to on port {1}.", type, portNumber);
                     Logger.LogMessage(LogGroup, callerName, logMessage, TraceEventType.Error);
-                    // -9109978 is the code reported to the caller when there is no interface or
-                    // transport to connect to.
-                    PnPDeviceManager.UpdateErrorDetailsInConnectionProperties(parameterDictionary, -9109978, logMessage);
+                    PnPDeviceManager.UpdateErrorDetailsInConnectionProperties(parameterDictionary, (int)PnPErrorCode.NoInterfaceFoundToConnectTo, logMessage);
                     Win32Api.ExternalUiPostMessageInt(this.externalUiName, 1275, 0x01, 0x0);
 
                     return false;
@@ -1855,9 +1853,7 @@ namespace PnPDeviceManagement
             if (interf == null)
             {
                 errMsg = string.Format(@"No {0} interface found on port #{1} to send data to.", type, portNumber);
-                // -9109999 marks "no interface to send to" in Download and both Write overloads.
-                // -9109998 marks the same case for Read.
-                errCode = -9109999;
+                errCode = (int)PnPErrorCode.NoInterfaceFoundToSendDataTo;
                 return false;
             }
 
@@ -1883,7 +1879,7 @@ namespace PnPDeviceManagement
             if (interf == null)
             {
                 errMsg = string.Format(@"No {0} interface found on port #{1} to send data to.", type, portNumber);
-                errCode = -9109999;
+                errCode = (int)PnPErrorCode.NoInterfaceFoundToSendDataTo;
                 return false;
             }
 
@@ -1909,7 +1905,7 @@ namespace PnPDeviceManagement
             if (interf == null)
             {
                 errMsg = string.Format(@"No {0} interface found on port #{1} to send data to.", type, portNumber);
-                errCode = -9109999;
+                errCode = (int)PnPErrorCode.NoInterfaceFoundToSendDataTo;
                 return false;
             }
 
@@ -1939,7 +1935,7 @@ namespace PnPDeviceManagement
             if (interf == null)
             {
                 errMsg = string.Format(@"No {0} interface found on port #{1} to read data from.", type, portNumber);
-                errCode = -9109998;
+                errCode = (int)PnPErrorCode.NoInterfaceFoundToReadDataFrom;
                 return false;
             }
 
@@ -1970,7 +1966,7 @@ namespace PnPDeviceManagement
             if (interf == null)
             {
                 errMsg = string.Format(@"No {0} interface found on port #{1} to read data from.", type, portNumber);
-                errCode = -9109998;
+                errCode = (int)PnPErrorCode.NoInterfaceFoundToReadDataFrom;
                 return false;
             }
 
@@ -1999,7 +1995,7 @@ namespace PnPDeviceManagement
             if (interf == null)
             {
                 errMsg = string.Format(@"No {0} interface found on port #{1} to read data from.", type, portNumber);
-                errCode = -9109998;
+                errCode = (int)PnPErrorCode.NoInterfaceFoundToReadDataFrom;
                 return false;
             }
 

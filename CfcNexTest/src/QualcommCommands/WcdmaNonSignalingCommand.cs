@@ -90,7 +90,7 @@ namespace QualcommCommands
             // its command ID is compared.
             if (ResponseId != 4098)
             {
-                throw new TestCommandException((TestCommandResponseCode)147, this, "", System.Diagnostics.TraceEventType.Error);
+                throw new TestCommandException(TestCommandResponseCode.WcdmaNonsignalingResponseIdMismatch, this, "", System.Diagnostics.TraceEventType.Error);
             }
 
             if (ResponseCommandId != CommandId)

@@ -306,11 +306,11 @@ namespace PnPDeviceManagement
                 // read is tried again on the next call.
                 if (expectedinterfacecount <= 0)
                 {
-                    Object obj = PnPDeviceInterface.GetDescriptor(HubSymbolicName, PortNumberOnHub, (int)Win32Api.USB_DESCRIPTOR_TYPE.USB_CONFIGURATION_DESCRIPTOR_TYPE, 0);
-                    if (obj != null)
+                    Object boxedConfigDescriptor = PnPDeviceInterface.GetDescriptor(HubSymbolicName, PortNumberOnHub, (int)Win32Api.USB_DESCRIPTOR_TYPE.USB_CONFIGURATION_DESCRIPTOR_TYPE, 0);
+                    if (boxedConfigDescriptor != null)
                     {
-                        Win32Api.USB_CONFIGURATION_DESCRIPTOR d = (Win32Api.USB_CONFIGURATION_DESCRIPTOR)obj;
-                        expectedinterfacecount = d.bNumInterfaces;
+                        Win32Api.USB_CONFIGURATION_DESCRIPTOR configDescriptor = (Win32Api.USB_CONFIGURATION_DESCRIPTOR)boxedConfigDescriptor;
+                        expectedinterfacecount = configDescriptor.bNumInterfaces;
                     }
 
                 }

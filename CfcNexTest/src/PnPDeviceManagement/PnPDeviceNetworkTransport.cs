@@ -634,7 +634,7 @@ namespace PnPDeviceManagement
 
             // for readline
             List<Byte> lineRead = new List<Byte>(read_block_size);
-            Byte[] temp = new Byte[read_block_size];
+            Byte[] receiveBuffer = new Byte[read_block_size];
 
             dataRead = null;
 
@@ -659,7 +659,7 @@ namespace PnPDeviceManagement
                 while ((!readComplete) && stopWatch.ElapsedMilliseconds < millisecondsTimeout)
                 {
                     PhoneCommunicationSocket.Blocking = true;
-                    byteRead = PhoneCommunicationSocket.Receive(temp);
+                    byteRead = PhoneCommunicationSocket.Receive(receiveBuffer);
 
                     ReadCounter++;
                     TotalBytesRead += byteRead;
@@ -667,7 +667,7 @@ namespace PnPDeviceManagement
                     // input the real data that read to buffer.
                     for (int k = 0; k < byteRead; k++)
                     {
-                        lineRead.Add(temp[k]);
+                        lineRead.Add(receiveBuffer[k]);
                     }
 
                     // A stop byte of 0 switches this method to length mode, so the value 0x00
@@ -676,7 +676,7 @@ namespace PnPDeviceManagement
                     {
                         // The search covers only the bytes from the current Receive. Bytes left
                         // over from earlier chunks were already searched on previous passes.
-                        findStopByte = Array.IndexOf(temp, stopByte, 0, byteRead);
+                        findStopByte = Array.IndexOf(receiveBuffer, stopByte, 0, byteRead);
                         // 0 is index of start byte byte[0],  byteRead is the length of the buffer read from socket.
                         // buffer.Length might be greater than byteRead
                         if (findStopByte >= 0)

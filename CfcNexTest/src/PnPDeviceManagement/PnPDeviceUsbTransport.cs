@@ -207,7 +207,7 @@ namespace PnPDeviceManagement
 	        // ToString("X") has no padding, so an address below 0x10000000 gives fewer than 8
 	        // digits and the 8-byte copy below throws. The addresses passed in here all have 8
 	        // digits.
-	        byte[] t = Encoding.ASCII.GetBytes(dwAddress.ToString("X").ToCharArray());
+	        byte[] addressHexDigits = Encoding.ASCII.GetBytes(dwAddress.ToString("X").ToCharArray());
 	        bool success;
 	        Byte checksum = 0x00;
 	        int idx;
@@ -219,7 +219,7 @@ namespace PnPDeviceManagement
 	        SendData[3] = Convert.ToByte('M'); // 'M'
 	        SendData[4] = Convert.ToByte('P'); // 'P'
 	        SendData[5] = 0x1E;
-	        Array.Copy(t, 0, SendData, 6, 8);
+	        Array.Copy(addressHexDigits, 0, SendData, 6, 8);
 	        // The checksum is the byte sum of the eight address characters, wrapping modulo 256.
 	        // For example, "86FA0000" gives 0x38+0x36+0x46+0x41+4*0x30 = 0x1D5, which wraps to
 	        // 0xD5 and is sent as "D5".
@@ -242,7 +242,7 @@ namespace PnPDeviceManagement
 	        Byte[] SendData = new Byte[17];
 	        int idx;
             bool success = false;
-	        byte[] t = Encoding.ASCII.GetBytes(dwAddress.ToString("X").ToCharArray());
+	        byte[] addressHexDigits = Encoding.ASCII.GetBytes(dwAddress.ToString("X").ToCharArray());
 	        Byte checksum = 0x00;
 	        string Rxdata = string.Empty;
 	        SendData[0] = 0x02; // start
@@ -251,7 +251,7 @@ namespace PnPDeviceManagement
 	        SendData[3] = Convert.ToByte('D'); // 'D'
 	        SendData[4] = Convert.ToByte('R'); // 'R'
 	        SendData[5] = 0x1E;
-	        Array.Copy(t, 0, SendData, 6, 8);
+	        Array.Copy(addressHexDigits, 0, SendData, 6, 8);
 	        for (idx = 6; idx < 14; idx++) { checksum += SendData[idx]; }
 	        Array.Copy(Encoding.ASCII.GetBytes(checksum.ToString("X2")), 0, SendData, 14, 2);
             SendData[16] = 0x03;

@@ -861,17 +861,17 @@ namespace testcommandsharp
             //The most significant bit represents the sign: bit=0 means positive sign; bit=1 means negative sign.
             //The remaining 31 bits represent the absolute value.
 
-            uint temp;
-            temp = Convert.ToUInt32(SMHex, 16);
+            uint signMagnitude;
+            signMagnitude = Convert.ToUInt32(SMHex, 16);
             // For example, "80000005" gives -5 and "00000005" gives 5. "80000000" gives 0.
-            if ((temp >> 31) == 1)
+            if ((signMagnitude >> 31) == 1)
             {
-                temp &= 0x7FFFFFFF;
-                return (int)temp * -1;
+                signMagnitude &= 0x7FFFFFFF;
+                return (int)signMagnitude * -1;
             }
             else
             {
-                return (int)temp;
+                return (int)signMagnitude;
             }
 
         }

@@ -200,16 +200,13 @@ namespace CfcNexTest.Tests
         {
             get
             {
-                int? num;
-                num = _readtimeoutinmilliseconds;
-                if (!num.HasValue)
+                if (!_readtimeoutinmilliseconds.HasValue)
                 {
                     // Lazy default of 30000 ms (30 s) for this thread when nothing has been set
                     // yet.
                     _readtimeoutinmilliseconds = 30000;
                 }
-                num = _readtimeoutinmilliseconds;
-                return num.Value;
+                return _readtimeoutinmilliseconds.Value;
             }
             set
             {
@@ -221,16 +218,13 @@ namespace CfcNexTest.Tests
         {
             get
             {
-                int? num;
-                num = _writetimeoutinmilliseconds;
-                if (!num.HasValue)
+                if (!_writetimeoutinmilliseconds.HasValue)
                 {
                     // Lazy default of 30000 ms (30 s) for this thread when nothing has been set
                     // yet.
                     _writetimeoutinmilliseconds = 30000;
                 }
-                num = _writetimeoutinmilliseconds;
-                return num.Value;
+                return _writetimeoutinmilliseconds.Value;
             }
 
             set

@@ -305,14 +305,14 @@ namespace CfcNexTest.Tests
             error = string.Empty;
             if (validatetype == ValidateDataTypes.ALL || validatetype == ValidateDataTypes.OrderData)
             {
-                System.Collections.Generic.List<object> list;
+                System.Collections.Generic.List<object> orderInfoAttributes;
                 // Matches the exact attribute type, so attributes derived from OrderInfoAttribute
                 // are not picked up. Each tag is checked independently, and when several fail, the
                 // error code of the last failing one is returned.
-                list = (from p in GetType().GetCustomAttributes(false)
+                orderInfoAttributes = (from p in GetType().GetCustomAttributes(false)
                         where p.GetType().Equals(typeof(OrderInfoAttribute))
                         select p).ToList<object>();
-                if (list.Count > 0)
+                if (orderInfoAttributes.Count > 0)
                 {
                     if (CurrentOrderData == null || CurrentOrderData.OrderInfo == null)
                     {
@@ -321,7 +321,7 @@ namespace CfcNexTest.Tests
                     }
                     else
                     {
-                        foreach (OrderInfoAttribute orderInfoAttribute in list)
+                        foreach (OrderInfoAttribute orderInfoAttribute in orderInfoAttributes)
                         {
                             if (!CurrentOrderData.OrderInfo.KeyValueList.ContainsKey(orderInfoAttribute.TagName))
                             {
@@ -336,11 +336,11 @@ namespace CfcNexTest.Tests
                         }
                     }
                 }
-                System.Collections.Generic.List<object> list2;
-                list2 = (from p in GetType().GetCustomAttributes(false)
+                System.Collections.Generic.List<object> downloadSetAttributes;
+                downloadSetAttributes = (from p in GetType().GetCustomAttributes(false)
                          where p.GetType().Equals(typeof(DownloadSetAttribute))
                          select p).ToList<object>();
-                if (list2.Count > 0)
+                if (downloadSetAttributes.Count > 0)
                 {
                     if (CurrentOrderData == null || CurrentOrderData.DownloadSet == null)
                     {
@@ -349,7 +349,7 @@ namespace CfcNexTest.Tests
                     }
                     else
                     {
-                        foreach (DownloadSetAttribute downloadSetAttribute in list2)
+                        foreach (DownloadSetAttribute downloadSetAttribute in downloadSetAttributes)
                         {
                             // Every DownloadSet attribute repeats this column check. The error
                             // text can therefore list the missing CATEGORY column once per
@@ -372,11 +372,11 @@ namespace CfcNexTest.Tests
             }
             if (validatetype == ValidateDataTypes.ALL || validatetype == ValidateDataTypes.UnitData)
             {
-                System.Collections.Generic.List<object> list3;
-                list3 = (from p in GetType().GetCustomAttributes(false)
+                System.Collections.Generic.List<object> unitDataSetAttributes;
+                unitDataSetAttributes = (from p in GetType().GetCustomAttributes(false)
                          where p.GetType().Equals(typeof(UnitDataSetAttribute))
                          select p).ToList<object>();
-                if (list3.Count > 0)
+                if (unitDataSetAttributes.Count > 0)
                 {
                     if (CurrentPhoneUnitData == null || CurrentPhoneUnitData.UnitDataSet == null)
                     {
@@ -385,7 +385,7 @@ namespace CfcNexTest.Tests
                     }
                     else
                     {
-                        foreach (UnitDataSetAttribute unitDataSetAttribute in list3)
+                        foreach (UnitDataSetAttribute unitDataSetAttribute in unitDataSetAttributes)
                         {
                             if (CurrentPhoneUnitData.UnitDataSet.GetColumns().Where((string c) => c.Equals(unitDataSetAttribute.FieldName)).Count<string>() == 0)
                             {
@@ -490,19 +490,19 @@ namespace CfcNexTest.Tests
                 {
                     foreach (MemberInfo memberInfo in enumerable)
                     {
-                        System.Type type2;
+                        System.Type preconditionEnumType;
                         // Type.GetType needs the CLR nested-type form "Outer+Inner", so this
                         // rebuilds the enum's own Type from the member found on the test class.
                         // Only nested enums marked with PreCondition are reached this way.
-                        type2 = System.Type.GetType(memberInfo.ReflectedType.FullName + "+" + memberInfo.Name);
+                        preconditionEnumType = System.Type.GetType(memberInfo.ReflectedType.FullName + "+" + memberInfo.Name);
                         Array values;
-                        values = Enum.GetValues(type2);
+                        values = Enum.GetValues(preconditionEnumType);
                         for (int i = 0; i < values.Length; i++)
                         {
                             // Names from every PreCondition enum go into one dictionary. If two
                             // enums share a member name, Add throws, the catch logs it, and the
                             // caller gets the entries added before the clash.
-                            dictionary.Add(values.GetValue(i).ToString(), (int)Enum.Parse(type2, values.GetValue(i).ToString()));
+                            dictionary.Add(values.GetValue(i).ToString(), (int)Enum.Parse(preconditionEnumType, values.GetValue(i).ToString()));
                         }
                     }
                 }
@@ -551,18 +551,18 @@ namespace CfcNexTest.Tests
                 {
                     foreach (MemberInfo memberInfo in enumerable)
                     {
-                        System.Type type2;
-                        type2 = System.Type.GetType(memberInfo.ReflectedType.FullName + "+" + memberInfo.Name);
+                        System.Type preconditionEnumType;
+                        preconditionEnumType = System.Type.GetType(memberInfo.ReflectedType.FullName + "+" + memberInfo.Name);
                         Array values;
-                        values = Enum.GetValues(type2);
+                        values = Enum.GetValues(preconditionEnumType);
                         for (int i = 0; i < values.Length; i++)
                         {
                             // Values are compared as ints across all PreCondition enums, and the
                             // first match wins. When nothing matches, the result stays the empty
                             // string.
-                            if ((int)Enum.Parse(type2, values.GetValue(i).ToString()) == value)
+                            if ((int)Enum.Parse(preconditionEnumType, values.GetValue(i).ToString()) == value)
                             {
-                                return Enum.GetName(type2, values.GetValue(i));
+                                return Enum.GetName(preconditionEnumType, values.GetValue(i));
                             }
                         }
                     }
@@ -621,31 +621,31 @@ namespace CfcNexTest.Tests
                         };
                         Dictionary<string, int> preconditions;
                         preconditions = GetPreconditions(type.FullName);
-                        System.Collections.Generic.List<BaseTestParameterInfo> list2;
+                        System.Collections.Generic.List<BaseTestParameterInfo> testParameters;
                         if (preconditions.Count > 0)
                         {
-                            System.Collections.Generic.List<BaseTestPreConditionInfo> list3;
-                            list3 = new System.Collections.Generic.List<BaseTestPreConditionInfo>();
-                            foreach (string name2 in preconditions.Keys)
+                            System.Collections.Generic.List<BaseTestPreConditionInfo> testPreConditions;
+                            testPreConditions = new System.Collections.Generic.List<BaseTestPreConditionInfo>();
+                            foreach (string preconditionName in preconditions.Keys)
                             {
-                                list3.Add(new BaseTestPreConditionInfo
+                                testPreConditions.Add(new BaseTestPreConditionInfo
                                 {
-                                    Name = name2,
-                                    Value = preconditions[name2].ToString()
+                                    Name = preconditionName,
+                                    Value = preconditions[preconditionName].ToString()
                                 });
                             }
                             // The precondition count is at least one here, so this is always true
                             // and the array is set.
-                            if (list3.Count > 0)
+                            if (testPreConditions.Count > 0)
                             {
-                                baseTestInfo.PreConditionInfo = list3.ToArray();
+                                baseTestInfo.PreConditionInfo = testPreConditions.ToArray();
                             }
                         }
                         else
                         {
                             baseTestInfo.PreConditionInfo = null;
                         }
-                        list2 = new System.Collections.Generic.List<BaseTestParameterInfo>();
+                        testParameters = new System.Collections.Generic.List<BaseTestParameterInfo>();
                         foreach (PropertyInfo propertyInfo in GetAvailableTestParameterProperties(type.FullName))
                         {
                             BaseTestParameterInfo item;
@@ -660,11 +660,11 @@ namespace CfcNexTest.Tests
                             testParameterAttribute = (propertyInfo.GetCustomAttributes(typeof(TestParameterAttribute), false)[0] as TestParameterAttribute);
                             item.DefaultValue = testParameterAttribute.DefaultValue;
                             item.Description = testParameterAttribute.Description;
-                            list2.Add(item);
+                            testParameters.Add(item);
                         }
-                        if (list2.Count > 0)
+                        if (testParameters.Count > 0)
                         {
-                            baseTestInfo.ParametersInfo = list2.ToArray();
+                            baseTestInfo.ParametersInfo = testParameters.ToArray();
                         }
                         else
                         {
@@ -679,63 +679,63 @@ namespace CfcNexTest.Tests
                 string text = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, name, text, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
             }
-            BaseTestInfo[] array;
-            array = list.ToArray();
-            System.Data.DataTable dataTable;
+            BaseTestInfo[] testsInfo;
+            testsInfo = list.ToArray();
+            System.Data.DataTable testInfoTable;
             // The dataset must already contain these three tables with the columns set below. The
             // tables are only appended to, never cleared, so calling this twice doubles the rows.
-            dataTable = basetestinfodataset.Tables["TestInfoTable"];
+            testInfoTable = basetestinfodataset.Tables["TestInfoTable"];
 
-            System.Data.DataTable dataTable2;
-            dataTable2 = basetestinfodataset.Tables["TestPreConditionInfoTable"];
-            System.Data.DataTable dataTable3;
-            dataTable3 = basetestinfodataset.Tables["TestParametersInfoTable"];
+            System.Data.DataTable testPreConditionInfoTable;
+            testPreConditionInfoTable = basetestinfodataset.Tables["TestPreConditionInfoTable"];
+            System.Data.DataTable testParametersInfoTable;
+            testParametersInfoTable = basetestinfodataset.Tables["TestParametersInfoTable"];
             // The array comes from ToArray and is never null; only the length test matters.
-            if (array != null && array.Length != 0)
+            if (testsInfo != null && testsInfo.Length != 0)
             {
-                for (int i = 0; i < array.Length; i++)
+                for (int i = 0; i < testsInfo.Length; i++)
                 {
                     System.Data.DataRow dataRow;
-                    dataRow = dataTable.NewRow();
+                    dataRow = testInfoTable.NewRow();
                     // TestCode is limited to the first 6 characters, so "ABCDEFGH" is stored as
                     // "ABCDEF" and shorter codes are stored as they are.
-                    if (array[i].Code.Length > 6)
+                    if (testsInfo[i].Code.Length > 6)
                     {
-                        dataRow.SetField<string>("TestCode", array[i].Code.Substring(0, 6));
+                        dataRow.SetField<string>("TestCode", testsInfo[i].Code.Substring(0, 6));
                     }
                     else
                     {
-                        dataRow.SetField<string>("TestCode", array[i].Code);
+                        dataRow.SetField<string>("TestCode", testsInfo[i].Code);
                     }
-                    dataRow.SetField<string>("TestName", array[i].Name);
-                    dataRow.SetField<string>("TestApi", array[i].FullTypeName);
-                    dataRow.SetField<string>("ShortTestApi", array[i].TypeName);
+                    dataRow.SetField<string>("TestName", testsInfo[i].Name);
+                    dataRow.SetField<string>("TestApi", testsInfo[i].FullTypeName);
+                    dataRow.SetField<string>("ShortTestApi", testsInfo[i].TypeName);
                     // Every test row gets the same fixed spec strings, "10" high and "0" low.
                     dataRow.SetField<string>("HighSpec", "10");
                     dataRow.SetField<string>("LowSpec", "0");
-                    dataRow.SetField<string>("TestDescription", array[i].Description);
-                    dataTable.Rows.Add(dataRow);
-                    if (array[i].PreConditionInfo != null)
+                    dataRow.SetField<string>("TestDescription", testsInfo[i].Description);
+                    testInfoTable.Rows.Add(dataRow);
+                    if (testsInfo[i].PreConditionInfo != null)
                     {
-                        foreach (BaseTestPreConditionInfo baseTestPreConditionInfo in array[i].PreConditionInfo)
+                        foreach (BaseTestPreConditionInfo baseTestPreConditionInfo in testsInfo[i].PreConditionInfo)
                         {
-                            dataRow = dataTable2.NewRow();
-                            dataRow.SetField<string>("TestApi", array[i].FullTypeName);
+                            dataRow = testPreConditionInfoTable.NewRow();
+                            dataRow.SetField<string>("TestApi", testsInfo[i].FullTypeName);
                             dataRow.SetField<string>("Name", baseTestPreConditionInfo.Name);
                             dataRow.SetField<string>("Value", baseTestPreConditionInfo.Value);
-                            dataTable2.Rows.Add(dataRow);
+                            testPreConditionInfoTable.Rows.Add(dataRow);
                         }
                     }
-                    if (array[i].ParametersInfo != null)
+                    if (testsInfo[i].ParametersInfo != null)
                     {
                         BaseTestParameterInfo[] parametersInfo;
-                        parametersInfo = array[i].ParametersInfo;
+                        parametersInfo = testsInfo[i].ParametersInfo;
                         for (int j = 0; j < parametersInfo.Length; j++)
                         {
                             BaseTestParameterInfo baseTestParameterInfo;
                             baseTestParameterInfo = parametersInfo[j];
-                            dataRow = dataTable3.NewRow();
-                            dataRow.SetField<string>("TestApi", array[i].FullTypeName);
+                            dataRow = testParametersInfoTable.NewRow();
+                            dataRow.SetField<string>("TestApi", testsInfo[i].FullTypeName);
                             dataRow.SetField<string>("Name", baseTestParameterInfo.Name);
                             dataRow.SetField<string>("DefaultValue", baseTestParameterInfo.DefaultValue);
                             // Value starts out equal to DefaultValue so the table holds a usable
@@ -743,7 +743,7 @@ namespace CfcNexTest.Tests
                             dataRow.SetField<string>("Value", baseTestParameterInfo.DefaultValue);
                             dataRow.SetField<string>("Description", baseTestParameterInfo.Description);
                             dataRow.SetField<string>("Type", baseTestParameterInfo.Type);
-                            dataTable3.Rows.Add(dataRow);
+                            testParametersInfoTable.Rows.Add(dataRow);
                         }
                     }
                 }

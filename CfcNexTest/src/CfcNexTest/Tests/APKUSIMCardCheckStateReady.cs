@@ -362,7 +362,7 @@ namespace CfcNexTest.Tests
                 parametricdata.ErrorMessage = exception.Message;
 
                 //generic
-                status = -7739999;
+                status = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {

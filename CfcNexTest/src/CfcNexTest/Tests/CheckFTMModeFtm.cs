@@ -114,7 +114,7 @@ namespace CfcNexTest.Tests
                 string exceptionMessage = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, currentfunction, exceptionMessage, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
-                ret = -7739999;
+                ret = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {
@@ -176,7 +176,7 @@ namespace CfcNexTest.Tests
                 string exceptionMessage = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, currentfunction, exceptionMessage, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
-                ret = -7739999;
+                ret = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {
@@ -259,7 +259,7 @@ namespace CfcNexTest.Tests
                 string exceptionMessage = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, currentfunction, exceptionMessage, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
-                ret = -7739999;
+                ret = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {
@@ -332,7 +332,7 @@ namespace CfcNexTest.Tests
                 string exceptionMessage = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, currentfunction, exceptionMessage, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
-                ret = -7739999;
+                ret = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {
@@ -403,7 +403,7 @@ namespace CfcNexTest.Tests
                 string exceptionMessage = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, currentfunction, exceptionMessage, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
-                ret = -7739999;
+                ret = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {
@@ -475,7 +475,7 @@ namespace CfcNexTest.Tests
                 string exceptionMessage = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, currentfunction, exceptionMessage, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
-                ret = -7739999;
+                ret = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {
@@ -551,7 +551,7 @@ namespace CfcNexTest.Tests
                 string exceptionMessage = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, currentfunction, exceptionMessage, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
-                ret = -7739999;
+                ret = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {
@@ -622,7 +622,7 @@ namespace CfcNexTest.Tests
                 string exceptionMessage = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, currentfunction, exceptionMessage, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
-                ret = -7739999;
+                ret = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {
@@ -693,7 +693,7 @@ namespace CfcNexTest.Tests
                 string exceptionMessage = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, currentfunction, exceptionMessage, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
-                ret = -7739999;
+                ret = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {
@@ -777,7 +777,7 @@ namespace CfcNexTest.Tests
                 string exceptionMessage = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, currentfunction, exceptionMessage, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
-                ret = -7739999;
+                ret = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {

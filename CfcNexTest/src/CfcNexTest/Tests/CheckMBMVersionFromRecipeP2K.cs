@@ -179,7 +179,7 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(LogGroup, executeMethod, message, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
                 // Generic failure code shared by these tests for any unexpected exception.
-                retVal = -7739999;
+                retVal = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {

@@ -892,7 +892,7 @@ namespace CfcNexTest.Tests
                 string StrMsgTrace = string.Format("Exception Message {0}, Stack Trace {1}", except.Message, except.StackTrace);
                 Logger.LogMessage(LogGroup, CurrentMethodName, StrMsgTrace, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = except.Message;
-                return -7739999;
+                return (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {

@@ -315,7 +315,7 @@ namespace CfcNexTest.Tests
 				string message = $"Exception Message {ex.Message}, Stack Trace {ex.StackTrace}";
 				BaseTest.Logger.LogMessage(LogGroup, name, message, System.Diagnostics.TraceEventType.Error, BaseTest.AddTimeToLogMessage);
 				parametricdata.ErrorMessage = ex.Message;
-				status = -7739999;
+				status = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
 			}
 			finally
 			{

@@ -164,7 +164,7 @@ namespace CfcNexTest.Tests
                 msg = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                 BaseTest.Logger.LogMessage(LogGroup, methodName, msg, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
-                retval = -7739999;
+                retval = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {

@@ -180,7 +180,7 @@ namespace CfcNexTest.Tests
                 BaseTest.Logger.LogMessage(LogGroup, methodName, msg, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
                 // Fixed code for any unexpected exception, shared by every step here.
-                retval = -7739999;
+                retval = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {

@@ -171,7 +171,7 @@ namespace CfcNexTest.Tests
 				string msg = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
 				Logger.LogMessage(LogGroup, methodname, msg, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
 				parametricdata.ErrorMessage = ex.Message;
-				errorCode = -7739999;
+				errorCode = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
 			}
 			finally {
 				Logger.LogMessage(LogGroup, methodname, "exit...", System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);

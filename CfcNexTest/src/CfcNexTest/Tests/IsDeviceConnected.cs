@@ -60,7 +60,7 @@ namespace CfcNexTest.Tests
                 string additionalinfo = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, me, additionalinfo, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
-                retVal = -7739999;
+                retVal = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {

@@ -182,7 +182,7 @@ namespace CfcNexTest.Tests
                 string message = string.Format("Exception Message {0}, Stack Trace {1}", e.Message, e.StackTrace);
                 Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = e.Message;
-                rc = -7739999;
+                rc = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {
@@ -1026,7 +1026,7 @@ namespace CfcNexTest.Tests
                 string message = string.Format("Exception Message {0}, Stack Trace {1}", e.Message, e.StackTrace);
                 Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = e.Message;
-                rc = -7739999;
+                rc = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {

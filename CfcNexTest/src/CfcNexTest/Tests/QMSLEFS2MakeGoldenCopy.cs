@@ -120,7 +120,7 @@ namespace CfcNexTest.Tests
                 BaseTest.Logger.LogMessage(LogGroup, strLogString,
                     strLogString1, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
-                ReturnValue = -7739999;
+                ReturnValue = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {

@@ -544,7 +544,7 @@ namespace CfcNexTest.Tests
                 BaseTest.Logger.LogMessage(LogGroup, currentTestName, message, System.Diagnostics.TraceEventType.Error, BaseTest.AddTimeToLogMessage);
                 parametricdata.ErrorMessage = e.Message;
                 // Any exception becomes -7739999. The port is still closed in finally.
-                returnStatus = -7739999;
+                returnStatus = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {

@@ -99,7 +99,7 @@ namespace CfcNexTest.Tests {
                 strMessage = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, strCurrentMethodName, strMessage, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
-                result = -7739999;
+                result = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally {
                 DisconnectDiagPort(DiagHandle);

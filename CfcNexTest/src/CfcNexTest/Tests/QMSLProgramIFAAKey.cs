@@ -142,7 +142,7 @@ namespace CfcNexTest.Tests
                 BaseTest.Logger.LogMessage(LogGroup, TAG, logMessage, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
                 // Any exception maps to this single code. The port is still released in finally.
-                testResult = -7739999;
+                testResult = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {

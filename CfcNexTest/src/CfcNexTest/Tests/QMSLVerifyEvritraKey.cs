@@ -371,7 +371,7 @@ namespace CfcNexTest.Tests
                 parametricdata.ErrorMessage = ex.Message;
                 // Any exception, including an out-of-range length, is reported with this fixed
                 // code.
-                ReturnValue = -7739999;
+                ReturnValue = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {

@@ -136,7 +136,7 @@ namespace CfcNexTest.Tests {
                 Logger.LogMessage(LogGroup, strCurrentMethodName, strMessage, TraceEventType.Error, AddTimeToLogMessage);
 
                 parametricdata.ErrorMessage = ex.Message;
-                result = -7739999;
+                result = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally {
                 DisconnectDiagPort(DiagHandle);

@@ -383,7 +383,7 @@ namespace CfcNexTest.Tests
                     strLogString1, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
                 // Any exception, including a malformed length, is reported with this fixed code.
-                ReturnValue = -7739999;
+                ReturnValue = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {

@@ -171,7 +171,7 @@ namespace CfcNexTest.Tests
                 parametricdata.ErrorMessage = e.Message;
                 // Any exception in the try block is reported as this code, and its message is
                 // copied into ErrorMessage.
-                res = -7739999;
+                res = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {
@@ -498,7 +498,7 @@ namespace CfcNexTest.Tests
                 var logData = string.Format("Exception Message {0}, Stack Trace {1}", e.Message, e.StackTrace);
                 Logger.LogMessage(LogGroup, methodName, logData, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = e.Message;
-                res = -7739999;
+                res = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {
@@ -588,7 +588,7 @@ namespace CfcNexTest.Tests
                 var logData = string.Format("Exception Message {0}, Stack Trace {1}", e.Message, e.StackTrace);
                 Logger.LogMessage(LogGroup, methodName, logData, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = e.Message;
-                res = -7739999;
+                res = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {

@@ -80,7 +80,7 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(this.LogGroup, methodname, message2, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
 
                 parametricdata.ErrorMessage = e.Message;
-                retCode = -7739999;
+                retCode = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {
@@ -182,7 +182,7 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(this.LogGroup, methodname, message2, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
 
                 parametricdata.ErrorMessage = e.Message;
-                retCode = -7739999;
+                retCode = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {
@@ -269,7 +269,7 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(this.LogGroup, methodname, message2, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
 
                 parametricdata.ErrorMessage = e.Message;
-                retCode = -7739999;
+                retCode = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {
@@ -446,7 +446,7 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(this.LogGroup, methodname, message2, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
 
                 parametricdata.ErrorMessage = e.Message;
-                retCode = -7739999;
+                retCode = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {
@@ -551,7 +551,7 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(this.LogGroup, methodname, message2, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
 
                 parametricdata.ErrorMessage = e.Message;
-                retCode = -7739999;
+                retCode = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
 
 
             }
@@ -666,7 +666,7 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(this.LogGroup, methodname, message2, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
 
                 parametricdata.ErrorMessage = e.Message;
-                retCode = -7739999;
+                retCode = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {
@@ -745,7 +745,7 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(this.LogGroup, methodname, message2, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
 
                 parametricdata.ErrorMessage = e.Message;
-                retCode = -7739999;
+                retCode = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {

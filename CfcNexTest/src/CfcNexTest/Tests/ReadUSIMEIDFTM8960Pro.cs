@@ -142,7 +142,7 @@ namespace CfcNexTest.Tests
                 parametricdata.ErrorMessage = exc.Message;
                 // Any other exception maps to this general code, with its message copied into
                 // ErrorMessage.
-                errcode = -7739999;
+                errcode = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {

@@ -321,7 +321,7 @@ namespace CfcNexTest.Tests
                     AddTimeToLogMessage);
 
                 parametricdata.ErrorMessage = ex.Message;
-                retval = -7739999;
+                retval = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {

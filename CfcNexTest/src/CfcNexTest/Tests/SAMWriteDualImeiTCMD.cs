@@ -130,7 +130,7 @@ namespace CfcNexTest.Tests
 
                 parametricdata.ErrorMessage = exc.Message;
 
-                retVal = -7739999;
+                retVal = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {

@@ -180,7 +180,7 @@ namespace CfcNexTest.Tests
                 string err = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                 BaseTest.Logger.LogMessage(BaseTest.LogGroup, methodName, err, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
-                ret = -7739999;
+                ret = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {

@@ -119,7 +119,7 @@ namespace CfcNexTest.Tests
                 parametricdata.ErrorMessage = e.Message;
                 // -7739999 is kept separate from the -7739998 default so that a thrown exception
                 // can be told apart in the result.
-                ErrorCode = -7739999;
+                ErrorCode = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {

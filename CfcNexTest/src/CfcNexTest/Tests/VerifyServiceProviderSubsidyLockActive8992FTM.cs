@@ -97,7 +97,7 @@ namespace CfcNexTest.Tests
 
                 // Any exception gives this code, with the message kept in
                 // parametricdata.ErrorMessage.
-                statusParent = -7739999;
+                statusParent = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {

@@ -90,7 +90,7 @@ namespace CfcNexTest.Tests
                 parametricdata.ErrorMessage = ex.Message;
 
                 // Every exception maps to this code, with the message kept in ErrorMessage.
-                statusParent = -7739999;
+                statusParent = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {

@@ -92,7 +92,7 @@ namespace CfcNexTest.Tests
 
                 // All exceptions collapse to this code; the exception message goes into
                 // ErrorMessage.
-                statusParent = -7739999;
+                statusParent = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {

@@ -96,7 +96,7 @@ namespace CfcNexTest.Tests
 
                 // Any exception, from the parent read or from logging, ends as this single code,
                 // with the message kept in parametricdata.ErrorMessage.
-                statusParent = -7739999;
+                statusParent = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {

@@ -188,7 +188,7 @@ namespace CfcNexTest.Tests
                 string message = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, executeMethod, message, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
-                retVal = -7739999;
+                retVal = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {

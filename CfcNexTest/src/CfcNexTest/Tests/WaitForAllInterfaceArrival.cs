@@ -80,7 +80,7 @@ namespace CfcNexTest.Tests
                 string msg = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, methodname, msg, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
-                result = -7739999;
+                result = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {

@@ -84,7 +84,7 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(LogGroup, methodname, msg, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = ex.Message;
                 // Only exceptions other than TestCommandException produce this distinct code.
-                result = -7739999;
+                result = (int)CfcNexTestErrorCodes.UnhandledExceptionError;
             }
             finally
             {

@@ -43,7 +43,7 @@ namespace CfcNexTest.Tests
 
             // This placeholder result is returned only if no path below sets a result. Every path
             // shown does set one.
-            int testResult = -7739998;
+            int testResult = (int)CfcNexTestErrorCodes.UnknownError;
 
             // The lock together with the static flag makes DFUEngineInitDll run at most once per
             // process, even when several ports run this test at the same time. Later calls pass
@@ -137,7 +137,7 @@ namespace CfcNexTest.Tests
 
             Logger.LogMessage(CsrFlash.LogGroup, methodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
 
-            int testResult = -7739998;
+            int testResult = (int)CfcNexTestErrorCodes.UnknownError;
 
             try
             {
@@ -295,7 +295,7 @@ namespace CfcNexTest.Tests
 
             Logger.LogMessage(CsrVerifyFirmwareVersion.LogGroup, methodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
 
-            int testResult = -7739998;
+            int testResult = (int)CfcNexTestErrorCodes.UnknownError;
 
             try
             {
@@ -397,7 +397,7 @@ namespace CfcNexTest.Tests
 
             Logger.LogMessage(CsrReadFirmwareVersion.LogGroup, methodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
 
-            int testResult = -7739998;
+            int testResult = (int)CfcNexTestErrorCodes.UnknownError;
 
             // This is cleared first, so a failed read leaves an empty string and no value from an
             // earlier run.
@@ -474,7 +474,7 @@ namespace CfcNexTest.Tests
 
             Logger.LogMessage(CsrVerifyTrackId.LogGroup, methodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
 
-            int testResult = -7739998;
+            int testResult = (int)CfcNexTestErrorCodes.UnknownError;
 
             try
             {
@@ -574,7 +574,7 @@ namespace CfcNexTest.Tests
 
             Logger.LogMessage(CsrReadTrackId.LogGroup, methodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
 
-            int testResult = -7739998;
+            int testResult = (int)CfcNexTestErrorCodes.UnknownError;
 
             this.TrackId = string.Empty;
 
@@ -657,7 +657,7 @@ namespace CfcNexTest.Tests
 
             Logger.LogMessage(CsrVerifyBDAddress.LogGroup, methodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
 
-            int testResult = -7739998;
+            int testResult = (int)CfcNexTestErrorCodes.UnknownError;
 
             try
             {

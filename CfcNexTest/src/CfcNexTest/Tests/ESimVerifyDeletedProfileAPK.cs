@@ -252,8 +252,8 @@ namespace CfcNexTest.Tests
             int iMaxRetry = 2;
 
 
-            int NResult = -7739998;
-            int NLastResult = -7739998;
+            int NResult = (int)CfcNexTestErrorCodes.UnknownError;
+            int NLastResult = (int)CfcNexTestErrorCodes.UnknownError;
 
             bool bFlagEid = false;
             bool bFlagIccid = false;
@@ -370,8 +370,8 @@ namespace CfcNexTest.Tests
             string CurrentMethodName = MethodBase.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, CurrentMethodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
 
-            int nresult = -7739998;
-            int nLastResult = -7739998;
+            int nresult = (int)CfcNexTestErrorCodes.UnknownError;
+            int nLastResult = (int)CfcNexTestErrorCodes.UnknownError;
 
             int iTimes = 0;
             int iMaxTimes = 10;
@@ -485,8 +485,8 @@ namespace CfcNexTest.Tests
             string CurrentMethodName = MethodBase.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, CurrentMethodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
 
-            int nresult = -7739998;
-            int nLastResult = -7739998;
+            int nresult = (int)CfcNexTestErrorCodes.UnknownError;
+            int nLastResult = (int)CfcNexTestErrorCodes.UnknownError;
 
             int iTimes = 0;
             int iMaxTimes = 5;
@@ -597,8 +597,8 @@ namespace CfcNexTest.Tests
             int iMaxRetry = 8;
 
 
-            int NResult = -7739998;
-            int NLastResult = -7739998;
+            int NResult = (int)CfcNexTestErrorCodes.UnknownError;
+            int NLastResult = (int)CfcNexTestErrorCodes.UnknownError;
 
             string strProfileListLen = string.Empty;
             string commandstring0 = "REFRESH";

@@ -155,7 +155,7 @@ namespace CfcNexTest.Tests
 				int attempt = 0;
 				// A nonzero placeholder so the loop keeps retrying until all three reads succeed.
 				// If they never do, it is replaced with the read-failure code after the loop.
-				status = -7739998;
+				status = (int)CfcNexTestErrorCodes.UnknownError;
 				// Each pass re-sends only the reads that have not succeeded yet. attempt is
 				// incremented both in the body and in the condition, so the loop runs at most
 				// three passes: attempt is 1 then checked at 1, 3 then checked at 3, and 5 then

@@ -26,7 +26,7 @@ namespace CfcNexTest.Tests
             string me = MethodBase.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, me, "enter...", TraceEventType.Information, AddTimeToLogMessage);
             // Starts as a failure code, so only a successful command call can leave 0.
-            int retVal = -7739998;
+            int retVal = (int)CfcNexTestErrorCodes.UnknownError;
             try
             {
                 // Reset first so that a failed call leaves the count at 0 rather than a value from

@@ -143,7 +143,7 @@ namespace CfcNexTest.Tests
 
             string MethodName = MethodBase.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, MethodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
-            int rc = -7739998;
+            int rc = (int)CfcNexTestErrorCodes.UnknownError;
             IAT IAT = new IAT();
             try
             {
@@ -921,7 +921,7 @@ namespace CfcNexTest.Tests
             Logger.LogMessage(LogGroup, MethodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
 
             StringBuilder dataToSend=new StringBuilder();
-            int rc = -7739998;
+            int rc = (int)CfcNexTestErrorCodes.UnknownError;
             // Byte count of the block, at two hex characters per byte. A trailing odd character is
             // ignored by the integer division.
             int mod = datablock.Length / 2;

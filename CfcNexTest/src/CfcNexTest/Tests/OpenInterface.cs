@@ -28,7 +28,7 @@ namespace CfcNexTest.Tests
             string methodname = System.Reflection.MethodBase.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, methodname, "enter...", System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
 
-            int result = -7739998;
+            int result = (int)CfcNexTestErrorCodes.UnknownError;
 
             var connectToDevice = new ConnectToDevice();
 

@@ -36,7 +36,7 @@ namespace CfcNexTest.Tests
         /// </summary>
         protected int ReadAuthenticationCookieProvisionStatus(string testname, int portNumber, testcommandclass testcommandsharp, ref ParametricDataStruct parametricdata, out bool provisionstatus)
         {
-            int functionReturnStatus = -7739998;
+            int functionReturnStatus = (int)CfcNexTestErrorCodes.UnknownError;
             string methodName = MethodBase.GetCurrentMethod().Name;
 
             Logger.LogMessage(this.LogGroup, methodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
@@ -97,7 +97,7 @@ namespace CfcNexTest.Tests
         protected int ProgramOBDMKey(string testname, int portNumber, testcommandclass testcommandsharp, ref ParametricDataStruct parametricdata)
         {
 
-            int functionReturnStatus = -7739998;
+            int functionReturnStatus = (int)CfcNexTestErrorCodes.UnknownError;
             string methodName = MethodBase.GetCurrentMethod().Name;
 
             Logger.LogMessage(this.LogGroup, methodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
@@ -194,7 +194,7 @@ namespace CfcNexTest.Tests
         /// </summary>
         protected int ReadOBDMKey(string testname, int portNumber, testcommandclass testcommandsharp, ref ParametricDataStruct parametricdata)
         {
-            int functionReturnStatus = -7739998;
+            int functionReturnStatus = (int)CfcNexTestErrorCodes.UnknownError;
             string methodName = MethodBase.GetCurrentMethod().Name;
            
             Logger.LogMessage(this.LogGroup, methodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
@@ -290,7 +290,7 @@ namespace CfcNexTest.Tests
         /// </summary>
         protected int ProvisionAuthenticationCookie(string testname, int portNumber, testcommandclass testcommandsharp, ref ParametricDataStruct parametricdata)
         {
-            int functionReturnStatus = -7739998;
+            int functionReturnStatus = (int)CfcNexTestErrorCodes.UnknownError;
             string methodName = MethodBase.GetCurrentMethod().Name;
 
             Logger.LogMessage(this.LogGroup, methodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);

@@ -29,7 +29,7 @@ namespace CfcNexTest.Tests {
             string strCurrentMethodName = MethodBase.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, strCurrentMethodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
 
-            int result = -7739998;
+            int result = (int)CfcNexTestErrorCodes.UnknownError;
             string strMessage = string.Empty;
             uint DiagHandle = 0;
 

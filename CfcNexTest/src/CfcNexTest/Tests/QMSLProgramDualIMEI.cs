@@ -32,7 +32,7 @@ namespace CfcNexTest.Tests {
 
             // The starting code is always replaced before the method returns. It only shows as the
             // result if that stops being true.
-            int result = -7739998;
+            int result = (int)CfcNexTestErrorCodes.UnknownError;
             string strTag = "IMEI";
             string strSN = string.Empty;
             string strMessage = string.Empty;

@@ -275,7 +275,7 @@ namespace CfcNexTest.Tests
             BaseTest.Logger.LogMessage(LogGroup, currentTestName, "enter...", System.Diagnostics.TraceEventType.Information, BaseTest.AddTimeToLogMessage);
 
             // This starting value is only returned if no step before the catch sets returnStatus.
-            int returnStatus = -7739998;
+            int returnStatus = (int)CfcNexTestErrorCodes.UnknownError;
 
             UInt32 diagPort = 0;
 

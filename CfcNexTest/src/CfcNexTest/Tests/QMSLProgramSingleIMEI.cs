@@ -28,7 +28,7 @@ namespace CfcNexTest.Tests {
             Logger.LogMessage(LogGroup, strCurrentMethodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
 
             // This starting code is overwritten on every path before the method returns.
-            int result = -7739998;
+            int result = (int)CfcNexTestErrorCodes.UnknownError;
             string strTag = "IMEI";
             string strSN = string.Empty;
             string strMessage = string.Empty;

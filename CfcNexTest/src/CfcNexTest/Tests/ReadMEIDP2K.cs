@@ -46,7 +46,7 @@ namespace CfcNexTest.Tests
             Logger.LogMessage(LogGroup, methodname, "enter...", TraceEventType.Information, AddTimeToLogMessage);
 
             // Sentinel value that is always replaced by a result code before the method returns.
-            int retcode = -7739998;
+            int retcode = (int)CfcNexTestErrorCodes.UnknownError;
             // reset MEID
             Rdelem rdelemTestCommand = new Rdelem();
             // MEID is cleared first, so a failed read leaves it empty rather than holding a value
@@ -215,7 +215,7 @@ namespace CfcNexTest.Tests
             string methodname = MethodBase.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, methodname, "enter...", TraceEventType.Information, AddTimeToLogMessage);
 
-            int retcode = -7739998;
+            int retcode = (int)CfcNexTestErrorCodes.UnknownError;
             string fieldName = "MEID";
             string data = string.Empty;
             string errorMessage = string.Empty;
@@ -317,7 +317,7 @@ namespace CfcNexTest.Tests
             string methodname = MethodBase.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, methodname, "enter...", TraceEventType.Information, AddTimeToLogMessage);
 
-            int retcode = -7739998;
+            int retcode = (int)CfcNexTestErrorCodes.UnknownError;
 
             string errorMessage = string.Empty;
 
@@ -406,7 +406,7 @@ namespace CfcNexTest.Tests
             string methodname = MethodBase.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, methodname, "enter...", TraceEventType.Information, AddTimeToLogMessage);
 
-            int retcode = -7739998;
+            int retcode = (int)CfcNexTestErrorCodes.UnknownError;
 
             // meid p2k command
             ReadMEIDP2KBase readMEIDP2K = new ReadMEIDP2KBase();

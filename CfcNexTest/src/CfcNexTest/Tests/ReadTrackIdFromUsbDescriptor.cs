@@ -37,7 +37,7 @@ namespace CfcNexTest.Tests
             Logger.LogMessage(LogGroup, methodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
 
             // This code remains unless a non-empty serial number is read.
-            int resultCode = -7739998;
+            int resultCode = (int)CfcNexTestErrorCodes.UnknownError;
 
             // This is cleared first so a failed read stores an empty ID, not one from an earlier
             // unit.

@@ -51,7 +51,7 @@ namespace CfcNexTest.Tests
         {
             string currentMethodName = MethodBase.GetCurrentMethod().Name;
             // This value is only returned if nothing below assigns errcode.
-            int errcode = -7739998;
+            int errcode = (int)CfcNexTestErrorCodes.UnknownError;
 
             BaseTest.Logger.LogMessage(LogGroup, currentMethodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
 

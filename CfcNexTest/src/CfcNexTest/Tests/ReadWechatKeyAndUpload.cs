@@ -52,7 +52,7 @@ namespace CfcNexTest.Tests
                 AddTimeToLogMessage);
 
             // Starting value; every path that reaches the return sets its own code.
-            int retval = -7739998;
+            int retval = (int)CfcNexTestErrorCodes.UnknownError;
 
             testcommandclass testClass = new testcommandclass();
 

@@ -245,7 +245,7 @@ namespace CfcNexTest.Tests
             Logger.LogMessage(LogGroup, methodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
 
             // This placeholder is always replaced by the base result or by an exception code.
-            int resultCode = -7739998;
+            int resultCode = (int)CfcNexTestErrorCodes.UnknownError;
             string trackIdColumn = "TRACK_ID";
 
             try

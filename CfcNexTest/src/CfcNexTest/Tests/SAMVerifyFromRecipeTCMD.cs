@@ -62,7 +62,7 @@ namespace CfcNexTest.Tests
                 {
                     var traceMessage = string.Format("Expected response {0} is not in At command response {1}", ExpectedResponse, AtCommandResponse);
                     Logger.LogMessage(LogGroup, currentMethodName, traceMessage, TraceEventType.Error, AddTimeToLogMessage);
-                    retVal = -7739998;
+                    retVal = (int)CfcNexTestErrorCodes.UnknownError;
                     parametricdata.ErrorMessage = traceMessage;
                     return retVal;
                 }

@@ -34,7 +34,7 @@ namespace CfcNexTest.Tests
             BaseTest.Logger.LogMessage(BaseTest.LogGroup, methodName, "enter...", TraceEventType.Information, BaseTest.AddTimeToLogMessage);
 
             //SamProgramIMEI1ToMeidAt 
-            int ret = -7739998;
+            int ret = (int)CfcNexTestErrorCodes.UnknownError;
             string fieldname = "IMEI";
             string valueFromBiz = string.Empty;
             string trackid = string.Empty;
@@ -91,7 +91,7 @@ namespace CfcNexTest.Tests
                     string err = string.Format("{0} failed, response is {1}", RequestAtCommand, ResponseAtCommand);
                     BaseTest.Logger.LogMessage(BaseTest.LogGroup, methodName, err, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
                     parametricdata.ErrorMessage = err;
-                    ret = -7739998;
+                    ret = (int)CfcNexTestErrorCodes.UnknownError;
                     return ret;
                 }
 

@@ -28,7 +28,7 @@ namespace CfcNexTest.Tests
             string methodName = System.Reflection.MethodBase.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, methodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
 
-            int retvalue = -7739998;
+            int retvalue = (int)CfcNexTestErrorCodes.UnknownError;
             string strSerialNo = String.Empty;
 
             // initiate SN before test

@@ -28,7 +28,7 @@ namespace CfcNexTest.Tests
             string methodName = System.Reflection.MethodBase.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, methodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
 
-            int retvalue = -7739998;
+            int retvalue = (int)CfcNexTestErrorCodes.UnknownError;
             string strSerialNo = String.Empty;
 
             // initiate SN before test
@@ -71,7 +71,7 @@ namespace CfcNexTest.Tests
                     string strErrorMessage = string.Format("{0} failed, response is {1}", RequestAtCommand, ResponseAtCommand);
                     Logger.LogMessage(LogGroup, methodName, strErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = strErrorMessage;
-                    retvalue = -7739998;
+                    retvalue = (int)CfcNexTestErrorCodes.UnknownError;
                     return retvalue;
                 }
             }

@@ -39,7 +39,7 @@ namespace CfcNexTest.Tests
             string methodName = MethodBase.GetCurrentMethod().Name;
             BaseTest.Logger.LogMessage(BaseTest.LogGroup, methodName, "enter...", TraceEventType.Information, BaseTest.AddTimeToLogMessage);
 
-            int ret = -7739998;
+            int ret = (int)CfcNexTestErrorCodes.UnknownError;
             string fieldname = "IMEI";
             string valueFromBiz = string.Empty;
             string valueFromPhone1 = string.Empty;
@@ -134,7 +134,7 @@ namespace CfcNexTest.Tests
                     string err = string.Format("{0} failed, response is {1}", RequestAtCommand, ResponseAtCommand);
                     BaseTest.Logger.LogMessage(BaseTest.LogGroup, methodName, err, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
                     parametricdata.ErrorMessage = err;
-                    ret = -7739998;
+                    ret = (int)CfcNexTestErrorCodes.UnknownError;
                     return ret;
                 }
 
@@ -170,7 +170,7 @@ namespace CfcNexTest.Tests
                     string err = string.Format("{0} failed, response is {1}", RequestAtCommand, ResponseAtCommand);
                     BaseTest.Logger.LogMessage(BaseTest.LogGroup, methodName, err, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
                     parametricdata.ErrorMessage = err;
-                    ret = -7739998;
+                    ret = (int)CfcNexTestErrorCodes.UnknownError;
                     return ret;
                 }
 

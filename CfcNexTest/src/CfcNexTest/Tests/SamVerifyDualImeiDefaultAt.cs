@@ -29,7 +29,7 @@ namespace CfcNexTest.Tests
             string methodName = MethodBase.GetCurrentMethod().Name;
             BaseTest.Logger.LogMessage(BaseTest.LogGroup, methodName, "enter...", TraceEventType.Information, BaseTest.AddTimeToLogMessage);
 
-            int ret = -7739998;
+            int ret = (int)CfcNexTestErrorCodes.UnknownError;
             string imei1ValueFromPhone = string.Empty;
             string imei2ValueFromPhone = string.Empty;
             string serialnumber = string.Empty;
@@ -81,7 +81,7 @@ namespace CfcNexTest.Tests
                     string err = string.Format("{0} failed, response is {1}", RequestAtCommand, ResponseAtCommand);
                     BaseTest.Logger.LogMessage(BaseTest.LogGroup, methodName, err, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
                     parametricdata.ErrorMessage = err;
-                    ret = -7739998;
+                    ret = (int)CfcNexTestErrorCodes.UnknownError;
                     return ret;
                 }
 
@@ -115,7 +115,7 @@ namespace CfcNexTest.Tests
                     string err = string.Format("{0} failed, response is {1}", RequestAtCommand, ResponseAtCommand);
                     BaseTest.Logger.LogMessage(BaseTest.LogGroup, methodName, err, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
                     parametricdata.ErrorMessage = err;
-                    ret = -7739998;
+                    ret = (int)CfcNexTestErrorCodes.UnknownError;
                     return ret;
                 }
 

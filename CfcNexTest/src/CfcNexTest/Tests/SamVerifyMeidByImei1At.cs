@@ -32,7 +32,7 @@ namespace CfcNexTest.Tests
             BaseTest.Logger.LogMessage(BaseTest.LogGroup, methodName, "enter...", TraceEventType.Information, BaseTest.AddTimeToLogMessage);
 
             //SamVerifyMeidByImei1 
-            int ret = -7739998;
+            int ret = (int)CfcNexTestErrorCodes.UnknownError;
             string fieldname = "IMEI";
             string valueFromBiz = string.Empty;
             string valueFromPhone = string.Empty;
@@ -101,7 +101,7 @@ namespace CfcNexTest.Tests
                     string err = string.Format("{0} failed, response is {1}", RequestAtCommand, ResponseAtCommand);
                     BaseTest.Logger.LogMessage(BaseTest.LogGroup, methodName, err, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
                     parametricdata.ErrorMessage = err;
-                    ret = -7739998;
+                    ret = (int)CfcNexTestErrorCodes.UnknownError;
                     return ret;
                 }
 

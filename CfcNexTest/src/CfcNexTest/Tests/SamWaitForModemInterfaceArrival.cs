@@ -108,7 +108,7 @@ namespace CfcNexTest.Tests
             string strErrorMessage = string.Format("wait for modem interface timeout");
             Logger.LogMessage(LogGroup, methodName, strErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
             parametricdata.ErrorMessage = strErrorMessage;
-            return -7739998;
+            return (int)CfcNexTestErrorCodes.UnknownError;
         }
     }
 }

@@ -77,7 +77,7 @@ namespace CfcNexTest.Tests
                                        TraceEventType.Error, AddTimeToLogMessage);
                     // Any value other than "1" or "2" fails after the first write has already been
                     // sent to the phone.
-                    return -7739998;
+                    return (int)CfcNexTestErrorCodes.UnknownError;
                 }
 
                 retVal = base.Execute(testname, portNumber, testcommandsharp, ref parametricdata);

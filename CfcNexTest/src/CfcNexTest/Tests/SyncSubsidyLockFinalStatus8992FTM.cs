@@ -68,7 +68,7 @@ namespace CfcNexTest.Tests
             Logger.LogMessage(this.LogGroup, LogFunction, "enter...", System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
             // This is the result code if nothing below assigns one. Every path in the try block
             // assigns ErrorCode before it returns.
-            var ErrorCode = -7739998;
+            var ErrorCode = (int)CfcNexTestErrorCodes.UnknownError;
 
             QualcommRawCommand qcomRawCommand = new QualcommRawCommand();
             try
@@ -164,7 +164,7 @@ namespace CfcNexTest.Tests
         /// </summary>
         internal int SendAndEvaluateSolcitedResponse(int portNumber, ref ParametricDataStruct parametricdata, CfcNexTestErrorCodes CurrentSendErrorCode, CfcNexTestErrorCodes CurrentReceiveErrorCode, string data, QualcommRawCommand qcomRawCommand)
         {
-            var Stat = -7739998;
+            var Stat = (int)CfcNexTestErrorCodes.UnknownError;
             var LogFunction = MethodBase.GetCurrentMethod().Name;
 
             Logger.LogMessage(this.LogGroup, LogFunction, "enter...", System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);

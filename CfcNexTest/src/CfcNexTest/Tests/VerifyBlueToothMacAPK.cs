@@ -74,7 +74,7 @@ namespace CfcNexTest.Tests
         {
             string methodName = MethodBase.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, methodName, "enter...", TraceEventType.Information, CfcNexTest.Tests.BaseTest.AddTimeToLogMessage);
-            int error = -7739998;
+            int error = (int)CfcNexTestErrorCodes.UnknownError;
             bool HasDeviceResource = false;
             string APK = "Bluetooth_MacAddress";
             string CMD = "GET_MAC_ADDRESS";

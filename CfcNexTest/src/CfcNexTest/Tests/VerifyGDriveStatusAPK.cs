@@ -44,7 +44,7 @@ namespace CfcNexTest.Tests
 			Logger.LogMessage(LogGroup, methodname, "enter...", System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
 			PnPDeviceInterface devif = null;
 			// Placeholder code that is only returned if no later branch assigns one.
-			int errorCode = -7739998;
+			int errorCode = (int)CfcNexTestErrorCodes.UnknownError;
 			bool apkreadysent = false;
 			string apkClass_String = "GDriveValidate";
 			string cmdname = "GET_GDRIVE_STATUS";

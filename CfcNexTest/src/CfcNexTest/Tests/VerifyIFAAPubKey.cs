@@ -46,7 +46,7 @@ namespace CfcNexTest.Tests
             Logger.LogMessage(LogGroup, FunctionName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
 
             // Placeholder code that every path overwrites before the method returns.
-            int rc = -7739998;
+            int rc = (int)CfcNexTestErrorCodes.UnknownError;
             string businessesalipubkey = string.Empty;
             string businessesalipubkeyuid = string.Empty;
 

@@ -79,7 +79,7 @@ namespace CfcNexTest.Tests
 
             // Sentinel value that is always overwritten, either by the command's return code or by
             // an error code.
-            int retcode = -7739998;
+            int retcode = (int)CfcNexTestErrorCodes.UnknownError;
 
             string errorMessage = string.Empty;
 

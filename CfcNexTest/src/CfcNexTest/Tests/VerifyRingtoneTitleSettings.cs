@@ -73,7 +73,7 @@ namespace CfcNexTest.Tests
 		{
 			string methodname = MethodBase.GetCurrentMethod().Name;
 			Logger.LogMessage(LogGroup, methodname, "enter...", System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
-			int errorCode = -7739998;
+			int errorCode = (int)CfcNexTestErrorCodes.UnknownError;
 			GetRingtonePathAPK getringtonepathapk = null;
 
 			// Stored so that the progress helper can report for this port.

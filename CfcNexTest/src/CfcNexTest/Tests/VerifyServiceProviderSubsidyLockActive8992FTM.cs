@@ -55,7 +55,7 @@ namespace CfcNexTest.Tests
             string methodName = MethodBase.GetCurrentMethod().Name;
 
             // Placeholder status; on every path it is replaced before the method returns.
-            int statusParent = -7739998;
+            int statusParent = (int)CfcNexTestErrorCodes.UnknownError;
 
             BaseTest.Logger.LogMessage(LogGroup, methodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
             // The parent read must finish with PSR_STATUS_OKAY first; if it does not, its status

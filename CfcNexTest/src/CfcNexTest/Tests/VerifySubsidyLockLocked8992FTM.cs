@@ -48,7 +48,7 @@ namespace CfcNexTest.Tests
             string methodName = MethodBase.GetCurrentMethod().Name;
 
             // Placeholder status, replaced on every path that reaches the final return.
-            int statusParent = -7739998;
+            int statusParent = (int)CfcNexTestErrorCodes.UnknownError;
 
             BaseTest.Logger.LogMessage(LogGroup, methodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
             // The parent read must succeed before ResultReading is checked; its failure code is

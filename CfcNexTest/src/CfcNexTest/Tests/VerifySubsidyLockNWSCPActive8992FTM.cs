@@ -50,7 +50,7 @@ namespace CfcNexTest.Tests
             string methodName = MethodBase.GetCurrentMethod().Name;
 
             // Placeholder status, overwritten by the parent's result or by the catch block.
-            int statusParent = -7739998;
+            int statusParent = (int)CfcNexTestErrorCodes.UnknownError;
 
             BaseTest.Logger.LogMessage(LogGroup, methodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
             // ResultReading is only checked after the parent read returns PSR_STATUS_OKAY; any

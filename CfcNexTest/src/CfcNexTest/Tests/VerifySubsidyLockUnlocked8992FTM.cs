@@ -53,7 +53,7 @@ namespace CfcNexTest.Tests
 
             // Returned only if nothing overwrites it; a normal run and the catch block both
             // replace it.
-            int statusParent = -7739998;
+            int statusParent = (int)CfcNexTestErrorCodes.UnknownError;
 
             BaseTest.Logger.LogMessage(LogGroup, methodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
             // The parent read runs first, because ResultReading is only meaningful after it

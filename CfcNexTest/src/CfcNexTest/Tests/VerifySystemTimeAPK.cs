@@ -72,7 +72,7 @@ namespace CfcNexTest.Tests
             string methodName = MethodBase.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, methodName, "enter...", TraceEventType.Information, CfcNexTest.Tests.BaseTest.AddTimeToLogMessage);
             // Placeholder result that is replaced on every path reaching the final return.
-            int error = -7739998;
+            int error = (int)CfcNexTestErrorCodes.UnknownError;
 
             string APK = "SystemTime";
             string CMD = "GET_SYSTEMTIME";

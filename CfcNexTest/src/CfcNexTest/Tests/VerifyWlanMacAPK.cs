@@ -70,7 +70,7 @@ namespace CfcNexTest.Tests
         {
             string methodName = MethodBase.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, methodName, "enter...", TraceEventType.Information, AddTimeToLogMessage);
-            int error = -7739998;
+            int error = (int)CfcNexTestErrorCodes.UnknownError;
             bool HasDeviceResource = false;
             string APK = "WLAN_Utility_NexTest";
             // Order matters: the address is read only after enable_wlan, and disable_wlan runs

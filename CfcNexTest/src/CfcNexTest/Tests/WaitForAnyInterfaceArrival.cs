@@ -50,7 +50,7 @@ namespace CfcNexTest.Tests
 
             // This is only a starting value. Every path below assigns result, including the catch
             // blocks, so it is never returned as it stands.
-            int result = -7739998;
+            int result = (int)CfcNexTestErrorCodes.UnknownError;
 
             try
             {

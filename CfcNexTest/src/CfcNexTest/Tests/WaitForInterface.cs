@@ -33,7 +33,7 @@ namespace CfcNexTest.Tests
             string methodname = System.Reflection.MethodBase.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, methodname, "enter...", System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
 
-            int result = -7739998;
+            int result = (int)CfcNexTestErrorCodes.UnknownError;
             // This stays "unknown" if an exception occurs before the name lookup, so the catch
             // logs always have some text.
             string interfaceName = "unknown";

@@ -37,7 +37,7 @@ namespace CfcNexTest.Tests
                 // block, so DisconnectDiagPort is called with 0.
                 if (hPort == 0)
                 {
-                    testResult = -7739276;
+                    testResult = (int)CfcNexTestErrorCodes.FailConnectoToServer;
                     string errorMessage = string.Format("Fail to connect to diag comport");
                     BaseTest.Logger.LogMessage(BaseTest.LogGroup, TAG, errorMessage, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
                     parametricdata.ErrorMessage = errorMessage;
@@ -65,7 +65,7 @@ namespace CfcNexTest.Tests
                     {
                         // Early returns inside try still reach finally, so the port is always
                         // disconnected.
-                        return -7739236;
+                        return (int)CfcNexTestErrorCodes.NVErrorSyncNV;
                     }
                     else if (syncReqs == 0 || syncReqs == 5)
                     {
@@ -88,7 +88,7 @@ namespace CfcNexTest.Tests
                 parametricdata.ErrorMessage = ex.Message;
                 // Any exception from connecting or syncing becomes this single code, and the
                 // message is copied into the parametric data.
-                testResult = -7739264;
+                testResult = (int)CfcNexTestErrorCodes.FailEFS2Sync;
 
             }
             finally

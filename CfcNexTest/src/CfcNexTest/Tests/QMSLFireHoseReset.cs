@@ -36,7 +36,7 @@ namespace CfcNexTest.Tests {
                 // A zero handle means the port did not open. The test returns before any reset is
                 // sent, and the finally block still runs with the zero handle.
                 if (firehoseHandle == 0) {
-                    result = -7739272;
+                    result = (int)CfcNexTestErrorCodes.FailConnectoToFireHoseServer;
                     string errMsg = string.Format("Fail to connect to firehose comport");
                     Logger.LogMessage(LogGroup, strCurrentMethodName, errMsg, TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = errMsg;
@@ -57,7 +57,7 @@ namespace CfcNexTest.Tests {
                 // A value of 1 is the only success. Any other value still present when the window
                 // closes fails the test.
                 if (returnValue != 1) {
-                    result = -7739260;
+                    result = (int)CfcNexTestErrorCodes.FailFireHoseReset;
                     string errMsg = string.Format("Fail to send firehose reset");
                     Logger.LogMessage(LogGroup, strCurrentMethodName, errMsg, TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = errMsg;
@@ -75,7 +75,7 @@ namespace CfcNexTest.Tests {
                 parametricdata.ErrorMessage = ex.Message;
                 // An exception gets the same error code as a failed reset, so the two cannot be
                 // told apart by the code alone.
-                result = -7739260;
+                result = (int)CfcNexTestErrorCodes.FailFireHoseReset;
             }
             finally {
                 // This runs on every exit path, including the early returns.

@@ -36,7 +36,7 @@ namespace CfcNexTest.Tests {
             try {
                 DiagHandle = ConnectDiagPort(portNumber);
                 if (DiagHandle == 0) {
-                    result = -7739276;
+                    result = (int)CfcNexTestErrorCodes.FailConnectoToServer;
                     strMessage = string.Format("Fail to connect to diag comport");
                     Logger.LogMessage(LogGroup, strCurrentMethodName, strMessage, TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = strMessage;

@@ -41,7 +41,7 @@ namespace CfcNexTest.Tests {
             try {
                 DiagHandle = ConnectDiagPort(portNumber);
                 if (DiagHandle == 0) {
-                    result = -7739276;
+                    result = (int)CfcNexTestErrorCodes.FailConnectoToServer;
                     strMessage = string.Format("Fail to connect to diag comport");
                     Logger.LogMessage(LogGroup, strCurrentMethodName, strMessage, TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = strMessage;
@@ -62,7 +62,7 @@ namespace CfcNexTest.Tests {
                     strMessage = string.Format("value from business system for {0} is {1} is invalid", strTag, strSN);
                     Logger.LogMessage(LogGroup, strCurrentMethodName, strMessage, TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = strMessage;
-                    return -7739945;
+                    return (int)CfcNexTestErrorCodes.InvalidIMEI;
                 }
 
                 Logger.LogMessage(LogGroup, strCurrentMethodName, string.Format("value from business system for {0} is {1}", strTag, strSN), TraceEventType.Information, AddTimeToLogMessage);
@@ -78,7 +78,7 @@ namespace CfcNexTest.Tests {
                     strMessage = string.Format("value from business system for {0} is {1} is invalid", strTag, strSN);
                     Logger.LogMessage(LogGroup, strCurrentMethodName, strMessage, TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = strMessage;
-                    return -7739945;
+                    return (int)CfcNexTestErrorCodes.InvalidIMEI;
                 }
 
                 Logger.LogMessage(LogGroup, strCurrentMethodName, string.Format("value from business system for {0} is {1}", strTag, strSN), TraceEventType.Information, AddTimeToLogMessage);

@@ -170,7 +170,7 @@ namespace CfcNexTest.Tests
                     if (webData == null || !String.IsNullOrEmpty(errorMessage))
                     {
                         BaseTest.Logger.LogMessage(LogGroup, currentTestName, string.Format("collect evritra key data failed for reason : {0}", errorMessage), System.Diagnostics.TraceEventType.Error, BaseTest.AddTimeToLogMessage);
-                        returnStatus = -7739363;
+                        returnStatus = (int)CfcNexTestErrorCodes.ValidateIfaaTransactionFailed;
                         parametricdata.ErrorMessage = errorMessage;
                         return returnStatus;
                     }
@@ -185,7 +185,7 @@ namespace CfcNexTest.Tests
                         BaseTest.Logger.LogMessage(LogGroup, currentTestName, errorMessage, System.Diagnostics.TraceEventType.Error, BaseTest.AddTimeToLogMessage);
                         // Every mismatch below uses this same code, and the error message tells
                         // which field was different.
-                        returnStatus = -7739360;
+                        returnStatus = (int)CfcNexTestErrorCodes.PhoneEvritraDataDoesNotMatchBusinessSystemIfaaData;
                         parametricdata.ErrorMessage = errorMessage;
                         return returnStatus;
                     }
@@ -195,7 +195,7 @@ namespace CfcNexTest.Tests
                     {
                         errorMessage = string.Format("collect evritra key uid value {0} does not match phone  key uid value {1}", webPubKeyUid, evritra_pub_key_uid);
                         BaseTest.Logger.LogMessage(LogGroup, currentTestName, errorMessage, System.Diagnostics.TraceEventType.Error, BaseTest.AddTimeToLogMessage);
-                        returnStatus = -7739360;
+                        returnStatus = (int)CfcNexTestErrorCodes.PhoneEvritraDataDoesNotMatchBusinessSystemIfaaData;
                         parametricdata.ErrorMessage = errorMessage;
                         return returnStatus;
                     }
@@ -205,7 +205,7 @@ namespace CfcNexTest.Tests
                     {
                         errorMessage = string.Format("collect evritra key model value {0} does not match phone model value {1}", webModel, evritra_key_model);
                         BaseTest.Logger.LogMessage(LogGroup, currentTestName, errorMessage, System.Diagnostics.TraceEventType.Error, BaseTest.AddTimeToLogMessage);
-                        returnStatus = -7739360;
+                        returnStatus = (int)CfcNexTestErrorCodes.PhoneEvritraDataDoesNotMatchBusinessSystemIfaaData;
                         parametricdata.ErrorMessage = errorMessage;
                         return returnStatus;
                     }
@@ -215,7 +215,7 @@ namespace CfcNexTest.Tests
                     {
                         errorMessage = string.Format("collect evritra key brand name {0} does not match phone model value {1}", webBrandName, evritra_key_brand_name);
                         BaseTest.Logger.LogMessage(LogGroup, currentTestName, errorMessage, System.Diagnostics.TraceEventType.Error, BaseTest.AddTimeToLogMessage);
-                        returnStatus = -7739360;
+                        returnStatus = (int)CfcNexTestErrorCodes.PhoneEvritraDataDoesNotMatchBusinessSystemIfaaData;
                         parametricdata.ErrorMessage = errorMessage;
                         return returnStatus;
                     }
@@ -225,7 +225,7 @@ namespace CfcNexTest.Tests
                     {
                         errorMessage = string.Format("collect evritra key security level value {0} does not match phone model value {1}", webSecurityLevel, evritra_key_security_level);
                         BaseTest.Logger.LogMessage(LogGroup, currentTestName, errorMessage, System.Diagnostics.TraceEventType.Error, BaseTest.AddTimeToLogMessage);
-                        returnStatus = -7739360;
+                        returnStatus = (int)CfcNexTestErrorCodes.PhoneEvritraDataDoesNotMatchBusinessSystemIfaaData;
                         parametricdata.ErrorMessage = errorMessage;
                         return returnStatus;
                     }
@@ -300,7 +300,7 @@ namespace CfcNexTest.Tests
                     string var_errorMessage = string.Format("EVRITRA_KEY_PRODUCT_MODEL VERSION field is mandatory", Array.Empty<object>());
                     parametricdata.ErrorMessage = var_errorMessage;
                     BaseTest.Logger.LogMessage(LogGroup, currentTestName, var_errorMessage, System.Diagnostics.TraceEventType.Error, BaseTest.AddTimeToLogMessage);
-                    returnStatus = -7739358;
+                    returnStatus = (int)CfcNexTestErrorCodes.DownloadSetIsMissingCategoryColumnEVRITRA_KEY_PRODUCT_MODEL;
                     return returnStatus;
                 }
                 // fetch input parameter
@@ -313,7 +313,7 @@ namespace CfcNexTest.Tests
                     BaseTest.Logger.LogMessage(LogGroup, currentTestName, errorMessage, System.Diagnostics.TraceEventType.Error, BaseTest.AddTimeToLogMessage);
 
                     //Also add the error string for local used.
-                    returnStatus = -7739253;
+                    returnStatus = (int)CfcNexTestErrorCodes.ProgramEvritraPubKeyTestFailed;
                     parametricdata.ErrorMessage = errorMessage;
                     return returnStatus;                 
                 }
@@ -324,7 +324,7 @@ namespace CfcNexTest.Tests
                 // DisconnectDiagPort with 0.
                 if (diagPort == 0)
                 {
-                    returnStatus = -7739276;
+                    returnStatus = (int)CfcNexTestErrorCodes.FailConnectoToServer;
                     string errorMessage = string.Format("Fail to connect to diag comport", Array.Empty<object>());
                     BaseTest.Logger.LogMessage(LogGroup, currentTestName, errorMessage, System.Diagnostics.TraceEventType.Error, BaseTest.AddTimeToLogMessage);
                     parametricdata.ErrorMessage = errorMessage;
@@ -478,7 +478,7 @@ namespace CfcNexTest.Tests
                     BaseTest.Logger.LogMessage(LogGroup, currentTestName, errorMessage, System.Diagnostics.TraceEventType.Error, BaseTest.AddTimeToLogMessage);
                     // The code read from the phone is logged above and then replaced with a fixed
                     // test error code.
-                    returnStatus = -7739253;
+                    returnStatus = (int)CfcNexTestErrorCodes.ProgramEvritraPubKeyTestFailed;
                     parametricdata.ErrorMessage = errorMessage;
                     return returnStatus;
                 }

@@ -37,7 +37,7 @@ namespace CfcNexTest.Tests {
             try {
                 DiagHandle = ConnectDiagPort(portNumber);
                 if (DiagHandle == 0) {
-                    result = -7739276;
+                    result = (int)CfcNexTestErrorCodes.FailConnectoToServer;
                     strMessage = string.Format("Fail to connect to diag comport");
                     Logger.LogMessage(LogGroup, strCurrentMethodName, strMessage, TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = strMessage;
@@ -55,7 +55,7 @@ namespace CfcNexTest.Tests {
                     strMessage = string.Format("value from business system for {0} is {1} is invalid", strTag, strGSN);
                     Logger.LogMessage(LogGroup, strCurrentMethodName, strMessage, TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = strMessage;
-                    return -7739379;
+                    return (int)CfcNexTestErrorCodes.InvalidGSN;
                 }
 
                 // The TrackId already on the phone is read back so that writing the shared NV item

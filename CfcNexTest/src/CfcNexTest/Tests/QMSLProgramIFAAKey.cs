@@ -54,7 +54,7 @@ namespace CfcNexTest.Tests
                 hPort = ConnectDiagPort(portNumber);
                 if (hPort == 0)
                 {
-                    testResult = -7739276;
+                    testResult = (int)CfcNexTestErrorCodes.FailConnectoToServer;
                     string errorMessage = string.Format("Fail to connect to diag comport");
                     BaseTest.Logger.LogMessage(LogGroup, TAG, errorMessage, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
                     parametricdata.ErrorMessage = errorMessage;

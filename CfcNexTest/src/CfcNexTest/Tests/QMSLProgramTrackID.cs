@@ -86,7 +86,7 @@ namespace CfcNexTest.Tests
                 Logger.LogMessage(LogGroup, methodName, logMessage, TraceEventType.Error, AddTimeToLogMessage);
                 parametricdata.ErrorMessage = e.Message;
                 // Any exception, including one from a null scanned ID, ends with this code.
-                ret = -7739267;
+                ret = (int)CfcNexTestErrorCodes.FailWriteTrackID;
             }
             finally
             {

@@ -44,7 +44,7 @@ namespace CfcNexTest.Tests
                 // Argument 2 selects the restart action. A zero return means the request failed.
                 if (QMSL.QLIB_DIAG_CONTROL_F(diag_port, 2) == 0)
                 {
-                    ret = -7739261;
+                    ret = (int)CfcNexTestErrorCodes.FailToRestartUnit;
                     string errMsg = string.Format("Fail to restart unit");
                     Logger.LogMessage(LogGroup, methodName, errMsg, TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = errMsg;
@@ -60,7 +60,7 @@ namespace CfcNexTest.Tests
                 parametricdata.ErrorMessage = e.Message;
                 // An exception gives the same code as a failed restart request, so the log is the
                 // only way to tell the two apart.
-                ret = -7739261;
+                ret = (int)CfcNexTestErrorCodes.FailToRestartUnit;
             }
             finally
             {

@@ -95,7 +95,7 @@ namespace CfcNexTest.Tests
                 // as success.
                 if (QMSL.QLIB_ChangeFTM_BootMode(diag_port, mode,reset) == 0)
                 {
-                    ret = -7739262;
+                    ret = (int)CfcNexTestErrorCodes.FailToSetBootMode;
                     string errMsg = string.Format("Failed to set boot mode");
                     Logger.LogMessage(LogGroup, methodName, errMsg, TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = errMsg;
@@ -110,7 +110,7 @@ namespace CfcNexTest.Tests
                 parametricdata.ErrorMessage = e.Message;
                 // An exception returns the same code as a failed mode change, not the general
                 // SystemException code.
-                ret = -7739262;
+                ret = (int)CfcNexTestErrorCodes.FailToSetBootMode;
             }
             finally
             {

@@ -42,7 +42,7 @@ namespace CfcNexTest.Tests {
                 DiagHandle = ConnectDiagPort(portNumber);
                 if (DiagHandle == 0) {
 
-                    result = -7739276;
+                    result = (int)CfcNexTestErrorCodes.FailConnectoToServer;
                     strMessage = string.Format("Fail to connect to diag comport");
                     Logger.LogMessage(LogGroup, strCurrentMethodName, strMessage, TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = strMessage;
@@ -79,7 +79,7 @@ namespace CfcNexTest.Tests {
                 uint timeout = 20000; //milliseconds
                 returnValue = QLIB_SendSync(DiagHandle, txLength, SendBuffer, ref rxLength, RecvBuffer, timeout);
                 if (returnValue == 0) {
-                    result = -7739241;
+                    result = (int)CfcNexTestErrorCodes.FailSendSync;
                     strMessage = string.Format("Fail to send sync command to get software version");
                     Logger.LogMessage(LogGroup, strCurrentMethodName, strMessage, TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = strMessage;
@@ -92,7 +92,7 @@ namespace CfcNexTest.Tests {
                     strMessage = string.Format("SendSync command returned empty");
                     Logger.LogMessage(LogGroup, strCurrentMethodName, strMessage, TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = strMessage;
-                    result = -7739894;
+                    result = (int)CfcNexTestErrorCodes.ReadSWVersionFailed;
                     return result;
                 }
 
@@ -122,7 +122,7 @@ namespace CfcNexTest.Tests {
                 if (!swVersionFromPhone.Equals(isEntered, StringComparison.OrdinalIgnoreCase)) {
                     strMessage = string.Format("business system firmware value <{0}> does not match phone value <{1}>", isEntered, swVersionFromPhone);
                     Logger.LogMessage(LogGroup, strCurrentMethodName, strMessage, TraceEventType.Error, AddTimeToLogMessage);
-                    result = -7739980;
+                    result = (int)CfcNexTestErrorCodes.FirmwareMismatch;
                     parametricdata.ErrorMessage = strMessage;
                     return result;
                 }

@@ -94,7 +94,7 @@ namespace CfcNexTest.Tests
                 {
                     var traceMessage = string.Format("business system fsg version value <{0}> does not match phone value <{1}>", downloadSetVal, phoneFsgValue);
                     Logger.LogMessage(LogGroup, currentMethodName, traceMessage, TraceEventType.Error, AddTimeToLogMessage);
-                    retVal = -7739700;
+                    retVal = (int)CfcNexTestErrorCodes.FsgVersionMismatch;
                     parametricdata.ErrorMessage = traceMessage;
                     return retVal;
                 }

@@ -54,7 +54,7 @@ namespace CfcNexTest.Tests
 
                 if (samsungIO.openCOM(sPortid) < 0)
                 {
-                    ret = -7739276;
+                    ret = (int)CfcNexTestErrorCodes.FailConnectoToServer;
                     string err = string.Format("Fail to connect to {0}(Modem comport)", samCom);
                     BaseTest.Logger.LogMessage(BaseTest.LogGroup, methodName, err, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
                     parametricdata.ErrorMessage = err;

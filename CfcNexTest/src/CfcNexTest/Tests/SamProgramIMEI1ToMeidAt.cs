@@ -70,7 +70,7 @@ namespace CfcNexTest.Tests
                     string err = string.Format("value from business system for {0} is {1} is invalid", fieldname, valueFromBiz);
                     BaseTest.Logger.LogMessage(BaseTest.LogGroup, methodName, err, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
                     parametricdata.ErrorMessage = err;
-                    return -7739945;
+                    return (int)CfcNexTestErrorCodes.InvalidIMEI;
                 }
 
                 BaseTest.Logger.LogMessage(BaseTest.LogGroup, methodName, string.Format("value from business system for {0} is {1}", fieldname, valueFromBiz), TraceEventType.Information, BaseTest.AddTimeToLogMessage);

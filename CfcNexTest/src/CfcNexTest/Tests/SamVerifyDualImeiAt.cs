@@ -73,7 +73,7 @@ namespace CfcNexTest.Tests
                     string err = string.Format("value from business system for {0} is {1} is invalid", fieldname, valueFromBiz);
                     BaseTest.Logger.LogMessage(BaseTest.LogGroup, methodName, err, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
                     parametricdata.ErrorMessage = err;
-                    return -7739945;
+                    return (int)CfcNexTestErrorCodes.InvalidIMEI;
                 }
 
                 BaseTest.Logger.LogMessage(BaseTest.LogGroup, methodName, string.Format("value from business system for {0} is {1}", fieldname, valueFromBiz), TraceEventType.Information, BaseTest.AddTimeToLogMessage);
@@ -93,7 +93,7 @@ namespace CfcNexTest.Tests
                     string err = string.Format("value from business system for {0} is {1} is invalid", fieldname, valueFromBiz);
                     BaseTest.Logger.LogMessage(BaseTest.LogGroup, methodName, err, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
                     parametricdata.ErrorMessage = err;
-                    return -7739945;
+                    return (int)CfcNexTestErrorCodes.InvalidIMEI;
                 }
 
                 BaseTest.Logger.LogMessage(BaseTest.LogGroup, methodName, string.Format("value from business system for {0} is {1}", fieldname, valueFromBiz), TraceEventType.Information, BaseTest.AddTimeToLogMessage);
@@ -124,7 +124,7 @@ namespace CfcNexTest.Tests
                     {
                         string err = string.Format("business system IMEI1 value {0} does not match phone value {1} or imei1 is default value", valueFromBiz, valueFromPhone1);
                         BaseTest.Logger.LogMessage(BaseTest.LogGroup, methodName, err, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
-                        ret = -7739946;
+                        ret = (int)CfcNexTestErrorCodes.IMEIMismatch;
                         parametricdata.ErrorMessage = err;
                         return ret;
                     }
@@ -160,7 +160,7 @@ namespace CfcNexTest.Tests
                     {
                         string err = string.Format("business system IMEI2 value {0} does not match phone value {1} or imei2 is default value", valueFromBiz, valueFromPhone2);
                         BaseTest.Logger.LogMessage(BaseTest.LogGroup, methodName, err, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
-                        ret = -7739946;
+                        ret = (int)CfcNexTestErrorCodes.IMEIMismatch;
                         parametricdata.ErrorMessage = err;
                         return ret;
                     }

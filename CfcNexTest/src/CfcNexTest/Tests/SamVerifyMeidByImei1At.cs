@@ -64,7 +64,7 @@ namespace CfcNexTest.Tests
                     string err = string.Format("value from business system for {0} is {1} is invalid", fieldname, valueFromBiz);
                     BaseTest.Logger.LogMessage(BaseTest.LogGroup, methodName, err, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
                     parametricdata.ErrorMessage = err;
-                    return -7739945;
+                    return (int)CfcNexTestErrorCodes.InvalidIMEI;
                 }
 
                 BaseTest.Logger.LogMessage(BaseTest.LogGroup, methodName, string.Format("value from business system for {0} is {1}", fieldname, valueFromBiz), TraceEventType.Information, BaseTest.AddTimeToLogMessage);
@@ -91,7 +91,7 @@ namespace CfcNexTest.Tests
                     {
                         string err = string.Format("business system MEID value {0} does not match phone value {1} or meid is default value", valueFromBiz, valueFromPhone);
                         BaseTest.Logger.LogMessage(BaseTest.LogGroup, methodName, err, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
-                        ret = -7739950;
+                        ret = (int)CfcNexTestErrorCodes.MEIDMismatch;
                         parametricdata.ErrorMessage = err;
                         return ret;
                     }

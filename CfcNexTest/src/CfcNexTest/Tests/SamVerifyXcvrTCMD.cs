@@ -96,7 +96,7 @@ namespace CfcNexTest.Tests
                 else
                 {
                     Logger.LogMessage(LogGroup, currentMethod, string.Format("Reading of factory info failed with return code {0}", retCode), System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
-                    retCode = -7739932;
+                    retCode = (int)CfcNexTestErrorCodes.ReadXcvrFailed;
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), retCode); 
                 }
             }

@@ -37,7 +37,7 @@ namespace CfcNexTest.Tests {
                     // A connect failure on any try ends the test at once with the connect error.
                     // Earlier failed switch attempts do not count toward this.
                     if (DiagHandle == 0) {
-                        result = -7739276;
+                        result = (int)CfcNexTestErrorCodes.FailConnectoToServer;
                         string errMsg = string.Format("Fail to connect to diag comport");
                         Logger.LogMessage(LogGroup, strCurrentMethodName, errMsg, TraceEventType.Error, AddTimeToLogMessage);
                         parametricdata.ErrorMessage = errMsg;
@@ -50,7 +50,7 @@ namespace CfcNexTest.Tests {
                     // spends about 15 seconds sleeping.
                     if (ReturnValue == 0) {
                         DisconnectDiagPort(DiagHandle);
-                        result = -7739269;
+                        result = (int)CfcNexTestErrorCodes.FailSwitchToFTM;
                         RetryCount++;
                         System.Threading.Thread.Sleep(5000);
                     }
@@ -77,7 +77,7 @@ namespace CfcNexTest.Tests {
                 Logger.LogMessage(LogGroup, strCurrentMethodName, strErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
 
                 parametricdata.ErrorMessage = ex.Message;
-                result = -7739269;
+                result = (int)CfcNexTestErrorCodes.FailSwitchToFTM;
             }
             finally {
                 // On the failure path the last handle was already disconnected inside the loop, so

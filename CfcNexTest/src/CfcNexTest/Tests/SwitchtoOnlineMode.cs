@@ -31,7 +31,7 @@ namespace CfcNexTest.Tests {
             try {
                 DiagHandle = ConnectDiagPort(portNumber);
                 if (DiagHandle == 0) {
-                    result = -7739276;
+                    result = (int)CfcNexTestErrorCodes.FailConnectoToServer;
                     string errMsg = string.Format("Fail to connect to diag comport");
                     Logger.LogMessage(LogGroup, strCurrentMethodName, errMsg, TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = errMsg;
@@ -41,7 +41,7 @@ namespace CfcNexTest.Tests {
                 // A zero from the control call means the switch failed. The port is still closed
                 // in the finally block.
                 if (QLIB_DIAG_CONTROL_F(DiagHandle, 4) == 0) {
-                    result = -7739268;
+                    result = (int)CfcNexTestErrorCodes.FailSwitchToONLINE;
                     string errMsg = string.Format("Fail to switch phone to Online Mode");
                     Logger.LogMessage(LogGroup, strCurrentMethodName, errMsg, TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = errMsg;
@@ -58,7 +58,7 @@ namespace CfcNexTest.Tests {
 
                 parametricdata.ErrorMessage = ex.Message;
                 // An exception gets the same code as a failed switch.
-                result = -7739268;
+                result = (int)CfcNexTestErrorCodes.FailSwitchToONLINE;
             }
             finally {
                 DisconnectDiagPort(DiagHandle);

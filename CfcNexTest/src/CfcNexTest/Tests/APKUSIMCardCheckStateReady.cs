@@ -126,7 +126,7 @@ namespace CfcNexTest.Tests
                 if (!int.TryParse(SimExpectedRaw, out SimExpectedCardcount))
                 {
                     //download set is not number
-                    status = -7739722;
+                    status = (int)CfcNexTestErrorCodes.DownloadsetParameter_NUMBER_OF_USIM_CARDS_isNotANumber;
 
                     Logger.LogMessage(LogGroup, methodname,
                         String.Format("Number of sim cards required is not a number  status= {0}", status),
@@ -145,7 +145,7 @@ namespace CfcNexTest.Tests
                 if ((d == null) || (d.NetworkConfiguration == null))
                 {
                     //failed to get network configuration
-                    status = -7739652;
+                    status = (int)CfcNexTestErrorCodes.NoNetworkInterfaceFound;
 
                     if (d == null)
                     {
@@ -250,14 +250,14 @@ namespace CfcNexTest.Tests
                             {
                                 // An absent card against an expected count of 1 does not break the
                                 // loop, so it is re-queried until the retries run out.
-                                status = -7739763;
+                                status = (int)CfcNexTestErrorCodes.SIMcardNumberRequiredDoesNotMatchSimCardNumberinPhone;
                             }
                         }
                         else
                         {
                             // Any other state, such as unknown without the flag, is recorded as -1
                             // cards so it can never equal an expected count of 0 or 1.
-                            status = -7739624;
+                            status = (int)CfcNexTestErrorCodes.SimCardNotReady;
                             SimActualCardcount = -1;
                         }
                     }
@@ -325,7 +325,7 @@ namespace CfcNexTest.Tests
                         simstate,
                         SimExpectedCardcount,
                         SimActualCardcount);
-                    status = -7739763;
+                    status = (int)CfcNexTestErrorCodes.SIMcardNumberRequiredDoesNotMatchSimCardNumberinPhone;
                     return status;
                 }
 
@@ -336,7 +336,7 @@ namespace CfcNexTest.Tests
             {
                 //bad command or command was aborted due to PO activity request
                 parametricdata.ErrorMessage = exception.Message;
-                status = -7739631;
+                status = (int)CfcNexTestErrorCodes.USIMCardDetectionFailed;
 
                 string message = string.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}",
                     exception.ErrorCode, exception.Message, exception.StackTrace);

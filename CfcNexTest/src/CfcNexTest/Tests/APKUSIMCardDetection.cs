@@ -159,7 +159,7 @@ namespace CfcNexTest.Tests
                 if (!int.TryParse(SimExpectedRaw, out SimExpectedCardcount))
                 {
                     //download set is not number
-                    status = -7739722;
+                    status = (int)CfcNexTestErrorCodes.DownloadsetParameter_NUMBER_OF_USIM_CARDS_isNotANumber;
 
                     Logger.LogMessage(LogGroup, methodname,
                         String.Format("Number of sim cards required is not a number  status= {0}", status),
@@ -209,7 +209,7 @@ namespace CfcNexTest.Tests
                 if ((d == null) || (d.NetworkConfiguration == null))
                 {
                     //failed to get network configuration
-                    status = -7739652;
+                    status = (int)CfcNexTestErrorCodes.NoNetworkInterfaceFound;
 
                     if (d == null)
                     {
@@ -327,12 +327,12 @@ namespace CfcNexTest.Tests
                             }
                             else
                             {
-                                status = -7739763;
+                                status = (int)CfcNexTestErrorCodes.SIMcardNumberRequiredDoesNotMatchSimCardNumberinPhone;
                             }
                         }
                         else
                         {
-                            status = -7739624;
+                            status = (int)CfcNexTestErrorCodes.SimCardNotReady;
                             SimActualCardcount = -1;
                         }
                     }
@@ -350,7 +350,7 @@ namespace CfcNexTest.Tests
                             simid,
                             simstate,
                             simoperator);
-                        status = -7739621;
+                        status = (int)CfcNexTestErrorCodes.SimOperatorIsNull;
                     }
                     else if ((ExpectOperator != null) && !ExpectOperator.Contains(simoperator))
                     {
@@ -358,7 +358,7 @@ namespace CfcNexTest.Tests
                         string message = string.Format("Sim Card operator is {0} does not match Expected Sim Operator(s) {1}", simoperator, ExpectedSimOperators);
                         Logger.LogMessage(LogGroup, methodname, message, TraceEventType.Error, AddTimeToLogMessage);
                         parametricdata.ErrorMessage = message;
-                        status = -7739507;
+                        status = (int)CfcNexTestErrorCodes.SimOperatorMisMatch;
                     }
                     else if (string.IsNullOrEmpty(simoperatorname) && !IgnoreExpectedSimOperatorNameBeingEmpty)
                     {
@@ -376,7 +376,7 @@ namespace CfcNexTest.Tests
                             simstate,
                             simoperator,
                             simoperatorname);
-                        status = -7739620;
+                        status = (int)CfcNexTestErrorCodes.SimOperatorNameIsNull;
                     }
                     else if ((ExpectName != null) && !ExpectName.Contains(simoperatorname.ToLower()))
                     {
@@ -385,7 +385,7 @@ namespace CfcNexTest.Tests
                         string message = string.Format("Sim Card operator name is {0} does not match Expected Sim Operator Name(s) {1}", simoperatorname, ExpectedSimOperatorName);
                         Logger.LogMessage(LogGroup, methodname, message, TraceEventType.Error, AddTimeToLogMessage);
                         parametricdata.ErrorMessage = message;
-                        status = -7739537;
+                        status = (int)CfcNexTestErrorCodes.SimOperatorNameMisMatch;
                     }
                     else if (string.IsNullOrEmpty(simcountry))
                     {
@@ -424,7 +424,7 @@ namespace CfcNexTest.Tests
                             simoperator,
                             simoperatorname,
                             simcountry);
-                        status = -7739623;
+                        status = (int)CfcNexTestErrorCodes.SimSerialNumberIsNullorZero;
                     }
                     else if (ExpectedSimLength != simid.Length)
                     {
@@ -434,7 +434,7 @@ namespace CfcNexTest.Tests
                             string.Format("Sim length is {0} and expected to be {1}", simid.Length, ExpectedSimLength),
                             TraceEventType.Error, AddTimeToLogMessage);
 
-                        status = -7739704;
+                        status = (int)CfcNexTestErrorCodes.InvalidSimLength;
                         parametricdata.ErrorMessage = string.Format("Sim length is {0} and expected to be {1}", simid.Length, ExpectedSimLength);
                     }
                     else
@@ -523,7 +523,7 @@ namespace CfcNexTest.Tests
 
                             parametricdata.ErrorMessage = exception.Message;
 
-                            status = -7739513;
+                            status = (int)CfcNexTestErrorCodes.ApkStopActivityTimeout;
                             return status;
                         }
                     }
@@ -567,7 +567,7 @@ namespace CfcNexTest.Tests
                         simcountry,
                         SimExpectedCardcount,
                         SimActualCardcount);
-                    status = -7739763;
+                    status = (int)CfcNexTestErrorCodes.SIMcardNumberRequiredDoesNotMatchSimCardNumberinPhone;
                     return status;
                 }
 
@@ -578,7 +578,7 @@ namespace CfcNexTest.Tests
             {
                 //bad command or command was aborted due to PO activity request
                 parametricdata.ErrorMessage = exception.Message;
-                status = -7739631;
+                status = (int)CfcNexTestErrorCodes.USIMCardDetectionFailed;
 
                 string message = string.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}",
                     exception.ErrorCode, exception.Message, exception.StackTrace);

@@ -64,14 +64,14 @@ namespace CfcNexTest.Tests
             Logger.LogMessage(LogGroup, methodname, "enter...", TraceEventType.Information, AddTimeToLogMessage);
             // This sentinel is nonzero, so any exit path that leaves it unchanged counts as a
             // failure.
-            int ret = -7739742;
+            int ret = (int)CfcNexTestErrorCodes.AuxEngineReadyFtmFailed;
             string response;
             QualcommCommands.QualcommRawCommand rc = new QualcommCommands.QualcommRawCommand();
 
             try
             {
                 //build the test command
-                ret = -7739742;
+                ret = (int)CfcNexTestErrorCodes.AuxEngineReadyFtmFailed;
                 string formatCommand = "4B0B0080418000";
                 ret = rc.Execute(formatCommand, portNumber, SetProductAttributes.FtmInterfaceType, BaseTest.WriteTimeOutInMilliseconds, BaseTest.ReadTimeOutInMilliseconds);
                 if (ret != 0)
@@ -119,7 +119,7 @@ namespace CfcNexTest.Tests
         {
             string methodname = MethodBase.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, methodname, "enter...", TraceEventType.Information, AddTimeToLogMessage);
-            int ret = -7739742;
+            int ret = (int)CfcNexTestErrorCodes.AuxEngineReadyFtmFailed;
 
             try
             {

@@ -63,7 +63,7 @@ namespace CfcNexTest.Tests
             Logger.LogMessage(LogGroup, methodname, "enter...", TraceEventType.Information, AddTimeToLogMessage);
             // This nonzero sentinel keeps any path that does not set a result from reading as
             // success.
-            int ret = -7739742;
+            int ret = (int)CfcNexTestErrorCodes.AuxEngineReadyFtmFailed;
             testcommandclass rtc = new testcommandclass();
             
             try
@@ -110,7 +110,7 @@ namespace CfcNexTest.Tests
         {
             string methodname = MethodBase.GetCurrentMethod().Name;
             Logger.LogMessage(LogGroup, methodname, "enter...", TraceEventType.Information, AddTimeToLogMessage);
-            int ret = -7739742;
+            int ret = (int)CfcNexTestErrorCodes.AuxEngineReadyFtmFailed;
 
             try
             {

@@ -80,7 +80,7 @@ namespace CfcNexTest.Tests
                 // A literal code rather than a CfcNexTestErrorCodes member, so a command failure
                 // here reports a different value than the TestCommandException code the other
                 // steps use.
-                testresult = -7739529;
+                testresult = (int)CfcNexTestErrorCodes.CaliberateAudioFailed;
 
                 string szLog = $@"TestCommandException ErrorCode {e.ErrorCode}, Message {e.Message}, Stack Trace {e.StackTrace}";
                 Logger.LogMessage(LogGroup, functionname, szLog, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);

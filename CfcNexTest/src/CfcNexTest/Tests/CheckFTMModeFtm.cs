@@ -64,7 +64,7 @@ namespace CfcNexTest.Tests
                 if (ret != 0)
                 {
                     Logger.LogMessage(LogGroup, currentfunction, string.Format("ftm test command return fail code {0}", ret), TraceEventType.Error, AddTimeToLogMessage);
-                    ret = -7739367;
+                    ret = (int)CfcNexTestErrorCodes.CheckFTMModeFailed;
                     // Enum.GetName returns null when the code has no named member in
                     // CfcNexTestErrorCodes, so ErrorMessage can end up null.
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), ret);
@@ -82,7 +82,7 @@ namespace CfcNexTest.Tests
                     if (ret != 0)
                     {
                         Logger.LogMessage(LogGroup, currentfunction, string.Format("ftm test command return fail code {0}", ret), TraceEventType.Error, AddTimeToLogMessage);
-                        ret = -7739367;
+                        ret = (int)CfcNexTestErrorCodes.CheckFTMModeFailed;
                         parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), ret);
                         return ret;
                     }
@@ -98,13 +98,13 @@ namespace CfcNexTest.Tests
 
                 // This is reached only when the timeout expires without the status ever reading
                 // "01".
-                ret = -7739367;
+                ret = (int)CfcNexTestErrorCodes.CheckFTMModeFailed;
                 parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), ret);
             }
             catch (TestCommandException ex)
             {
                 parametricdata.ErrorMessage = ex.Message;
-                ret = -7739367;
+                ret = (int)CfcNexTestErrorCodes.CheckFTMModeFailed;
                 string testExceptionMessage = string.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", ex.ErrorCode, ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, currentfunction, testExceptionMessage, TraceEventType.Error, AddTimeToLogMessage);
             }
@@ -166,7 +166,7 @@ namespace CfcNexTest.Tests
             catch (TestCommandException ex)
             {
                 parametricdata.ErrorMessage = ex.Message;
-                ret = -7739367;
+                ret = (int)CfcNexTestErrorCodes.CheckFTMModeFailed;
                 string testExceptionMessage = string.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", ex.ErrorCode, ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, currentfunction, testExceptionMessage, TraceEventType.Error, AddTimeToLogMessage);
             }
@@ -241,7 +241,7 @@ namespace CfcNexTest.Tests
                 if (ret != 0)
                 {
                     Logger.LogMessage(LogGroup, currentfunction, string.Format("ftm test command return fail code {0}", ret), TraceEventType.Error, AddTimeToLogMessage);
-                    ret = -7739820;
+                    ret = (int)CfcNexTestErrorCodes.ChangeToFactoryTestFailed;
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), ret);
                 }
                 return ret;
@@ -249,7 +249,7 @@ namespace CfcNexTest.Tests
             catch (TestCommandException ex)
             {
                 parametricdata.ErrorMessage = ex.Message;
-                ret = -7739820;
+                ret = (int)CfcNexTestErrorCodes.ChangeToFactoryTestFailed;
                 string testExceptionMessage = string.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", ex.ErrorCode, ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, currentfunction, testExceptionMessage, TraceEventType.Error, AddTimeToLogMessage);
             }
@@ -314,7 +314,7 @@ namespace CfcNexTest.Tests
                 if (ret != 0)
                 {
                     Logger.LogMessage(LogGroup, currentfunction, string.Format("ftm test command return fail code {0}", ret), TraceEventType.Error, AddTimeToLogMessage);
-                    ret = -7739821;
+                    ret = (int)CfcNexTestErrorCodes.SetRcProcessorErrorsFailed;
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), ret);
                 }
                 return ret;
@@ -322,7 +322,7 @@ namespace CfcNexTest.Tests
             catch (TestCommandException ex)
             {
                 parametricdata.ErrorMessage = ex.Message;
-                ret = -7739821;
+                ret = (int)CfcNexTestErrorCodes.SetRcProcessorErrorsFailed;
                 string testExceptionMessage = string.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", ex.ErrorCode, ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, currentfunction, testExceptionMessage, TraceEventType.Error, AddTimeToLogMessage);
             }
@@ -385,7 +385,7 @@ namespace CfcNexTest.Tests
                 if (ret != 0)
                 {
                     Logger.LogMessage(LogGroup, currentfunction, string.Format("ftm test command return fail code {0}", ret), TraceEventType.Error, AddTimeToLogMessage);
-                    ret = -7739823;
+                    ret = (int)CfcNexTestErrorCodes.SetWcdmaHdetOffFailed;
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), ret);
                 }
                 return ret;
@@ -393,7 +393,7 @@ namespace CfcNexTest.Tests
             catch (TestCommandException ex)
             {
                 parametricdata.ErrorMessage = ex.Message;
-                ret = -7739823;
+                ret = (int)CfcNexTestErrorCodes.SetWcdmaHdetOffFailed;
                 string testExceptionMessage = string.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", ex.ErrorCode, ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, currentfunction, testExceptionMessage, TraceEventType.Error, AddTimeToLogMessage);
             }
@@ -465,7 +465,7 @@ namespace CfcNexTest.Tests
             catch (TestCommandException ex)
             {
                 parametricdata.ErrorMessage = ex.Message;
-                ret = -7739822;
+                ret = (int)CfcNexTestErrorCodes.QComEfsSyncFailed;
                 string testExceptionMessage = string.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", ex.ErrorCode, ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, currentfunction, testExceptionMessage, TraceEventType.Error, AddTimeToLogMessage);
             }

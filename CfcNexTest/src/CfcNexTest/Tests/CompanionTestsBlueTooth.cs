@@ -79,14 +79,14 @@ namespace CfcNexTest.Tests
                     // Each stage returns its own fixed failure code, so the log shows which step
                     // failed: firmware start, HCI mode, first message, second message, reply
                     // length or blank address.
-                    ret = -7739892;
+                    ret = (int)CfcNexTestErrorCodes.DownloadBluetoothTestFirmwareFailed;
                     return ret;
                 }
                 btCommand_hci.Build();
                 ret = btCommand_hci.Execute(portNumber, PnPDeviceManagement.InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
                 if (ret != (int)CfcNexTestErrorCodes.NoError)
                 {
-                    ret = -7739891;
+                    ret = (int)CfcNexTestErrorCodes.PutBluetoothStackInTestModeFailed;
                     return ret;
                 }
 
@@ -96,7 +96,7 @@ namespace CfcNexTest.Tests
                 ret = btCommand_hci_Message1.Execute(portNumber, PnPDeviceManagement.InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
                 if (ret != (int)CfcNexTestErrorCodes.NoError)
                 {
-                    ret = -7739889;
+                    ret = (int)CfcNexTestErrorCodes.BluetoothHCIReadCommandFailed;
                     return ret;
                 }
 
@@ -104,7 +104,7 @@ namespace CfcNexTest.Tests
                 ret = btCommand_hci_Message2.Execute(portNumber, PnPDeviceManagement.InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
                 if (ret != (int)CfcNexTestErrorCodes.NoError)
                 {
-                    ret = -7739890;
+                    ret = (int)CfcNexTestErrorCodes.ReadBluetoothAddressInHCIModeFailed;
                     return ret;
                 }
 
@@ -114,7 +114,7 @@ namespace CfcNexTest.Tests
                 // shorter reply.
                 if (btCommand_hci_Message2.GetTestCommandDataStringHex().Length != 26) //Validating the correct response length for reading MAC
                 {
-                    ret = -7739888;
+                    ret = (int)CfcNexTestErrorCodes.ReadBluetoothAddressLengthInvalid;
                     return ret;
                 }
 
@@ -136,7 +136,7 @@ namespace CfcNexTest.Tests
                 // lowercase hex from the device still matches.
                 if (BluetoothAddress.Equals("FFFFFFFFFFFF") || BluetoothAddress.Equals("000000000000"))
                 {
-                    ret = -7739887;
+                    ret = (int)CfcNexTestErrorCodes.PreProgrammedBluetoothAddressIsDefaultValue;
                     return ret;
                 }
 
@@ -236,7 +236,7 @@ namespace CfcNexTest.Tests
                 ret = btCommand.Execute(portNumber, PnPDeviceManagement.InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
                 if (ret != (int)CfcNexTestErrorCodes.NoError)
                 {
-                    ret = -7739892;
+                    ret = (int)CfcNexTestErrorCodes.DownloadBluetoothTestFirmwareFailed;
                     return ret;
                 }
 
@@ -260,7 +260,7 @@ namespace CfcNexTest.Tests
                 if (BluetoothAddress.Equals("FFFFFFFFFFFF") || BluetoothAddress.Equals("000000000000"))
                 {
 
-                    ret = -7739887;
+                    ret = (int)CfcNexTestErrorCodes.PreProgrammedBluetoothAddressIsDefaultValue;
                     return ret;
                 }
 
@@ -362,7 +362,7 @@ namespace CfcNexTest.Tests
                 ret = testcommand.Execute(portNumber, PnPDeviceManagement.InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK, WriteTimeOutInMilliseconds, ReadTimeOutInMilliseconds);
                 if (ret != (int)CfcNexTestErrorCodes.NoError)
                 {
-                    ret = -7739713;
+                    ret = (int)CfcNexTestErrorCodes.WriteBluetoothMacAddressFailed;
                     return ret;
                 }
 

@@ -155,7 +155,7 @@ namespace CfcNexTest.Tests
                     Logger.LogMessage(CsrFlash.LogGroup, methodName, string.Format("order info is missing or count is 0"), TraceEventType.Error, AddTimeToLogMessage);
 
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), CfcNexTestErrorCodes.OrderInfoIsMissing);
-                    return -7739973;
+                    return (int)CfcNexTestErrorCodes.OrderInfoIsMissing;
                 }
 
                 string flashFileName = string.Empty;
@@ -165,7 +165,7 @@ namespace CfcNexTest.Tests
                     Logger.LogMessage(CsrFlash.LogGroup, methodName, string.Format("order info is missing FLASHFILE_NAME field"), TraceEventType.Error, AddTimeToLogMessage);
 
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), CfcNexTestErrorCodes.OrderInfoFlashFileNameFieldMissing);
-                    return -7739979;
+                    return (int)CfcNexTestErrorCodes.OrderInfoFlashFileNameFieldMissing;
                 }
 
                 string flashFilePath = string.Empty;
@@ -198,7 +198,7 @@ namespace CfcNexTest.Tests
 
                     if (!File.Exists(localCopyPath))
                     {
-                        testResult = -7739976;
+                        testResult = (int)CfcNexTestErrorCodes.FlashFileDoesNotExist;
                         errMsg = string.Format("Flash file {0} does not exist", localCopyPath);
                         Logger.LogMessage(CsrFlash.LogGroup, methodName, errMsg, TraceEventType.Error, AddTimeToLogMessage);
 
@@ -223,7 +223,7 @@ namespace CfcNexTest.Tests
                     Logger.LogMessage(CsrFlash.LogGroup, methodName, string.Format("csr interface not found"), TraceEventType.Error, AddTimeToLogMessage);
 
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), CfcNexTestErrorCodes.CSRInterfaceNotFound);
-                    return -7739990;
+                    return (int)CfcNexTestErrorCodes.CSRInterfaceNotFound;
                 }
 
                 // The engine takes raw ANSI pointers here, unlike the read calls that pass
@@ -244,7 +244,7 @@ namespace CfcNexTest.Tests
                 if (success == false)
                 {
                     parametricdata.ErrorMessage = "unknown flash error";
-                    testResult = -7739974;
+                    testResult = (int)CfcNexTestErrorCodes.FlashFailed;
                 }
                 else
                 {
@@ -304,7 +304,7 @@ namespace CfcNexTest.Tests
                     Logger.LogMessage(CsrVerifyFirmwareVersion.LogGroup, methodName, string.Format("order info is missing or count is 0"), TraceEventType.Error, AddTimeToLogMessage);
 
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), CfcNexTestErrorCodes.OrderInfoIsMissing);
-                    return -7739973;
+                    return (int)CfcNexTestErrorCodes.OrderInfoIsMissing;
                 }
 
                 string strExpectedFirmwareVersion = string.Empty;
@@ -338,7 +338,7 @@ namespace CfcNexTest.Tests
                 {
                     Logger.LogMessage(CsrVerifyFirmwareVersion.LogGroup, methodName, string.Format("business system firmware value {0} does not match phone value {1}", strExpectedFirmwareVersion, test.FirmwareVersion), TraceEventType.Error, AddTimeToLogMessage);
 
-                    testResult = -7739980;
+                    testResult = (int)CfcNexTestErrorCodes.FirmwareMismatch;
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), CfcNexTestErrorCodes.FirmwareMismatch);
                 }
                 else
@@ -411,7 +411,7 @@ namespace CfcNexTest.Tests
                     Logger.LogMessage(CsrReadFirmwareVersion.LogGroup, methodName, string.Format("csr interface not found"), TraceEventType.Error, AddTimeToLogMessage);
 
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), CfcNexTestErrorCodes.CSRInterfaceNotFound);
-                    return -7739990;
+                    return (int)CfcNexTestErrorCodes.CSRInterfaceNotFound;
                 }
 
                 // Both buffers hold 256 characters, matching the SizeConst given in the import.
@@ -427,7 +427,7 @@ namespace CfcNexTest.Tests
                 {
                     // On failure, the engine's own error text is reported rather than a code name.
                     parametricdata.ErrorMessage = error.ToString();
-                    testResult = -7739989;
+                    testResult = (int)CfcNexTestErrorCodes.CSRReadBDAddressFailed;
                 }
             }
             catch (Exception ex)
@@ -483,7 +483,7 @@ namespace CfcNexTest.Tests
                     Logger.LogMessage(CsrVerifyTrackId.LogGroup, methodName, string.Format("unit data set is missing or count is 0"), TraceEventType.Error, AddTimeToLogMessage);
 
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), CfcNexTestErrorCodes.UnitDataSetMissing);
-                    return -7739988;
+                    return (int)CfcNexTestErrorCodes.UnitDataSetMissing;
                 }
 
                 // Checks that the column exists. An empty value in the column is still compared.
@@ -493,7 +493,7 @@ namespace CfcNexTest.Tests
                     Logger.LogMessage(CsrVerifyTrackId.LogGroup, methodName, string.Format("unit data set is missing TRACK_ID field"), TraceEventType.Error, AddTimeToLogMessage);
 
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), CfcNexTestErrorCodes.UnitDataSetTrackIdFieldMissing);
-                    return -7739984;
+                    return (int)CfcNexTestErrorCodes.UnitDataSetTrackIdFieldMissing;
                 }
 
                 // Only the first row is used, even when the unit data set has more rows.
@@ -517,7 +517,7 @@ namespace CfcNexTest.Tests
                 {
                     Logger.LogMessage(CsrVerifyTrackId.LogGroup, methodName, string.Format("business system track id value {0} does not match phone value {1}", strExpectedTrackId, test.TrackId), TraceEventType.Error, AddTimeToLogMessage);
 
-                    testResult = -7739982;
+                    testResult = (int)CfcNexTestErrorCodes.TrackIdMismatch;
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), CfcNexTestErrorCodes.TrackIdMismatch);
                 }
                 else
@@ -586,7 +586,7 @@ namespace CfcNexTest.Tests
                     Logger.LogMessage(CsrReadTrackId.LogGroup, methodName, string.Format("csr interface not found"), TraceEventType.Error, AddTimeToLogMessage);
 
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), CfcNexTestErrorCodes.CSRInterfaceNotFound);
-                    return -7739990;
+                    return (int)CfcNexTestErrorCodes.CSRInterfaceNotFound;
                 }
 
                 System.Text.StringBuilder value = new System.Text.StringBuilder(256);
@@ -600,7 +600,7 @@ namespace CfcNexTest.Tests
                 else
                 {
                     parametricdata.ErrorMessage = error.ToString();
-                    testResult = -7739989;
+                    testResult = (int)CfcNexTestErrorCodes.CSRReadBDAddressFailed;
                 }
             }
             catch (Exception ex)
@@ -666,7 +666,7 @@ namespace CfcNexTest.Tests
                     Logger.LogMessage(CsrVerifyBDAddress.LogGroup, methodName, string.Format("unit data set is missing or count is 0"), TraceEventType.Error, AddTimeToLogMessage);
 
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), CfcNexTestErrorCodes.UnitDataSetMissing);
-                    return -7739988;
+                    return (int)CfcNexTestErrorCodes.UnitDataSetMissing;
                 }
 
                 int ulma1ColumnCnt = CurrentPhoneUnitData.UnitDataSet.GetColumns().Where(c => c.Equals("ULMA1")).Count();
@@ -675,7 +675,7 @@ namespace CfcNexTest.Tests
                     Logger.LogMessage(CsrVerifyBDAddress.LogGroup, methodName, string.Format("unit data set is missing ULMA1 field"), TraceEventType.Error, AddTimeToLogMessage);
 
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), CfcNexTestErrorCodes.UnitDataSetULMA1FieldMissing);
-                    return -7739986;
+                    return (int)CfcNexTestErrorCodes.UnitDataSetULMA1FieldMissing;
                 }
 
                 // Only the first row is used. A missing cell value makes the Equals below report a
@@ -699,7 +699,7 @@ namespace CfcNexTest.Tests
                 {
                     Logger.LogMessage(CsrVerifyBDAddress.LogGroup, methodName, string.Format("business system ulma1 value {0} does not match phone value {1}", strExpectedBDAddress, test.BDAddress), TraceEventType.Error, AddTimeToLogMessage);
 
-                    testResult = -7739985;
+                    testResult = (int)CfcNexTestErrorCodes.ULMA1Mismatch;
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), CfcNexTestErrorCodes.ULMA1Mismatch);
                 }
                 else

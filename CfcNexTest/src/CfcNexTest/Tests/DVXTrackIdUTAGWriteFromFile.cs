@@ -188,7 +188,7 @@ namespace CfcNexTest.Tests
             catch (TestCommandException testCmdExcption)
             {
                 parametricdata.ErrorMessage = testCmdExcption.Message;
-                errorCode = -7739589;
+                errorCode = (int)CfcNexTestErrorCodes.WriteUTAGFailed;
                 string log = string.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", testCmdExcption.ErrorCode, testCmdExcption.Message, testCmdExcption.StackTrace);
                 Logger.LogMessage(LogGroup, methodName, log, TraceEventType.Error, AddTimeToLogMessage);
             }

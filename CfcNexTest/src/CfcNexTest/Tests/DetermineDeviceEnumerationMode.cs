@@ -466,7 +466,7 @@ namespace CfcNexTest.Tests
                     parametricdata.ResultReading = (int)EnumerationMode.Unknown;
                     // The only case where classification itself fails; every matched mode returns
                     // 0.
-                    retVal = -7739801;
+                    retVal = (int)CfcNexTestErrorCodes.NoValidEnumerationModeFound;
                 }
 
             }
@@ -474,7 +474,7 @@ namespace CfcNexTest.Tests
             catch (TestCommandException ex)
             {
                 parametricdata.ErrorMessage = ex.Message;
-                retVal = -7739958;
+                retVal = (int)CfcNexTestErrorCodes.UnknownTestCommandError;
                 Logger.LogMessage(LogGroup, me, string.Format("determine enumeration mode failed, TestCommandException raised"), TraceEventType.Error, AddTimeToLogMessage);
                 string additionalinfo = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, me, additionalinfo, TraceEventType.Error, AddTimeToLogMessage);

@@ -138,7 +138,7 @@ namespace CfcNexTest.Tests
             // A non-numeric COMMENT such as "two" is rejected before the count is used anywhere.
             if (!int.TryParse(strNumberOfDeletedProfiles, out iNumberOfDeletedProfiles))
             {
-                ResultX = -7739225;
+                ResultX = (int)CfcNexTestErrorCodes.DownloadsetParameter_ValueIsNotRight;
                 parametricdata.ErrorMessage = string.Format("COMMENT field value of ESIM_DELETED_PROF_LIST is not a number, status= {0}", ResultX);
                 Logger.LogMessage(LogGroup, CurrentMethodName, parametricdata.ErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
                 return ResultX;
@@ -159,7 +159,7 @@ namespace CfcNexTest.Tests
             // This check can only fail if that initialiser is changed.
             if (NumberOfDeletedProfiles > 0 && !SetLpaTestMode)
             {
-                ResultX = -7739214;
+                ResultX = (int)CfcNexTestErrorCodes.ESimRecipeConfigParmeterWrong;
                 parametricdata.ErrorMessage = string.Format("ESIM_DELETED_PROF_LIST has profiles to delete, configure recipe to have <SetLpaTestMode=ture>, nstaus={0}", ResultX);
                 Logger.LogMessage(LogGroup, CurrentMethodName, parametricdata.ErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
                 return ResultX;
@@ -177,7 +177,7 @@ namespace CfcNexTest.Tests
 
             if (string.IsNullOrEmpty(strListOfDeletedProfiles))
             {
-                ResultX = -7739225;
+                ResultX = (int)CfcNexTestErrorCodes.DownloadsetParameter_ValueIsNotRight;
                 string strMsg = string.Format("ESIM_DELETED_PROF_LIST VERSION field is mandatory if COMMENT field value is not 0, status= {0}", ResultX);
                 parametricdata.ErrorMessage = strMsg;
                 Logger.LogMessage(LogGroup, CurrentMethodName, strMsg, TraceEventType.Error, AddTimeToLogMessage);
@@ -199,7 +199,7 @@ namespace CfcNexTest.Tests
                 string strMsg = string.Format("ESIM_DELETED_PROF_LIST: the number of eSIM cards does not match the number of profile names!");
                 parametricdata.ErrorMessage = strMsg;
                 Logger.LogMessage(LogGroup, CurrentMethodName, strMsg, TraceEventType.Error, AddTimeToLogMessage);
-                ResultX = -7739225;
+                ResultX = (int)CfcNexTestErrorCodes.DownloadsetParameter_ValueIsNotRight;
                 return ResultX;
             }
 
@@ -213,7 +213,7 @@ namespace CfcNexTest.Tests
                 // above can still pass, so it is rejected here.
                 if (string.IsNullOrEmpty(oneitem))
                 {
-                    ResultX = -7739225;
+                    ResultX = (int)CfcNexTestErrorCodes.DownloadsetParameter_ValueIsNotRight;
                     parametricdata.ErrorMessage = string.Format("ESIM_DELETED_PROF_LIST: a profile name in the eSIM profile list is empty!");
                     Logger.LogMessage(LogGroup, CurrentMethodName, parametricdata.ErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
                     return ResultX;
@@ -350,7 +350,7 @@ namespace CfcNexTest.Tests
                 }
                 else
                 {
-                    NResult = -7739221;
+                    NResult = (int)CfcNexTestErrorCodes.ESimVerifiedFailedVerifiedEidIccid;
                     parametricdata.ErrorMessage = string.Format("Failed to read ESIM EID or ENABLED_PROFILE_ICCID from phone, nstatus = {0}", NResult);
                     Logger.LogMessage(LogGroup, CurrentMethodName, parametricdata.ErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
                 }
@@ -466,7 +466,7 @@ namespace CfcNexTest.Tests
 
             if (nresult != 0)
             {
-                nresult = -7739212;
+                nresult = (int)CfcNexTestErrorCodes.ESimFailedToSetLpaTestMode;
                 parametricdata.ErrorMessage = string.Format("Timeout to set proper LPA Test Mode with  nstatus={0}", nresult);
                 Logger.LogMessage(LogGroup, CurrentMethodName, parametricdata.ErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
             }
@@ -573,7 +573,7 @@ namespace CfcNexTest.Tests
 
             if ((nresult != 0) && (nresult != (int)Pritatro.AndroidInterface.SocketStatus.Success))
             {
-                nresult = -7739212;
+                nresult = (int)CfcNexTestErrorCodes.ESimFailedToSetLpaTestMode;
                 parametricdata.ErrorMessage = string.Format("Timeout to disable LPA Test Mode with  nstatus={0}", nresult);
                 Logger.LogMessage(LogGroup, CurrentMethodName, parametricdata.ErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
             }
@@ -719,7 +719,7 @@ namespace CfcNexTest.Tests
             }
             if (NResult != 0)
             {
-                NResult = -7739213;
+                NResult = (int)CfcNexTestErrorCodes.ESimFailedToRetrieveProfileList;
                 parametricdata.ErrorMessage = string.Format("ESim Profile List failed to retrieve, nstatus = {0}", NResult);
                 Logger.LogMessage(LogGroup, CurrentMethodName, parametricdata.ErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
             }
@@ -770,7 +770,7 @@ namespace CfcNexTest.Tests
                 // make sure the network interface is set up with a valid IP address
                 if ((iface == null) || (iface.NetworkConfiguration == null))
                 {
-                    iResult = -7739652;
+                    iResult = (int)CfcNexTestErrorCodes.NoNetworkInterfaceFound;
                     if (iface == null)
                         parametricdata.ErrorMessage = string.Format("Network Interface not found for port {0}", portNumber);
                     else
@@ -846,13 +846,13 @@ namespace CfcNexTest.Tests
                     // status.
                     if (deletedprofilelist.Count > 0)
                     {
-                        iResult = -7739216;
+                        iResult = (int)CfcNexTestErrorCodes.ESimFailedToDeleteProfiles;
                         parametricdata.ErrorMessage = string.Format("Deleted profiles exist, nstatus = {0}", iResult);
                         Logger.LogMessage(LogGroup, CurrentMethodName, parametricdata.ErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
                     }
                     else if (bFlagDeletedProfile)
                     {
-                        iResult = -7739216;
+                        iResult = (int)CfcNexTestErrorCodes.ESimFailedToDeleteProfiles;
                         parametricdata.ErrorMessage = string.Format("Target to delete an switched profile, nstatus = {0}", iResult);
                         Logger.LogMessage(LogGroup, CurrentMethodName, parametricdata.ErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
                     }
@@ -879,7 +879,7 @@ namespace CfcNexTest.Tests
                             string StrMsgTracex = string.Format("StopActivity Exception Message {0}, Stack Trace {1}", exceptD.Message, exceptD.StackTrace);
                             Logger.LogMessage(LogGroup, CurrentMethodName, StrMsgTracex, TraceEventType.Error, AddTimeToLogMessage);
                             parametricdata.ErrorMessage = exceptD.Message;
-                            iResult = -7739513;
+                            iResult = (int)CfcNexTestErrorCodes.ApkStopActivityTimeout;
                         }
                     }
                 }

@@ -93,7 +93,7 @@ namespace CfcNexTest.Tests
 				// is rejected up front rather than compared later.
 				if (string.IsNullOrEmpty(expectedProfileName))
 				{
-					status = -7739225;
+					status = (int)CfcNexTestErrorCodes.DownloadsetParameter_ValueIsNotRight;
 					string message = (parametricdata.ErrorMessage = $"ESIM_PROFILE_ENABLED COMMENT field is mandatory if VERSION field value is 1, status= {status}");
 					BaseTest.Logger.LogMessage(LogGroup, name, message, System.Diagnostics.TraceEventType.Error, BaseTest.AddTimeToLogMessage);
 					return status;
@@ -113,7 +113,7 @@ namespace CfcNexTest.Tests
 				PnPDeviceInterface networkInterface = testcommandclass.MyManager.FindInterfaceForDevice(portNumber, InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK);
 				if (networkInterface == null || networkInterface.NetworkConfiguration == null)
 				{
-					status = -7739652;
+					status = (int)CfcNexTestErrorCodes.NoNetworkInterfaceFound;
 					parametricdata.ErrorMessage = ((networkInterface == null) ? $"Network Interface not found for port {portNumber}" : $"Network Configuration not found for port {portNumber}");
 					BaseTest.Logger.LogMessage(LogGroup, name, parametricdata.ErrorMessage, System.Diagnostics.TraceEventType.Error, BaseTest.AddTimeToLogMessage);
 					return status;
@@ -244,7 +244,7 @@ namespace CfcNexTest.Tests
 				while (status != 0 && attempt++ < 5);
 				if (status != 0)
 				{
-					status = -7739221;
+					status = (int)CfcNexTestErrorCodes.ESimVerifiedFailedVerifiedEidIccid;
 					string message = (parametricdata.ErrorMessage = $"Failed to read ESIM EID and ICCID from phone");
 					BaseTest.Logger.LogMessage(LogGroup, name, message, System.Diagnostics.TraceEventType.Error, BaseTest.AddTimeToLogMessage);
 				}
@@ -260,7 +260,7 @@ namespace CfcNexTest.Tests
 					}
 					else if (!enabledProfiles[0].ProfileIccid.Equals(phoneIccid, StringComparison.OrdinalIgnoreCase))
 					{
-						status = -7739222;
+						status = (int)CfcNexTestErrorCodes.ESimIccidMisMatch;
 						string message = (parametricdata.ErrorMessage = $"ENABLED_PROFILE_ICCID {phoneIccid} mis-match Listed Iccid={enabledProfiles[0].ProfileIccid}");
 						BaseTest.Logger.LogMessage(LogGroup, name, message, System.Diagnostics.TraceEventType.Error, BaseTest.AddTimeToLogMessage);
 					}
@@ -274,14 +274,14 @@ namespace CfcNexTest.Tests
 				// Compares the phone's EID with the back-office ESIM_EID record, ignoring case.
 				if (status == 0 && !phoneEid.Equals(expectedEid, StringComparison.OrdinalIgnoreCase))
 				{
-					status = -7739223;
+					status = (int)CfcNexTestErrorCodes.ESimEidMisMatch;
 					string message = (parametricdata.ErrorMessage = $"business system ESIM EID <{expectedEid}> does not match phone value <{phoneEid}>");
 					BaseTest.Logger.LogMessage(LogGroup, name, message, System.Diagnostics.TraceEventType.Error, BaseTest.AddTimeToLogMessage);
 				}
 				// Compares the enabled ICCID with the back-office SIM record, ignoring case.
 				if (status == 0 && !phoneIccid.Equals(expectedSim, StringComparison.OrdinalIgnoreCase))
 				{
-					status = -7739222;
+					status = (int)CfcNexTestErrorCodes.ESimIccidMisMatch;
 					string message = (parametricdata.ErrorMessage = $"business system ESIM ICCID <{expectedSim}> does not match phone value <{phoneIccid}>");
 					BaseTest.Logger.LogMessage(LogGroup, name, message, System.Diagnostics.TraceEventType.Error, BaseTest.AddTimeToLogMessage);
 				}
@@ -303,7 +303,7 @@ namespace CfcNexTest.Tests
 							string message = $"StopActivity Exception Message {stopException.Message}, Stack Trace {stopException.StackTrace}";
 							BaseTest.Logger.LogMessage(LogGroup, name, message, System.Diagnostics.TraceEventType.Error, BaseTest.AddTimeToLogMessage);
 							parametricdata.ErrorMessage = stopException.Message;
-							status = -7739513;
+							status = (int)CfcNexTestErrorCodes.ApkStopActivityTimeout;
 						}
 					}
 				}

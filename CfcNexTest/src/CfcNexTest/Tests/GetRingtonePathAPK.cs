@@ -91,7 +91,7 @@ namespace CfcNexTest.Tests
 
 				DevIf = testcommandclass.MyManager.FindInterfaceForDevice(portNumber, InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.NETWORK);
 				if (DevIf == null || DevIf.NetworkConfiguration == null) {
-					errorCode = -7739652;
+					errorCode = (int)CfcNexTestErrorCodes.NoNetworkInterfaceFound;
 					if (DevIf == null) {
 						parametricdata.ErrorMessage = string.Format("Network Interface not found for port {0}", portNumber);
 					}

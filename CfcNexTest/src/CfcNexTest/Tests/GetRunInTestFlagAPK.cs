@@ -166,7 +166,7 @@ namespace CfcNexTest.Tests
                 else
                 {
                     // Any other text leaves ResultReading untouched and returns this code.
-                    error = -7739680;
+                    error = (int)CfcNexTestErrorCodes.InvalidResponseData;
                 }
             }
             catch (Exception e2)

@@ -57,7 +57,7 @@ namespace CfcNexTest.Tests
                 // treated as not connected.
                 if (retVal != 0 || this.InterfaceCount == 0)
                 {
-                    retVal = -7739878;
+                    retVal = (int)CfcNexTestErrorCodes.NoDeviceIsConnected;
                     Logger.LogMessage(LogGroup, me, string.Format("no device is connected, return value {0}", retVal), TraceEventType.Error, AddTimeToLogMessage);
                 }
                 else
@@ -66,7 +66,7 @@ namespace CfcNexTest.Tests
             catch (TestCommandException ex)
             {
                 parametricdata.ErrorMessage = ex.Message;
-                retVal = -7739958;
+                retVal = (int)CfcNexTestErrorCodes.UnknownTestCommandError;
                 Logger.LogMessage(LogGroup, me, string.Format("isdeviceconnected failed, TestCommandException raised"), TraceEventType.Error, AddTimeToLogMessage);
                 string additionalinfo = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
                 Logger.LogMessage(LogGroup, me, additionalinfo, TraceEventType.Error, AddTimeToLogMessage);

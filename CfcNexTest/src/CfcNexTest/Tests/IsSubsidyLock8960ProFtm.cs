@@ -120,7 +120,7 @@ namespace CfcNexTest.Tests
                 parametricdata.ErrorMessage = te.Message;
                 // Status kept when the command interface throws; it differs from the general
                 // exception path so the two causes can be told apart.
-                returnStatus = -7739550;
+                returnStatus = (int)CfcNexTestErrorCodes.IsSubsidyLock8960ProTestFailed;
 
                 string logMessage = string.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", te.ErrorCode, te.Message, te.StackTrace);
                 Logger.LogMessage(LogGroup, functionName, logMessage, TraceEventType.Error, AddTimeToLogMessage);

@@ -107,7 +107,7 @@ namespace CfcNexTest.Tests
                 errormessage = string.Format("Phone response is empty");
                 Logger.LogMessage(LogGroup, MethodBase.GetCurrentMethod().Name, errormessage,
                     TraceEventType.Error, AddTimeToLogMessage);
-                status = -7739681;
+                status = (int)CfcNexTestErrorCodes.InvalidResponseLength;
                 return errormessage;
             }
             if (0 == validresponses.Length)
@@ -115,7 +115,7 @@ namespace CfcNexTest.Tests
                 errormessage = string.Format("Empty list of responses were provided to the test... we need some guidance");
                 Logger.LogMessage(LogGroup, MethodBase.GetCurrentMethod().Name, errormessage,
                     TraceEventType.Error, AddTimeToLogMessage);
-                status = -7739665;
+                status = (int)CfcNexTestErrorCodes.InvalidParameter;
                 return errormessage;
             }
             foreach (string ValidResponse in validresponses)
@@ -125,7 +125,7 @@ namespace CfcNexTest.Tests
                     errormessage = string.Format("Expected response token {0} was not found in phone response: {1}", ValidResponse, response);
                     Logger.LogMessage(LogGroup, MethodBase.GetCurrentMethod().Name, errormessage,
                         TraceEventType.Error, AddTimeToLogMessage);
-                    status = -7739665;
+                    status = (int)CfcNexTestErrorCodes.InvalidParameter;
                     return errormessage;
                 }
             }
@@ -165,7 +165,7 @@ namespace CfcNexTest.Tests
                             Logger.LogMessage(LogGroup, MethodName,
                                 "INTEL_HW_INFO Failed to populate the data structure",
                                 TraceEventType.Information, AddTimeToLogMessage);
-                            return -7739680;
+                            return (int)CfcNexTestErrorCodes.InvalidResponseData;
                         }
                     }
                 }
@@ -173,7 +173,7 @@ namespace CfcNexTest.Tests
             catch (testcommandsharp.TestCommandException e)
             {
                 parametricdata.ErrorMessage = e.Message;
-                rc = -7739969;
+                rc = (int)CfcNexTestErrorCodes.UnknownReadDataError;
                 string message = string.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", e.ErrorCode, e.Message, e.StackTrace);
                 Logger.LogMessage(LogGroup, MethodName, message, TraceEventType.Error, AddTimeToLogMessage);
             }
@@ -897,7 +897,7 @@ namespace CfcNexTest.Tests
                 // responsefromphone is left unchanged.
                 if (!success)
                 {
-                    return -7739790;
+                    return (int)CfcNexTestErrorCodes.PkiDataRequestToPkiServerFailed;
                 }
                 else
                 {
@@ -905,7 +905,7 @@ namespace CfcNexTest.Tests
                     // removed.
                     responsefromphone = BitConverter.ToString(DbsResponseFromPhone);
                     responsefromphone = responsefromphone.Replace("-", "");
-                    return success ? (int)CfcNexTestErrorCodes.GenericNoError : -7739790;
+                    return success ? (int)CfcNexTestErrorCodes.GenericNoError : (int)CfcNexTestErrorCodes.PkiDataRequestToPkiServerFailed;
                 }
             }
         }
@@ -976,7 +976,7 @@ namespace CfcNexTest.Tests
                             Logger.LogMessage(LogGroup, MethodName,
                                 string.Format("Data transfer to the phone failed. Response from phone: {0}", AtResponse),
                                 TraceEventType.Information, AddTimeToLogMessage);
-                            return -7739680;
+                            return (int)CfcNexTestErrorCodes.InvalidResponseData;
                         }
                     }
                     // Advance by the number of bytes actually sent in this chunk, so the next
@@ -1009,7 +1009,7 @@ namespace CfcNexTest.Tests
 							Logger.LogMessage(LogGroup, MethodName,
                                 string.Format("{0} command failed. Response from phone: {1}", IAT.Data, AtResponse.Replace(Environment.NewLine, string.Empty)),
                                 TraceEventType.Information, AddTimeToLogMessage);
-                            return -7739680;
+                            return (int)CfcNexTestErrorCodes.InvalidResponseData;
 						}
 					}
 				}

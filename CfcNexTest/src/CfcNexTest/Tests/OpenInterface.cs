@@ -130,7 +130,7 @@ namespace CfcNexTest.Tests
             {
                 // Every connect failure, including an exception, is reported as -7739825 and
                 // stored in ResultReading.
-                result = -7739825;
+                result = (int)CfcNexTestErrorCodes.SocketConnectionFailed;
                 parametricdata.ResultReading = result;
             }
 
@@ -169,7 +169,7 @@ namespace CfcNexTest.Tests
             {
                 // Every failure is remapped to -7739824. Unlike the socket step, this one does not
                 // set ResultReading.
-                result = -7739824;
+                result = (int)CfcNexTestErrorCodes.SerialPortConnectionFailed;
             }
 
             return result;

@@ -172,7 +172,7 @@ namespace CfcNexTest.Tests
             if (outputkeyvaluelist == null || !string.IsNullOrEmpty(dataManagerErrorMessage))
             {
                 Logger.LogMessage(LogGroup, LogInfo, string.Format("collect attk data failed for reason : {0}", dataManagerErrorMessage), TraceEventType.Error, AddTimeToLogMessage);
-                ret = -7739363;
+                ret = (int)CfcNexTestErrorCodes.ValidateIfaaTransactionFailed;
                 parametricdata.ErrorMessage = dataManagerErrorMessage;
                 return ret;
             }
@@ -185,7 +185,7 @@ namespace CfcNexTest.Tests
             {
                 dataManagerErrorMessage = string.Format("collect attk key value {0} does not match phone key value {1}", businesssystemattkkeyvalue, key_value);
                 Logger.LogMessage(LogGroup, LogInfo, dataManagerErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
-                ret = -7739361;
+                ret = (int)CfcNexTestErrorCodes.PhoneAttkDataDoesNotMatchBusinessSystemIfaaData;
                 parametricdata.ErrorMessage = dataManagerErrorMessage;
                 return ret;
             }
@@ -195,7 +195,7 @@ namespace CfcNexTest.Tests
             {
                 dataManagerErrorMessage = string.Format("collect attk key uid value {0} does not match phone  key uid value {1}", businesssystemattkkeyuidvalue, key_uid);
                 Logger.LogMessage(LogGroup, LogInfo, dataManagerErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
-                ret = -7739361;
+                ret = (int)CfcNexTestErrorCodes.PhoneAttkDataDoesNotMatchBusinessSystemIfaaData;
                 parametricdata.ErrorMessage = dataManagerErrorMessage;
                 return ret;
             }
@@ -205,7 +205,7 @@ namespace CfcNexTest.Tests
             {
                 dataManagerErrorMessage = string.Format("collect attk model value {0} does not match phone model value {1}", businesssystemattkproductmodel, product_model);
                 Logger.LogMessage(LogGroup, LogInfo, dataManagerErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
-                ret = -7739361;
+                ret = (int)CfcNexTestErrorCodes.PhoneAttkDataDoesNotMatchBusinessSystemIfaaData;
                 parametricdata.ErrorMessage = dataManagerErrorMessage;
                 return ret;
             }
@@ -215,7 +215,7 @@ namespace CfcNexTest.Tests
             {
                 dataManagerErrorMessage = string.Format("collect attk brand name {0} does not match phone model value {1}", businesssystemattkbrandname, brand_name);
                 Logger.LogMessage(LogGroup, LogInfo, dataManagerErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
-                ret = -7739361;
+                ret = (int)CfcNexTestErrorCodes.PhoneAttkDataDoesNotMatchBusinessSystemIfaaData;
                 parametricdata.ErrorMessage = dataManagerErrorMessage;
                 return ret;
             }
@@ -225,7 +225,7 @@ namespace CfcNexTest.Tests
             {
                 dataManagerErrorMessage = string.Format("collect attk security level value {0} does not match phone model value {1}", businesssystemattksecuritylevel, security_level);
                 Logger.LogMessage(LogGroup, LogInfo, dataManagerErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
-                ret = -7739361;
+                ret = (int)CfcNexTestErrorCodes.PhoneAttkDataDoesNotMatchBusinessSystemIfaaData;
                 parametricdata.ErrorMessage = dataManagerErrorMessage;
                 return ret;
             }
@@ -275,7 +275,7 @@ namespace CfcNexTest.Tests
                     string resultInfo = string.Format("ATTK_PRODUCT_MODEL VERSION field is mandatory");
                     parametricdata.ErrorMessage = resultInfo;
                     Logger.LogMessage(LogGroup, LogInfo, resultInfo, TraceEventType.Error, AddTimeToLogMessage);
-                    ret = -7739359;
+                    ret = (int)CfcNexTestErrorCodes.DownloadSetIsMissingCategoryColumnATTK_PRODUCT_MODEL;
                     return ret;
                 }
 

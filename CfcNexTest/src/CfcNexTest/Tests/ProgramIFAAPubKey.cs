@@ -128,7 +128,7 @@ namespace CfcNexTest.Tests
                     if ((distributeddata == null) || (!string.IsNullOrEmpty(errormessage)))
                     {
                         Logger.LogMessage(LogGroup, methodname, string.Format("collect ifaa data failed for reason : {0}", errormessage), TraceEventType.Error, AddTimeToLogMessage);
-                        returncode = -7739363;
+                        returncode = (int)CfcNexTestErrorCodes.ValidateIfaaTransactionFailed;
                         parametricdata.ErrorMessage = errormessage;
                         return returncode;
                     }

@@ -149,7 +149,7 @@ namespace CfcNexTest.Tests
                         Logger.LogMessage(LogGroup, methodName, logData, System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
                         // On a failed check, both the return code and the recorded reading are set
                         // to the same error value.
-                        res = -7739324;
+                        res = (int)CfcNexTestErrorCodes.UnapprovedEMMCFirmware;
                         parametricdata.ResultReading = -7739324;
 
                     }
@@ -341,7 +341,7 @@ namespace CfcNexTest.Tests
                             {
                                 // Every ratio failure on every path returns this same code, so
                                 // only the log tells which limit was missed.
-                                res = -7739411;
+                                res = (int)CfcNexTestErrorCodes.IRCFOutOfRange;
                                 Logger.LogMessage(LogGroup, methodName, string.Format("Primex (BGRatio + 0.01) >= RGRatio case NOT met so FAILED"), System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
                                 Logger.LogMessage(LogGroup, methodName, string.Format("BGRatio data from phone is {0}", BGDATA), System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
                                 Logger.LogMessage(LogGroup, methodName, string.Format("RGRatio data from phone is {0}", RGDATA), System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
@@ -408,7 +408,7 @@ namespace CfcNexTest.Tests
                             }
                             else
                             {
-                                res = -7739411;
+                                res = (int)CfcNexTestErrorCodes.IRCFOutOfRange;
                                 Logger.LogMessage(LogGroup, methodName, string.Format("Semco BGRatio >= 0.54 case NOT met so FAILED"), System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
                                 Logger.LogMessage(LogGroup, methodName, string.Format("BGRatio data from phone is {0}", BGDATA), System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
                                 Logger.LogMessage(LogGroup, methodName, string.Format("RGRatio data from phone is {0}", RGDATA), System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
@@ -477,7 +477,7 @@ namespace CfcNexTest.Tests
                         }
                         else
                         {
-                            res = -7739411;
+                            res = (int)CfcNexTestErrorCodes.IRCFOutOfRange;
                             Logger.LogMessage(LogGroup, methodName, string.Format("Primex (BGRatio  >= 0.55) case NOT met so FAILED"), System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
                             Logger.LogMessage(LogGroup, methodName, string.Format("BGRatio data from phone is {0}", BGDATA), System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
                             Logger.LogMessage(LogGroup, methodName, string.Format("RGRatio data from phone is {0}", RGDATA), System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);

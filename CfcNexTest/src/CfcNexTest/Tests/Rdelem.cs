@@ -49,7 +49,7 @@ namespace CfcNexTest.Tests
                     Logger.LogMessage(this.LogGroup, methodname, string.Format("read fsg version failed with test command return code {0}", retCode), System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                     // Any nonzero device return code is folded into this one error code. The raw
                     // code appears only in the log line above.
-                    retCode = -7739701;
+                    retCode = (int)CfcNexTestErrorCodes.ReadFsgVersionFailed;
 
                     // Enum.GetName returns null when the code has no CfcNexTestErrorCodes member,
                     // which leaves ErrorMessage null.
@@ -69,7 +69,7 @@ namespace CfcNexTest.Tests
                 // A test-command exception maps to the same code as a nonzero device return, so
                 // callers cannot tell the two apart. Any other exception falls through to
                 // -7739999.
-                retCode = -7739701;
+                retCode = (int)CfcNexTestErrorCodes.ReadFsgVersionFailed;
                 string message = string.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", e.ErrorCode, e.Message, e.StackTrace);
                 Logger.LogMessage(this.LogGroup, methodname, message, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
             }
@@ -167,7 +167,7 @@ namespace CfcNexTest.Tests
                     var message = string.Format("business system fsg version value <{0}> does not match phone value <{1}>", downloadSetValue, rfv.Version);
                     Logger.LogMessage(this.LogGroup, methodname, message, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
 
-                    retCode = -7739700;
+                    retCode = (int)CfcNexTestErrorCodes.FsgVersionMismatch;
                     parametricdata.ErrorMessage = message;
                 }
                 else
@@ -515,7 +515,7 @@ namespace CfcNexTest.Tests
                 if (retCode != 0)
                 {
                     Logger.LogMessage(this.LogGroup, methodname, string.Format("read sw version failed with test command return code {0}", retCode), System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
-                    retCode = -7739894;
+                    retCode = (int)CfcNexTestErrorCodes.ReadSWVersionFailed;
 
 
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), retCode);
@@ -540,7 +540,7 @@ namespace CfcNexTest.Tests
             {
                 parametricdata.ErrorMessage = e.Message;
 
-                retCode = -7739894;
+                retCode = (int)CfcNexTestErrorCodes.ReadSWVersionFailed;
                 string message = string.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", e.ErrorCode, e.Message, e.StackTrace);
                 Logger.LogMessage(this.LogGroup, methodname, message, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
             }
@@ -635,14 +635,14 @@ namespace CfcNexTest.Tests
 
                     var message = string.Format("business system firmware value <{0}> does not match phone value <{1}>", businessSoftwareComponent, rsv.Version);
                     Logger.LogMessage(this.LogGroup, methodname, message, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
-                    retCode = -7739980;
+                    retCode = (int)CfcNexTestErrorCodes.FirmwareMismatch;
                     parametricdata.ErrorMessage = message;
                 }
                 else if (IgnoreModemSuffix && !rsv.Version.Substring(0, rsv.Version.Length - 1).Equals(businessSoftwareComponent.Substring(0, businessSoftwareComponent.Length - 1), StringComparison.OrdinalIgnoreCase))
                 {
                     var message = string.Format("business system firmware value <{0}> does not match phone value <{1}>, modem suffix was ignored", businessSoftwareComponent, rsv.Version);
                     Logger.LogMessage(this.LogGroup, methodname, message, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
-                    retCode = -7739980;
+                    retCode = (int)CfcNexTestErrorCodes.FirmwareMismatch;
                     parametricdata.ErrorMessage = message;
                 }
                 else

@@ -62,14 +62,14 @@ namespace CfcNexTest.Tests
                         System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                     // A failed read is reported with this fixed code, whatever code the command
                     // returned.
-                    result = -7739618;
+                    result = (int)CfcNexTestErrorCodes.ReadMSNFailed;
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), result);
                 }
             }
             catch (TestCommandException ex)
             {
                 parametricdata.ErrorMessage = ex.Message;
-                result = -7739618;
+                result = (int)CfcNexTestErrorCodes.ReadMSNFailed;
                 var exMsg = $"TestCommandException ErrorCode {ex.ErrorCode}, Message {ex.Message}, Stack Trace {ex.StackTrace}";
                 Logger.LogMessage(LogGroup, thisMethodName, exMsg,
                     System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
@@ -128,7 +128,7 @@ namespace CfcNexTest.Tests
             catch (TestCommandException ex)
             {
                 parametricdata.ErrorMessage = ex.Message;
-                result = -7739618;
+                result = (int)CfcNexTestErrorCodes.ReadMSNFailed;
                 var exMsg = $"TestCommandException ErrorCode {ex.ErrorCode}, Message {ex.Message}, Stack Trace {ex.StackTrace}";
                 Logger.LogMessage(LogGroup, thisMethodName, exMsg,
                     System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);

@@ -95,7 +95,7 @@ namespace CfcNexTest.Tests
             catch (testcommandsharp.TestCommandException tex)
             {
                 parametricdata.ErrorMessage = tex.Message;
-                iRetVal = -7739618;
+                iRetVal = (int)CfcNexTestErrorCodes.ReadMSNFailed;
                 string errormsg = string.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", tex.ErrorCode, tex.Message, tex.StackTrace);
                 BaseTest.Logger.LogMessage(LogGroup, logMethodName, errormsg, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
             }

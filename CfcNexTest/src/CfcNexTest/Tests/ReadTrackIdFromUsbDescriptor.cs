@@ -53,7 +53,7 @@ namespace CfcNexTest.Tests
             }
             catch (testcommandsharp.TestCommandException ex)
             {
-                resultCode = -7739942;
+                resultCode = (int)CfcNexTestErrorCodes.ReadTrackIdFailed;
                 parametricdata.ErrorMessage = ex.Message;
 
                 string exceptionMessage = $"TestCommandException ErrorCode {ex.ErrorCode}, Message {ex.Message}, Stack Trace {ex.StackTrace}";

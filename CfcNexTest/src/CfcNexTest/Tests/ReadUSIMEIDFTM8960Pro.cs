@@ -70,7 +70,7 @@ namespace CfcNexTest.Tests
                                                string.Format("Number of sim cards required is not a number"),
                                                TraceEventType.Error,
                                                AddTimeToLogMessage);
-                    errcode = -7739722;
+                    errcode = (int)CfcNexTestErrorCodes.DownloadsetParameter_NUMBER_OF_USIM_CARDS_isNotANumber;
                     return errcode;
                 }
 
@@ -193,7 +193,7 @@ namespace CfcNexTest.Tests
             // parsed.
             if (qcomRawCommand.ResponseDataList[lastResponseIndex].Length < 48)
             {
-                errorCode = -7739657;
+                errorCode = (int)CfcNexTestErrorCodes.ResponseDataDoesNotMatchExpectedResponse;
                 return errorCode;
             }
             // Both halves are kept as the raw 8-character hex text from the response, without
@@ -253,7 +253,7 @@ namespace CfcNexTest.Tests
             {
                 string exceptionMessage = string.Format("FTM command response is empty or does not match expected format: {0}", qcomRawCommand.ResponseDataList[lastResponseIndex]);
                 BaseTest.Logger.LogMessage(LogGroup, currentMethodName, exceptionMessage, TraceEventType.Error, AddTimeToLogMessage);
-                errorCode = -7739657;
+                errorCode = (int)CfcNexTestErrorCodes.ResponseDataDoesNotMatchExpectedResponse;
             }
 
             CMD_CODE = "80";
@@ -296,7 +296,7 @@ namespace CfcNexTest.Tests
             {
                 string exceptionMessage = string.Format("FTM command response is empty or does not match expected format: {0}", qcomRawCommand.ResponseDataList[lastResponseIndex]);
                 BaseTest.Logger.LogMessage(LogGroup, currentMethodName, exceptionMessage, TraceEventType.Error, AddTimeToLogMessage);
-                errorCode = -7739657;
+                errorCode = (int)CfcNexTestErrorCodes.ResponseDataDoesNotMatchExpectedResponse;
             }
 
             BaseTest.Logger.LogMessage(LogGroup, currentMethodName,

@@ -464,7 +464,7 @@ namespace CfcNexTest.Tests
                     Msg = string.Format("value from business system for {0} is {1} is invalid", fieldName, unitDataSetMEID);
                     Logger.LogMessage(LogGroup, mc, Msg, TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = Msg;
-                    return -7739949;
+                    return (int)CfcNexTestErrorCodes.InvalidMEID;
                 }
 
                 MEID = unitDataSetMEID;
@@ -498,7 +498,7 @@ namespace CfcNexTest.Tests
                     Logger.LogMessage(LogGroup, mc, string.Format("phone meid {0} does not match default meid(00000000000000/FFFFFFFFFFFFFF) or business meid {1}",
                         verifyMEIDFtm.MEID, unitDataSetMEID, retValue), TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ResultReading = -7739950;
-                    return -7739950;
+                    return (int)CfcNexTestErrorCodes.MEIDMismatch;
                 }
 
                 //prepare to write

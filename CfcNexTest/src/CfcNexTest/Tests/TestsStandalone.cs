@@ -43,7 +43,7 @@ namespace CfcNexTest.Tests
             // This nonzero negative value is what the normal path returns, so this step always
             // reports a failed unit when it runs without an exception; under the <0 failure rule
             // that is its whole purpose.
-            int rVal = -7739446;
+            int rVal = (int)CfcNexTestErrorCodes.UnitFailed;
             try
             {
                 // replace fixture error with display error message

@@ -109,7 +109,7 @@ namespace CfcNexTest.Tests
                             string errorMsg = string.Format("UTAG field {0} is mandatory: Phone value {1} and/or business system value {2} is empty/default value", this.ItemField, this.ItemData, orderInfoValue);
                             parametricdata.ErrorMessage = errorMsg;
                             Logger.LogMessage(LogGroup, methodName, errorMsg, TraceEventType.Error, AddTimeToLogMessage);
-                            errorCode = -7739587;
+                            errorCode = (int)CfcNexTestErrorCodes.UTagValueVerificationFailed;
                             return errorCode;
                         }
                         else
@@ -127,7 +127,7 @@ namespace CfcNexTest.Tests
                         string errorMsg = string.Format("UTAG field {0} : Phone value {1} does not match business system value {2}", this.ItemField, this.ItemData, orderInfoValue);
                         parametricdata.ErrorMessage = errorMsg;
                         Logger.LogMessage(LogGroup, methodName, errorMsg, TraceEventType.Error, AddTimeToLogMessage);
-                        errorCode = -7739587;
+                        errorCode = (int)CfcNexTestErrorCodes.UTagValueVerificationFailed;
                         return errorCode;
                     }
                 }
@@ -136,7 +136,7 @@ namespace CfcNexTest.Tests
             catch (TestCommandException testCmdExcption)
             {
                 parametricdata.ErrorMessage = testCmdExcption.Message;
-                errorCode = -7739590;
+                errorCode = (int)CfcNexTestErrorCodes.ReadUTAGFailed;
                 string log = string.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", testCmdExcption.ErrorCode, testCmdExcption.Message, testCmdExcption.StackTrace);
                 Logger.LogMessage(LogGroup, methodName, log, TraceEventType.Error, AddTimeToLogMessage);
             }

@@ -89,7 +89,7 @@ namespace CfcNexTest.Tests
                             string errorMsg = string.Format("UTAG field {0} is mandatory: Phone value {1}", this.ItemField, this.ItemData);
                             parametricdata.ErrorMessage = errorMsg;
                             Logger.LogMessage(LogGroup, methodName, errorMsg, TraceEventType.Error, AddTimeToLogMessage);
-                            errorCode = -7739587;
+                            errorCode = (int)CfcNexTestErrorCodes.UTagValueVerificationFailed;
                             return errorCode;
                         }
                         else
@@ -108,7 +108,7 @@ namespace CfcNexTest.Tests
                         string errorMsg = string.Format("UTAG field {0} : Phone value {1} does not match expected value {2}", this.ItemField, this.ItemData, this.ExpectedUtagFieldValue);
                         parametricdata.ErrorMessage = errorMsg;
                         Logger.LogMessage(LogGroup, methodName, errorMsg, TraceEventType.Error, AddTimeToLogMessage);
-                        errorCode = -7739587;
+                        errorCode = (int)CfcNexTestErrorCodes.UTagValueVerificationFailed;
                         return errorCode;
                     }
                 }
@@ -119,7 +119,7 @@ namespace CfcNexTest.Tests
                 parametricdata.ErrorMessage = testCmdExcption.Message;
                 // Command failures get a code of their own, apart from the general exception code
                 // below.
-                errorCode = -7739590;
+                errorCode = (int)CfcNexTestErrorCodes.ReadUTAGFailed;
                 string log = string.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", testCmdExcption.ErrorCode, testCmdExcption.Message, testCmdExcption.StackTrace);
                 Logger.LogMessage(LogGroup, methodName, log, TraceEventType.Error, AddTimeToLogMessage);
             }

@@ -66,7 +66,7 @@ namespace CfcNexTest.Tests
                     string errMsg = String.Format("Business System Value {0} for Field {1} is empty", retvalueByFieldName, UnitDataSetField);
                     parametricdata.ErrorMessage = errMsg;
                     Logger.LogMessage(LogGroup, methodName, errMsg, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
-                    retcode = -7739533;
+                    retcode = (int)CfcNexTestErrorCodes.UTagValueIsRequired;
                     return retcode;
                 }
 

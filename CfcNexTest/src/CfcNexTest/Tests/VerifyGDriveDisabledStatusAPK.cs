@@ -88,13 +88,13 @@ namespace CfcNexTest.Tests
 					// The failure code here differs from the enabled check's, so the two results
 					// can be told apart in records.
 					parametricdata.ErrorMessage = GDriveStatus;
-					errorCode = -7739525;
+					errorCode = (int)CfcNexTestErrorCodes.GDriveStatusNotDisabled;
 				}
 
 			}
 			catch (testcommandsharp.TestCommandException ex) {
 				parametricdata.ErrorMessage = ex.Message;
-				errorCode = -7739527;
+				errorCode = (int)CfcNexTestErrorCodes.ReadGDriveStatusFailed;
 				string msg = string.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", ex.ErrorCode, ex.Message, ex.StackTrace);
 				Logger.LogMessage(LogGroup, methodname, msg, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
 			}

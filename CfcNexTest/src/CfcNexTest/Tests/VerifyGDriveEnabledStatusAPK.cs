@@ -88,13 +88,13 @@ namespace CfcNexTest.Tests
 				else {
 					// On mismatch the handset's status text becomes the error message.
 					parametricdata.ErrorMessage = GDriveStatus;
-					errorCode = -7739526;
+					errorCode = (int)CfcNexTestErrorCodes.GDriveStatusNotEnabled;
 				}
 
 			}
 			catch (testcommandsharp.TestCommandException ex) {
 				parametricdata.ErrorMessage = ex.Message;
-				errorCode = -7739527;
+				errorCode = (int)CfcNexTestErrorCodes.ReadGDriveStatusFailed;
 				string msg = string.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", ex.ErrorCode, ex.Message, ex.StackTrace);
 				Logger.LogMessage(LogGroup, methodname, msg, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
 			}

@@ -66,7 +66,7 @@ namespace CfcNexTest.Tests
 				// Both a missing interface and an interface without network settings give the same
 				// code; only the message tells them apart.
 				if (devif == null || devif.NetworkConfiguration == null) {
-					errorCode = -7739652;
+					errorCode = (int)CfcNexTestErrorCodes.NoNetworkInterfaceFound;
 					if (devif == null) {
 						parametricdata.ErrorMessage = string.Format("Network Interface not found for port {0}", portNumber);
 					}
@@ -126,7 +126,7 @@ namespace CfcNexTest.Tests
 			}
 			catch (testcommandsharp.TestCommandException ex) {
 				parametricdata.ErrorMessage = ex.Message;
-				errorCode = -7739527;
+				errorCode = (int)CfcNexTestErrorCodes.ReadGDriveStatusFailed;
 				string msg = string.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", ex.ErrorCode, ex.Message, ex.StackTrace);
 				Logger.LogMessage(LogGroup, methodname, msg, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
 			}

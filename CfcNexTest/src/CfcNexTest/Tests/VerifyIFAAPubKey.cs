@@ -107,7 +107,7 @@ namespace CfcNexTest.Tests
                         Logger.LogMessage(LogGroup, FunctionName, datarules_ErrorString,
                             TraceEventType.Information, AddTimeToLogMessage);
 
-                        rc = -7739372;
+                        rc = (int)CfcNexTestErrorCodes.VerifyIfaaPubKeyTestFailed;
                         parametricdata.ErrorMessage = datarules_ErrorString;
 
                         return rc;
@@ -127,7 +127,7 @@ namespace CfcNexTest.Tests
                     Logger.LogMessage(LogGroup, FunctionName, datarules_ErrorString,
                         TraceEventType.Error, AddTimeToLogMessage);
 
-                    rc = -7739372;
+                    rc = (int)CfcNexTestErrorCodes.VerifyIfaaPubKeyTestFailed;
                     parametricdata.ErrorMessage = datarules_ErrorString;
 
                     return rc;
@@ -142,7 +142,7 @@ namespace CfcNexTest.Tests
                         Logger.LogMessage(LogGroup, FunctionName, datarules_ErrorString,
                             TraceEventType.Information, AddTimeToLogMessage);
 
-                        rc = -7739372;
+                        rc = (int)CfcNexTestErrorCodes.VerifyIfaaPubKeyTestFailed;
                         parametricdata.ErrorMessage = datarules_ErrorString;
 
                         return rc;
@@ -194,7 +194,7 @@ namespace CfcNexTest.Tests
                     Logger.LogMessage(LogGroup, FunctionName, datarules_ErrorString,
                         TraceEventType.Error, AddTimeToLogMessage);
 
-                    rc = -7739372;
+                    rc = (int)CfcNexTestErrorCodes.VerifyIfaaPubKeyTestFailed;
                     parametricdata.ErrorMessage = datarules_ErrorString;
 
                     return rc;
@@ -209,7 +209,7 @@ namespace CfcNexTest.Tests
                         Logger.LogMessage(LogGroup, FunctionName, datarules_ErrorString,
                             TraceEventType.Information, AddTimeToLogMessage);
 
-                        rc = -7739372;
+                        rc = (int)CfcNexTestErrorCodes.VerifyIfaaPubKeyTestFailed;
                         parametricdata.ErrorMessage = datarules_ErrorString;
 
                         return rc;
@@ -234,7 +234,7 @@ namespace CfcNexTest.Tests
 
                     // This shares -7739372 with the read failures, so a UID mismatch can only be
                     // told apart from them by its message.
-                    rc = -7739372;
+                    rc = (int)CfcNexTestErrorCodes.VerifyIfaaPubKeyTestFailed;
                     parametricdata.ErrorMessage = "ifaa pubkey uid doesnt match business system value";
 
                     return rc;
@@ -265,7 +265,7 @@ namespace CfcNexTest.Tests
                     Logger.LogMessage(LogGroup, FunctionName, datarules_ErrorString,
                         TraceEventType.Error, AddTimeToLogMessage);
 
-                    rc = -7739365;
+                    rc = (int)CfcNexTestErrorCodes.VerifyIfaaProductModelTestFailed;
                     parametricdata.ErrorMessage = datarules_ErrorString;
 
                     return rc;
@@ -279,7 +279,7 @@ namespace CfcNexTest.Tests
                         Logger.LogMessage(LogGroup, FunctionName, datarules_ErrorString,
                             TraceEventType.Information, AddTimeToLogMessage);
 
-                        rc = -7739365;
+                        rc = (int)CfcNexTestErrorCodes.VerifyIfaaProductModelTestFailed;
                         parametricdata.ErrorMessage = datarules_ErrorString;
 
                         return rc;
@@ -301,7 +301,7 @@ namespace CfcNexTest.Tests
                     Logger.LogMessage(LogGroup, FunctionName, datarules_ErrorString,
                         TraceEventType.Error, AddTimeToLogMessage);
 
-                    rc = -7739365;
+                    rc = (int)CfcNexTestErrorCodes.VerifyIfaaProductModelTestFailed;
                     parametricdata.ErrorMessage = "ifaa product model doesnt match business system value";
 
                     return rc;
@@ -315,7 +315,7 @@ namespace CfcNexTest.Tests
                 // Device command exceptions get the PKI failure code. Any other exception falls
                 // through to the generic exception code below.
                 parametricdata.ErrorMessage = tcex.Message;
-                rc = -7739372;
+                rc = (int)CfcNexTestErrorCodes.VerifyIfaaPubKeyTestFailed;
                 string datarules_ErrorString = string.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", tcex.ErrorCode, tcex.Message, tcex.StackTrace);
                 Logger.LogMessage(LogGroup, FunctionName, datarules_ErrorString, TraceEventType.Error, AddTimeToLogMessage);
             }

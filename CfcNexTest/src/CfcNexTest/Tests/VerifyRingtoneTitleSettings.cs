@@ -105,7 +105,7 @@ namespace CfcNexTest.Tests
 					{
 						parametricdata.ErrorMessage = string.Format("Phone Ringtone Title name {0} does not match {1}", currenttitle, RingtoneTitleName);
 						Logger.LogMessage(LogGroup, methodname, parametricdata.ErrorMessage, System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
-						errorCode = -7739512;
+						errorCode = (int)CfcNexTestErrorCodes.RingtoneTitleNameMismatch;
 						return errorCode;
 					}
 				}
@@ -118,7 +118,7 @@ namespace CfcNexTest.Tests
 					{
 						parametricdata.ErrorMessage = string.Format("Phone Notification Title name {0} does not match {1}", currenttitle, NotificationTitleName);
 						Logger.LogMessage(LogGroup, methodname, parametricdata.ErrorMessage, System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
-						errorCode = -7739510;
+						errorCode = (int)CfcNexTestErrorCodes.NotificationTitleNameMismatch;
 						return errorCode;
 					}
 				}
@@ -129,7 +129,7 @@ namespace CfcNexTest.Tests
 					{
 						parametricdata.ErrorMessage = string.Format("Phone Alarm Title name {0} does not match {1}", currenttitle, AlarmTitleName);
 						Logger.LogMessage(LogGroup, methodname, parametricdata.ErrorMessage, System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
-						errorCode = -7739508;
+						errorCode = (int)CfcNexTestErrorCodes.AlarmTitleNameMismatch;
 						return errorCode;
 					}
 				}

@@ -81,7 +81,7 @@ namespace CfcNexTest.Tests
                        String.Format("subsidy lock state value is {0}", Enum.GetName(typeof(ReadSubsidyLockFinalStatus8992FTM.PreConditionEnum),
                        (int)parametricdata.ResultReading)), TraceEventType.Information, AddTimeToLogMessage);
                     // Failure code shared with the locked and NWSCP checks.
-                    statusParent = -7739554;
+                    statusParent = (int)CfcNexTestErrorCodes.SubsidyLockedIsNotActive;
                 }
 
                 return statusParent;

@@ -89,7 +89,7 @@ namespace CfcNexTest.Tests
                 if (isLock.Equals("LOCKED"))
                 {
                     // Failure status for a unit that should ship unlocked but reads locked.
-                    returnStatus = -7739544;
+                    returnStatus = (int)CfcNexTestErrorCodes.SubsidyLockedIsActive;
                     return returnStatus;
                 }
 

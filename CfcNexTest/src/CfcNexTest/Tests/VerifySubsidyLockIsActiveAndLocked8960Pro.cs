@@ -90,7 +90,7 @@ namespace CfcNexTest.Tests
                 if (isLock.Equals("UNLOCKED"))
                 {
                     // Failure status for a unit that should ship locked but reads unlocked.
-                    returnStatus = -7739554;
+                    returnStatus = (int)CfcNexTestErrorCodes.SubsidyLockedIsNotActive;
                     return returnStatus;
                 }
 
@@ -113,7 +113,7 @@ namespace CfcNexTest.Tests
                 parametricdata.ErrorMessage = te.Message;
                 // Command-exception status shared with the other verify tests and the final status
                 // test.
-                returnStatus = -7739548;
+                returnStatus = (int)CfcNexTestErrorCodes.VerifySubsidyLockIsActiveAndLocked8960ProFailed;
 
                 string logMessage = string.Format("TestCommandException ErrorCode {0}, Message {1}, Stack Trace {2}", te.ErrorCode, te.Message, te.StackTrace);
                 Logger.LogMessage(LogGroup, functionName, logMessage, TraceEventType.Error, AddTimeToLogMessage);

@@ -75,7 +75,7 @@ namespace CfcNexTest.Tests
                        (int)parametricdata.ResultReading)), TraceEventType.Information, AddTimeToLogMessage);
                     // Shares its failure code with the NWSCP and service-provider checks, so the
                     // code alone does not tell which check failed.
-                    statusParent = -7739554;
+                    statusParent = (int)CfcNexTestErrorCodes.SubsidyLockedIsNotActive;
                 }
 
                 return statusParent;

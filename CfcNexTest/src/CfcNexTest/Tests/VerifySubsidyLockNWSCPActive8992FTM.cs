@@ -76,7 +76,7 @@ namespace CfcNexTest.Tests
                        String.Format("subsidy lock state value is {0}", Enum.GetName(typeof(ReadSubsidyLockFinalStatus8992FTM.PreConditionEnum),
                        (int)parametricdata.ResultReading)), TraceEventType.Information, AddTimeToLogMessage);
                     // Same failure code as the locked and service-provider checks.
-                    statusParent = -7739554;
+                    statusParent = (int)CfcNexTestErrorCodes.SubsidyLockedIsNotActive;
                 }
 
                 return statusParent;

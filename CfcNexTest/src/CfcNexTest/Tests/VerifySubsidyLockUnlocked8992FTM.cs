@@ -80,7 +80,7 @@ namespace CfcNexTest.Tests
                        (int)parametricdata.ResultReading)), TraceEventType.Information, AddTimeToLogMessage);
                     // Failure code for the unlocked check; it differs from the code the three
                     // active-lock checks use.
-                    statusParent = -7739544;
+                    statusParent = (int)CfcNexTestErrorCodes.SubsidyLockedIsActive;
                 }
 
                 return statusParent;

@@ -168,7 +168,7 @@ namespace CfcNexTest.Tests
                                 Logger.LogMessage(LogGroup, methodName, InvalidParameterMsg, TraceEventType.Error, AddTimeToLogMessage);
                                 // Returning here skips STOP, so the helper app is left running
                                 // after a bad parameter name.
-                                return -7739665;
+                                return (int)CfcNexTestErrorCodes.InvalidParameter;
 
                         }
 
@@ -191,7 +191,7 @@ namespace CfcNexTest.Tests
                         {
                             string InvalidParameterMsg = string.Format("Check for invalid parameter '{0}' used", v);
                             Logger.LogMessage(LogGroup, methodName, InvalidParameterMsg, TraceEventType.Error, AddTimeToLogMessage);
-                            return -7739665;
+                            return (int)CfcNexTestErrorCodes.InvalidParameter;
                         }
                         else if (!ResponseValue.Equals(ExpectedValue, StringComparison.InvariantCultureIgnoreCase))
                         {

@@ -69,7 +69,7 @@ namespace CfcNexTest.Tests
                                     Logger.LogMessage(LogGroup, methodName, strErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
 
                                     parametricdata.ErrorMessage = strErrorMessage;
-                                    retvalue = -7739422;
+                                    retvalue = (int)CfcNexTestErrorCodes.DeviceSpeedNotAsExpected;
                                 }
                             }
                             else
@@ -81,7 +81,7 @@ namespace CfcNexTest.Tests
                                 parametricdata.ErrorMessage = strErrorMessage;
                                 // A missing interface for one type fails the test, but the loop
                                 // still checks the other types.
-                                retvalue = -7739423;
+                                retvalue = (int)CfcNexTestErrorCodes.NoValidInterfaceFound;
                             }
                         }
                     }
@@ -92,7 +92,7 @@ namespace CfcNexTest.Tests
                         Logger.LogMessage(LogGroup, methodName, strErrorMessage, TraceEventType.Error, AddTimeToLogMessage);
 
                         parametricdata.ErrorMessage = strErrorMessage;
-                        retvalue = -7739801;
+                        retvalue = (int)CfcNexTestErrorCodes.NoValidEnumerationModeFound;
                     }
                 }
                 else

@@ -53,7 +53,7 @@ namespace CfcNexTest.Tests
                 bool returnstatus = testcommandclass.MyManager.WaitForAllInterfaceArrival(portNumber, ArrivalTimeoutInMilliSeconds, out message);
                 if (!returnstatus)
                 {
-                    result = -7739991;
+                    result = (int)CfcNexTestErrorCodes.WaitForArrivalFailed;
                     // Only this failure path records the code in ResultReading. The exception
                     // paths set only ErrorMessage.
                     parametricdata.ResultReading = result;
@@ -68,7 +68,7 @@ namespace CfcNexTest.Tests
             catch (TestCommandException tex)
             {
                 parametricdata.ErrorMessage = tex.Message;
-                result = -7739991;
+                result = (int)CfcNexTestErrorCodes.WaitForArrivalFailed;
                 Logger.LogMessage(LogGroup, methodname, string.Format("wait for any interface arrival failed, TestCommandException raised"), System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                 string msg = string.Format("TestCommandException Message {0}, Stack Trace {1}", tex.Message, tex.StackTrace);
                 Logger.LogMessage(LogGroup, methodname, msg, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);

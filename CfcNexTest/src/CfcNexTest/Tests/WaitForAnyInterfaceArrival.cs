@@ -60,7 +60,7 @@ namespace CfcNexTest.Tests
                 // cannot tell one helper failure from another.
                 if (result != (int)eTestErrorCode.NO_FAILURE)
                 {
-                    result = -7739991;
+                    result = (int)CfcNexTestErrorCodes.WaitForArrivalFailed;
                     Logger.LogMessage(LogGroup, methodname, string.Format("wait for device arrival failed, return value {0}", result), System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                 }
                 else
@@ -71,7 +71,7 @@ namespace CfcNexTest.Tests
             catch (TestCommandException tex)
             {
                 parametricdata.ErrorMessage = tex.Message;
-                result = -7739991;
+                result = (int)CfcNexTestErrorCodes.WaitForArrivalFailed;
                 Logger.LogMessage(LogGroup, methodname, string.Format("wait for any interface arrival failed, TestCommandException raised"), System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                 string msg = string.Format("TestCommandException Message {0}, Stack Trace {1}", tex.Message, tex.StackTrace);
                 Logger.LogMessage(LogGroup, methodname, msg, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);

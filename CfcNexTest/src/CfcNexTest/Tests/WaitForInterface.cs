@@ -52,7 +52,7 @@ namespace CfcNexTest.Tests
                 {
                     // The helper's code is replaced with -7739991, so the value logged on the next
                     // line is always -7739991.
-                    result = -7739991;
+                    result = (int)CfcNexTestErrorCodes.WaitForArrivalFailed;
                     Logger.LogMessage(LogGroup, methodname, string.Format("wait for {0} arrival failed, return value {1}", interfaceName, result), System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                 }
                 else
@@ -63,7 +63,7 @@ namespace CfcNexTest.Tests
             catch (TestCommandException tex)
             {
                 parametricdata.ErrorMessage = tex.Message;
-                result = -7739991;
+                result = (int)CfcNexTestErrorCodes.WaitForArrivalFailed;
                 Logger.LogMessage(LogGroup, methodname, string.Format("wait for {0} interface arrival failed, TestCommandException raised", interfaceName), System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                 string msg = string.Format("TestCommandException Message {0}, Stack Trace {1}", tex.Message, tex.StackTrace);
                 Logger.LogMessage(LogGroup, methodname, msg, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
@@ -174,7 +174,7 @@ namespace CfcNexTest.Tests
 
             // The outer loop repeats the adb arrival wait until a fastboot-like device is accepted
             // or the stopwatch passes the timeout.
-            int result = -7739991;
+            int result = (int)CfcNexTestErrorCodes.WaitForArrivalFailed;
             var sw = new Stopwatch();
             sw.Start();
             do
@@ -192,7 +192,7 @@ namespace CfcNexTest.Tests
                         var device = testcommandclass.MyManager.GetDevice(portNumber);
                         if (device == null)
                         {
-                            result = -7739991;
+                            result = (int)CfcNexTestErrorCodes.WaitForArrivalFailed;
                         }
 
                         var interfaceAdb = device?.FindInterface(InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.ADB);
@@ -207,7 +207,7 @@ namespace CfcNexTest.Tests
                             // the flag, any device that meets the rule above passes.
                             if (BoolCheckInterfaceDescriptorName && !(interfaceNames.Contains("Pritatro Fastboot Interface")))
                             {
-                                result = -7739991;
+                                result = (int)CfcNexTestErrorCodes.WaitForArrivalFailed;
                             }
                             else
                             {
@@ -220,12 +220,12 @@ namespace CfcNexTest.Tests
                             // retrying. The step returns this code only if the device still looks
                             // composite when time runs out.
                             Logger.LogMessage(LogGroup, methodname, string.Format("Error, Device enumerated as Composite Adb And Blan interfaces"), System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
-                            result = -7739604;
+                            result = (int)CfcNexTestErrorCodes.DeviceEnumeratedAsCompositeAdb;
                             parametricdata.ErrorMessage = string.Format("Device enumerated as Composite Adb And Blan interfaces");
                         }
                         else
                         {
-                            result = -7739991;
+                            result = (int)CfcNexTestErrorCodes.WaitForArrivalFailed;
                         }
 
                         if (result != (int)eTestErrorCode.NO_FAILURE)

@@ -106,7 +106,7 @@ namespace ElvoVio.Tests
                     {
                         errormessage = String.Format("file {0} md5 from sums.xml {1} DOES NOT match phone value {2}", item, filechecksums[item], responsestring);
                         Logger.LogMessage(LogGroup, METHOD_NAME, errormessage, TraceEventType.Error, AddTimeToLogMessage);
-                        status = -7739581;
+                        status = (int)CfcNexTestErrorCodes.PersonalizedMD5AnyMismatch;
                     }
                     else
                     {

@@ -80,11 +80,11 @@ namespace CfcNexTest.Tests
                     {
                         Logger.LogMessage(LogGroup, executeMethod, string.Format("Phone MBM version value <{0}> does not match Recipe value <{1}>",
                             readSwVersion.VersionInHex, SwVersion), System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
-                        parametricdata.ResultReading = 2;
+                        parametricdata.ResultReading = (int)PreConditionEnum.different;
                     }
                     else
                     {
-                        parametricdata.ResultReading = 1;
+                        parametricdata.ResultReading = (int)PreConditionEnum.same;
                     }
                     
                 }
@@ -94,11 +94,11 @@ namespace CfcNexTest.Tests
                     {
                         Logger.LogMessage(LogGroup, executeMethod, string.Format("Phone MBM version value <{0}> does not start with Recipe value <{1}>",
                             readSwVersion.VersionInHex, SwVersion), System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
-                        parametricdata.ResultReading = 2;
+                        parametricdata.ResultReading = (int)PreConditionEnum.different;
                     }
                     else
                     {
-                        parametricdata.ResultReading = 1;
+                        parametricdata.ResultReading = (int)PreConditionEnum.same;
                     }
                    
                 }
@@ -109,11 +109,11 @@ namespace CfcNexTest.Tests
                         Logger.LogMessage(LogGroup, executeMethod,
                             string.Format("Phone MBM version value <{0}> does not end with Recipe value <{1}>", readSwVersion.VersionInHex, SwVersion),
                             System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
-                        parametricdata.ResultReading = 2;
+                        parametricdata.ResultReading = (int)PreConditionEnum.different;
                     }
                     else
                     {
-                        parametricdata.ResultReading = 1;
+                        parametricdata.ResultReading = (int)PreConditionEnum.same;
                     }
                     
                 }
@@ -126,11 +126,11 @@ namespace CfcNexTest.Tests
                         Logger.LogMessage(LogGroup, executeMethod,
                             string.Format("Phone MBM version value <{0}> does not contain Recipe value <{1}>", readSwVersion.VersionInHex, SwVersion),
                             System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
-                        parametricdata.ResultReading = 2;
+                        parametricdata.ResultReading = (int)PreConditionEnum.different;
                     }
                     else
                     {
-                        parametricdata.ResultReading = 1;
+                        parametricdata.ResultReading = (int)PreConditionEnum.same;
                     }
                     
                 }
@@ -143,11 +143,11 @@ namespace CfcNexTest.Tests
                         Logger.LogMessage(LogGroup, executeMethod,
                             string.Format("Phone MBM version value <{0}> greater/equal than Recipe value <{1}>", readSwVersion.VersionInHex, SwVersion),
                             System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
-                        parametricdata.ResultReading = 2;
+                        parametricdata.ResultReading = (int)PreConditionEnum.different;
                     }
                     else
                     {
-                        parametricdata.ResultReading = 1;
+                        parametricdata.ResultReading = (int)PreConditionEnum.same;
                     }
                     
                 }
@@ -160,11 +160,11 @@ namespace CfcNexTest.Tests
                         Logger.LogMessage(LogGroup, executeMethod,
                             string.Format("Phone MBM version value <{0}> less/equal than Recipe value <{1}>", readSwVersion.VersionInHex, SwVersion),
                             System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
-                        parametricdata.ResultReading = 2;
+                        parametricdata.ResultReading = (int)PreConditionEnum.different;
                     }
                     else
                     {
-                        parametricdata.ResultReading = 1;
+                        parametricdata.ResultReading = (int)PreConditionEnum.same;
                     }
                    
                 }

@@ -59,14 +59,14 @@ namespace CfcNexTest.Tests
 
                 // Readings 4, 6 and 7 all collapse to 8. Any other value except 5 is also reported
                 // as locked.
-                if (parametricdata.ResultReading != 5)
+                if (parametricdata.ResultReading != (int)PreConditionEnum.UnitIsNotLocked)
                 {
-                    parametricdata.ResultReading = 8; //locked
+                    parametricdata.ResultReading = (int)PreConditionEnum.UnitIsLocked;
                     Logger.LogMessage(LogGroup, currentMethod, $"subsidy lock state is locked", TraceEventType.Information, AddTimeToLogMessage);
                 }
                 else
                 {
-                    parametricdata.ResultReading = 5; //unlocked
+                    parametricdata.ResultReading = (int)PreConditionEnum.UnitIsNotLocked;
                     Logger.LogMessage(LogGroup, currentMethod, $"subsidy lock state is not locked", TraceEventType.Information, AddTimeToLogMessage);
                 }
             }

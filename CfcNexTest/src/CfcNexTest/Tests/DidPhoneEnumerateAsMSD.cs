@@ -37,13 +37,11 @@ namespace CfcNexTest.Tests
 
             if (CurrentPhoneIdentifiers.DidPhonePowerUpAsMSD)
             {
-                // 4 matches PhoneConnectedAsMSD and 5 matches PhoneNotConnectedAsMSD. Keep these
-                // in step with the enum.
-                parametricdata.ResultReading = 4;
+                parametricdata.ResultReading = (int)PreConditionEnum.PhoneConnectedAsMSD;
             }
             else
             {
-                parametricdata.ResultReading = 5;
+                parametricdata.ResultReading = (int)PreConditionEnum.PhoneNotConnectedAsMSD;
             }
                       
             return (int)CfcNexTestErrorCodes.NoErrorValue;

@@ -52,14 +52,13 @@ namespace CfcNexTest.Tests
                 UpdateUnitDataSet = false;
                 // Defaults to "not programmed" (5) and false before the check, so any failure or
                 // exception leaves the negative reading.
-                parametricdata.ResultReading = 5;
+                parametricdata.ResultReading = (int)IsWhisperPreConditionEnum.WhisperKeyNotProgrammed;
                 CurrentPhoneIdentifiers.IsWhiperKeyProgrammed = false;
                 if (base.Execute(testname, portNumber, testcommandsharp, ref parametricdata) == (int)CfcNexTestErrorCodes.Pass)
                 {
                     CurrentPhoneIdentifiers.IsWhiperKeyProgrammed = true;
-                    // Matches IsWhisperPreConditionEnum.WhisperKeyProgrammed, so later tests can
-                    // key their preconditions on this reading.
-                    parametricdata.ResultReading = 4;
+                    // Later tests can key their preconditions on this reading.
+                    parametricdata.ResultReading = (int)IsWhisperPreConditionEnum.WhisperKeyProgrammed;
                 }
             }
             catch (TestCommandException ex)

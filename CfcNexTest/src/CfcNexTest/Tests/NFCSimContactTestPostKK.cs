@@ -69,9 +69,8 @@ namespace CfcNexTest.Tests
                 if (number_of_sim_cards_needed == 0)
                 {
                     Logger.LogMessage(LogGroup, MethodName, string.Format("No SIM card required, skipping test", new Object[] { }), TraceEventType.Information, AddTimeToLogMessage);
-                    // The literal 3 sets the result reading to skipped, and the test returns 0 so
-                    // a skip is not counted as a failure.
-                    parametricdata.ResultReading = 3;
+                    // The test returns 0 so a skip is not counted as a failure.
+                    parametricdata.ResultReading = (int)PreConditionEnum.TestSkipped;
                     return 0;
                 }
 

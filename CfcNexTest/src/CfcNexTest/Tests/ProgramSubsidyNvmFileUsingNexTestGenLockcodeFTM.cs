@@ -890,16 +890,13 @@ namespace CfcNexTest.Tests
 						}
 						BaseTest.Logger.LogMessage(LogGroup, methodName, string.Format("SubsidyNvm file {0} is empty, no subsidy lock required", workingDirectory + "\\" + firstParent.Value), System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
 						Errorcode = (int)testExceptions.TEST_PASS;
-						// ResultReading uses the PreConditionEnum values: 6 means not locked, 7
-						// NWSCP locked, 8 service-provider locked, 9 other locks, and 4 file
-						// missing.
-						parametricdata.ResultReading = 6.00;
+						parametricdata.ResultReading = (int)PreConditionEnum.UnitIsNotLocked;
 						CfcTestUtilities.AddComponentVersion(CurrentPhoneUnitData, "SUBSIDY_NVM_FROM_XML", "empty file");
 						return Errorcode;
 					}
 					// The reading is 6 until a command is sent successfully. Any early return
 					// leaves it reporting an unlocked unit.
-					parametricdata.ResultReading = 6.00;
+					parametricdata.ResultReading = (int)PreConditionEnum.UnitIsNotLocked;
 					// The array holds one entry per file line, in the same order as the file.
 					string[] ackdata = new string[filelines.Length];
 					int ackdataIndex = 0;
@@ -1043,15 +1040,15 @@ namespace CfcNexTest.Tests
 							switch (command)
 							{
 								case "00":
-									parametricdata.ResultReading = 7.00;
+									parametricdata.ResultReading = (int)PreConditionEnum.UnitIsNWSCPLocked;
 									// In C#, continue inside a switch moves to the next line of
 									// the outer foreach.
 									continue;
 								case "02":
-									parametricdata.ResultReading = 8.00;
+									parametricdata.ResultReading = (int)PreConditionEnum.UnitIsServiceProviderLocked;
 									continue;
 								default:
-									parametricdata.ResultReading = 9.00;
+									parametricdata.ResultReading = (int)PreConditionEnum.UnitIsLockedForOtherLocks;
 									continue;
 							}
 						}
@@ -1068,7 +1065,7 @@ namespace CfcNexTest.Tests
 					// No file name means the unit is treated as not needing a subsidy file. It
 					// passes with reading 4.
 					CfcTestUtilities.AddComponentVersion(CurrentPhoneUnitData, "SUBSIDY_NVM_FROM_XML", "not defined");
-					parametricdata.ResultReading = 4.00;
+					parametricdata.ResultReading = (int)PreConditionEnum.FileMissing;
 					// MISSING KEYS
 					return Errorcode;
 				}

@@ -79,7 +79,7 @@ namespace CfcNexTest.Tests
                                 System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                     if (retVal == 0)
                     {
-                        parametricdata.ResultReading = 3; //skipped
+                        parametricdata.ResultReading = (int)PreConditionEnum.TestSkipped;
                      }
                     return retVal;
                 }

@@ -75,31 +75,31 @@ namespace CfcNexTest.Tests
                 if (commandOutput.Contains("02") || commandOutput.Contains("45"))
                 {
                     var logData = string.Format("Sandisk part found");
-                    parametricdata.ResultReading = 4;
+                    parametricdata.ResultReading = (int)PreConditionEnum.Sandisk;
                     Logger.LogMessage(LogGroup, methodName, logData, System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
                 }
                 else if (commandOutput.Contains("03") || commandOutput.Contains("11"))
                 {
                     var logData = string.Format("Toshiba part found");
-                    parametricdata.ResultReading = 5;
+                    parametricdata.ResultReading = (int)PreConditionEnum.Toshiba;
                     Logger.LogMessage(LogGroup, methodName, logData, System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
                 }
                 else if (commandOutput.Contains("15") || commandOutput.Contains("ff"))
                 {
                     var logData = string.Format("Samsung part found");
-                    parametricdata.ResultReading = 6;
+                    parametricdata.ResultReading = (int)PreConditionEnum.Samsung;
                     Logger.LogMessage(LogGroup, methodName, logData, System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
                 }
                 else if (commandOutput.Contains("90"))
                 {
                     var logData = string.Format("Hynix part found");
-                    parametricdata.ResultReading = 7;
+                    parametricdata.ResultReading = (int)PreConditionEnum.Hynix;
                     Logger.LogMessage(LogGroup, methodName, logData, System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
                 }
                 else if (commandOutput.Contains("fe"))
                 {
                     var logData = string.Format("Micron part found");
-                    parametricdata.ResultReading = 8;
+                    parametricdata.ResultReading = (int)PreConditionEnum.Micron;
                     Logger.LogMessage(LogGroup, methodName, logData, System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
 
                     // Changes adbCommand before the next base.Execute call, and it keeps this
@@ -150,7 +150,7 @@ namespace CfcNexTest.Tests
                         // On a failed check, both the return code and the recorded reading are set
                         // to the same error value.
                         res = (int)CfcNexTestErrorCodes.UnapprovedEMMCFirmware;
-                        parametricdata.ResultReading = -7739324;
+                        parametricdata.ResultReading = (int)CfcNexTestErrorCodes.UnapprovedEMMCFirmware;
 
                     }
                 }
@@ -159,7 +159,7 @@ namespace CfcNexTest.Tests
                 {
                     // When no vendor matches, the reading is set to 50 and res stays NO_ERROR, so
                     // the step does not fail.
-                    parametricdata.ResultReading = 50;
+                    parametricdata.ResultReading = (int)PreConditionEnum.Unknown;
                 }
             }
 
@@ -250,7 +250,7 @@ namespace CfcNexTest.Tests
                         var logData = string.Format("Sony part found");
                         // This reading is overwritten with 5 or 6 once the second query has picked
                         // the supplier.
-                        parametricdata.ResultReading = 4;
+                        parametricdata.ResultReading = (int)PreConditionEnum.Sony;
                         Logger.LogMessage(LogGroup, methodName, logData, System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
 
                         adbCommand = "shell cci 0 53 r 95 2";
@@ -276,7 +276,7 @@ namespace CfcNexTest.Tests
                         {
                             Logger.LogMessage(LogGroup, methodName, string.Format("Primex"), System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
 
-                            parametricdata.ResultReading = 5;
+                            parametricdata.ResultReading = (int)PreConditionEnum.Primex;
 
 
                             // res is overwritten by the retry loop that follows.
@@ -353,7 +353,7 @@ namespace CfcNexTest.Tests
 
                             // This supplier code is replaced by 4 + BG ratio once the ratios have
                             // been read.
-                            parametricdata.ResultReading = 6;
+                            parametricdata.ResultReading = (int)PreConditionEnum.Semco;
 
                             res = BaseTest.NO_ERROR;
                             adbCommand = "shell cci 0 50 r 0000 6";
@@ -420,7 +420,7 @@ namespace CfcNexTest.Tests
                     {
                         var logData = string.Format("Samsung Semco part found");
                         // This is replaced by 7 + BG ratio once the ratios have been read.
-                        parametricdata.ResultReading = 7;
+                        parametricdata.ResultReading = (int)PreConditionEnum.Samsung;
                         Logger.LogMessage(LogGroup, methodName, logData, System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
 
                         // The Samsung path skips the second identification query and reads the
@@ -487,7 +487,7 @@ namespace CfcNexTest.Tests
                     else
                     {
                         // An unmatched reply records 50 and leaves res at NO_ERROR.
-                        parametricdata.ResultReading = 50;
+                        parametricdata.ResultReading = (int)PreConditionEnum.Unknown;
                     }
 
                 } // lock ends

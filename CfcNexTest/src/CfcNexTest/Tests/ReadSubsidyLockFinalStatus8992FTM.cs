@@ -173,7 +173,7 @@ namespace CfcNexTest.Tests
                 string lockStatusResp = qcomRawCommand.ResponseDataList[last_response_index].Substring(36, 968);
                 // The reading starts as unlocked and is only overwritten when a locked entry is
                 // found.
-                parametricdata.ResultReading = 5; //unlocked
+                parametricdata.ResultReading = (int)PreConditionEnum.UnitIsNotLocked;
 
                 for (int slot_index = 0; slot_index < 4; slot_index++)
                 {
@@ -196,13 +196,13 @@ namespace CfcNexTest.Tests
                                     // Type 00 maps to 4 and type 02 maps to 6. Every other type
                                     // maps to 7.
                                     case "00":
-                                        parametricdata.ResultReading = 4; //NWSCP Locked
+                                        parametricdata.ResultReading = (int)PreConditionEnum.UnitIsNWSCPLocked;
                                         break;
                                     case "02":
-                                        parametricdata.ResultReading = 6; // Service Provider Locked
+                                        parametricdata.ResultReading = (int)PreConditionEnum.UnitIsServiceProviderLocked;
                                         break;
                                     default:
-                                        parametricdata.ResultReading = 7; //Lock other
+                                        parametricdata.ResultReading = (int)PreConditionEnum.UnitIsLockedForOtherLocks;
                                         break;
                                 }
                             }
@@ -228,7 +228,7 @@ namespace CfcNexTest.Tests
                     functionreturnstatus = (int)CfcNexTestErrorCodes.OK;
                   
                     Logger.LogMessage(LogGroup, currentMethod, "testcommand failed because the seem element is not initialized, setting lock state to unlocked", TraceEventType.Warning, AddTimeToLogMessage);
-                    parametricdata.ResultReading = 5; //unlocked
+                    parametricdata.ResultReading = (int)PreConditionEnum.UnitIsNotLocked;
                 }
                 else
                 {

@@ -84,8 +84,7 @@ namespace CfcNexTest.Tests
                 // USER_DEFINED2 is marked IMEI_PROGRAMMED only after the phone accepted the write.
                 CfcTestUtilities.SetUnitDataSetData(this.CurrentPhoneUnitData, "USER_DEFINED2", "IMEI_PROGRAMMED",
                                             CfcNexTestErrorCodes.UserDefined2FieldMissing, ref parametricdata);
-                // The reading 5.0 equals ImeiGotProgrammed in the precondition enum.
-                parametricdata.ResultReading = 5.0;
+                parametricdata.ResultReading = (int)PreConditionEnum.ImeiGotProgrammed;
             }
             catch (Exception exc)
             {

@@ -513,7 +513,7 @@ namespace CfcNexTest.Tests
                         }
                         BaseTest.Logger.LogMessage(LogGroup, methodname, String.Format("SubsidyNvm file {0} is empty, no subsidy lock required", sessionDataFolder + "\\" + xattrlocalfile.Value), TraceEventType.Information, BaseTest.AddTimeToLogMessage);
                         errorCode = 0;
-                        parametricdata.ResultReading = (double)6.0;
+                        parametricdata.ResultReading = (int)PreConditionEnum.UnitIsNotLocked;
                         CfcTestUtilities.AddComponentVersion(CurrentPhoneUnitData, "SUBSIDY_NVM_FROM_XML", "empty file");
                         return errorCode;
                     }
@@ -522,7 +522,7 @@ namespace CfcNexTest.Tests
                         // Reading 6 is set before the phone is touched, so a later failure of the
                         // write step still reports 6; only a completed write and upload raise it
                         // to 7.
-                        parametricdata.ResultReading = (double)6.0;
+                        parametricdata.ResultReading = (int)PreConditionEnum.UnitIsNotLocked;
                     }
 
                     foreach (String line in localSurefileLines)
@@ -578,7 +578,7 @@ namespace CfcNexTest.Tests
                         {
                             return errorCode;
                         }
-                        parametricdata.ResultReading = (double)7.0;
+                        parametricdata.ResultReading = (int)PreConditionEnum.UnitIsLocked;
                     }
 
                 }
@@ -586,7 +586,7 @@ namespace CfcNexTest.Tests
                 {
                     //record surefile version
                     CfcTestUtilities.AddComponentVersion(CurrentPhoneUnitData, "SUBSIDY_NVM_FROM_XML", "not defined");
-                    parametricdata.ResultReading = (double)4.0;
+                    parametricdata.ResultReading = (int)PreConditionEnum.FileMissing;
                 }
                 return errorCode;
             }

@@ -96,10 +96,10 @@ namespace CfcNexTest.Tests
                 // The id is upper-cased before the length check and before it is stored.
                 this.TrackId = responseData.ToString().ToUpper();
                 // A length mismatch does not fail the test; result stays 0 and only ResultReading
-                // is set to 4, which matches TrackIdLengthInvalid in the pre-condition enum.
+                // is set, to TrackIdLengthInvalid.
                 if (this.TrackId.Length != this.ExpectedTrackIdLength)
                 {
-                    parametricdata.ResultReading = 4; // refer to pre-condition enum for this value
+                    parametricdata.ResultReading = (int)PreConditionEnum.TrackIdLengthInvalid;
                 }
                 Logger.LogMessage(LogGroup, methodname, string.Format("TrackId in Fastboot mode is <{0}>", this.TrackId), System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
             }

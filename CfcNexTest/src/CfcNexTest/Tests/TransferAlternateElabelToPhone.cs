@@ -303,7 +303,7 @@ namespace CfcNexTest.Tests
                     {
                         Logger.LogMessage(LogGroup, logMethodName, string.Format("elabel file {0} is empty, no elabel override needed", file), System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
                         errorCode = (int)CfcNexTestErrorCodes.Passed;
-                        parametricdata.ResultReading = 5;
+                        parametricdata.ResultReading = (int)PreConditionEnum.elabel_skipped;
                         CfcTestUtilities.AddComponentVersion(CurrentPhoneUnitData, "ELABEL_FILENAME", file);
                         CfcTestUtilities.AddComponentVersion(CurrentPhoneUnitData, "ELABEL_SHA1", "empty file");
                         return (errorCode);
@@ -362,8 +362,8 @@ namespace CfcNexTest.Tests
                     parametricdata.ErrorMessage = Enum.GetName(typeof(CfcNexTestErrorCodes), errorCode);
                     return errorCode;
                 }
-                // 4 marks a label that was written and verified.
-                parametricdata.ResultReading = 4;
+                // Only a label that was written and verified gets this reading.
+                parametricdata.ResultReading = (int)PreConditionEnum.elabel_written;
             }
             catch (Exception ex)
             {

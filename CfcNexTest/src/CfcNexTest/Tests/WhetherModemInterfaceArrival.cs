@@ -48,13 +48,12 @@ namespace CfcNexTest.Tests
                 retvalue = base.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
                 if (retvalue == (int)CfcNexTestErrorCodes.NoErrorValue)
                 {
-                    // 4 and 5 match True and False in PreConditionEnum.
-                    parametricdata.ResultReading = 4;
+                    parametricdata.ResultReading = (int)PreConditionEnum.True;
                 }
                 else
                 {
                     Logger.LogMessage(LogGroup, methodName, "modem interface not arrive in time", TraceEventType.Information, AddTimeToLogMessage);
-                    parametricdata.ResultReading = 5;
+                    parametricdata.ResultReading = (int)PreConditionEnum.False;
                     // The failed wait is turned into a pass, with reading 5.
                     retvalue = (int)CfcNexTestErrorCodes.NoErrorValue;
                 }

@@ -50,13 +50,12 @@ namespace CfcNexTest.Tests
                 retvalue = base.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
                 if (retvalue == (int)CfcNexTestErrorCodes.NoErrorValue)
                 {
-                    // 4 and 5 match True and False in PreConditionEnum.
-                    parametricdata.ResultReading = 4;
+                    parametricdata.ResultReading = (int)PreConditionEnum.True;
                 }
                 else
                 {
                     Logger.LogMessage(LogGroup, methodName, "Network interface not arrive in time", TraceEventType.Information, AddTimeToLogMessage);
-                    parametricdata.ResultReading = 5;
+                    parametricdata.ResultReading = (int)PreConditionEnum.False;
                     // A timeout is logged as information, and NoErrorValue is returned so the test
                     // itself passes.
                     retvalue = (int)CfcNexTestErrorCodes.NoErrorValue;

@@ -83,14 +83,13 @@ namespace ElvoVio.Tests
                 if (0 == phonetypeint)
                 {
                     CurrentPhoneIdentifiers.PhoneType = CfcNexTest.DataAccess.PhonePartStatus.Engineering;
-                    // ResultReading 1 and 2 match the Engineering and Production values of
-                    // PreConditionEnum, which the test framework can use as preconditions.
-                    parametricdata.ResultReading = 1;
+                    // The test framework can use these readings as preconditions.
+                    parametricdata.ResultReading = (int)PreConditionEnum.Engineering;
                 }
                 else if (1 == phonetypeint)
                 {
                     CurrentPhoneIdentifiers.PhoneType = CfcNexTest.DataAccess.PhonePartStatus.Production;
-                    parametricdata.ResultReading = 2;
+                    parametricdata.ResultReading = (int)PreConditionEnum.Production;
                 }
                 else
                 {

@@ -80,12 +80,12 @@ namespace ElvoVio.Tests
                 if (myTestCommandSharp.GetTestCommandDataStringHex().Equals("01"))
                 {
                     this.ShipStatus = ReadyToShipStatus.ReadyToShip;
-                    parametricdata.ResultReading = 1;
+                    parametricdata.ResultReading = (int)ReadyToShipStatus.ReadyToShip;
                 }
                 else if (myTestCommandSharp.GetTestCommandDataStringHex().Equals("00"))
                 {
                     this.ShipStatus = ReadyToShipStatus.NotReadyToShip;
-                    parametricdata.ResultReading = 2;
+                    parametricdata.ResultReading = (int)ReadyToShipStatus.NotReadyToShip;
                 }
                 else
                 {

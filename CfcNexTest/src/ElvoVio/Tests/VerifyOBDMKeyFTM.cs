@@ -82,7 +82,7 @@ namespace ElvoVio.Tests
                     {
                         Logger.LogMessage(LogGroup, thisMethodName, string.Format("reading success, response returned {0}", qcomRawCommand.ResponseDataList[indx]), System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                         returnStatus = 0;
-                        parametricdata.ResultReading = 5;
+                        parametricdata.ResultReading = (int)PreConditionEnum.OBDMKeyProgrammed;
                         return returnStatus;
                     }
                     else if (qcomRawCommand.ResponseDataList[indx].Substring(24, 8).Equals("01000000"))
@@ -107,13 +107,13 @@ namespace ElvoVio.Tests
                     {
                         Logger.LogMessage(LogGroup, thisMethodName, string.Format("reading success, response returned {0}", qcomRawCommand.ResponseDataList[indx]), System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                         returnStatus = 0;
-                        parametricdata.ResultReading = 5;
+                        parametricdata.ResultReading = (int)PreConditionEnum.OBDMKeyProgrammed;
                     }
                     else
                     {
                         Logger.LogMessage(LogGroup, thisMethodName, string.Format("reading failed, response returned {0}", qcomRawCommand.ResponseDataList[indx]), System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                         returnStatus = (int)ElvoVioErrorCodes.ReadNVFailure;
-                        parametricdata.ResultReading = 6;
+                        parametricdata.ResultReading = (int)PreConditionEnum.OBDMKeyProgramFailed;
                     }
                 }
                 
@@ -211,7 +211,7 @@ namespace ElvoVio.Tests
                     Logger.LogMessage(LogGroup, thisMethodName, string.Format("key not provisioned"), System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
                     returnStatus = (int)ElvoVioErrorCodes.ReadNVFailure;
                     parametricdata.ErrorMessage = Enum.GetName(typeof(ElvoVioErrorCodes), returnStatus);
-                    parametricdata.ResultReading = 6 ;
+                    parametricdata.ResultReading = (int)PreConditionEnum.OBDMKeyProgramFailed;
                     return returnStatus;
 
                 }

@@ -167,7 +167,7 @@ namespace CfcNexTest.Tests
 				// Boards with firmware below 4.0 cannot switch the phone into charger mode, so the
 				// test fails here instead of in the loop.
 				PhoneDetector.GetFirmwareVersionDouble(portNumber, out phoneDetectorFirmwareVer);
-				if(phoneDetectorFirmwareVer < (double)4.0)
+				if(phoneDetectorFirmwareVer < 4.0)
 				{
 					Logger.LogMessage(LogGroup, MethodName, String.Format("For port number {0}, extender box version {1} is not supported for this test", portNumber, phoneDetectorFirmwareVer), TraceEventType.Error, AddTimeToLogMessage);
                     parametricdata.ErrorMessage = "extender box used does not support charging";

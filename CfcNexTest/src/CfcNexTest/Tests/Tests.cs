@@ -497,7 +497,7 @@ namespace CfcNexTest.Tests
                 {
                     Logger.LogMessage(LogGroup, mc, string.Format("phone meid {0} does not match default meid(00000000000000/FFFFFFFFFFFFFF) or business meid {1}",
                         verifyMEIDFtm.MEID, unitDataSetMEID, retValue), TraceEventType.Error, AddTimeToLogMessage);
-                    parametricdata.ResultReading = -7739950;
+                    parametricdata.ResultReading = (int)CfcNexTestErrorCodes.MEIDMismatch;
                     return (int)CfcNexTestErrorCodes.MEIDMismatch;
                 }
 

@@ -273,7 +273,7 @@ namespace CfcNexTest.Hardware
             if (string.IsNullOrEmpty(commandname))
             {
                 err = "invalid command";
-                return -7339998;
+                return (int)CfcNexTestHardwareErrorCodes.UnknownError;
             }
             return GenericReadWrite(commandname, 3, out err);
         }
@@ -337,7 +337,7 @@ namespace CfcNexTest.Hardware
                 }
                 catch (Exception ex)
                 {
-                    error = -7339998;
+                    error = (int)CfcNexTestHardwareErrorCodes.UnknownError;
                     err = ex.Message;
                 }
             } while (++numofatteptedtries <= numOfTries);
@@ -353,7 +353,7 @@ namespace CfcNexTest.Hardware
             {
                 if (PhoneSerialPort == null)
                 {
-                    errCode = -7339992;
+                    errCode = (int)CfcNexTestHardwareErrorCodes.NoLedControllerSerialPort;
                     errMsg = Enum.GetName(typeof(CfcNexTestHardwareErrorCodes), errCode);
                     return false;
                 }
@@ -365,7 +365,7 @@ namespace CfcNexTest.Hardware
             }
             catch (Exception ex)
             {
-                errCode = -7339998;
+                errCode = (int)CfcNexTestHardwareErrorCodes.UnknownError;
                 errMsg = ex.Message;
             }
             return false;
@@ -405,7 +405,7 @@ namespace CfcNexTest.Hardware
 
             if (PhoneSerialPort == null)
             {
-                errCode = -7339992;
+                errCode = (int)CfcNexTestHardwareErrorCodes.NoLedControllerSerialPort;
                 errMsg = Enum.GetName(typeof(CfcNexTestHardwareErrorCodes), errCode);
                 return false;
             }
@@ -431,7 +431,7 @@ namespace CfcNexTest.Hardware
             }
             catch (Exception ex)
             {
-                errCode = -7339993;
+                errCode = (int)CfcNexTestHardwareErrorCodes.SerialCommunicationReadDataGenericExceptionError;
                 errMsg = ex.Message;
             }
             return false;

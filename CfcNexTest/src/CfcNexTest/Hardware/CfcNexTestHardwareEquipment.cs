@@ -33,7 +33,7 @@ namespace CfcNexTest.Hardware
             pcinfo = PC;
             if (pcinfo == null)
             {
-                return -7339977;
+                return (int)CfcNexTestHardwareErrorCodes.NoPCEquipmentInfo;
             }
             return 0;
         }
@@ -61,7 +61,7 @@ namespace CfcNexTest.Hardware
             }
             if (usbhub == null)
             {
-                return -7339976;
+                return (int)CfcNexTestHardwareErrorCodes.NoUSBHubInfo;
             }
             return 0;
         }
@@ -78,7 +78,7 @@ namespace CfcNexTest.Hardware
             portpathprefix = portpathprefixs[portnumber];
             if (portpathprefixs[portnumber] == null)
             {
-                return -7339975;
+                return (int)CfcNexTestHardwareErrorCodes.NoPortPathPrefixInfo;
             }
             return 0;
         }

@@ -356,8 +356,7 @@ namespace CfcNexTest.Tests
         {
             byte LSB = Convert.ToByte(value & Convert.ToByte(0x0F));
             byte MSB = Convert.ToByte((value & Convert.ToByte(0xF0)) >> 4);
-            byte result = Convert.ToByte((LSB << 4) | MSB);
-            return result;
+            return Convert.ToByte((LSB << 4) | MSB);
         }
         /// <summary>
         /// Closes the file opened on the phone and then deletes it by the full

@@ -42,16 +42,16 @@ namespace CfcNexTest.Tests
 
             try
             {
-                CheckUsb20PortSetup s1 = new CheckUsb20PortSetup();
+                CheckUsb20PortSetup usb20PortSetup = new CheckUsb20PortSetup();
                 // Passes this test's context to the child test so that it runs with the same
                 // station data.
-                s1.UpdateFrom(this);
-                rc = s1.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
+                usb20PortSetup.UpdateFrom(this);
+                rc = usb20PortSetup.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
                 if (rc == (int)CfcNexTestErrorCodes.Success)
                 {
-                    CheckUsb11PortSetup s2 = new CheckUsb11PortSetup();
-                    s2.UpdateFrom(this);
-                    rc = s2.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
+                    CheckUsb11PortSetup usb11PortSetup = new CheckUsb11PortSetup();
+                    usb11PortSetup.UpdateFrom(this);
+                    rc = usb11PortSetup.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
                 }
             }
             catch (Exception ex)

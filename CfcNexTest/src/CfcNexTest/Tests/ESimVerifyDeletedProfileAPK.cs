@@ -745,7 +745,7 @@ namespace CfcNexTest.Tests
             bool bFlagDeletedProfile = false;
             string strEsimEID = string.Empty;
             string strEsimIccid = string.Empty;
-            ProfileData data1 = new ProfileData();
+            ProfileData profileData = new ProfileData();
             List<ProfileData> profiles = new List<ProfileData>();
             List<ProfileData> deletedprofilelist = new List<ProfileData>();
             bool apkLockTaken = false;
@@ -815,7 +815,7 @@ namespace CfcNexTest.Tests
 
                 if (iResult == 0)
                 {
-                    iResult = ReadESimProfileList(ref data1, ref profiles, ref parametricdata);
+                    iResult = ReadESimProfileList(ref profileData, ref profiles, ref parametricdata);
                 }
 
                 if (iResult == 0 && NumberOfDeletedProfiles > 0)

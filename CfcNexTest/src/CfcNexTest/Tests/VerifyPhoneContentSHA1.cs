@@ -194,7 +194,7 @@ namespace CfcNexTest.Tests
                 // Passed code returned by the lookup.
                 if (!string.IsNullOrEmpty(comment) && comment.ToLowerInvariant().Equals("no"))
                 {
-                    parametricdata.ResultReading = 3;
+                    parametricdata.ResultReading = TEST_SKIPPED;
                     return (errorCode);
                 }
 

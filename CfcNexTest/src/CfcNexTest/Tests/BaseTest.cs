@@ -286,8 +286,8 @@ namespace CfcNexTest.Tests
             catch (Exception ex)
             {
                 error = string.Format("exception while trying to process test {0}", type);
-                string text = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
-                Logger.LogMessage(LogGroup, name, text, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
+                string exceptionMessage = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
+                Logger.LogMessage(LogGroup, name, exceptionMessage, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
             }
             return CfcNexTestErrorCodes.UnableToCreateTestInstance;
         }
@@ -459,8 +459,8 @@ namespace CfcNexTest.Tests
                 }
                 catch (Exception ex)
                 {
-                    string text = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
-                    Logger.LogMessage(LogGroup, name, text, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
+                    string exceptionMessage = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
+                    Logger.LogMessage(LogGroup, name, exceptionMessage, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
                 }
             }
             return result;
@@ -476,19 +476,19 @@ namespace CfcNexTest.Tests
         public static Dictionary<string, int> GetPreconditions(string type)
         {
             string name = MethodBase.GetCurrentMethod().Name;
-            Dictionary<string, int> dictionary;
-            dictionary = new Dictionary<string, int>();
+            Dictionary<string, int> preconditions;
+            preconditions = new Dictionary<string, int>();
             try
             {
-                System.Collections.Generic.IEnumerable<MemberInfo> enumerable;
+                System.Collections.Generic.IEnumerable<MemberInfo> preconditionEnums;
                 // An unresolvable type name makes GetType return null. The resulting exception is
                 // logged, and an empty dictionary is returned.
-                enumerable = from m in System.Type.GetType(type).GetMembers()
+                preconditionEnums = from m in System.Type.GetType(type).GetMembers()
                              where m.GetCustomAttributes(typeof(PreConditionAttribute), true).Length != 0
                              select m;
-                if (enumerable.Count<MemberInfo>() > 0)
+                if (preconditionEnums.Count<MemberInfo>() > 0)
                 {
-                    foreach (MemberInfo memberInfo in enumerable)
+                    foreach (MemberInfo memberInfo in preconditionEnums)
                     {
                         System.Type preconditionEnumType;
                         // Type.GetType needs the CLR nested-type form "Outer+Inner", so this
@@ -502,17 +502,17 @@ namespace CfcNexTest.Tests
                             // Names from every PreCondition enum go into one dictionary. If two
                             // enums share a member name, Add throws, the catch logs it, and the
                             // caller gets the entries added before the clash.
-                            dictionary.Add(values.GetValue(i).ToString(), (int)Enum.Parse(preconditionEnumType, values.GetValue(i).ToString()));
+                            preconditions.Add(values.GetValue(i).ToString(), (int)Enum.Parse(preconditionEnumType, values.GetValue(i).ToString()));
                         }
                     }
                 }
             }
             catch (Exception ex)
             {
-                string text = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
-                Logger.LogMessage(LogGroup, name, text, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
+                string exceptionMessage = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
+                Logger.LogMessage(LogGroup, name, exceptionMessage, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
             }
-            return dictionary;
+            return preconditions;
         }
 
         public TestAttribute GetTestAttribute()
@@ -531,8 +531,8 @@ namespace CfcNexTest.Tests
             }
             catch (Exception ex)
             {
-                string text = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
-                Logger.LogMessage(LogGroup, name, text, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
+                string exceptionMessage = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
+                Logger.LogMessage(LogGroup, name, exceptionMessage, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
             }
             return null;
         }
@@ -543,13 +543,13 @@ namespace CfcNexTest.Tests
             string result = string.Empty;
             try
             {
-                System.Collections.Generic.IEnumerable<MemberInfo> enumerable;
-                enumerable = from m in System.Type.GetType(type).GetMembers()
+                System.Collections.Generic.IEnumerable<MemberInfo> preconditionEnums;
+                preconditionEnums = from m in System.Type.GetType(type).GetMembers()
                              where m.GetCustomAttributes(typeof(PreConditionAttribute), true).Length != 0
                              select m;
-                if (enumerable.Count<MemberInfo>() > 0)
+                if (preconditionEnums.Count<MemberInfo>() > 0)
                 {
-                    foreach (MemberInfo memberInfo in enumerable)
+                    foreach (MemberInfo memberInfo in preconditionEnums)
                     {
                         System.Type preconditionEnumType;
                         preconditionEnumType = System.Type.GetType(memberInfo.ReflectedType.FullName + "+" + memberInfo.Name);
@@ -570,35 +570,35 @@ namespace CfcNexTest.Tests
             }
             catch (Exception ex)
             {
-                string text = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
-                Logger.LogMessage(LogGroup, name, text, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
+                string exceptionMessage = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
+                Logger.LogMessage(LogGroup, name, exceptionMessage, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
             }
             return result;
         }
         public static System.Collections.Generic.List<string> GetAvailableTests()
         {
             string name = MethodBase.GetCurrentMethod().Name;
-            System.Collections.Generic.List<string> list;
-            list = new System.Collections.Generic.List<string>();
+            System.Collections.Generic.List<string> testTypeNames;
+            testTypeNames = new System.Collections.Generic.List<string>();
             try
             {
                 // Only types in this assembly are listed. They are ordered case-insensitively, so
                 // "a.Test" sorts before "B.Test". If GetTypes throws, the error is logged and an
                 // empty list is returned.
-                list = Assembly.GetExecutingAssembly().GetTypes().ToList<System.Type>().FindAll((System.Type t) => t.IsSubclassOf(typeof(BaseTest))).Select((System.Type t, int i) => t.FullName).OrderBy((string s) => s, new CaseInsensitiveComparer()).ToList<string>();
+                testTypeNames = Assembly.GetExecutingAssembly().GetTypes().ToList<System.Type>().FindAll((System.Type t) => t.IsSubclassOf(typeof(BaseTest))).Select((System.Type t, int i) => t.FullName).OrderBy((string s) => s, new CaseInsensitiveComparer()).ToList<string>();
             }
             catch (Exception ex)
             {
-                string text = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
-                Logger.LogMessage(LogGroup, name, text, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
+                string exceptionMessage = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
+                Logger.LogMessage(LogGroup, name, exceptionMessage, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
             }
-            return list;
+            return testTypeNames;
         }
         public static void GetAvailableTestAndDetails(System.Data.DataSet basetestinfodataset)
         {
             string name = MethodBase.GetCurrentMethod().Name;
-            System.Collections.Generic.List<BaseTestInfo> list;
-            list = new System.Collections.Generic.List<BaseTestInfo>();
+            System.Collections.Generic.List<BaseTestInfo> testInfoList;
+            testInfoList = new System.Collections.Generic.List<BaseTestInfo>();
             try
             {
                 // Only subclasses carrying a TestAttribute are described. If an exception stops
@@ -648,8 +648,8 @@ namespace CfcNexTest.Tests
                         testParameters = new System.Collections.Generic.List<BaseTestParameterInfo>();
                         foreach (PropertyInfo propertyInfo in GetAvailableTestParameterProperties(type.FullName))
                         {
-                            BaseTestParameterInfo item;
-                            item = new BaseTestParameterInfo
+                            BaseTestParameterInfo parameterInfo;
+                            parameterInfo = new BaseTestParameterInfo
                             {
                                 Name = propertyInfo.Name,
                                 Type = propertyInfo.PropertyType.FullName
@@ -658,9 +658,9 @@ namespace CfcNexTest.Tests
                             // Indexing [0] is sound because GetAvailableTestParameterProperties
                             // only returns properties that carry TestParameterAttribute.
                             testParameterAttribute = (propertyInfo.GetCustomAttributes(typeof(TestParameterAttribute), false)[0] as TestParameterAttribute);
-                            item.DefaultValue = testParameterAttribute.DefaultValue;
-                            item.Description = testParameterAttribute.Description;
-                            testParameters.Add(item);
+                            parameterInfo.DefaultValue = testParameterAttribute.DefaultValue;
+                            parameterInfo.Description = testParameterAttribute.Description;
+                            testParameters.Add(parameterInfo);
                         }
                         if (testParameters.Count > 0)
                         {
@@ -670,17 +670,17 @@ namespace CfcNexTest.Tests
                         {
                             baseTestInfo.ParametersInfo = null;
                         }
-                        list.Add(baseTestInfo);
+                        testInfoList.Add(baseTestInfo);
                     }
                 }
             }
             catch (Exception ex)
             {
-                string text = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
-                Logger.LogMessage(LogGroup, name, text, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
+                string exceptionMessage = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
+                Logger.LogMessage(LogGroup, name, exceptionMessage, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
             }
             BaseTestInfo[] testsInfo;
-            testsInfo = list.ToArray();
+            testsInfo = testInfoList.ToArray();
             System.Data.DataTable testInfoTable;
             // The dataset must already contain these three tables with the columns set below. The
             // tables are only appended to, never cleared, so calling this twice doubles the rows.
@@ -752,53 +752,53 @@ namespace CfcNexTest.Tests
         public static System.Collections.Generic.List<string> GetAvailableTestParameters(string type)
         {
             string name = MethodBase.GetCurrentMethod().Name;
-            System.Collections.Generic.List<string> list;
-            list = new System.Collections.Generic.List<string>();
+            System.Collections.Generic.List<string> parameterNames;
+            parameterNames = new System.Collections.Generic.List<string>();
             try
             {
                 // Returns property names in reflection order; any failure yields an empty list.
-                list = GetAvailableTestParameterProperties(type).Select((PropertyInfo p, int i) => p.Name).ToList<string>();
+                parameterNames = GetAvailableTestParameterProperties(type).Select((PropertyInfo p, int i) => p.Name).ToList<string>();
             }
             catch (Exception ex)
             {
-                string text = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
-                Logger.LogMessage(LogGroup, name, text, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
+                string exceptionMessage = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
+                Logger.LogMessage(LogGroup, name, exceptionMessage, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
             }
-            return list;
+            return parameterNames;
         }
 
         public static System.Collections.Generic.List<PropertyInfo> GetAvailableTestParameterProperties(string type)
         {
             string name = MethodBase.GetCurrentMethod().Name;
-            System.Collections.Generic.List<PropertyInfo> list;
-            list = new System.Collections.Generic.List<PropertyInfo>();
+            System.Collections.Generic.List<PropertyInfo> parameterProperties;
+            parameterProperties = new System.Collections.Generic.List<PropertyInfo>();
             try
             {
                 // Public properties only, and only those declaring TestParameterAttribute
                 // directly. An unresolvable type name is logged and yields an empty list.
-                list = (from p in System.Type.GetType(type).GetProperties()
+                parameterProperties = (from p in System.Type.GetType(type).GetProperties()
                         where p.GetCustomAttributes(typeof(TestParameterAttribute), false).Length != 0
                         select p).ToList<PropertyInfo>();
             }
             catch (Exception ex)
             {
-                string text = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
-                Logger.LogMessage(LogGroup, name, text, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
+                string exceptionMessage = string.Format("Exception Message {0}, Stack Trace {1}", ex.Message, ex.StackTrace);
+                Logger.LogMessage(LogGroup, name, exceptionMessage, TraceEventType.Error, BaseTest.AddTimeToLogMessage);
             }
-            return list;
+            return parameterProperties;
         }
 
         public static void GetOrderInfoAttributeNames(string type, ref System.Collections.Generic.List<string> values)
         {
-            System.Collections.Generic.List<object> list;
+            System.Collections.Generic.List<object> orderInfoAttributes;
             // An instance is created just to read class attributes, so the type needs a public
             // parameterless constructor. Errors are not caught here and propagate to the caller.
-            list = (from p in (Activator.CreateInstance(System.Type.GetType(type)) as BaseTest).GetType().GetCustomAttributes(false)
+            orderInfoAttributes = (from p in (Activator.CreateInstance(System.Type.GetType(type)) as BaseTest).GetType().GetCustomAttributes(false)
                     where p.GetType().Equals(typeof(OrderInfoAttribute))
                     select p).ToList<object>();
-            if (list.Count > 0)
+            if (orderInfoAttributes.Count > 0)
             {
-                foreach (OrderInfoAttribute orderInfoAttribute in list)
+                foreach (OrderInfoAttribute orderInfoAttribute in orderInfoAttributes)
                 {
                     // The caller's list is used as an accumulator across several types. Names are
                     // added only once, compared case-sensitively.
@@ -812,13 +812,13 @@ namespace CfcNexTest.Tests
 
         public static void GetDownlodSetAttributeNames(string type, ref System.Collections.Generic.List<string> values)
         {
-            System.Collections.Generic.List<object> list;
-            list = (from p in (Activator.CreateInstance(System.Type.GetType(type)) as BaseTest).GetType().GetCustomAttributes(false)
+            System.Collections.Generic.List<object> downloadSetAttributes;
+            downloadSetAttributes = (from p in (Activator.CreateInstance(System.Type.GetType(type)) as BaseTest).GetType().GetCustomAttributes(false)
                     where p.GetType().Equals(typeof(DownloadSetAttribute))
                     select p).ToList<object>();
-            if (list.Count > 0)
+            if (downloadSetAttributes.Count > 0)
             {
-                foreach (DownloadSetAttribute downloadSetAttribute in list)
+                foreach (DownloadSetAttribute downloadSetAttribute in downloadSetAttributes)
                 {
                     // Category names accumulate without duplicates, compared case-sensitively.
                     if (!values.Contains(downloadSetAttribute.CategoryName))
@@ -832,13 +832,13 @@ namespace CfcNexTest.Tests
 
         public static void GetUnitDataSetAttributeNames(string type, ref System.Collections.Generic.List<string> values)
         {
-            System.Collections.Generic.List<object> list;
-            list = (from p in (Activator.CreateInstance(System.Type.GetType(type)) as BaseTest).GetType().GetCustomAttributes(false)
+            System.Collections.Generic.List<object> unitDataSetAttributes;
+            unitDataSetAttributes = (from p in (Activator.CreateInstance(System.Type.GetType(type)) as BaseTest).GetType().GetCustomAttributes(false)
                     where p.GetType().Equals(typeof(UnitDataSetAttribute))
                     select p).ToList<object>();
-            if (list.Count > 0)
+            if (unitDataSetAttributes.Count > 0)
             {
-                foreach (UnitDataSetAttribute unitDataSetAttribute in list)
+                foreach (UnitDataSetAttribute unitDataSetAttribute in unitDataSetAttributes)
                 {
                     // Field names accumulate without duplicates, compared case-sensitively.
                     if (!values.Contains(unitDataSetAttribute.FieldName))

@@ -96,7 +96,7 @@ namespace CfcNexTest.Tests
                 // The id is upper-cased before the length check and before it is stored.
                 this.TrackId = responseData.ToString().ToUpper();
                 // A length mismatch does not fail the test; result stays 0 and only ResultReading
-                // is set, to TrackIdLengthInvalid.
+                // is set.
                 if (this.TrackId.Length != this.ExpectedTrackIdLength)
                 {
                     parametricdata.ResultReading = (int)PreConditionEnum.TrackIdLengthInvalid;

@@ -122,9 +122,9 @@ namespace CfcNexTest.Tests
                 if (string.IsNullOrEmpty(mTrackId))
                 {
                     string trackId = string.Empty;
-                    ret = (int)CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "TRACK_ID",
+                    int lookup = (int)CfcTestUtilities.GetUnitDataSetData(CurrentPhoneUnitData, "TRACK_ID",
                         CfcNexTestErrorCodes.UnitDataSetTrackIdFieldMissing, ref parametricdata, out trackId);
-                    if (ret == (int)CfcNexTestErrorCodes.NoError)
+                    if (lookup == (int)CfcNexTestErrorCodes.NoError)
                     {
                         mTrackId = trackId;
                         Logger.LogMessage(LogGroup, methodName, "Get trackId: " + mTrackId, logLevel);

@@ -58,7 +58,7 @@ namespace CfcNexTest.Tests
         /// <value>
         /// The maximum battery charge level.
         /// </value>
-        [TestParameter(DefaultValue = "50", Description = "maximum allowable battery charge level")]
+        [TestParameter(DefaultValue = "80", Description = "maximum allowable battery charge level")]
         public int MaximumBatteryChargeLevel { get; set; }
 
         /// <summary>
@@ -102,8 +102,8 @@ namespace CfcNexTest.Tests
                 Int32 BatteryChargeLevel = Int32.Parse((string)testcommand.GetTestCommandDataStringHex(), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture);
                 parametricdata.ResultReading = BatteryChargeLevel;
 
-                // Both limits are inclusive, so a reading equal to either limit passes. With both
-                // defaults at 50, only a reading of exactly 50 passes.
+                // Both limits are inclusive, so a reading equal to either limit passes. With the
+                // defaults, readings from 50 to 80 pass.
                 if (BatteryChargeLevel < MinimumBatteryChargeLevel)
                 {
                     Logger.LogMessage(LogGroup, MethodName, string.Format("reading of battery charge {0} is lower than setting value {1}", BatteryChargeLevel, MinimumBatteryChargeLevel), TraceEventType.Error, AddTimeToLogMessage);

@@ -98,10 +98,10 @@ namespace CfcNexTest.Tests
                     string message = string.Format("XML file {0} does not exist, checking default filename {1}", tempflashfile, "flashfile.xml");
                     Logger.LogMessage(LogGroup, logmethod, message, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
 
-                    // Looks beside the local copy's folder, so tempflashfile must hold a path even
-                    // when the copy failed; an empty value makes FileInfo throw, which the catch
-                    // turns into UnhandledException.
-                    tempflashfile = Path.Combine(new FileInfo(tempflashfile).Directory.FullName, "flashfile.xml");
+                    // The copy helper leaves no local path on failure, so the default file is
+                    // looked for where the local copy would have been: in the requested folder, or
+                    // beside the requested file.
+                    tempflashfile = Path.Combine(Directory.Exists(flashfile) ? flashfile : new FileInfo(flashfile).Directory.FullName, "flashfile.xml");
                     if (!File.Exists(tempflashfile))
                     {
                         // The result changes only when the fallback file is missing too; when it

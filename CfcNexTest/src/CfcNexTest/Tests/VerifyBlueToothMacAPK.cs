@@ -171,8 +171,8 @@ namespace CfcNexTest.Tests
 
                 } while ((watch.ElapsedMilliseconds < PropertiesTimeoutInMilliSeconds) && (error != (int)CfcNexTestErrorCodes.NoError));
 
-                // Only a stop failure can change the result from here on; the value of error from
-                // the loop is overwritten below.
+                // The helper app is stopped before a mismatch that outlasted the retry time is
+                // returned.
                 if (HasDeviceResource)
                 {
                     try
@@ -192,8 +192,10 @@ namespace CfcNexTest.Tests
                         }
                     }
                 }
-                // Returns NoError even when the loop ended on a timeout after a mismatch; the
-                // mismatch text stays in ErrorMessage.
+                if (error != (int)CfcNexTestErrorCodes.NoError)
+                {
+                    return error;
+                }
                 error = (int)CfcNexTestErrorCodes.NoError;
             }
             catch (testcommandsharp.TestCommandException tcs)

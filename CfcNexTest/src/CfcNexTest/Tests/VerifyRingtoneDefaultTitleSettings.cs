@@ -109,7 +109,7 @@ namespace CfcNexTest.Tests
 					}
 				}
 
-				// Checked only when the ringtone title did not already match, since a match
+				// Each later title is checked only when no earlier title matched, since a match
 				// returns at once.
 				if (!string.IsNullOrEmpty(NotificationTitleName)) {
 					currenttitle = getringtonepathapk.ringtoneinfo[ANDROID_RINGTONE_TYPE.NOTIFICATION].title;
@@ -118,6 +118,17 @@ namespace CfcNexTest.Tests
 						parametricdata.ErrorMessage = string.Format("Phone Notification Title name {0} match {1}", currenttitle, NotificationTitleName);
 						Logger.LogMessage(LogGroup, methodname, parametricdata.ErrorMessage, System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
 						errorCode = -7739509;
+						return errorCode;
+					}
+				}
+
+				if (!string.IsNullOrEmpty(AlarmTitleName)) {
+					currenttitle = getringtonepathapk.ringtoneinfo[ANDROID_RINGTONE_TYPE.ALARM].title;
+					if (currenttitle.Equals(AlarmTitleName))
+					{
+						parametricdata.ErrorMessage = string.Format("Phone Alarm Title name {0} match {1}", currenttitle, AlarmTitleName);
+						Logger.LogMessage(LogGroup, methodname, parametricdata.ErrorMessage, System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
+						errorCode = (int)CfcNexTestErrorCodes.AlarmTitleNameMismatch;
 						return errorCode;
 					}
 				}

@@ -95,8 +95,7 @@ namespace CfcNexTest.Tests
                     Logger.LogMessage(LogGroup, currentmethod,
                         msg,
                         TraceEventType.Error, AddTimeToLogMessage);
-                    // A mismatch reports CertMismatch.
-                    returncode = (int) CfcNexTestErrorCodes.CertMismatch;
+                    returncode = (int) CfcNexTestErrorCodes.TrackIdMismatch;
                     parametricdata.ErrorMessage = msg;
                 }
             }

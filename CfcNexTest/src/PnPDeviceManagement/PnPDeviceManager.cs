@@ -551,9 +551,10 @@ namespace PnPDeviceManagement
                     }
 
                     paramdict.Add("PnPDbccName", args.PnPDeviceInterface.PnPDbccName);
-                    // UsbConfiguration is dereferenced here without the null checks used just
-                    // above, so an arrival with no USB configuration fails at this point.
-                    paramdict.Add("Service", args.PnPDeviceInterface.UsbConfiguration.Service);
+                    if (args.PnPDeviceInterface.UsbConfiguration != null)
+                    {
+                        paramdict.Add("Service", args.PnPDeviceInterface.UsbConfiguration.Service);
+                    }
                     paramdict.Add("PnPSerialNumber", args.PnPDeviceInterface.SerialNumber);
                     paramdict.Add("DeviceSpeed", args.PnPDeviceInterface.DeviceSpeed);
                 }

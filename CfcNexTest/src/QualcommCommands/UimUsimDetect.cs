@@ -168,7 +168,9 @@ namespace QualcommCommands
                     if (!(sim_card_info.Contains((Int32)apps_info[k].slot_id)))
                     {
                         current_sim_card_slot = (int)apps_info[k].slot_id;
-                        if (k > 0)
+                        // With a failed API status no placeholder was added, so the first slot
+                        // is appended too.
+                        if (k > 0 || sim_card_info.Count == 0)
                         {
                             sim_card_info.Add(current_sim_card_slot);
                             arrayIndex++;

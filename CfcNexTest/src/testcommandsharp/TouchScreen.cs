@@ -312,9 +312,9 @@ namespace testcommandsharp
                     sendData = ((byte)this.Action).ToString("X2") + ((byte)this.FirmwareAction).ToString("X2");
                     if (FirmwareAction == FirmwareActions.FirmwareFromFile)  // For Firmware from file, need to pass file name in send data
                     {
-                        // The file name is appended as it stands, not hex-encoded, and is followed
-                        // by "0000".
-                        sendData += this.FirmwareFilename + "0000";
+                        // The file name goes as the hex of its ASCII bytes, followed by "0000",
+                        // as FSAC sends file names.
+                        sendData += Conversion.AsciiStringToHexString(this.FirmwareFilename) + "0000";
                     }
                     break;
                 case TouchAction.SelfTest:

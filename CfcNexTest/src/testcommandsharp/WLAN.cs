@@ -73,20 +73,20 @@ namespace testcommandsharp
         public uint MinimumChannelTime { get; set; }
         public uint MaximumChannelTime { get; set; }
         public int ChannelScanned1 { get; set; }  
-        private int ChannelScanned2 { get; set; }  
-        private int ChannelScanned3 { get; set; }  
-        private int ChannelScanned4 { get; set; }  
-        private int ChannelScanned5 { get; set; }  
-        private int ChannelScanned6 { get; set; }  
-        private int ChannelScanned7 { get; set; }  
-        private int ChannelScanned8 { get; set; }  
-        private int ChannelScanned9 { get; set; }  
-        private int ChannelScanned10 { get; set; }
+        public int ChannelScanned2 { get; set; }  
+        public int ChannelScanned3 { get; set; }  
+        public int ChannelScanned4 { get; set; }  
+        public int ChannelScanned5 { get; set; }  
+        public int ChannelScanned6 { get; set; }  
+        public int ChannelScanned7 { get; set; }  
+        public int ChannelScanned8 { get; set; }  
+        public int ChannelScanned9 { get; set; }  
+        public int ChannelScanned10 { get; set; }
 
-        private int ChannelScanned11 { get; set; }
-        private int ChannelScanned12 { get; set; }
-        private int ChannelScanned13 { get; set; }
-        private int ChannelScanned14 { get; set; }
+        public int ChannelScanned11 { get; set; }
+        public int ChannelScanned12 { get; set; }
+        public int ChannelScanned13 { get; set; }
+        public int ChannelScanned14 { get; set; }
 
         [TestCommandInput]
         public UInt32 StartStopTxWaveForm { get; set; }

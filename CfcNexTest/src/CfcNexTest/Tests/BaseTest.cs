@@ -361,7 +361,7 @@ namespace CfcNexTest.Tests
                             }
                             // Only existence is tested: at least one row whose CATEGORY equals the
                             // attribute's category name, compared case-sensitively.
-                            if (CurrentOrderData.DownloadSet.GetRows().Where((Dictionary<string, string> d) => d["CATEGORY"].Equals(downloadSetAttribute.CategoryName)).Count<Dictionary<string, string>>() == 0)
+                            else if (CurrentOrderData.DownloadSet.GetRows().Where((Dictionary<string, string> d) => d["CATEGORY"].Equals(downloadSetAttribute.CategoryName)).Count<Dictionary<string, string>>() == 0)
                             {
                                 stringBuilder.Append(string.Format("Download set is missing row for CATEGORY = {0}\r\n", downloadSetAttribute.CategoryName));
                                 result = downloadSetAttribute.CategoryMissingErrorCode;
@@ -393,7 +393,7 @@ namespace CfcNexTest.Tests
                                 result = unitDataSetAttribute.FieldOrValueMissingErrorCode;
                             }
 
-                            if (unitDataSetAttribute.IsValueRequired)
+                            else if (unitDataSetAttribute.IsValueRequired)
                             {
                                 // Only the first row is read for required values. An empty table
                                 // is reported as UnitDataSetHasNoRows in place of the field's own

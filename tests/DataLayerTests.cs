@@ -62,6 +62,16 @@ namespace Tests
         }
 
         [Fact]
+        public void DataSetWithoutTheCheckedColumnFailsValidationWithItsCode()
+        {
+            var order = NexTestCfcDataToolkit.FromItemListString("SEPARATOR" + S + "\r\nDownload_Set" + S + "1" + S + "2" + S + "\r\nTYPE" + S + "VERSION" + S + "\r\nFLASH" + S + "1" + S + "\r\n");
+            string error;
+            Assert.Equal(CfcNexTestErrorCodes.DownloadSetIsMissingCategoryColumn, BaseTest.ValidateDataSetup("CfcNexTest.Tests.FTMUimSimCardDetection", order, null, BaseTest.ValidateDataTypes.OrderData, out error));
+            var unit = NexTestCfcDataToolkit.FromItemListString("SEPARATOR" + S + "\r\nUnit_Data_Set" + S + "1" + S + "1" + S + "\r\nTRACK_ID" + S + "\r\nTRK1" + S + "\r\n");
+            Assert.Equal(CfcNexTestErrorCodes.UnitDataSetWLANFieldMissing, BaseTest.ValidateDataSetup("CfcNexTest.Tests.QMSLVerifyWLANMAC", null, unit, BaseTest.ValidateDataTypes.UnitData, out error));
+        }
+
+        [Fact]
         public void OrderAndUnitAreCollectedFromTheCimServer()
         {
             using (var cim = new Cim())

@@ -116,7 +116,7 @@ namespace Tests
 			order = NexTestCfcDataToolkit.FromItemListString("SEPARATOR\u0002\r\nUnit_Data_Set\u00021\u00023\u0002\r\nTRACK_ID\u0002SUBSIDY_LOCK_CDMA_PASSWORD\u0002SIM\u0002\r\nTRK1\u0002123456\u0002\u0002\r\n" +
 				"Download_Set\u00021\u00023\u0002\r\nCATEGORY\u0002VERSION\u0002COMMENT\u0002\r\nNUMBER_OF_USIM_CARDS\u00021\u0002stand\u0002\r\n");
 			string[] lines = { "power=on", "utag:carrier=retail", "prop:ro.carrier=retail", "batt:gauge:15=4100", "file:/data/fti.bin=AAEC",
-				"version:FFFF=STAND_1.0", "seem:20D8:1=03", "at:AT+MOTSMLDB:4=+MOTSMLDB:1", "at:SAT+RDMEID=+RDMEID:00000001123456,XT", "reading:0C1B:00030005=0100007A0000", "reading:0C1B:000800=15", "nv:550=083A854200151111010000",
+				"version:FFFF=STAND_1.0", "seem:20D8:1=03", "reading:0001:000C=3C", "at:AT+MOTSMLDB:4=+MOTSMLDB:1", "at:SAT+RDMEID=+RDMEID:00000001123456,XT", "reading:0C1B:00030005=0100007A0000", "reading:0C1B:000800=15", "nv:550=083A854200151111010000",
 				"app:GetSettingsInfo:GET_SETTINGS_INFO_AUTOBRIGHTNESS=SETTINGS_AUTO_BRIGHTNESS=ENABLED", "uim:cards=1,0", "perso:1:02=01",
 				"app:SIM_Card:GET_SIM_CARD_STATUS=SIM_STATE=READY;SIM_OPERATOR=310260;SIM_OPERATOR_NAME=stand;SIM_COUNTRY=us;SIM_SERIAL_NUMBER=89012600000000000001", "seem:2726:1=" + string.Concat(Enumerable.Repeat("00", 77).Concat(Enumerable.Repeat("F1", 10)).Concat(Enumerable.Repeat("00", 41))) };
 			File.WriteAllLines(state, lines.Where(l => !changes.Any(c => c.Split('=')[0] == l.Split('=')[0])).Concat(changes.Where(c => c.Contains("="))));
@@ -130,6 +130,7 @@ namespace Tests
 			Assert.Equal("0 reading=5", RunStepReading(tcmd, "CfcNexTest.Tests.UTAGCheckNFCStatus"));
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.PropertyVerifyFromRecipe", "PropertyCommandData=00726F2E6361727269657200", "ExpectedPropertyValue=retail"));
 			Assert.Equal("0 reading=4100", RunStepReading(tcmd, "CfcNexTest.Tests.VerifyFlipBatteryGuageVoltage"));
+			Assert.Equal("0 reading=60", RunStepReading(tcmd, "CfcNexTest.Tests.VerifyBatteryChargeUsingAdConv"));
 			Assert.Equal("0 reading=4", RunStepReading(tcmd, "CfcNexTest.Tests.FSACDoesFileExist", "filepath=/data/fti.bin"));
 			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.SendRawP2KCommand", "RawP2KCommand=0039FFFF", "RawP2KResponse=005354414E445F312E30"));
 			Assert.Equal("0 reading=6", RunStepReading(tcmd, "CfcNexTest.Tests.ReadSubsidyLockFinalStatusAPQP2K"));
@@ -173,6 +174,11 @@ namespace Tests
 				Assert.Equal("0", RunStep(adb, "CfcNexTest.Tests.FastbootFormatPartition"));
 				Assert.Equal("0", RunStep(adb, "CfcNexTest.Tests.FastbootShell", "FastbootCommand=oem config carrier vzw"));
 				Assert.Equal("0", RunStep(tcmd + adb, "CfcNexTest.Tests.AudioCalibration", "AudioCnt=17"));
+				// A unit without a track id: adb runs without -s, and the values written and read back pass.
+				NexTestCfcDataToolkit unit = order;
+				order = NexTestCfcDataToolkit.FromItemListString("SEPARATOR\u0002\r\nUnit_Data_Set\u00021\u00021\u0002\r\nIMEI\u0002\r\n358240051111110\u0002\r\n");
+				Assert.Equal("0", RunStep(tcmd + adb, "CfcNexTest.Tests.AudioCalibration", "AudioCnt=17"));
+				order = unit;
 				Assert.Equal("0", RunStep(adb, "CfcNexTest.Tests.ConnectToAdbPort"));
 				Assert.Equal("0", RunStep(adb, "CfcNexTest.Tests.AdbSetupSecureKeys"));
 				Assert.Equal("0", RunStep(adb, "CfcNexTest.Tests.ADBSDCardAbsence", "sdcPath=/sdcard"));
@@ -491,6 +497,22 @@ namespace Tests
 			Assert.Equal(Code(CfcNexTestErrorCodes.QComBFFlashError), RunStep("1 BLANKFLASH /dev/ttyUSB0\n", "CfcNexTest.Tests.QComBlankFlash"));
 		}
 
+		/// <summary>
+		/// The order's flash file, or when it cannot be had the default flashfile.xml where it would have been: here the
+		/// order names a local folder without a signed flash file (which the back end does not download, so its matrices
+		/// stay untouched).
+		/// </summary>
+		[Fact]
+		public void FlashFileFallsBackToTheDefaultBesideTheOneOrdered()
+		{
+			string s = "\u0002";
+			Directory.CreateDirectory(Path.Combine(dir, "ordered"));
+			order = NexTestCfcDataToolkit.FromItemListString($"SEPARATOR{s}\r\nFLASHFILE_NAME{s}{Path.Combine(dir, "ordered")}{s}\r\n");
+			Assert.Equal(Code(CfcNexTestErrorCodes.CopyFlashFileFileNotExist), RunStep(tcmd, "CfcNexTest.Tests.CopyFlashFile"));
+			File.WriteAllText(Path.Combine(dir, "ordered", "flashfile.xml"), "<flashing/>");
+			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.CopyFlashFile"));
+		}
+
 		/// <summary>The Medfield firmware download (xfstk) of the order's download set to the phone in its download-and-execute mode.</summary>
 		[Fact]
 		public void MedfieldFirmwareIsDownloadedInDnxModeOnly()
@@ -545,6 +567,16 @@ namespace Tests
 			Phone("app:Bluetooth_MacAddress:GET_MAC_ADDRESS=BLUETOOTH_MAC_ADDRESS=");
 			order = NexTestCfcDataToolkit.FromItemListString("SEPARATOR\u0002\r\nUnit_Data_Set\u00021\u00022\u0002\r\nTRACK_ID\u0002ULMA1\u0002\r\nTRK1\u00020024BA5E0F11\u0002\r\n");
 			Assert.Equal(Code(CfcNexTestErrorCodes.UnitDataSetPCBMissingField), RunStep(tcmd, "CfcNexTest.Tests.VerifyBlueToothMacAPKTemp", "PropertiesTimeoutInMilliSeconds=300"));
+			// A bluetooth address that is not the unit's until the retry time runs out; a phone track id that is not the
+			// unit's; a default alarm title that is the one the recipe rules out.
+			Phone("app:Bluetooth_MacAddress:GET_MAC_ADDRESS=BLUETOOTH_MAC_ADDRESS=00:24:BA:5E:0F:12");
+			order = NexTestCfcDataToolkit.FromItemListString("SEPARATOR\u0002\r\nUnit_Data_Set\u00021\u00022\u0002\r\nTRACK_ID\u0002ULMA1\u0002\r\nTRK1\u00020024BA5E0F11\u0002\r\n");
+			Assert.Equal(Code(CfcNexTestErrorCodes.BLUETOOTH_MAC_MISMATCH), RunStep(tcmd, "CfcNexTest.Tests.VerifyBlueToothMacAPK", "PropertiesTimeoutInMilliSeconds=1"));
+			Phone("app:VERSION:GET_SYSTEM_PROPERTY=RO.TRACKID=TRK2");
+			Assert.Equal(Code(CfcNexTestErrorCodes.TrackIdMismatch), RunStep(tcmd, "CfcNexTest.Tests.VerifyTrackIdAPK"));
+			Phone("app:ringtone:get_ringtone_type=" + string.Join(";", new[] { "RINGTONE", "NOTIFICATION", "ALARM" }.SelectMany(t => new[] { t + "_DEFAULT_URI=u", t + "_DEFAULT_PATH=p", t + "_DEFAULT_TITLE=" + t })));
+			Assert.Equal("0", RunStep(tcmd, "CfcNexTest.Tests.VerifyRingtoneDefaultTitleSettings", "RingtoneTitleName=Ring", "AlarmTitleName=Alarm"));
+			Assert.Equal(Code(CfcNexTestErrorCodes.AlarmTitleNameMismatch), RunStep(tcmd, "CfcNexTest.Tests.VerifyRingtoneDefaultTitleSettings", "RingtoneTitleName=Ring", "AlarmTitleName=ALARM"));
 			Phone("nv:550");
 			Assert.Equal("0 reading=4", RunStepReading($"1 NETWORK 127.0.0.1:{diag.Port}\n", "CfcNexTest.Tests.ReadIMEIFtm"));
 			Phone("perso:1:02=02");

@@ -569,8 +569,9 @@ namespace Tests
 			Assert.Equal(Code(CfcNexTestErrorCodes.UnitDataSetPCBMissingField), RunStep(tcmd, "CfcNexTest.Tests.VerifyBlueToothMacAPKTemp", "PropertiesTimeoutInMilliSeconds=300"));
 			// A bluetooth address that is not the unit's until the retry time runs out; a phone track id that is not the
 			// unit's; a default alarm title that is the one the recipe rules out.
+			NexTestCfcDataToolkit unitWithUlma1 = order;
 			Phone("app:Bluetooth_MacAddress:GET_MAC_ADDRESS=BLUETOOTH_MAC_ADDRESS=00:24:BA:5E:0F:12");
-			order = NexTestCfcDataToolkit.FromItemListString("SEPARATOR\u0002\r\nUnit_Data_Set\u00021\u00022\u0002\r\nTRACK_ID\u0002ULMA1\u0002\r\nTRK1\u00020024BA5E0F11\u0002\r\n");
+			order = unitWithUlma1;
 			Assert.Equal(Code(CfcNexTestErrorCodes.BLUETOOTH_MAC_MISMATCH), RunStep(tcmd, "CfcNexTest.Tests.VerifyBlueToothMacAPK", "PropertiesTimeoutInMilliSeconds=1"));
 			Phone("app:VERSION:GET_SYSTEM_PROPERTY=RO.TRACKID=TRK2");
 			Assert.Equal(Code(CfcNexTestErrorCodes.TrackIdMismatch), RunStep(tcmd, "CfcNexTest.Tests.VerifyTrackIdAPK"));

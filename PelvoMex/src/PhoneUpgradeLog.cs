@@ -86,8 +86,8 @@ namespace PelvoMex
                 }
 
                 // Both step names set the rooted flag from the step result: passing means "N" and
-                // anything else means "Y". The ROOTED_STATUS check further down overrides this
-                // with "Y" for every result, so that step is always logged as rooted.
+                // anything else means "Y". The ROOTED_STATUS check further down sets "Y" again for
+                // a step that did not pass.
                 if (record.StepInfo.StepName.Contains("ROOTED_STATUS") || record.StepInfo.StepName.Contains("VERIFY_QE_STATE"))
                 {
                     mDeviceRooted = (record.StepResult == StepResult.Passed) ? "N" : "Y";
@@ -425,7 +425,7 @@ namespace PelvoMex
 
                 record.StationID = mStationId;
 
-                if (record.StepInfo.StepName.Contains("ROOTED_STATUS"))
+                if (record.StepInfo.StepName.Contains("ROOTED_STATUS") && record.StepResult != StepResult.Passed)
                 {
                     mDeviceRooted = "Y";
                 }

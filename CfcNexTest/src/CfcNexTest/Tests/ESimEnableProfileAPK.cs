@@ -466,12 +466,24 @@ namespace CfcNexTest.Tests
                         {
                             switchCmd = prefix + switchCmd;
                         }
-                        apkstatus = new TELL(apkname, switchCmd).Execute();
+                        TELL cmdSwitch = new TELL(apkname, switchCmd);
+                        apkstatus = cmdSwitch.Execute();
                         Thread.Sleep(WaitForTellCmdExecute_ms);
                         Logger.LogMessage(LogGroup, MethodName, string.Format("TELL {0} switch profile {1}, apkstatus = {2}", switchCmd, profiledata.ProfileName, apkstatus),
                             System.Diagnostics.TraceEventType.Information, AddTimeToLogMessage);
-                        enabledProfileIccid = profiledata.ProfileIccid;
-                        needSwitchProfile = true;
+                        // The app answers RESULT=PASS once the profile is switched.
+                        if (!cmdSwitch.GetResponseParameterValue("RESULT").Equals("PASS", StringComparison.InvariantCultureIgnoreCase))
+                        {
+                            string message = string.Format("Failed to switch to profile {0}", profiledata.ProfileName);
+                            Logger.LogMessage(LogGroup, MethodName, message, System.Diagnostics.TraceEventType.Error, AddTimeToLogMessage);
+                            parametricdata.ErrorMessage = message;
+                            result = (int)CfcNexTestErrorCodes.ESimProfileSwitchFailed;
+                        }
+                        else
+                        {
+                            enabledProfileIccid = profiledata.ProfileIccid;
+                            needSwitchProfile = true;
+                        }
                     }
                     else if(!profiledata.ProfileIccid.Equals(enabledProfileIccid))
                     {

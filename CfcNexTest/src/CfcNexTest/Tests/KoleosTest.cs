@@ -266,11 +266,16 @@ namespace CfcNexTest.Tests
             {
                 // Here presence is judged by output, not by return code. A card is counted as
                 // absent only when mkdir prints nothing. Any text, including an error, counts as
-                // present. The folder name is appended to sdcPath, so a trailing slash in the
-                // parameter is harmless.
+                // present; a failure with no text (adb itself failed) is returned as it is. The
+                // folder name is appended to sdcPath, so a trailing slash in the parameter is
+                // harmless.
                 Command = "shell mkdir " + sdcPath + "/DummyFolder";
                 retVal = base.Execute(testname, portNumber, testcommandsharp, ref parametricdata);
                 Thread.Sleep(10);
+                if (retVal != 0 && CommandResponse == string.Empty)
+                {
+                    return retVal;
+                }
                 if (CommandResponse != string.Empty)
                 {
                     Logger.LogMessage(LogGroup, methodName, "SdCard PRESENT !!", TraceEventType.Error, AddTimeToLogMessage);

@@ -278,10 +278,13 @@ namespace PelvoMex
                                 mPostMessage(this, new PostMessage(PostMessage.UPDATES_STATUS, INSTALL_LATEST_VERSION));
                             }
                             cache.Store("SwUpdateLastSkipped", DateTime.MinValue);
-                            InstallNewVersion(fileName);
-                            // This return is added to avoid downloading duplicate data files
-                            // INSTALLER deletes the entire Temporary directory including zip file
-                            return;
+                            if (InstallNewVersion(fileName))
+                            {
+                                // This return is added to avoid downloading duplicate data files
+                                // INSTALLER deletes the entire Temporary directory including zip file
+                                return;
+                            }
+                            error += "Failed to install the latest version of MotoService, ";
                         }
                     }
                     else
@@ -836,7 +839,7 @@ namespace PelvoMex
             return sizeRemoved;
         }
 
-        private void InstallNewVersion(string installFileName)
+        private bool InstallNewVersion(string installFileName)
         {
             var startInfo =
                 new ProcessStartInfo(installFileName);
@@ -849,10 +852,12 @@ namespace PelvoMex
             {
                 Process.Start(startInfo);
                 Moto.App.Exit();
+                return true;
             }
             catch (Exception e)
             {
                 Moto.Log.Error(TAG, "Exception in InstallRSD(). Error " + e.Message);
+                return false;
             }
         }
 

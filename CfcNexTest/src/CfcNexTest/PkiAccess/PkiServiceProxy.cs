@@ -88,6 +88,15 @@ namespace CfcNexTest.PkiAccess
             }
             set
             {
+                // The active transport is kept as the cached one of the current choice.
+                if (useHancockPki)
+                {
+                    pkiHancockTransport = pkiTransport;
+                }
+                else
+                {
+                    pkiTlsTransport = pkiTransport;
+                }
                 useHancockPki = value;
                 // The utilities class is told about the choice as well, so that signing helpers
                 // follow the same channel.

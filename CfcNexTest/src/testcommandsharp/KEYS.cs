@@ -19,17 +19,17 @@ namespace testcommandsharp
 
         #region Inputs
         [TestCommandInput]
-        private List<byte> Keycodes { get; set; } = new List<byte>();
+        public List<byte> Keycodes { get; set; } = new List<byte>();
         #endregion
 
         #region Outputs
         [TestCommandOutput]
-        private KeyStatus Status { get; set; }
+        public KeyStatus Status { get; private set; }
         /// <summary>
         /// Only meaningful if key pressing request was rejected.
         /// </summary>
         [TestCommandOutput]
-        private byte InvalidKeycode { get; set; }
+        public byte InvalidKeycode { get; private set; }
 
         public enum KeyStatus : byte
         {

@@ -212,6 +212,11 @@ namespace Tests
 			string monthly = File.ReadAllText(Directory.GetFiles(Configurations.PhoneLogPath, "*_MS.txt").Single());
 			Assert.Contains("ZY224STAND", monthly);
 			Assert.Contains("<RESULT>PASS</RESULT>", File.ReadAllText(Directory.GetFiles(Configurations.PhoneLogPath, "PRITATRO_ZY224STAND_*.xml").Single()));
+
+			// A last step that finds the phone not rooted logs it as not rooted.
+			var rootCheck = new RsdLog(new StepInfo("VERIFY_ROOTED_STATUS", "PT2041_Retail.xml", "Root", "T2", "D2", "L2", "L1", 0, 0, 0, string.Empty, new UseCaseData()), StepResult.Success, UseCase.Triage, true, "log2");
+			new PhoneUpgradeLog(account, device).AddRecordToLog(rootCheck, device);
+			Assert.Equal("N", rootCheck.Rooted);
 		}
 
 		[Fact]

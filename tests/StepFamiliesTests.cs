@@ -308,6 +308,27 @@ namespace Tests
 		}
 
 		/// <summary>
+		/// The eSIM profile the order names (VERSION 1, COMMENT its name), disabled on the phone: its ICCID becomes the unit's SIM
+		/// only once the test app's switch to it passes.
+		/// </summary>
+		[Fact]
+		public void ESimProfileTheOrderNamesIsKeptOnceTheSwitchPasses()
+		{
+			string s = "\u0002\r\n", iccid = "89012600000000000002";
+			string[] phone = { "power=on", "app:ESIM:GET_ESIM_EID=RESULT=PASS;ESIM_EID=89049032004008882600000000001234",
+				"app:ESIM:GET_ENABLED_PROFILE_ICCID=RESULT=PASS;ENABLED_PROFILE_ICCID=89012600000000000001",
+				"app:ESIM:GET_ESIM_PROFILE_LIST=RESULT=PASS;PROFILE_LIST_LEN=1;PROFILE1_ID=2;PROFILE1_ICCID=" + iccid + ";PROFILE1_NAME=stand;PROFILE1_STATUS=disabled" };
+			order = NexTestCfcDataToolkit.FromItemListString($"SEPARATOR{s}Unit_Data_Set\u00021\u00023{s}TRACK_ID\u0002ESIM_EID\u0002SIM{s}TRK1\u0002\u0002{s}" +
+				$"Download_Set\u00021\u00023{s}CATEGORY\u0002VERSION\u0002COMMENT{s}ESIM_PROFILE_ENABLED\u00021\u0002stand{s}");
+			File.WriteAllLines(state, phone.Append("app:ESIM:SWITCH_TO_PROFILE=RESULT=FAIL"));
+			Assert.Equal(Code(CfcNexTestErrorCodes.ESimProfileSwitchFailed), RunStep(tcmd, "CfcNexTest.Tests.ESimEnableProfileAPK"));
+			Assert.DoesNotContain(iccid, order.ToItemListString());
+			File.WriteAllLines(state, phone.Append("app:ESIM:SWITCH_TO_PROFILE=RESULT=PASS"));
+			Assert.Equal("0 reading=2", RunStepReading(tcmd, "CfcNexTest.Tests.ESimEnableProfileAPK"));
+			Assert.Contains($"\u0002{iccid}\u0002", order.ToItemListString());
+		}
+
+		/// <summary>
 		/// Keys over the phone's own diag subsystem (0xFA 21 00, by QMSL): the IFAA key not there (the phone's status, read
 		/// byte-reversed), programmed and verified; the ATTK key and uid the phone holds read back against the unit's.
 		/// </summary>
@@ -555,6 +576,9 @@ namespace Tests
 			Assert.Equal(Code(CfcNexTestErrorCodes.CheckFTIValueIsNotVerified), RunStep(tcmd, "CfcNexTest.Tests.CheckFTINoChecksumP2K"));
 			Phone("reading:0C1B:00030005=010000400000");
 			Assert.Equal(Code(CfcNexTestErrorCodes.UnableToVerifyEmmcPart), RunStep(tcmd, "CfcNexTest.Tests.VerifyEmmcPart"));
+			// adb that finds no phone (the phone has another serial) prints nothing: the SD card check fails with adb's code.
+			Phone("serial=TRK2");
+			Assert.Equal(Code(CfcNexTestErrorCodes.AdbCommandFailed), RunStep("1 ADB TRK1\n", "CfcNexTest.Tests.ADBSDCardAbsence", "sdcPath=/sdcard"));
 			Assert.Equal(Code(CfcNexTestErrorCodes.WaitForArrivalFailed), RunStep("1 ADB TST0001\n", "CfcNexTest.Tests.WaitForNetworkInterfaceArrival", "ArrivalTimeoutInMilliSeconds=500"));
 			Phone("app:GetSettingsInfo:GET_SETTINGS_INFO_AUTOBRIGHTNESS=SETTINGS_AUTO_BRIGHTNESS=DISABLED");
 			Assert.Equal(Code(CfcNexTestErrorCodes.AutoBrightnessDisabled), RunStep(tcmd, "CfcNexTest.Tests.VerifyAutoBrightnessAPK"));

@@ -373,9 +373,9 @@ namespace testcommandsharp
                 // each map to their own error code. Any other value is reported as unknown.
                 if("00" == Response.Data.Substring(0,2))
                 {
-                    // On success the whole data string, status byte included, is parsed as one hex
-                    // number. A long response can overflow Int32, and Convert then throws.
-                    return Convert.ToInt32(Response.Data, 16);
+                    // On success the status byte is returned; the element data stays for
+                    // GetElementData.
+                    return Convert.ToInt32(Response.Data.Substring(0, 2), 16);
                 }
                 else if ("01" == Response.Data.Substring(0, 2))
                 {

@@ -236,21 +236,19 @@ namespace WindowsSystemProcessing
         {
             bool returnValue = false;
 
-            // Start must be called first, or RunProcessThread is null. A thread that has already
-            // finished counts as completed, whatever its ErrorCode is.
+            // Start must be called first, or RunProcessThread is null. A finished thread counts
+            // as completed, and the run as successful only when its ErrorCode is NoError.
             if (RunProcessThread.IsAlive == false)
             {
                 returnValue = true;
             }
             else
             {
-                // Join can wait up to Timeout on top of the process wait inside Run. A false
-                // result means the thread is still running, not that the process failed. Check
-                // ErrorCode as well.
+                // Join can wait up to Timeout on top of the process wait inside Run.
                 returnValue = RunProcessThread.Join(this.Timeout);
             }
 
-            return returnValue;
+            return returnValue && this.ErrorCode == ProcessErrorCode.NoError;
         }
         
         /// <summary>Synchronous method to run the Windows process passed in using the 

@@ -289,9 +289,8 @@ namespace CfcNexTest.DataAccess
 				sb.AppendFormat ("{0}{1}", "SEPARATOR", DEFAULT_SEPARATOR);
 			}
 			sb.Append ("\r\n");
-			// Only these seven sets and the extra sets are written; the hardware, USB card, PC
-			// info and port path prefix sets never appear in the text form.
-			CfcDataSet[] list = { OptionSet, VersionSet, DownloadSet, ExtendedOperationSet, UnitDataSet, ReworkDataSet, PkiDataSet
+			// Every known set is written, then the extra sets.
+			CfcDataSet[] list = { OptionSet, VersionSet, DownloadSet, ExtendedOperationSet, UnitDataSet, ReworkDataSet, PkiDataSet, HardwareEquipmentDataSet, USBCardDataSet, PCInfoDataSet, PortPathPrefixDataSet
 								};
 			foreach (CfcDataSet dataset in list)
 			{

@@ -5,6 +5,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using CfcNexTest.DataAccess;
+using CfcNexTest.Hardware;
 using CfcNexTest.Tests;
 using CimStandIn;
 using Xunit;
@@ -96,10 +97,14 @@ namespace Tests
                 var runner = cim.NewRunner();
                 runner.CollectOrder("ORD0001");
                 runner.CollectUnit("TRK0000001");
+                const string usb2 = "PCIROOT(0)#PCI(1400)#USBROOT(0)#USB(13)";
+                runner.RecordPort(3, usb2);
                 string error;
                 Assert.True(runner.Distribute("PASS_FAIL", "P", out error), error);
                 Assert.Contains(S + "P" + S, cim.UnitFile());
                 Assert.Single(Directory.GetFiles(Path.Combine(cim.Dir, "results")));
+                // The port path prefix recorded on the unit goes to the server with the results.
+                Assert.Contains(S + usb2 + S, File.ReadAllText(Path.Combine(cim.Dir, "results", "TRK0000001_1.dc")));
 
                 cim.Server.Stop();
                 Assert.False(runner.Distribute("PASS_FAIL", "F", out error));
@@ -110,6 +115,7 @@ namespace Tests
                 cim.NewRunner();
                 Assert.Empty(Directory.GetFiles(cim.UploadDir));
                 Assert.Contains(S + "F" + S, cim.UnitFile());
+                Assert.Contains(S + usb2 + S, File.ReadAllText(Path.Combine(cim.Dir, "results", "TRK0000001_2.dc")));
             }
         }
 
@@ -237,6 +243,11 @@ namespace Tests
             string error;
             unit = manager.CollectUnitData(input, out error);
             return unit == null ? null : unit.UnitDataSet.GetRows()[0]["IMEI"] + " " + unit.UnitDataSet.GetRows()[0]["ACTIVE"] + " " + unit.OrderInfo.KeyValueList["MODEL"];
+        }
+
+        public void RecordPort(int port, string usb2)
+        {
+            CfcTestUtilities.AddPortPathPrefixComponent(unit, port, new PortPathPrefix { USB1 = string.Empty, USB2 = usb2 });
         }
 
         public bool Distribute(string column, string value, out string error)

@@ -754,7 +754,7 @@ namespace PnPDeviceManagement
             int localtimeout = millisecondsTimeout;
             do
             {
-                string ip=networkConfiguration.IPAddress;
+                string ip=networkConfiguration?.IPAddress;
                 if (!string.IsNullOrEmpty(ip) && !ip.StartsWith("0.0."))
                 {
                     found = true;

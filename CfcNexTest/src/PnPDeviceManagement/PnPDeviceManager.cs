@@ -649,11 +649,11 @@ namespace PnPDeviceManagement
                             connectionInfo = string.Format("{0} {1}", nextestRegistryPrefix, portName);
                             uiCode = 0x01;
                             paramID = 16;
-                            if (this.PnPEvent != null)
+                            if (this.PnPEvent != null && args.PnPDeviceInterface.SerialConfiguration != null)
                             {
                                 // The event reports the COM port name taken straight from
-                                // SerialConfiguration. The null check above only guards the log
-                                // text, so a null SerialConfiguration would throw here.
+                                // SerialConfiguration. Without a serial configuration no
+                                // ConnectionInfo is added.
                                 paramdict.Add("ConnectionInfo", args.PnPDeviceInterface.SerialConfiguration.PortName);
                             }
 
@@ -674,7 +674,7 @@ namespace PnPDeviceManagement
                             connectionInfo = string.Format("{0}: {1}", nextestRegistryPrefix, portName);
                             uiCode = 0x00;
                             paramID = 24;
-                            if (this.PnPEvent != null)
+                            if (this.PnPEvent != null && args.PnPDeviceInterface.SerialConfiguration != null)
                             {
                                 paramdict.Add("ConnectionInfo", args.PnPDeviceInterface.SerialConfiguration.PortName);
                             }
@@ -718,7 +718,7 @@ namespace PnPDeviceManagement
                             connectionInfo = string.Format("{0}: {1}", nextestRegistryPrefix, portName);
                             uiCode = 0x00;
                             paramID = 2;
-                            if (this.PnPEvent != null)
+                            if (this.PnPEvent != null && args.PnPDeviceInterface.SerialConfiguration != null)
                             {
                                 paramdict.Add("ConnectionInfo", args.PnPDeviceInterface.SerialConfiguration.PortName);
                             }
@@ -740,7 +740,7 @@ namespace PnPDeviceManagement
                             connectionInfo = string.Format("{0}: {1}", nextestRegistryPrefix, portName);
                             uiCode = 0x00;
                             paramID = 2;
-                            if (this.PnPEvent != null)
+                            if (this.PnPEvent != null && args.PnPDeviceInterface.SerialConfiguration != null)
                             {
                                 paramdict.Add("ConnectionInfo", args.PnPDeviceInterface.SerialConfiguration.PortName);
                             }

@@ -1711,8 +1711,11 @@ namespace PnPDeviceManagement
                     }
                     else if (type == InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.DIAGNOSTIC || type == InterfaceDescriptorTypeHelper.INTERFACE_DESCRIPTOR_TYPE.DIAGNOSTIC_5G)
                     {
-                        string connectionString = string.Format("Port: {0}", interf.SerialConfiguration.PortName);
-                        Win32Api.ExternalUiPostMessageString(this.externalUiName, 1275, 0x12, connectionString);
+                        if (interf.SerialConfiguration != null)
+                        {
+                            string connectionString = string.Format("Port: {0}", interf.SerialConfiguration.PortName);
+                            Win32Api.ExternalUiPostMessageString(this.externalUiName, 1275, 0x12, connectionString);
+                        }
 
                         if (success)
                         {

@@ -605,8 +605,7 @@ namespace PnPDeviceManagement
                 }
                 else
                 {
-                    // The received data stays in pOut. sBuffer is always returned empty and func
-                    // is ignored.
+                    // One read is made, so func is not used.
                     isSuccessful = Win32Api.DeviceIoControl(readHandle, ioControlCode, pInp, (UInt32)OutLen, pOut, (UInt32)readBufferSize, out numBytesRet, ref overlapped);
 
                     if (!isSuccessful)
@@ -650,6 +649,16 @@ namespace PnPDeviceManagement
                             }
                         }
                     }
+                }
+
+                if (isSuccessful)
+                {
+                    // The received bytes follow the READ_ASYNC_DATA_OUT header, whose dwLength
+                    // gives their count; they are returned as hex text.
+                    dataOut = (Win32Api.READ_ASYNC_DATA_OUT)Marshal.PtrToStructure(pOut, typeof(Win32Api.READ_ASYNC_DATA_OUT));
+                    byte[] received = new byte[dataOut.dwLength];
+                    Marshal.Copy(IntPtr.Add(pOut, OutLen), received, 0, received.Length);
+                    sBuffer = Conversion.AsciiBytesToHexString(received, received.Length);
                 }
             }
 			catch (Exception ex)

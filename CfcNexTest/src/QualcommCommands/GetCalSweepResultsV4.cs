@@ -461,12 +461,14 @@ namespace QualcommCommands
                         // ArgumentException instead of a TestCommandException.
                         CurrentPayload.data = (ResponseData.GetRange(CurrentPosition, CurrentPayload.dataSize));
                         CurrentPosition += CurrentPayload.dataSize;
+                        ResponseSegments[SegmentNumber].PayloadDataList.Add(6, CurrentPayload);
                     }
                     if (SegmentActionDictionary[SegmentNumber].segmentActions.ContainsKey(4))
                     {
                         CurrentPayload = new bit4_HdetResponse((ConfigAndExecuteCalSweep.EnhSweepSegment.HdetMeasureOnly)SegmentActionDictionary[SegmentNumber].segmentActions[4]);
                         CurrentPayload.data = (ResponseData.GetRange(CurrentPosition, CurrentPayload.dataSize));
                         CurrentPosition += CurrentPayload.dataSize;
+                        ResponseSegments[SegmentNumber].PayloadDataList.Add(4, CurrentPayload);
                     }
 
                     //check that we got the correct amount of data

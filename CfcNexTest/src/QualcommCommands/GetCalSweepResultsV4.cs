@@ -467,7 +467,9 @@ namespace QualcommCommands
                     {
                         CurrentPayload = new bit4_HdetResponse((ConfigAndExecuteCalSweep.EnhSweepSegment.HdetMeasureOnly)SegmentActionDictionary[SegmentNumber].segmentActions[4]);
                         CurrentPayload.data = (ResponseData.GetRange(CurrentPosition, CurrentPayload.dataSize));
-                        CurrentPosition += CurrentPayload.dataSize;
+                        // Reading dataSize would zero the readings just parsed, so the parsed
+                        // payload's own length is used.
+                        CurrentPosition += CurrentPayload.data.Count;
                         ResponseSegments[SegmentNumber].PayloadDataList.Add(4, CurrentPayload);
                     }
 

@@ -289,8 +289,13 @@ namespace QualcommCommands
 
                 // Each DPD is decoded from a slice that starts at index. Its return value counts
                 // bytes within that slice, so it is added to index rather than assigned.
+                dpds.Clear();
                 for (int i = 0; i < NumDpd; i++)
-                    index += dpds[i].setData(data.GetRange(index,data.Count - index));    
+                {
+                    volterraDpd dpd = new volterraDpd(DataType);
+                    index += dpd.setData(data.GetRange(index,data.Count - index));    
+                    dpds.Add(dpd);
+                }
 
                 return index;
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -18,11 +19,18 @@ namespace QualcommCommands
 		// Q_HW_BOVERA_9, Q_HW_SLIDER_9, Q_HW_DIESEL_1 ONLY:
 		protected bool CacheResponsesEnabled = false;
 		/// <summary>
-		/// These are static, so the cache and the partial packet carry over between command
-		/// instances and are shared by all of them.
+		/// Each port's partial packet and cached packets, keyed by port number, so they carry over
+		/// between command instances on that port and commands on other ports neither see nor
+		/// change them.
 		/// </summary>
-		protected static List<byte> IncompleteResponse = null;
-		protected static List<List<byte>> CachedResponses = null;
+		protected static ConcurrentDictionary<int, List<byte>> PortIncompleteResponses = new ConcurrentDictionary<int, List<byte>>();
+		protected static ConcurrentDictionary<int, List<List<byte>>> PortCachedResponses = new ConcurrentDictionary<int, List<List<byte>>>();
+		/// <summary>
+		/// This command's copies of its port's entries; ReceiveData takes them and stores them back
+		/// under the port's lock.
+		/// </summary>
+		protected List<byte> IncompleteResponse = null;
+		protected List<List<byte>> CachedResponses = null;
 
 		// Q_HW_SLIDER_9, Q_HW_DIESEL_1 ONLY:
 		public static bool UsinQPSTCommandRouter = false;
@@ -162,10 +170,9 @@ namespace QualcommCommands
 			
 			SendDataBytes.Clear();
 			ReceivedDataBytes.Clear();
-			// IncompleteResponse is static and shared by every command. Clearing it here stops a
-			// partial packet left by an earlier command from being joined onto this command's
-			// first reply.
-			IncompleteResponse = null;
+			// Clearing the port's partial packet here stops one left by an earlier command on this
+			// port from being joined onto this command's first reply.
+			PortIncompleteResponses[_portNumber] = null;
 			
 			// Ensure byte array order is little endian.
 			Conversion.ByteArrayOrder = ByteOrder.LittleEndian;
@@ -429,12 +436,14 @@ namespace QualcommCommands
 
 			lock (GetPortSyncRoot(portNumber))
 			{
+				PortIncompleteResponses.TryGetValue(portNumber, out IncompleteResponse);
+				PortCachedResponses.TryGetValue(portNumber, out CachedResponses);
 				watch.Start();
 				
 				// Read packets until we find a valid response or packet read fails (i.e. due to buffer empty), or we timeout.
 				while(!foundValidResponse && returnStatus == 0 && watch.ElapsedMilliseconds < timeout)
 				{
-					// Cached replies are used at most once. The static cache is taken and then
+					// Cached replies are used at most once. The port's cache is taken and then
 					// nulled, so a later pass in this loop reads the port again.
 					if(CacheResponsesEnabled && CachedResponses != null && CachedResponses.Count > 0)
 					{
@@ -563,7 +572,7 @@ namespace QualcommCommands
 					}
 				}
 				
-				// New unmatched packets replace the static cache. With caching enabled and nothing
+				// New unmatched packets replace the port's cache. With caching enabled and nothing
 				// new, any cache left from before is kept.
 				if (newCachedResponses != null)
 				{
@@ -577,6 +586,8 @@ namespace QualcommCommands
 						CachedResponses = null;
 					}
 				}
+				PortIncompleteResponses[portNumber] = IncompleteResponse;
+				PortCachedResponses[portNumber] = CachedResponses;
 			}
 			
 			// Alert in log if extra unused responses were used.
@@ -839,7 +850,7 @@ namespace QualcommCommands
 		}
 
 		/// <summary>
-		/// This reads all sequencer results at once. The static cache must be non-null after the
+		/// This reads all sequencer results at once. The port's cache must be non-null after the
 		/// log read, because the log reply is appended to it.
 		/// </summary>
 		public static void ReadFtmSequencerResponses()
@@ -858,15 +869,17 @@ namespace QualcommCommands
 			ftmLog.Log("FtmSeq", "Reading all FTM sequencer responses...", TraceEventType.Information);
 
 			// Set the bogus FTM sequencer FTM log response as a cache.
-			CachedResponses = null;
+			PortCachedResponses[portNumber] = null;
 			// The first read expects the log for the last queued ID, which is Count - 1.
 			ftmLog.ExpectedIdNumber = (uint)(FtmSequencerQueuedCommands.Count - 1);
 			ftmLog.ExecuteAsynchronousRead();
+			List<List<byte>> CachedResponses = ftmLog.CachedResponses;
 			if (CachedResponses == null)
 			{
 				CachedResponses = new List<List<byte>>();
 			}
 			CachedResponses.Add(ftmLog.ReceivedDataBytes);
+			PortCachedResponses[portNumber] = CachedResponses;
 
 			// Create array of responses in the order they were stored.
 			int commandId = 0;

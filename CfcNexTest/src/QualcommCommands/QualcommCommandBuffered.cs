@@ -24,17 +24,17 @@ namespace QualcommCommands
             get
             {
                 List<List<byte>> res = new List<List<byte>>();
-                if (QualcommCommand.CachedResponses != null)
+                if (CachedResponses != null)
                 {
-                    foreach (var c in QualcommCommand.CachedResponses)
+                    foreach (var c in CachedResponses)
                     {
                         List<byte> cached = new List<byte>(c);
                         res.Add(cached);
                     }
                 }
-                if (QualcommCommand.IncompleteResponse != null)
+                if (IncompleteResponse != null)
                 {
-                    List<byte> incomplete = new List<byte>(QualcommCommand.IncompleteResponse);
+                    List<byte> incomplete = new List<byte>(IncompleteResponse);
                     res.Add(incomplete);
                 }
                 return res;

@@ -102,17 +102,17 @@ namespace QualcommCommands
             {
                 // Index 0 is the first reply already parsed; only extra complete replies are
                 // walked, and the last one that validates is the one parsed.
-                if (QualcommCommand.CachedResponses != null && QualcommCommand.IncompleteResponse == null && QualcommCommand.CachedResponses.Count > 1)
+                if (this.CachedResponses != null && this.IncompleteResponse == null && this.CachedResponses.Count > 1)
                 {
                     bool bFoundResponse = false;
                     var lastValidBytes = this.ReceivedDataBytes;
                     string lastValidString = this.ReceiveString;
                     this.ReceivedStringList = new List<string>();
-                    for (int i = 1; i < QualcommCommand.CachedResponses.Count; i++)
+                    for (int i = 1; i < this.CachedResponses.Count; i++)
                     {
-                        string rcvstring = Conversion.AsciiBytesToHexString(QualcommCommand.CachedResponses[i], QualcommCommand.CachedResponses[i].Count);
+                        string rcvstring = Conversion.AsciiBytesToHexString(this.CachedResponses[i], this.CachedResponses[i].Count);
                         this.Log("ReceiveBuffer", string.Format("'{0}'", rcvstring), TraceEventType.Information);
-                        this.ReceivedDataBytes = QualcommCommand.CachedResponses[i];
+                        this.ReceivedDataBytes = this.CachedResponses[i];
                         this.ReceiveString = rcvstring;
                         this.ReceivedStringList.Add(ReceiveString);
                         try
@@ -136,7 +136,7 @@ namespace QualcommCommands
                     }
 
                     // If more then 1 response(s), log final response in this case
-                    if (bFoundResponse && QualcommCommand.CachedResponses.Count > 1)
+                    if (bFoundResponse && this.CachedResponses.Count > 1)
                     {
                         this.Log("ReceiveBuffer", string.Format("Final response used: '{0}'", ReceiveString), TraceEventType.Information);
                         this.Log("ReceiveBuffer", string.Format("Final response List:", new object[0]), TraceEventType.Information);

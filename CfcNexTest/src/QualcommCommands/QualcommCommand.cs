@@ -139,9 +139,9 @@ namespace QualcommCommands
 			// other test commands will not.
 			portNumber = portNumber1;
 			cq = type;
-			// _portNumber equals portNumber1 on both paths, because portNumber was just assigned
-			// from it.
-			int _portNumber = portNumber;
+			// _portNumber equals portNumber1 on both paths. It is taken from portNumber1, not read
+			// back from the static portNumber, which a command on another thread may have set since.
+			int _portNumber = portNumber1;
 
 			if (IgnoreStaticPortNumber)
 			{
@@ -359,7 +359,7 @@ namespace QualcommCommands
 				return 0;
 			}
 						
-			int _portNumber = portNumber;
+			int _portNumber = portNumber1;
 
 			if (IgnoreStaticPortNumber)
 			{

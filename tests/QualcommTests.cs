@@ -47,10 +47,10 @@ namespace Tests
 			return Enumerable.Range(0, hex.Length / 2).Select(i => Convert.ToByte(hex.Substring(i * 2, 2), 16)).ToList();
 		}
 
-		void Connect(int port)
+		void Connect(params int[] ports)
 		{
 			string file = Path.Combine(dir, "pnpdevices.conf");
-			File.WriteAllText(file, $"1 NETWORK 127.0.0.1:{port}\n");
+			File.WriteAllText(file, string.Concat(ports.Select((port, i) => $"{i + 1} NETWORK 127.0.0.1:{port}\n")));
 			Environment.SetEnvironmentVariable("PNP_DEVICES", file);
 			testcommandclass.MyManager = new PnPDeviceManager();
 			testcommandclass.InitializePNPManager(1, null);
@@ -217,6 +217,7 @@ namespace Tests
 		[Fact]
 		public void CalSweepMeasurementsComeBackAsSegmentResults()
 		{
+			File.AppendAllLines(state, new[] { "ftm:hdet=300" });
 			StartPhone();
 			ConfigAndExecuteCalSweep sweep = new ConfigAndExecuteCalSweep();
 			ConfigAndExecuteCalSweep.EnhSweepSegment segment = new ConfigAndExecuteCalSweep.EnhSweepSegment(1000);
@@ -231,7 +232,40 @@ namespace Tests
 			Assert.Equal(0, results.Status);
 			Assert.Equal(9, results.PayloadLength);
 			Assert.Equal(6, results.ResponseSegments[0].ResponseLength);
+			// The V3 segment keeps its Rx readings (devices 0 and 1 of flag 3) and its HDET reading.
+			GetCalSweepResultsV4.bit6_RxMeasResponse rx = (GetCalSweepResultsV4.bit6_RxMeasResponse)results.ResponseSegments[0].PayloadDataList[6];
+			Assert.Equal(new short[] { -512, -512 }, new[] { rx.RxReading[0], rx.RxReading[1] });
+			Assert.Equal(300, ((GetCalSweepResultsV4.bit4_HdetResponse)results.ResponseSegments[0].PayloadDataList[4]).HdetReading);
 			Assert.Null(State("ftm:sweep_results"));
+		}
+
+		[Fact]
+		public void XptVolterraRecordOfADataResponseKeepsItsDpds()
+		{
+			// One ET DPD: index, kernel config, two scalings, 5 memoryless and 20 memory I/Q pairs,
+			// then 16 detrough values; the 16-bit values run 1 to 68.
+			List<byte> dpd = new List<byte> { 3 };
+			dpd.AddRange(BitConverter.GetBytes(0x1234u));
+			for (short value = 1; value <= 68; value++)
+			{
+				dpd.AddRange(BitConverter.GetBytes(value));
+			}
+			// Data response header (result type 11, version, data action, status), then the xPT
+			// Volterra record: result type 4, data type ET, length, PA state, waveform, channel
+			// index, cal result and one DPD.
+			List<byte> data = new List<byte> { 11, 1, 0, 0, 0, 0, 0, 4, 1 };
+			data.AddRange(BitConverter.GetBytes((ushort)(5 + dpd.Count)));
+			data.AddRange(new byte[] { 2, 0, 1, 0, 1 });
+			data.AddRange(dpd);
+
+			GetCalSweepResultsV4.bit11_DataResponse response = new GetCalSweepResultsV4.bit11_DataResponse(null);
+			response.data = data;
+			GetCalSweepResultsV4.xPTVolterraData record = (GetCalSweepResultsV4.xPTVolterraData)Assert.Single(response.Records);
+			GetCalSweepResultsV4.volterraDpd decoded = Assert.Single(record.dpds);
+			Assert.Equal(3, decoded.DpdIndex);
+			Assert.Equal(0x1234u, decoded.KernelConfig);
+			Assert.Equal(52, decoded.Memory_kw_q[19]);
+			Assert.Equal(68, decoded.Detrough[15]);
 		}
 
 		[Fact]
@@ -255,6 +289,49 @@ namespace Tests
 				QualcommCommand.UsinQPSTCommandRouter = false;
 				QualcommCommand.QmslInterface = null;
 				QMSL_Interfacing.QMSL.QLIB_DisconnectServer();
+			}
+		}
+
+		[Fact]
+		public void PacketCachedOnOnePortIsNotTakenAsTheReplyOnAnother()
+		{
+			// Port 1 answers a request with its echo and a 0x29 frame in one write; the buffered
+			// command there caches the 0x29 frame. Port 2 is the phone stand-in.
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			Thread port = new Thread(() =>
+			{
+				try
+				{
+					using (TcpClient client = listener.AcceptTcpClient())
+					{
+						byte[] buffer = new byte[256];
+						int count = client.GetStream().Read(buffer, 0, buffer.Length);
+						byte[] reply = buffer.Take(count).Concat(Hex("29AAAA36017E")).ToArray();
+						client.GetStream().Write(reply, 0, reply.Length);
+						Thread.Sleep(3000);
+					}
+				}
+				catch (Exception)
+				{
+				}
+			}) { IsBackground = true };
+			port.Start();
+			phone = new Phone.DiagServer(state, 0);
+			phone.Start();
+			Connect(((IPEndPoint)listener.LocalEndpoint).Port, phone.Port);
+			try
+			{
+				QualcommCommandBuffered buffered = new QualcommCommandBuffered();
+				buffered.Execute("0C", 1, Kind.NETWORK, 2000, 2000);
+				Assert.Equal(Hex("29AAAA36017E"), Assert.Single(buffered.BufferedResponses));
+				QualcommCommandBuffered other = new QualcommCommandBuffered();
+				other.Execute("290300", 2, Kind.NETWORK, 2000, 2000);
+				Assert.StartsWith("290300", other.ResponseData);
+			}
+			finally
+			{
+				listener.Stop();
 			}
 		}
 

@@ -292,14 +292,12 @@ namespace Tests
 			}
 		}
 
-		[Fact]
-		public void PacketCachedOnOnePortIsNotTakenAsTheReplyOnAnother()
+		/// <summary>A diag port on 127.0.0.1 that answers its first request with what answer makes of it, then keeps the connection a while.</summary>
+		static TcpListener DiagPort(Func<byte[], byte[]> answer)
 		{
-			// Port 1 answers a request with its echo and a 0x29 frame in one write; the buffered
-			// command there caches the 0x29 frame. Port 2 is the phone stand-in.
 			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
-			Thread port = new Thread(() =>
+			new Thread(() =>
 			{
 				try
 				{
@@ -307,7 +305,7 @@ namespace Tests
 					{
 						byte[] buffer = new byte[256];
 						int count = client.GetStream().Read(buffer, 0, buffer.Length);
-						byte[] reply = buffer.Take(count).Concat(Hex("29AAAA36017E")).ToArray();
+						byte[] reply = answer(buffer.Take(count).ToArray());
 						client.GetStream().Write(reply, 0, reply.Length);
 						Thread.Sleep(3000);
 					}
@@ -315,8 +313,16 @@ namespace Tests
 				catch (Exception)
 				{
 				}
-			}) { IsBackground = true };
-			port.Start();
+			}) { IsBackground = true }.Start();
+			return listener;
+		}
+
+		[Fact]
+		public void PacketCachedOnOnePortIsNotTakenAsTheReplyOnAnother()
+		{
+			// Port 1 answers a request with its echo and a 0x29 frame in one write; the buffered
+			// command there caches the 0x29 frame. Port 2 is the phone stand-in.
+			TcpListener listener = DiagPort(request => request.Concat(Hex("29AAAA36017E")).ToArray());
 			phone = new Phone.DiagServer(state, 0);
 			phone.Start();
 			Connect(((IPEndPoint)listener.LocalEndpoint).Port, phone.Port);
@@ -339,26 +345,7 @@ namespace Tests
 		public void ReplyWithABadCrcIsNotTakenAsTheResponse()
 		{
 			// A diag port that answers every request with its own frame but a wrong CRC.
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			Thread port = new Thread(() =>
-			{
-				try
-				{
-					using (TcpClient client = listener.AcceptTcpClient())
-					{
-						byte[] buffer = new byte[256];
-						int count = client.GetStream().Read(buffer, 0, buffer.Length);
-						buffer[count - 2] ^= 0x01;
-						client.GetStream().Write(buffer, 0, count);
-						Thread.Sleep(3000);
-					}
-				}
-				catch (Exception)
-				{
-				}
-			}) { IsBackground = true };
-			port.Start();
+			TcpListener listener = DiagPort(request => { request[request.Length - 2] ^= 0x01; return request; });
 			Connect(((IPEndPoint)listener.LocalEndpoint).Port);
 			try
 			{
